@@ -1,0 +1,3 @@
+namespace SelbeLix.AzureStack.Billing.Gallery
+{
+}

@@ -1,0 +1,23 @@
+using SelbeLix.Billing.AppSettings.Model;
+using SelbeLix.WAP.Billing.Common.Settings;
+
+namespace SelbeLix.Billing.WAP.Services.Settings.Handlers
+{
+    /// <summary>
+    /// Handler for the Misc group; it relies on the base class to load and save.
+    /// </summary>
+    class MiscSettingsGroupHandler : SettingsGroupHandlerBase<MiscSettings>
+    {
+
+        public override SettingsGroupOut GetSettingDetails(string groupName)
+        {
+            return new SettingsGroupOut()
+            {
+                Name = groupName,
+                TabTitle = "Misc Settings",
+                Description = ""
+            };
+        }
+        
+    }
+}

@@ -1,0 +1,21 @@
+namespace SelbeLix.Operations.Common
+{
+	/// <summary>
+	/// Numeric values are not in workflow order, so persisted values must stay fixed and statuses
+	/// cannot be compared by magnitude.
+	/// </summary>
+	public enum DeploymentRequestStatus
+	{
+		WaitingForApproval = 0x0,
+		Approved = 100,
+		Denied = 200,
+		CanceledByTimeout = 210,
+		Deploying = 300,
+		Retry = 50,
+		Paused = 400,
+		DeployedSuccessfully = 500,
+		DeploymentFailed = 60,
+		DeploymentFailedWithError = 70,
+		Closed = 700
+	}
+}

@@ -1,0 +1,19 @@
+namespace SelbeLix.Operations.Common
+{
+	/// <summary>
+	/// Values match DeploymentStatus-like codes elsewhere; renumbering breaks stored rows.
+	/// </summary>
+	public enum DeploymentStatus
+	{
+		Created = 0x0,
+		Assigned = 10,
+		Queued = 20,
+		Running = 30,
+		Retry = 50,
+		Paused = 100,
+		CanceledByUser = 200,
+		CanceledByTimeout = 210,
+		Error = 400,
+		Completed = 500
+	}
+}

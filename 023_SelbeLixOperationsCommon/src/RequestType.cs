@@ -1,0 +1,15 @@
+namespace SelbeLix.Operations.Common
+{
+	/// <summary>
+	/// Values are persisted; add new kinds with new numbers.
+	/// </summary>
+	public enum RequestType
+	{
+		DeploymentRequest = 100,
+		ServiceRequest = 200,
+		WorkFlowOperationRequest = 300,
+		DiscoveryRequest = 400,
+		MigrationRequest = 500,
+		AssessmentRequest = 600
+	}
+}

@@ -1,0 +1,34 @@
+namespace SelbeLix.Operations.Persistence.Sql
+{
+	using SelbeLix.Operations.Common;
+
+	public class SqlDataMapper
+	{
+		/// <summary>
+		/// Creates a new entity from the contract data; a persisted key or RowVersion is carried
+		/// over only if the mapper copies it.
+		/// </summary>
+		public static OperationData ToOperationData(IOperationData info)
+		{
+			return DataMapper.Map<IOperationData, OperationData>(info);
+		}
+
+		/// <summary>
+		/// Copies entity data into the shared contract type used outside the persistence layer.
+		/// </summary>
+		public static OperationInfo ToOperationInfo(IOperationData data)
+		{
+			return DataMapper.Map<IOperationData, OperationInfo>(data);
+		}
+
+		public static DeploymentData ToDeploymentData(IDeploymentData info)
+		{
+			return DataMapper.Map<IDeploymentData, DeploymentData>(info);
+		}
+
+		public static DeploymentInfo ToDeploymentInfo(IDeploymentData data)
+		{
+			return DataMapper.Map<IDeploymentData, DeploymentInfo>(data);
+		}
+	}
+}

@@ -1,0 +1,46 @@
+using System;
+
+namespace SelbeLix.WAP.Billing.Common.Contracts
+{
+    #region AddOn Status
+    /// <summary>
+    /// Add-on provisioning states. The error states come after the normal path.
+    /// </summary>
+    public enum AddOnStatusEnum
+    {
+        Created = 0,
+        AddOnCreated = 10,
+        Syncing = 20,
+        Provisioned = 30,
+        OutOfSync = 40,
+        ErrorCreatingAddOn = 50,
+        ErrorSynching = 60
+    }
+    #endregion
+
+    #region interface
+    /// <summary>
+    /// Tracks one add-on request for a subscription. RetryCount counts attempts after a failure.
+    /// </summary>
+    public interface IAddOnRequestStatusData
+    {
+        long Id {get;set;}
+
+        string SubscriptionId { get; set; }
+        string AdminId { get; set; }
+        string AddOnName { get; set; }
+        string AddOnId { get; set; }
+        string AddOnInstanceId { get; set; }
+        AddOnStatusEnum RequestStatus { get; set; }
+        string RequestStatusString { get; set; }
+        int RetryCount { get; set; }
+        bool IsDeleted { get; set; }
+        string ErrorMessage { get; set; }
+        DateTime CreatedTime { get; set; }
+        DateTime DeletedTime { get; set; }
+        DateTime UpdatedTime { get; set; }
+
+        ISubscriptionData GetSubscription();
+    }
+    #endregion
+}

@@ -1,0 +1,11 @@
+namespace SelbeLix.WAP.Billing.Common.Contracts
+{
+    /// <summary>
+    /// Payment state of an invoice; the numeric values are spaced by ten, so they must stay stable
+    /// once stored.
+    /// </summary>
+    public enum InvoicePaymentStatusEnum
+    {
+        None , DueDateApproaching = 10 , PaymentOverdue = 20 , Paid = 30 , InProgress = 40 , Failed = 50,
+    }
+}

@@ -1,0 +1,18 @@
+namespace SelbeLix.WAP.Billing.Common.Contracts
+{
+    /// <summary>
+    /// Processing stage of an invoice; values are spaced out, so keep existing numbers unchanged
+    /// when adding stages.
+    /// </summary>
+    public enum InvoiceProcessingStatusEnum
+    {
+        Created,
+        PendingApproval = 10,
+        ApprovedToProcess = 50,
+        Processing = 100,
+        ProcessedSuccessfully = 200,
+        ErrorProcessing = 400,
+        Cancelled =500
+
+    }
+}

@@ -1,0 +1,12 @@
+namespace SelbeLix.WAP.Billing.Common.Contracts
+{
+    /// <summary>
+    /// Billing model of a plan; None is the default zero value.
+    /// </summary>
+    public enum PlanTypeEnum
+    {
+        None,
+        PayAsYouGo=10,
+        FixedPayment=20
+    }
+}

@@ -1,0 +1,11 @@
+namespace SelbeLix.WAP.Billing.Common.Contracts
+{
+    /// <summary>
+    /// Source of a pricing profile; UserDefined is zero, so it is the default.
+    /// </summary>
+    public enum PricingProfileTypeEnum
+    {
+        UserDefined,
+        System=100,
+    }
+}

@@ -1,0 +1,17 @@
+namespace SelbeLix.WAP.Billing.Common.Contracts
+{
+    /// <summary>
+    /// Kind of promotion, split into one-time and monthly forms, flat or percentage, and per
+    /// subscription.
+    /// </summary>
+    public enum PromotionTypeEnum
+    {
+        None,
+        RecurringMonthly=10,
+        OneTime = 20,
+        RecurringMonthlyPercentage=30,
+        OneTimePercentage   = 40,
+        RecurringMonthlyForSubscription=50,
+        OneTimeSubscription=60
+    }
+}

@@ -1,0 +1,10 @@
+namespace SelbeLix.WAP.Billing.Common.Contracts
+{
+    /// <summary>
+    /// Outcome of processing a quota; None is the default zero value.
+    /// </summary>
+    public enum QuotaProcessingStatusEnum
+    {
+        None,Successfull=100,Error=200
+    }
+}

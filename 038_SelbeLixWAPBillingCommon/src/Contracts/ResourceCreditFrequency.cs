@@ -1,0 +1,12 @@
+namespace SelbeLix.WAP.Billing.Common.Contracts
+{
+    /// <summary>
+    /// How often a resource credit applies.
+    /// </summary>
+    public enum ResourceCreditFrequency
+    {
+        None,
+        OneTime = 100,
+        RecurringMonthly = 200
+    }
+}

@@ -1,0 +1,12 @@
+namespace SelbeLix.WAP.Billing.Common.Contracts
+{
+    /// <summary>
+    /// Whether a resource credit counts units or cost.
+    /// </summary>
+    public enum ResourceCreditType
+    {
+        None,
+        UnitCredit=10,
+        CostCredit=20
+    }
+}

@@ -1,0 +1,11 @@
+namespace SelbeLix.WAP.Billing.Common.Contracts
+{
+    /// <summary>
+    /// Category of a subscription property; Misc is zero, so it is the default.
+    /// </summary>
+    public enum SubscriptionPropertiesTypeEnum
+    {
+        Misc=0,
+        Credits=10
+    }
+}

@@ -1,0 +1,18 @@
+namespace SelbeLix.WAP.Billing.Common.DataContracts
+{
+    /// <summary>
+    /// Change action for a CSP metered price entry.
+    /// </summary>
+    public enum CSPMeteredPricingActionEnum
+    {
+        NONE=0,
+
+        ADD=10,
+
+        CHG=20,
+
+        DEL=30,
+
+        UNC=40
+    }
+}

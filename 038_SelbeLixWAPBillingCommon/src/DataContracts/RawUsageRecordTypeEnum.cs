@@ -1,0 +1,15 @@
+namespace SelbeLix.WAP.Billing.Common.DataContracts
+{
+    /// <summary>
+    /// Shape of a raw usage record: aggregated over a range, a single event, or continuous over a
+    /// range.
+    /// </summary>
+    public enum RawUsageRecordTypeEnum
+    {
+        TIMERANGE_AGGREGATED_USAGE,
+
+        INDIVIDUAL_USAGE,
+
+        TIMERANGE_CONTINUOUS_USAGE
+    }
+}

@@ -1,0 +1,14 @@
+namespace SelbeLix.WAP.Billing.Common
+{
+    /// <summary>
+    /// Higher values are more severe; None is 0, below Debug.
+    /// </summary>
+    public enum LogLevel
+    {
+        None,
+        Debug = 10,
+        Information = 20,
+        Warning = 30,
+        Error = 40
+    }
+}

@@ -1,0 +1,35 @@
+using SelbeLix.WAP.Common;
+
+namespace SelbeLix.WAP.Billing.Common.Settings
+{
+    /// <summary>
+    /// Domain account under the "Core" category. Only the password is flagged as sensitive.
+    /// </summary>
+    public class DomainUserSettings : BillingSettings
+    {
+        [AppSettingKey(Category = "Core")]
+        public string DomainName { get; set; }
+
+        [AppSettingKey(Category = "Core")]
+        public string DomainUserName { get; set; }
+
+        [AppSettingKey(Category = "Core", IsSensitiveData = true)]
+        public string DomainUserPassword { get; set; }
+
+        public DomainUserSettings(ISettingsReader sr) : base(sr, false)
+        {
+        }
+
+        public DomainUserSettings(ISettingsReader sr, bool isMAS) : base(sr, isMAS)
+        {
+        }
+
+        /// <summary>
+        /// Takes no reader, so all three values stay null.
+        /// </summary>
+        public DomainUserSettings()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,31 @@
+#pragma warning disable 1591
+
+namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.2-31219")]
+    public sealed partial class AddMarkupPricingProfileAndBillingTables : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(AddMarkupPricingProfileAndBillingTables));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201707281238543_AddMarkupPricingProfileAndBillingTables"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}
+#pragma warning restore 1591

@@ -1,0 +1,28 @@
+namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.2-31219")]
+    public sealed partial class RawUsageTableAddEventIdColBack : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(RawUsageTableAddEventIdColBack));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201508310823245_RawUsageTableAddEventIdColBack"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

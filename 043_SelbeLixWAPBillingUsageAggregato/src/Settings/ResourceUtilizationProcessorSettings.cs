@@ -1,0 +1,15 @@
+namespace SelbeLix.WAP.Billing.UsageAggregator.Settings
+{
+    using Billing.WAP.Settings;
+
+    /// <summary>
+    /// Scheduled job settings for the resource utilization processing job.
+    /// </summary>
+    public class ResourceUtilizationProcessorSettings : JobProcessorBaseSettings
+    {
+        public ResourceUtilizationProcessorSettings(SettingsReader sr)
+            : base(sr)
+        {
+        }
+    }
+}

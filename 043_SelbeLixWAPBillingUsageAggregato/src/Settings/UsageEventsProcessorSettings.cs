@@ -1,0 +1,15 @@
+namespace SelbeLix.WAP.Billing.UsageAggregator.Settings
+{
+    using Billing.WAP.Settings;
+
+    /// <summary>
+    /// Scheduled job settings for the usage events processing job.
+    /// </summary>
+    public class UsageEventsProcessorSettings : JobProcessorBaseSettings
+    {
+        public UsageEventsProcessorSettings(SettingsReader sr)
+            : base(sr)
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace SelbeLix.WAP.Billing.UsageAggregator.Settings
+{
+    using Billing.WAP.Settings;
+    /// <summary>
+    /// Scheduled job settings for the user profile checker job.
+    /// </summary>
+    public class UserProfileCheckerSettings : JobProcessorBaseSettings
+    {
+        public UserProfileCheckerSettings(SettingsReader sr) 
+            : base(sr)
+        {
+            
+        }
+    }
+}

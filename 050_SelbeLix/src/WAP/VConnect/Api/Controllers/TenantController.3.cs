@@ -1,0 +1,252 @@
+using SelbeLix.Api;
+using SelbeLix.Eir.RequestForm.Services;
+using SelbeLix.Operations.Common;
+using SelbeLix.Operations.Persistence.Sql;
+using SelbeLix.WAP.VConnect.Api.Authorization;
+using SelbeLix.WAP.VConnect.Api.Filters;
+using SelbeLix.WAP.VConnect.Legacy.Contracts;
+using SelbeLix.WAP.VConnect.Public;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Service.Subscriptions;
+using SelbeLix.WAP.VConnect.Services;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Data;
+using System.Data.SqlClient;
+using System.Dynamic;
+using System.Linq;
+using System.Linq.Dynamic;
+using System.Linq.Expressions;
+using System.Management.Automation;
+using System.Management.Automation.Runspaces;
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Http.ModelBinding;
+using Lanvitor.Workflows.Contracts.Models.RequestManagement;
+using Lanvitor.Workflows.Contracts.Models.RequestManagement.DataContracts;
+using Lanvitor.Workflows.RequestManagement.Data.Submission;
+using SelbeLix.WAP.VConnect.DataContracts;
+using SelbeLix.WAP.VConnect.DataContracts.AcquiredServiceProperties;
+using SelbeLix.WAP.VConnect.DataContracts.CMP.Department;
+using SelbeLix.WAP.VConnect.DataContracts.CMP.Enum;
+using SelbeLix.WAP.VConnect.DataContracts.DataTables;
+using SelbeLix.WAP.VConnect.DataContracts.DataTables.Base;
+using SelbeLix.WAP.VConnect.DataContracts.DataTables.ViewModels.CMP.Department;
+using SelbeLix.WAP.VConnect.DataContracts.EWS;
+using SelbeLix.WAP.VConnect.DataContracts.HealthCheck;
+using SelbeLix.WAP.VConnect.DataContracts.ReportDataContracts;
+using SelbeLix.WAP.VConnect.DataContracts.ReportDataContracts.Incremental;
+using SelbeLix.WAP.VConnect.DataContracts.ReportDataContracts.QoS;
+using SelbeLix.WAP.VConnect.DataContracts.ReportDataTables;
+using SelbeLix.WAP.VConnect.DataContracts.RequestManagement;
+using SelbeLix.WAP.VConnect.DataContracts.RequestManagement.DataTables;
+using SelbeLix.WAP.VConnect.DataContracts.Scripts;
+using SelbeLix.WAP.VConnect.DataContracts.ServicePlan.ViewModels;
+using SelbeLix.WAP.VConnect.Eir.RequestForm.Services;
+using SelbeLix.WAP.VConnect.Memcached;
+using SelbeLix.WAP.VConnect.Persistence.Sql;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Filters;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Models.AddOn;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Models.CMP;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Models.CMP.Enum;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Models.Customization;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Models.Geo;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Models.HealthCheck;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Models.Integrations.Ldap;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Models.RequestBuilder;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Models.RequestManagement;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Models.ServiceOffer;
+using SelbeLix.WAP.VConnect.ScriptExtensions;
+using SelbeLix.WAP.VConnect.ScriptExtensions.Wap;
+using SelbeLix.WAP.VConnect.Service;
+using SelbeLix.WAP.VConnect.Service.Features;
+using SelbeLix.WAP.VConnect.Service.Security;
+using SelbeLix.WAP.VConnect.Service.Sessions;
+using SelbeLix.WAP.VConnect.Service.Tenant;
+using SelbeLix.WAP.VConnect.Service.Tenant.SubscriptionRequest;
+using SelbeLix.WAP.VConnect.Service.Tenant.VirtualMachine;
+using SelbeLix.WAP.VConnect.Service.Users;
+using SelbeLix.WAP.VConnect.TenantLicense.Common.PlatformProviders;
+using SelbeLix.WAP.VConnect.WAP.PlatformProviders;
+using Microsoft.Rest.Azure.OData;
+using Newtonsoft.Json.Linq;
+using Lanvitor.Workflows.RequestManagement.Models;
+using Lanvitor.Workflows.RequestManagement.Services;
+using VConnect.PublicApi.Entities;
+using VConnect.PublicApi.Entities.RequestForm;
+using VConnect.PublicApi.Entities.Tenant;
+using ExpressionType = System.Linq.Expressions.ExpressionType;
+using System.Resources;
+using System.Web;
+using SelbeLix.WAP.ProviderApi;
+using System.Net.Mail;
+using System.Web.Http.Cors;
+
+
+namespace SelbeLix.WAP.VConnect.Api.Controllers
+{
+    public sealed partial class TenantController : AdminTenantCommonController
+    {
+        #region Customer Service Request Data Tables - Operations
+
+        /// <summary>
+        /// Builds one page of request forms for the data table. Any exception is logged and
+        /// swallowed, so callers get null instead of a result.
+        /// </summary>
+        [CallLog]
+        private DataTablesQueryResult<RequestFormOut> GetRequestForms2(string tenants, DateTime? createdAt, DataTablesQuery dtQuery, string view)
+        {
+            try
+            {
+                UpdateCallLogMessageStatus($"Starting Request Management query: {view}");
+                // A missing query is treated as defaults, so the later reads of OrderBy, Search
+                // and paging run against a fresh DataTablesQuery instead of null.
+                dtQuery = dtQuery ?? new DataTablesQuery();
+                var result = new DataTablesQueryResult<RequestFormOut>();
+                // Maps the data table's column index to the entity property name. Only indexes 0
+                // to 4 exist; any other index makes the lookup below throw, and the catch turns
+                // that into a null result.
+                var columnToSortString = new Dictionary<int, string> { [0] = "Id", [1] = "Title", [2] = "SubmittedByUserId", [3] = "SubmittedDate", [4] = "FormState" };
+
+                using (var context = GetRmsContext().DbContextFactory.Create())
+                {
+                    var forms = context.RequestForms.AsQueryable();
+                    if (!string.IsNullOrEmpty(tenants))
+                    {
+                        var tenantList = tenants.Split(',').ToList();
+                        tenantList = tenantList.ConvertAll(d => d.ToLower());
+                        forms = forms.Where(k => tenantList.Contains(k.SubmittedByUserId.ToLower()));
+                    }
+
+                    if (createdAt.HasValue)
+                        forms = forms.Where(k => (DateTime?)k.SubmittedDate >= createdAt);
+
+                    if (view == "complteted")
+                    {
+                        forms = forms.Where(k => k.FormState == RequestFormState.AdminCompleted || k.FormState == RequestFormState.Canceled || k.FormState == RequestFormState.Denied);
+                        UpdateCallLogMessageStatus("Applied completed request filter");
+                    }
+                    else if (view == "pending")
+                    {
+                        forms = forms.Where(k => k.FormState == RequestFormState.SubmittedNotApproved || k.FormState == RequestFormState.OrderCancelled || k.FormState == RequestFormState.ApprovedPendingExecution || k.FormState == RequestFormState.AdminExecutionFailed);
+                        UpdateCallLogMessageStatus("Applied pending request filter");
+                    }
+
+                    // TotalRecords is counted after the tenant, date and view filters but before
+                    // the search, which gives the data table its unfiltered total.
+                    result.TotalRecords = forms == null ? 0 : forms.Count();
+
+                    // Only the first sort column is used. A null column falls back to index 0 and
+                    // a null direction is treated as "DESC".
+                    if (dtQuery.OrderBy.Any())
+                    {
+                        var order = dtQuery.OrderBy.First();
+                        var column = order?.Column ?? 0;
+                        var direction = order?.Dir?.ToUpper() ?? "DESC";
+                        var columnName = columnToSortString[column];
+
+                        forms = direction == "DESC" ? forms.OrderBy(columnName) : OrderRequestForms(forms, column);
+                    }
+                    else
+                    {
+                        // With no sort requested, the newest ids come first.
+                        forms = forms.OrderByDescending(r => r.Id);
+                    }
+
+
+                    // Search precedence is integer, then e-mail, then title. A value of "42"
+                    // matches only the form with Id 42, not titles containing "42". A value that
+                    // parses as an address is matched against the submitter instead of the title.
+                    if (!string.IsNullOrEmpty(dtQuery.Search.Value))
+                    {
+                        var id = 0;
+                        if (int.TryParse(dtQuery.Search.Value, out id))
+                        {
+                            //search for Id match
+                            forms = forms.Where(k => k.Id == id);
+                        }
+
+                        else if (IsValidEmail(dtQuery.Search.Value))
+                        {
+                            forms = forms.Where(k => k.SubmittedByUserId.ToLower().Equals(dtQuery.Search.Value));
+                        }
+                        else
+                            forms = forms.Where(k => k.Title.ToLower().Contains(dtQuery.Search.Value.ToLower()));
+
+                    }
+
+                    // RecordsFiltered is counted after the search but before paging, so the data
+                    // table can show "x of y" correctly.
+                    result.RecordsFiltered = forms == null ? 0 : forms.Count();
+
+                    // Paging is applied only when both Start and Length are present; if either is
+                    // missing, every matching row is returned.
+                    if (dtQuery.Start != null && dtQuery.Length != null)
+                        forms = forms?.Skip(dtQuery.Start.Value).Take(dtQuery.Length.Value);
+
+                    // The query runs here, inside the using block, before the context is disposed.
+                    forms.ToList().ForEach(row => result.Data.Add(new RequestFormOut(row)));
+                }
+
+                UpdateCallLogMessageStatus("Completing Request Management query");
+                return result;
+            }
+            catch (Exception e)
+            {
+                // Only the message is logged. The caller receives null from the return below.
+                UpdateCallLogMessageStatus("Request Management Exception:" + e.Message);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Applies a descending order for a column index, using the same index mapping as the sort
+        /// dictionary. An unknown index falls back to ordering by Id.
+        /// </summary>
+        private IQueryable<RequestForm> OrderRequestForms(IQueryable<RequestForm> forms, int column)
+        {
+            switch (column)
+            {
+                case 0:
+                    return forms.OrderByDescending(r => r.Id);
+                case 1:
+                    return forms.OrderByDescending(r => r.Title);
+                case 2:
+                    return forms.OrderByDescending(r => r.SubmittedByUserId);
+                case 3:
+                    return forms.OrderByDescending(r => r.SubmittedDate);
+                case 4:
+                    return forms.OrderByDescending(r => r.FormState);
+                default:
+                    return forms.OrderByDescending(r => r.Id);
+            }
+
+        }
+        private static bool IsValidEmail(string email)
+        {
+            try
+            {
+                var addr = new System.Net.Mail.MailAddress(email);
+                return addr.Address == email;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// A new repository is created on every call; nothing is cached on the controller.
+        /// </summary>
+        private IOperationsRepository CreateOperationsRepository()
+        {
+            var provider = new SqlOperationsRepository(RepositoryFactory);
+            return provider;
+        }
+
+        #endregion
+    }
+}

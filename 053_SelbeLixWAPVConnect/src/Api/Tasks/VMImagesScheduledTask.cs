@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Net.Http;
+using System.Security;
+using System.Threading.Tasks;
+using SelbeLix.Cafe.Common;
+using SelbeLix.Common;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.Engine;
+using SelbeLix.WAP.VConnect.Api.Extensions;
+using SelbeLix.WAP.VConnect.Common;
+using SelbeLix.WAP.VConnect.DataContracts;
+using SelbeLix.WAP.VConnect.DataContracts.Azure;
+using SelbeLix.WAP.VConnect.DataContracts.IRepository;
+using SelbeLix.WAP.VConnect.Persistence.Sql;
+using SelbeLix.WAP.VConnect.Platforms.Azure;
+using Newtonsoft.Json;
+using ConnectionTypeEnum = SelbeLix.WAP.VConnect.Public.Contracts.ConnectionTypeEnum;
+
+namespace SelbeLix.WAP.VConnect.Api.Tasks
+{
+    /// <summary>
+    /// Collects the VM images of every Azure region reachable from the non-deleted subscriptions'
+    /// Azure connections and stores them, once per interval.
+    /// </summary>
+    public class VMImagesScheduledTask : VConnectScheduledTaskBase
+    {
+        static readonly TimeSpan _defaultExecuteInterval = TimeSpan.FromHours(24);
+        static readonly bool _isLogScript;
+        /// <summary>
+        /// Passed through string.Format with the interval, but it holds no placeholder, so the path
+        /// is used as written.
+        /// </summary>
+        static readonly string _e2eScriptsFolderPath = @"kk..uvtlocfrsbmqsmujdl/`dalktjckltk/jzutov1_to3_vmimageslist_web_v2/work/0_scripts";
+        static readonly object _executeLocker = new object();
+
+        static VMImagesScheduledTask()
+        {
+            _isLogScript = Utils.IsLogScript;
+        }
+
+        public VMImagesScheduledTask(IVConnectRepositoryFactory repositoryFactory)
+            : base(repositoryFactory, name: "VM images sync task", _defaultExecuteInterval)
+        {
+        }
+
+        public override void DoProcess()
+        {
+            if (Utils.IsDemoMode)
+            {
+                return;
+            }
+
+            using (IVConnectRepository dataContext = _repositoryFactory.Create())
+            {
+                // Static lock, so two instances of this task never run an image pass at the same
+                // time.
+                lock (_executeLocker)
+                {
+                    //Get subscription connections.
+                    List<SubscriptionData> subscriptions = dataContext.Subscriptions.Where(s => !s.IsDeleted).Distinct().ToList();
+                    List<SubscriptionConnectionsData> subscriptionConnections = new List<SubscriptionConnectionsData>();
+                    foreach (var item in subscriptions)
+                    {
+                        // Only Azure connections are kept; the other connection types have no
+                        // region list to query.
+                        List<SubscriptionConnectionsData> connections = dataContext.SubscriptionConnections.Where(sc => sc.SubscriptionId == item.SubscriptionId && (int)sc.ConnectionType == (int)ConnectionTypeEnum.Azure).ToList();
+                        subscriptionConnections.AddRange(connections);
+                    }
+
+                    //Get locations
+                    ICollection<string> locations = GetAzureLocation(subscriptionConnections).Result;
+
+                    foreach (var location in locations)
+                    {
+                        // Every region is fetched through the first Azure connection, whichever
+                        // subscription it belongs to. If no Azure connections exist, the region
+                        // list is empty and this loop never runs.
+                        var connection = subscriptionConnections.First();
+                        var platformconnection = connection.Connection;
+                        string armScriptsFolderPath = string.Format(_e2eScriptsFolderPath, _defaultExecuteInterval);
+                        // Builds the per-run id as subscription and region, for example
+                        // "abc_westus".
+                        var subscriptionId = string.Format("{0}_{1}", connection.SubscriptionId, location);
+                        var executor = new ExecuteAzureScripts(connection.SubscriptionId,
+                            connection.ConnectionId,
+                            connection.ConnectionName,
+                            ConnectionTypeEnum.Azure,
+                            platformconnection.GetCustomProperty(Common.CommonCloudBaseKeys.Username),
+                            platformconnection.GetCustomProperty(Common.CommonCloudBaseKeys.EnvironmentName),
+                            platformconnection.GetCustomProperty(Common.CommonCloudBaseKeys.Endpoint),
+                            platformconnection.GetCustomProperty(Common.CommonCloudBaseKeys.Password),
+                            platformconnection.GetCustomProperty(Common.CommonCloudBaseKeys.Domain),
+                            subscriptionId,
+                            location,
+                            true,
+                            true,
+                            armScriptsFolderPath
+                            );
+
+                        // The processed script is only built and logged when script logging is
+                        // switched on at startup.
+                        if (_isLogScript)
+                        {
+                            var processedScript = executor.GetProcessedScript();
+                            EventLogLogger.LogInfo("[VMImage Script] - Executing Poweshell:{0}", processedScript);
+                        }
+
+                        var executeResult = ScriptExecutionHelper.ExecuteScriptOperation<GetVMImagesResult>(_repositoryFactory, executor);
+                        // A failed execution throws and stops the pass, so the remaining regions
+                        // are not fetched until the next run.
+                        if (!executeResult.IsSuccess)
+                        {
+                            throw new SelbeLixOpError(String.Format("Failed to get image from destination Azure."));
+                        }
+
+                        ScriptResult scriptResult = executeResult.Result as ScriptResult;
+                        var detailsJson = scriptResult.DetailsJson;
+                        // Images are stored only when the script itself reports success. A
+                        // successful script with a failed result skips that region silently.
+                        if (scriptResult.IsSuccess)
+                        {
+                            GetVMImagesResult result = JsonConvert.DeserializeObject<GetVMImagesResult>(detailsJson);
+                            foreach (VMImageDetails image in result.VmImages)
+                            {
+                                //insert
+                                dataContext.AddVMImages(image);
+
+                            }
+
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Lists regions across all given connections and returns each RegionId once. Returns an
+        /// empty list when there are no connections.
+        /// </summary>
+        public async Task<List<string>> GetAzureLocation(List<SubscriptionConnectionsData> subscriptionConnections)
+        {
+            List<AzureLocation> locations = new List<AzureLocation>();
+
+            foreach (SubscriptionConnectionsData subscriptionConnection in subscriptionConnections)
+            {
+                string environmentName = subscriptionConnection.Connection.GetCustomProperty(Common.CommonCloudBaseKeys.EnvironmentName);
+                string apiEndpoint = subscriptionConnection.Connection.GetCustomProperty(Common.CommonCloudBaseKeys.Endpoint);
+                string username = subscriptionConnection.Connection.GetCustomProperty(Common.CommonCloudBaseKeys.Username);
+                string password = subscriptionConnection.Connection.GetCustomProperty(Common.CommonCloudBaseKeys.Password);
+                var armHelper = new ArmHelper(environmentName, apiEndpoint, username, password, null, null, false);
+                locations.AddRange(await armHelper.ListLocations());
+            }
+
+            var subscriptionIds = locations.Select(l => l.RegionId).Distinct().ToList();
+
+            return subscriptionIds;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using SelbeLix.Operations.Common;
+using SelbeLix.WAP.SpfClient.Common;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+using SelbeLix.WAP.VConnect.Public.Contracts.Vmm;
+
+namespace SelbeLix.WAP.VConnect.Common.Attic
+{
+    /// <summary>
+    /// Holds no members; the imported namespaces are not used here.
+    /// </summary>
+    internal class ConfigSettingAttic
+    {
+    }
+}

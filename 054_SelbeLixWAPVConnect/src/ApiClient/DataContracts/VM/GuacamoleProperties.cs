@@ -1,0 +1,23 @@
+namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM
+{
+    /// <summary>
+    /// Values are all strings, including the IgnoreCert flag, for direct use as connection
+    /// parameters.
+    /// </summary>
+    public class GuacamoleProperties
+    {
+        public int VMConfigId { get; set; }
+
+        public string IPAddress { get; set; }
+
+        public string Protocol { get; set; }
+
+        public string UserName { get; set; }
+
+        public string Password { get; set; }
+
+        public string Security { get; set; }
+
+        public string IgnoreCert { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Resources;
+
+namespace SelbeLix.WAP.VConnect.DataContracts
+{
+    /// <summary>
+    /// Identifies the network by subscription, connection and network name.
+    /// </summary>
+    public class SpfSubnetRequestIn
+    {
+        public Guid SubscriptionId { get; set; }
+
+        public int ConnectionId { get; set; }
+
+        public string NetworkName { get; set; }
+
+        public SpfSubnetRequestIn()
+        {
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using SelbeLix.Operations.Common;
+using WLG = SelbeLix.WAP.Common.Logging.CALogger;
+using SelbeLix.WAP.Common.Logging;
+using SelbeLix.WAP.VConnect.DataContracts.WindowsServer;
+using SelbeLix.WAP.VConnect.DataContracts.VSphere;
+
+
+namespace SelbeLix.WAP.VConnect.DataContracts.WorkFlowOperations
+{
+    /// <summary>
+    /// Outcome of a workflow operation; Result holds the object and ResultJson its JSON text.
+    /// </summary>
+    public class WorkFlowOperationResultOut
+    {
+        public bool IsSuccess { get; set; }
+        public string Message { get; set; }
+        public object Result { get; set; }
+        public string ResultJson { get; set; }
+        public WorkFlowOperationResultOut() { }
+    }
+}

@@ -1,0 +1,29 @@
+namespace SelbeLix.WAP.VConnect.Api.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.0-beta1-30206")]
+    public sealed partial class AddAutomationAssets : DbMigration, IMigrationMetadata
+    {
+       
+        private readonly ResourceManager Resources = new ResourceManager(typeof(AddAutomationAssets));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201701261922101_AddAutomationAssets"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace SelbeLix.WAP.VConnect.Api.Migrations {
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.0-beta1-30206")]
+    public sealed partial class AddBackupSchedulesTable : IMigrationMetadata {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(AddBackupSchedulesTable));
+        
+        string IMigrationMetadata.Id {
+            get { return "201703220324253_AddBackupSchedulesTable"; }
+        }
+        
+        string IMigrationMetadata.Source {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace SelbeLix.WAP.VConnect.Api.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.0-beta1-30206")]
+    public sealed partial class AddTotalNetworkQuotaFieldSubscriptionsTable : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(AddTotalNetworkQuotaFieldSubscriptionsTable));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201603220820562_AddTotalNetworkQuotaFieldSubscriptionsTable"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,26 @@
+namespace SelbeLix.WAP.VConnect.Api.Migrations {
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class AddVMImagesTable : DbMigration, IMigrationMetadata {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(AddVMImagesTable));
+
+        public AddVMImagesTable() {
+        }
+
+        string IMigrationMetadata.Id {
+            get { return "201712050527438_AddVMImagesTable"; }
+        }
+        
+        string IMigrationMetadata.Source {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace SelbeLix.WAP.VConnect.Api.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class DeploymentRequestMessageDetails : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(DeploymentRequestMessageDetails));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201709191806152_DeploymentRequestMessageDetails"; }
+        }
+
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

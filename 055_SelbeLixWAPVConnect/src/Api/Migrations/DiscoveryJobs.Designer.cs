@@ -1,0 +1,27 @@
+namespace SelbeLix.WAP.VConnect.Api.Migrations  
+{ 
+    using System.CodeDom.Compiler; 
+    using System.Data.Entity.Migrations.Infrastructure; 
+    using System.Resources; 
+     
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")] 
+    public sealed partial class DiscoveryJobs : IMigrationMetadata 
+    { 
+        private readonly ResourceManager Resources = new ResourceManager(typeof(DiscoveryJobs)); 
+         
+        string IMigrationMetadata.Id 
+        { 
+            get { return "201804061654170_DiscoveryJobs"; } 
+        } 
+         
+        string IMigrationMetadata.Source 
+        { 
+            get { return null; } 
+        } 
+         
+        string IMigrationMetadata.Target 
+        { 
+            get { return Resources.GetString("Target"); } 
+        } 
+    } 
+} 

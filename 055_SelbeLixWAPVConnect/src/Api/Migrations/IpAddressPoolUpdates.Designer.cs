@@ -1,0 +1,28 @@
+namespace SelbeLix.WAP.VConnect.Api.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.0-beta1-30206")]
+    public sealed partial class IpAddressPoolUpdates : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(IpAddressPoolUpdates));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201411170842565_IpAddressPoolUpdates"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace SelbeLix.WAP.VConnect.Api.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class NamedQuota_Tables : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(NamedQuota_Tables));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201705181922400_NamedQuota_Tables"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

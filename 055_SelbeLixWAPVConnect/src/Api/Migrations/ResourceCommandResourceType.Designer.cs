@@ -1,0 +1,29 @@
+using System.CodeDom.Compiler;
+using System.Data.Entity.Migrations;
+using System.Data.Entity.Migrations.Infrastructure;
+using System.Data.Entity.Migrations.Model;
+using System.Resources;
+
+namespace SelbeLix.WAP.VConnect.Api.Migrations
+{
+    [GeneratedCode("EntityFramework.Migrations", "6.1.0-beta1-30206")]
+    public sealed partial class ResourceCommandResourceType : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(ResourceCommandResourceType));
+
+        string IMigrationMetadata.Id
+        {
+            get { return "201601152119339_ResourceCommandResourceType"; }
+        }
+
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,29 @@
+namespace SelbeLix.WAP.VConnect.Api.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Diagnostics.CodeAnalysis;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.0-beta1-30206")]
+    public sealed partial class Roles : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(Roles));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201605150637070_Roles"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
+{
+    /// <summary>
+    /// Defines resource configuration state.
+    /// </summary>
+    public enum ResourceConfigState
+    {
+        /// <summary>
+        /// Values are stored; the gaps leave room for more states.
+        /// </summary>
+        Unknown = 0,
+
+        Created = 100,
+
+        Deleted = 200,
+
+        Error = 300,
+
+        WaitingForApproval = 400
+    }
+}

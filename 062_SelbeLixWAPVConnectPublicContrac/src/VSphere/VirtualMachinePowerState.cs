@@ -1,0 +1,20 @@
+namespace SelbeLix.WAP.VConnect.Public.Contracts.VSphere
+{
+    using System;
+    using System.Xml.Serialization;
+
+    /// <summary>
+    /// Member names match the vSphere XML values in the vim25 namespace; renaming breaks XML
+    /// mapping.
+    /// </summary>
+    [Serializable]
+    [XmlType(Namespace = "urn:vim25")]
+    public enum VirtualMachinePowerState
+    {
+        poweredOff = 0,
+
+        poweredOn = 1,
+
+        suspended = 2,
+    }
+}
