@@ -5,8 +5,8 @@ namespace SelbeLix.Billing.Operations
     using System.Linq;
     using Infra.Operations.Common;
     using Infra.Operations.Common.OperationContracts;
-    using WAP.Billing.Common.Agent;
-    using WAP.Billing.Persistence.Sql;
+    using SelbeLix.WAP.Billing.Common.Agent;
+    using SelbeLix.WAP.Billing.Persistence.Sql;
 
     /// <summary>
     /// This operation enqueues a command to execute on the matching billing agents and optionally waits for their completion.

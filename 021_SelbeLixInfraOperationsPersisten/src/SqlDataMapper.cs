@@ -8,9 +8,9 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
     /// Converts between the shared domain interfaces and the concrete types stored in the database,
     /// delegating every mapping to DataMapper.
     /// </summary>
-    public class SqlDataMapper
+    public static class SqlDataMapper
     {
-        public static OperationData ToOperationData(IOperationData info)
+        public static OperationData ToOperationData(this IOperationData info)
         {
             return DataMapper.Map<IOperationData, OperationData>(info);
         }
@@ -19,17 +19,17 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
         /// Accepts any IOperationData, so a stored OperationData can be passed straight back as an
         /// OperationInfo.
         /// </summary>
-        public static OperationInfo ToOperationInfo(IOperationData data)
+        public static OperationInfo ToOperationInfo(this IOperationData data)
         {
             return DataMapper.Map<IOperationData, OperationInfo>(data);
         }
 
-        public static DeploymentData ToDeploymentData(IDeploymentData info)
+        public static DeploymentData ToDeploymentData(this IDeploymentData info)
         {
             return DataMapper.Map<IDeploymentData, DeploymentData>(info);
         }
 
-        public static DeploymentInfo ToDeploymentInfo(IDeploymentData data)
+        public static DeploymentInfo ToDeploymentInfo(this IDeploymentData data)
         {
             return DataMapper.Map<IDeploymentData, DeploymentInfo>(data);
         }

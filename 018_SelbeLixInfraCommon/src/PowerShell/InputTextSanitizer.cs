@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SelbeLix.WAP.Common;
 
 namespace SelbeLix.Infra.Common.PowerShell
 {
