@@ -59,6 +59,14 @@ namespace SelbeLix.Infra.Operations.Common.OperationContracts
             return text;
         }
 
+        /// <summary>
+        /// The folder an operation works in unless it is given one: the application folder.
+        /// </summary>
+        protected virtual string GetCurrentDirectory()
+        {
+            return System.AppDomain.CurrentDomain.BaseDirectory;
+        }
+
         protected string ProcessParameters(string text)
         {
             return ProcessTextForParameters(text, InputParameters);
