@@ -23,7 +23,7 @@ using SubscriptionDataState = SelbeLix.WAP.Billing.Common.Contracts.State;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
-    public partial class BillingDbContext : DbContext, IAgentRepository, IRepository, ICspRepository, IBasePricingMappingRepository, IOperationsDBContext, ITenantProfileRepository, IPaymentRepository, IPricingRepository, IUsageRepository, IBillingDbContext, ISelbeLixBillingRepository, IStateManagerPersistenceProvider, IUsageCreditsRepository, IUsageAlertsAndNotifiationsRepository
+    public partial class BillingDbContext
     {
         /// <summary>
         /// Anything other than Cancelled, Suspended or Deleted maps to Active; Cancelled maps to

@@ -38,7 +38,7 @@ using SelbeLix.WAP.Billing.Common.DataContracts.V2;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
-    public partial class BillingDbContext : DbContext, IAgentRepository, IRepository, ICspRepository, IBasePricingMappingRepository, IOperationsDBContext, ITenantProfileRepository, IPaymentRepository, IPricingRepository, IUsageRepository, IBillingDbContext, ISelbeLixBillingRepository, IStateManagerPersistenceProvider, IUsageCreditsRepository, IUsageAlertsAndNotifiationsRepository
+    public partial class BillingDbContext
     {
         public List<SubscriptionInfo> GetSubscriptionSummaryForMonth(BillingCyclePeriodInput billingCycle)
         {

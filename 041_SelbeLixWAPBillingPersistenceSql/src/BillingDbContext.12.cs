@@ -28,10 +28,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
     // interfaces. All other datatypes should be used as it is. Only then, Moq allows us to test
     // the operations that are done on DbSets etc.
 
-    public partial class BillingDbContext : DbContext, IAgentRepository, ICspRepository,
-        IBasePricingMappingRepository, IOperationsDBContext, ITenantProfileRepository, IPaymentRepository, IPricingRepository,
-        IUsageRepository, IBillingDbContext, ISelbeLixBillingRepository, IStateManagerPersistenceProvider,
-        IUsageCreditsRepository,  IUsageAlertsAndNotifiationsRepository
+    public partial class BillingDbContext
     {
         private readonly object _initLock = new object();
         private string _shouldProrate = string.Empty;

@@ -48,8 +48,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
     using Microsoft.WindowsAzure.Management.Billing.Automation;
     using SelbeLix.Billing.Common;
 
-    public partial class BillingDbContext : DbContext, IAgentRepository, IPaymentRepository, ISelbeLixBillingRepository, IRepository, IUsageRepository, ICspRepository, IPricingRepository,
-                                                 IOperationsDBContext, IBasePricingMappingRepository,ITenantProfileRepository, IStateManagerPersistenceProvider, IUsageCreditsRepository, IUsageAlertsAndNotifiationsRepository, IBillingDbContext
+    public partial class BillingDbContext
     {
         #region Agent
 

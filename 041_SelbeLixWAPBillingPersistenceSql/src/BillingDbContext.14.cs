@@ -23,22 +23,7 @@ using SelbeLix.WAP.Billing.Persistence.Sql.Data.Usages;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
-    public partial class BillingDbContext 
-        : DbContext,
-        IBillingDbContext,
-        IAgentRepository, 
-        IRepository,
-        IUsageAlertsAndNotifiationsRepository,
-        ICspRepository,
-        ISelbeLixBillingRepository, 
-        IPaymentRepository, 
-        IUsageRepository,
-        IPricingRepository, 
-        IBasePricingMappingRepository,
-        ITenantProfileRepository,
-        IOperationsDBContext, 
-        IStateManagerPersistenceProvider,
-        IUsageCreditsRepository
+    public partial class BillingDbContext
     {
         /// <summary>
         /// The steps build on each other: periods, then users for each period, then their

@@ -31,10 +31,7 @@ using SelbeLix.Billing.AppSettings.Utilities;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
-    public partial class BillingDbContext : DbContext, IAgentRepository, IRepository, ICspRepository,
-        IBasePricingMappingRepository, IOperationsDBContext, ITenantProfileRepository, IPaymentRepository, IPricingRepository,
-        IUsageRepository, IBillingDbContext, ISelbeLixBillingRepository, IStateManagerPersistenceProvider, IUsageCreditsRepository,
-        IUsageAlertsAndNotifiationsRepository
+    public partial class BillingDbContext
     {
         #region Private
 
@@ -45,9 +42,6 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
 
         #endregion
 
-        public virtual DbSet<MeteredResourcePricingData> MeteredResourcePricing { get; set; }
-        public virtual DbSet<AppSettingData> AppSettings { get; set; }
-        public virtual DbSet<BillingMonthlyRunningSummaryData> BillingMonthlyRunningSummaries { get; set; }
 
         #region METHODS
 

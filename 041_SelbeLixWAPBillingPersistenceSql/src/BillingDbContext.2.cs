@@ -26,10 +26,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
     /// <summary>
     /// Database Context that encapsulates all records
     /// </summary>
-    public partial class BillingDbContext : DbContext, IAgentRepository, IRepository, ICspRepository,
-        IBasePricingMappingRepository, IOperationsDBContext, ITenantProfileRepository, IPaymentRepository,
-        IPricingRepository, IUsageRepository, IBillingDbContext, ISelbeLixBillingRepository,
-        IStateManagerPersistenceProvider, IUsageCreditsRepository, IUsageAlertsAndNotifiationsRepository
+    public partial class BillingDbContext
     {
         /// <summary>
         /// Get currency list for each user which has a subscription
@@ -121,17 +118,6 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
 
         public virtual DbSet<PartnerData> Partners { get; set; }
         public virtual DbSet<PartnerConfigurationData> PartnerConfigurations { get; set; }
-        public virtual DbSet<CustomerProfileData> CustomerProfile { get; set; }
-        public virtual DbSet<LicensePurchaseLogData> LicensePurchaseLog { get; set; }
-        public virtual DbSet<EventsLogData> EventsLog { get; set; }
-        public virtual DbSet<BaseOfferCategoryData> BaseOfferCategory { get; set; }
-        public virtual DbSet<BaseOfferData> BaseOffer { get; set; }
-        public virtual DbSet<BaseOfferLinkHeaderData> BaseOfferLinkHeader { get; set; }
-        public virtual DbSet<BaseOfferLinksData> BaseOfferLinks { get; set; }
-        public virtual DbSet<BaseOfferProductData> BaseOfferProduct { get; set; }
-        public virtual DbSet<PreRequisiteOfferData> PreRequisiteOffer { get; set; }
-        public virtual DbSet<UpgradeTargetOfferData> UpgradeTargetOffer { get; set; }
-        public virtual DbSet<CustomerSubscriptions> CustomerSubscriptions { get; set; }
 
         /// <summary>
         /// Add new customer profile entry in customer profile table

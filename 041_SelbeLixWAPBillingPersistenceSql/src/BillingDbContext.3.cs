@@ -17,12 +17,7 @@ using System.Linq;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
-    public partial class BillingDbContext : DbContext, IAgentRepository,
-        IRepository, ICspRepository, IBasePricingMappingRepository,
-        IOperationsDBContext, ITenantProfileRepository, IPaymentRepository,
-        IPricingRepository, IUsageRepository, IBillingDbContext,
-        ISelbeLixBillingRepository, IStateManagerPersistenceProvider,
-        IUsageCreditsRepository, IUsageAlertsAndNotifiationsRepository
+    public partial class BillingDbContext
     {
         // CSP Dataset
         public virtual DbSet<CustomerProfileData> CustomerProfile { get; set; }

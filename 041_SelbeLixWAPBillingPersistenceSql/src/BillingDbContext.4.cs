@@ -22,21 +22,7 @@ using System.Data.Entity.Infrastructure;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
-	public partial class BillingDbContext : DbContext,
-		SelbeLix.WAP.Billing.Common.Agent.IAgentRepository,
-		SelbeLix.WAP.Billing.Common.Contracts.IRepository,
-		SelbeLix.Csp.Persistence.Sql.ICspRepository,
-		SelbeLix.WAP.Billing.Common.Contracts.IBasePricingMappingRepository,
-		SelbeLix.Infra.Operations.Persistence.Sql.IOperationsDBContext,
-		SelbeLix.WAP.Billing.Common.Contracts.Repository.ITenantProfileRepository,
-		SelbeLix.Payment.Persistence.Sql.IPaymentRepository,
-		SelbeLix.WAP.Billing.Common.Contracts.IPricingRepository,
-		SelbeLix.WAP.Billing.Common.Contracts.IUsageRepository,
-		IBillingDbContext,
-		SelbeLix.WAP.Billing.Common.ISelbeLixBillingRepository,
-		SelbeLix.WAP.Billing.Common.Contracts.IStateManagerPersistenceProvider,
-		SelbeLix.WAP.Billing.Common.Contracts.IUsageCreditsRepository,
-		SelbeLix.WAP.Billing.Common.IUsageAlertsAndNotifiationsRepository
+	public partial class BillingDbContext
 	{
 		#region Dashboard
 		public Dictionary<string, List<DashboardDailyCostSummary>> GetDailyCostSummary(DateTime startTime, DateTime endTime)

@@ -18,7 +18,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
     /// <summary>
     /// Billing database persistence context
     /// </summary>
-    public partial class BillingDbContext : DbContext, ISelbeLixBillingRepository
+    public partial class BillingDbContext
     {
         #region Methods
 
@@ -458,7 +458,6 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
 
         #region Tenant
 
-        public virtual DbSet<TenantBasicProfileData> TenantProfiles { get; set; }
         public List<ITenantBasicProfile> GetTenantBasicProfiles()
         {
             return TenantProfiles.ToList().Select(x => (ITenantBasicProfile)x).ToList();

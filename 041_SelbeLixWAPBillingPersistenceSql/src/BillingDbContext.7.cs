@@ -23,8 +23,7 @@ using SelbeLix.Infra.Operations.Persistence.Sql;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
-    public partial class BillingDbContext : DbContext,
-                                    ISelbeLixBillingRepository, IStateManagerPersistenceProvider, IUsageCreditsRepository, IUsageAlertsAndNotifiationsRepository
+    public partial class BillingDbContext
     {
         #region DbSets
 
@@ -42,7 +41,6 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         /// Gets or sets the Subscriptions
         /// </summary>
         public virtual DbSet<SubscriptionData> Subscriptions { get; set; }
-        public DbSet<UsageProcessingStateData> State { get; set; }
 
         #endregion DbSets
 

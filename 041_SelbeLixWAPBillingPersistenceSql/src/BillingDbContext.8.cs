@@ -22,12 +22,11 @@ using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
-    public partial class BillingDbContext : DbContext, IAgentRepository, IRepository, ICspRepository, IBasePricingMappingRepository, IOperationsDBContext, ITenantProfileRepository, IPaymentRepository, IPricingRepository, IUsageRepository, IBillingDbContext, ISelbeLixBillingRepository, IStateManagerPersistenceProvider, IUsageCreditsRepository, IUsageAlertsAndNotifiationsRepository
+    public partial class BillingDbContext
     {
 
         #region pricingProfile - tables and callbacks
 
-        public virtual DbSet<PricingProfileData> PricingProfiles { get; set; }
 
 
         #endregion
@@ -337,7 +336,6 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         #region meteredinfo APIs
 
 
-        public virtual DbSet<MeteredResourcePricingData> MeteredResourcePricing { get; set; }
 
 
         public QueryResult<IMeteredResourcePricingData> ListPaginatedMeteredPricingData(

@@ -21,25 +21,8 @@ using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
-    public partial class BillingDbContext : DbContext,
-        IAgentRepository,
-        IRepository,
-        ICspRepository,
-        IBasePricingMappingRepository,
-        IOperationsDBContext,
-        ITenantProfileRepository,
-        IPaymentRepository,
-        IPricingRepository,
-        IUsageRepository,
-        IBillingDbContext,
-        ISelbeLixBillingRepository,
-        IStateManagerPersistenceProvider,
-        IUsageCreditsRepository,
-        IUsageAlertsAndNotifiationsRepository
+    public partial class BillingDbContext
     {
-        public virtual DbSet<PricingProfileData> PricingProfiles { get; set; }
-        public virtual DbSet<MeteredResourcePricingData> MeteredResourcePricing { get; set; }
-        public virtual DbSet<SubscriptionData> Subscriptions { get; set; }
 
         #region "Pricing Profile"
 

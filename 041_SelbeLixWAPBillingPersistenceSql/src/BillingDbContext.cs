@@ -17,7 +17,21 @@ using Microsoft.WindowsAzure.Management.Models;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
-    public partial class BillingDbContext : DbContext, IAgentRepository, IRepository, ICspRepository, IBasePricingMappingRepository, IOperationsDBContext, ITenantProfileRepository, IPaymentRepository, IPricingRepository, IUsageRepository, IBillingDbContext, ISelbeLixBillingRepository, IStateManagerPersistenceProvider, IUsageCreditsRepository, IUsageAlertsAndNotifiationsRepository
+    public partial class BillingDbContext : DbContext,
+        SelbeLix.WAP.Billing.Common.Agent.IAgentRepository,
+        SelbeLix.WAP.Billing.Common.Contracts.IRepository,
+        SelbeLix.Csp.Persistence.Sql.ICspRepository,
+        SelbeLix.WAP.Billing.Common.Contracts.IBasePricingMappingRepository,
+        SelbeLix.Infra.Operations.Persistence.Sql.IOperationsDBContext,
+        SelbeLix.WAP.Billing.Common.Contracts.Repository.ITenantProfileRepository,
+        SelbeLix.Payment.Persistence.Sql.IPaymentRepository,
+        SelbeLix.WAP.Billing.Common.Contracts.IPricingRepository,
+        SelbeLix.WAP.Billing.Common.Contracts.IUsageRepository,
+        IBillingDbContext,
+        SelbeLix.WAP.Billing.Common.ISelbeLixBillingRepository,
+        SelbeLix.WAP.Billing.Common.Contracts.IStateManagerPersistenceProvider,
+        SelbeLix.WAP.Billing.Common.Contracts.IUsageCreditsRepository,
+        SelbeLix.WAP.Billing.Common.IUsageAlertsAndNotifiationsRepository
     {
         /// <summary>
         /// Appended to display names of users whose subscriptions are all deleted; AddUserCredit

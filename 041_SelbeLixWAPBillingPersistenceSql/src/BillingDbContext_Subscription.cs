@@ -260,7 +260,6 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         }
 
 
-        public virtual DbSet<Data.SubscriptionData> Subscriptions { get; set; }
 
         public ISubscriptionData GetSubscriptionById(string subscriptionId)
         {

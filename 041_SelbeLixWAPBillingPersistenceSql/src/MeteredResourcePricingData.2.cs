@@ -17,7 +17,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
     /// Pricing Data for a Metered Resource in a Pricing Profile
     /// </summary>
     [Table("MeteredResourcePricing")]
-    public class MeteredResourcePricingData :
+    public partial class MeteredResourcePricingData :
         IMeteredResourcePricingData
     {
         /// <summary>

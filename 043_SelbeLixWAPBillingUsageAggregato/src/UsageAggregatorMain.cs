@@ -221,7 +221,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
                 {
                     // The database is never created here. A missing database fails this start, and
                     // the scheduler retries it.
-                    repo.Initialize(isCreateIfNotExists: false, isUseDatabaseVersion: true);
+                    repo.Initialize(isAutoMigrate: false, isSeedData: false);
 
                     var status = RPSettingsService.GetDbVersionStatus(repo);
                     // A version mismatch throws, which stops the start. StartInternal then logs it

@@ -1,5 +1,5 @@
 using SelbeLix.Infra.Operations.Common;
-using SelbeLix.Infra.Operations.Common.Helpers;
+using SelbeLix.Operations.Common;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

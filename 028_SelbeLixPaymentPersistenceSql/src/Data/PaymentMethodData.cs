@@ -1,4 +1,4 @@
-using SelbeLix.Infra.Operations.Common.Helpers;
+using SelbeLix.Operations.Common;
 using SelbeLix.Payment.Contracts.Interfaces;
 using System;
 using System.ComponentModel.DataAnnotations;

@@ -1,5 +1,5 @@
 using SelbeLix.Payment.Contracts.Interfaces;
-using SelbeLix.Infra.Operations.Common.Helpers;
+using SelbeLix.Operations.Common;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

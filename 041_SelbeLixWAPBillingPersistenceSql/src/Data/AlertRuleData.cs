@@ -9,7 +9,7 @@ using SelbeLix.WAP.Common;
 namespace SelbeLix.WAP.Billing.Persistence.Sql.Data
 {
     [Table("AlertRules")]
-    public class AlertRuleData : IAlertRuleData, IAlertRuleDef
+    public partial class AlertRuleData : IAlertRuleData, IAlertRuleDef
     {
         private static readonly JsonSerializerSettings JsonSetting = new JsonSerializerSettings
         {

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using SelbeLix.WAP.Billing.Common.Contracts;
-using SelbeLix.Infra.Operations.Common.Helpers;
+using SelbeLix.Operations.Common;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql.Data
 {

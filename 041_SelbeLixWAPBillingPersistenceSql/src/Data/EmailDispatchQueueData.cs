@@ -8,7 +8,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Data
     using System.ComponentModel.DataAnnotations;
 
     [Table("EmailDispatchQueue")]
-    public class EmailDispatchQueueData : IEmailDispatchQueueData, INotificationQueueInfo
+    public partial class EmailDispatchQueueData : IEmailDispatchQueueData, INotificationQueueInfo
     {
         [Key()]
         [DatabaseGenerated(DatabaseGeneratedOption.Identity)]

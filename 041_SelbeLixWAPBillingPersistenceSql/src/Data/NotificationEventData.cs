@@ -11,7 +11,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Data
     /// One row per notification, with indexes for lookups by user and by subscription.
     /// </summary>
     [Table("NotificationEvents")]
-    public class NotificationEventData : INotificationEventData, INotificationEvent
+    public partial class NotificationEventData : INotificationEventData, INotificationEvent
     {
         [Key()]
         [DatabaseGenerated(DatabaseGeneratedOption.Identity)]

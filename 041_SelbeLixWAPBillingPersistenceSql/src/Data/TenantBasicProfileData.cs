@@ -1,4 +1,4 @@
-using SelbeLix.Infra.Operations.Common.Helpers;
+using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using System;
 using System.ComponentModel.DataAnnotations;

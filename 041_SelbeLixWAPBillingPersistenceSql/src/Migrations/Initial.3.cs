@@ -5,10 +5,9 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
     using System.Data.Entity.Migrations;
     using System.Data.Entity.Migrations.Infrastructure;
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("EntityFramework.Migrations", "6.1.2-31219")]
     public sealed partial class Initial : DbMigration, IMigrationMetadata
     {
-        public override void Up()
+        private void UpCloudTables()
         {
             CreateTable(
                 "Cloud.Channels",
@@ -109,7 +108,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
             
         }
         
-        public override void Down()
+        private void DownCloudTables()
         {
             DropIndex("Cloud.Resources", "IX_PlanId_Resources");
             DropIndex("Cloud.Resources", "UIX_PlanId_ChannelResourceId_Resources");

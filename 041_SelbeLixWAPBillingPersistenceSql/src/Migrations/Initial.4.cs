@@ -4,10 +4,9 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
     using System.Data.Entity.Migrations;
     using System.Data.Entity.Migrations.Infrastructure;
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("EntityFramework.Migrations", "6.1.2-31219")]
     public sealed partial class Initial : DbMigration, IMigrationMetadata
     {
-        public override void Up()
+        private void UpBillingInformationTables()
         {
             CreateTable(
                 "dbo.BillingInformation",
@@ -63,7 +62,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
             
         }
         
-        public override void Down()
+        private void DownBillingInformationTables()
         {
             DropIndex("dbo.BillingOffenceRecord", "IX_SubscriptionId");
             DropTable("dbo.Settings");

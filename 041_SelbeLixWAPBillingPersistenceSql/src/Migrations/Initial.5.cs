@@ -9,7 +9,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
         /// Creates nine tables in the Billing schema, with no foreign keys or indexes beyond the
         /// primary keys. No creation step depends on another table existing.
         /// </summary>
-        public override void Up()
+        private void UpBillingSchemaTables()
         {
             // InvoiceNbr may be null and is not declared unique. StatusDate is required on every
             // row.
@@ -204,7 +204,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
         /// Drops the tables in reverse creation order. With no foreign keys declared, no constraint
         /// forces this order. Every row in these tables is lost.
         /// </summary>
-        public override void Down()
+        private void DownBillingSchemaTables()
         {
             DropTable("Billing.UsageRecord");
             DropTable("Billing.Summary");

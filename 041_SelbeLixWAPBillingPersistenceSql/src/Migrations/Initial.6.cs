@@ -5,10 +5,9 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
     using System.Data.Entity.Migrations;
     using System.Data.Entity.Migrations.Infrastructure;
     
-    [GeneratedCode("EntityFramework.Migrations", "6.1.2-31219")]
     public sealed partial class Initial : DbMigration, IMigrationMetadata
     {
-		public override void Up()
+		private void UpCspBillingTables()
 		{
             CreateTable(
                 "dbo.BillingLineItemExternal",
@@ -64,7 +63,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
             
 		}
 		
-		public override void Down()
+		private void DownCspBillingTables()
 		{
 			DropTable("dbo.CspBillingAdjustment");
 			DropTable("dbo.BillingSetting");

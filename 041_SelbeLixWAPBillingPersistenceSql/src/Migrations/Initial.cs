@@ -8,7 +8,6 @@ using System.Resources;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
 {
-    [GeneratedCode("EntityFramework.Migrations", "6.1.2-31219")]
     public sealed partial class Initial : DbMigration, IMigrationMetadata
     {
         public override void Up()
@@ -434,6 +433,10 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
                 .ForeignKey("dbo.PricingProfiles", t => t.PricingProfileId)
                 .Index(t => t.PricingProfileId);
             
+            UpCloudTables();
+            UpBillingInformationTables();
+            UpBillingSchemaTables();
+            UpCspBillingTables();
         }
     }
 }

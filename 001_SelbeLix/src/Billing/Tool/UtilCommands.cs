@@ -94,7 +94,7 @@ namespace SelbeLix.Billing.Tool
 
             using (var db = new BillingDbContext(connectionString))
             {
-                bool isSuccess = db.Initialize(migrateToLatest: true, seedIfEmpty: true);
+                bool isSuccess = db.Initialize(isAutoMigrate: true, isSeedData: true);
                 // A false result becomes an exception, so the caller's catch reports it along with
                 // the initialization error message.
                 if (!isSuccess)
