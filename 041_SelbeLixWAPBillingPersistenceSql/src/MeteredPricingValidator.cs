@@ -67,7 +67,7 @@ using SelbeLix.WAP.Billing.Persistence.Sql;
 
                 try
                 {
-                    new PricingCustomFormulaCalculator().ParseExpression(pricingData.CustomFormula, pricingData, forceSetVariables: true);
+                    new PricingCustomFormulaCalculator().ParseExpression(pricingData.CustomFormula, pricingData, isForValidation: true);
                 }
                 catch(Exception ex)
                 {

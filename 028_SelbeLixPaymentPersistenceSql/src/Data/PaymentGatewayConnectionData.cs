@@ -65,6 +65,11 @@ namespace SelbeLix.Payment.Persistence.Sql.Data
             DataMapper.Map(data, this);
         }
 
+        public void Map(System.Collections.Generic.Dictionary<string, string> paramValues)
+        {
+            DataMapper.FillProperties(this, paramValues);
+        }
+
        
     }
 }
