@@ -53,12 +53,12 @@ namespace SelbeLix.WAP.Common
                 isEventLoggingEnabled = true;
                 try
                 {
-                    appName = Utils.TryGetAppSetting<string>("EventLogLogger.AppName", "SelbeLix.WAP.Common");
-                    appSource = Utils.TryGetAppSetting<string>("EventLogLogger.AppSource", "SelbeLix.WAP.Common");
-                    eventLogName = Utils.TryGetAppSetting<string>("EventLogLogger.AppName", "SelbeLix.WAP.Common");
+                    appName = Utils.TryGetAppSetting("EventLogLogger.AppName", "SelbeLix.WAP.Common");
+                    appSource = Utils.TryGetAppSetting("EventLogLogger.AppSource", "SelbeLix.WAP.Common");
+                    eventLogName = Utils.TryGetAppSetting("EventLogLogger.AppName", "SelbeLix.WAP.Common");
                     // An unreadable level falls back to Information, which lets every entry type
                     // through.
-                    if (!Enum.TryParse<EventLogEntryType>(Utils.TryGetAppSetting<string>("EventLogLogger.LeastCallableEntryType", "Information"), out leastCallableEntryType))
+                    if (!Enum.TryParse<EventLogEntryType>(Utils.TryGetAppSetting("EventLogLogger.LeastCallableEntryType", "Information"), out leastCallableEntryType))
                         leastCallableEntryType = EventLogEntryType.Information;
                     eventLog = new System.Diagnostics.EventLog { Source = AppSource, Log = EventLogName };
                     var startMessage = string.Format("Initialized EventLogLogger | AppName: {0} , Source: {1} , LogName: {2} , LeastCallableType: {3}", AppName, AppSource, EventLogName, leastCallableEntryType);

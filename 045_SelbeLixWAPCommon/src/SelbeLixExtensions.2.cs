@@ -4,7 +4,7 @@ using System.Collections;
 
 namespace SelbeLix.WAP.Common
 {
-    public static class SelbeLixExtensions
+    public static partial class SelbeLixExtensions
     {
         /// <summary>
         /// Yields the exception and then each InnerException in turn, outermost first; the null

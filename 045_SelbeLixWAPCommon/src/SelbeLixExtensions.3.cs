@@ -6,7 +6,7 @@ namespace SelbeLix.WAP.Common
     /// <summary>
     /// Exception extensions for getting exception information.
     /// </summary>
-    public static class SelbeLixExtensions
+    public static partial class SelbeLixExtensions
     {
         #region Public methods
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 namespace SelbeLix.WAP.Common
 {
-    public static class SelbeLixExtensions
+    public static partial class SelbeLixExtensions
     {
         public static IEnumerable <Exception> CaGetInnerExceptions(this Exception exception)
         {

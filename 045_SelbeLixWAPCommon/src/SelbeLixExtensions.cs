@@ -17,7 +17,7 @@ namespace SelbeLix.WAP.Common
     /// <summary>
     /// Extensions to .NET classes for interop with PelleVio products.
     /// </summary>
-    public static class SelbeLixExtensions
+    public static partial class SelbeLixExtensions
     {
         /// <summary>
         /// Shuffles the elements of a List

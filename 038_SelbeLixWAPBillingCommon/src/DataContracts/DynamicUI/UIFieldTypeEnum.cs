@@ -9,6 +9,8 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts.DynamicUI
         Text=100,
         MultiLineText=200,
         Checkbox=300,
-        Selectbox=400
+        Selectbox=400,
+        RichTextArea=500,
+        Textbox=Text
     }
 }

@@ -1,0 +1,33 @@
+namespace SelbeLix.WAP.Billing.Common.Settings
+{
+    /// <summary>
+    /// WHMCS billing-portal connection and sync switches (group "WHMCS"). Values stay text.
+    /// </summary>
+    public class WHMCSSettings : BillingSettings
+    {
+        [AppSettingKey(Category = GroupConstants.WHMCS)]
+        public string Url { get; set; }
+
+        [AppSettingKey(Category = GroupConstants.WHMCS)]
+        public string UserName { get; set; }
+
+        [AppSettingKey(Category = GroupConstants.WHMCS, IsSensitiveData = true)]
+        public string Password { get; set; }
+
+        [AppSettingKey(Category = GroupConstants.WHMCS)]
+        public string SyncToEnabled { get; set; }
+
+        [AppSettingKey(Category = GroupConstants.WHMCS)]
+        public string ShowBillingPortalLinkToTenant { get; set; }
+
+        [AppSettingKey(Category = GroupConstants.WHMCS)]
+        public string NextDueDayOnProductActivation { get; set; }
+
+        [AppSettingKey(Category = GroupConstants.WHMCS)]
+        public string IsUpdateInvoiceProductLineItemDescription { get; set; }
+
+        public WHMCSSettings(ISettingsReader sr) : base(sr, false)
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace SelbeLix.WAP.Common
+{
+    /// <summary>
+    /// The library's message strings (its resource table was not part of the source).
+    /// </summary>
+    internal static class Resources
+    {
+        internal const string ScheduledTaskBase_Log_ErrorInProcessing = "Error during processing: {0}.\nError-->\n{1}";
+        internal const string ExecutionResult_Error_Format_ExecutionTime = "Operation timed out after {0}: {1}";
+        internal const string ExecutionResult_Error_ExecutionTimedOut = "the execution did not complete in time.";
+        internal const string ScriptClient_Error_UnableToRetrieveRunspac = "Unable to retrieve a runspace for {0}.";
+        internal const string ScriptClient_Error_UnableToRetrieveRunspaceWithDetail = "Unable to retrieve a runspace for {0}: {1}";
+        internal const string ScriptClient_RunScript_InvalidArgument = "The script to run is not a file or text script.";
+    }
+}
