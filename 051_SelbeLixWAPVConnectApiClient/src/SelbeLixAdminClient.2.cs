@@ -8,14 +8,14 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Lanvitor.Workflows.Contracts.Models.Connections;
-using Lanvitor.Workflows.Contracts.Models.Logs;
-using Lanvitor.Workflows.Contracts.Models.Reporting;
-using Lanvitor.Workflows.Contracts.Models.RequestForm;
-using Lanvitor.Workflows.Contracts.Models.RequestManagement;
-using Lanvitor.Workflows.Contracts.Models.Templates;
-using Lanvitor.Workflows.Contracts.Models.Tracking;
-using Lanvitor.Workflows.Contracts.Models.WorkflowStore;
+using Trisul.Workflows.Contracts.Models.Connections;
+using Trisul.Workflows.Contracts.Models.Logs;
+using Trisul.Workflows.Contracts.Models.Reporting;
+using Trisul.Workflows.Contracts.Models.RequestForm;
+using Trisul.Workflows.Contracts.Models.RequestManagement;
+using Trisul.Workflows.Contracts.Models.Templates;
+using Trisul.Workflows.Contracts.Models.Tracking;
+using Trisul.Workflows.Contracts.Models.WorkflowStore;
 
 namespace SelbeLix.WAP.VConnect.ApiClient
 {

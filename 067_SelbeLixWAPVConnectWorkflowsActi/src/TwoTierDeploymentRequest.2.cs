@@ -9,7 +9,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities
     using System.ComponentModel;
     using SelbeLix.WAP.VConnect.DataContracts;
     using System.Collections.Generic;
-    using Lanvitor.Workflows.Contracts.Models.RequestForm;
+    using Trisul.Workflows.Contracts.Models.RequestForm;
     
     public partial class TwoTierDeploymentRequest : System.Activities.Activity, System.ComponentModel.ISupportInitialize, System.Activities.XamlIntegration.ICompiledExpressionRoot
     {

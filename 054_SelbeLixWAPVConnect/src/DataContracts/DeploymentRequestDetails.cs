@@ -3,7 +3,7 @@ using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.DataContracts.Deployments;
 using System;
 using System.Collections.Generic;
-using Lanvitor.Workflows.Contracts.Models.RequestForm;
+using Trisul.Workflows.Contracts.Models.RequestForm;
 
 namespace SelbeLix.WAP.VConnect.DataContracts
 {

@@ -23,10 +23,10 @@ namespace SelbeLix.WAP.VConnect.Common
     using SelbeLix.WAP.VConnect.Workflows.Activities.Providers;
     using SelbeLix.WAP.VConnect.Api.Tasks;
 
-    using Lanvitor.Workflows.RequestManagement.DataContext;
-    using Lanvitor.Workflows.RequestManagementService;
-    using Lanvitor.Workflows.WorkflowHost;
-    using Lanvitor.Workflows.Contracts.Providers;
+    using Trisul.Workflows.RequestManagement.DataContext;
+    using Trisul.Workflows.RequestManagementService;
+    using Trisul.Workflows.WorkflowHost;
+    using Trisul.Workflows.Contracts.Providers;
 
     /// <summary>
     /// Class WebAppLifecycleEventHandler.

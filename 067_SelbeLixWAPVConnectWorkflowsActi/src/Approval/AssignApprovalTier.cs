@@ -1,9 +1,9 @@
 using System;
 using System.Activities;
-using Lanvitor.Workflows.Contracts.Models.RequestForm;
-using Lanvitor.Workflows.Contracts.Models.RequestManagement;
+using Trisul.Workflows.Contracts.Models.RequestForm;
+using Trisul.Workflows.Contracts.Models.RequestManagement;
 using SelbeLix.WAP.VConnect.Workflows.Activities.Providers;
-using Lanvitor.Workflows.Contracts.Providers;
+using Trisul.Workflows.Contracts.Providers;
 
 namespace SelbeLix.WAP.VConnect.Workflows.Activities.Approval
 {

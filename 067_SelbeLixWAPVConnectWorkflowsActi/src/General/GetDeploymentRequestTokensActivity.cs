@@ -1,9 +1,9 @@
 using System.Activities;
 using System.Collections.Generic;
 using SelbeLix.WAP.VConnect.DataContracts;
-using Lanvitor.Workflows.Contracts.Models.RequestForm;
-using Lanvitor.Workflows.Contracts.Models.RequestManagement;
-using Lanvitor.Workflows.Contracts.Utils;
+using Trisul.Workflows.Contracts.Models.RequestForm;
+using Trisul.Workflows.Contracts.Models.RequestManagement;
+using Trisul.Workflows.Contracts.Utils;
 
 namespace SelbeLix.WAP.VConnect.Workflows.Activities.General
 {

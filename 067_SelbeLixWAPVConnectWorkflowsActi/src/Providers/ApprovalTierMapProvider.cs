@@ -1,6 +1,6 @@
 using System;
-using Lanvitor.Workflows.Contracts.Models.RequestForm;
-using Lanvitor.Workflows.Contracts.Providers;
+using Trisul.Workflows.Contracts.Models.RequestForm;
+using Trisul.Workflows.Contracts.Providers;
 
 namespace SelbeLix.WAP.VConnect.Workflows.Activities.Providers
 {

@@ -4,8 +4,8 @@ using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using SelbeLix.WAP.VConnect.ApiClient;
-using Lanvitor.Workflows.Contracts.Models.Connections;
-using Lanvitor.Workflows.Contracts.Providers;
+using Trisul.Workflows.Contracts.Models.Connections;
+using Trisul.Workflows.Contracts.Providers;
 
 namespace SelbeLix.WAP.VConnect.Workflows.Activities.Providers
 {

@@ -4,7 +4,7 @@ using SelbeLix.WAP.Common;
 
 namespace SelbeLix.WAP.VConnect.Workflows.Activities.Providers
 {
-    public class WorkFlowEventLogProvider : Lanvitor.Workflows.Contracts.Providers.ILogProvider
+    public class WorkFlowEventLogProvider : Trisul.Workflows.Contracts.Providers.ILogProvider
     {
         const string _logPrefix = "WorkFlows EventLog";
 

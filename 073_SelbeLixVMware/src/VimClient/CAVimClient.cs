@@ -13,6 +13,7 @@ using VMware.Vim;
 
 namespace SelbeLix.VMware.VimClient
 {
+    using VimClient = global::VMware.Vim.VimClient;
     class CAVimClient : ICAVimClient
     {
         internal CAVimClient(IVSphereConnectionData hc, bool isNotDisableSSO = false, bool isNotIgnoreCert = true,

@@ -12,6 +12,7 @@ namespace SelbeLix.VMware.VimClient
     using SelbeLix.WAP.VConnect.Public.Contracts;
 
     using WAP.Common;
+    using VimClient = global::VMware.Vim.VimClient;
 
     public class CAVimExecutionHelper
     {

@@ -23,10 +23,10 @@ using SelbeLix.WAP.VConnect.Platforms.Azure;
 using SelbeLix.WAP.VConnect.Platforms.VSphere;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using CompatCheckAndMigrate;
-using Lanvitor.Workflows.Contracts.Models.RequestManagement;
-using Lanvitor.Workflows.Contracts.Models.Reporting;
-using Lanvitor.Workflows.RequestManagement.Data.Approval;
-using Lanvitor.Workflows.RequestManagementService;
+using Trisul.Workflows.Contracts.Models.RequestManagement;
+using Trisul.Workflows.Contracts.Models.Reporting;
+using Trisul.Workflows.RequestManagement.Data.Approval;
+using Trisul.Workflows.RequestManagementService;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
 {

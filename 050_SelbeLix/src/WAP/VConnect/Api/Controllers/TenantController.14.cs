@@ -38,7 +38,7 @@ using SelbeLix.WAP.VConnect.Services;
 using Microsoft.WindowsAzure.Storage.Table;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using Lanvitor.Workflows.Contracts.Models.RequestForm;
+using Trisul.Workflows.Contracts.Models.RequestForm;
 using VCloud.Web.Api.Util;
 using SubscriptionConnectionInfoOut = SelbeLix.WAP.VConnect.ApiClient.DataContracts.SubscriptionConnectionInfoOut;
 

@@ -8,8 +8,8 @@ using System.Web;
 using System.Web.Http;
 using System.Configuration;
 using System.Activities;
-using Lanvitor.Workflows.Contracts.Utils;
-using Lanvitor.Workflows.RequestManagementService;
+using Trisul.Workflows.Contracts.Utils;
+using Trisul.Workflows.RequestManagementService;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers.Admin
 {

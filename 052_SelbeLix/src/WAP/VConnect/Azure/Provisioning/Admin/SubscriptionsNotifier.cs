@@ -17,12 +17,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Lanvitor.Org.Cloud.Contracts;
-using Lanvitor.Org.Cloud.Contracts.Events;
-using Lanvitor.Org.Cloud.Service.EventProcessor;
+using Trisul.Org.Cloud.Contracts;
+using Trisul.Org.Cloud.Contracts.Events;
+using Trisul.Org.Cloud.Service.EventProcessor;
 using SelbeLix.Operations.Persistence.Sql;
 using System.Data.Entity;
-using OperationType = Lanvitor.Org.Cloud.Contracts.Events.OperationType;
+using OperationType = Trisul.Org.Cloud.Contracts.Events.OperationType;
 
 namespace SelbeLix.WAP.VConnect.Azure.Provisioning.Admin
 {
