@@ -81,3 +81,7 @@ namespace Vim25Api
         public long[] value { get; set; }
     }
 }
+
+// Vim25Service: the vSphere web-service proxy's service namespace, named in a using directive whose
+// members the project does not call; an internal marker lets the directive resolve.
+namespace Vim25Service { internal class NamespaceMarker { } }
