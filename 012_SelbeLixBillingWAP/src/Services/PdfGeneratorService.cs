@@ -7,8 +7,8 @@ using SelbeLix.WAP.Billing.Common.DataContracts.Customer;
 using SelbeLix.WAP.Billing.Common.Extensions;
 using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.Rendering;
 
 namespace SelbeLix.Billing.WAP.Services
 {

@@ -3,7 +3,7 @@ using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Extensions;
 using SelbeLix.WAP.Billing.Persistence.Sql.ViewModels;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
 {

@@ -7,7 +7,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories;
 using SelbeLix.WAP.VConnect.DataContracts;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using Microsoft.WindowsAzure.Management.Models;
 
 

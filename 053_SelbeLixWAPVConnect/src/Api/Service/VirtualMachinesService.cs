@@ -4,7 +4,7 @@ using System.Data.Entity;
 using System.IdentityModel.Tokens.Jwt;
 using System.IO;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;

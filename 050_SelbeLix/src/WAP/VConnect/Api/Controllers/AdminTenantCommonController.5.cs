@@ -40,7 +40,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
     using SelbeLix.WAP.VConnect.DataContracts.Installations;
     using SelbeLix.WAP.VConnect.Services.Core;
     using System.Data.Entity;
-    using System.Linq.Dynamic;
+    using System.Linq.Dynamic.Core;
     using Trisul.Workflows.RequestManagement.Data.Approval;
     using Trisul.Workflows.RequestManagement.DataContext;
     using Trisul.Workflows.WorkflowManagement.Data.WorkflowStatus;

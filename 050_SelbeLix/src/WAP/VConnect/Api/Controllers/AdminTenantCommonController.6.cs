@@ -35,7 +35,7 @@ using System.IO;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web.Http;
