@@ -221,11 +221,11 @@ namespace SelbeLix.Csp.Provider.PartnerCenter
             // Any path in the authority setting is replaced, so the authority is the endpoint host
             // with the tenant domain as its only path segment.
             uri.Path = _cspSettings.Domain;
-            var credentials = new UserCredential(_cspSettings.UserName,_cspSettings.Password);
+            var credentials = new UserPasswordCredential(_cspSettings.UserName,_cspSettings.Password);
             var authenticationContext = new AuthenticationContext(uri.Uri.AbsoluteUri);
            // AcquireToken with a UserCredential signs in synchronously with the stored username
            // and password, so this works only for accounts that need no interactive step.
-           return  authenticationContext.AcquireToken(_cspSettings.ResourceUrl,_cspSettings.AuthenticationApplicationId,credentials);
+           return  authenticationContext.AcquireTokenAsync(_cspSettings.ResourceUrl,_cspSettings.AuthenticationApplicationId,credentials).Result;
         }
         #region Interface Methods
 

@@ -100,9 +100,9 @@ namespace SelbeLix.Billing.Tool
             {
                 AuthenticationResult authenticationResult;
                 // Attempt to Get New Token
-                authenticationResult = authenticationContext.AcquireToken(
+                authenticationResult = authenticationContext.AcquireTokenAsync(
                     tokenRequestResourceUrl,
-                    new ClientAssertionCertificate(applicaionId, this.GetCertificatebyThumbprint(certificateThumbprint)));
+                    new ClientAssertionCertificate(applicaionId, this.GetCertificatebyThumbprint(certificateThumbprint))).Result;
 
                 //// Validate token
                 if ((authenticationResult != null) || (authenticationResult.ExpiresOn >= DateTimeOffset.Now))

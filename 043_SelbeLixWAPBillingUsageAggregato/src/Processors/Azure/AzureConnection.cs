@@ -47,7 +47,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors.Azure
             var clientCredential = new ClientCredential(_applicationId, _password);
             // The resource is the management URL with a trailing slash, passed exactly as the
             // token's audience.
-            _authResult = authenticationContext.AcquireToken($"{_armBillingServiceUrl}/", clientCredential) ; // try to get auth token
+            _authResult = authenticationContext.AcquireTokenAsync($"{_armBillingServiceUrl}/", clientCredential).Result ; // try to get auth token
 
             if (_authResult == null)
             {

@@ -43,11 +43,11 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors.CSP
 
             var authenticationUrl = new UriBuilder(_adalServiceUrl);
             authenticationUrl.Path = _commonDomain;
-            UserCredential credentials = new UserCredential(_userName, _password);
+            UserPasswordCredential credentials = new UserPasswordCredential(_userName, _password);
             AuthenticationContext authContext = new AuthenticationContext(authenticationUrl.Uri.AbsoluteUri);
             // Uses the username/password credential flow, so the password must stay in memory for
             // later refreshes.
-            _authResult = authContext.AcquireToken(_resourceUrl, _applicationId, credentials);
+            _authResult = authContext.AcquireTokenAsync(_resourceUrl, _applicationId, credentials).Result;
 
             if (_authResult == null)
                 throw new InvalidOperationException("CSP Connection: Failed to obtain the JWT token");

@@ -1,0 +1,16 @@
+namespace Microsoft.Store.PartnerCenter { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Extensions { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Models { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Models.Analytics { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Models.Customers { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Models.Invoices { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Models.Licenses { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Models.Offers { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Models.Orders { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Models.Query { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Models.RateCards { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Models.Subscriptions { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Models.Users { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Models.Utilizations { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.RequestContext { internal static class NamespaceMarker { } }
+namespace Microsoft.Store.PartnerCenter.Subscriptions { internal static class NamespaceMarker { } }
