@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Diagnostics.Tracing;
+using System.Diagnostics.Tracing;
 using Microsoft.Azure.ResourceProvider.Common.Extensions;
 using Microsoft.Azure.ResourceProvider.Common.Tracing;
 using Microsoft.Azure.ResourceProvider.Common.Validators;

@@ -1,0 +1,227 @@
+// Stands in for the Azure Stack resource-provider SDK's contracts (Microsoft.Azure.ResourceProvider.Contracts,
+// .Contracts.ResourceManagement, Microsoft.AzureStack.ResourceProvider.Contracts.Subscriptions, Microsoft.AzureStack.Metrics):
+// the JSON shapes that Azure Resource Manager sends to and reads from a resource provider.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
+
+namespace Microsoft.Azure.ResourceProvider.Contracts
+{
+    /// <summary>A name with its display text.</summary>
+    public class LocalizableString
+    {
+        public string Value { get; set; }
+        public string LocalizedValue { get; set; }
+    }
+
+    /// <summary>The list envelope ARM expects: { "value": [...], "nextLink": ... }.</summary>
+    public class CollectionEntity<T>
+    {
+        [JsonProperty("value")] public IEnumerable<T> Value { get; set; }
+        [JsonProperty("nextLink", NullValueHandling = NullValueHandling.Ignore)] public string NextLink { get; set; }
+    }
+
+    /// <summary>An entity with whether the call created it (201) or updated it (200).</summary>
+    public class CreatedOrUpdatedEntity<T>
+    {
+        public T Value { get; set; }
+        public bool IsCreated { get; set; }
+    }
+
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum ResourceProviderSubscriptionState { NotDefined, Registered, Warned, Suspended, Deleted, Unregistered }
+
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum QuotaType { NotDefined, Anonymous, Explicit }
+
+    /// <summary>ARM's subscription notification (PUT subscriptions/{id}).</summary>
+    public class SubscriptionNotificationDefinition
+    {
+        [JsonProperty("state")] public ResourceProviderSubscriptionState State { get; set; }
+        [JsonProperty("registrationDate")] public string RegistrationDate { get; set; }
+        [JsonProperty("properties")] public JToken Properties { get; set; }
+    }
+
+    /// <summary>The error body ARM expects.</summary>
+    public class ErrorResponseMessage
+    {
+        public ErrorResponseMessage() { }
+        public ErrorResponseMessage(string code, string message) { Error = new ErrorDetail { Code = code, Message = message }; }
+        [JsonProperty("error")] public ErrorDetail Error { get; set; }
+    }
+
+    public class ErrorDetail
+    {
+        [JsonProperty("code")] public string Code { get; set; }
+        [JsonProperty("message")] public string Message { get; set; }
+    }
+
+    public static class JsonExtensions
+    {
+        public static T FromJToken<T>(this JToken token) => token == null ? default(T) : token.ToObject<T>();
+        public static T FromJson<T>(this string json) => JsonConvert.DeserializeObject<T>(json);
+        public static string ToJson(this object value) => JsonConvert.SerializeObject(value);
+    }
+
+    public static class StringExtensions
+    {
+        public static bool EqualsInsensitively(this string value, string other) => string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
+    }
+
+    public static class EnumerableExtensions
+    {
+        public static IEnumerable<T> CoalesceEnumerable<T>(this IEnumerable<T> source) => source ?? Enumerable.Empty<T>();
+    }
+
+    public enum MetricUnit { Count, Bytes, Seconds, Percent, CountPerSecond, BytesPerSecond }
+    public enum MetricPrimaryAggregationType { None, Average, Total, Minimum, Maximum, Last }
+
+    public class MetricAvailability
+    {
+        public TimeSpan TimeGrain { get; set; }
+        public TimeSpan Retention { get; set; }
+    }
+
+    public class MetricDefinition
+    {
+        public LocalizableString Name { get; set; }
+        [JsonConverter(typeof(StringEnumConverter))] public MetricUnit Unit { get; set; }
+        [JsonConverter(typeof(StringEnumConverter))] public MetricPrimaryAggregationType PrimaryAggregationType { get; set; }
+        public MetricAvailability[] MetricAvailabilities { get; set; }
+    }
+}
+
+namespace Microsoft.Azure.ResourceProvider.Contracts.Json
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Microsoft.AzureStack.Metrics
+{
+    /// <summary>One point of a metric series.</summary>
+    public class MetricValue
+    {
+        public DateTime TimeStamp { get; set; }
+        public double? Average { get; set; }
+        public double? Minimum { get; set; }
+        public double? Maximum { get; set; }
+        public long? Total { get; set; }
+        public long? Count { get; set; }
+    }
+}
+
+namespace Microsoft.AzureStack.ResourceProvider.Contracts.Subscriptions
+{
+    using Microsoft.Azure.ResourceProvider.Contracts;
+
+    /// <summary>The properties of an Azure Stack subscription notification: the offer's namespace and quotas.</summary>
+    public class SubscriptionNotificationPropertiesDefinition
+    {
+        [JsonProperty("tenantId")] public string TenantId { get; set; }
+        [JsonProperty("namespace")] public string Namespace { get; set; }
+        [JsonProperty("location")] public string Location { get; set; }
+        [JsonProperty("quotaType")] public QuotaType QuotaType { get; set; }
+        [JsonProperty("quotaIds")] public IEnumerable<string> QuotaIds { get; set; }
+        [JsonProperty("ownerId")] public string OwnerId { get; set; }
+        [JsonProperty("displayName")] public string DisplayName { get; set; }
+    }
+}
+
+namespace Microsoft.AzureStack.ResourceProvider.Contracts
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Microsoft.AzureStack.ResourceProvider.Contracts.Context
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Microsoft.AzureStack.Configuration
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Microsoft.Azure.ResourceProvider.Contracts.ResourceManagement
+{
+    /// <summary>The segments of a resource's name under its type (e.g. location/quotaName).</summary>
+    public class ResourceName
+    {
+        public ResourceName(IEnumerable<string> segments) { Segments = segments.ToArray(); }
+        public string[] Segments { get; }
+        public override string ToString() => string.Join("/", Segments);
+    }
+
+    public abstract class ResourceIdentifierBase
+    {
+        public string SubscriptionId { get; protected set; }
+        public string ResourceType { get; protected set; }
+        public ResourceName ResourceName { get; protected set; }
+        public abstract string Id { get; }
+    }
+
+    /// <summary>A resource addressed by subscription, provider type and name.</summary>
+    public class SubscriptionWideResourceIdentifier : ResourceIdentifierBase
+    {
+        public static SubscriptionWideResourceIdentifier Create(string subscriptionId, string resourceType, ResourceName resourceName)
+            => new SubscriptionWideResourceIdentifier { SubscriptionId = subscriptionId, ResourceType = resourceType, ResourceName = resourceName };
+
+        public override string Id => BuildId("/subscriptions/" + SubscriptionId, ResourceType, ResourceName);
+
+        internal static string BuildId(string prefix, string resourceType, ResourceName name)
+        {
+            // "Ns/a/b" with name "x/y" becomes ".../providers/Ns/a/x/b/y".
+            var typeParts = (resourceType ?? "").Split('/');
+            var id = prefix + "/providers/" + typeParts[0];
+            var names = name?.Segments ?? new string[0];
+            for (int i = 1; i < typeParts.Length; i++)
+                id += "/" + typeParts[i] + (i - 1 < names.Length ? "/" + names[i - 1] : "");
+            return id;
+        }
+    }
+
+    /// <summary>A resource addressed by subscription, resource group, provider type and name.</summary>
+    public class GroupWideResourceIdentifier : ResourceIdentifierBase
+    {
+        public string ResourceGroupName { get; protected set; }
+
+        public static GroupWideResourceIdentifier Create(string subscriptionId, string resourceGroupName, string resourceType, ResourceName resourceName)
+            => new GroupWideResourceIdentifier { SubscriptionId = subscriptionId, ResourceGroupName = resourceGroupName, ResourceType = resourceType, ResourceName = resourceName };
+
+        public override string Id => SubscriptionWideResourceIdentifier.BuildId("/subscriptions/" + SubscriptionId + "/resourceGroups/" + ResourceGroupName, ResourceType, ResourceName);
+    }
+
+    /// <summary>An ARM resource: id, name, type, location, tags and provider properties.</summary>
+    public class ResourceDefinition<TIdentifier> where TIdentifier : ResourceIdentifierBase
+    {
+        public ResourceDefinition() { }
+
+        public ResourceDefinition(TIdentifier identifier, object properties)
+        {
+            Id = identifier.Id;
+            Name = identifier.ResourceName?.ToString();
+            Type = identifier.ResourceType;
+            Properties = properties == null ? null : JToken.FromObject(properties);
+        }
+
+        [JsonProperty("id")] public string Id { get; set; }
+        [JsonProperty("name")] public string Name { get; set; }
+        [JsonProperty("type")] public string Type { get; set; }
+        [JsonProperty("location")] public string Location { get; set; }
+        [JsonProperty("tags")] public IDictionary<string, string> Tags { get; set; }
+        [JsonProperty("properties")] public JToken Properties { get; set; }
+    }
+}
+
+namespace Microsoft.Azure.ResourceProvider.Routing.Entities
+{
+    /// <summary>The state of a long-running operation that ARM polls.</summary>
+    public interface IOperationResultEntity
+    {
+        string Id { get; }
+        string Status { get; }
+    }
+}
