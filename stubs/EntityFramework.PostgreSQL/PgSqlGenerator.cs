@@ -183,7 +183,7 @@ namespace EntityFramework.PostgreSQL
                     var keys = group.Keys.Select(Expression).ToList();
                     for (var i = 0; i < keys.Count; i++) q.Add(row.Properties[i].Name, keys[i]);
                     for (var i = 0; i < group.Aggregates.Count; i++) q.Add(row.Properties[keys.Count + i].Name, Aggregate(group.Aggregates[i]));
-                    var grouped = group.Keys.Where(k => !(k is DbConstantExpression)).Select(Expression).ToList();
+                    var grouped = keys.Where((k, i) => !(group.Keys[i] is DbConstantExpression)).ToList();
                     if (grouped.Count > 0) q.GroupBy = string.Join(", ", grouped);
                     q.Stage = 6;
                     return q;
