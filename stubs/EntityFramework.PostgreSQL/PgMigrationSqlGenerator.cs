@@ -93,7 +93,7 @@ namespace EntityFramework.PostgreSQL
                     break;
                 case SqlOperation s:
                     // Given SQL is passed through; SQL Server's [bracketed] names become "quoted" ones.
-                    yield return Regex.Replace(s.Sql, @"\[([^\]\r\n]+)\]", m => Q(m.Groups[1].Value));
+                    yield return Regex.Replace(s.Sql, @"'(?:[^']|'')*'|\[([^\]\r\n]+)\]", m => m.Groups[1].Success ? Q(m.Groups[1].Value) : m.Value);
                     break;
                 case HistoryOperation h:
                     foreach (var tree in h.CommandTrees) yield return new PgSqlGenerator(true).Generate(tree);
