@@ -31,6 +31,10 @@ namespace EntityFramework.PostgreSQL
                     var items = t.Columns.Select(Column).ToList();
                     if (t.PrimaryKey != null) items.Add("CONSTRAINT " + Q(t.PrimaryKey.Name) + " PRIMARY KEY (" + Columns(t.PrimaryKey.Columns) + ")");
                     yield return "CREATE TABLE " + Name(t.Name) + " (" + string.Join(", ", items) + ")";
+                    // With the migrations history, SQL Server's clock functions, which the project's own SQL calls ("SELECT GETUTCDATE()").
+                    if (Table(t.Name) == "__MigrationHistory")
+                        yield return "CREATE OR REPLACE FUNCTION getutcdate() RETURNS timestamp LANGUAGE sql AS 'SELECT CAST(now() AT TIME ZONE ''UTC'' AS timestamp)'; " +
+                            "CREATE OR REPLACE FUNCTION getdate() RETURNS timestamp LANGUAGE sql AS 'SELECT LOCALTIMESTAMP'";
                     break;
                 case AddColumnOperation a:
                     var c = a.Column;

@@ -59,17 +59,7 @@ namespace EntityFramework.PostgreSQL
         protected override DbProviderManifest GetDbProviderManifest(string manifestToken) => new PgProviderManifest();
 
         protected override void DbCreateDatabase(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
-        {
-            OnServer(connection, commandTimeout, name => "CREATE DATABASE " + PgSqlGenerator.Quote(name), null);
-            // SQL Server's clock functions, which the project's own SQL calls ("SELECT GETUTCDATE()").
-            using (var database = new NpgsqlConnection(PgConnectionStrings.ToNpgsql(connection.ConnectionString)))
-            using (var command = new NpgsqlCommand("CREATE FUNCTION getutcdate() RETURNS timestamp LANGUAGE sql AS 'SELECT CAST(now() AT TIME ZONE ''UTC'' AS timestamp)'; " +
-                "CREATE FUNCTION getdate() RETURNS timestamp LANGUAGE sql AS 'SELECT LOCALTIMESTAMP'", database))
-            {
-                database.Open();
-                command.ExecuteNonQuery();
-            }
-        }
+            => OnServer(connection, commandTimeout, name => "CREATE DATABASE " + PgSqlGenerator.Quote(name), null);
 
         protected override bool DbDatabaseExists(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
             => OnServer(connection, commandTimeout, name => "SELECT 1 FROM pg_database WHERE datname = @name", c => c.ExecuteScalar() != null);
