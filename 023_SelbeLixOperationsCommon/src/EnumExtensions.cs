@@ -2,16 +2,12 @@ using System;
 
 namespace SelbeLix.Operations.Common
 {
-    public class EnumExtensions
+    public static class EnumExtensions
     {
-        public EnumExtensions()
-        {
-        }
-
         /// <summary>
         /// Ignores case; throws on null or an unknown name.
         /// </summary>
-        public static T ParseEnum<T>(string value)
+        public static T ParseEnum<T>(this string value)
         {
             return (T)Enum.Parse(typeof(T), value, true);
         }
