@@ -5,6 +5,7 @@ namespace SelbeLix.Operations.Common
 	/// </summary>
 	public enum RequestType
 	{
+		None = 0,
 		DeploymentRequest = 100,
 		ServiceRequest = 200,
 		WorkFlowOperationRequest = 300,

@@ -120,7 +120,7 @@ namespace SelbeLix.Operations.Persistence.Sql
 			CompletedTime = SqlDateTime.MinValue.Value;
 			// Setting Status through its setter also fills the backing status string, so a new
 			// entity saves "NotStarted" instead of a null column.
-			Status = DeploymentStatus.NotStarted;
+			Status = DeploymentStatus.Created;
 		}
 
 		/// <summary>

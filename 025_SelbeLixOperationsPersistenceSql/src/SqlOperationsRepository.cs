@@ -3,7 +3,7 @@ namespace SelbeLix.Operations.Persistence.Sql
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using System.Linq.Dynamic;
+    using System.Linq.Dynamic.Core;
     using System.Linq.Expressions;
     using System.Data.Entity.Core;
     using Microsoft.WindowsAzure.Management.Models;

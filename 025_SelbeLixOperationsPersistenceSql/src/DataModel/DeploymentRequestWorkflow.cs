@@ -1,4 +1,3 @@
-using SelbeLix.Operations.Common.Contracts.Requests.WorkflowSpec;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
