@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using SelbeLix.Infra.Operations.Common;
 using SelbeLix.Infra.Operations.Common.Invoker;
@@ -79,8 +80,10 @@ namespace SelbeLix.Infra.Operations.DeploymentService
                 _queue.Cleanup();
                 while (_queue.IsSlotAvailable && !_stopEvent.WaitOne(0))
                 {
+                    // A deployment stays claimable until its processor has queued its operations, so
+                    // one that is already being processed ends this round.
                     var deployment = _dataService.TryFetchUnAssignedDeploymentForExecution();
-                    if (deployment == null)
+                    if (deployment == null || _queue.DeploymentQueue.Any(p => p.DeploymentData.DeploymentId == deployment.DeploymentId))
                     {
                         break;
                     }
