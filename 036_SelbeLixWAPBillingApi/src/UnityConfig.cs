@@ -1,5 +1,6 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Persistence.Sql;

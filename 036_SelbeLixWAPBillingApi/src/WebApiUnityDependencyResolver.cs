@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Web.Http.Dependencies;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace SelbeLix.WAP.Billing.Api
 {

@@ -77,8 +77,10 @@ namespace System.Management.Automation
 
     public sealed class DataAddedEventArgs : EventArgs
     {
-        internal DataAddedEventArgs(int index) { Index = index; }
+        internal DataAddedEventArgs(int index, object item) { Index = index; NewRecords = new[] { item }; }
         public int Index { get; }
+        /// <summary>What was added.</summary>
+        public IList NewRecords { get; }
     }
 
     public class PSDataCollection<T> : IList<T>
@@ -95,7 +97,7 @@ namespace System.Management.Automation
         {
             int index;
             lock (items) { items.Add(item); index = items.Count - 1; }
-            DataAdded?.Invoke(this, new DataAddedEventArgs(index));
+            DataAdded?.Invoke(this, new DataAddedEventArgs(index, item));
         }
 
         public Collection<T> ReadAll()

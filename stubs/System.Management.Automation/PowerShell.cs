@@ -70,6 +70,12 @@ namespace System.Management.Automation
             return this;
         }
 
+        public PSCommand AddCommand(Command command)
+        {
+            Commands.Add(command);
+            return this;
+        }
+
         public PSCommand AddParameter(string parameterName, object value)
         {
             if (Commands.Count == 0) throw new InvalidOperationException("A command is required to add a parameter.");

@@ -9,7 +9,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
     using System.Web.Http.Description;
     using Newtonsoft.Json;
     using SelbeLix.Infra.Logger;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using SelbeLix.WAP.Billing.Common.Contracts;
     using SelbeLix.Billing.WAP.Services;
     using SelbeLix.WAP.Billing.Common.DataContracts;

@@ -2,7 +2,7 @@ using SelbeLix.Billing.WAP.Services.Contracts;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.WindowsAzure.Server.Management;
 using Microsoft.WindowsAzure.Server.Management.Common;
 using WebAPI.OutputCache;

@@ -13,7 +13,7 @@ using Microsoft.WindowsAzure.Management.Monitoring.ResourceProvider.DataContract
 using SelbeLix.WAP.Billing.Persistence.Sql.SummaryGenerators;
 using WebAPI.OutputCache;
 using Microsoft.WindowsAzure.Server.Management;
-using Microsoft.Practices.Unity;
+using Unity;
 using SelbeLix.Billing.WAP.Services.Contracts;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;

@@ -1,6 +1,6 @@
 using System;
 using System.Web.Http;
-using Microsoft.Practices.Unity;
+using Unity;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.Billing.WAP.Services;
