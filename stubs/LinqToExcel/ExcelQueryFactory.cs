@@ -31,7 +31,7 @@ namespace LinqToExcel
 
         public IQueryable<T> Worksheet<T>(string worksheetName) where T : new()
         {
-            using (var book = new XLWorkbook(FileName.Replace('\\', Path.DirectorySeparatorChar)))
+            using (var book = new XLWorkbook(LocalPath()))
             {
                 var sheet = book.Worksheets.FirstOrDefault(w => string.Equals(w.Name, worksheetName, StringComparison.OrdinalIgnoreCase))
                             ?? throw new ArgumentException($"Worksheet '{worksheetName}' was not found in {FileName}.");
@@ -41,8 +41,17 @@ namespace LinqToExcel
 
         public IQueryable<T> Worksheet<T>() where T : new()
         {
-            using (var book = new XLWorkbook(FileName.Replace('\\', Path.DirectorySeparatorChar)))
+            using (var book = new XLWorkbook(LocalPath()))
                 return Read<T>(book.Worksheet(1)).AsQueryable();
+        }
+
+        /// <summary>The file as Windows would find it: '\' separators, name matched ignoring case.</summary>
+        private string LocalPath()
+        {
+            var path = FileName.Replace('\\', Path.DirectorySeparatorChar);
+            var dir = Path.GetDirectoryName(Path.GetFullPath(path));
+            return File.Exists(path) || !Directory.Exists(dir) ? path
+                : Directory.GetFiles(dir).FirstOrDefault(f => string.Equals(Path.GetFileName(f), Path.GetFileName(path), StringComparison.OrdinalIgnoreCase)) ?? path;
         }
 
         private static System.Collections.Generic.List<T> Read<T>(IXLWorksheet sheet) where T : new()

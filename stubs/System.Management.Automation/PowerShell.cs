@@ -38,7 +38,7 @@ namespace System.Management.Automation
 
         public Collection<PSObject> Invoke()
         {
-            ScriptLog.Record(Runspace?.ConnectionInfo, Commands.Commands);
+            ScriptLog.Record(Runspace?.ConnectionInfo ?? RunspacePool?.ConnectionInfo, Commands.Commands);
             return new Collection<PSObject>();
         }
 
@@ -47,6 +47,14 @@ namespace System.Management.Automation
         public void Invoke<T>(IEnumerable<object> input, PSDataCollection<T> output) => Invoke();
 
         public void Stop() { }
+
+        /// <summary>Nothing runs, so there is nothing to stop: completes at once.</summary>
+        public IAsyncResult BeginStop(AsyncCallback callback, object state)
+        {
+            var done = System.Threading.Tasks.Task.FromResult(state);
+            callback?.Invoke(done);
+            return done;
+        }
 
         public void Dispose() { }
     }
