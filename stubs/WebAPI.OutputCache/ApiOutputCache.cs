@@ -37,8 +37,16 @@ namespace WebApi.OutputCache.Core.Cache
 
         public bool Contains(string key) => cache.Contains(key);
 
-        /// <summary>Entries are keyed under their base key (dependsOnKey), so RemoveStartsWith of it drops them.</summary>
-        public void Add(string key, object o, DateTimeOffset expiration, string dependsOnKey = null) =>
+        /// <summary>
+        /// Entries are keyed under their base key (dependsOnKey), so RemoveStartsWith of it drops them. The base key
+        /// is kept as an entry too, until the newest of its entries expires, so that Contains(baseKey) tells whether
+        /// anything is cached under it.
+        /// </summary>
+        public void Add(string key, object o, DateTimeOffset expiration, string dependsOnKey = null)
+        {
+            if (!string.IsNullOrEmpty(dependsOnKey))
+                cache.Set(dependsOnKey, dependsOnKey, new CacheItemPolicy { AbsoluteExpiration = expiration });
             cache.Set(key, o, new CacheItemPolicy { AbsoluteExpiration = expiration });
+        }
     }
 }
