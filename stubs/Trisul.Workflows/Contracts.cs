@@ -1,0 +1,264 @@
+// Stands in for the contracts of the Trisul (also published as Lanvitor) request-management and workflow
+// library (Trisul.Workflows.Contracts): request forms, approval participants, prompts, connections,
+// workflow store and tracking records, as data the project reads and writes.
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace Trisul.Workflows.Contracts.Models.RequestForm
+{
+    public enum RequestAttachmentCategory { None, Document, Image, Template }
+
+    /// <summary>One field of a submitted form: name, type and value as text.</summary>
+    public class RequestFormFieldData
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public string DataType { get; set; }
+        public string Data { get; set; }
+    }
+
+    public class RequestFormField
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public string Type { get; set; }
+        public string Value { get; set; }
+        public bool Editable { get; set; }
+        public string InputValidation { get; set; }
+    }
+
+    public class RequestFormAttachmentData
+    {
+        public long AttachmentId { get; set; }
+        public string Name { get; set; }
+        public RequestAttachmentCategory AttachmentCategory { get; set; }
+        public string AttachmentFileType { get; set; }
+        public string Url { get; set; }
+    }
+
+    public class SubmittedRequestFormDetails
+    {
+        public long Id { get; set; }
+        public string Title { get; set; }
+        public DateTime SubmittedDate { get; set; }
+        public DateTime? LastModifiedDate { get; set; }
+        public string RequestedUserId { get; set; }
+        public string RequestedByEmail { get; set; }
+        public string MessageRecipientAddresses { get; set; }
+        public RequestManagement.RequestFormState State { get; set; }
+        public long RequestDefinitionId { get; set; }
+        public Guid? RequestWorkflowInstanceId { get; set; }
+        public RequestManagement.User SubmittedByUser { get; set; }
+        public List<RequestFormFieldData> Fields { get; set; } = new List<RequestFormFieldData>();
+        public List<RequestFormField> PendingFormFields { get; set; } = new List<RequestFormField>();
+    }
+}
+
+namespace Trisul.Workflows.Contracts.Models.RequestManagement
+{
+    public enum RequestFormState
+    {
+        Pending, Submitted, Waiting, Accepted, Forwarded, SentToApprover, SubmittedNotApproved, ApprovedPendingExecution,
+        Denied, Rejected, Canceled, OrderCancelled, Error, Failed, AdminExecutionFailed, AdminCompleted, Completed
+    }
+
+    public enum PromptState { Pending, Responded, Complete, Completed = Complete }
+
+    public enum ParticipantRoles { Approver, Admin, Contributor, Inform, SelectChoice, Tier1, Tier2 }
+
+    public enum UserType { Unknown, User, Group }
+
+    public class User
+    {
+        public string UserId { get; set; }
+        public string Name { get; set; }
+        public string EmailId { get; set; }
+        public string Company { get; set; }
+        public string Department { get; set; }
+        public string BusinessUnit { get; set; }
+        public UserType Type { get; set; }
+    }
+
+    public class Participant
+    {
+        public string UserId { get; set; }
+        public ParticipantRoles ParticipantRole { get; set; }
+        public UserType Type { get; set; }
+    }
+
+    /// <summary>The participants of one approval tier.</summary>
+    public class ApprovalMatrix
+    {
+        public string TierName { get; set; }
+        public List<Participant> Participants { get; set; } = new List<Participant>();
+    }
+
+    public class ApprovalRequest
+    {
+        public long Id { get; set; }
+        public long RequestFormId { get; set; }
+        public string TierName { get; set; }
+        public string UserId { get; set; }
+        public PromptState State { get; set; }
+        public DateTime CreatedDate { get; set; }
+    }
+
+    /// <summary>A participant's answer to a prompt request.</summary>
+    public class PromptResponse
+    {
+        public Guid PromptRequestId { get; set; }
+        public string ResponseJson { get; set; }
+        public string ResponseReason { get; set; }
+        public string RespondedUserId { get; set; }
+    }
+
+    public class UserPromptRequest
+    {
+        public Guid Id { get; set; }
+        public Guid InstanceId { get; set; }
+        public long RequestFormId { get; set; }
+        public string UserId { get; set; }
+        public PromptState State { get; set; }
+    }
+
+    public class SubmitRequestInput
+    {
+        public long RequestDefinitionId { get; set; }
+        public string Title { get; set; }
+        public List<RequestForm.RequestFormFieldData> Fields { get; set; } = new List<RequestForm.RequestFormFieldData>();
+        public List<RequestForm.RequestFormAttachmentData> Attachments { get; set; } = new List<RequestForm.RequestFormAttachmentData>();
+        public bool IsStartWorkFlow { get; set; }
+    }
+
+    public class CreateRequestWorkflowResult
+    {
+        public Guid? InstanceId { get; set; }
+        public long? RequestFormId { get; set; }
+    }
+}
+
+namespace Trisul.Workflows.Contracts.Models.Connections
+{
+    public enum ConnectionType { Custom, Http, Smtp, Imap, FileShare, VConnectV1 }
+
+    /// <summary>A named connection kept by the request-management service; its settings are stored as JSON.</summary>
+    public class Connection
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        public ConnectionType Type { get; set; }
+        public string ConnectionDataJson { get; set; }
+
+        public T GetConnection<T>() => ConnectionDataJson == null ? default(T) : JsonConvert.DeserializeObject<T>(ConnectionDataJson);
+    }
+
+    public class BasicHttpConnection
+    {
+        public string Name { get; set; }
+        public string Url { get; set; }
+        public string UserName { get; set; }
+        public string Password { get; set; }
+        public bool IsSkipServerCertValidation { get; set; }
+    }
+
+    public class SmtpConnection
+    {
+        public string Name { get; set; }
+        public string Host { get; set; }
+        public int Port { get; set; }
+        public bool IsUseSsl { get; set; }
+        public string UserName { get; set; }
+        public string Password { get; set; }
+    }
+
+    public class ImapConnection : SmtpConnection { }
+
+    public class FileShareConnection
+    {
+        public string Name { get; set; }
+        public string Path { get; set; }
+        public string UserName { get; set; }
+        public string Password { get; set; }
+    }
+}
+
+namespace Trisul.Workflows.Contracts.Models.Logs
+{
+    public class WorkflowInstanceMessage
+    {
+        public long Id { get; set; }
+        public Guid InstanceId { get; set; }
+        public string Message { get; set; }
+        public DateTime TimeStampUtc { get; set; }
+    }
+}
+
+namespace Trisul.Workflows.Contracts.Models.Tracking
+{
+    public class WorkflowInstanceEvent
+    {
+        public long Id { get; set; }
+        public Guid WorkflowInstanceId { get; set; }
+        public string State { get; set; }
+        public DateTime TimeCreated { get; set; }
+    }
+
+    public class ActivityInstanceEvent : WorkflowInstanceEvent
+    {
+        public string ActivityName { get; set; }
+        public string ActivityInstanceId { get; set; }
+    }
+
+    public class BookmarkResumptionEvent : WorkflowInstanceEvent
+    {
+        public string BookmarkName { get; set; }
+    }
+
+    public class CustomTrackingEvent : WorkflowInstanceEvent
+    {
+        public string Name { get; set; }
+        public string Data { get; set; }
+    }
+
+    public class ExtendedActivityEvent : ActivityInstanceEvent { }
+}
+
+namespace Trisul.Workflows.Contracts.Models.Reporting
+{
+    public class UserRequestsSummary
+    {
+        public string UserId { get; set; }
+        public int Pending { get; set; }
+        public int Completed { get; set; }
+        public int PendingApprovals { get; set; }
+    }
+}
+
+namespace Trisul.Workflows.Contracts.Models.Templates
+{
+    public class NotificationTemplateInfo
+    {
+        public string Name { get; set; }
+        public string Subject { get; set; }
+        public string Body { get; set; }
+    }
+}
+
+namespace Trisul.Workflows.Contracts.Models.WorkflowStore
+{
+    public class WorkflowInstanceData
+    {
+        public long SurrogateInstanceId { get; set; }
+        public Guid InstanceId { get; set; }
+        public string WorkflowDefinitionName { get; set; }
+        public string ExecutionStatus { get; set; }
+        public bool IsCompleted { get; set; }
+        public DateTime? CreationTime { get; set; }
+    }
+}
+
+namespace Trisul.Workflows.Contracts.Models.Activities
+{
+    public enum WorkflowDefinitionPackageType { Default, Xaml }
+}

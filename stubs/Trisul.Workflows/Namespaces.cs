@@ -1,0 +1,30 @@
+// Namespaces of the Trisul (Lanvitor) workflow library that the project names in using directives
+// without calling any of their members; each holds one internal marker so the directive resolves.
+namespace Trisul.Workflows.Contracts { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Contracts.CallContext { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Contracts.Configuration { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Contracts.Enums { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Contracts.Extensions { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Contracts.Models.Catalog { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Contracts.Models.Common { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Contracts.Models.MessageNotification { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Contracts.Models.Publish { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Contracts.Models.RequestManagement.DataContracts { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Contracts.Models.RequestManagement.Notifications { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Contracts.Models.RequestManagement.Notifications.Default { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Contracts.Models.RequestManagementServiceFeatures { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Contracts.Services.Publish { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.Models.MessageNotification { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.RequestManagement { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.RequestManagement.Data.Enums { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.RequestManagement.Data.FormDefinition { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.RequestManagement.Data.ServiceRequestWorkflow { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.RequestManagement.Models { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.RequestManagement.Service.Contracts.Models { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.RequestManagement.Services { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.RequestManagement.Shared.Code { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.RequestManagementService.BusinessLogic { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.RequestManagementService.Data.Mapping { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.RequestManagementService.DataContext { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.WorkflowClient { internal class NamespaceMarker { } }
+namespace Trisul.Workflows.WorkflowManagement.Data.WorkflowStatus { internal class NamespaceMarker { } }

@@ -1,0 +1,389 @@
+// Stands in for the Trisul (Lanvitor) request-management service (Trisul.Workflows.RequestManagementService):
+// keeps submitted requests, their approval tiers, participants, prompts, users and connections in memory,
+// one store per request-management database. It runs no Workflow runtime: a submitted request stays
+// Submitted until a participant answers its prompt or it is cancelled.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Trisul.Workflows.Contracts.Models.Connections;
+using Trisul.Workflows.Contracts.Models.RequestForm;
+using Trisul.Workflows.Contracts.Models.RequestManagement;
+using Trisul.Workflows.Contracts.Providers;
+using Trisul.Workflows.RequestManagement.Data.Approval;
+using RequestForm = Trisul.Workflows.RequestManagement.Data.Submission.RequestForm;
+
+namespace Trisul.Workflows.RequestManagementService
+{
+    internal class RmsStore
+    {
+        static readonly Dictionary<string, RmsStore> stores = new Dictionary<string, RmsStore>();
+        public static RmsStore For(string connectionString)
+        {
+            lock (stores)
+            {
+                if (!stores.TryGetValue(connectionString, out var s)) stores[connectionString] = s = new RmsStore();
+                return s;
+            }
+        }
+
+        public readonly List<RequestForm> Forms = new List<RequestForm>();
+        public readonly List<ApprovalTier> Tiers = new List<ApprovalTier>();
+        public readonly List<PromptRequest> Prompts = new List<PromptRequest>();
+        public readonly List<User> Users = new List<User>();
+        public readonly List<Connection> Connections = new List<Connection>();
+        long nextId;
+        public long NextId() => ++nextId;
+    }
+
+    public class RequestManagementServiceContext : IConnectionsProvider, IRoutingService
+    {
+        readonly List<IExtensionProvider> extensions = new List<IExtensionProvider>();
+
+        RequestManagementServiceContext(RmsStore store, ILogProvider logProvider)
+        {
+            LogProvider = logProvider;
+            ManagementDataService = new ManagementDataService(store);
+            ManagementService = new ManagementService(store);
+        }
+
+        /// <summary>A context on the given workflow-store, tracking and request-management databases.</summary>
+        public static RequestManagementServiceContext CreateDefaultContext(string workflowStoreConnectionString, string workflowTrackingConnectionString,
+            string requestManagementConnectionString, object workflowHostSettings, object notificationSettings, ILogProvider logProvider)
+        {
+            if (string.IsNullOrEmpty(requestManagementConnectionString)) throw new ArgumentException("The request management connection string is required.");
+            return new RequestManagementServiceContext(RmsStore.For(requestManagementConnectionString), logProvider);
+        }
+
+        public ILogProvider LogProvider { get; }
+        public bool IsRequestManagementWorkflowsEnabled => true;
+        public ManagementDataService ManagementDataService { get; }
+        public ManagementService ManagementService { get; }
+
+        public bool RegisterExtension(IExtensionProvider extension)
+        {
+            if (extension == null || extensions.Contains(extension)) return false;
+            extensions.Add(extension);
+            return true;
+        }
+
+        public T GetExtension<T>() where T : class => extensions.OfType<T>().FirstOrDefault() ?? this as T;
+
+        public Connection GetConnection(string name, ConnectionType type) => ManagementDataService.GetConnections(type).FirstOrDefault(c => c.Name == name);
+
+        public ApprovalMatrix GetApprovalMatrix(string tierName) => ManagementDataService.GetApprovalMatrix(tierName);
+    }
+
+    public class ManagementDataService
+    {
+        readonly RmsStore store;
+        internal ManagementDataService(RmsStore store) { this.store = store; }
+
+        // ---- request forms ----
+
+        public RequestForm GetRequestForm(long requestFormId)
+        {
+            lock (store) return store.Forms.FirstOrDefault(f => f.Id == requestFormId);
+        }
+
+        public IEnumerable<RequestForm> GetRequestForms(string requestedUserId, RequestFormState? state, long? startIndex, int? take, bool isIncludeDetails, bool isSortLatestFirst)
+        {
+            lock (store)
+            {
+                var forms = store.Forms.Where(f => (requestedUserId == null || f.SubmittedByUserId == requestedUserId) && (state == null || f.FormState == state) && (startIndex == null || f.Id >= startIndex));
+                forms = isSortLatestFirst ? forms.OrderByDescending(f => f.Id) : forms.OrderBy(f => f.Id);
+                return (take.HasValue ? forms.Take(take.Value) : forms).ToList();
+            }
+        }
+
+        public IEnumerable<RequestForm> GetRequestFormsExcludingStates(string requestedUserId, long? startIndex, int? take, bool isIncludeDetails, bool isSortLatestFirst, params RequestFormState[] excludedStates)
+            => GetRequestForms(requestedUserId, null, startIndex, null, isIncludeDetails, isSortLatestFirst)
+                .Where(f => excludedStates == null || !excludedStates.Contains(f.FormState)).Take(take ?? int.MaxValue).ToList();
+
+        public SubmittedRequestFormDetails GetSubmittedRequestFormDetails(long requestFormId)
+        {
+            var f = GetRequestForm(requestFormId);
+            if (f == null) return null;
+            return new SubmittedRequestFormDetails
+            {
+                Id = f.Id, Title = f.Title, SubmittedDate = f.SubmittedDate, LastModifiedDate = f.LastModifiedDate,
+                RequestedUserId = f.SubmittedByUserId, RequestedByEmail = f.RequestedByEmail, MessageRecipientAddresses = f.MessageRecipientAddresses,
+                State = f.FormState, RequestDefinitionId = f.RequestDefinitionId, RequestWorkflowInstanceId = f.RequestWorkflowInstanceId,
+                SubmittedByUser = GetUser(f.SubmittedByUserId) ?? new User { UserId = f.SubmittedByUserId },
+                Fields = f.Fields.ToList(), PendingFormFields = f.GetPendingFormFields(),
+            };
+        }
+
+        public List<RequestFormFieldData> GetRequestFormFields(long requestFormId) => GetRequestForm(requestFormId)?.Fields.ToList() ?? new List<RequestFormFieldData>();
+
+        /// <summary>Sets the named fields' values (adding fields not yet on the form).</summary>
+        public void UpdateRequestFormFields(long requestFormId, IEnumerable<RequestFormFieldData> fields, string userId)
+        {
+            lock (store)
+            {
+                var form = store.Forms.FirstOrDefault(f => f.Id == requestFormId) ?? throw new InvalidOperationException($"Request form {requestFormId} not found.");
+                foreach (var field in fields)
+                {
+                    var existing = form.Fields.FirstOrDefault(x => x.Name == field.Name);
+                    if (existing == null) { field.Id = store.NextId(); form.Fields.Add(field); }
+                    else { existing.Data = field.Data; existing.DataType = field.DataType ?? existing.DataType; }
+                }
+                form.LastModifiedDate = DateTime.UtcNow;
+            }
+        }
+
+        public List<RequestFormAttachmentData> GetRequestFormAttachments(long requestFormId) => GetRequestForm(requestFormId)?.Attachments.ToList() ?? new List<RequestFormAttachmentData>();
+
+        public RequestFormAttachmentData GetRequestFormAttachmentByName(long requestFormId, string name) => GetRequestFormAttachments(requestFormId).FirstOrDefault(a => a.Name == name);
+
+        public long AddRequestFormAttachment(long requestFormId, RequestFormAttachmentData attachment)
+        {
+            lock (store)
+            {
+                var form = store.Forms.FirstOrDefault(f => f.Id == requestFormId) ?? throw new InvalidOperationException($"Request form {requestFormId} not found.");
+                attachment.AttachmentId = store.NextId();
+                form.Attachments.Add(attachment);
+                return attachment.AttachmentId;
+            }
+        }
+
+        // ---- approval tiers and participants ----
+
+        public List<ApprovalTier> GetApprovalTiers()
+        {
+            lock (store) return store.Tiers.ToList();
+        }
+
+        public void AddApprovalTier(string tierName)
+        {
+            lock (store)
+            {
+                if (store.Tiers.Any(t => t.Name == tierName)) throw new InvalidOperationException($"Approval tier '{tierName}' already exists.");
+                store.Tiers.Add(new ApprovalTier { Name = tierName });
+            }
+        }
+
+        public void UpdateApprovalTier(string tierName, string newTierName)
+        {
+            lock (store)
+            {
+                if (store.Tiers.Any(t => t.Name == newTierName)) throw new InvalidOperationException($"Approval tier '{newTierName}' already exists.");
+                Tier(tierName).Name = newTierName;
+            }
+        }
+
+        public void DeleteApprovalTier(string tierName)
+        {
+            lock (store)
+            {
+                var tier = Tier(tierName);
+                if (tier.Participants.Count > 0) throw new InvalidOperationException($"Approval tier '{tierName}' still has participants.");
+                store.Tiers.Remove(tier);
+            }
+        }
+
+        ApprovalTier Tier(string tierName) => store.Tiers.FirstOrDefault(t => t.Name == tierName) ?? throw new InvalidOperationException($"Approval tier '{tierName}' not found.");
+
+        public ApprovalMatrix GetApprovalMatrix(string tierName)
+        {
+            lock (store)
+            {
+                var tier = store.Tiers.FirstOrDefault(t => t.Name == tierName);
+                return tier == null ? null : new ApprovalMatrix { TierName = tier.Name, Participants = tier.Participants.ToList() };
+            }
+        }
+
+        public void AddOrUpdateApprovalParticipant(string tierName, string userId, ParticipantRoles role, UserType type)
+        {
+            lock (store)
+            {
+                var tier = Tier(tierName);
+                tier.Participants.RemoveAll(p => p.UserId == userId);
+                tier.Participants.Add(new Participant { UserId = userId, ParticipantRole = role, Type = type });
+            }
+        }
+
+        public void RemoveApprovalParticipant(string tierName, string userId)
+        {
+            lock (store) Tier(tierName).Participants.RemoveAll(p => p.UserId == userId);
+        }
+
+        // ---- prompts ----
+
+        public List<PromptRequest> GetPromptRequests(long requestFormId)
+        {
+            lock (store) return store.Prompts.Where(p => p.RelatedRequestFormId == requestFormId).ToList();
+        }
+
+        public PromptRequest GetPromptRequest(Guid promptId)
+        {
+            lock (store) return store.Prompts.FirstOrDefault(p => p.Id == promptId);
+        }
+
+        public List<PromptRequest> GetInstancePrompts(Guid instanceId)
+        {
+            lock (store) return store.Prompts.Where(p => p.InstanceId == instanceId).ToList();
+        }
+
+        // ---- users ----
+
+        public User GetUser(string userId)
+        {
+            lock (store) return store.Users.FirstOrDefault(u => string.Equals(u.UserId, userId, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public IEnumerable<string> GetUserIds()
+        {
+            lock (store) return store.Users.Select(u => u.UserId).ToList();
+        }
+
+        public User AddUser(User user)
+        {
+            lock (store)
+            {
+                if (GetUser(user.UserId) != null) throw new InvalidOperationException($"User '{user.UserId}' already exists.");
+                store.Users.Add(user);
+                return user;
+            }
+        }
+
+        public User AddOrUpdateUser(User user)
+        {
+            lock (store)
+            {
+                store.Users.RemoveAll(u => string.Equals(u.UserId, user.UserId, StringComparison.OrdinalIgnoreCase));
+                store.Users.Add(user);
+                return user;
+            }
+        }
+
+        public void DeleteUser(string userId)
+        {
+            lock (store) store.Users.RemoveAll(u => string.Equals(u.UserId, userId, StringComparison.OrdinalIgnoreCase));
+        }
+
+        // ---- connections ----
+
+        public IEnumerable<Connection> GetConnections(ConnectionType type)
+        {
+            lock (store) return store.Connections.Where(c => c.Type == type).ToList();
+        }
+
+        public Connection GetConnection(Guid id)
+        {
+            lock (store) return store.Connections.FirstOrDefault(c => c.Id == id);
+        }
+
+        public Connection AddConnection(Connection connection)
+        {
+            lock (store)
+            {
+                if (store.Connections.Any(c => c.Name == connection.Name && c.Type == connection.Type)) throw new InvalidOperationException($"Connection '{connection.Name}' already exists.");
+                if (connection.Id == Guid.Empty) connection.Id = Guid.NewGuid();
+                store.Connections.Add(connection);
+                return connection;
+            }
+        }
+
+        public Connection UpdateConnection(Connection connection)
+        {
+            lock (store)
+            {
+                var existing = GetConnection(connection.Id) ?? throw new InvalidOperationException($"Connection {connection.Id} not found.");
+                existing.Name = connection.Name;
+                existing.Type = connection.Type;
+                existing.ConnectionDataJson = connection.ConnectionDataJson;
+                return existing;
+            }
+        }
+
+        public void DeleteConnection(Guid id)
+        {
+            lock (store) store.Connections.RemoveAll(c => c.Id == id);
+        }
+    }
+
+    public class UpdatePromptResponseResult
+    {
+        public bool IsSuccess { get; set; }
+        public string Message { get; set; }
+        public PromptRequest PromptRequest { get; set; }
+    }
+
+    public class ManagementService
+    {
+        readonly RmsStore store;
+        internal ManagementService(RmsStore store) { this.store = store; }
+
+        /// <summary>Stores the request form; with isStartWorkflow it also gets a workflow instance id (nothing runs on it here).</summary>
+        public CreateRequestWorkflowResult CreateRequestWorkflow(long requestDefinitionId, string title, List<RequestFormFieldData> fields,
+            List<RequestFormAttachmentData> attachments, string userId, bool isStartWorkflow)
+        {
+            lock (store)
+            {
+                var form = new RequestForm
+                {
+                    Id = store.NextId(), Title = title, RequestDefinitionId = requestDefinitionId, SubmittedByUserId = userId,
+                    SubmittedDate = DateTime.UtcNow, FormState = RequestFormState.Submitted,
+                    RequestWorkflowInstanceId = isStartWorkflow ? Guid.NewGuid() : (Guid?)null,
+                };
+                foreach (var f in fields ?? new List<RequestFormFieldData>()) { f.Id = store.NextId(); form.Fields.Add(f); }
+                foreach (var a in attachments ?? new List<RequestFormAttachmentData>()) { a.AttachmentId = store.NextId(); form.Attachments.Add(a); }
+                store.Forms.Add(form);
+                // What a started approval workflow asks first: the first approval tier approves or rejects.
+                var tier = store.Tiers.FirstOrDefault(t => t.Participants.Count > 0);
+                if (isStartWorkflow && tier != null)
+                {
+                    form.FormState = RequestFormState.Waiting;
+                    store.Prompts.Add(new PromptRequest
+                    {
+                        Id = Guid.NewGuid(), InstanceId = form.RequestWorkflowInstanceId.Value, ParticipantRole = ParticipantRoles.Approver,
+                        RelatedRequestFormId = form.Id, RelatedRequestForm = form, RequestedTime = DateTime.UtcNow, PromptStatus = PromptState.Pending,
+                        PromptRequestJson = JsonConvert.SerializeObject(new { Tier = tier.Name, Participants = tier.Participants.Select(p => p.UserId) }),
+                    });
+                }
+                return new CreateRequestWorkflowResult { InstanceId = form.RequestWorkflowInstanceId, RequestFormId = form.Id };
+            }
+        }
+
+        public void CancelRequestWorkflow(long requestFormId)
+        {
+            lock (store)
+            {
+                var form = store.Forms.FirstOrDefault(f => f.Id == requestFormId) ?? throw new InvalidOperationException($"Request form {requestFormId} not found.");
+                form.FormState = RequestFormState.Canceled;
+                form.LastModifiedDate = DateTime.UtcNow;
+                foreach (var p in store.Prompts.Where(p => p.RelatedRequestFormId == requestFormId && p.PromptStatus == PromptState.Pending)) p.PromptStatus = PromptState.Complete;
+            }
+        }
+
+        public List<PromptRequest> GetInstancePrompts(Guid instanceId)
+        {
+            lock (store) return store.Prompts.Where(p => p.InstanceId == instanceId).ToList();
+        }
+
+        /// <summary>Records a participant's answer to a pending prompt; a prompt already answered refuses it.</summary>
+        public UpdatePromptResponseResult UpdatePromptResponse(PromptResponse response)
+        {
+            lock (store)
+            {
+                var prompt = store.Prompts.FirstOrDefault(p => p.Id == response.PromptRequestId);
+                if (prompt == null) return new UpdatePromptResponseResult { IsSuccess = false, Message = $"Prompt {response.PromptRequestId} not found." };
+                if (prompt.PromptStatus != PromptState.Pending)
+                {
+                    prompt.StateReason = "The prompt was already answered.";
+                    return new UpdatePromptResponseResult { IsSuccess = true, PromptRequest = prompt };
+                }
+                prompt.PromptResponseJson = response.ResponseJson;
+                prompt.RespondedUserId = response.RespondedUserId;
+                prompt.ResponseReason = response.ResponseReason;
+                prompt.PromptStatus = PromptState.Responded;
+                prompt.StateReason = "OK";
+                var approved = string.Equals((response.ResponseJson ?? "").Trim().Trim('"'), "ok", StringComparison.OrdinalIgnoreCase);
+                prompt.RelatedRequestForm.FormState = approved ? RequestFormState.Accepted : RequestFormState.Rejected;
+                prompt.RelatedRequestForm.LastModifiedDate = DateTime.UtcNow;
+                return new UpdatePromptResponseResult { IsSuccess = true, PromptRequest = prompt };
+            }
+        }
+    }
+}
