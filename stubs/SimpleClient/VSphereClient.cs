@@ -252,6 +252,23 @@ namespace SimpleClient
             return VSphereClientResult.Ok(true, "success");
         });
 
+        /// <summary>The distributed port group of that name, as JSON (NetworkName, Type, VirtualSwitchName, NumPorts, ConfigVersion).</summary>
+        public VSphereClientResult GetNetwork(string networkName) => Run(() =>
+        {
+            var inv = Inventory;
+            var pg = OfType<DistributedVirtualPortgroup>(inv).FirstOrDefault(p => p.Name == networkName);
+            if (pg == null) return VSphereClientResult.Error($"Network '{networkName}' not found.");
+            var network = new { NetworkName = pg.Name, Type = "Distributed Virtual Portgroup", VirtualSwitchName = inv.Get(pg.Config.DistributedVirtualSwitch)?.Name, pg.Config.NumPorts, pg.Config.ConfigVersion };
+            return new VSphereClientResult(true, "") { ResultJson = Newtonsoft.Json.JsonConvert.SerializeObject(network) };
+        });
+
+        /// <summary>The recent tasks of those event chains. Operations here finish at once and leave no task history.</summary>
+        public VSphereClientResult GetTasksByEventChainId(int[] eventChainIds) => Run(() =>
+        {
+            var inv = Inventory;
+            return VSphereClientResult.Ok(new List<TaskInfo>());
+        });
+
         // ---- VM operations ----
 
         public static bool IsAlreadyInState(string operation, VirtualMachinePowerState state)
