@@ -9,12 +9,14 @@ namespace Trisul.Workflows.Contracts.Models.RequestForm
 {
     public enum RequestAttachmentCategory { None, Document, Image, Template }
 
+    public enum RequestFormFieldDataType { String, BigInt, Boolean, ReferenceLink }
+
     /// <summary>One field of a submitted form: name, type and value as text.</summary>
     public class RequestFormFieldData
     {
         public long Id { get; set; }
         public string Name { get; set; }
-        public string DataType { get; set; }
+        public RequestFormFieldDataType DataType { get; set; }
         public string Data { get; set; }
     }
 

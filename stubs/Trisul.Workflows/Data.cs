@@ -28,7 +28,7 @@ namespace Trisul.Workflows.RequestManagement.Data.Submission
         /// <summary>The form's fields as still editable while the request waits.</summary>
         public List<RequestFormField> GetPendingFormFields() => Fields.Select(f => new RequestFormField
         {
-            Id = f.Id, Name = f.Name, Type = f.DataType, Value = f.Data,
+            Id = f.Id, Name = f.Name, Type = f.DataType.ToString(), Value = f.Data,
             Editable = FormState == RequestFormState.Submitted || FormState == RequestFormState.Waiting || FormState == RequestFormState.Pending,
         }).ToList();
     }
@@ -43,7 +43,7 @@ namespace Trisul.Workflows.RequestManagement.Data.Approval
     }
 
     /// <summary>A question put to a participant (e.g. an approver) for one request form.</summary>
-    public class PromptRequest
+    public class PromptRequestData
     {
         public Guid Id { get; set; }
         public int Index { get; set; }
@@ -54,9 +54,11 @@ namespace Trisul.Workflows.RequestManagement.Data.Approval
         public string PromptRequestJson { get; set; }
         public string PromptResponseJson { get; set; }
         public DateTime RequestedTime { get; set; }
+        public string RequestedUserId { get; set; }
         public string RespondedUserId { get; set; }
         public string ResponseReason { get; set; }
         public PromptState PromptStatus { get; set; }
+        public PromptState State { get => PromptStatus; set => PromptStatus = value; }
         /// <summary>Why the last response was accepted ("OK") or refused.</summary>
         public string StateReason { get; set; }
     }

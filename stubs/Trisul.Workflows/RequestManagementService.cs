@@ -29,7 +29,7 @@ namespace Trisul.Workflows.RequestManagementService
 
         public readonly List<RequestForm> Forms = new List<RequestForm>();
         public readonly List<ApprovalTier> Tiers = new List<ApprovalTier>();
-        public readonly List<PromptRequest> Prompts = new List<PromptRequest>();
+        public readonly List<PromptRequestData> Prompts = new List<PromptRequestData>();
         public readonly List<User> Users = new List<User>();
         public readonly List<Connection> Connections = new List<Connection>();
         long nextId;
@@ -59,6 +59,9 @@ namespace Trisul.Workflows.RequestManagementService
         public bool IsRequestManagementWorkflowsEnabled => true;
         public ManagementDataService ManagementDataService { get; }
         public ManagementService ManagementService { get; }
+
+        /// <summary>All prompt requests with their request forms, for queries.</summary>
+        public IQueryable<PromptRequestData> PromptRequests => ManagementDataService.AllPrompts();
 
         public bool RegisterExtension(IExtensionProvider extension)
         {
@@ -126,7 +129,7 @@ namespace Trisul.Workflows.RequestManagementService
                 {
                     var existing = form.Fields.FirstOrDefault(x => x.Name == field.Name);
                     if (existing == null) { field.Id = store.NextId(); form.Fields.Add(field); }
-                    else { existing.Data = field.Data; existing.DataType = field.DataType ?? existing.DataType; }
+                    else { existing.Data = field.Data; existing.DataType = field.DataType; }
                 }
                 form.LastModifiedDate = DateTime.UtcNow;
             }
@@ -210,17 +213,22 @@ namespace Trisul.Workflows.RequestManagementService
 
         // ---- prompts ----
 
-        public List<PromptRequest> GetPromptRequests(long requestFormId)
+        public List<PromptRequestData> GetPromptRequests(long requestFormId)
         {
             lock (store) return store.Prompts.Where(p => p.RelatedRequestFormId == requestFormId).ToList();
         }
 
-        public PromptRequest GetPromptRequest(Guid promptId)
+        internal IQueryable<PromptRequestData> AllPrompts()
+        {
+            lock (store) return store.Prompts.ToList().AsQueryable();
+        }
+
+        public PromptRequestData GetPromptRequest(Guid promptId)
         {
             lock (store) return store.Prompts.FirstOrDefault(p => p.Id == promptId);
         }
 
-        public List<PromptRequest> GetInstancePrompts(Guid instanceId)
+        public List<PromptRequestData> GetInstancePrompts(Guid instanceId)
         {
             lock (store) return store.Prompts.Where(p => p.InstanceId == instanceId).ToList();
         }
@@ -307,7 +315,7 @@ namespace Trisul.Workflows.RequestManagementService
     {
         public bool IsSuccess { get; set; }
         public string Message { get; set; }
-        public PromptRequest PromptRequest { get; set; }
+        public PromptRequestData PromptRequest { get; set; }
     }
 
     public class ManagementService
@@ -335,10 +343,10 @@ namespace Trisul.Workflows.RequestManagementService
                 if (isStartWorkflow && tier != null)
                 {
                     form.FormState = RequestFormState.Waiting;
-                    store.Prompts.Add(new PromptRequest
+                    store.Prompts.Add(new PromptRequestData
                     {
                         Id = Guid.NewGuid(), InstanceId = form.RequestWorkflowInstanceId.Value, ParticipantRole = ParticipantRoles.Approver,
-                        RelatedRequestFormId = form.Id, RelatedRequestForm = form, RequestedTime = DateTime.UtcNow, PromptStatus = PromptState.Pending,
+                        RelatedRequestFormId = form.Id, RelatedRequestForm = form, RequestedUserId = userId, RequestedTime = DateTime.UtcNow, PromptStatus = PromptState.Pending,
                         PromptRequestJson = JsonConvert.SerializeObject(new { Tier = tier.Name, Participants = tier.Participants.Select(p => p.UserId) }),
                     });
                 }
@@ -357,7 +365,7 @@ namespace Trisul.Workflows.RequestManagementService
             }
         }
 
-        public List<PromptRequest> GetInstancePrompts(Guid instanceId)
+        public List<PromptRequestData> GetInstancePrompts(Guid instanceId)
         {
             lock (store) return store.Prompts.Where(p => p.InstanceId == instanceId).ToList();
         }
