@@ -17,16 +17,13 @@ using MoRef = VMware.Vim.ManagedObjectReference;
 
 namespace SimpleClient
 {
-    /// <summary>What vCenter keeps for a VM beyond its inventory entry: power state, size, pool, snapshots.</summary>
+    /// <summary>A VM's power state and snapshot tree, kept beside its inventory entry.</summary>
     internal class VmState
     {
         static readonly ConditionalWeakTable<VirtualMachine, VmState> states = new ConditionalWeakTable<VirtualMachine, VmState>();
         public static VmState Of(VirtualMachine vm) => states.GetOrCreateValue(vm);
 
         public VirtualMachinePowerState PowerState;
-        public int NumCpu = 1;
-        public long MemoryMB = 1024;
-        public string ResourcePool;
         public List<VirtualMachineSnapshotTree> Snapshots = new List<VirtualMachineSnapshotTree>();
         public int NextSnapshotId = 1;
     }
@@ -112,8 +109,8 @@ namespace SimpleClient
 
         protected VMInfo ToVMInfo(VimInventory inv, VirtualMachine vm)
         {
-            var s = VmState.Of(vm);
             var parent = inv.Get(vm.Parent);
+            var pool = vm.ResourcePool == null ? null : inv.Get(vm.ResourcePool);
             var disks = vm.Config.Hardware.Device.OfType<VirtualDisk>().ToList();
             return new VMInfo
             {
@@ -122,15 +119,15 @@ namespace SimpleClient
                 VmMor = vm.MoRef.Value,
                 UniqueId = UniqueIdOf(vm),
                 GuestFullName = vm.Summary.Config.GuestFullName,
-                ConfigNumCpu = s.NumCpu,
-                ConfigMemoryMB = s.MemoryMB,
+                ConfigNumCpu = vm.Config.Hardware.NumCPU,
+                ConfigMemoryMB = vm.Config.Hardware.MemoryMB,
                 NumDisks = disks.Count,
                 StorageBytes = disks.Sum(d => d.CapacityInKB) * 1024,
-                RuntimePowerState = s.PowerState,
+                RuntimePowerState = VmState.Of(vm).PowerState,
                 ToolsStatus = VirtualMachineToolsStatus.toolsNotInstalled,
                 ParentFolderName = parent is Folder ? parent.Name : null,
-                ParentResourcePoolName = s.ResourcePool,
-                ParentResourcePoolId = OfType<ResourcePool>(inv).FirstOrDefault(r => r.Name == s.ResourcePool)?.MoRef.Value,
+                ParentResourcePoolName = pool?.Name,
+                ParentResourcePoolId = pool?.MoRef.Value,
                 HostName = new Uri(url).Host,
             };
         }
@@ -215,7 +212,8 @@ namespace SimpleClient
 
         public VSphereClientResult GetVMMorsByResourcePool() => Run(() =>
         {
-            var vms = Vms(Inventory).Where(v => resourcePoolName != null && VmState.Of(v).ResourcePool == resourcePoolName);
+            var inv = Inventory;
+            var vms = Vms(inv).Where(v => resourcePoolName != null && v.ResourcePool != null && inv.Get(v.ResourcePool)?.Name == resourcePoolName);
             return VSphereClientResult.Ok(new ArrayList(vms.Select(v => new Vim25Api.ManagedObjectReference { type = v.MoRef.Type, Value = v.MoRef.Value }).ToList()));
         });
 
@@ -294,7 +292,8 @@ namespace SimpleClient
         {
             var target = TargetState(operation);
             if (target == null) return VSphereClientResult.Error($"Unknown power operation '{operation}'.");
-            var s = VmState.Of(FindVm(Inventory, vmName, uniqueId));
+            var vm = FindVm(Inventory, vmName, uniqueId);
+            var s = VmState.Of(vm);
             if (target == VirtualMachinePowerState.suspended && s.PowerState != VirtualMachinePowerState.poweredOn)
                 return VSphereClientResult.Error($"VM '{vmName}' is not powered on.");
             s.PowerState = target.Value;
@@ -304,10 +303,9 @@ namespace SimpleClient
         public VSphereClientResult ReconfigureVM(string vmName, string newVMName, string uniqueId, int numCpu, long memoryMB) => Run(() =>
         {
             var vm = FindVm(Inventory, vmName, uniqueId);
-            var s = VmState.Of(vm);
             if (!string.IsNullOrEmpty(newVMName)) vm.Name = newVMName;
-            if (numCpu > 0) s.NumCpu = numCpu;
-            if (memoryMB > 0) s.MemoryMB = memoryMB;
+            if (numCpu > 0) vm.Config.Hardware.NumCPU = numCpu;
+            if (memoryMB > 0) vm.Config.Hardware.MemoryMB = (int)memoryMB;
             return VSphereClientResult.Ok(true, "success");
         });
 
@@ -318,11 +316,12 @@ namespace SimpleClient
 
         public VSphereClientResult CreateSnapshot(string vmName, string snapshotName, string description, string uniqueId = null) => Run(() =>
         {
-            var s = VmState.Of(FindVm(Inventory, vmName, uniqueId));
+            var vm = FindVm(Inventory, vmName, uniqueId);
+            var s = VmState.Of(vm);
             var snap = new VirtualMachineSnapshotTree
             {
                 id = s.NextSnapshotId++, idSpecified = true, name = snapshotName, description = description,
-                createTime = DateTime.Now, state = s.PowerState, childSnapshotList = new VirtualMachineSnapshotTree[0],
+                createTime = DateTime.Now, state = VmState.Of(vm).PowerState, childSnapshotList = new VirtualMachineSnapshotTree[0],
             };
             var current = Flatten(s.Snapshots).LastOrDefault();
             if (current == null) s.Snapshots.Add(snap);
@@ -332,10 +331,10 @@ namespace SimpleClient
 
         public VSphereClientResult RevertToSnapshot(string vmName, string snapshotName, int snapshotId, string uniqueId = null) => Run(() =>
         {
-            var s = VmState.Of(FindVm(Inventory, vmName, uniqueId));
-            var snap = Flatten(s.Snapshots).FirstOrDefault(t => t.id == snapshotId || (snapshotId == 0 && t.name == snapshotName));
+            var vm = FindVm(Inventory, vmName, uniqueId);
+            var snap = Flatten(VmState.Of(vm).Snapshots).FirstOrDefault(t => t.id == snapshotId || (snapshotId == 0 && t.name == snapshotName));
             if (snap == null) return VSphereClientResult.Error($"Snapshot '{snapshotName}' not found.");
-            s.PowerState = snap.state;
+            VmState.Of(vm).PowerState = snap.state;
             return VSphereClientResult.Ok(true, "success");
         });
 

@@ -89,6 +89,7 @@ namespace VMware.Vim
 
     public class VirtualMachine : EntityViewBase
     {
+        public ManagedObjectReference ResourcePool { get; set; }
         public VirtualMachineConfigInfo Config { get; set; } = new VirtualMachineConfigInfo();
         public VirtualMachineSummary Summary { get; set; } = new VirtualMachineSummary();
     }
@@ -100,6 +101,8 @@ namespace VMware.Vim
 
     public class VirtualHardware
     {
+        public int NumCPU { get; set; } = 1;
+        public int MemoryMB { get; set; } = 1024;
         public VirtualDevice[] Device { get; set; } = new VirtualDevice[0];
     }
 
