@@ -7,7 +7,14 @@ using Newtonsoft.Json;
 
 namespace Trisul.Workflows.Contracts.Models.RequestForm
 {
-    public enum RequestAttachmentCategory { None, Document, Image, Template }
+    public enum RequestAttachmentCategory { None, SingleFile }
+
+    /// <summary>The same categories under the name some callers use.</summary>
+    public static class RequestFormAttachmentCategory
+    {
+        public const RequestAttachmentCategory None = RequestAttachmentCategory.None;
+        public const RequestAttachmentCategory SingleFile = RequestAttachmentCategory.SingleFile;
+    }
 
     public enum RequestFormFieldDataType { String, BigInt, Boolean, ReferenceLink }
 
@@ -96,14 +103,17 @@ namespace Trisul.Workflows.Contracts.Models.RequestManagement
         public List<Participant> Participants { get; set; } = new List<Participant>();
     }
 
-    public class ApprovalRequest
+    /// <summary>A prompt put to an approver.</summary>
+    public class ApprovalRequest : UserPromptRequest
     {
-        public long Id { get; set; }
-        public long RequestFormId { get; set; }
-        public string TierName { get; set; }
-        public string UserId { get; set; }
-        public PromptState State { get; set; }
-        public DateTime CreatedDate { get; set; }
+        public ApprovalRequest() { }
+
+        public ApprovalRequest(IUserPromptRequest p)
+        {
+            Id = p.Id; Index = p.Index; InstanceId = p.InstanceId; RelatedRequestFormId = p.RelatedRequestFormId; ParticipantRole = p.ParticipantRole;
+            PromptRequestJson = p.PromptRequestJson; PromptResponseJson = p.PromptResponseJson; ResponseReason = p.ResponseReason;
+            RequestedTime = p.RequestedTime; RequestedUserId = p.RequestedUserId; RespondedTime = p.RespondedTime; RespondedUserId = p.RespondedUserId; State = p.State;
+        }
     }
 
     /// <summary>A participant's answer to a prompt request.</summary>
@@ -115,12 +125,38 @@ namespace Trisul.Workflows.Contracts.Models.RequestManagement
         public string RespondedUserId { get; set; }
     }
 
-    public class UserPromptRequest
+    /// <summary>A question put to a participant (e.g. an approver) for one request, and its answer.</summary>
+    public interface IUserPromptRequest
+    {
+        Guid Id { get; }
+        int Index { get; }
+        Guid InstanceId { get; }
+        long? RelatedRequestFormId { get; }
+        ParticipantRoles ParticipantRole { get; }
+        string PromptRequestJson { get; }
+        string PromptResponseJson { get; }
+        string ResponseReason { get; }
+        DateTime RequestedTime { get; }
+        string RequestedUserId { get; }
+        DateTime? RespondedTime { get; }
+        string RespondedUserId { get; }
+        PromptState State { get; }
+    }
+
+    public class UserPromptRequest : IUserPromptRequest
     {
         public Guid Id { get; set; }
+        public int Index { get; set; }
         public Guid InstanceId { get; set; }
-        public long RequestFormId { get; set; }
-        public string UserId { get; set; }
+        public long? RelatedRequestFormId { get; set; }
+        public ParticipantRoles ParticipantRole { get; set; }
+        public string PromptRequestJson { get; set; }
+        public string PromptResponseJson { get; set; }
+        public string ResponseReason { get; set; }
+        public DateTime RequestedTime { get; set; }
+        public string RequestedUserId { get; set; }
+        public DateTime? RespondedTime { get; set; }
+        public string RespondedUserId { get; set; }
         public PromptState State { get; set; }
     }
 
@@ -189,41 +225,75 @@ namespace Trisul.Workflows.Contracts.Models.Logs
 {
     public class WorkflowInstanceMessage
     {
-        public long Id { get; set; }
         public Guid InstanceId { get; set; }
         public string Message { get; set; }
+        public string Duration { get; set; }
+        public string MessageType { get; set; }
+        public string WorkflowActivityName { get; set; }
+        public string WorkflowSequenceName { get; set; }
+        public string ClientRequestId { get; set; }
         public DateTime TimeStampUtc { get; set; }
+        public string WorkflowInstanceMessageStatus { get; set; }
     }
 }
 
 namespace Trisul.Workflows.Contracts.Models.Tracking
 {
-    public class WorkflowInstanceEvent
+    /// <summary>A workflow tracking record (what the Workflow runtime's tracking participant writes).</summary>
+    public class TrackingEvent
     {
         public long Id { get; set; }
         public Guid WorkflowInstanceId { get; set; }
+        public DateTime TimeStampUtc { get; set; }
+    }
+
+    public class WorkflowInstanceEvent : TrackingEvent
+    {
+        public string EventType { get; set; }
         public string State { get; set; }
-        public DateTime TimeCreated { get; set; }
+        public string Reason { get; set; }
+        public string TerminationException { get; set; }
     }
 
-    public class ActivityInstanceEvent : WorkflowInstanceEvent
+    public class ActivityInstanceEvent : TrackingEvent
     {
-        public string ActivityName { get; set; }
-        public string ActivityInstanceId { get; set; }
+        public string TrackedActivityInstanceState { get; set; }
+        public string ActivityDefinitionId { get; set; }
+        public string ActivityType { get; set; }
+        public string ActivityTypeAssemblyQualifiedName { get; set; }
+        public string FaultPropagationActivityTypeAssemblyQualifiedName { get; set; }
+        public string ExceptionType { get; set; }
+        public string ExceptionMessage { get; set; }
+        public string Exception { get; set; }
+        public string JsonData { get; set; }
+        public string PayloadType { get; set; }
     }
 
-    public class BookmarkResumptionEvent : WorkflowInstanceEvent
+    public class BookmarkResumptionEvent : TrackingEvent
     {
-        public string BookmarkName { get; set; }
+        public string Bookmark { get; set; }
+        public string BookmarkType { get; set; }
+        public string OwnerActivity { get; set; }
     }
 
-    public class CustomTrackingEvent : WorkflowInstanceEvent
+    public class CustomTrackingEvent : TrackingEvent
     {
         public string Name { get; set; }
-        public string Data { get; set; }
+        public string ActivityDefinitionId { get; set; }
+        public string ActivityInstanceId { get; set; }
+        public string ActivityType { get; set; }
+        public string ActivityTypeAssemblyQualifiedName { get; set; }
     }
 
-    public class ExtendedActivityEvent : ActivityInstanceEvent { }
+    public class ExtendedActivityEvent : TrackingEvent
+    {
+        public string ActivityType { get; set; }
+        public string ActivityTypeAssemblyQualifiedName { get; set; }
+        public string NodeId { get; set; }
+        public string Schema { get; set; }
+        public string Name { get; set; }
+        public string Value { get; set; }
+    }
 }
 
 namespace Trisul.Workflows.Contracts.Models.Reporting
@@ -241,9 +311,18 @@ namespace Trisul.Workflows.Contracts.Models.Templates
 {
     public class NotificationTemplateInfo
     {
+        public NotificationTemplateInfo() { }
+
+        public NotificationTemplateInfo(global::Trisul.Workflows.RequestManagement.Data.Definitions.NotificationTemplate template)
+        {
+            Name = template?.Name;
+            Content = template?.Content;
+            ContentType = template?.ContentType;
+        }
+
         public string Name { get; set; }
-        public string Subject { get; set; }
-        public string Body { get; set; }
+        public string Content { get; set; }
+        public string ContentType { get; set; }
     }
 }
 
@@ -257,6 +336,23 @@ namespace Trisul.Workflows.Contracts.Models.WorkflowStore
         public string ExecutionStatus { get; set; }
         public bool IsCompleted { get; set; }
         public DateTime? CreationTime { get; set; }
+    }
+}
+
+namespace Trisul.Workflows.Contracts.Models.WorkflowStore
+{
+    /// <summary>What a workflow definition runs: an activity type, or XAML.</summary>
+    public class WorkflowPackage
+    {
+        public string ActivityTypeAssemblyQualifiedName { get; set; }
+        public Activities.WorkflowDefinitionPackageType PackageType { get; set; }
+        public XamlDefinition Xaml { get; set; }
+    }
+
+    public class XamlDefinition
+    {
+        public string Xaml { get; set; }
+        public string LocalAssemblyPath { get; set; }
     }
 }
 

@@ -34,6 +34,24 @@ namespace Trisul.Workflows.RequestManagement.Data.Submission
     }
 }
 
+namespace Trisul.Workflows.RequestManagement.Data.Submission
+{
+    /// <summary>A stored attachment of a request form.</summary>
+    public class Attachment
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public RequestAttachmentCategory AttachmentCategory { get; set; }
+        public string AttachmentFileType { get; set; }
+    }
+
+    public class RequestFormAttachment
+    {
+        public long RequestFormId { get; set; }
+        public Attachment AttachedResource { get; set; }
+    }
+}
+
 namespace Trisul.Workflows.RequestManagement.Data.Approval
 {
     public class ApprovalTier
@@ -42,24 +60,48 @@ namespace Trisul.Workflows.RequestManagement.Data.Approval
         public List<Participant> Participants { get; set; } = new List<Participant>();
     }
 
-    /// <summary>A question put to a participant (e.g. an approver) for one request form.</summary>
-    public class PromptRequestData
+    /// <summary>A stored prompt request with its request form.</summary>
+    public class PromptRequestData : UserPromptRequest
     {
-        public Guid Id { get; set; }
-        public int Index { get; set; }
-        public Guid InstanceId { get; set; }
-        public ParticipantRoles ParticipantRole { get; set; }
-        public long RelatedRequestFormId { get; set; }
         public Submission.RequestForm RelatedRequestForm { get; set; }
-        public string PromptRequestJson { get; set; }
-        public string PromptResponseJson { get; set; }
-        public DateTime RequestedTime { get; set; }
-        public string RequestedUserId { get; set; }
-        public string RespondedUserId { get; set; }
-        public string ResponseReason { get; set; }
-        public PromptState PromptStatus { get; set; }
-        public PromptState State { get => PromptStatus; set => PromptStatus = value; }
+        public PromptState PromptStatus { get => State; set => State = value; }
         /// <summary>Why the last response was accepted ("OK") or refused.</summary>
         public string StateReason { get; set; }
+    }
+}
+
+namespace Trisul.Workflows.RequestManagement.Data.Definitions
+{
+    public class RequestDefinition
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public long RequestFormTemplateId { get; set; }
+        public long WorkflowDefinitionId { get; set; }
+    }
+
+    public class RequestFormTemplate
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class WorkflowDefinition
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public string Version { get; set; }
+        public string PackageJson { get; set; }
+
+        public Contracts.Models.WorkflowStore.WorkflowPackage GetWorkflowPackage()
+            => PackageJson == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<Contracts.Models.WorkflowStore.WorkflowPackage>(PackageJson);
+    }
+
+    public class NotificationTemplate
+    {
+        public string Name { get; set; }
+        public string Content { get; set; }
+        public string ContentType { get; set; }
     }
 }

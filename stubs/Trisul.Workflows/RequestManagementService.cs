@@ -10,8 +10,11 @@ using Trisul.Workflows.Contracts.Models.Connections;
 using Trisul.Workflows.Contracts.Models.RequestForm;
 using Trisul.Workflows.Contracts.Models.RequestManagement;
 using Trisul.Workflows.Contracts.Providers;
+using Trisul.Workflows.Contracts.Models.Reporting;
+using Trisul.Workflows.Contracts.Models.WorkflowStore;
 using Trisul.Workflows.RequestManagement.Data.Approval;
-using RequestForm = Trisul.Workflows.RequestManagement.Data.Submission.RequestForm;
+using Trisul.Workflows.RequestManagement.Data.Definitions;
+using Trisul.Workflows.RequestManagement.Data.Submission;
 
 namespace Trisul.Workflows.RequestManagementService
 {
@@ -32,6 +35,11 @@ namespace Trisul.Workflows.RequestManagementService
         public readonly List<PromptRequestData> Prompts = new List<PromptRequestData>();
         public readonly List<User> Users = new List<User>();
         public readonly List<Connection> Connections = new List<Connection>();
+        public readonly Dictionary<long, byte[]> AttachmentContents = new Dictionary<long, byte[]>();
+        public readonly List<RequestDefinition> RequestDefinitions = new List<RequestDefinition>();
+        public readonly List<RequestFormTemplate> FormTemplates = new List<RequestFormTemplate>();
+        public readonly List<WorkflowDefinition> WorkflowDefinitions = new List<WorkflowDefinition>();
+        public readonly List<NotificationTemplate> NotificationTemplates = new List<NotificationTemplate>();
         long nextId;
         public long NextId() => ++nextId;
     }
@@ -60,6 +68,10 @@ namespace Trisul.Workflows.RequestManagementService
         public ManagementDataService ManagementDataService { get; }
         public ManagementService ManagementService { get; }
 
+        public DbContextFactory DbContextFactory => new DbContextFactory(ManagementDataService);
+
+        public WorkflowHost.SqlTracking.TrackingDbContext GetTrackingDbContext() => new WorkflowHost.SqlTracking.TrackingDbContext();
+
         /// <summary>All prompt requests with their request forms, for queries.</summary>
         public IQueryable<PromptRequestData> PromptRequests => ManagementDataService.AllPrompts();
 
@@ -75,6 +87,34 @@ namespace Trisul.Workflows.RequestManagementService
         public Connection GetConnection(string name, ConnectionType type) => ManagementDataService.GetConnections(type).FirstOrDefault(c => c.Name == name);
 
         public ApprovalMatrix GetApprovalMatrix(string tierName) => ManagementDataService.GetApprovalMatrix(tierName);
+    }
+
+    /// <summary>Opens query views on the request-management store.</summary>
+    public class DbContextFactory
+    {
+        readonly ManagementDataService data;
+        internal DbContextFactory(ManagementDataService data) { this.data = data; }
+        public RmsDbContext Create() => new RmsDbContext(data);
+    }
+
+    public class RmsDbContext : IDisposable
+    {
+        internal RmsDbContext(ManagementDataService data)
+        {
+            RequestForms = data.GetRequestForms(null, null, null, null, true, false).AsQueryable();
+            Users = data.GetUserIds().Select(data.GetUser).ToList().AsQueryable();
+        }
+
+        public IQueryable<RequestForm> RequestForms { get; }
+        public IQueryable<User> Users { get; }
+        public void Dispose() { }
+    }
+
+    /// <summary>A request form's workflow instance.</summary>
+    public class RequestWorkflowInstance
+    {
+        public Guid InstanceId { get; set; }
+        public RequestForm RequestForm { get; set; }
     }
 
     public class ManagementDataService
@@ -139,14 +179,18 @@ namespace Trisul.Workflows.RequestManagementService
 
         public RequestFormAttachmentData GetRequestFormAttachmentByName(long requestFormId, string name) => GetRequestFormAttachments(requestFormId).FirstOrDefault(a => a.Name == name);
 
-        public long AddRequestFormAttachment(long requestFormId, RequestFormAttachmentData attachment)
+        public RequestFormAttachment AddRequestFormAttachment(long requestFormId, RequestFormAttachmentData attachment)
         {
             lock (store)
             {
                 var form = store.Forms.FirstOrDefault(f => f.Id == requestFormId) ?? throw new InvalidOperationException($"Request form {requestFormId} not found.");
                 attachment.AttachmentId = store.NextId();
                 form.Attachments.Add(attachment);
-                return attachment.AttachmentId;
+                return new RequestFormAttachment
+                {
+                    RequestFormId = requestFormId,
+                    AttachedResource = new Attachment { Id = attachment.AttachmentId, Name = attachment.Name, AttachmentCategory = attachment.AttachmentCategory, AttachmentFileType = attachment.AttachmentFileType },
+                };
             }
         }
 
@@ -213,6 +257,19 @@ namespace Trisul.Workflows.RequestManagementService
 
         // ---- prompts ----
 
+        /// <summary>The prompts put to a user (null: anyone) since a time, leaving out those in the given states.</summary>
+        public IEnumerable<UserPromptRequest> GetUserPromptRequestsExcludingStates(string userId, DateTime? fromDateTime, long? startIndex, int? take, params PromptState[] excludedStates)
+        {
+            lock (store)
+            {
+                var prompts = store.Prompts.Where(p => (fromDateTime == null || p.RequestedTime >= fromDateTime)
+                    && (excludedStates == null || !excludedStates.Contains(p.State))
+                    && (userId == null || p.RespondedUserId == userId || (p.PromptRequestJson ?? "").Contains("\"" + userId + "\"")))
+                    .OrderBy(p => p.RequestedTime).Skip((int)(startIndex ?? 0));
+                return (take.HasValue ? prompts.Take(take.Value) : prompts).ToList();
+            }
+        }
+
         public List<PromptRequestData> GetPromptRequests(long requestFormId)
         {
             lock (store) return store.Prompts.Where(p => p.RelatedRequestFormId == requestFormId).ToList();
@@ -268,6 +325,182 @@ namespace Trisul.Workflows.RequestManagementService
         public void DeleteUser(string userId)
         {
             lock (store) store.Users.RemoveAll(u => string.Equals(u.UserId, userId, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public RequestWorkflowInstance GetRequestWorkflowInstance(long requestFormId)
+        {
+            var form = GetRequestForm(requestFormId);
+            return form?.RequestWorkflowInstanceId == null ? null : new RequestWorkflowInstance { InstanceId = form.RequestWorkflowInstanceId.Value, RequestForm = form };
+        }
+
+        /// <summary>Messages the running workflow wrote; no Workflow runtime runs here, so none.</summary>
+        public List<Contracts.Models.Logs.WorkflowInstanceMessage> GetRequestWorkflowInstanceMessages(Guid instanceId) => new List<Contracts.Models.Logs.WorkflowInstanceMessage>();
+
+        /// <summary>Prompts put to approvers, oldest first; completed ones only when asked.</summary>
+        public List<PromptRequestData> GetApprovalRequests(bool isIncludeCompleted, long? startIndex, int? take)
+        {
+            lock (store)
+            {
+                var prompts = store.Prompts.Where(p => p.ParticipantRole == ParticipantRoles.Approver && (isIncludeCompleted || p.State == PromptState.Pending))
+                    .OrderBy(p => p.RequestedTime).Skip((int)(startIndex ?? 0));
+                return (take.HasValue ? prompts.Take(take.Value) : prompts).ToList();
+            }
+        }
+
+        public UserRequestsSummary GetUserRequestsSummary(string userId)
+        {
+            lock (store)
+            {
+                var open = new[] { RequestFormState.Pending, RequestFormState.Submitted, RequestFormState.Waiting, RequestFormState.SentToApprover, RequestFormState.ApprovedPendingExecution, RequestFormState.Accepted, RequestFormState.Forwarded };
+                var mine = store.Forms.Where(f => f.SubmittedByUserId == userId).ToList();
+                return new UserRequestsSummary
+                {
+                    UserId = userId,
+                    Pending = mine.Count(f => open.Contains(f.FormState)),
+                    Completed = mine.Count(f => !open.Contains(f.FormState)),
+                    PendingApprovals = GetUserPromptRequestsExcludingStates(userId, null, null, null, PromptState.Responded, PromptState.Complete).Count(),
+                };
+            }
+        }
+
+        // ---- definitions and templates ----
+
+        public RequestDefinition AddRequestDefinition(string name, string description, long requestFormTemplateId, long workflowDefinitionId)
+        {
+            lock (store)
+            {
+                var d = new RequestDefinition { Id = store.NextId(), Name = name, Description = description, RequestFormTemplateId = requestFormTemplateId, WorkflowDefinitionId = workflowDefinitionId };
+                store.RequestDefinitions.Add(d);
+                return d;
+            }
+        }
+
+        public RequestDefinition UpdateRequestDefinition(long id, string name, string description, long requestFormTemplateId, long workflowDefinitionId)
+        {
+            lock (store)
+            {
+                var d = GetRequestDefinition(id) ?? throw new InvalidOperationException($"Request definition {id} not found.");
+                d.Name = name; d.Description = description; d.RequestFormTemplateId = requestFormTemplateId; d.WorkflowDefinitionId = workflowDefinitionId;
+                return d;
+            }
+        }
+
+        public RequestDefinition GetRequestDefinition(long id)
+        {
+            lock (store) return store.RequestDefinitions.FirstOrDefault(d => d.Id == id);
+        }
+
+        public List<RequestDefinition> GetRequestDefinitions()
+        {
+            lock (store) return store.RequestDefinitions.ToList();
+        }
+
+        public void DeleteRequestDefinition(long id)
+        {
+            lock (store) store.RequestDefinitions.RemoveAll(d => d.Id == id);
+        }
+
+        public RequestFormTemplate AddRequestFormTemplate(string name)
+        {
+            lock (store)
+            {
+                var t = new RequestFormTemplate { Id = store.NextId(), Name = name };
+                store.FormTemplates.Add(t);
+                return t;
+            }
+        }
+
+        public RequestFormTemplate UpdateRequestFormTemplate(long id, string name)
+        {
+            lock (store)
+            {
+                var t = GetRequestFormTemplate(id) ?? throw new InvalidOperationException($"Request form template {id} not found.");
+                t.Name = name;
+                return t;
+            }
+        }
+
+        public RequestFormTemplate GetRequestFormTemplate(long id)
+        {
+            lock (store) return store.FormTemplates.FirstOrDefault(t => t.Id == id);
+        }
+
+        public List<RequestFormTemplate> GetRequestFormTemplates()
+        {
+            lock (store) return store.FormTemplates.ToList();
+        }
+
+        public void DeleteRequestFormTemplate(long id)
+        {
+            lock (store) store.FormTemplates.RemoveAll(t => t.Id == id);
+        }
+
+        public WorkflowDefinition AddWorkflowDefinition(string name, string version, WorkflowPackage package)
+        {
+            lock (store)
+            {
+                var d = new WorkflowDefinition { Id = store.NextId(), Name = name, Version = version, PackageJson = JsonConvert.SerializeObject(package) };
+                store.WorkflowDefinitions.Add(d);
+                return d;
+            }
+        }
+
+        public WorkflowDefinition UpdateWorkflowDefinition(long id, string name, string version, WorkflowPackage package)
+        {
+            lock (store)
+            {
+                var d = GetWorkflowDefinition(id) ?? throw new InvalidOperationException($"Workflow definition {id} not found.");
+                d.Name = name; d.Version = version; d.PackageJson = JsonConvert.SerializeObject(package);
+                return d;
+            }
+        }
+
+        public WorkflowDefinition GetWorkflowDefinition(long id)
+        {
+            lock (store) return store.WorkflowDefinitions.FirstOrDefault(d => d.Id == id);
+        }
+
+        public List<WorkflowDefinition> GetWorkflowDefinitions()
+        {
+            lock (store) return store.WorkflowDefinitions.ToList();
+        }
+
+        public void DeleteWorkflowDefinition(long id)
+        {
+            lock (store) store.WorkflowDefinitions.RemoveAll(d => d.Id == id);
+        }
+
+        public NotificationTemplate GetNotificationTemplate(string name)
+        {
+            lock (store) return store.NotificationTemplates.FirstOrDefault(t => t.Name == name);
+        }
+
+        public List<string> GetNotificationTemplateNames()
+        {
+            lock (store) return store.NotificationTemplates.Select(t => t.Name).ToList();
+        }
+
+        public void AddNotificationTemplates(string name, string content, string contentType)
+        {
+            lock (store)
+            {
+                if (GetNotificationTemplate(name) != null) throw new InvalidOperationException($"Notification template '{name}' already exists.");
+                store.NotificationTemplates.Add(new NotificationTemplate { Name = name, Content = content, ContentType = contentType });
+            }
+        }
+
+        public void UpdateNotificationTemplates(string name, string content, string contentType)
+        {
+            lock (store)
+            {
+                var t = GetNotificationTemplate(name) ?? throw new InvalidOperationException($"Notification template '{name}' not found.");
+                t.Content = content; t.ContentType = contentType;
+            }
+        }
+
+        public void DeleteNotificationTemplates(string name)
+        {
+            lock (store) store.NotificationTemplates.RemoveAll(t => t.Name == name);
         }
 
         // ---- connections ----
@@ -370,6 +603,40 @@ namespace Trisul.Workflows.RequestManagementService
             lock (store) return store.Prompts.Where(p => p.InstanceId == instanceId).ToList();
         }
 
+        public void SaveAttachmentContentAsStream(long requestFormId, Attachment attachment, System.IO.Stream content)
+        {
+            using (var buffer = new System.IO.MemoryStream())
+            {
+                content.CopyTo(buffer);
+                lock (store) store.AttachmentContents[attachment.Id] = buffer.ToArray();
+            }
+        }
+
+        /// <summary>The stored content of an attachment; null when none was saved.</summary>
+        public byte[] GetAttachmentContentAsBytes(long attachmentId)
+        {
+            lock (store) return store.AttachmentContents.TryGetValue(attachmentId, out var bytes) ? bytes : null;
+        }
+
+        /// <summary>Where the attachment's content is served from (relative to the request-management service).</summary>
+        public string GetAttachmentContentUri(RequestFormAttachmentData attachment)
+            => attachment == null ? null : $"attachments/{attachment.AttachmentId}/{Uri.EscapeDataString(attachment.Name ?? "")}";
+
+        public void CancelWorkflow(Guid instanceId) => EndInstance(instanceId, RequestFormState.Canceled);
+        public void TerminateWorkflow(Guid instanceId, string reason) => EndInstance(instanceId, RequestFormState.Failed);
+        public void AbortWorkflow(Guid instanceId, string reason) => EndInstance(instanceId, RequestFormState.Error);
+
+        void EndInstance(Guid instanceId, RequestFormState state)
+        {
+            lock (store)
+            {
+                var form = store.Forms.FirstOrDefault(f => f.RequestWorkflowInstanceId == instanceId) ?? throw new InvalidOperationException($"Workflow instance {instanceId} not found.");
+                form.FormState = state;
+                form.LastModifiedDate = DateTime.UtcNow;
+                foreach (var p in store.Prompts.Where(p => p.InstanceId == instanceId && p.PromptStatus == PromptState.Pending)) p.PromptStatus = PromptState.Complete;
+            }
+        }
+
         /// <summary>Records a participant's answer to a pending prompt; a prompt already answered refuses it.</summary>
         public UpdatePromptResponseResult UpdatePromptResponse(PromptResponse response)
         {
@@ -386,6 +653,7 @@ namespace Trisul.Workflows.RequestManagementService
                 prompt.RespondedUserId = response.RespondedUserId;
                 prompt.ResponseReason = response.ResponseReason;
                 prompt.PromptStatus = PromptState.Responded;
+                prompt.RespondedTime = DateTime.UtcNow;
                 prompt.StateReason = "OK";
                 var approved = string.Equals((response.ResponseJson ?? "").Trim().Trim('"'), "ok", StringComparison.OrdinalIgnoreCase);
                 prompt.RelatedRequestForm.FormState = approved ? RequestFormState.Accepted : RequestFormState.Rejected;

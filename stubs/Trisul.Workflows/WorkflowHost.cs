@@ -36,3 +36,25 @@ namespace Trisul.Workflows.RequestManagement.DataContext
         }
     }
 }
+
+namespace Trisul.Workflows.WorkflowHost.SqlTracking
+{
+    using Trisul.Workflows.Contracts.Models.Tracking;
+
+    public class WorkflowInstanceEventsTable : WorkflowInstanceEvent { }
+    public class ActivityInstanceEventsTable : ActivityInstanceEvent { }
+    public class BookmarkResumptionEventsTable : BookmarkResumptionEvent { }
+    public class CustomTrackingEventsTable : CustomTrackingEvent { }
+    public class ExtendedActivityEventsTable : ExtendedActivityEvent { }
+
+    /// <summary>The workflow tracking tables; no Workflow runtime runs here, so they hold no rows.</summary>
+    public class TrackingDbContext : IDisposable
+    {
+        public System.Linq.IQueryable<WorkflowInstanceEventsTable> WorkflowInstanceEventsTables { get; } = System.Linq.Queryable.AsQueryable(new WorkflowInstanceEventsTable[0]);
+        public System.Linq.IQueryable<ActivityInstanceEventsTable> ActivityInstanceEventsTables { get; } = System.Linq.Queryable.AsQueryable(new ActivityInstanceEventsTable[0]);
+        public System.Linq.IQueryable<BookmarkResumptionEventsTable> BookmarkResumptionEventsTables { get; } = System.Linq.Queryable.AsQueryable(new BookmarkResumptionEventsTable[0]);
+        public System.Linq.IQueryable<CustomTrackingEventsTable> CustomTrackingEventsTables { get; } = System.Linq.Queryable.AsQueryable(new CustomTrackingEventsTable[0]);
+        public System.Linq.IQueryable<ExtendedActivityEventsTable> ExtendedActivityEventsTables { get; } = System.Linq.Queryable.AsQueryable(new ExtendedActivityEventsTable[0]);
+        public void Dispose() { }
+    }
+}
