@@ -116,6 +116,13 @@ namespace Trisul.Workflows.Contracts.Models.RequestManagement
         }
     }
 
+    /// <summary>A prompt offering a choice among strings.</summary>
+    public class StringChoicePrompt
+    {
+        public string Message { get; set; }
+        public List<string> Choices { get; set; } = new List<string>();
+    }
+
     /// <summary>A participant's answer to a prompt request.</summary>
     public class PromptResponse
     {

@@ -33,6 +33,21 @@ namespace Trisul.Workflows.Contracts.Providers
 
 namespace Trisul.Workflows.Contracts.Utils
 {
+    public static class SerializationUtil
+    {
+        /// <summary>The object as JSON, gzip-compressed, as Base64.</summary>
+        public static string JsonSerializeAndCompressToBase64(object value)
+        {
+            var json = System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(value));
+            using (var output = new System.IO.MemoryStream())
+            {
+                using (var gzip = new System.IO.Compression.GZipStream(output, System.IO.Compression.CompressionMode.Compress))
+                    gzip.Write(json, 0, json.Length);
+                return System.Convert.ToBase64String(output.ToArray());
+            }
+        }
+    }
+
     public static class DataMapper
     {
         /// <summary>The object's public readable properties of simple type as prefix+name -> text (null values as empty).</summary>

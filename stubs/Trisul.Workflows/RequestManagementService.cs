@@ -622,6 +622,10 @@ namespace Trisul.Workflows.RequestManagementService
         public string GetAttachmentContentUri(RequestFormAttachmentData attachment)
             => attachment == null ? null : $"attachments/{attachment.AttachmentId}/{Uri.EscapeDataString(attachment.Name ?? "")}";
 
+        /// <summary>Starting an authored workflow package needs the Workflow runtime, which does not run here.</summary>
+        public Guid CreateWorkflow(object package, object inputs, System.Activities.WorkflowIdentity identity, bool isStart)
+            => throw new NotSupportedException("Workflow packages cannot run: no Workflow runtime is available.");
+
         public void CancelWorkflow(Guid instanceId) => EndInstance(instanceId, RequestFormState.Canceled);
         public void TerminateWorkflow(Guid instanceId, string reason) => EndInstance(instanceId, RequestFormState.Failed);
         public void AbortWorkflow(Guid instanceId, string reason) => EndInstance(instanceId, RequestFormState.Error);
