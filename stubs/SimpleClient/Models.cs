@@ -64,7 +64,6 @@ namespace SimpleClient
 
     public class ResourcePoolData
     {
-        public string Name { get; set; }
         public int AvailableCPUMHz { get; set; }
         public long AvailableMemoryMB { get; set; }
     }

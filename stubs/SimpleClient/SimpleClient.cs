@@ -55,7 +55,7 @@ namespace SimpleClient
         public ResourcePoolData GetRootResourcePoolDetails()
         {
             var inv = Inventory;
-            return new ResourcePoolData { Name = "Resources" };
+            return new ResourcePoolData();
         }
 
         public new List<DataStoreSummaryInfo> GetDataStores() => base.GetDataStores().GetResult<List<DataStoreSummaryInfo>>();

@@ -32,8 +32,7 @@ namespace VMware.Vim
         public ManagedObjectReference HostFolder { get; set; }
     }
 
-    public class ComputeResource : EntityViewBase { }
-    public class ClusterComputeResource : ComputeResource { }
+    public class ClusterComputeResource : EntityViewBase { }
     public class ResourcePool : EntityViewBase { }
     public class StoragePod : Folder { }
     public class HostSystem : EntityViewBase { }

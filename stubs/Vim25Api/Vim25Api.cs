@@ -18,8 +18,6 @@ namespace Vim25Api
 
     public class TaskInfo
     {
-        public string key { get; set; }
-        public int eventChainId { get; set; }
         public TaskInfoState state { get; set; }
         public int progress { get; set; }
         public DateTime completeTime { get; set; }
@@ -38,7 +36,6 @@ namespace Vim25Api
 
     public class VirtualMachineSnapshotTree
     {
-        public ManagedObjectReference snapshot { get; set; }
         public string backupManifest { get; set; }
         public DateTime createTime { get; set; }
         public string description { get; set; }
@@ -62,13 +59,11 @@ namespace Vim25Api
     public class PerfSampleInfo
     {
         public DateTime timestamp { get; set; }
-        public int interval { get; set; }
     }
 
     public class PerfMetricId
     {
         public int counterId { get; set; }
-        public string instance { get; set; }
     }
 
     public class PerfMetricSeries
