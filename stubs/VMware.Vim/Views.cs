@@ -32,8 +32,7 @@ namespace VMware.Vim
         public ManagedObjectReference HostFolder { get; set; }
     }
 
-    public class ComputeResource : EntityViewBase { }
-    public class ClusterComputeResource : ComputeResource { }
+    public class ClusterComputeResource : EntityViewBase { }
     public class ResourcePool : EntityViewBase { }
     public class StoragePod : Folder { }
     public class HostSystem : EntityViewBase { }
@@ -89,6 +88,7 @@ namespace VMware.Vim
 
     public class VirtualMachine : EntityViewBase
     {
+        public ManagedObjectReference ResourcePool { get; set; }
         public VirtualMachineConfigInfo Config { get; set; } = new VirtualMachineConfigInfo();
         public VirtualMachineSummary Summary { get; set; } = new VirtualMachineSummary();
     }
@@ -100,6 +100,8 @@ namespace VMware.Vim
 
     public class VirtualHardware
     {
+        public int NumCPU { get; set; } = 1;
+        public int MemoryMB { get; set; } = 1024;
         public VirtualDevice[] Device { get; set; } = new VirtualDevice[0];
     }
 
