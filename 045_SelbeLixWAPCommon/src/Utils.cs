@@ -110,7 +110,7 @@ namespace SelbeLix.WAP.Common
         /// <param name="lookupPaths">directories to look for operation templates</param>
         /// <returns></returns>
         public static string GetOperationTemplateFromFile(string fileName, string baseDir, string[] lookupPaths,
-            string subLookupPath)
+            string subLookupPath = null)
         {
             string operationTemplatePath;
             // Returns null when no lookup path holds the file.
