@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Microsoft.WindowsAzure.Commerce.Operations.Core;
 using SelbeLix.WAP.Common;
 using Newtonsoft.Json;
 

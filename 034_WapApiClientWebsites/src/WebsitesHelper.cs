@@ -1,6 +1,7 @@
 using Microsoft.Web.Hosting.Administration;
 using Microsoft.Web.Hosting.Administration.Client;
 using Microsoft.WindowsAzurePack.Samples;
+using Microsoft.WindowsAzure.Server.AdminManagement;
 using Microsoft.WindowsAzurePack.Samples.DataContracts;
 using System;
 using System.Collections.Generic;

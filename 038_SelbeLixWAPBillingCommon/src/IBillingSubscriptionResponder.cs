@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Microsoft.WindowsAzurePack.Samples.DataContracts;
+using Microsoft.WindowsAzure.Server.Management;
 
 namespace SelbeLix.WAP.Billing.Common
 {

@@ -27,7 +27,6 @@ using SelbeLix.Csp.Common;
 using SelbeLix.Csp.Common.DataContracts.V2;
 using SelbeLix.Payment.Contracts.Payment;
 using SelbeLix.Payment.Contracts;
-using Microsoft.WindowsAzure.Management.Common;
 using SelbeLix.Csp.Common.DataContracts;
 using SelbeLix.Billing.AppSettings.Utilities;
 using System.Data.SqlClient;

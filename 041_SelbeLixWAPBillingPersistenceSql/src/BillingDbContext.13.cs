@@ -45,7 +45,6 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
     using System.Net;
     using System.Security;
     using System.Threading.Tasks;
-    using Microsoft.WindowsAzure.Management.Billing.Automation;
     using SelbeLix.Billing.Common;
 
     public partial class BillingDbContext : DbContext, IAgentRepository, IPaymentRepository, ISelbeLixBillingRepository, IRepository, IUsageRepository, ICspRepository, IPricingRepository,

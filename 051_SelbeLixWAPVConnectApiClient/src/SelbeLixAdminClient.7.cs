@@ -14,7 +14,6 @@ using SelbeLix.WAP.VConnect.DataContracts.ResourceProvider;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
 using SelbeLix.WAP.VConnect.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
-using Microsoft.WindowsAzure.Management.Monitoring.ResourceProvider.Models;
 using Microsoft.WindowsAzure.Management.Models;
 using Trisul.Workflows.Contracts.Models.RequestManagement;
 using Trisul.Workflows.Contracts.Models.RequestForm;

@@ -5,9 +5,7 @@ using System.Web.Http;
 using SelbeLix.Billing.WAP.Services;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.WAPContracts;
-using Microsoft.WindowsAzure.Management.Monitoring.ResourceProvider.Models;
 using SelbeLix.WAP.Common.ManagementAdapters.Monitoring;
-using Microsoft.WindowsAzure.Commerce.RDFE;
 using Microsoft.WindowsAzure.Server.Management;
 using SelbeLix.Billing.WAP.ViewModels;
 

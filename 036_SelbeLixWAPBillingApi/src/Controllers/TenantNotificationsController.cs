@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Web.Http;
 using Microsoft.Practices.Unity;
 using Microsoft.WindowsAzure.Server.Management;
-using Microsoft.WindowsAzure.Server.Management.Common;
 using WebAPI.OutputCache;
 using SelbeLix.Infra.Operations.DeploymentService;
 using SelbeLix.WAP.Billing.Common.Operations;

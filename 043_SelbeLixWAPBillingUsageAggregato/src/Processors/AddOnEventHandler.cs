@@ -5,7 +5,6 @@ using SelbeLix.WAP.Billing.Common.WAPContracts;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using Microsoft.WindowsAzure.Server.AdminManagement;
 using Microsoft.WindowsAzure.Server.Management;
-using Microsoft.WindowsAzure.Server.Management.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,6 @@ using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
 using SelbeLix.WAP.Billing.UsageAggregator.InvoiceGeneration;
 using SelbeLix.WAP.Billing.UsageAggregator.Settings;
-using Microsoft.WindowsAzure.Commerce.Aggregation.Processors;
 using System;
 using System.Collections.Generic;
 using System.Linq;

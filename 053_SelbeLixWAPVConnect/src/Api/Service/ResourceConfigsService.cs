@@ -10,7 +10,6 @@ using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
-using Microsoft.WindowsAzure.Management.Monitoring.Models;
 using Newtonsoft.Json;
 
 namespace SelbeLix.WAP.VConnect.Api.Service

@@ -56,13 +56,11 @@ using Microsoft.WindowsAzure.Management.Monitoring.ResourceProvider.DataContract
 using SelbeLix.Operations.Shared;
 
 using SelbeLix.WAP.VConnect.ScriptExtensions;
-using Microsoft.WindowsAzure.Server.Management.Compute.Models;
 
 using VConnectApiClient = SelbeLix.WAP.VConnect.ApiClient.VConnectApiClient;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.DataContracts.Users;
 using SelbeLix.WAP.VConnect.ScriptExtensions.Common;
-using Microsoft.WindowsAzure.Management.Monitoring.ResourceProvider;
 
 using SelbeLix.Operations.Shared.WebAPIClient;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Extensions;

@@ -1,0 +1,269 @@
+// Stand-in for the Windows Azure Pack admin API client (Microsoft.WindowsAzure.Server.AdminManagement.AdminManagementClient).
+// No WAP service management API can be had here: the client answers from WapStore, an in-process store that keeps
+// the plans, add-ons, users, subscriptions and resource providers that calls (or a test's setup) put there.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.WindowsAzure.Management.Models;
+using Microsoft.WindowsAzure.Server.Management;
+
+namespace Microsoft.WindowsAzure.Server.AdminManagement
+{
+    public class AdminManagementClient : IDisposable
+    {
+        public AdminManagementClient(Uri baseEndpoint, HttpMessageHandler handler)
+        {
+            BaseEndpoint = baseEndpoint;
+            Handler = handler;
+        }
+
+        public Uri BaseEndpoint { get; private set; }
+        public HttpMessageHandler Handler { get; private set; }
+
+        // Plans and add-ons
+        public Task<Plan> CreatePlanAsync(Plan plan)
+        {
+            if (string.IsNullOrEmpty(plan.Id)) plan.Id = Guid.NewGuid().ToString("N");
+            lock (WapStore.Sync) WapStore.Plans[plan.Id] = plan;
+            return Task.FromResult(plan);
+        }
+
+        public Task<Plan> GetPlanAsync(string planId)
+        {
+            lock (WapStore.Sync) return Task.FromResult(WapStore.Find(WapStore.Plans, planId, "Plan"));
+        }
+
+        public Task<PlanList> ListPlansAsync(bool includePrivate)
+        {
+            lock (WapStore.Sync) return Task.FromResult(new PlanList(WapStore.Plans.Values.Where(p => includePrivate || p.State != PlanState.Private)));
+        }
+
+        public Task<PlanAddOn> CreateAddOnAsync(PlanAddOn addOn)
+        {
+            if (string.IsNullOrEmpty(addOn.Id)) addOn.Id = Guid.NewGuid().ToString("N");
+            lock (WapStore.Sync) WapStore.AddOns[addOn.Id] = addOn;
+            return Task.FromResult(addOn);
+        }
+
+        public Task<PlanAddOn> GetAddOnAsync(string addOnId)
+        {
+            lock (WapStore.Sync) return Task.FromResult(WapStore.Find(WapStore.AddOns, addOnId, "Add-on"));
+        }
+
+        public Task<PlanAddOnList> ListAddOnsAsync(bool includePrivate)
+        {
+            lock (WapStore.Sync) return Task.FromResult(new PlanAddOnList(WapStore.AddOns.Values.Where(a => includePrivate || a.State != PlanState.Private)));
+        }
+
+        // Users
+        public Task<User> GetUserAsync(string userName)
+        {
+            lock (WapStore.Sync) return Task.FromResult(WapStore.Find(WapStore.Users, userName, "User"));
+        }
+
+        public Task<User> CreateUserAsync(User user)
+        {
+            lock (WapStore.Sync)
+            {
+                if (WapStore.Users.ContainsKey(user.Name))
+                    throw new ManagementClientException(HttpStatusCode.Conflict, "User '" + user.Name + "' already exists.");
+                user.CreatedTime = DateTime.UtcNow;
+                WapStore.Users[user.Name] = user;
+            }
+            return Task.FromResult(user);
+        }
+
+        public Task<QueryResult<User>> ListUsersAsync(Query query)
+        {
+            lock (WapStore.Sync) return Task.FromResult(WapStore.Page(WapStore.Users.Values, query, u => new[] { u.Name, u.Email }));
+        }
+
+        // Subscriptions
+        public Task<AdminSubscription> ProvisionSubscriptionAsync(AzureProvisioningInfo info)
+        {
+            lock (WapStore.Sync)
+            {
+                var plan = WapStore.Find(WapStore.Plans, info.PlanId, "Plan");
+                var id = (info.SubscriptionId == Guid.Empty ? Guid.NewGuid() : info.SubscriptionId).ToString();
+                var sub = new AdminSubscription
+                {
+                    SubscriptionID = id,
+                    SubscriptionName = info.FriendlyName ?? plan.DisplayName,
+                    FriendlyName = info.FriendlyName,
+                    PlanId = plan.Id,
+                    AccountAdminLiveEmailId = info.AccountAdminLiveEmailId,
+                    AccountAdminLivePuid = info.AccountAdminLivePuid,
+                    ServiceAdminLiveEmailId = info.ServiceAdminLiveEmailId,
+                    ServiceAdminLivePuid = info.ServiceAdminLivePuid,
+                    State = SubscriptionState.Active,
+                    LifecycleState = SubscriptionLifecycleState.Provisioned,
+                    Created = DateTime.UtcNow,
+                    Services = plan.ServiceQuotas.Select(q => new SubscriptionService
+                    {
+                        Type = q.ServiceName,
+                        InstanceId = q.ServiceInstanceId,
+                        BaseQuotaSettings = q.Settings.Select(s => new ServiceQuotaSetting { Key = s.Key, Value = s.Value }).ToList()
+                    }).ToList()
+                };
+                WapStore.Subscriptions[id] = sub;
+                plan.SubscriptionCount++;
+                return Task.FromResult(sub);
+            }
+        }
+
+        public Task<AdminSubscription> GetSubscriptionAsync(string subscriptionId)
+        {
+            lock (WapStore.Sync) return Task.FromResult(WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription"));
+        }
+
+        public Task<QueryResult<AdminSubscription>> ListSubscriptionsAsync(Query query)
+        {
+            lock (WapStore.Sync)
+                return Task.FromResult(WapStore.Page(WapStore.Subscriptions.Values, query,
+                    s => new[] { s.SubscriptionID, s.SubscriptionName, s.AccountAdminLiveEmailId, s.PlanId }));
+        }
+
+        public Task<AdminSubscription> EnableSubscriptionAsync(string subscriptionId) { return SetState(subscriptionId, SubscriptionState.Active); }
+
+        public Task<AdminSubscription> DisableSubscriptionAsync(string subscriptionId) { return SetState(subscriptionId, SubscriptionState.Suspended); }
+
+        public Task<AdminSubscription> DeprovisionSubscriptionAsync(string subscriptionId, bool deleteResources)
+        {
+            lock (WapStore.Sync)
+            {
+                var sub = WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription");
+                WapStore.Subscriptions.Remove(subscriptionId);
+                sub.State = SubscriptionState.Deleted;
+                sub.LifecycleState = SubscriptionLifecycleState.Deprovisioned;
+                return Task.FromResult(sub);
+            }
+        }
+
+        public Task<PlanAddOnReference> SubscribeToAddOn(string subscriptionId, PlanAddOnReference addOnReference)
+        {
+            lock (WapStore.Sync)
+            {
+                var sub = WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription");
+                WapStore.Find(WapStore.AddOns, addOnReference.AddOnId, "Add-on");
+                var added = new PlanAddOnReference
+                {
+                    AddOnId = addOnReference.AddOnId,
+                    AddOnInstanceId = Guid.NewGuid().ToString(),
+                    AcquisitionTime = DateTime.UtcNow
+                };
+                sub.AddOnReferences.Add(added);
+                return Task.FromResult(added);
+            }
+        }
+
+        /// <summary>Usage of each service of the subscription: the number of its add-ons against its quota settings.</summary>
+        public Task<List<ServiceUsageSummary>> ListUsageSummariesAsync(string subscriptionId)
+        {
+            lock (WapStore.Sync)
+            {
+                var sub = WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription");
+                return Task.FromResult(sub.Services.Select(s => new ServiceUsageSummary
+                {
+                    ServiceName = s.Type,
+                    ServiceDisplayName = s.Type,
+                    RetrievedSuccessfully = true,
+                    Usages = WapStore.UsagesFor(subscriptionId, s.Type)
+                }).ToList());
+            }
+        }
+
+        // Resource providers
+        public Task<List<ResourceProvider>> ListResourceProvidersAsync(bool includeHidden)
+        {
+            lock (WapStore.Sync) return Task.FromResult(WapStore.ResourceProviders.Values.ToList());
+        }
+
+        public Task<ResourceProvider> GetResourceProviderAsync(string name, string instanceId)
+        {
+            lock (WapStore.Sync)
+            {
+                var rp = WapStore.ResourceProviders.Values.FirstOrDefault(r => r.Name == name
+                    && (instanceId == Guid.Empty.ToString() || r.InstanceId == instanceId));
+                if (rp == null) throw new ManagementClientException(HttpStatusCode.NotFound, "Resource provider '" + name + "' not found.");
+                return Task.FromResult(rp);
+            }
+        }
+
+        public Task<ResourceProvider> CreateResourceProviderAsync(ResourceProvider rp)
+        {
+            lock (WapStore.Sync)
+            {
+                if (WapStore.ResourceProviders.Values.Any(r => r.Name == rp.Name))
+                    throw new ManagementClientException(HttpStatusCode.Conflict, "Resource provider '" + rp.Name + "' already exists.");
+                rp.InstanceId = Guid.NewGuid().ToString();
+                WapStore.ResourceProviders[rp.InstanceId] = rp;
+                return Task.FromResult(rp);
+            }
+        }
+
+        public Task<ResourceProvider> UpdateResourceProviderAsync(string name, string instanceId, ResourceProvider rp, bool force)
+        {
+            lock (WapStore.Sync)
+            {
+                WapStore.Find(WapStore.ResourceProviders, instanceId, "Resource provider");
+                rp.Name = name;
+                rp.InstanceId = instanceId;
+                WapStore.ResourceProviders[instanceId] = rp;
+                return Task.FromResult(rp);
+            }
+        }
+
+        public Task DeleteResourceProviderAsync(string name, string instanceId)
+        {
+            lock (WapStore.Sync) WapStore.ResourceProviders.Remove(WapStore.Find(WapStore.ResourceProviders, instanceId, "Resource provider").InstanceId);
+            return Task.FromResult(0);
+        }
+
+        /// <summary>Calls each test address with the admin endpoint's Basic credentials, as WAP does before registering a provider.</summary>
+        public async Task<ResourceProviderVerificationResult> VerifyResourceProviderAsync(ResourceProvider rp, ResourceProviderVerificationTestList tests)
+        {
+            var result = new ResourceProviderVerificationResult();
+            foreach (var test in tests)
+            {
+                var ep = test.IsAdmin ? (ResourceProviderEndpoint)rp.AdminEndpoint : rp.TenantEndpoint;
+                var r = new ResourceProviderVerificationTestResult { TestUri = test.TestUri };
+                try
+                {
+                    using (var http = new HttpClient())
+                    {
+                        if (ep != null && ep.AuthenticationMode == AuthenticationMode.Basic)
+                            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic",
+                                Convert.ToBase64String(Encoding.UTF8.GetBytes(ep.AuthenticationUsername + ":" + ep.AuthenticationPassword)));
+                        var response = await http.GetAsync(test.TestUri).ConfigureAwait(false);
+                        r.Succeeded = response.IsSuccessStatusCode;
+                        r.Message = response.StatusCode.ToString();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    r.Message = ex.Message;
+                }
+                result.DetailedResults.Add(r);
+            }
+            result.HasFailures = result.DetailedResults.Any(d => !d.Succeeded);
+            return result;
+        }
+
+        Task<AdminSubscription> SetState(string subscriptionId, SubscriptionState state)
+        {
+            lock (WapStore.Sync)
+            {
+                var sub = WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription");
+                sub.State = state;
+                return Task.FromResult(sub);
+            }
+        }
+
+        public void Dispose() { }
+    }
+}

@@ -1,0 +1,68 @@
+// Stand-in for the Windows Azure Pack service management store: what the admin and tenant client stand-ins
+// create, read and change lives here, in memory, for the life of the process.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using Microsoft.WindowsAzure.Management.Models;
+using Microsoft.WindowsAzure.Server.AdminManagement;
+
+namespace Microsoft.WindowsAzure.Server.Management
+{
+    public static class WapStore
+    {
+        public static readonly object Sync = new object();
+        public static readonly Dictionary<string, Plan> Plans = new Dictionary<string, Plan>(StringComparer.OrdinalIgnoreCase);
+        public static readonly Dictionary<string, PlanAddOn> AddOns = new Dictionary<string, PlanAddOn>(StringComparer.OrdinalIgnoreCase);
+        public static readonly Dictionary<string, User> Users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);
+        public static readonly Dictionary<string, AdminSubscription> Subscriptions = new Dictionary<string, AdminSubscription>(StringComparer.OrdinalIgnoreCase);
+        public static readonly Dictionary<string, ResourceProvider> ResourceProviders = new Dictionary<string, ResourceProvider>(StringComparer.OrdinalIgnoreCase);
+
+        internal static T Find<T>(Dictionary<string, T> items, string key, string what)
+        {
+            T item;
+            if (key == null || !items.TryGetValue(key, out item))
+                throw new ManagementClientException(HttpStatusCode.NotFound, what + " '" + key + "' not found.");
+            return item;
+        }
+
+        /// <summary>Filter (text contained in any of the given fields), sort by the named property, then skip/take.</summary>
+        internal static QueryResult<T> Page<T>(IEnumerable<T> all, Query query, Func<T, string[]> fields)
+        {
+            var list = all.ToList();
+            var result = new QueryResult<T> { totalCount = list.Count };
+            IEnumerable<T> q = list;
+            if (query != null && !string.IsNullOrEmpty(query.Filter))
+                q = q.Where(i => fields(i).Any(f => f != null && f.IndexOf(query.Filter, StringComparison.OrdinalIgnoreCase) >= 0));
+            if (query != null && !string.IsNullOrEmpty(query.SortProperty))
+            {
+                var prop = typeof(T).GetProperty(query.SortProperty);
+                if (prop != null)
+                {
+                    bool desc = query.SortDirection != null && query.SortDirection.StartsWith("desc", StringComparison.OrdinalIgnoreCase);
+                    q = desc ? q.OrderByDescending(i => prop.GetValue(i, null)) : q.OrderBy(i => prop.GetValue(i, null));
+                }
+            }
+            var filtered = q.ToList();
+            result.filteredTotalCount = filtered.Count;
+            result.items = filtered.Skip(query?.Skip ?? 0).Take(query?.Take ?? int.MaxValue).ToList();
+            return result;
+        }
+
+        /// <summary>Per quota setting of a service: the limit from the subscription's plan and add-ons, the current value
+        /// as the number of add-ons of that service the subscription holds.</summary>
+        internal static IList<Usage> UsagesFor(string subscriptionId, string serviceName)
+        {
+            var sub = Subscriptions[subscriptionId];
+            var service = sub.Services.First(s => s.Type == serviceName);
+            var addOnQuotas = sub.AddOnReferences.Where(r => AddOns.ContainsKey(r.AddOnId))
+                .SelectMany(r => AddOns[r.AddOnId].ServiceQuotas.Where(q => q.ServiceName == serviceName)).ToList();
+            return service.BaseQuotaSettings.Select(s =>
+            {
+                double limit;
+                double.TryParse(s.Value, out limit);
+                return new Usage { Name = s.Key, DisplayName = s.Key, Limit = limit, CurrentValue = addOnQuotas.Count(q => q.Settings.Any(x => x.Key == s.Key)) };
+            }).ToList();
+        }
+    }
+}
