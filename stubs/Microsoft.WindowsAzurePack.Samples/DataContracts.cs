@@ -17,3 +17,9 @@ namespace Microsoft.WindowsAzurePack.Samples.DataContracts
         [DataMember] public IList<string> FailedSubscriptionIds { get; set; }
     }
 }
+
+namespace Microsoft.WindowsAzurePack.Samples.DataContracts
+{
+    /// <summary>A billing subscription record as the billing sample keeps it.</summary>
+    public interface IBillingSubscription { }
+}
