@@ -1,5 +1,5 @@
 // Stand-in for the Windows Azure Pack admin API client (Microsoft.WindowsAzure.Server.AdminManagement.AdminManagementClient).
-// No WAP service management API can be had here: the client answers from WapStore, an in-process store that keeps
+// No WAP service management API can be had here: the client answers from WapStore, the store stand-in that keeps
 // the plans, add-ons, users, subscriptions and resource providers that calls (or a test's setup) put there.
 using System;
 using System.Collections.Generic;
@@ -28,65 +28,59 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
         // Plans and add-ons
         public Task<Plan> CreatePlanAsync(Plan plan)
         {
-            if (string.IsNullOrEmpty(plan.Id)) plan.Id = Guid.NewGuid().ToString("N");
-            lock (WapStore.Sync) WapStore.Plans[plan.Id] = plan;
-            return Task.FromResult(plan);
+            return WapStore.Answer(() =>
+            {
+                if (string.IsNullOrEmpty(plan.Id)) plan.Id = Guid.NewGuid().ToString("N");
+                return WapStore.Plans[plan.Id] = plan;
+            }, true);
         }
 
-        public Task<Plan> GetPlanAsync(string planId)
-        {
-            lock (WapStore.Sync) return Task.FromResult(WapStore.Find(WapStore.Plans, planId, "Plan"));
-        }
+        public Task<Plan> GetPlanAsync(string planId) { return WapStore.Answer(() => WapStore.Find(WapStore.Plans, planId, "Plan")); }
 
         public Task<PlanList> ListPlansAsync(bool includePrivate)
         {
-            lock (WapStore.Sync) return Task.FromResult(new PlanList(WapStore.Plans.Values.Where(p => includePrivate || p.State != PlanState.Private)));
+            return WapStore.Answer(() => new PlanList(WapStore.Plans.Values.Where(p => includePrivate || p.State != PlanState.Private)));
         }
 
         public Task<PlanAddOn> CreateAddOnAsync(PlanAddOn addOn)
         {
-            if (string.IsNullOrEmpty(addOn.Id)) addOn.Id = Guid.NewGuid().ToString("N");
-            lock (WapStore.Sync) WapStore.AddOns[addOn.Id] = addOn;
-            return Task.FromResult(addOn);
+            return WapStore.Answer(() =>
+            {
+                if (string.IsNullOrEmpty(addOn.Id)) addOn.Id = Guid.NewGuid().ToString("N");
+                return WapStore.AddOns[addOn.Id] = addOn;
+            }, true);
         }
 
-        public Task<PlanAddOn> GetAddOnAsync(string addOnId)
-        {
-            lock (WapStore.Sync) return Task.FromResult(WapStore.Find(WapStore.AddOns, addOnId, "Add-on"));
-        }
+        public Task<PlanAddOn> GetAddOnAsync(string addOnId) { return WapStore.Answer(() => WapStore.Find(WapStore.AddOns, addOnId, "Add-on")); }
 
         public Task<PlanAddOnList> ListAddOnsAsync(bool includePrivate)
         {
-            lock (WapStore.Sync) return Task.FromResult(new PlanAddOnList(WapStore.AddOns.Values.Where(a => includePrivate || a.State != PlanState.Private)));
+            return WapStore.Answer(() => new PlanAddOnList(WapStore.AddOns.Values.Where(a => includePrivate || a.State != PlanState.Private)));
         }
 
         // Users
-        public Task<User> GetUserAsync(string userName)
-        {
-            lock (WapStore.Sync) return Task.FromResult(WapStore.Find(WapStore.Users, userName, "User"));
-        }
+        public Task<User> GetUserAsync(string userName) { return WapStore.Answer(() => WapStore.Find(WapStore.Users, userName, "User")); }
 
         public Task<User> CreateUserAsync(User user)
         {
-            lock (WapStore.Sync)
+            return WapStore.Answer(() =>
             {
                 if (WapStore.Users.ContainsKey(user.Name))
                     throw new ManagementClientException(HttpStatusCode.Conflict, "User '" + user.Name + "' already exists.");
                 user.CreatedTime = DateTime.UtcNow;
-                WapStore.Users[user.Name] = user;
-            }
-            return Task.FromResult(user);
+                return WapStore.Users[user.Name] = user;
+            }, true);
         }
 
         public Task<QueryResult<User>> ListUsersAsync(Query query)
         {
-            lock (WapStore.Sync) return Task.FromResult(WapStore.Page(WapStore.Users.Values, query, u => new[] { u.Name, u.Email }));
+            return WapStore.Answer(() => WapStore.Page(WapStore.Users.Values, query, u => new[] { u.Name, u.Email }));
         }
 
         // Subscriptions
         public Task<AdminSubscription> ProvisionSubscriptionAsync(AzureProvisioningInfo info)
         {
-            lock (WapStore.Sync)
+            return WapStore.Answer(() =>
             {
                 var plan = WapStore.Find(WapStore.Plans, info.PlanId, "Plan");
                 var id = (info.SubscriptionId == Guid.Empty ? Guid.NewGuid() : info.SubscriptionId).ToString();
@@ -110,22 +104,20 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
                         BaseQuotaSettings = q.Settings.Select(s => new ServiceQuotaSetting { Key = s.Key, Value = s.Value }).ToList()
                     }).ToList()
                 };
-                WapStore.Subscriptions[id] = sub;
                 plan.SubscriptionCount++;
-                return Task.FromResult(sub);
-            }
+                return WapStore.Subscriptions[id] = sub;
+            }, true);
         }
 
         public Task<AdminSubscription> GetSubscriptionAsync(string subscriptionId)
         {
-            lock (WapStore.Sync) return Task.FromResult(WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription"));
+            return WapStore.Answer(() => WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription"));
         }
 
         public Task<QueryResult<AdminSubscription>> ListSubscriptionsAsync(Query query)
         {
-            lock (WapStore.Sync)
-                return Task.FromResult(WapStore.Page(WapStore.Subscriptions.Values, query,
-                    s => new[] { s.SubscriptionID, s.SubscriptionName, s.AccountAdminLiveEmailId, s.PlanId }));
+            return WapStore.Answer(() => WapStore.Page(WapStore.Subscriptions.Values, query,
+                s => new[] { s.SubscriptionID, s.SubscriptionName, s.AccountAdminLiveEmailId, s.PlanId }));
         }
 
         public Task<AdminSubscription> EnableSubscriptionAsync(string subscriptionId) { return SetState(subscriptionId, SubscriptionState.Active); }
@@ -134,94 +126,83 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
 
         public Task<AdminSubscription> DeprovisionSubscriptionAsync(string subscriptionId, bool deleteResources)
         {
-            lock (WapStore.Sync)
+            return WapStore.Answer(() =>
             {
                 var sub = WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription");
                 WapStore.Subscriptions.Remove(subscriptionId);
                 sub.State = SubscriptionState.Deleted;
                 sub.LifecycleState = SubscriptionLifecycleState.Deprovisioned;
-                return Task.FromResult(sub);
-            }
+                return sub;
+            }, true);
         }
 
         public Task<PlanAddOnReference> SubscribeToAddOn(string subscriptionId, PlanAddOnReference addOnReference)
         {
-            lock (WapStore.Sync)
+            return WapStore.Answer(() =>
             {
                 var sub = WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription");
                 WapStore.Find(WapStore.AddOns, addOnReference.AddOnId, "Add-on");
-                var added = new PlanAddOnReference
-                {
-                    AddOnId = addOnReference.AddOnId,
-                    AddOnInstanceId = Guid.NewGuid().ToString(),
-                    AcquisitionTime = DateTime.UtcNow
-                };
+                var added = new PlanAddOnReference { AddOnId = addOnReference.AddOnId, AddOnInstanceId = Guid.NewGuid().ToString(), AcquisitionTime = DateTime.UtcNow };
                 sub.AddOnReferences.Add(added);
-                return Task.FromResult(added);
-            }
+                return added;
+            }, true);
         }
 
-        /// <summary>Usage of each service of the subscription: the number of its add-ons against its quota settings.</summary>
+        /// <summary>Usage of each service of the subscription against its quota settings (see WapStore.UsagesFor).</summary>
         public Task<List<ServiceUsageSummary>> ListUsageSummariesAsync(string subscriptionId)
         {
-            lock (WapStore.Sync)
-            {
-                var sub = WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription");
-                return Task.FromResult(sub.Services.Select(s => new ServiceUsageSummary
+            return WapStore.Answer(() => WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription").Services
+                .Select(s => new ServiceUsageSummary
                 {
                     ServiceName = s.Type,
                     ServiceDisplayName = s.Type,
                     RetrievedSuccessfully = true,
                     Usages = WapStore.UsagesFor(subscriptionId, s.Type)
                 }).ToList());
-            }
         }
 
         // Resource providers
         public Task<List<ResourceProvider>> ListResourceProvidersAsync(bool includeHidden)
         {
-            lock (WapStore.Sync) return Task.FromResult(WapStore.ResourceProviders.Values.ToList());
+            return WapStore.Answer(() => WapStore.ResourceProviders.Values.ToList());
         }
 
         public Task<ResourceProvider> GetResourceProviderAsync(string name, string instanceId)
         {
-            lock (WapStore.Sync)
+            return WapStore.Answer(() =>
             {
                 var rp = WapStore.ResourceProviders.Values.FirstOrDefault(r => r.Name == name
                     && (instanceId == Guid.Empty.ToString() || r.InstanceId == instanceId));
                 if (rp == null) throw new ManagementClientException(HttpStatusCode.NotFound, "Resource provider '" + name + "' not found.");
-                return Task.FromResult(rp);
-            }
+                return rp;
+            });
         }
 
         public Task<ResourceProvider> CreateResourceProviderAsync(ResourceProvider rp)
         {
-            lock (WapStore.Sync)
+            return WapStore.Answer(() =>
             {
                 if (WapStore.ResourceProviders.Values.Any(r => r.Name == rp.Name))
                     throw new ManagementClientException(HttpStatusCode.Conflict, "Resource provider '" + rp.Name + "' already exists.");
                 rp.InstanceId = Guid.NewGuid().ToString();
-                WapStore.ResourceProviders[rp.InstanceId] = rp;
-                return Task.FromResult(rp);
-            }
+                return WapStore.ResourceProviders[rp.InstanceId] = rp;
+            }, true);
         }
 
         public Task<ResourceProvider> UpdateResourceProviderAsync(string name, string instanceId, ResourceProvider rp, bool force)
         {
-            lock (WapStore.Sync)
+            return WapStore.Answer(() =>
             {
                 WapStore.Find(WapStore.ResourceProviders, instanceId, "Resource provider");
                 rp.Name = name;
                 rp.InstanceId = instanceId;
-                WapStore.ResourceProviders[instanceId] = rp;
-                return Task.FromResult(rp);
-            }
+                return WapStore.ResourceProviders[instanceId] = rp;
+            }, true);
         }
 
         public Task DeleteResourceProviderAsync(string name, string instanceId)
         {
-            lock (WapStore.Sync) WapStore.ResourceProviders.Remove(WapStore.Find(WapStore.ResourceProviders, instanceId, "Resource provider").InstanceId);
-            return Task.FromResult(0);
+            return WapStore.Answer(() => WapStore.ResourceProviders.Remove(WapStore.Find(WapStore.ResourceProviders, instanceId, "Resource provider").InstanceId), true);
         }
 
         /// <summary>Calls each test address with the admin endpoint's Basic credentials, as WAP does before registering a provider.</summary>
@@ -256,12 +237,12 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
 
         Task<AdminSubscription> SetState(string subscriptionId, SubscriptionState state)
         {
-            lock (WapStore.Sync)
+            return WapStore.Answer(() =>
             {
                 var sub = WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription");
                 sub.State = state;
-                return Task.FromResult(sub);
-            }
+                return sub;
+            }, true);
         }
 
         public void Dispose() { }

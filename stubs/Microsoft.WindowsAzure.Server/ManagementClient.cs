@@ -22,8 +22,7 @@ namespace Microsoft.WindowsAzure.Server.Management
         /// <summary>The subscriptions the user administers or co-administers.</summary>
         public Task<List<Subscription>> ListSubscriptionsAsync(string userName)
         {
-            lock (WapStore.Sync)
-                return Task.FromResult(WapStore.Subscriptions.Values.Where(s =>
+            return WapStore.Answer(() => WapStore.Subscriptions.Values.Where(s =>
                         string.Equals(s.AccountAdminLiveEmailId, userName, StringComparison.OrdinalIgnoreCase)
                         || s.CoAdminNames.Any(c => string.Equals(c, userName, StringComparison.OrdinalIgnoreCase)))
                     .Cast<Subscription>().ToList());

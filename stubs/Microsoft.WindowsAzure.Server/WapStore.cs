@@ -1,9 +1,15 @@
 // Stand-in for the Windows Azure Pack service management store: what the admin and tenant client stand-ins
-// create, read and change lives here, in memory, for the life of the process.
+// create, read and change lives here, in memory. When the appSetting "WapStandIn.StoreFile" (or the environment
+// variable WAP_STANDIN_STORE) names a JSON file, the store is read from it at start and written back after each
+// change, so a tool run, the agent and a test or README example see the same plans, users and subscriptions.
 using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using System.Net;
+using System.Threading.Tasks;
 using Microsoft.WindowsAzure.Management.Models;
 using Microsoft.WindowsAzure.Server.AdminManagement;
 
@@ -17,6 +23,59 @@ namespace Microsoft.WindowsAzure.Server.Management
         public static readonly Dictionary<string, User> Users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);
         public static readonly Dictionary<string, AdminSubscription> Subscriptions = new Dictionary<string, AdminSubscription>(StringComparer.OrdinalIgnoreCase);
         public static readonly Dictionary<string, ResourceProvider> ResourceProviders = new Dictionary<string, ResourceProvider>(StringComparer.OrdinalIgnoreCase);
+
+        static readonly string StoreFile = ConfigurationManager.AppSettings["WapStandIn.StoreFile"] ?? Environment.GetEnvironmentVariable("WAP_STANDIN_STORE");
+
+        static WapStore()
+        {
+            if (string.IsNullOrEmpty(StoreFile) || !File.Exists(StoreFile)) return;
+            var saved = JsonConvert.DeserializeObject<Snapshot>(File.ReadAllText(StoreFile));
+            Fill(Plans, saved.Plans); Fill(AddOns, saved.AddOns); Fill(Users, saved.Users);
+            Fill(Subscriptions, saved.Subscriptions); Fill(ResourceProviders, saved.ResourceProviders);
+        }
+
+        /// <summary>Writes the store to its file, when one is configured. Call with Sync held.</summary>
+        public static void Save()
+        {
+            if (string.IsNullOrEmpty(StoreFile)) return;
+            var snapshot = new Snapshot { Plans = Plans, AddOns = AddOns, Users = Users, Subscriptions = Subscriptions, ResourceProviders = ResourceProviders };
+            File.WriteAllText(StoreFile, JsonConvert.SerializeObject(snapshot, Formatting.Indented));
+        }
+
+        /// <summary>Runs a call against the store under its lock; a failure comes back as a faulted task, as from a
+        /// remote call. A change is written to the store file.</summary>
+        internal static Task<T> Answer<T>(Func<T> call, bool change = false)
+        {
+            var done = new TaskCompletionSource<T>();
+            lock (Sync)
+            {
+                try
+                {
+                    var result = call();
+                    if (change) Save();
+                    done.SetResult(result);
+                }
+                catch (Exception ex)
+                {
+                    done.SetException(ex);
+                }
+            }
+            return done.Task;
+        }
+
+        static void Fill<T>(Dictionary<string, T> target, Dictionary<string, T> source)
+        {
+            if (source != null) foreach (var kv in source) target[kv.Key] = kv.Value;
+        }
+
+        class Snapshot
+        {
+            public Dictionary<string, Plan> Plans { get; set; }
+            public Dictionary<string, PlanAddOn> AddOns { get; set; }
+            public Dictionary<string, User> Users { get; set; }
+            public Dictionary<string, AdminSubscription> Subscriptions { get; set; }
+            public Dictionary<string, ResourceProvider> ResourceProviders { get; set; }
+        }
 
         internal static T Find<T>(Dictionary<string, T> items, string key, string what)
         {
