@@ -16,6 +16,7 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
         [DataMember] public string AccountAdminLivePuid { get; set; }
         [DataMember] public string ServiceAdminLivePuid { get; set; }
         [DataMember] public string FriendlyName { get; set; }
+        [DataMember] public string OfferFriendlyName { get; set; }
     }
 
     [DataContract]

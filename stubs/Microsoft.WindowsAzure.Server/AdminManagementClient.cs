@@ -37,9 +37,10 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
 
         public Task<Plan> GetPlanAsync(string planId) { return WapStore.Answer(() => WapStore.Find(WapStore.Plans, planId, "Plan")); }
 
-        public Task<PlanList> ListPlansAsync(bool includePrivate)
+        /// <summary>All plans, private ones too; callers pick by State.</summary>
+        public Task<PlanList> ListPlansAsync(bool includeDetails)
         {
-            return WapStore.Answer(() => new PlanList(WapStore.Plans.Values.Where(p => includePrivate || p.State != PlanState.Private)));
+            return WapStore.Answer(() => new PlanList(WapStore.Plans.Values));
         }
 
         public Task<PlanAddOn> CreateAddOnAsync(PlanAddOn addOn)
@@ -53,9 +54,10 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
 
         public Task<PlanAddOn> GetAddOnAsync(string addOnId) { return WapStore.Answer(() => WapStore.Find(WapStore.AddOns, addOnId, "Add-on")); }
 
-        public Task<PlanAddOnList> ListAddOnsAsync(bool includePrivate)
+        /// <summary>All add-ons, private ones too; callers pick by State.</summary>
+        public Task<PlanAddOnList> ListAddOnsAsync(bool includeDetails)
         {
-            return WapStore.Answer(() => new PlanAddOnList(WapStore.AddOns.Values.Where(a => includePrivate || a.State != PlanState.Private)));
+            return WapStore.Answer(() => new PlanAddOnList(WapStore.AddOns.Values));
         }
 
         // Users
@@ -89,6 +91,7 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
                     SubscriptionID = id,
                     SubscriptionName = info.FriendlyName ?? plan.DisplayName,
                     FriendlyName = info.FriendlyName,
+                    OfferFriendlyName = plan.DisplayName,
                     PlanId = plan.Id,
                     AccountAdminLiveEmailId = info.AccountAdminLiveEmailId,
                     AccountAdminLivePuid = info.AccountAdminLivePuid,

@@ -101,7 +101,7 @@ namespace Microsoft.WindowsAzure.Server.Management
         [DataMember] public SubscriptionState State { get; set; }
         [DataMember] public SubscriptionLifecycleState LifecycleState { get; set; }
         [DataMember] public QuotaSyncState QuotaSyncState { get; set; }
-        [DataMember] public DateTime? Created { get; set; }
+        [DataMember] public DateTime Created { get; set; }
         [DataMember] public IList<string> CoAdminNames { get; set; }
         [DataMember] public IList<SubscriptionService> Services { get; set; }
         [DataMember] public IList<PlanAddOnReference> AddOnReferences { get; set; }
