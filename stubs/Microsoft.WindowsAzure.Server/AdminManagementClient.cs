@@ -11,6 +11,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Microsoft.WindowsAzure.Management.Models;
 using Microsoft.WindowsAzure.Server.Management;
+using Newtonsoft.Json.Linq;
 
 namespace Microsoft.WindowsAzure.Server.AdminManagement
 {
@@ -147,6 +148,14 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
                 WapStore.Find(WapStore.AddOns, addOnReference.AddOnId, "Add-on");
                 var added = new PlanAddOnReference { AddOnId = addOnReference.AddOnId, AddOnInstanceId = Guid.NewGuid().ToString(), AcquisitionTime = DateTime.UtcNow };
                 sub.AddOnReferences.Add(added);
+                WapStore.AddOnEvents.Add(JObject.FromObject(new
+                {
+                    Method = "POST",
+                    EntityParentId = subscriptionId,
+                    NotificationEventTimeCreated = added.AcquisitionTime,
+                    EventId = WapStore.AddOnEvents.Count + 1,
+                    Entity = new { added.AddOnId, added.AddOnInstanceId, AcquisitionTime = added.AcquisitionTime.Value.ToString("o") }
+                }));
                 return added;
             }, true);
         }

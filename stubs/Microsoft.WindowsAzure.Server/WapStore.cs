@@ -8,6 +8,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Microsoft.WindowsAzure.Management.Models;
@@ -23,6 +24,10 @@ namespace Microsoft.WindowsAzure.Server.Management
         public static readonly Dictionary<string, User> Users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);
         public static readonly Dictionary<string, AdminSubscription> Subscriptions = new Dictionary<string, AdminSubscription>(StringComparer.OrdinalIgnoreCase);
         public static readonly Dictionary<string, ResourceProvider> ResourceProviders = new Dictionary<string, ResourceProvider>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>Usage records the usage service hands out (each with an EventId), as a test or example puts them.</summary>
+        public static readonly List<JObject> UsageRecords = new List<JObject>();
+        /// <summary>Subscription add-on events, one per add-on subscribed through the admin client.</summary>
+        public static readonly List<JObject> AddOnEvents = new List<JObject>();
 
         static readonly string StoreFile = ConfigurationManager.AppSettings["WapStandIn.StoreFile"] ?? Environment.GetEnvironmentVariable("WAP_STANDIN_STORE");
 
@@ -32,13 +37,15 @@ namespace Microsoft.WindowsAzure.Server.Management
             var saved = JsonConvert.DeserializeObject<Snapshot>(File.ReadAllText(StoreFile));
             Fill(Plans, saved.Plans); Fill(AddOns, saved.AddOns); Fill(Users, saved.Users);
             Fill(Subscriptions, saved.Subscriptions); Fill(ResourceProviders, saved.ResourceProviders);
+            if (saved.UsageRecords != null) UsageRecords.AddRange(saved.UsageRecords);
+            if (saved.AddOnEvents != null) AddOnEvents.AddRange(saved.AddOnEvents);
         }
 
         /// <summary>Writes the store to its file, when one is configured. Call with Sync held.</summary>
         public static void Save()
         {
             if (string.IsNullOrEmpty(StoreFile)) return;
-            var snapshot = new Snapshot { Plans = Plans, AddOns = AddOns, Users = Users, Subscriptions = Subscriptions, ResourceProviders = ResourceProviders };
+            var snapshot = new Snapshot { Plans = Plans, AddOns = AddOns, Users = Users, Subscriptions = Subscriptions, ResourceProviders = ResourceProviders, UsageRecords = UsageRecords, AddOnEvents = AddOnEvents };
             File.WriteAllText(StoreFile, JsonConvert.SerializeObject(snapshot, Formatting.Indented));
         }
 
@@ -75,6 +82,8 @@ namespace Microsoft.WindowsAzure.Server.Management
             public Dictionary<string, User> Users { get; set; }
             public Dictionary<string, AdminSubscription> Subscriptions { get; set; }
             public Dictionary<string, ResourceProvider> ResourceProviders { get; set; }
+            public List<JObject> UsageRecords { get; set; }
+            public List<JObject> AddOnEvents { get; set; }
         }
 
         internal static T Find<T>(Dictionary<string, T> items, string key, string what)
