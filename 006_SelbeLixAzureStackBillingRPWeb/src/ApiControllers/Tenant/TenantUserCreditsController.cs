@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Web.Http;
 using System.Linq;
-using Microsoft.WindowsAzure.Management.Common;
 using Microsoft.Azure.ResourceProvider.Contracts.ResourceManagement;
 using System.Threading.Tasks;
 using Microsoft.Azure.ResourceProvider.Common;
