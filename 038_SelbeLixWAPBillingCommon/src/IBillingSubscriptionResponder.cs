@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using Microsoft.WindowsAzurePack.Samples.DataContracts;
-using Microsoft.WindowsAzure.Server.Management;
+using PlanAddOnReference = Microsoft.WindowsAzure.Server.Management.PlanAddOnReference;
 
 namespace SelbeLix.WAP.Billing.Common
 {

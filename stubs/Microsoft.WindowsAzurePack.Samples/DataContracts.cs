@@ -23,3 +23,27 @@ namespace Microsoft.WindowsAzurePack.Samples.DataContracts
     /// <summary>A billing subscription record as the billing sample keeps it.</summary>
     public interface IBillingSubscription { }
 }
+
+namespace Microsoft.WindowsAzurePack.Samples.DataContracts
+{
+    using System;
+
+    /// <summary>A subscription as the billing sample's notifications carry it.</summary>
+    [DataContract]
+    public class Subscription
+    {
+        [DataMember] public string SubscriptionID { get; set; }
+        [DataMember] public string SubscriptionName { get; set; }
+        [DataMember] public string AccountAdminLiveEmailId { get; set; }
+        [DataMember] public string ServiceAdminLiveEmailId { get; set; }
+        [DataMember] public string PlanId { get; set; }
+        [DataMember] public SubscriptionState State { get; set; }
+        [DataMember] public ActivationSyncState ActivationSyncState { get; set; }
+        [DataMember] public QuotaSyncState QuotaSyncState { get; set; }
+        [DataMember] public DateTime Created { get; set; }
+        [DataMember] public string LastErrorMessage { get; set; }
+        [DataMember] public string OfferCategory { get; set; }
+        [DataMember] public string OfferFriendlyName { get; set; }
+        [DataMember] public string RegisteredServices { get; set; }
+    }
+}
