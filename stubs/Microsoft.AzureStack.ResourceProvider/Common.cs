@@ -67,6 +67,12 @@ namespace Microsoft.Azure.ResourceProvider.Common.Extensions
     {
         public static string FormatTraceMessage(this string format, params object[] args)
             => args == null || args.Length == 0 ? format : string.Format(CultureInfo.InvariantCulture, format, args);
+
+        /// <summary>An empty string for null, so that event payloads never carry null.</summary>
+        public static string CoalesceTraceParameter(this string value) => value ?? string.Empty;
+
+        /// <summary>Cuts a trace field to the size an ETW event field takes.</summary>
+        public static string TruncateTraceParameter(this string value) => value != null && value.Length > 16000 ? value.Substring(0, 16000) : value;
     }
 }
 
@@ -276,7 +282,19 @@ namespace Microsoft.Azure.ResourceProvider.Common { internal static class Namesp
 namespace Microsoft.Azure.ResourceProvider.Common.Web.DataModel { internal static class NamespaceMarker { } }
 namespace Microsoft.Azure.ResourceProvider.Routing { internal static class NamespaceMarker { } }
 namespace Microsoft.Azure.ResourceProvider.Routing.Extensions { internal static class NamespaceMarker { } }
-namespace Microsoft.Azure.ResourceProvider.Routing.Validators { internal static class NamespaceMarker { } }
+namespace Microsoft.Azure.ResourceProvider.Routing.Validators
+{
+    using Microsoft.Azure.ResourceProvider.Common.Exceptions;
+
+    public static class ResourceRequestValidator
+    {
+        public static void ValidatePropertyValueNotEmpty(string propertyName, string value)
+        {
+            if (string.IsNullOrEmpty(value))
+                throw new ResourceProviderException("The value of property '" + propertyName + "' must not be empty.", "InvalidRequestContent", HttpStatusCode.BadRequest);
+        }
+    }
+}
 namespace Microsoft.Azure.ResourceProvider.WebApiLayer { internal static class NamespaceMarker { } }
 namespace Microsoft.Azure.ResourceProvider.WebApiLayer.Helpers { internal static class NamespaceMarker { } }
 namespace Microsoft.Azure.ResourceProvider.WebApiLayer.ErrorHandling { internal static class NamespaceMarker { } }

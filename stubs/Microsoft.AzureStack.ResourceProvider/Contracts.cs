@@ -142,11 +142,35 @@ namespace Microsoft.AzureStack.ResourceProvider.Contracts.Context
 
 namespace Microsoft.AzureStack.Configuration
 {
-    internal static class NamespaceMarker { }
+    using System.Configuration;
+
+    /// <summary>Reads the provider's settings from the appSettings of the application's config file.</summary>
+    public static class ConfigurationReader
+    {
+        public static string GetString(string name)
+        {
+            var value = ConfigurationManager.AppSettings[name];
+            if (value == null) throw new ConfigurationErrorsException("Missing setting '" + name + "'.");
+            return value;
+        }
+
+        public static Uri GetUri(string name) => new Uri(GetString(name), UriKind.Absolute);
+
+        public static TimeSpan GetTimeSpan(string name) => TimeSpan.Parse(GetString(name), System.Globalization.CultureInfo.InvariantCulture);
+    }
 }
 
 namespace Microsoft.Azure.ResourceProvider.Contracts.ResourceManagement
 {
+    /// <summary>A provider namespace with its nested type names (e.g. Ns, [locations, quotas]).</summary>
+    public class ResourceTypeName
+    {
+        public ResourceTypeName(string providerNamespace, IEnumerable<string> types) { Namespace = providerNamespace; Types = types.ToArray(); }
+        public string Namespace { get; }
+        public string[] Types { get; }
+        public override string ToString() => Namespace + "/" + string.Join("/", Types);
+    }
+
     /// <summary>The segments of a resource's name under its type (e.g. location/quotaName).</summary>
     public class ResourceName
     {
@@ -158,7 +182,7 @@ namespace Microsoft.Azure.ResourceProvider.Contracts.ResourceManagement
     public abstract class ResourceIdentifierBase
     {
         public string SubscriptionId { get; protected set; }
-        public string ResourceType { get; protected set; }
+        public ResourceTypeName ResourceType { get; protected set; }
         public ResourceName ResourceName { get; protected set; }
         public abstract string Id { get; }
     }
@@ -166,19 +190,18 @@ namespace Microsoft.Azure.ResourceProvider.Contracts.ResourceManagement
     /// <summary>A resource addressed by subscription, provider type and name.</summary>
     public class SubscriptionWideResourceIdentifier : ResourceIdentifierBase
     {
-        public static SubscriptionWideResourceIdentifier Create(string subscriptionId, string resourceType, ResourceName resourceName)
+        public static SubscriptionWideResourceIdentifier Create(string subscriptionId, ResourceTypeName resourceType, ResourceName resourceName)
             => new SubscriptionWideResourceIdentifier { SubscriptionId = subscriptionId, ResourceType = resourceType, ResourceName = resourceName };
 
         public override string Id => BuildId("/subscriptions/" + SubscriptionId, ResourceType, ResourceName);
 
-        internal static string BuildId(string prefix, string resourceType, ResourceName name)
+        internal static string BuildId(string prefix, ResourceTypeName resourceType, ResourceName name)
         {
-            // "Ns/a/b" with name "x/y" becomes ".../providers/Ns/a/x/b/y".
-            var typeParts = (resourceType ?? "").Split('/');
-            var id = prefix + "/providers/" + typeParts[0];
+            // Ns [a, b] with name [x, y] becomes ".../providers/Ns/a/x/b/y".
+            var id = prefix + "/providers/" + resourceType.Namespace;
             var names = name?.Segments ?? new string[0];
-            for (int i = 1; i < typeParts.Length; i++)
-                id += "/" + typeParts[i] + (i - 1 < names.Length ? "/" + names[i - 1] : "");
+            for (int i = 0; i < resourceType.Types.Length; i++)
+                id += "/" + resourceType.Types[i] + (i < names.Length ? "/" + names[i] : "");
             return id;
         }
     }
@@ -188,7 +211,7 @@ namespace Microsoft.Azure.ResourceProvider.Contracts.ResourceManagement
     {
         public string ResourceGroupName { get; protected set; }
 
-        public static GroupWideResourceIdentifier Create(string subscriptionId, string resourceGroupName, string resourceType, ResourceName resourceName)
+        public static GroupWideResourceIdentifier Create(string subscriptionId, string resourceGroupName, ResourceTypeName resourceType, ResourceName resourceName)
             => new GroupWideResourceIdentifier { SubscriptionId = subscriptionId, ResourceGroupName = resourceGroupName, ResourceType = resourceType, ResourceName = resourceName };
 
         public override string Id => SubscriptionWideResourceIdentifier.BuildId("/subscriptions/" + SubscriptionId + "/resourceGroups/" + ResourceGroupName, ResourceType, ResourceName);
@@ -203,7 +226,7 @@ namespace Microsoft.Azure.ResourceProvider.Contracts.ResourceManagement
         {
             Id = identifier.Id;
             Name = identifier.ResourceName?.ToString();
-            Type = identifier.ResourceType;
+            Type = identifier.ResourceType?.ToString();
             Properties = properties == null ? null : JToken.FromObject(properties);
         }
 
