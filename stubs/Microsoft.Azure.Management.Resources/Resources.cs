@@ -40,6 +40,15 @@ namespace Microsoft.Azure.Management.Resources.Models
         public string ProvisioningState { get; set; }
     }
 
+    public class GenericResource
+    {
+        public string Location { get; set; }
+        public IDictionary<string, string> Tags { get; set; }
+        public string Properties { get; set; }
+    }
+
+    public class ResourceCreateOrUpdateResult : AzureOperationResponse { public GenericResourceExtended Resource { get; set; } }
+
     public class ResourceListParameters
     {
         public string ResourceGroupName { get; set; }
@@ -259,6 +268,26 @@ namespace Microsoft.Azure.Management.Resources
         /// <summary>All pages are answered at once, so there is never a next page.</summary>
         public Task<ResourceListResult> ListNextAsync(string nextLink, CancellationToken cancellationToken = default(CancellationToken))
             => Answer(() => new ResourceListResult());
+
+        public Task<ResourceCreateOrUpdateResult> CreateOrUpdateAsync(string resourceGroupName, ResourceIdentity identity, GenericResource parameters, CancellationToken cancellationToken = default(CancellationToken))
+            => Answer(() =>
+            {
+                var group = Subscription.Group(resourceGroupName);
+                var type = identity.ResourceProviderNamespace != null ? identity.ResourceProviderNamespace + "/" + identity.ResourceType : identity.ResourceType;
+                var resource = new GenericResourceExtended
+                {
+                    Id = group.Id + "/providers/" + type + "/" + identity.ResourceName,
+                    Name = identity.ResourceName,
+                    Type = type,
+                    Location = parameters.Location ?? group.Location,
+                    Tags = parameters.Tags != null ? new Dictionary<string, string>(parameters.Tags) : new Dictionary<string, string>(),
+                    Properties = parameters.Properties,
+                    ProvisioningState = "Succeeded",
+                };
+                Subscription.Resources.RemoveAll(r => r.Resource.Id.Equals(resource.Id, StringComparison.OrdinalIgnoreCase));
+                Subscription.Resources.Add((resourceGroupName, resource));
+                return new ResourceCreateOrUpdateResult { Resource = resource };
+            });
 
         public Task<AzureOperationResponse> DeleteAsync(string resourceGroupName, ResourceIdentity identity, CancellationToken cancellationToken = default(CancellationToken))
             => Answer(() =>
