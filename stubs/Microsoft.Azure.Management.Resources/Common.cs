@@ -29,6 +29,21 @@ namespace Microsoft.Azure
         public string Token { get; }
     }
 
+    /// <summary>A management certificate for one subscription (classic Service Management).</summary>
+    public class CertificateCloudCredentials : SubscriptionCloudCredentials
+    {
+        private readonly string subscriptionId;
+
+        public CertificateCloudCredentials(string subscriptionId, System.Security.Cryptography.X509Certificates.X509Certificate2 managementCertificate)
+        {
+            this.subscriptionId = subscriptionId;
+            ManagementCertificate = managementCertificate ?? throw new ArgumentNullException(nameof(managementCertificate));
+        }
+
+        public override string SubscriptionId => subscriptionId;
+        public System.Security.Cryptography.X509Certificates.X509Certificate2 ManagementCertificate { get; }
+    }
+
     public class AzureOperationResponse
     {
         public HttpStatusCode StatusCode { get; set; }
@@ -67,5 +82,21 @@ namespace Hyak.Common
         public CloudHttpResponseErrorInfo Response { get; set; }
         public string ErrorCode => Error?.Code;
         public string ErrorMessage => Error?.Message;
+    }
+}
+
+namespace Microsoft.WindowsAzure.Management.Compute
+{
+    using Microsoft.Azure;
+
+    /// <summary>
+    /// Classic (Service Management) compute client. The project only constructs it; it keeps its credentials
+    /// and has no operations, since none are called.
+    /// </summary>
+    public class ComputeManagementClient : IDisposable
+    {
+        public ComputeManagementClient(SubscriptionCloudCredentials credentials) { Credentials = credentials; }
+        public SubscriptionCloudCredentials Credentials { get; }
+        public void Dispose() { }
     }
 }
