@@ -182,11 +182,11 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
 
             // Looks in this batch's daily records first so several hours of the same day in one
             // batch add into one tracked entity instead of each querying and inserting.
-            IBillingDailyRecord matchingBillingDailyRecord = localData.FirstOrDefault(hourlyRecordIn.AreBasicallyEqual<IBillingDailyRecord>(recordStartDate));
+            IBillingDailyRecord matchingBillingDailyRecord = localData.FirstOrDefault(BillingRecordBase.AreBasicallyEqual<IBillingDailyRecord>(hourlyRecordIn, recordStartDate));
 
             if (matchingBillingDailyRecord == null)
             {
-                matchingBillingDailyRecord = db.GetBillingDailyRecords(hourlyRecordIn.AreBasicallyEqualExpression<IBillingDailyRecord>(recordStartDate)).FirstOrDefault();
+                matchingBillingDailyRecord = db.GetBillingDailyRecords(BillingRecordBase.AreBasicallyEqualExpression<IBillingDailyRecord>(hourlyRecordIn, recordStartDate)).FirstOrDefault();
 
                 if (matchingBillingDailyRecord != null)
                 {
