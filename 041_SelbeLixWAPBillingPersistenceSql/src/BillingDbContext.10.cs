@@ -6,16 +6,12 @@ using SelbeLix.Csp.Persistence.Sql;
 using SelbeLix.Infra.Operations.Persistence.Sql;
 using SelbeLix.Payment.Persistence.Sql;
 using SelbeLix.WAP.Billing.Common;
-using SelbeLix.WAP.Billing.Common.Adapter;
 using SelbeLix.WAP.Billing.Common.Agent;
-using SelbeLix.WAP.Billing.Common.CacheHandler;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Contracts.Repository;
-using SelbeLix.WAP.Billing.Common.CreditGrant;
 using SelbeLix.WAP.Billing.Common.Models;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data.Agent;
-using SelbeLix.WAP.Billing.Persistence.Sql.Data.Credits;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data.Quota;
 
 using SubscriptionState = Microsoft.WindowsAzurePack.Samples.DataContracts.SubscriptionState;

@@ -24,15 +24,11 @@ using SelbeLix.Infra.Operations.Persistence.Sql;
 using SelbeLix.Payment.Persistence.Sql;
 using SelbeLix.Csp.Persistence.Sql;
 using SelbeLix.Csp.Common;
-using SelbeLix.Csp.Common.DataContracts.V2;
-using SelbeLix.Payment.Contracts.Payment;
 using SelbeLix.Payment.Contracts;
 using Microsoft.WindowsAzure.Management.Common;
-using SelbeLix.Csp.Common.DataContracts;
 using SelbeLix.Billing.AppSettings.Utilities;
 using System.Data.SqlClient;
 using System.Text.RegularExpressions;
-using SelbeLix.WAP.Billing.Common.DataContracts.V2;
 
 
 

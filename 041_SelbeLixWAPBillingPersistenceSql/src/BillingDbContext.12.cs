@@ -18,7 +18,6 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
 
     using SelbeLix.Infra.Operations.Persistence.Sql;
     using SelbeLix.Payment.Persistence.Sql;
-    using SelbeLix.WAP.Billing.Persistence.Sql.CustomExceptions;
     using SelbeLix.WAP.Billing.Persistence.Sql.Data;
     using SelbeLix.WAP.Billing.Persistence.Sql.Logic;
     using SelbeLix.WAP.Common;

@@ -1,40 +1,22 @@
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
     using SelbeLix.Billing;
-    using SelbeLix.Billing.Caching;
     using SelbeLix.Csp.Common;
     using SelbeLix.Csp.Persistence.Sql;
     using SelbeLix.Csp.Persistence.Sql.Data;
-    using SelbeLix.Csp.Persistence.Sql.Repositories;
     using SelbeLix.Infra.Operations.Common;
     using SelbeLix.Infra.Operations.Persistence.Sql;
     using SelbeLix.Payment.Contracts;
     using SelbeLix.Payment.Persistence.Sql;
-    using SelbeLix.Payment.Persistence.Sql.Queries.Selects;
-    using SelbeLix.WAP.ApiClient.AzureStackAdmin;
-    using SelbeLix.WAP.ApiClient.AzureStackUser;
-    using SelbeLix.WAP.ApiClient.AzureStackUserClient;
     using SelbeLix.WAP.Billing.Common;
     using SelbeLix.WAP.Billing.Common.Agent;
-    using SelbeLix.WAP.Billing.Common.Builders;
     using SelbeLix.WAP.Billing.Common.Contracts;
     using SelbeLix.WAP.Billing.Common.Contracts.Repository;
     using SelbeLix.WAP.Billing.Common.DataContracts;
-    using SelbeLix.WAP.Billing.Common.DataContracts.SubscriptionPricingDetails;
-    using SelbeLix.WAP.Billing.Common.EnterpriseAgreement;
-    using SelbeLix.WAP.Billing.Common.Resolvers;
-    using SelbeLix.WAP.Billing.Common.Time;
     using SelbeLix.WAP.Billing.Persistence.Sql.Data;
     using SelbeLix.WAP.Billing.Persistence.Sql.Data.Agent;
-    using SelbeLix.WAP.Billing.Persistence.Sql.Mappers;
-    using SelbeLix.WAP.Billing.Persistence.Sql.Queries.MeteredResource;
-    using SelbeLix.WAP.Billing.Persistence.Sql.Queries.Selects;
-    using SelbeLix.WAP.Billing.Persistence.Sql.Queries.Subscription;
-    using SelbeLix.WAP.Billing.Persistence.Sql.Queries.Update;
     using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
     using SelbeLix.WAP.Billing.Persistence.Sql.SummaryGenerators;
-    using SelbeLix.WAP.Common.Diagnostics;
-    using SelbeLix.WAP.Common.SecretAgentService;
     using Microsoft.WindowsAzure;
     using System;
     using System.Collections.Generic;
@@ -46,7 +28,6 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
     using System.Security;
     using System.Threading.Tasks;
     using Microsoft.WindowsAzure.Management.Billing.Automation;
-    using SelbeLix.Billing.Common;
 
     public partial class BillingDbContext
     {

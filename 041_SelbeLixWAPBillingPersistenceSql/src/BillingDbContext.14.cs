@@ -2,7 +2,6 @@ using SelbeLix.Billing.Contracts;
 using SelbeLix.Csp.Persistence.Sql;
 using SelbeLix.Infra.Operations.Persistence.Sql;
 using SelbeLix.Payment.Persistence.Sql;
-using SelbeLix.WAP.Billing.AppSettings;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Contracts;
@@ -18,8 +17,6 @@ using System.Data.SqlClient;
 using System.Linq;
 
 using System.Data.Entity;
-using SelbeLix.WAP.Billing.Persistence.Sql.Common;
-using SelbeLix.WAP.Billing.Persistence.Sql.Data.Usages;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {

@@ -10,32 +10,21 @@ using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using SelbeLix.WAP.Billing.Persistence.Sql.SummaryGenerators;
 using BillingCommon = SelbeLix.WAP.Billing.Common;
 using System.Data.Entity;
-using SelbeLix.Payment.Common.DataContracts;
 using System.Dynamic;
 using Microsoft.WindowsAzure.Management;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.Common.DataModel;
 using SelbeLix.WAP.Common.DataContracts;
-using SelbeLix.WAP.Common.OfferManagement;
-using SelbeLix.WAP.ApiClient.MeteredResource;
 using Subscription = SelbeLix.WAP.Common.DataModel.Subscription;
 using static SelbeLix.WAP.Common.Constants;
-using SelbeLix.WAP.ApiClient.IaaS;
 using SelbeLix.Csp.Persistence.Sql;
 using SelbeLix.Csp.Common;
 using SelbeLix.Csp.Common.Models;
-using SelbeLix.WAP.ApiClient.Account;
-using SelbeLix.WAP.ApiClient.Usage;
 using SelbeLix.Infra.Operations.Persistence.Sql;
 using SelbeLix.Payment.Persistence.Sql;
-using SelbeLix.WAP.Billing.AppSettings;
 using static SelbeLix.Billing.BillingSchedulerOperations;
 using static SelbeLix.Csp.Common.DataContracts.CspC.XeroOperationConstants;
 using SelbeLix.WAP.Common.Utilities;
-using SelbeLix.Csp.Information.Subscription;
-using SelbeLix.Csp.Common.Interfaces;
 using System.Data.Common;
-using SelbeLix.WAP.Billing.Common.Logics;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {

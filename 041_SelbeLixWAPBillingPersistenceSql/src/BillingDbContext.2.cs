@@ -17,7 +17,6 @@ using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Contracts.Repository;
-using SelbeLix.WAP.Billing.Common.Processing;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using Data = SelbeLix.WAP.Billing.Persistence.Sql.Data;
 

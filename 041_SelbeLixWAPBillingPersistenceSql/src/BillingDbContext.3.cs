@@ -7,7 +7,6 @@ using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Contracts.Repository;
-using SelbeLix.WAP.Billing.Persistence.Sql.Configuration;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using System;
 using System.Collections.Generic;

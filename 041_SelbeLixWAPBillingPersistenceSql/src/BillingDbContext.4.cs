@@ -8,7 +8,6 @@ using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.Csp.Common;
 using SelbeLix.Csp.Persistence.Sql;
 using System.Collections.Generic;
-using SelbeLix.Csp.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.Infra.Operations.Persistence.Sql;
 using SelbeLix.Infra.Operations.Common.Contracts;
@@ -16,7 +15,6 @@ using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using Microsoft.WindowsAzure.Server.Management;
 using SelbeLix.Payment.Persistence.Sql;
-using SelbeLix.Payment.Contracts.Contracts;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data.Quota;
 using System.Data.Entity.Infrastructure;
 

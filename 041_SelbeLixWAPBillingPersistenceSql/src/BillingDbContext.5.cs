@@ -5,10 +5,8 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
     using SelbeLix.WAP.Billing.Common;
     using SelbeLix.WAP.Billing.Common.Contracts;
     using SelbeLix.WAP.Billing.Common.Contracts.Repository;
-    using SelbeLix.WAP.Billing.Common.Contracts.Service;
     using SelbeLix.WAP.Billing.Common.DataContracts;
     using SelbeLix.WAP.Billing.Persistence.Sql.Data;
-    using SelbeLix.WAP.Billing.Persistence.Sql.MigrationScripts;
     using SelbeLix.WAP.Billing.Persistence.Sql.SummaryGenerators;
     using System;
     using System.Collections.Generic;

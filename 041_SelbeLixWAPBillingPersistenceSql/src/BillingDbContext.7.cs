@@ -16,7 +16,6 @@ using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Common.License;
 using SelbeLix.Payment.Contracts.Interfaces;
 using SelbeLix.Payment.Persistence.Sql.Data;
-using SelbeLix.WAP.Common.Helper.Extensions;
 using SelbeLix.Infra.Operations.Persistence.Sql;
 
 #endregion

@@ -3,8 +3,6 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
 using SelbeLix.WAP.Billing.Common;
-using SelbeLix.WAP.Billing.Common.Constants;
-using SelbeLix.WAP.Billing.Common.Service;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using Newtonsoft.Json;

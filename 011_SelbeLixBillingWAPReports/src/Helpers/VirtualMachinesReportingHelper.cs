@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data.Entity;
 using SelbeLix.WAP.Billing.Common;
-using SelbeLix.WAP.Billing.Common.Constants;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 
 namespace SelbeLix.Billing.WAP.Reports.Helpers

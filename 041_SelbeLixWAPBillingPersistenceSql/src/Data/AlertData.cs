@@ -1,7 +1,6 @@
 using System;
 using Microsoft.WindowsAzure.Management.Models;
 
-using SelbeLix.Csp.Common.Operations;
 using SelbeLix.Csp.Persistence.Sql;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;

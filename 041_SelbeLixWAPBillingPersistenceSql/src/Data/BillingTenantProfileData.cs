@@ -1,5 +1,4 @@
 using System;
-using SelbeLix.Csp.Common.Operations;
 using SelbeLix.Csp.Persistence.Sql;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;

@@ -1,4 +1,3 @@
-using SelbeLix.Billing.AppSettings.Abstractions;
 using SelbeLix.Billing.AppSettings.Utilities;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.DataContracts;

@@ -2,24 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Dynamic;
-using SelbeLix.Csp.DataContracts;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Persistence.Sql.Logic;
-using SelbeLix.WAP.Common.Payment;
 using System.Data;
 using System.Data.SqlClient;
 using System.Data.Entity.Core.Objects;
 using System.Data.Entity;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
-using SelbeLix.WAP.Billing.Persistence.Sql.ViewModels;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
-using SelbeLix.WAP.Billing.Persistence.Sql.ViewModels.Responses;
-using SelbeLix.WAP.Billing.Common.Constants;
 using SelbeLix.WAP.Billing.Common.Extensions;
 using System.Reflection.Emit;
-using SelbeLix.WAP.Billing.Persistence.Sql.Logic.B2B;
 namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
 {
     #region Helper classes

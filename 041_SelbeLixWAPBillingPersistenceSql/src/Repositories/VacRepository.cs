@@ -1,8 +1,6 @@
-using SelbeLix.Csp.DataContracts;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Extensions;
-using SelbeLix.WAP.Billing.Persistence.Sql.ViewModels;
 using System.Linq.Dynamic;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories

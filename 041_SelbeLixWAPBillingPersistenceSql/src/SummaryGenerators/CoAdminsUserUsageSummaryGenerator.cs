@@ -7,7 +7,6 @@ using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Persistence.Sql.Logic;
 using SelbeLix.WAP.Billing.Common;
-using SelbeLix.WAP.Billing.Persistence.Sql.MigrationLogic;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql.SummaryGenerators

@@ -4,7 +4,6 @@ using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using SelbeLix.WAP.Billing.Persistence.Sql.Logic;
 using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
-using SelbeLix.WAP.Common.BillingModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
