@@ -4,7 +4,7 @@ using System.Data.Entity;
 using System.Linq;
 
 using Microsoft.WindowsAzure.Management.Models;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 using SelbeLix.Csp.Persistence.Sql;
 using SelbeLix.Payment.Persistence.Sql;

@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.Entity;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Linq.Expressions;
 using SelbeLix.Csp.Common;
 using SelbeLix.Csp.Persistence.Sql;

@@ -50,7 +50,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Data
             get { return this.Status.ToString(); }
             // The setter is private so only Entity Framework fills it on load, and it updates
             // Status. A null or empty column leaves Status at its default.
-            private set { if (!String.IsNullOrEmpty(value)) { this.Status = value.ParseEnum<DispatchStatus>(); } }
+            private set { if (!String.IsNullOrEmpty(value)) { this.Status = EnumExtensions.ParseEnum<DispatchStatus>(value); } }
         }
 
         public DateTime CreatedTimestamp { get; set; }

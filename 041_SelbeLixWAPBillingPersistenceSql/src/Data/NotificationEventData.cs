@@ -53,7 +53,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Data
             {
                 if (!String.IsNullOrEmpty(value))
                 {
-                    this.Level = value.ParseEnum<NotificationLevel>();
+                    this.Level = EnumExtensions.ParseEnum<NotificationLevel>(value);
                 }
             }
         }

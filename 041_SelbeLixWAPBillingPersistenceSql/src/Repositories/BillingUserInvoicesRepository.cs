@@ -4,7 +4,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
     using System.Collections.Generic;
     using System.Data.Entity;
     using System.Linq;
-    using System.Linq.Dynamic;
+    using System.Linq.Dynamic.Core;
     using System.Linq.Expressions;
     using System.Text;
     using SelbeLix.Billing.AppSettings;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Persistence.Sql.Logic;
 using System.Data;

@@ -1,7 +1,7 @@
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Extensions;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
 {
