@@ -454,6 +454,28 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         {
             return Countries.Add(new CountryData(countryData));
         }
+
+        public ICountryData GetCountryById(long id)
+        {
+            return Countries.FirstOrDefault(x => x.Id == id);
+        }
+
+        public ICountryData UpdateCountry(ICountryData countryData)
+        {
+            // Single throws when no country has this Id.
+            var data = Countries.Single(x => x.Id == countryData.Id);
+            DataMapper.Map(countryData, data);
+            return data;
+        }
+
+        public void DeleteCountry(long id)
+        {
+            var data = Countries.SingleOrDefault(x => x.Id == id);
+            if (data != null)
+            {
+                Countries.Remove(data);
+            }
+        }
         #endregion
 
         #region Tenant

@@ -151,6 +151,24 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             return this.PaymentGatewayConnections.Add(new PaymentGatewayConnectionData(paymentGatewayConnectionData));
         }
 
+        public IPaymentGatewayConnectionData UpdatePaymentGatewayConnection(IPaymentGatewayConnectionData paymentGatewayConnectionData)
+        {
+            // Single throws when no connection has this Id.
+            var data = this.PaymentGatewayConnections.Single(x => x.Id == paymentGatewayConnectionData.Id);
+
+            DataMapper.Map(paymentGatewayConnectionData, data);
+            return data;
+        }
+
+        public void DeletePaymentGatewayConnection(long id)
+        {
+            var data = this.PaymentGatewayConnections.SingleOrDefault(x => x.Id == id);
+            if (data != null)
+            {
+                this.PaymentGatewayConnections.Remove(data);
+            }
+        }
+
         #endregion Payment Gateway CRUD
 
         #region Payment Method CRUD
@@ -299,6 +317,15 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         public ITenantPaymentData AddTenantPayment(ITenantPaymentData tenantPayment)
         {
             return this.TenantPayments.Add(new TenantPaymentData(tenantPayment));
+        }
+
+        public ITenantPaymentData UpdateTenantPayment(ITenantPaymentData tenantPayment)
+        {
+            // Single throws when no payment has this Id.
+            var data = this.TenantPayments.Single(x => x.Id == tenantPayment.Id);
+
+            DataMapper.Map(tenantPayment, data);
+            return data;
         }
 
         /// <summary>
