@@ -396,6 +396,16 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         }
 
         /// <summary>
+        /// The WAP subscription that the CSP customer's (not deleted) profile belongs to; null when
+        /// there is none.
+        /// </summary>
+        public string GetWapSubscriptionIdForCustomer(string customerTenantId)
+        {
+            return CustomerProfile.Where(cp => cp.CustomerId == customerTenantId && !cp.IsDeleted)
+                .Select(cp => cp.SubscriptionId).FirstOrDefault();
+        }
+
+        /// <summary>
         /// Adds or updates customer subscriptions to LicensePurchaseLog.
         /// </summary>
         /// <param name="customerSubscriptionsList">The customer subscriptions list.</param>
