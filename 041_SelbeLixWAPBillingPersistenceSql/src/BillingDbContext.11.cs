@@ -11,7 +11,6 @@ using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Contracts.Repository;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using Microsoft.WindowsAzure.Server.Common;
-using LoginMode = SelbeLix.WAP.Billing.Common.LoginMode;
 using System.Data.Entity.Core.Objects.DataClasses;
 using System.Collections;
 using System.Data.Entity.Core.EntityClient;

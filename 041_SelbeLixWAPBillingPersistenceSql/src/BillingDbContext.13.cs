@@ -27,7 +27,6 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
     using System.Net;
     using System.Security;
     using System.Threading.Tasks;
-    using Microsoft.WindowsAzure.Management.Billing.Automation;
 
     public partial class BillingDbContext
     {

@@ -14,7 +14,6 @@ using System.Dynamic;
 using Microsoft.WindowsAzure.Management;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.Common.DataContracts;
-using Subscription = SelbeLix.WAP.Common.DataModel.Subscription;
 using static SelbeLix.WAP.Common.Constants;
 using SelbeLix.Csp.Persistence.Sql;
 using SelbeLix.Csp.Common;
