@@ -41,7 +41,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Logic
         {
             // The cycle is first trimmed to the subscription's lifetime, from creation to
             // deletion, within the month.
-            var effectiveBillingCycle = new SubscriptionProrateParams(promoParams.BillingCycleStart, promoParams.SubCreatedTime, promoParams.IsSubDeleted, promoParams.SubDeletedTime).GetEffectiveBillingCycleForSubscription();
+            var effectiveBillingCycle = SubscriptionProrateHelper.GetEffectiveBillingCycleForSubscription(new SubscriptionProrateParams(promoParams.BillingCycleStart, promoParams.SubCreatedTime, promoParams.IsSubDeleted, promoParams.SubDeletedTime));
             var applicableDateRange = GetApplicableDateRange(promoParams);
             if (applicableDateRange == null)
             {
