@@ -20,8 +20,6 @@ using SelbeLix.Csp.Common;
 using SelbeLix.Csp.Common.Models;
 using SelbeLix.Infra.Operations.Persistence.Sql;
 using SelbeLix.Payment.Persistence.Sql;
-using static SelbeLix.Billing.BillingSchedulerOperations;
-using static SelbeLix.Csp.Common.DataContracts.CspC.XeroOperationConstants;
 using SelbeLix.WAP.Common.Utilities;
 using System.Data.Common;
 
