@@ -11,7 +11,6 @@ using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Contracts.Repository;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using Microsoft.WindowsAzure.Server.Common;
-using LoginMode = SelbeLix.WAP.Billing.Common.LoginMode;
 using System.Data.Entity.Core.Objects.DataClasses;
 using System.Collections;
 using System.Data.Entity.Core.EntityClient;
@@ -24,14 +23,10 @@ using SelbeLix.Infra.Operations.Persistence.Sql;
 using SelbeLix.Payment.Persistence.Sql;
 using SelbeLix.Csp.Persistence.Sql;
 using SelbeLix.Csp.Common;
-using SelbeLix.Csp.Common.DataContracts.V2;
-using SelbeLix.Payment.Contracts.Payment;
 using SelbeLix.Payment.Contracts;
-using SelbeLix.Csp.Common.DataContracts;
 using SelbeLix.Billing.AppSettings.Utilities;
 using System.Data.SqlClient;
 using System.Text.RegularExpressions;
-using SelbeLix.WAP.Billing.Common.DataContracts.V2;
 
 
 

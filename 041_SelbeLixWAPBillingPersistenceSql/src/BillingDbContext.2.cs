@@ -17,7 +17,6 @@ using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Contracts.Repository;
-using SelbeLix.WAP.Billing.Common.Processing;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using Data = SelbeLix.WAP.Billing.Persistence.Sql.Data;
 
@@ -394,6 +393,16 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
                 customer.IsDeleted = true;
                 customer.DeletedTime = DateTime.UtcNow;
             } 
+        }
+
+        /// <summary>
+        /// The WAP subscription that the CSP customer's (not deleted) profile belongs to; null when
+        /// there is none.
+        /// </summary>
+        public string GetWapSubscriptionIdForCustomer(string customerTenantId)
+        {
+            return CustomerProfile.Where(cp => cp.CustomerId == customerTenantId && !cp.IsDeleted)
+                .Select(cp => cp.SubscriptionId).FirstOrDefault();
         }
 
         /// <summary>

@@ -16,7 +16,6 @@ using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Common.License;
 using SelbeLix.Payment.Contracts.Interfaces;
 using SelbeLix.Payment.Persistence.Sql.Data;
-using SelbeLix.WAP.Common.Helper.Extensions;
 using SelbeLix.Infra.Operations.Persistence.Sql;
 
 #endregion
@@ -150,6 +149,24 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         public IPaymentGatewayConnectionData AddPaymentGatewayConnection(IPaymentGatewayConnectionData paymentGatewayConnectionData)
         {
             return this.PaymentGatewayConnections.Add(new PaymentGatewayConnectionData(paymentGatewayConnectionData));
+        }
+
+        public IPaymentGatewayConnectionData UpdatePaymentGatewayConnection(IPaymentGatewayConnectionData paymentGatewayConnectionData)
+        {
+            // Single throws when no connection has this Id.
+            var data = this.PaymentGatewayConnections.Single(x => x.Id == paymentGatewayConnectionData.Id);
+
+            DataMapper.Map(paymentGatewayConnectionData, data);
+            return data;
+        }
+
+        public void DeletePaymentGatewayConnection(long id)
+        {
+            var data = this.PaymentGatewayConnections.SingleOrDefault(x => x.Id == id);
+            if (data != null)
+            {
+                this.PaymentGatewayConnections.Remove(data);
+            }
         }
 
         #endregion Payment Gateway CRUD
@@ -300,6 +317,15 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         public ITenantPaymentData AddTenantPayment(ITenantPaymentData tenantPayment)
         {
             return this.TenantPayments.Add(new TenantPaymentData(tenantPayment));
+        }
+
+        public ITenantPaymentData UpdateTenantPayment(ITenantPaymentData tenantPayment)
+        {
+            // Single throws when no payment has this Id.
+            var data = this.TenantPayments.Single(x => x.Id == tenantPayment.Id);
+
+            DataMapper.Map(tenantPayment, data);
+            return data;
         }
 
         /// <summary>
