@@ -4,6 +4,7 @@ namespace SelbeLix.WAP.Billing.Common
     using System.Net.Http;
     using System.Net.Http.Headers;
     using System.Text;
+    using SelbeLix.WAP.Common;
 
     public static class HttpClientExtensions
     {

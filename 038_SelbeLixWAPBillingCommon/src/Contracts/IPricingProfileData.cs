@@ -19,7 +19,7 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         /// The enum is exposed beside its string form in PaymentFrequencyString. Set both when
         /// changing it so readers of either get the same value.
         /// </summary>
-        SelbeLix.WAP.Billing.Common.PaymentFrequencies PaymentFrequency { get; set; }
+        SelbeLix.WAP.Billing.Common.Contracts.PaymentFrequencies PaymentFrequency { get; set; }
         System.String PaymentFrequencyString { get; set; }
         System.String ISOCurrencySymbol { get; set; }
         System.String CurrencySymbol { get; set; }

@@ -2,16 +2,6 @@ using System;
 
 namespace SelbeLix.WAP.Billing.Common.Contracts
 {
-    #region Enums
-
-    public enum PromotionTypeEnum
-    {
-        None = 0,
-        NewUserCredit = 100,        // used when a new azure pack subscription is created, and the user gets credits
-        ReferralNewUserCredit = 200 // used when a new azure pack subascription is created due to the referral code, and the user gets extra credits
-    }
-    #endregion
-
     #region Interface
     /// <summary>
     /// Credits granted to one subscription. ExpiryDate null means no expiry; IsDeleted hides the

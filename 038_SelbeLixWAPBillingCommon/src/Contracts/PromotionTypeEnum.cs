@@ -12,6 +12,8 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         RecurringMonthlyPercentage=30,
         OneTimePercentage   = 40,
         RecurringMonthlyForSubscription=50,
-        OneTimeSubscription=60
+        OneTimeSubscription=60,
+        NewUserCredit = 100,        // used when a new azure pack subscription is created, and the user gets credits
+        ReferralNewUserCredit = 200 // used when a new azure pack subascription is created due to the referral code, and the user gets extra credits
     }
 }

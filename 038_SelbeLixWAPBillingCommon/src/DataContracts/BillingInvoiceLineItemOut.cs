@@ -48,7 +48,7 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts
         {
             if (invoiceLineItems != null)
             {
-                invoiceLineItems.Map<IBillingInvoiceLineItemData, BillingInvoiceLineItemOut>(this);
+                DataMapper.Map<IBillingInvoiceLineItemData, BillingInvoiceLineItemOut>(invoiceLineItems, this);
             }
         }
     }

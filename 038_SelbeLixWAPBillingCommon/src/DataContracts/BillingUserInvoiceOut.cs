@@ -256,7 +256,7 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts
             // Copies the matching members first; the assignments after it then replace the line
             // items and send data with their converted types, so those two lines must stay after
             // the Map call.
-            invoice.Map<IBillingUserInvoiceData, BillingUserInvoiceOut>(this);
+            DataMapper.Map<IBillingUserInvoiceData, BillingUserInvoiceOut>(invoice, this);
             // The invoice start time is passed in alongside the line items for the conversion.
             this.LineItems = InvoiceMapper.MapToBillingUserInvoiceLineItemOut(invoice.UserInvoiceLineItems, invoice.InvoiceStartTime);            
             this.SendData = new BillingInvoiceSendInfo(invoiceSendData);
