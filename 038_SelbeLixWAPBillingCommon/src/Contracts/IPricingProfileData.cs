@@ -31,7 +31,7 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
             /// The enum is exposed beside its string form in PromotionTypeString. Keep the two in
             /// step when either is written.
             /// </summary>
-            SelbeLix.WAP.Billing.Common.PromotionTypeEnum PromotionType { get; set; }
+            SelbeLix.WAP.Billing.Common.Contracts.PromotionTypeEnum PromotionType { get; set; }
         System.String PromotionTypeString { get; set; }
         System.String Terms { get; set; }
         System.Boolean IsShowOnlyTerms { get; set; }
@@ -46,7 +46,7 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         /// The enum is exposed beside its string form in PricingProfileTypeString. Keep the two in
         /// step when either is written.
         /// </summary>
-        SelbeLix.WAP.Billing.Common.PricingProfileTypeEnum PricingProfileType { get; set; }
+        SelbeLix.WAP.Billing.Common.Contracts.PricingProfileTypeEnum PricingProfileType { get; set; }
         System.String PricingProfileTypeString { get; set; }
         System.Boolean PromoCreditInPercentage { get; set; }
         /// <summary>
