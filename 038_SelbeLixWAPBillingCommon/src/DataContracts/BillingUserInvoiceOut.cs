@@ -243,6 +243,21 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts
         public IDictionary<string, string> SubscriptionProperties { get; set; }
         #endregion Public Properties
 
+        /// <summary>
+        /// Sum of the line items, floored at zero (as the stored user invoice computes it).
+        /// </summary>
+        public decimal GetCurrentUserInvoiceTotal()
+        {
+            if (LineItems == null || LineItems.Count == 0)
+            {
+                return decimal.Zero;
+            }
+
+            var total = LineItems.Sum(s => s.Amount);
+
+            return total > 0 ? total : decimal.Zero;
+        }
+
         public BillingUserInvoiceOut()
         {
             // Subscription property lookups ignore case, so "Region" and "region" refer to the

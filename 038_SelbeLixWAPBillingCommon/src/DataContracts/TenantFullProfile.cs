@@ -1,3 +1,5 @@
+using SelbeLix.Payment.Contracts.DataContracts;
+
 namespace SelbeLix.WAP.Billing.Common.DataContracts
 {
     using SelbeLix.Payment.Contracts.DataContracts;
