@@ -258,6 +258,23 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts
             return total > 0 ? total : decimal.Zero;
         }
 
+        /// <summary>
+        /// Line amounts keyed by description, units and period (the key layout of the stored user
+        /// invoice).
+        /// </summary>
+        public Dictionary<string, decimal> GetUserLineItemsDict()
+        {
+            var invoiceItemsDict = new Dictionary<string, decimal>();
+            foreach (var item in LineItems)
+            {
+                string key = string.Format("{0}\nUnits:{1} {2}\n", item.Description, item.Quantity, item.Units) +
+                             string.Format("Period: {0} - {1}", item.StartTime.Value.Date, item.EndTime.Value.Date);
+                invoiceItemsDict.Add(key, item.Amount);
+            }
+
+            return invoiceItemsDict;
+        }
+
         public BillingUserInvoiceOut()
         {
             // Subscription property lookups ignore case, so "Region" and "region" refer to the
