@@ -4,7 +4,7 @@ namespace SelbeLix.WAP.Billing.Common.Settings
     /// Names of stored configuration settings. Each constant is the lookup key, not the value, so
     /// changing a string breaks reading of settings already saved under the old key.
     /// </summary>
-    public static class SettingsConstants
+    public static class Constants
     {
         #region Database settings
         public const string DatabaseVersionSetting = "DatabaseVersion";

@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using SelbeLix.WAP.Common;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+    // WAP common (044/045): the protected file data store and the scheduled task.
+    public class WapCommonTests
+    {
+        [Fact]
+        public void KeyValueDataStore_KeepsSettingsInAProtectedFileAcrossInstances()
+        {
+            var key = "test-" + Guid.NewGuid();
+            new KeyValueDataStore().Add(new KeyValueSetting(key, "plain-value-42"));
+
+            var reread = new KeyValueDataStore();
+            Assert.Equal("plain-value-42", reread.FindWithId(reread.Get(), key).Value);
+
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, reread.DataStoreFileName);
+            Assert.DoesNotContain("plain-value-42", Encoding.UTF8.GetString(File.ReadAllBytes(file)));
+
+            reread.Delete(key);
+            Assert.Null(new KeyValueDataStore().Get().FirstOrDefault(s => s.Key == key));
+        }
+
+        private class CountingTask : ScheduledTaskBase
+        {
+            public int Runs;
+
+            public CountingTask() : base("CountingTask", TimeSpan.FromMilliseconds(20))
+            {
+            }
+
+            public override void Process()
+            {
+                Interlocked.Increment(ref Runs);
+            }
+        }
+
+        [Fact]
+        public async Task ScheduledTask_RunsOnItsIntervalUntilStopped()
+        {
+            using (var task = new CountingTask())
+            {
+                task.Start();
+                var deadline = DateTime.UtcNow.AddSeconds(10);
+                while (task.Runs < 3 && DateTime.UtcNow < deadline)
+                {
+                    Thread.Sleep(10);
+                }
+                Assert.True(task.Runs >= 3);
+
+                await task.StopAsync(TimeSpan.FromSeconds(5));
+                var runsAtStop = task.Runs;
+                Thread.Sleep(200);
+                Assert.Equal(runsAtStop, task.Runs);
+                Assert.True(task.IsStopping);
+            }
+        }
+    }
+}
