@@ -1,4 +1,5 @@
 using SelbeLix.Billing.AppSettings.Model;
+using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.Billing.WAP.Services;
 using SelbeLix.License;
 using SelbeLix.WAP.Billing.Common;

@@ -112,7 +112,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
 
                 // This throws if EntityJson is not valid InvoicePdfSettings JSON; nothing has been
                 // saved by then, though the user updates above have already run.
-                var pdfSettings = JsonConvert.DeserializeObject<SelbeLix.Billing.AppSettings.Model.InvoicePdfSettings>(settings.EntityJson);
+                var pdfSettings = JsonConvert.DeserializeObject<SelbeLix.WAP.Billing.Common.Settings.InvoicePdfSettings>(settings.EntityJson);
 
                 // Cleared before saving so the stored group does not ask for the currency code to
                 // be applied again.

@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Web.Http;
 using SelbeLix.Billing.AppSettings.Model;
+using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.Billing.WAP.Services;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;

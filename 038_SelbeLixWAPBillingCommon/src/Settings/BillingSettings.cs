@@ -17,6 +17,14 @@ namespace SelbeLix.WAP.Billing.Common.Settings
         }
 
         /// <summary>
+        /// The group's name when it is shown as an admin settings group (ISettingsGroupModel).
+        /// </summary>
+        public virtual string SettingsGroupName
+        {
+            get { return GetType().Name; }
+        }
+
+        /// <summary>
         /// isMAS: the group is read for an Azure Stack (MAS) deployment; the lookup is the same.
         /// </summary>
         protected BillingSettings(ISettingsReader sr, bool isMAS)

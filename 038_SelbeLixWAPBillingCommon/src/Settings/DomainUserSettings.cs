@@ -1,3 +1,4 @@
+using SelbeLix.Billing.AppSettings;
 using SelbeLix.WAP.Common;
 
 namespace SelbeLix.WAP.Billing.Common.Settings
@@ -5,15 +6,15 @@ namespace SelbeLix.WAP.Billing.Common.Settings
     /// <summary>
     /// Domain account under the "Core" category. Only the password is flagged as sensitive.
     /// </summary>
-    public class DomainUserSettings : BillingSettings
+    public class DomainUserSettings : BillingSettings, ISettingsGroupModel
     {
-        [AppSettingKey(Category = "Core")]
+        [AppSettingKey(Category = "Core", Label = "Domain Name", IsMandatory = true)]
         public string DomainName { get; set; }
 
-        [AppSettingKey(Category = "Core")]
+        [AppSettingKey(Category = "Core", Label = "Domain Username", IsMandatory = true)]
         public string DomainUserName { get; set; }
 
-        [AppSettingKey(Category = "Core", IsSensitiveData = true)]
+        [AppSettingKey(Category = "Core", Label = "Password", IsSensitiveData = true, IsMandatory = true)]
         public string DomainUserPassword { get; set; }
 
         public DomainUserSettings(ISettingsReader sr) : base(sr, false)

@@ -1,3 +1,5 @@
+using SelbeLix.Billing.AppSettings;
+using SelbeLix.WAP.Billing.Common.DataContracts.DynamicUI;
 using SelbeLix.WAP.Common;
 
 namespace SelbeLix.WAP.Billing.Common.Settings
@@ -7,25 +9,31 @@ namespace SelbeLix.WAP.Billing.Common.Settings
     /// Values come from several categories: InvoicePdf, InvoiceNotifier, UserProfile, TaxRate,
     /// MonthlyFixedFee and CsvCustomSettings.
     /// </summary>
-    public class InvoicePdfSettings : BillingSettings
+    public class InvoicePdfSettings : BillingSettings, ISettingsGroupModel
     {
-        [AppSettingKey(Category = "InvoicePdf")]
+        const string ApplyTaxHelpText = "<div>Tax Rate takes effect only when this is checked</div>";
+        const string DefaultCurrencyCodeHelpText = "<div>Multiple currency codes can be given seperated by Comma(,). E.G.: USD,EUR,GBP</div>";
+        const string LogoPositionList = "Left,Right";
+        const string ApplyCurrencyCodeHelpText = "<div>(Checking this will update the first currency code in the 'DEFAULT CURRENCY CODE' list to all existing user profiles)</div>";
+        const string InvoiceGenerationList = "Subscription,User";
+
+        [AppSettingKey(Category = "InvoicePdf", Label = "Header Content", Type = UIFieldTypeEnum.RichTextArea)]
         public string HeaderContent { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Footer Content", Type = UIFieldTypeEnum.RichTextArea)]
         public string FooterContent { get; set; }
 
         /// <summary>
         /// This and NotificationEmailDate are ints, not dates. They are 0 when built without a
         /// reader.
         /// </summary>
-        [AppSettingKey(Category = "InvoiceNotifier")]
+        [AppSettingKey(Category = "InvoiceNotifier", Label = "Invoice Due Date (in a given month)")]
         public int InvoiceDueDate { get; set; }
 
-        [AppSettingKey(Category = "InvoiceNotifier")]
+        [AppSettingKey(Category = "InvoiceNotifier", Label = "Number Of days prior to Due Date for sending reminder e-mail")]
         public int NotificationEmailDate { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Company Logo Path")]
         public string CompanyLogoPath { get; set; }
 
         /// <summary>
@@ -35,43 +43,44 @@ namespace SelbeLix.WAP.Billing.Common.Settings
         [AppSettingKey(Category = "UserProfile")]
         public string CompanyName { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Company Logo Position", IsMandatory = true)]
+        [SelectBoxOptions(LogoPositionList)]
         public string CompanyLogoPosition { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Invoice Display Name")]
         public string InvoiceDisplayName { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Invoice Period Display Name")]
         public string InvoicePeriodDisplayName { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Line Items Table Display Name")]
         public string LineItemsTableDisplayName { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Line Items Table Description Column Name")]
         public string LineItemsTableDescriptionColumnName { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Line Items Table Quantity Column Name")]
         public string LineItemsTableQuantityColumnName { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Line Items Table Unit Price Column Name")]
         public string LineitemsTableUnitPriceColumnName { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Line Items Table Amount Column Name")]
         public string LineItemsTableAmountColumnName { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Line Items Sum Display Name")]
         public string LineItemsSumDisplayName { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "User Display Name")]
         public string UserDisplayName { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Subscription Display Name")]
         public string SubscriptionDisplayName { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Notes Display Name")]
         public string NotesDisplayName { get; set; }
 
-        [AppSettingKey(Category = "InvoicePdf")]
+        [AppSettingKey(Category = "InvoicePdf", Label = "Notes", Type = UIFieldTypeEnum.RichTextArea)]
         public string Notes { get; set; }
 
         [AppSettingKey(Category = "InvoicePdf")]
@@ -84,25 +93,28 @@ namespace SelbeLix.WAP.Billing.Common.Settings
         /// Tax is switched separately from the rate, so a nonzero StandardTaxRate can be set while
         /// ApplyTax is false.
         /// </summary>
-        [AppSettingKey(Category = "TaxRate")]
+        [AppSettingKey(Category = "TaxRate", Label = "Apply Tax?")]
+        [AppSettingHelp(ApplyTaxHelpText)]
         public bool ApplyTax { get; set; }
 
         /// <summary>
         /// No range is enforced on this value.
         /// </summary>
-        [AppSettingKey(Category = "TaxRate")]
+        [AppSettingKey(Category = "TaxRate", Label = "Tax Rate (in %)")]
         public decimal StandardTaxRate { get; set; }
 
-        [AppSettingKey(Category = "UserProfile")]
+        [AppSettingKey(Category = "UserProfile", Label = "Default Currency Code")]
+        [AppSettingHelp(DefaultCurrencyCodeHelpText)]
         public string DefaultCurrencyCode { get; set; }
 
-        [AppSettingKey(Category = "UserProfile")]
+        [AppSettingKey(Category = "UserProfile", Label = "Update Currency Code For Existing Users?")]
+        [AppSettingHelp(ApplyCurrencyCodeHelpText)]
         public bool ApplyCurrencyCode { get; set; }
 
-        [AppSettingKey(Category = "MonthlyFixedFee")]
+        [AppSettingKey(Category = "MonthlyFixedFee", Label = "Prorate Monthly Fixed Fee in Pricing Profiles?")]
         public bool ProrateMonthlyFeeInPricingProfiles { get; set; }
 
-        [AppSettingKey(Category = "MonthlyFixedFee")]
+        [AppSettingKey(Category = "MonthlyFixedFee", Label = "Prorate Fixed Fee Add-ons?")]
         public bool ProrateFixedFeeAddOns { get; set; }
 
         [AppSettingKey(Category = "CsvCustomSettings")]

@@ -1,3 +1,4 @@
+using SelbeLix.Billing.AppSettings;
 using SelbeLix.WAP.Common;
 
 namespace SelbeLix.WAP.Billing.Common.Settings
@@ -6,15 +7,15 @@ namespace SelbeLix.WAP.Billing.Common.Settings
     /// Unrelated switches spread over three categories: "InvoiceEmailNotification",
     /// "EmailNotification" and "GeneralTasksProcessor". Each is tagged with its own category.
     /// </summary>
-    public class MiscSettings : BillingSettings
+    public class MiscSettings : BillingSettings, ISettingsGroupModel
     {
-        [AppSettingKey(Category = "InvoiceEmailNotification")]
+        [AppSettingKey(Category = "InvoiceEmailNotification", Label = "Email Notification Enabled For Invoices")]
         public bool IsEmailNotificationEnabledForInvoices { get; set; }
 
-        [AppSettingKey(Category = "EmailNotification")]
+        [AppSettingKey(Category = "EmailNotification", Label = "Email Alert For Agent Service Health Status")]
         public bool ShouldSendEmailAlertForAgentServiceHealthStatus { get; set; }
 
-        [AppSettingKey(Category = "EmailNotification")]
+        [AppSettingKey(Category = "EmailNotification", Label = "Email Alert For Job Processor Health Status")]
         public bool ShouldSendEmailAlertForJobProcessorHealthStatus { get; set; }
 
         [AppSettingKey(Category = "GeneralTasksProcessor")]
