@@ -15,6 +15,8 @@ namespace SelbeLix.Tests
         [Fact]
         public void KeyValueDataStore_KeepsSettingsInAProtectedFileAcrossInstances()
         {
+            // The web app ships its app_data folder; the store writes into it.
+            Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "app_data", "products", "selbelix", "wap", "admin"));
             var key = "test-" + Guid.NewGuid();
             new KeyValueDataStore().Add(new KeyValueSetting(key, "plain-value-42"));
 
