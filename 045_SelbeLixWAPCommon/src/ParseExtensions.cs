@@ -60,6 +60,14 @@ namespace SelbeLix
         }
 
         /// <summary>
+        /// Text equality ignoring case under the invariant culture (two nulls are equal).
+        /// </summary>
+        public static bool EqualsIgnoreCaseInvarientCulture(this string value, string other)
+        {
+            return string.Equals(value, other, StringComparison.InvariantCultureIgnoreCase);
+        }
+
+        /// <summary>
         /// True for null and for a text or sequence without elements.
         /// </summary>
         public static bool IsNullOrEmpty<T>(this IEnumerable<T> items)
