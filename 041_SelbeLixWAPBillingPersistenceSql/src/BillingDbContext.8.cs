@@ -4,7 +4,7 @@ using System.Data.Entity;
 using System.Linq;
 
 using Microsoft.WindowsAzure.Management.Models;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 using SelbeLix.Csp.Persistence.Sql;
 using SelbeLix.Payment.Persistence.Sql;
@@ -22,12 +22,11 @@ using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
-    public partial class BillingDbContext : DbContext, IAgentRepository, IRepository, ICspRepository, IBasePricingMappingRepository, IOperationsDBContext, ITenantProfileRepository, IPaymentRepository, IPricingRepository, IUsageRepository, IBillingDbContext, ISelbeLixBillingRepository, IStateManagerPersistenceProvider, IUsageCreditsRepository, IUsageAlertsAndNotifiationsRepository
+    public partial class BillingDbContext
     {
 
         #region pricingProfile - tables and callbacks
 
-        public virtual DbSet<PricingProfileData> PricingProfiles { get; set; }
 
 
         #endregion
@@ -337,7 +336,6 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         #region meteredinfo APIs
 
 
-        public virtual DbSet<MeteredResourcePricingData> MeteredResourcePricing { get; set; }
 
 
         public QueryResult<IMeteredResourcePricingData> ListPaginatedMeteredPricingData(

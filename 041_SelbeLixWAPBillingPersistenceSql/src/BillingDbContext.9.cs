@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.Entity;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Linq.Expressions;
 using SelbeLix.Csp.Common;
 using SelbeLix.Csp.Persistence.Sql;
@@ -21,25 +21,8 @@ using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
-    public partial class BillingDbContext : DbContext,
-        IAgentRepository,
-        IRepository,
-        ICspRepository,
-        IBasePricingMappingRepository,
-        IOperationsDBContext,
-        ITenantProfileRepository,
-        IPaymentRepository,
-        IPricingRepository,
-        IUsageRepository,
-        IBillingDbContext,
-        ISelbeLixBillingRepository,
-        IStateManagerPersistenceProvider,
-        IUsageCreditsRepository,
-        IUsageAlertsAndNotifiationsRepository
+    public partial class BillingDbContext
     {
-        public virtual DbSet<PricingProfileData> PricingProfiles { get; set; }
-        public virtual DbSet<MeteredResourcePricingData> MeteredResourcePricing { get; set; }
-        public virtual DbSet<SubscriptionData> Subscriptions { get; set; }
 
         #region "Pricing Profile"
 

@@ -1,5 +1,5 @@
 using SelbeLix.Payment.Contracts.Interfaces;
-using SelbeLix.Infra.Operations.Common.Helpers;
+using SelbeLix.Operations.Common;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
@@ -63,6 +63,11 @@ namespace SelbeLix.Payment.Persistence.Sql.Data
         public PaymentGatewayConnectionData(IPaymentGatewayConnectionData data)
         {
             DataMapper.Map(data, this);
+        }
+
+        public void Map(System.Collections.Generic.Dictionary<string, string> paramValues)
+        {
+            DataMapper.FillProperties(this, paramValues);
         }
 
        
