@@ -1,11 +1,7 @@
 namespace SelbeLix.Infra.Common
 {
     // The infra common library names these WAP common classes in its own namespace; they join the
-    // SelbeLix.WAP.Common classes (Utils' static helpers are reached through this name too).
-
-    public class Utils : SelbeLix.WAP.Common.Utils
-    {
-    }
+    // SelbeLix.WAP.Common classes (Utils joins them in 019/src/Infra/Common/Utils.cs).
 
     public class SelbeLixOpError : SelbeLix.WAP.Common.SelbeLixOpError
     {

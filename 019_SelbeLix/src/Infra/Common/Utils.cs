@@ -2,13 +2,16 @@ using System;
 
 namespace SelbeLix.Infra.Common
 {
-    public static class Utils
+    /// <summary>
+    /// The infra name of the WAP common Utils (its static helpers are reached through this name).
+    /// </summary>
+    public class Utils : SelbeLix.WAP.Common.Utils
     {
         /// <summary>
         /// Resolves a type name, assembly-qualified or not: first through Type.GetType, then in the
         /// loaded assemblies, those whose name ends with assemblyNameEndsWith first.
         /// </summary>
-        public static Type GetTypeFromName(string typeName, Type assignableFromType = null, string assemblyNameEndsWith = null)
+        public new static Type GetTypeFromName(string typeName, Type assignableFromType = null, string assemblyNameEndsWith = null)
         {
             var type = Type.GetType(typeName, false);
             if (type != null)
