@@ -243,6 +243,38 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts
         public IDictionary<string, string> SubscriptionProperties { get; set; }
         #endregion Public Properties
 
+        /// <summary>
+        /// Sum of the line items, floored at zero (as the stored user invoice computes it).
+        /// </summary>
+        public decimal GetCurrentUserInvoiceTotal()
+        {
+            if (LineItems == null || LineItems.Count == 0)
+            {
+                return decimal.Zero;
+            }
+
+            var total = LineItems.Sum(s => s.Amount);
+
+            return total > 0 ? total : decimal.Zero;
+        }
+
+        /// <summary>
+        /// Line amounts keyed by description, units and period (the key layout of the stored user
+        /// invoice).
+        /// </summary>
+        public Dictionary<string, decimal> GetUserLineItemsDict()
+        {
+            var invoiceItemsDict = new Dictionary<string, decimal>();
+            foreach (var item in LineItems)
+            {
+                string key = string.Format("{0}\nUnits:{1} {2}\n", item.Description, item.Quantity, item.Units) +
+                             string.Format("Period: {0} - {1}", item.StartTime.Value.Date, item.EndTime.Value.Date);
+                invoiceItemsDict.Add(key, item.Amount);
+            }
+
+            return invoiceItemsDict;
+        }
+
         public BillingUserInvoiceOut()
         {
             // Subscription property lookups ignore case, so "Region" and "region" refer to the
@@ -256,7 +288,7 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts
             // Copies the matching members first; the assignments after it then replace the line
             // items and send data with their converted types, so those two lines must stay after
             // the Map call.
-            invoice.Map<IBillingUserInvoiceData, BillingUserInvoiceOut>(this);
+            DataMapper.Map<IBillingUserInvoiceData, BillingUserInvoiceOut>(invoice, this);
             // The invoice start time is passed in alongside the line items for the conversion.
             this.LineItems = InvoiceMapper.MapToBillingUserInvoiceLineItemOut(invoice.UserInvoiceLineItems, invoice.InvoiceStartTime);            
             this.SendData = new BillingInvoiceSendInfo(invoiceSendData);
