@@ -21,7 +21,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
     /// </summary>
     public partial class SelbeLixBillingTenantClient
     {
-        private readonly System.Net.Http.HttpClient httpClient;
+        protected readonly System.Net.Http.HttpClient httpClient;
         /// <summary>
         /// This field is initialized from Constants. The basic-auth constructor overwrites it with
         /// an empty string.
@@ -195,7 +195,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             response.EnsureSuccessStatusCode();
         }
 
-        private Uri CreateRequestUri(string relativePath, string queryString = "")
+        protected Uri CreateRequestUri(string relativePath, string queryString = "")
         {
             Uri endpoint = new Uri(this.BaseEndpoint, relativePath);
             var uriBuilder = new UriBuilder(endpoint);

@@ -6,6 +6,9 @@ namespace SelbeLix.WAP.Billing.Common.Settings
     /// </summary>
     public static class Constants
     {
+        /// <summary>The billing resource provider's name in WAP (its invoice line items' provider).</summary>
+        public const string RegisteredServiceName = "selbelix-billing";
+
         #region Database settings
         public const string DatabaseVersionSetting = "DatabaseVersion";
 
