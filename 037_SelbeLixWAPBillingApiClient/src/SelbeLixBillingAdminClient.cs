@@ -109,6 +109,13 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<bool>();
         }
 
+        public async Task AddNotificationRuleAsync(NotificationRuleIn input)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Notifications/AddRule", "");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, input);
+            EnsureSucessStatusCode(response);
+        }
+
         public async Task AddPricingProfile(PricingProfile pricingData)
         {
             var uri = CreateRequestUri(RegisteredPath + "/PricingProfile/AddPricingProfile", "");
@@ -140,8 +147,8 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task ApproveInvoice(long invoiceId)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Invoice/ApproveInvoice", $"invoiceId={HttpUtility.UrlEncode(Convert.ToString(invoiceId, CultureInfo.InvariantCulture))}");
-            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, new object());
+            var uri = CreateRequestUri(RegisteredPath + "/Invoice/ApproveInvoice", "");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, invoiceId);
             EnsureSucessStatusCode(response);
         }
 
@@ -162,8 +169,8 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task ApproveUserInvoice(long invoiceId)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Invoice/ApproveUserInvoice", $"invoiceId={HttpUtility.UrlEncode(Convert.ToString(invoiceId, CultureInfo.InvariantCulture))}");
-            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, new object());
+            var uri = CreateRequestUri(RegisteredPath + "/Invoice/ApproveUserInvoice", "");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, invoiceId);
             EnsureSucessStatusCode(response);
         }
 
@@ -171,6 +178,13 @@ namespace SelbeLix.WAP.Billing.ApiClient
         {
             var uri = CreateRequestUri(RegisteredPath + "/Invoice/ApproveUserInvoices", "");
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, invoiceIds);
+            EnsureSucessStatusCode(response);
+        }
+
+        public async Task CancelDeploymentAsync(int id)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Deployments/CancelDeployment", $"id={HttpUtility.UrlEncode(Convert.ToString(id, CultureInfo.InvariantCulture))}");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, new object());
             EnsureSucessStatusCode(response);
         }
 
@@ -250,8 +264,15 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task DeleteNotificationAsync(long id)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Notifications/DeleteNotification", $"id={HttpUtility.UrlEncode(Convert.ToString(id, CultureInfo.InvariantCulture))}");
-            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, new object());
+            var uri = CreateRequestUri(RegisteredPath + "/Notifications/DeleteNotification", "");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, id);
+            EnsureSucessStatusCode(response);
+        }
+
+        public async Task DeleteNotificationRuleAsync(int id)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Notifications/DeleteRule", "");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, id);
             EnsureSucessStatusCode(response);
         }
 
@@ -273,8 +294,8 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task DismissNotificationAsync(long id)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Notifications/DismissNotification", $"id={HttpUtility.UrlEncode(Convert.ToString(id, CultureInfo.InvariantCulture))}");
-            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, new object());
+            var uri = CreateRequestUri(RegisteredPath + "/Notifications/DismissNotification", "");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, id);
             EnsureSucessStatusCode(response);
         }
 
@@ -334,6 +355,14 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<InvoiceUserPDF>();
         }
 
+        public async Task<FormulaOut> EvaluateCustomrFormula(FormulaIn formulaIn)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/MeteredPricing/EvaluateCustomFormula", "");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, formulaIn);
+            EnsureSucessStatusCode(response);
+            return await response.Content.ReadAsAsync<FormulaOut>();
+        }
+
         public async Task<FormulaOut> EvaluateUnitMultiplierFormula(FormulaIn formulaIn)
         {
             var uri = CreateRequestUri(RegisteredPath + "/MeteredPricing/EvaluateUnitMultiplierFormula", "");
@@ -368,7 +397,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task<List<AddOnSummaryOut>> GetAddOnSummaryForMonth(BillingCyclePeriodInput billingCycle)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Reports/GetAddOnSummaryForMonth", "");
+            var uri = CreateRequestUri(RegisteredPath + "/Reports/GetAddOnSummaryForMonth", $"{ToQueryString(billingCycle)}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<List<AddOnSummaryOut>>();
@@ -502,6 +531,14 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<BillingQuotaSettings>();
         }
 
+        public async Task<IEnumerable<BillingResourceDailySummary>> GetBillingResourceDailySummaryForAdmin(string subscriptionId, string from, string to, bool isOverallDetailedUsage, string currencySymbol)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/AdminBillingUsage/GetBillingResourceDailySummary", $"subscriptionId={HttpUtility.UrlEncode(Convert.ToString(subscriptionId, CultureInfo.InvariantCulture))}&from={HttpUtility.UrlEncode(Convert.ToString(from, CultureInfo.InvariantCulture))}&to={HttpUtility.UrlEncode(Convert.ToString(to, CultureInfo.InvariantCulture))}&isOverallDetailedUsage={HttpUtility.UrlEncode(Convert.ToString(isOverallDetailedUsage, CultureInfo.InvariantCulture))}&currencySymbol={HttpUtility.UrlEncode(Convert.ToString(currencySymbol, CultureInfo.InvariantCulture))}");
+            var response = await httpClient.GetAsync(uri);
+            EnsureSucessStatusCode(response);
+            return await response.Content.ReadAsAsync<IEnumerable<BillingResourceDailySummary>>();
+        }
+
         public async Task<IList<BillingUserInvoiceOut>> GetBillingUserInvoicesForMonth(DateTime month)
         {
             var uri = CreateRequestUri(RegisteredPath + "/Invoice/GetBillingUserInvoicesForMonth", $"month={HttpUtility.UrlEncode(Convert.ToString(month, CultureInfo.InvariantCulture))}");
@@ -582,6 +619,14 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<DefaultCsvSettingsOut>();
         }
 
+        public async Task<IEnumerable<DeploymentInfoOut>> GetDeploymentsAsync()
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Deployments/GetDeployments", "");
+            var response = await httpClient.GetAsync(uri);
+            EnsureSucessStatusCode(response);
+            return await response.Content.ReadAsAsync<IEnumerable<DeploymentInfoOut>>();
+        }
+
         public async Task<SettingsUpdateOut> GetDynamicUISettings(string settingsId)
         {
             var uri = CreateRequestUri(RegisteredPath + "/settings/GetDynamicUISettings", $"settingsId={HttpUtility.UrlEncode(Convert.ToString(settingsId, CultureInfo.InvariantCulture))}");
@@ -608,8 +653,8 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task<BillingInvoiceOut> GetInvoiceById(long invoiceId)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Payments/GetInvoiceById", $"invoiceId={HttpUtility.UrlEncode(Convert.ToString(invoiceId, CultureInfo.InvariantCulture))}");
-            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, new object());
+            var uri = CreateRequestUri(RegisteredPath + "/Payments/GetInvoiceById", "");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, invoiceId);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<BillingInvoiceOut>();
         }
@@ -654,6 +699,14 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<List<string>>();
         }
 
+        public async Task<List<OperationInfoOut>> GetOperationsAsync(int deploymentId)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Deployments/GetOperations", $"deploymentId={HttpUtility.UrlEncode(Convert.ToString(deploymentId, CultureInfo.InvariantCulture))}");
+            var response = await httpClient.GetAsync(uri);
+            EnsureSucessStatusCode(response);
+            return await response.Content.ReadAsAsync<List<OperationInfoOut>>();
+        }
+
         public async Task<ProductFeatures> GetProductFeatures()
         {
             var uri = CreateRequestUri(RegisteredPath + "/License/GetProductFeatures", "");
@@ -688,7 +741,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task<ResourceSummary> GetResourcesSummary(BillingCyclePeriodInput billingCycle, bool isMonth)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Reports/GetResourcesSummary", $"isMonth={HttpUtility.UrlEncode(Convert.ToString(isMonth, CultureInfo.InvariantCulture))}");
+            var uri = CreateRequestUri(RegisteredPath + "/Reports/GetResourcesSummary", $"{ToQueryString(billingCycle)}&isMonth={HttpUtility.UrlEncode(Convert.ToString(isMonth, CultureInfo.InvariantCulture))}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<ResourceSummary>();
@@ -710,6 +763,14 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<List<SettingsGroupOut>>();
         }
 
+        public async Task<string> GetSettingsGroupEntity(string groupName)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/settings/GetSettingGroupEntity", $"groupName={HttpUtility.UrlEncode(Convert.ToString(groupName, CultureInfo.InvariantCulture))}");
+            var response = await httpClient.GetAsync(uri);
+            EnsureSucessStatusCode(response);
+            return await response.Content.ReadAsAsync<string>();
+        }
+
         public async Task<SettingsGroupUIDef> GetSettingsGroupUIDefn(string groupName)
         {
             var uri = CreateRequestUri(RegisteredPath + "/settings/GetSettingsGroupUIDefn", $"groupName={HttpUtility.UrlEncode(Convert.ToString(groupName, CultureInfo.InvariantCulture))}");
@@ -728,7 +789,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task<List<SubscriptionInfo>> GetSubscriptionSummaryForMonth(BillingCyclePeriodInput billingCycle)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Reports/GetSubscriptionSummaryForMonth", "");
+            var uri = CreateRequestUri(RegisteredPath + "/Reports/GetSubscriptionSummaryForMonth", $"{ToQueryString(billingCycle)}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<List<SubscriptionInfo>>();
@@ -768,7 +829,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task<IEnumerable<NicUsageReport>> GetTopNicUsage(BillingCyclePeriodInput billingCycle)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Reports/GetTopNicUsage", "");
+            var uri = CreateRequestUri(RegisteredPath + "/Reports/GetTopNicUsage", $"{ToQueryString(billingCycle)}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<IEnumerable<NicUsageReport>>();
@@ -776,7 +837,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task<IEnumerable<ResourceTypeReport>> GetTopUsageByResourceType(BillingCyclePeriodInput billingCycle, string providerName, string resourceName, string serviceType)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Reports/GetTopUsageByResourceType", $"providerName={HttpUtility.UrlEncode(Convert.ToString(providerName, CultureInfo.InvariantCulture))}&resourceName={HttpUtility.UrlEncode(Convert.ToString(resourceName, CultureInfo.InvariantCulture))}&serviceType={HttpUtility.UrlEncode(Convert.ToString(serviceType, CultureInfo.InvariantCulture))}");
+            var uri = CreateRequestUri(RegisteredPath + "/Reports/GetTopUsageByResourceType", $"{ToQueryString(billingCycle)}&providerName={HttpUtility.UrlEncode(Convert.ToString(providerName, CultureInfo.InvariantCulture))}&resourceName={HttpUtility.UrlEncode(Convert.ToString(resourceName, CultureInfo.InvariantCulture))}&serviceType={HttpUtility.UrlEncode(Convert.ToString(serviceType, CultureInfo.InvariantCulture))}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<IEnumerable<ResourceTypeReport>>();
@@ -816,7 +877,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task<UserResourcesStatistics> GetUsersSummary(BillingCyclePeriodInput billingCycle)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Reports/GetUsersSummary", "");
+            var uri = CreateRequestUri(RegisteredPath + "/Reports/GetUsersSummary", $"{ToQueryString(billingCycle)}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<UserResourcesStatistics>();
@@ -840,7 +901,15 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task<BillingUsageSummaryListOut> ListBillingHistoryAsync(BillingCyclePeriodInput cycle)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/AdminBillingUsage/ListBillingHistory", "");
+            var uri = CreateRequestUri(RegisteredPath + "/AdminBillingUsage/ListBillingHistory", $"{ToQueryString(cycle)}");
+            var response = await httpClient.GetAsync(uri);
+            EnsureSucessStatusCode(response);
+            return await response.Content.ReadAsAsync<BillingUsageSummaryListOut>();
+        }
+
+        public async Task<BillingUsageSummaryListOut> ListBillingHistoryForAdminAsync(BillingCyclePeriodInput cycle)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/AdminBillingUsage/ListBillingHistory", $"{ToQueryString(cycle)}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<BillingUsageSummaryListOut>();
@@ -864,7 +933,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task<IList<BillingInvoiceOut>> ListInvoices(InvoiceFilterInput filter)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Invoice/ListInvoices", "");
+            var uri = CreateRequestUri(RegisteredPath + "/Invoice/ListInvoices", $"{ToQueryString(filter)}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<IList<BillingInvoiceOut>>();
@@ -872,7 +941,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task<IList<BillingInvoiceOut>> ListInvoicesAsync(InvoiceFilterInput filter)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Invoice/ListInvoices", "");
+            var uri = CreateRequestUri(RegisteredPath + "/Invoice/ListInvoices", $"{ToQueryString(filter)}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<IList<BillingInvoiceOut>>();
@@ -880,7 +949,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task<QueryResult<IMeteredResourcePricingData>> ListMeteredPricingData(int profileId, string providerName, bool isOnlyEnabled, Query gridOptions)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/MeteredPricing/ListMeteredPricingData", $"profileId={HttpUtility.UrlEncode(Convert.ToString(profileId, CultureInfo.InvariantCulture))}&providerName={HttpUtility.UrlEncode(Convert.ToString(providerName, CultureInfo.InvariantCulture))}&isOnlyEnabled={HttpUtility.UrlEncode(Convert.ToString(isOnlyEnabled, CultureInfo.InvariantCulture))}");
+            var uri = CreateRequestUri(RegisteredPath + "/MeteredPricing/ListMeteredPricingData", $"profileId={HttpUtility.UrlEncode(Convert.ToString(profileId, CultureInfo.InvariantCulture))}&providerName={HttpUtility.UrlEncode(Convert.ToString(providerName, CultureInfo.InvariantCulture))}&isOnlyEnabled={HttpUtility.UrlEncode(Convert.ToString(isOnlyEnabled, CultureInfo.InvariantCulture))}&{ToQueryString(gridOptions)}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<QueryResult<IMeteredResourcePricingData>>();
@@ -900,6 +969,30 @@ namespace SelbeLix.WAP.Billing.ApiClient
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<IEnumerable<IMeteredResourcePricingData>>();
+        }
+
+        public async Task<IEnumerable<NotificationRuleOut>> ListNotificationRulesAsync()
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Notifications/ListRules", "");
+            var response = await httpClient.GetAsync(uri);
+            EnsureSucessStatusCode(response);
+            return await response.Content.ReadAsAsync<IEnumerable<NotificationRuleOut>>();
+        }
+
+        public async Task<IEnumerable<NotificationRuleOut>> ListNotificationRulesAync()
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Notifications/ListRules", "");
+            var response = await httpClient.GetAsync(uri);
+            EnsureSucessStatusCode(response);
+            return await response.Content.ReadAsAsync<IEnumerable<NotificationRuleOut>>();
+        }
+
+        public async Task<IEnumerable<NotificationEvent>> ListNotificationsOutboxAsync()
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Notifications/ListOutbox", "");
+            var response = await httpClient.GetAsync(uri);
+            EnsureSucessStatusCode(response);
+            return await response.Content.ReadAsAsync<IEnumerable<NotificationEvent>>();
         }
 
         public async Task<IEnumerable<PricingProfile>> ListPricingProfile()
@@ -928,7 +1021,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task<IList<BillingUserInvoiceOut>> ListUserInvoicesAsync(InvoiceFilterInput filter)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Invoice/ListUserInvoices", "");
+            var uri = CreateRequestUri(RegisteredPath + "/Invoice/ListUserInvoices", $"{ToQueryString(filter)}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<IList<BillingUserInvoiceOut>>();
@@ -936,14 +1029,21 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
         public async Task MarkInvoiceAsPaid(long invoiceId)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Invoice/MarkInvoiceAsPaid", $"invoiceId={HttpUtility.UrlEncode(Convert.ToString(invoiceId, CultureInfo.InvariantCulture))}");
-            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, new object());
+            var uri = CreateRequestUri(RegisteredPath + "/Invoice/MarkInvoiceAsPaid", "");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, invoiceId);
             EnsureSucessStatusCode(response);
         }
 
         public async Task MarkUserInvoiceAsPaid(long invoiceId)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/Invoice/MarkUserInvoiceAsPaid", $"invoiceId={HttpUtility.UrlEncode(Convert.ToString(invoiceId, CultureInfo.InvariantCulture))}");
+            var uri = CreateRequestUri(RegisteredPath + "/Invoice/MarkUserInvoiceAsPaid", "");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, invoiceId);
+            EnsureSucessStatusCode(response);
+        }
+
+        public async Task PauseDeploymentAsync(int id)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Deployments/PauseDeployment", $"id={HttpUtility.UrlEncode(Convert.ToString(id, CultureInfo.InvariantCulture))}");
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, new object());
             EnsureSucessStatusCode(response);
         }
@@ -985,6 +1085,13 @@ namespace SelbeLix.WAP.Billing.ApiClient
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, input);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<string>();
+        }
+
+        public async Task RetryDeploymentAsync(long id)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Deployments/RetryDeployment", $"id={HttpUtility.UrlEncode(Convert.ToString(id, CultureInfo.InvariantCulture))}");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, new object());
+            EnsureSucessStatusCode(response);
         }
 
         public async Task SaveSettingsGroup(SettingsGroupIn settings)
@@ -1087,6 +1194,13 @@ namespace SelbeLix.WAP.Billing.ApiClient
             EnsureSucessStatusCode(response);
         }
 
+        public async Task UpdateNotificationRuleAsync(NotificationRuleIn input)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Notifications/UpdateRule", "");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, input);
+            EnsureSucessStatusCode(response);
+        }
+
         public async Task UpdateNotificationsSettings(NotificationsSettings notificationsSettings)
         {
             var uri = CreateRequestUri(RegisteredPath + "/settings/UpdateNotificationsSettings", "");
@@ -1166,6 +1280,52 @@ namespace SelbeLix.WAP.Billing.ApiClient
             var uri = CreateRequestUri(RegisteredPath + "/License/UploadActivationFile", "");
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, fileContent);
             EnsureSucessStatusCode(response);
+        }
+
+        public async Task<IEnumerable<WapSubscription>> ListSubscriptionsAync()
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/subscriptions");
+            var response = await httpClient.GetAsync(uri);
+            EnsureSucessStatusCode(response);
+            return await response.Content.ReadAsAsync<IEnumerable<WapSubscription>>();
+        }
+
+        public async Task AddSubscriptionAsync(WapSubscription subscription)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/subscriptions");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, subscription);
+            EnsureSucessStatusCode(response);
+        }
+
+        public async Task UpdateSubscriptionAsync(WapSubscription subscription)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/subscriptions");
+            var response = await httpClient.PutAsJsonAsync(uri.AbsoluteUri, subscription);
+            EnsureSucessStatusCode(response);
+        }
+
+        public async Task DeleteSubscriptionAsync(string subscriptionId)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/subscriptions/" + HttpUtility.UrlEncode(subscriptionId));
+            var response = await httpClient.DeleteAsync(uri);
+            EnsureSucessStatusCode(response);
+        }
+
+        /// <summary>
+        /// The public properties of a [FromUri] model as query parameters.
+        /// </summary>
+        private static string ToQueryString(object model)
+        {
+            var parts = new List<string>();
+            foreach (var property in model.GetType().GetProperties())
+            {
+                var value = property.GetValue(model);
+                if (value != null)
+                {
+                    parts.Add(property.Name + "=" + HttpUtility.UrlEncode(Convert.ToString(value, CultureInfo.InvariantCulture)));
+                }
+            }
+            return string.Join("&", parts);
         }
     }
 }
