@@ -7,13 +7,13 @@ using Xunit;
 namespace SelbeLix.Tests
 {
 	/// <summary>
-	/// Dispatches UtilCommands.ExportMonthUsageFromDb through ToolUtil.Main. Given the name of an
-	/// existing file, the command prints that the file exists and returns before it reads the
-	/// configuration or opens the database.
+	/// Dispatches VConnectUsageApiCommands.GetVConnectRawUsage through ToolUtil.Main. An endpoint
+	/// that is not a URI makes the command log its error and report no records, without any
+	/// network call.
 	/// </summary>
 	public class CommandLineParserTests
 	{
-		public class RequiredSwitchUtilCommands : UtilCommands
+		public class RequiredSwitchVConnectCommands : VConnectUsageApiCommands
 		{
 			[CommandLineSwitch(IsOptional = false)]
 			public string Token { get; set; }
@@ -38,49 +38,27 @@ namespace SelbeLix.Tests
 			return output.ToString();
 		}
 
-		// A relative name: an absolute path on Mono starts with "/" and would be read as a switch.
-		private static string CreateFile()
-		{
-			var fileName = Guid.NewGuid().ToString("N") + ".csv";
-			File.WriteAllText(fileName, "");
-			return fileName;
-		}
-
 		[Fact]
 		public void Main_RunsCommandWithArgumentsAndSwitch()
 		{
-			var fileName = CreateFile();
-			try
-			{
-				var tool = new UtilCommands();
+			var tool = new VConnectUsageApiCommands();
 
-				var output = Run(tool, "exportmonthusagefromdb", "2019", "1", "USD", fileName, "/IsSkipPrompts:true");
+			var output = Run(tool, "getvconnectrawusage", "5", "2", "/VConnectApiEndpoint:not-a-uri", "/Username:admin");
 
-				Assert.Contains("File: '" + fileName + "' already exists.", output);
-				Assert.True(tool.IsSkipPrompts);
-			}
-			finally
-			{
-				File.Delete(fileName);
-			}
+			Assert.Equal("not-a-uri", tool.VConnectApiEndpoint);
+			Assert.Equal("admin", tool.Username);
+			Assert.Contains("GetVConnectRawUsage Resulted in error.", output);
+			Assert.Contains("Usage records count: 0", output);
 		}
 
 		[Fact]
 		public void Main_MissingRequiredSwitch_PrintsErrorAndUsageWithoutRunningCommand()
 		{
-			var fileName = CreateFile();
-			try
-			{
-				var output = Run(new RequiredSwitchUtilCommands(), "ExportMonthUsageFromDb", "2019", "1", "USD", fileName);
+			var output = Run(new RequiredSwitchVConnectCommands(), "GetVConnectRawUsage", "5", "2", "/VConnectApiEndpoint:not-a-uri");
 
-				Assert.Contains("/Token is required", output);
-				Assert.Contains("Usage: ExportMonthUsageFromDb <year> <month> <currencySymbol> [<fileName>]", output);
-				Assert.DoesNotContain("already exists", output);
-			}
-			finally
-			{
-				File.Delete(fileName);
-			}
+			Assert.Contains("/Token is required", output);
+			Assert.Contains("Usage: GetVConnectRawUsage", output);
+			Assert.DoesNotContain("Usage records count", output);
 		}
 	}
 }
