@@ -49,7 +49,7 @@ namespace SelbeLix.Billing.Tool
             // shown in the status lines.
             this._adminSubscriptionId = awsAccessKey;
 
-            List<Common.DataContracts.RawUsageRecordsOut> usageRecordsTransformed = new List<Common.DataContracts.RawUsageRecordsOut>();
+            List<RawUsageRecordsOut> usageRecordsTransformed = new List<RawUsageRecordsOut>();
 
             // Act
             var reader = new AwsUsageReader(new TrisulLogWriter());
@@ -122,9 +122,9 @@ namespace SelbeLix.Billing.Tool
         /// Write to csv
         /// </summary>
         /// <param name="usageRecordsTransformed"></param>
-        private  static void WriteToCsv(List<Common.DataContracts.RawUsageRecordsOut> usageRecordsTransformed)
+        private  static void WriteToCsv(List<RawUsageRecordsOut> usageRecordsTransformed)
         {   
-            Type type = typeof(Common.DataContracts.RawUsageRecordsOut);
+            Type type = typeof(RawUsageRecordsOut);
             List<string> toExclude = new List<string>();
             toExclude.Add("Properties");
             toExclude.Add("Resources");
@@ -158,7 +158,7 @@ namespace SelbeLix.Billing.Tool
         /// <param name="usageRecordsTransformed"></param>
         /// <param name="awsAccessId">The aws access identifier.</param>
         /// <returns></returns>
-        private SourceDataCollection<Dictionary<Datum, Datum>> ReadAndPersist(AwsUsageReader reader, string lastUsageIdData, int readBatchSize, List<Common.DataContracts.RawUsageRecordsOut> usageRecordsTransformed, string awsAccessId) 
+        private SourceDataCollection<Dictionary<Datum, Datum>> ReadAndPersist(AwsUsageReader reader, string lastUsageIdData, int readBatchSize, List<RawUsageRecordsOut> usageRecordsTransformed, string awsAccessId) 
         {
             var awsUsageRecords = new SourceDataCollection<Dictionary<Datum, Datum>>();
 
@@ -188,9 +188,9 @@ namespace SelbeLix.Billing.Tool
         /// </summary>
         /// <param name="awsUsageRecords">The aws usage records.</param>
         /// <returns></returns>
-        private List<Common.DataContracts.RawUsageRecordsOut> MapToUsageRecords(ICollection<Dictionary<Datum, Datum>> awsUsageRecords)
+        private List<RawUsageRecordsOut> MapToUsageRecords(ICollection<Dictionary<Datum, Datum>> awsUsageRecords)
         {
-            List<Common.DataContracts.RawUsageRecordsOut> usageRecordsTransformed = new List<Common.DataContracts.RawUsageRecordsOut>();
+            List<RawUsageRecordsOut> usageRecordsTransformed = new List<RawUsageRecordsOut>();
             
             usageRecordsTransformed.AddRange(awsUsageRecords.Select(MapToUsageRecordData));
 
@@ -202,10 +202,10 @@ namespace SelbeLix.Billing.Tool
         /// </summary>
         /// <param name="awsUtilization">The aws utilization.</param>
         /// <returns></returns>
-        private Common.DataContracts.RawUsageRecordsOut MapToUsageRecordData(Dictionary<Datum, Datum> awsUtilization)
+        private RawUsageRecordsOut MapToUsageRecordData(Dictionary<Datum, Datum> awsUtilization)
         {
             var subscriptionId = this._adminSubscriptionId;
-            var usageRecord = new Common.DataContracts.RawUsageRecordsOut
+            var usageRecord = new RawUsageRecordsOut
             {
                 SubscriptionId = subscriptionId,
                 ProviderName = "selbelix-Aws",

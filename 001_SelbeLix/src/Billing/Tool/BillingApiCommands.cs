@@ -13,7 +13,6 @@ using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Common.License;
 using Microsoft.WindowsAzure.Server.Common;
 
-using SelbeLix.WAP.Billing.Persistence.Sql.ViewModel;
 
 namespace SelbeLix.Billing.Tool
 {

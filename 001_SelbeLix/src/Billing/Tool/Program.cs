@@ -6,10 +6,9 @@ using Newtonsoft.Json;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.ApiClient;
 using SelbeLix.WAP.Billing.Common.Settings;
-using SelbeLix.WAP.Billing.Persistence.Sql.Migration;
+using SelbeLix.WAP.Billing.Persistence.Sql.Migrations;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 
-using SelbeLix.WAP.Billing.Persistence.Sql.ViewModel;
 using System.IO;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Common.License;

@@ -82,7 +82,7 @@ namespace SelbeLix.Billing.Tool
 
             if (!this.IsSkipPrompts)
             {
-                PressEnterToContinue();
+                PressEnterToContinue("Press enter to continue. Ctrl + C to abort.");
             }
 
             try
@@ -108,7 +108,7 @@ namespace SelbeLix.Billing.Tool
                     Log($"{DateTime.Now}: Script: '{script}'", ConsoleColor.Yellow);
                 }
 
-                ServerConnection connection = new ServerConnection(new SqlConnection(this.ConnectionString));
+                ServerConnection connection = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(this.ConnectionString));
                 Server server = new Server(connection);
 
                 if (hasResults)
