@@ -193,7 +193,7 @@ namespace SelbeLix.Billing.Tool
                 EndTime = azureUtilization.UsageEndTime.DateTime,
                 CreatedTime = DateTime.UtcNow,
                 IsProcessed = false,
-                UsageSourceString = UsageSourceEnum.CSPAzure.ToString()
+                UsageSourceString = UsageSourceEnum.CspUsage.ToString()
             };
         }
 
