@@ -90,14 +90,21 @@ namespace SelbeLix.Operations.Common
             return DataMapper.GetInputProperties(this, typeof(BaseOperationTemplate));
         }
 
-        public override string ToString()
+        /// <summary>
+        /// Adds the default steps now (once), for templates that build them in their constructor.
+        /// </summary>
+        protected void Init()
         {
             if (!_defaultItemsAdded)
             {
                 _defaultItemsAdded = true;
                 AddDefaultOperationTemplateItems();
             }
+        }
 
+        public override string ToString()
+        {
+            Init();
             return base.ToString();
         }
     }
