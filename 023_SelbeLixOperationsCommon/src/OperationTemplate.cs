@@ -90,14 +90,22 @@ namespace SelbeLix.Operations.Common
             return DataMapper.GetInputProperties(this, typeof(BaseOperationTemplate));
         }
 
-        public override string ToString()
+        /// <summary>
+        /// Adds the default steps now (once), for templates whose steps depend on values set in
+        /// their constructor.
+        /// </summary>
+        protected void Init()
         {
             if (!_defaultItemsAdded)
             {
                 _defaultItemsAdded = true;
                 AddDefaultOperationTemplateItems();
             }
+        }
 
+        public override string ToString()
+        {
+            Init();
             return base.ToString();
         }
     }

@@ -19,7 +19,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
         /// <summary>
         /// Health information
         /// </summary>
-        protected AgentHealthInfo healthInfo;
+        protected Data.AgentHealthData healthInfo;
 
         /// <summary>
         /// Doer function for each task which derives from base class.
@@ -53,7 +53,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
 
             // Agent id is the task name, so each task reports health under its own id; port is
             // always zero.
-            healthInfo = new AgentHealthInfo()
+            healthInfo = new Data.AgentHealthData()
             {
                 AgentId = _taskName,
                 HealthStatus = AgentHealthStatus.Unknown,

@@ -277,7 +277,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 if (vMRuntimeData.LastUpdatedTime == DateTime.MinValue) vMRuntimeData.LastUpdatedTime = DateTime.UtcNow;
                 vMRuntimeData = context.AddVMRuntimeData(vMRuntimeData);
             }
-            var devices = vmInfo.RuntimeDevices;
+            var devices = vmInfo.RuntimeDevices.Select(d => (IVMRuntimeDevicesData)new VMRuntimeDevicesData { VMConfigDataId = vMRuntimeData.VMConfigDataId, DeviceName = d.Key, DeviceType = d.Value }).ToList();
             UpdateVMRuntimeDevices(context, vMRuntimeData.VMConfigDataId, devices);
 
             AddOrUpdateDiskRawUsage(context, config);

@@ -1,7 +1,3 @@
-using SelbeLix.WAP.VConnect.Persistence.Sql.Data.Resources;
-using SelbeLix.WAP.VConnect.Persistence.Sql.Data.Resources.Azure;
-using SelbeLix.WAP.VConnect.Persistence.Sql.Data.Resources.Azure.TemplateConverter;
-
 namespace SelbeLix.WAP.VConnect.Azure.Provisioning.DataContracts
 {
     /// <summary>
