@@ -14,6 +14,11 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
 
         Deleted = 200,
 
+        /// <summary>
+        /// Name used by the delete paths for a deleted config; stored as Deleted.
+        /// </summary>
+        Removed = Deleted,
+
         Error = 300,
 
         WaitingForApproval = 400

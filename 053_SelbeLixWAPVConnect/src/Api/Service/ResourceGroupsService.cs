@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.VConnect.Cache;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Common.Log;
 using SelbeLix.WAP.VConnect.DataContracts;

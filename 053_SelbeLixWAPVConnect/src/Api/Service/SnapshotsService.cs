@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.WindowsAzure.Management.Models;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.Common.Secure;
 using SelbeLix.WAP.VConnect.Api.Common;
 using SelbeLix.WAP.VConnect.Api.Common.Service;
 using SelbeLix.WAP.VConnect.Api.DataContext;

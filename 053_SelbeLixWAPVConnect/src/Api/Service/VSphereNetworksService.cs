@@ -1,7 +1,6 @@
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.VMware.VimClient;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.License;
 using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.Extensions;

@@ -10,9 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
-using SelbeLix.WAP.VConnect.Public.Entities;
-using DataModels = SelbeLix.WAP.VConnect.Public.Entities;
-using OpLogEntities = SelbeLix.WAP.VConnect.Public.Entities.OperationLogEntities;
 
 namespace SelbeLix.WAP.VConnect.Api.Tasks
 {

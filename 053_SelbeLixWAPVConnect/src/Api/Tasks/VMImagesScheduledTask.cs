@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Security;
 using System.Threading.Tasks;
-using SelbeLix.Cafe.Common;
 using SelbeLix.Common;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SelbeLix.WAP.Cloud.Api.Engine;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.Engine;

@@ -1,4 +1,3 @@
-using SelbeLix.WAP.VConnect.Defs;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using Newtonsoft.Json;
 using System;

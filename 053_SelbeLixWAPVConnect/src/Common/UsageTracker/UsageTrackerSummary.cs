@@ -9,7 +9,6 @@ namespace SelbeLix.WAP.VConnect.Common.UsageTracker
     using SelbeLix.WAP.VConnect.DataContracts;
     using SelbeLix.WAP.VConnect.Persistence.Sql;
     using System.Data.Entity;
-    using SelbeLix.WAP.VConnect.Persistence.Sql.DatabaseMigrations;
     using SelbeLix.WAP.VConnect.Api.Data;
     using SimpleClient;
     using SelbeLix.WAP.VConnect.Platforms.OpenStack;

@@ -1,6 +1,5 @@
 using SelbeLix.License;
 using SelbeLix.Operations.Common;
-using SelbeLix.Operations.Licensing;
 using SelbeLix.WAP.VConnect.Api.Common.LongRunningJobs;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups.Commvault;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
