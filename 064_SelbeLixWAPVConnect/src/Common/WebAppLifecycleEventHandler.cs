@@ -256,6 +256,8 @@ namespace SelbeLix.WAP.VConnect.Common
                 scheduledTasks.Add(new SubscriptionsNotifier(repositoryFactory));
             }
             scheduledTasks.Add(new VMImagesScheduledTask(repositoryFactory));
+            // Gathers VM metrics always; suspends idle VMs only when the IsAutoSuspendIdleVM setting is on.
+            scheduledTasks.Add(new AutoSuspendIdleVMScheduledTask(repositoryFactory));
 
             if (_schedulerServices.ContainsKey(contextKey))
             {
