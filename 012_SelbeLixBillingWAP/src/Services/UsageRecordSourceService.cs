@@ -1,6 +1,7 @@
 using SelbeLix.Billing.Contracts;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
+using SelbeLix.WAP.Common;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;

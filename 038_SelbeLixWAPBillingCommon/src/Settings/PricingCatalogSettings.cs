@@ -14,5 +14,9 @@ namespace SelbeLix.WAP.Billing.Common.Settings
         public PricingCatalogSettings(ISettingsReader sr) : base(sr, false)
         {
         }
+
+        public PricingCatalogSettings()
+        {
+        }
     }
 }
