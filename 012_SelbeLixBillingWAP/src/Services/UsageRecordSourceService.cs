@@ -1,7 +1,6 @@
 using SelbeLix.Billing.Contracts;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
-using SelbeLix.WAP.Common;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -24,12 +23,12 @@ namespace SelbeLix.Billing.WAP.Services
             // The service takes the last id already processed, so the next batch starts one past
             // it, e.g. lastId 41 asks for startId 42.
             long startId = lastId + 1;
-            string requestUri = "?batchSize={0}".FormatInvariantCulture(batchSize);
+            string requestUri = SelbeLix.WAP.Common.SelbeLixExtensions.FormatInvariantCulture("?batchSize={0}", batchSize);
             // In test mode no start id is sent, so the API picks the starting point and only the
             // batch size is passed.
             if (!isTest)
             {
-                requestUri += "&startId={0}".FormatInvariantCulture(startId);
+                requestUri += SelbeLix.WAP.Common.SelbeLixExtensions.FormatInvariantCulture("&startId={0}", startId);
             }
 
             // ResponseHeadersRead returns once headers arrive, so the status can be checked before
@@ -43,10 +42,10 @@ namespace SelbeLix.Billing.WAP.Services
         public async Task<T> GetEventRecordsAsync<T>(long lastId, int batchSize, bool isTest = false)
         {
             long startId = lastId + 1;
-            string requestUri = "?batchSize={0}".FormatInvariantCulture(batchSize);
+            string requestUri = SelbeLix.WAP.Common.SelbeLixExtensions.FormatInvariantCulture("?batchSize={0}", batchSize);
             if (!isTest)
             {
-                requestUri += "&startId={0}".FormatInvariantCulture(startId);
+                requestUri += SelbeLix.WAP.Common.SelbeLixExtensions.FormatInvariantCulture("&startId={0}", startId);
             }
 
             HttpResponseMessage responseMessage = await httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseHeadersRead);
@@ -58,12 +57,12 @@ namespace SelbeLix.Billing.WAP.Services
 
         public async Task<UsageRecordList> GetVConnectUsageRecordsAsync(long lastId, int batchSize, bool isTest = false)
         {
-            string requestUri = "?batchSize={0}".FormatInvariantCulture(batchSize);
+            string requestUri = SelbeLix.WAP.Common.SelbeLixExtensions.FormatInvariantCulture("?batchSize={0}", batchSize);
             if (!isTest)
             {
                 // Unlike the other two fetches, this endpoint takes the last id itself as lastID
                 // rather than lastId + 1.
-                requestUri += "&lastID={0}".FormatInvariantCulture(lastId);
+                requestUri += SelbeLix.WAP.Common.SelbeLixExtensions.FormatInvariantCulture("&lastID={0}", lastId);
             }
 
             HttpResponseMessage responseMessage = await httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseHeadersRead);
