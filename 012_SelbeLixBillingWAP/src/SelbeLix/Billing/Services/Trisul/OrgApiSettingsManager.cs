@@ -1,5 +1,3 @@
-using SelbeLix.WAP.Billing.Persistence.Sql.ContextFactory;
-using SelbeLix.WAP.Billing.Persistence.Sql.Entities;
 using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Table;
 using System;
