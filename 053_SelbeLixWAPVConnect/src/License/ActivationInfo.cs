@@ -72,15 +72,4 @@ namespace SelbeLix.License
         }
     }
 
-    /// <summary>
-    /// Outcome of a request to the licensing server.
-    /// </summary>
-    public enum LicenseServiceRequestStatus
-    {
-        Success,
-        UnknownFailure,
-        ActivationFailedDuetoBrokenLicense,
-        ActivationFailedDuetoUnavailableLicense,
-        ActivationExpiryEnded
-    }
 }
