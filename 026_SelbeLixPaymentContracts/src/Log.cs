@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using SelbeLix.Infra.Common;
+using SelbeLix.WAP.Common;
 
 namespace SelbeLix.Payment.Contracts
 {

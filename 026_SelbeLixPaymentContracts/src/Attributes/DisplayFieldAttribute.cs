@@ -10,7 +10,17 @@ namespace SelbeLix.Payment.Contracts.Attributes
     {
         Show,
         Hidden,
-        ComputeOnly
+        ComputeOnly,
+        Default,
+        Text,
+        Small,
+        SingleBox,
+        ReadOnly,
+        Readonly = ReadOnly,
+        ReadWrite,
+        WriteOnly,
+        NonEditable,
+        MediumNonEditable
     }
 
     /// <summary>

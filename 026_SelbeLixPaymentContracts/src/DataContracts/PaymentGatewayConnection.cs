@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using SelbeLix.Infra.Operations.Common.Helpers;
 using SelbeLix.Payment.Contracts.Interfaces;
 
 namespace SelbeLix.Payment.Contracts.DataContracts
@@ -26,5 +28,10 @@ namespace SelbeLix.Payment.Contracts.DataContracts
         public string LastUpdatedBy { get; set; }
 
         public DateTime? LastUpdated { get; set; }
+
+        public void Map(Dictionary<string, string> paramValues)
+        {
+            DataMapper.FillProperties(this, paramValues);
+        }
     }
 }

@@ -20,7 +20,15 @@ namespace SelbeLix.Payment.Contracts.Definitions
         DropDown,
         CheckBox,
         Table,
-        Html
+        Html,
+        String,
+        MultiLineString,
+        HTMLString,
+        Boolean,
+        List,
+        OptionList,
+        Select,
+        Password
     }
 
     /// <summary>

@@ -51,6 +51,11 @@ namespace SelbeLix.Payment.Contracts.Definitions
             PaymentGatewayImplTypeName = type.FullName;
             PaymentGatewayAssemblyPath = assemblyPath;
         }
+
+        public void Map(Dictionary<string, string> paramValues)
+        {
+            DataMapper.FillProperties(this, paramValues);
+        }
         
     }
 }

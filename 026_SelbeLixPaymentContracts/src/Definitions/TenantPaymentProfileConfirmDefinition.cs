@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SelbeLix.Infra.Operations.Common.Exceptions;
 using SelbeLix.Infra.Operations.Common.Helpers;
 using SelbeLix.Payment.Contracts.Interfaces;
 
