@@ -9,6 +9,7 @@ using SelbeLix.Payment.Contracts.Interfaces;
 using SelbeLix.Payment.Persistence.Sql;
 using SelbeLix.Payment.Persistence.Sql.Data;
 using SelbeLix.WAP.Billing.Common;
+using Log = SelbeLix.Payment.Contracts.Log;
 
 namespace SelbeLix.Payment.Services
 {

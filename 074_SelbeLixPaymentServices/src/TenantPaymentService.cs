@@ -12,7 +12,7 @@ namespace SelbeLix.Payment.Services
     using SelbeLix.WAP.Billing.Common;
     using SelbeLix.WAP.Billing.Common.Contracts;
     using SelbeLix.WAP.Billing.Common.DataContracts;
-    using Stripe;
+    using global::Stripe;
     using SelbeLix.Stripe.Provider;
     using Newtonsoft.Json;
     using SelbeLix.PayUMoney.Provider.DataContracts;

@@ -11,11 +11,7 @@ namespace SelbeLix.Payment.Contracts.Interfaces
     {
         FieldDefinition GetSupportedGateways();
         PaymentGatewayConnectionDefinition GetPaymentGatewayCreateDefinition(string implementationTypeFullName);
-        PaymentGatewayConnectionDefinition GetPaymentGatewayUpdateDefinition(long paymentGatewayConnectionId);
         long CreatePaymentGatewayConnection(string implementationTypeFullName, Dictionary<string, string> paramValues);
-        IPaymentGatewayConnectionData UpdatePaymentGatewayConnection(IPaymentGatewayConnectionData input);
-        void DeletePaymentGatewayConnection(long id);
-        ICollection<IPaymentGatewayConnectionData> GetPaymentGatewayEntities();
         IPaymentGatewayConnectionData GetPaymentGatewayConnection(string implementationTypeFullName, long id);
     }
 }

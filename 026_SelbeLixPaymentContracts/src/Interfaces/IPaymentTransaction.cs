@@ -8,7 +8,14 @@ namespace SelbeLix.Payment.Contracts.Interfaces
     public enum PaymentCommunicationType
     {
         Request = 1,
-        Response = 2
+        Response = 2,
+        Outgoing = Request,
+        RequestToGateway = Request,
+        OutboundRequest = Request,
+        Incoming = Response,
+        ReponseSuccess = Response,
+        ResponseFromGateway = Response,
+        InboundResponse = Response
     }
 
     /// <summary>

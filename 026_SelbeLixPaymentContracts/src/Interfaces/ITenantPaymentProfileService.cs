@@ -11,7 +11,6 @@ namespace SelbeLix.Payment.Contracts.Interfaces
     {
         FieldDefinition GetSupportedPaymentProfileTypes();
 
-        TenantPaymentProfileDefinition GetTenantPaymentProfileUpdateDefinition(long paymentProfileId);
 
         /// <summary>
         /// Builds the form a customer fills in to create a new stored profile.

@@ -66,7 +66,7 @@ namespace SelbeLix.Payment.CyberSource.Helpers
             return db.GetPaymentTransactions().Where(
                 t => t.ReferenceNumber.Equals(referenceNumber, StringComparison.OrdinalIgnoreCase) &&
                      t.TransactionUniqueId.Equals(responseTransactionGuid) &&
-                     t.CommunicationType == CommunicationType.Request).ToList();
+                     t.CommunicationType == PaymentCommunicationType.Request).ToList();
         }
 
         internal static bool VerifyRequestTxsCount(List<IPaymentTransaction> requestTransactions, string responseAsString, string messagePrefix)

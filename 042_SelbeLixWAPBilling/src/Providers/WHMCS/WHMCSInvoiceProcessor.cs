@@ -72,7 +72,7 @@ namespace SelbeLix.WAP.Billing.Providers.WHMCS
                 // and neither is 0.
                 if (invoice.GetCurrentInvoiceTotal() <= 0M)
                 {
-                    sendInfo.SendStatus = InvoiceSendStatusEnum.SkippedInvoiceSending;
+                    sendInfo.SendStatus = InvoiceSendStatusEnum.SkippedSending;
                     sendInfo.SendResultMessages = "Skipped sending due to Invoice amount being less than or equal to zero. Amount: " +
                         invoice.GetCurrentInvoiceTotal();
                     sendInfo.SendCompletedTime = DateTime.UtcNow;
@@ -109,7 +109,7 @@ namespace SelbeLix.WAP.Billing.Providers.WHMCS
                 // Send Invoice Created email.
                 SendInvoiceCreatedEmail(client, externalInvoiceId, ref state);
 
-                sendInfo.SendStatus = InvoiceSendStatusEnum.Success;
+                sendInfo.SendStatus = InvoiceSendStatusEnum.SentSuccessfully;
                 sendInfo.SendCompletedTime = DateTime.UtcNow;
                 sendInfo.SendResultMessages = "Successfully sent Invoice. WHMCS Id: " + externalInvoiceId;
             }
@@ -121,7 +121,7 @@ namespace SelbeLix.WAP.Billing.Providers.WHMCS
                     ex.Message,
                     externalInvoiceId);
 
-                sendInfo.SendStatus = InvoiceSendStatusEnum.Failed;
+                sendInfo.SendStatus = InvoiceSendStatusEnum.ErrorSending;
                 sendInfo.SendResultMessages = message;
                 sendInfo.Exception = ex.ToString();
 

@@ -1,0 +1,116 @@
+using System;
+using System.CodeDom.Compiler;
+using System.IO;
+using System.Linq;
+using Microsoft.CSharp;
+using SelbeLix.Payment.Contracts.Definitions;
+using SelbeLix.Payment.CyberSource.DataContracts;
+using SelbeLix.Payment.CyberSource.Helpers;
+using SelbeLix.Payment.Services;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+    // Payments (026, 027, 074): CyberSource form signing and postback check, gateway plug-in scan.
+    public class PaymentsTests
+    {
+        [Fact]
+        public void CyberSource_SignedFormVerifies_AndATamperedFieldIsRefused()
+        {
+            var request = new CyberSourceProfileCreateRequest
+            {
+                AccessKey = "access",
+                MerchantProfileId = "profile",
+                TransactionUniqueId = Guid.NewGuid().ToString(),
+                SignedFieldNames = "access_key,profile_id,transaction_uuid,signed_field_names,unsigned_field_names,signed_date_time,locale,transaction_type,reference_number,amount,currency,bill_to_forename,bill_to_email",
+                UnSignedFieldNames = string.Empty,
+                SignedDateTime = "2026-12-13T14:00:00Z",
+                Locale = "en",
+                TransactionType = "create_payment_token",
+                ReferenceNumber = "42",
+                Amount = "0",
+                Currency = "USD",
+                BillingFirstName = "Ada",
+                BillingEmailAddress = "ada@example.test"
+            };
+            var fields = FieldDefinition.GetFieldDefinitionsForDisplay(typeof(CyberSourceProfileCreateRequest), request, null);
+            CybersourceSignatureHelper.SignFieldNames(fields, "secret-key");
+
+            // What the gateway posts back: the same fields with the signature.
+            var posted = fields.ToDictionary(f => f.Name, f => f.DefaultValue);
+            Assert.False(string.IsNullOrEmpty(posted["signature"]));
+            Assert.True(CyberSourceValidationHelpers.IsResponseSignatureMatching(posted, "secret-key", "test", "response"));
+            Assert.False(CyberSourceValidationHelpers.IsResponseSignatureMatching(posted, "other-key", "test", "response"));
+
+            posted["amount"] = "100";
+            Assert.False(CyberSourceValidationHelpers.IsResponseSignatureMatching(posted, "secret-key", "test", "response"));
+        }
+
+        [Fact]
+        public void PaymentGatewayScan_FindsThePlugInInBinPaymentGateways()
+        {
+            var folder = Path.Combine(AdminTenantServiceBase.WebAppBinPath, "PaymentGateways");
+            Directory.CreateDirectory(folder);
+            var source = "[SelbeLix.Payment.Contracts.Attributes.PaymentGateway] " +
+                         "public class AcmePaymentGatewayConnection : SelbeLix.Payment.Contracts.DataContracts.PaymentGatewayConnection { }";
+            var options = new CompilerParameters { OutputAssembly = Path.Combine(folder, "Acme.PaymentGateway.dll") };
+            options.ReferencedAssemblies.Add("System.dll");
+            options.ReferencedAssemblies.Add(typeof(AdminTenantServiceBase).Assembly.Location);
+            var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(options, source);
+            Assert.False(compiled.Errors.HasErrors);
+
+            new AdminPaymentGatewayConnectionService(null);
+
+            var acme = AdminTenantServiceBase.GetPaymentGatewayType("acme");
+            Assert.NotNull(acme);
+            Assert.Equal("AcmePaymentGatewayConnection", acme.Type.Name);
+        }
+    }
+}
+
+namespace SelbeLix.Tests
+{
+    using System.Data.Common;
+    using System.Data.Entity;
+    using System.Data.Entity.Infrastructure;
+    using EntityFramework.PostgreSQL;
+    using SelbeLix.WAP.Billing.Common.WHMCS.Mappings;
+
+    // WHMCS (042): identity mappings between our ids and WHMCS ids, kept per mapping type.
+    public class WhmcsMappingTests
+    {
+        // The mapping context is named after its manager; here it lands in this class's own database.
+        private class TestDatabaseFactory : IDbConnectionFactory
+        {
+            public DbConnection CreateConnection(string nameOrConnectionString)
+            {
+                return new PgConnectionFactory("Data Source=127.0.0.1;User ID=selbelix;Password=selbelix")
+                    .CreateConnection("selbelix_test_whmcs");
+            }
+        }
+
+        // EF scans the context's assembly (SelbeLix.Core) for a DbConfiguration; on Mono that scan
+        // throws while the core holds types built on System.Activities, which Mono lacks.
+        [Fact(Skip = "EF DbConfiguration scan of SelbeLix.Core fails on Mono: System.Activities not loadable")]
+        public void IdentityMappings_AreStoredAndFoundByIdPerMappingType()
+        {
+            try { DbConfiguration.SetConfiguration(new PgDbConfiguration()); } catch (InvalidOperationException) { }
+#pragma warning disable 618
+            Database.DefaultConnectionFactory = new TestDatabaseFactory();
+#pragma warning restore 618
+            using (var db = new IdentityMappingManager.MappingDbContext())
+            {
+                if (db.Database.Exists()) db.Database.Delete();
+                db.Database.Create();
+            }
+
+            var manager = new IdentityMappingManager();
+            manager.SetMapping(new UserIdentityMapping("ada@example.test") { ExternalId = "17" }).Wait();
+            manager.SetMapping(new PlanIdentityMapping("plan-1") { ExternalId = "5" }).Wait();
+
+            Assert.Equal("17", manager.GetMapping<UserIdentityMapping>("ada@example.test").Result.ExternalId);
+            Assert.Null(manager.GetMapping<PlanIdentityMapping>("ada@example.test").Result);
+            Assert.Single(manager.GetMappings<PlanIdentityMapping>(m => m.ExternalId == "5").Result);
+        }
+    }
+}
