@@ -78,7 +78,7 @@ namespace SelbeLix.WAP.Common
                 if (!queuedOp.Wait(OperationTimeout))
                 {
                     return ExecutionTaskResult.GetError(
-                        $"Operation Timeout Error: Operation did not complete within {OperationTimeout}. This could have been caused by heavy load on hosting machine {ServerInfo.MachineName}", null);
+                        $"Operation Timeout Error: Operation did not complete within {OperationTimeout}. This could have been caused by heavy load on hosting machine {ServerInfo.RemoteServer}", null);
                 }
                 return queuedOp.Result;
             }

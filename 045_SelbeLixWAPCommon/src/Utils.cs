@@ -19,6 +19,16 @@ namespace SelbeLix.WAP.Common
         public static bool IsDemoMode => false;
 
         /// <summary>
+        /// True for text naming a password, secret or secure value (the same words Script keeps
+        /// out of script text).
+        /// </summary>
+        public static bool IsSensitiveInformationKey(string text)
+        {
+            var lower = text.ToLowerInvariant();
+            return lower.Contains("password") || lower.Contains("secure") || lower.Contains("secret");
+        }
+
+        /// <summary>
         /// Get value if config setting EnableDebugScriptLogging is set
         /// </summary>
         public static bool IsLogScript

@@ -48,7 +48,7 @@ namespace SelbeLix.Infra.Common.PowerShell
 			var assembly = this.GetType().Assembly;
 			// The last argument lets a missing file yield null, which makes the whole script null
 			// and Run return an empty list.
-			var lines = Utils.GetScriptFile(sFile, ScriptsBaseDir, ScriptLookupPaths, ScriptNamespace, assembly, out fullFilePath, IsSkipIfFileNotExist);
+			var lines = Utils.GetScriptFile(sFile, ScriptsBaseDir, ScriptLookupPaths.ToArray(), ScriptNamespace, assembly, out fullFilePath, IsSkipIfFileNotExist);
 
 			if (lines != null)
 			{
@@ -74,7 +74,7 @@ namespace SelbeLix.Infra.Common.PowerShell
 				var sFile = script.Substring(2);
 				var fullFileName = String.Empty;
 				// Passing false here means a missing include is not skipped.
-				var lines = Utils.GetScriptFile(sFile, this.ScriptsBaseDir, this.ScriptLookupPaths, ScriptNamespace, assembly, out fullFileName, false);
+				var lines = Utils.GetScriptFile(sFile, this.ScriptsBaseDir, this.ScriptLookupPaths.ToArray(), ScriptNamespace, assembly, out fullFileName, false);
 				var texts = new List<string>();
 
 				texts.Add("# Included from: " + fullFileName);

@@ -7,6 +7,7 @@ namespace SelbeLix.Infra.Common.PowerShell
 	using System.Management.Automation;
 	using System.Reflection;
 	using System.Text.RegularExpressions;
+	using SelbeLix.WAP.Common.PowerShell;
 
 	public abstract class Script
 	{
