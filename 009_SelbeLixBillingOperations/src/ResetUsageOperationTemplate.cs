@@ -73,7 +73,7 @@ namespace SelbeLix.Billing.Operations
             agentCommandOperation.Params.Add("CommandName", "StopAllProcessors");
             // Only the stop step carries AgentStatus Undefined as text; the start step sends
             // CommandName alone.
-            agentCommandOperation.Params.Add("AgentStatus", AgentStatusEnum.Undefined.ToString());
+            agentCommandOperation.Params.Add("AgentStatus", AgentStatusEnum.Unknown.ToString());
             base.Operations.Add(agentCommandOperation);
 
             // This lookup is added after the stop step and before the SQL step, so in the built

@@ -72,7 +72,7 @@ namespace SelbeLix.Billing.Operations
             agentCommandOperation.Params.Add("CommandName", "StopAllProcessors");
             // Only the stop step carries an AgentStatus value; the start step further down passes
             // CommandName alone.
-            agentCommandOperation.Params.Add("AgentStatus", AgentStatusEnum.Undefined.ToString());
+            agentCommandOperation.Params.Add("AgentStatus", AgentStatusEnum.Unknown.ToString());
             base.Operations.Add(agentCommandOperation);
 
             OperationTemplateItem executeUsageDataResetScriptOperation = new OperationTemplateItem

@@ -80,7 +80,7 @@ namespace SelbeLix.Billing.Operations
             op4.Params.Add("CommandName", "StopAllProcessors");
             // Only the stop step passes an AgentStatus, here Ready; the start step sends the
             // command alone.
-            op4.Params.Add("AgentStatus", AgentStatusEnum.Ready.ToString());
+            op4.Params.Add("AgentStatus", AgentStatusEnum.Running.ToString());
 
             base.Operations.Add(op4);
 
