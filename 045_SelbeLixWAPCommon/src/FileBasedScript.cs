@@ -20,7 +20,7 @@ namespace SelbeLix.WAP.Common
 
         bool isSkipIfFileNotExist = false;
 
-        protected internal virtual string ScriptsBaseDir
+        protected virtual string ScriptsBaseDir
         {
             get
             {
@@ -28,7 +28,7 @@ namespace SelbeLix.WAP.Common
             }
         }
 
-        protected internal virtual string[] ScriptLookupPaths
+        protected virtual string[] ScriptLookupPaths
         {
             get
             {
@@ -53,7 +53,7 @@ namespace SelbeLix.WAP.Common
             }
         }
 
-        protected internal virtual string ScriptNamespace
+        protected virtual string ScriptNamespace
         {
             get
             {
