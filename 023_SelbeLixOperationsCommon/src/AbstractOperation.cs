@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.Common.VConnect.DataContracts;
 
 namespace SelbeLix.Operations.Common
 {

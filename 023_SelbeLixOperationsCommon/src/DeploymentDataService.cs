@@ -151,7 +151,7 @@ namespace SelbeLix.Operations.Common
         {
             // Despite the name, returns every operation of the deployment in sequence order,
             // whatever its status.
-            return _respository.GetOperations(p => p.DeploymentId == deploymentId).OrderBy(p => p.OperationSequenceNumber);
+            return _respository.GetOperations(p => p.DeploymentId == deploymentId).OrderBy(p => p.Order);
         }
 
         public IEnumerable<DeploymentInfo> GetRunningDeployments()
@@ -168,7 +168,7 @@ namespace SelbeLix.Operations.Common
         {
             // Only Created or Running operations, ordered by OperationSequenceNumber.
             return _respository.GetOperations(p => p.DeploymentId == deploymentId && (p.ExecutionStatus == OperationExecutionStatus.Created || p.ExecutionStatus == OperationExecutionStatus.Running))
-                .OrderBy(p => p.OperationSequenceNumber);
+                .OrderBy(p => p.Order);
         }
 
         public IEnumerable<DeploymentInfo> GetActiveDeployments()

@@ -63,7 +63,7 @@ namespace SelbeLix.Operations.Persistence.Sql
 
                 // Update deployment status information.
                 DeploymentData deploymentData = context.Deployments.Single(d => d.DeploymentId == deploymentId);
-                deploymentData.Status = DeploymentStatus.Active;
+                deploymentData.Status = DeploymentStatus.Queued;
                 context.SaveChanges();
 
                 return deploymentData;
@@ -183,7 +183,7 @@ namespace SelbeLix.Operations.Persistence.Sql
                 // Identity fields such as name, resource, template and owner can change only while
                 // the deployment is NotStarted. After that only status, messages, times and inputs
                 // are written.
-                if(dbDeploymentData.Status == DeploymentStatus.NotStarted)
+                if(dbDeploymentData.Status == DeploymentStatus.Created)
                 {
                     dbDeploymentData.DeploymentName = deploymentData.DeploymentName;
                     dbDeploymentData.ResourceId = deploymentData.ResourceId;
@@ -517,7 +517,7 @@ namespace SelbeLix.Operations.Persistence.Sql
                 // string column so the filter can run in SQL. Candidates are claimed one at a time
                 // in the loop below.
                 var needs = context.Deployments.Where(
-                    d => d.StatusString == DeploymentStatus.NotStarted.ToString()).ToList();
+                    d => d.StatusString == DeploymentStatus.Created.ToString()).ToList();
                 foreach (var deployment in needs)
                 {
                     // Each claim sets the agent and moves the status to Assigned, then saves at
@@ -556,7 +556,7 @@ namespace SelbeLix.Operations.Persistence.Sql
                 // are never returned twice.
                 var waiting = context.Operations.Where(
                     o => o.DeploymentId == deploymentId &&
-                        o.ExecutionStatus == OperationExecutionStatus.ExternalExecution).OrderBy(d => d.Order).FirstOrDefault();
+                        o.ExecutionStatus == OperationExecutionStatus.Queued).OrderBy(d => d.Order).FirstOrDefault();
 
                 // no more operations for execution exist
                 if (waiting == null)
@@ -571,7 +571,7 @@ namespace SelbeLix.Operations.Persistence.Sql
                     // The UpdateException is rethrown here rather than skipped, so the caller
                     // decides whether to fetch again.
                     waiting.AssignedAgentId = agentId;
-                    waiting.ExecutionStatus = OperationExecutionStatus.LocalExecution;
+                    waiting.ExecutionStatus = OperationExecutionStatus.Assigned;
                     waiting.StartTime = DateTime.UtcNow;
                     // A fresh claim always starts at attempt 1. RetryDeployment and
                     // ForceRetryOperation reset this to 0 instead.
@@ -607,28 +607,26 @@ namespace SelbeLix.Operations.Persistence.Sql
                 var dStatus = deployment.Status;
                 // A retry is refused while the deployment is queued, running or waiting. Only
                 // deployments in other states, such as failed ones, get past this check.
-                if ((dStatus == DeploymentStatus.Active) ||
+                if ((dStatus == DeploymentStatus.Queued) ||
                     (dStatus == DeploymentStatus.Assigned) ||
-                    (dStatus == DeploymentStatus.NotStarted) ||
+                    (dStatus == DeploymentStatus.Created) ||
                     (dStatus == DeploymentStatus.Paused) ||
-                    (dStatus == DeploymentStatus.Waiting))
+                    (dStatus == DeploymentStatus.Running))
                 {
                     throw new ApplicationException(string.Format(
                         "Deployment with id {0} is currently in {1} state and cannot be retried. Please try again later.",
                         id, dStatus.ToString()));
                 }
-                deployment.Status = DeploymentStatus.RetryRequested;
+                deployment.Status = DeploymentStatus.Retry;
 
                 foreach (var op in deployment.Operations)
                 {
                     // Only operations that ended badly are reset. Succeeded operations keep their
                     // state, so they are not run again.
-                    if (op.ExecutionStatus == OperationExecutionStatus.RolledBack ||
-                        op.ExecutionStatus == OperationExecutionStatus.ResultException ||
-                        op.ExecutionStatus == OperationExecutionStatus.ResultFailure ||
-                        op.ExecutionStatus == OperationExecutionStatus.ResultPartial)
+                    if (op.ExecutionStatus == OperationExecutionStatus.Error ||
+                        op.ExecutionStatus == OperationExecutionStatus.CanceledByTimeout)
                     {
-                        op.ExecutionStatus = OperationExecutionStatus.OperationRetryRequested;
+                        op.ExecutionStatus = OperationExecutionStatus.Retry;
                         // RetryCount restarts at 0 so the operation gets its full allowance of
                         // attempts on the retry.
                         op.RetryCount = 0;
@@ -656,7 +654,7 @@ namespace SelbeLix.Operations.Persistence.Sql
                         String.Format("Couldn't find Deployment with id {0}. Please contact Administrator.", deploymentId));
                 }
                 // A forced retry is allowed only from Failed or PartiallyCompleted.
-                if (deployment.Status != DeploymentStatus.Failed && deployment.Status != DeploymentStatus.PartiallyCompleted)
+                if (deployment.Status != DeploymentStatus.Error && deployment.Status != DeploymentStatus.CanceledByTimeout)
                 {
 
                     throw new ApplicationException(String.Format(
@@ -664,7 +662,7 @@ namespace SelbeLix.Operations.Persistence.Sql
                 }
 
                 // Reset the deployment status to RetryRequested
-                deployment.Status = DeploymentStatus.RetryRequested;
+                deployment.Status = DeploymentStatus.Retry;
                 deployment.Message = "Deployment is reset by User. VM creation will be tried again.";
                 //Set to start - means start from the first operation
                 if (forceRetryOpsType == ForceRetryOpsType.Start)
@@ -686,7 +684,7 @@ namespace SelbeLix.Operations.Persistence.Sql
                     if (fromOp.OperationId == op.OperationId ||
                         (fromOp.ParentOperationId.HasValue && fromOp.ParentOperationId == op.OperationId))
                     {
-                        op.ExecutionStatus = OperationExecutionStatus.OperationRetryRequested;
+                        op.ExecutionStatus = OperationExecutionStatus.Retry;
                         op.ResultMessage = "The operation is reset by user. It will be tried again.";
                         op.PercentComplete = 0;
                         op.StartTime = DateTime.UtcNow;
@@ -704,7 +702,7 @@ namespace SelbeLix.Operations.Persistence.Sql
                     {
                         // ExternalExecution is the state FetchNextOperationToExecute looks for, so
                         // these operations run again in Order.
-                        op.ExecutionStatus = OperationExecutionStatus.ExternalExecution;
+                        op.ExecutionStatus = OperationExecutionStatus.Queued;
                         op.ResultMessage = null;
                         op.PercentComplete = 0;
                         op.StartTime = DateTime.UtcNow;
@@ -739,7 +737,7 @@ namespace SelbeLix.Operations.Persistence.Sql
                 OperationData od = new OperationData(operationData);
                 // Every queued operation, child operations included, starts in ExternalExecution
                 // so agents can pick it up.
-                od.ExecutionStatus = OperationExecutionStatus.ExternalExecution;
+                od.ExecutionStatus = OperationExecutionStatus.Queued;
 
                 if (operationData.GetChildOperations() != null && operationData.GetChildOperations().Any())
                 {
