@@ -335,7 +335,7 @@ namespace SelbeLix.Operations.Persistence.Sql
             {
                 // The filter is applied as an expression, so it must translate to SQL. Results
                 // stream while the context is open, just as in GetDeploymentOperations.
-                var deployments = context.Deployments.Where(filter);
+                var deployments = context.Deployments.Where<IDeploymentData>(filter);
                 foreach (var deployment in deployments)
                 {
                     yield return deployment.ToDeploymentInfo();
@@ -458,7 +458,7 @@ namespace SelbeLix.Operations.Persistence.Sql
         {
             using (var context = _factory.Create())
             {
-                var operations = context.Operations.Where(filter);
+                var operations = context.Operations.Where<IOperationData>(filter);
                 foreach (var op in operations)
                 {
                     yield return op.ToOperationInfo();
@@ -665,7 +665,7 @@ namespace SelbeLix.Operations.Persistence.Sql
                 deployment.Status = DeploymentStatus.Retry;
                 deployment.Message = "Deployment is reset by User. VM creation will be tried again.";
                 //Set to start - means start from the first operation
-                if (forceRetryOpsType == ForceRetryOpsType.Start)
+                if (forceRetryOpsType == ForceRetryOpsType.AllSteps)
                 {
                     // First throws if the deployment has no operations.
                     fromOp = deployment.Operations.First();
@@ -697,8 +697,8 @@ namespace SelbeLix.Operations.Persistence.Sql
 
                     // if retry option is start -> reset all operations
                     // if retry option is From, then it should be operations after the selected failure line
-                    if (forceRetryOpsType == ForceRetryOpsType.Start ||
-                        (forceRetryOpsType == ForceRetryOpsType.From && op.Order > fromOp.Order))
+                    if (forceRetryOpsType == ForceRetryOpsType.AllSteps ||
+                        (forceRetryOpsType == ForceRetryOpsType.CurrentAndSubsequentSteps && op.Order > fromOp.Order))
                     {
                         // ExternalExecution is the state FetchNextOperationToExecute looks for, so
                         // these operations run again in Order.
