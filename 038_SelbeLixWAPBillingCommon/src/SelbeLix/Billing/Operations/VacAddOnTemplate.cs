@@ -91,7 +91,7 @@ namespace SelbeLix.Billing.Operations
                 Name = typeof(LocalPowerShellScriptFileOp).AssemblyQualifiedName,
                 Label = "VAC - AddOn " + AddOnOperation,
                 Provider = invokerAssemblyName,
-                Type = OperationTemplateItemType.CannotFail,
+                Type = OperationTemplateItemType.Required,
             };
             localPowerShellScriptOperationItem.Params.Add("ScriptFileName", vacScript);
             var jsonParams = base.GetInputProperties();
