@@ -8,6 +8,7 @@ namespace SelbeLix.WAP.Billing.Common
         None,
         Debug = 10,
         Information = 20,
+        Info = Information,
         Warning = 30,
         Error = 40
     }

@@ -351,7 +351,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         {
             AddOrUpdateIfNotExists("Csp", "DefaultCustomerDomainSuffix", ".onmicrosoft.com", isEncrypted: false);
             AddOrUpdateIfNotExists("Csp", Constants.DefaultAuthenticationType, "App+User", isEncrypted: false);
-            AddOrUpdateIfNotExists("Csp", Constants.IsInvokeCspSubscriptionCrudTemplates, "true", isEncrypted: false);
+            AddOrUpdateIfNotExists("Csp", Constants.IsInvokeCspSubscriptionCrudTemplatesFeature, "true", isEncrypted: false);
             AddOrUpdateIfNotExists("Csp", Constants.IsMFAEnabled, "true", isEncrypted: false);
             AddOrUpdateIfNotExists("Csp", "AuthenticationApplicationId", "<authentication-application-id>", isEncrypted: false);
             AddOrUpdateIfNotExists("Csp", "ApplicationSecret", "<application-secret>", isEncrypted: true);
@@ -1174,7 +1174,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             AddOrUpdateIfNotExists(AppSettingGroups.VacService, Constants.IsVeeamUseSSL, false.ToString(), isEncrypted: false);
             AddOrUpdateIfNotExists(AppSettingGroups.VacService, Constants.RemotePortForVeeam, 5985.ToString(), isEncrypted: false);
             AddOrUpdateIfNotExists(AppSettingGroups.VacService, Constants.IsVeeamUse32BitShell, false.ToString(), isEncrypted: false);
-            AddOrUpdateIfNotExists(AppSettingGroups.VacService, Constants.ShouldSendVacCredentialsToAdmin, false.ToString(), isEncrypted: false);
+            AddOrUpdateIfNotExists(AppSettingGroups.VacService, Constants.ShouldSendVacTenantCredentialsToAdmin, false.ToString(), isEncrypted: false);
             AddOrUpdateIfNotExists(AppSettingGroups.MiscSettings, AppSettingKeys.IsVmSummaryCsvDownloadable, "false", isEncrypted: false);
             AddOrUpdateIfNotExists(AppSettingGroups.MiscSettings, AppSettingKeys.RetentionPeriodForDeployments, "60", isEncrypted: false);
             // This seeds the flag as false. UpdateLastProcessedIdForAggregators runs later and

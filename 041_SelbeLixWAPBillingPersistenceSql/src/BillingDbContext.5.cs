@@ -47,7 +47,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         public virtual List<BillingAddOnResourceSummary> GetSubscriptionAddOnFixedFeeForSubscription(string subscriptionId, DateTime month)
         {
             return SubscriptionAddOnUserCostSummaryGenerator.GetSubscriptionAddOnFixedFee(subscriptionId: subscriptionId, month: month,
-                shouldTrim: false, productIdFilter: null);
+                isSimulationSource: false, dbContext: null);
         }
 
         /// <summary>

@@ -561,7 +561,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             }
 
             return this.SubscriptionsProperties
-                       .Where(filter);
+                       .Where<ISubscriptionPropertiesData>(filter);
         }
 
         /// <summary>

@@ -97,7 +97,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
                 return AgentHeartbeats.OrderByDescending(l => l.ComputerName).Take(count).ToList();
             }
 
-            return AgentHeartbeats.Where(filter).OrderByDescending(l => l.ComputerName).Take(count).ToList();
+            return AgentHeartbeats.Where<IAgentComponentHeartbeatData>(filter).OrderByDescending(l => l.ComputerName).Take(count).ToList();
         }
 
         #endregion

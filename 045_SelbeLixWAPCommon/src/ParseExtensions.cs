@@ -9,7 +9,7 @@ namespace SelbeLix
     /// Lenient parsing and splitting of setting and record values, reachable from every SelbeLix
     /// namespace: a value that is missing or does not parse gives the default.
     /// </summary>
-    public static class ParseExtensions
+    public static class StringExtenstions
     {
         public static int TryParseInt(this string value, int defaultValue = 0)
         {
@@ -21,6 +21,12 @@ namespace SelbeLix
         {
             decimal result;
             return decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
+        }
+
+        public static double TryParseDouble(this string value, double defaultValue = 0d)
+        {
+            double result;
+            return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
         }
 
         public static bool TryParseBool(this string value, bool defaultValue = false)

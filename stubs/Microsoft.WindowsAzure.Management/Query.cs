@@ -34,7 +34,7 @@ namespace Microsoft.WindowsAzure.Management.Models
     public class QueryResult<T>
     {
         public QueryResult() { items = new List<T>(); }
-        [DataMember] public List<T> items { get; set; }
+        [DataMember] public IList<T> items { get; set; }
         [DataMember] public int totalCount { get; set; }
         [DataMember] public int filteredTotalCount { get; set; }
     }

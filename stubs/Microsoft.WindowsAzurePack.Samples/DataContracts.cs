@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 
 namespace Microsoft.WindowsAzurePack.Samples.DataContracts
 {
-    public enum SubscriptionState { Registered = 0, Active = 1, Suspended = 2, Deleted = 3, Expired = 4, Warned = 5, Unknown = 6 }
+    public enum SubscriptionState { Registered = 0, Active = 1, Suspended = 2, Deleted = 3, Expired = 4, Warned = 5, Unknown = 6, Disabled = 7 }
     public enum ActivationSyncState { Synced = 0, Syncing = 1, OutOfSync = 2 }
     public enum QuotaSyncState { InSync = 0, Syncing = 1, OutOfSync = 2 }
 

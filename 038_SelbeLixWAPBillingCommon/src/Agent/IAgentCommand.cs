@@ -13,7 +13,10 @@ namespace SelbeLix.WAP.Billing.Common.Agent
         Cancelled,
         Executing,
         CompletedWithError,
-        CompletedSuccess
+        CompletedSuccess,
+
+        // Names the billing persistence and jobs use.
+        Queued = 100
     }
 
     /// <summary>

@@ -14,7 +14,16 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         Provisioned = 30,
         OutOfSync = 40,
         ErrorCreatingAddOn = 50,
-        ErrorSynching = 60
+        ErrorSynching = 60,
+
+        // Names the billing persistence and jobs use.
+        NewRequest = 100,
+        Pending = 110,
+        InProcess = 120,
+        RequestSucceeded = 130,
+        Completed = 140,
+        Error = 150,
+        ReadyForDeletion = 160
     }
     #endregion
 

@@ -8,7 +8,12 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         Month = 100, // Calendar Month
         BiMonth = 200,
         Quarter = 300,
-        Year = 400
+        Year = 400,
+
+        // Names the billing persistence and jobs use.
+        Monthly = Month,
+        Quarterly = Quarter,
+        Yearly = Year
     }
 
     /// <summary>
@@ -51,7 +56,11 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         None = 0,
         New = 10,
         Skipped = 20,
-        Processed = 50
+        Processed = 50,
+
+        // Names the billing persistence and jobs use.
+        Created = New,
+        Received = 30
     }
 
     public enum BillingEventType

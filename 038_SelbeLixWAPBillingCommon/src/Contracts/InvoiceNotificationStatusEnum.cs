@@ -13,6 +13,9 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         SentDueDateApproachingMail = 1,
         SentOverDueMail = 2,
         SentWhenSubscriptionWasSuspended = 4,
-        SentWhenSubscriptionWasReactivated = 8
+        SentWhenSubscriptionWasReactivated = 8,
+
+        // Names the billing persistence and jobs use.
+        InvoiceNotNotified = 0
     }
 }

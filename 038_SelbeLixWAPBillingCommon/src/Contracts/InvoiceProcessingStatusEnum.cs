@@ -12,7 +12,11 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         Processing = 100,
         ProcessedSuccessfully = 200,
         ErrorProcessing = 400,
-        Cancelled =500
+        Cancelled =500,
+
+        // Names the billing persistence and jobs use.
+        Validated = 60,
+        InvoiceBillCalculationApproved = 70
 
     }
 }

@@ -8,5 +8,8 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         Free = 0,
         Onetime = 100,
         Recurring = 500,
+
+        // Names the billing persistence and jobs use.
+        Monthly = Recurring
     }
 }

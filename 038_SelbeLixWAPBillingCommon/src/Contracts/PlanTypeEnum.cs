@@ -7,6 +7,10 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
     {
         None,
         PayAsYouGo=10,
-        FixedPayment=20
+        FixedPayment=20,
+
+        // Names the billing persistence and jobs use.
+        Subscription = 30,
+        MinimumMonthlyFee = 40
     }
 }

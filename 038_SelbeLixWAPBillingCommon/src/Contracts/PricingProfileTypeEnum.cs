@@ -7,5 +7,9 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
     {
         UserDefined,
         System=100,
+
+        // Names the billing persistence and jobs use.
+        BasePricingProfile = 200,
+        ScalableCloud = 300
     }
 }

@@ -5,6 +5,10 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
     /// </summary>
     public enum QuotaProcessingStatusEnum
     {
-        None,Successfull=100,Error=200
+        None,Successfull=100,Error=200,
+
+        // Names the billing persistence and jobs use.
+        Success = Successfull,
+        InvalidInput = 300
     }
 }

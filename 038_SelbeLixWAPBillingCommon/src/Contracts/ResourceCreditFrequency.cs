@@ -7,6 +7,10 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
     {
         None,
         OneTime = 100,
-        RecurringMonthly = 200
+        RecurringMonthly = 200,
+
+        // Names the billing persistence and jobs use.
+        BySubscription = 300,
+        ByMonth = 400
     }
 }

@@ -7,6 +7,10 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
     {
         None,
         UnitCredit=10,
-        CostCredit=20
+        CostCredit=20,
+
+        // Names the billing persistence and jobs use.
+        ResourceUnit = UnitCredit,
+        ResourceCost = CostCredit
     }
 }

@@ -6,6 +6,10 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
     public enum SubscriptionPropertiesTypeEnum
     {
         Misc=0,
-        Credits=10
+        Credits=10,
+
+        // Names the billing persistence and jobs use.
+        Admin = 20,
+        Credit = Credits
     }
 }

@@ -9,5 +9,9 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         Pending=10,
         Approved=20,
         Rejected=30,
+
+        // Names the billing persistence and jobs use.
+        QuickVerificationApproved = 40,
+        QuickVerificationFailed = 50
     }
 }

@@ -13,6 +13,15 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts
 
         DEL=30,
 
-        UNC=40
+        UNC=40,
+
+        // Names the persistence code uses for the same actions; Remove is a delete.
+        Add = ADD,
+
+        Update = CHG,
+
+        Delete = DEL,
+
+        Remove = DEL
     }
 }

@@ -29,7 +29,7 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts
         public string ResourceId { get; set; }
         public string PropertiesJson { get; set; }
 
-        public Dictionary<string, string> Properties { get; set; }
+        public IDictionary<string, string> Properties { get; set; }
 
         public double Units { get; set; }
 

@@ -26,7 +26,7 @@ namespace SelbeLix.WAP.Billing.Common
         /// An empty formula means a multiplier of 1. The value is computed for a constant formula,
         /// for a given usage record, or with every variable set to 1 when forceSetVariables is set.
         /// </summary>
-        public UnitMultiplierFormulaParsed ParseUnitMultiplier(string formula, IMeteredResourcePricingData pricing, IUsageRecord usageRecord, bool forceSetVariables)
+        public UnitMultiplierFormulaParsed ParseUnitMultiplier(string formula, IMeteredResourcePricingData pricing, IUsageRecord usageRecord, bool forceSetVariables = false)
         {
             var result = new UnitMultiplierFormulaParsed();
             if (string.IsNullOrWhiteSpace(formula))

@@ -270,6 +270,8 @@ namespace SelbeLix.WAP.Billing.Common.Settings
 
         public const string InvoiceDueDate = "InvoiceDueDate";
 
+        public const string NotificationEmailDate = "NotificationEmailDate";
+
         public const string ShowRemainingDaysInOverviewTile = "ShowRemainingDaysInOverviewTile";
 
         public const string ShowOverviewTileText = "ShowOverviewTileText";

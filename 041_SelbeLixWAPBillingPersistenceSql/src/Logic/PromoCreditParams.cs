@@ -11,7 +11,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Logic
         /// Subscription values are copied when constructed, so later changes to the subscription
         /// are not seen here.
         /// </summary>
-        public PromoCreditParams(ISubscriptionData subscription, decimal credit, int period, DateTime month, PromotionTypeEnum promotionType, bool promoCreditInPercentage)
+        public PromoCreditParams(ISubscriptionData subscription, decimal credit, int period, DateTime month, PromotionTypeEnum promotionType, bool promoCreditInPercentage = false)
         {
             this.SubscriptionId = subscription.SubscriptionId;
             this.Credit = credit;

@@ -8,6 +8,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
     using System.Linq.Expressions;
     using System.Text;
     using SelbeLix.Billing.AppSettings;
+    using SelbeLix.Billing.AppSettings.Model;
     using SelbeLix.WAP.Billing.Common;
     using SelbeLix.WAP.Billing.Common.Contracts;
     using SelbeLix.WAP.Billing.Common.DataContracts;
@@ -86,7 +87,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
         /// <returns>The <see cref="List{IBillingUserInvoiceData}"/></returns>
         public IList<IBillingUserInvoiceData> GetBillingUserInvoices(Expression<Func<IBillingUserInvoiceData, bool>> filter)
         {
-            return this.db.BillingUserInvoices.Include("SendData").Where(filter).ToList();
+            return this.db.BillingUserInvoices.Include("SendData").Where<IBillingUserInvoiceData>(filter).ToList();
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
         /// <summary>
         /// Same as the definition query: deferred, and a null filter means no filtering.
         /// </summary>
-        public IQueryable<IResourceCreditAllocation> GetResourceCreditAllocations(Expression<Func<IResourceCreditAllocation, bool>> filter)
+        public IQueryable<IResourceCreditAllocation> GetResourceCreditAllocations(Expression<Func<IResourceCreditAllocation, bool>> filter = null)
         {
             var resourceCreditAllocations = _context.ResourceCreditAllocations.AsQueryable<IResourceCreditAllocation>();
             if (filter != null)

@@ -216,7 +216,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.SummaryGenerators
         /// </summary>
         private List<SubscriptionData> GetUserSubscriptions(string userId, string currencySymbol, DateTime month, BillingDbContext db)
         {
-            var subs = db.GetAllTenantSubscriptionsForMonth(month, userId, isTenantUserId: true).ToList();
+            var subs = db.GetAllTenantSubscriptionsForMonth(month, userId, includePricingProfile: true).ToList();
 
             // The cutoff is the same day and time one month after month. For example, 2024-03-01
             // 00:00 gives 2024-04-01 00:00.

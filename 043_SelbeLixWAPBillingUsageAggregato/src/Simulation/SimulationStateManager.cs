@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
+using State = SelbeLix.WAP.Billing.Common.DataContracts.State;
 using System.Data.SqlTypes;
 
 namespace SelbeLix.WAP.Billing.UsageAggregator.Simulation

@@ -5,6 +5,9 @@ namespace SelbeLix.WAP.Billing.Common.Contracts.AzureStack
     /// </summary>
     public enum AzureStackQuotaStatusEnum
     {
-        None , OK = 10 , Warning = 20 , Critical = 30
+        None , OK = 10 , Warning = 20 , Critical = 30,
+
+        // Names the billing persistence and jobs use.
+        NoAction = None
     }
 }

@@ -211,7 +211,7 @@ namespace SelbeLix.Billing.WAP.Services
                 DateTime start = new DateTime(end.Year, end.Month, 1);
                 DateTime eom = start.AddMonths(1).AddSeconds(-1);
 
-                List<ISubscriptionData> subsPresentInCurMonthly = db.GetAllSubscriptionsForMonth(start).ToList();
+                List<ISubscriptionData> subsPresentInCurMonthly = db.GetAllSubscriptionsForMonth(start, false).ToList();
                 // Active users are distinct admin ids among this month's subscriptions; one admin
                 // with three subscriptions counts once.
                 int actualUserCount = subsPresentInCurMonthly.Select(i => i.AdminId).Distinct().ToList().Count;

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace SelbeLix.Csp.Common.Models
+{
+    public class CspOfferLinksOut
+    {
+        public CspLinkOut LearnMore { get; set; }
+    }
+}
