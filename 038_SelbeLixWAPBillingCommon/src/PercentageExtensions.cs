@@ -20,5 +20,14 @@ namespace SelbeLix.WAP.Billing.Common
         {
             return total == 0 ? 0 : (decimal)part * 100 / total;
         }
+    
+        /// <summary>
+        /// How much of a quota is consumed, in per cent: 45m.GetQuotaConsumptionPercentage(60) is 75;
+        /// 0 when the quota is 0.
+        /// </summary>
+        public static decimal GetQuotaConsumptionPercentage(this decimal consumed, decimal quota)
+        {
+            return quota == 0 ? 0 : consumed * 100 / quota;
+        }
     }
 }

@@ -162,7 +162,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
 
         public List<SubscriptionData> GetFixedPaymentPlanSubscriptions()
         {
-            return Subscriptions.Include("PricingProfile").Where(s => s.PricingProfile != null && s.PricingProfile.PlanType == BillingPlanType.InstantOneTimePayment).ToList();
+            return Subscriptions.Include("PricingProfile").Where(s => s.PricingProfile != null && s.PricingProfile.PlanType == PlanTypeEnum.FixedPayment).ToList();
         }
 
         public IEnumerable<ISubscriptionData> GetAllSubscriptionsForMonth(DateTime month, bool includePricingProfile)

@@ -200,7 +200,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             DateTime currentmonth = DateTime.UtcNow;
             return this.BillingInvoiceSendInfos.Any(i => i.InvoiceSendCreatedTime.Month == currentmonth.Month
                                                          && i.InvoiceSendCreatedTime.Year == currentmonth.Year
-                                                         && i.SendStatus == BillingInvoice.SendPayload.WHMCSResponseCode.Conflict);
+                                                         && i.SendStatus == InvoiceSendStatusEnum.Conflict);
         }
 
         public DateTime GetLastFailedInvoiceProcessTime()
@@ -211,7 +211,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             // check IsFailedToSendInvoiceToWHMCS first.
             var entity = this.BillingInvoiceSendInfos.FirstOrDefault(i => i.InvoiceSendCreatedTime.Month == currentmonth.Month
                                                                                                && i.InvoiceSendCreatedTime.Year == currentmonth.Year
-                                                                                               && i.SendStatus == BillingInvoice.SendPayload.WHMCSResponseCode.Conflict);
+                                                                                               && i.SendStatus == InvoiceSendStatusEnum.Conflict);
 
             return entity.InvoiceSendCreatedTime;
         }

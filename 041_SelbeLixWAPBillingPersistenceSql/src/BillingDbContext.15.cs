@@ -460,7 +460,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             // result is read in full before returning.
             return (from invoice in BillingInvoices
                     join sub in Subscriptions on invoice.SubscriptionId equals sub.SubscriptionId
-                    where invoice.PaymentStatus == InvoicePaymentStatus.OverDue && sub.SuspendedBy != null
+                    where invoice.PaymentStatus == InvoicePaymentStatusEnum.PaymentOverdue && sub.SuspendedBy != null
                     select invoice).ToList();
         }
 

@@ -94,7 +94,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             // memory. Several succeeded requests for the same instance count once, and deleted
             // requests are not counted.
             return this.AddOnRequestStatus.Where(i => i.SubscriptionId == subscriptionId && i.AddOnId == addOnId
-                    && i.RequestStatus == AddOnOperationStatus.Succeeded && !i.IsDeleted).ToList().Select(i => i.AddOnInstanceId).Distinct().Count();
+                    && i.RequestStatus == AddOnStatusEnum.RequestSucceeded && !i.IsDeleted).ToList().Select(i => i.AddOnInstanceId).Distinct().Count();
         }
 
         public List<AddOnSummaryOut> GetAddOnSummaryForMonth(BillingCyclePeriodInput billingCycle)

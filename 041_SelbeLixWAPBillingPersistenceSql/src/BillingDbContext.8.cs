@@ -311,8 +311,8 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             // Items already sent or currently queued are left out; every other status is returned
             // for dispatch, oldest id first.
             return this.EmailDispatchQueue.Where(
-                nq => ( nq.Status != DispatchStatusEnum.Sent_Ok)
-                   && ( nq.Status != DispatchStatusEnum.Queued)
+                nq => ( nq.Status != DispatchStatus.Dispatched)
+                   && ( nq.Status != DispatchStatus.Queued)
             ).OrderBy(nq=>nq.Id).ToList();
         }
 

@@ -118,7 +118,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
                 return AgentLogs.OrderByDescending(l => l.Timestamp).Take(count).ToList();
             }
 
-            return AgentLogs.Where(filter).OrderByDescending(l => l.Timestamp).Take(count).ToList();
+            return AgentLogs.Where<IAgentLogData>(filter).OrderByDescending(l => l.Timestamp).Take(count).ToList();
         }
 
         public QueryResult<IAgentLogData> GetSortedandFilteredAgentLogs(System.Linq.Expressions.Expression<Func<IAgentLogData, bool>> filter, string sortProperty, int? skip, int? take)

@@ -80,6 +80,7 @@ namespace SelbeLix.WAP.Billing.Common.Alerts
     {
         None = 0,
         New = 10,
+        Queued = 15,
         Dispatched = 20,
         Error = 30,
     }

@@ -10,6 +10,8 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         PickedUpForSending = 50,
         Sending = 100,
         SentSuccessfully = 200,
-        ErrorSending = 400
+        ErrorSending = 400,
+        // The invoice system answered that the invoice is already there (HTTP 409).
+        Conflict = 409
     }
 }

@@ -9,6 +9,7 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts
     public class BillingUserUsageSummary
     {
         public string UserId { get; set; }
+        public bool IsOwner { get; set; }
         public string SubId { get; set; }
         public string CurrencySymbol { get; set; }
         public string ISOCurrencySymbol { get; set; }

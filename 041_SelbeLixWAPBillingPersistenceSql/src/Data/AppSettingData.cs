@@ -12,6 +12,11 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Data
     [Table("AppSettings")]
     public class AppSettingData : IAppSettingData
     {
+        /// <summary>
+        /// Application names the settings are stored under.
+        /// </summary>
+        public enum AppNameEnum { AgentSettings }
+
         [Key()]
         [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public int Id { get; set; }

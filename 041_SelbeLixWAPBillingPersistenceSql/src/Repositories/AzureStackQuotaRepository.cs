@@ -149,7 +149,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
 
             var appSettings = db.GetAppSettings("AzureStackQuota").ToList();
 
-            if (!EnumerableExtensions.IsNullOrEmpty(appSettings))
+            if (!appSettings.IsNullOrEmpty())
             {
                 var warningThreshold = appSettings.FirstOrDefault(x => x.Key == "AzureStackQuotaWarningThreshold");
                 // A present but unparsable value becomes 0, not the default, so every nonzero

@@ -170,7 +170,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
                 // Each group holds at least one row, so FirstOrDefault is never null here; the
                 // first row's scope type stands for the whole group.
                 var scopeType = dailyTenantCosts.Value.FirstOrDefault().ScopeTypeEnum;
-                if (scopeType == ScopeType.Subscription)
+                if (scopeType == Common.Contracts.ScopeTypeEnum.Subscription)
                 {
                     // Subscriptions show their name instead of the id; the lookup runs once per
                     // subscription in the result.
