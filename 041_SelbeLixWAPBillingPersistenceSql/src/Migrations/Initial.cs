@@ -330,7 +330,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
                         UnitTime = c.String(nullable: false, maxLength: 128),
                         IsVisible = c.Boolean(nullable: false),
                         BillingType = c.String(nullable: false, maxLength: 50),
-                        PricingProfileId = c.String(maxLength: 400),
+                        PricingProfileId = c.Int(),
                     })
                 .PrimaryKey(t => t.Id)
                 .ForeignKey("dbo.PricingProfiles", t => t.PricingProfileId)
