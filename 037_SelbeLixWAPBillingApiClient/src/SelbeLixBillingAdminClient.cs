@@ -1,3 +1,4 @@
+using SelbeLix.WAP.Billing.ApiClient.Admin;
 using Microsoft.WindowsAzure.Management;
 using Microsoft.WindowsAzure.Management.Models;
 using Microsoft.WindowsAzure.Management.Monitoring.ResourceProvider.DataContracts;
