@@ -3,7 +3,6 @@ using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using System.Collections.Generic;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
-using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Request;
 
 namespace SelbeLix.WAP.VConnect.DataContracts
 {

@@ -1,6 +1,5 @@
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.VConnect.DataContracts.Deployments;
 using System;
 using System.Collections.Generic;
 using Trisul.Workflows.Contracts.Models.RequestForm;

@@ -1,5 +1,4 @@
 using System;
-using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Resources;
 
 namespace SelbeLix.WAP.VConnect.DataContracts
 {

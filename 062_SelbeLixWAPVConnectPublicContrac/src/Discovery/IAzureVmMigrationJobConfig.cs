@@ -1,4 +1,3 @@
-using SelbeLix.Operations.Common.Contract.Model;
 
 namespace SelbeLix.WAP.VConnect.Public.Contracts.Discovery
 {

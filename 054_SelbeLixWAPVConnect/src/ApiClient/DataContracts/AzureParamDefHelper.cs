@@ -1,5 +1,4 @@
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.VConnect.Public.Contracts.Enums;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,4 @@
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.VConnect.Public.Contracts.Enums;
-using SelbeLix.WAP.VConnect.Public.Contracts.ResourceViews;
 using System;
 
 namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts

@@ -1,11 +1,6 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using SelbeLix.Operations.Common;
-using SelbeLix.WAP.VConnect.ApiClient.ReverseProxyClient;
-using SelbeLix.WAP.VConnect.DataContracts.Incident;
-using SelbeLix.WAP.VConnect.DataContracts.Incident.Enums;
-using SelbeLix.WAP.VConnect.Delegates;
-using SelbeLix.WAP.VConnect.Vendors.OpenStack;
 namespace SelbeLix.WAP.VConnect.DataContracts.OpenStack
 {
     /// <summary>

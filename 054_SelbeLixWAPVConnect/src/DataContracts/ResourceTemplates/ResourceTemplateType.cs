@@ -9,5 +9,6 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
         ArmTemplate = 100,
         VmImages = 200,
         LocalShareArmTemplate = 300,
+        AzureResourceManager = 400,
     }
 }

@@ -1,4 +1,3 @@
-using SelbeLix.WAP.VConnect.DataContracts.Common;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
 using System;
 

@@ -1,6 +1,4 @@
 using SelbeLix.Operations.Common;
-using SelbeLix.WAP.VConnect.DataContracts.Pod;
-using SelbeLix.WAP.VConnect.DataContracts.Wap8Admin;
 using SelbeLix.WAP.VConnect.DataContracts.WapWebsites;
 using SelbeLix.WAP.VConnect.DataContracts.WindowsServer;
 using SelbeLix.WAP.VConnect.Public.Contracts;

@@ -1,13 +1,10 @@
-using SelbeLix.WAP.VConnect.DataContracts.Pod;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using SelbeLix.WAP.VConnect.DataContracts.WapWebsites;
-using SelbeLix.WAP.VConnect.DataContracts.Wap8Admin;
 using SelbeLix.WAP.VConnect.DataContracts.WindowsServer;
 using System;
 using Newtonsoft.Json;
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.VConnect.Public.Contracts.Auth;
 using VT = SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 

@@ -1,8 +1,6 @@
 using SelbeLix.Operations.Common;
 using WLG = SelbeLix.WAP.Common.Logging.CALogger;
-using SelbeLix.WAP.Common.Logging;
 using SelbeLix.WAP.VConnect.DataContracts.WindowsServer;
-using SelbeLix.WAP.VConnect.DataContracts.VSphere;
 
 
 namespace SelbeLix.WAP.VConnect.DataContracts.WorkFlowOperations

@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.VConnect.Public.Contracts.Provider.UserOperations;
 
 namespace SelbeLix.WAP.VConnect.Api.Data
 {

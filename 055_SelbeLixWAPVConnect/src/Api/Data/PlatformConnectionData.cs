@@ -123,7 +123,7 @@ namespace SelbeLix.WAP.VConnect.Api.Data
         /// </summary>
         public bool IsExclusiveToTenant(string tenantSubscriptionId)
         {
-            if (Scope == ConnectionScope.Tenant)
+            if (Scope == ConnectionScope.TenantSubscription)
             {
                 if (tenantSubscriptionId.Equals(ScopeId, StringComparison.OrdinalIgnoreCase))
                 {

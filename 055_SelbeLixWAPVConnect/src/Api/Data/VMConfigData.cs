@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using SelbeLix.Operations.Common;
-using SelbeLix.WAP.EventLogger.Extended;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;

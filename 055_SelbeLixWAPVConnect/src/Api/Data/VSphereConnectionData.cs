@@ -1,5 +1,4 @@
 using SelbeLix.Operations.Common;
-using SelbeLix.Operations.Common.Models;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
@@ -86,7 +85,7 @@ namespace SelbeLix.WAP.VConnect.Api.Data
         {
             // Only an Exclusive connection can match, and the subscription id is compared ignoring
             // case. A null tenantSubscriptionId throws; a null ScopeId simply returns false.
-            return Scope == ConnectionScope.Exclusive && tenantSubscriptionId.Equals(this.ScopeId, StringComparison.OrdinalIgnoreCase);
+            return Scope == ConnectionScope.TenantSubscription && tenantSubscriptionId.Equals(this.ScopeId, StringComparison.OrdinalIgnoreCase);
         }
 
         public override string ToString()

@@ -16,11 +16,10 @@ using System.ComponentModel.DataAnnotations;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-    public partial class VConnectDataContext : DbContext, IVConnectRepository, IVConnectDataContext, IVConnectOpsProviderRepository, IBaseRepository, IDisposable, IOperationsDBContext
+    public partial class VConnectDataContext
     {
         #region Subscription Connection
 
-        public DbSet<SubscriptionConnectionsData> SubscriptionConnections { get; set; }
 
         public IEnumerable<ISubscriptionConnectionsData> GetSubscriptionConnectionInfos(string subscriptionId, ConnectionTypeEnum connectionType)
         {

@@ -4,9 +4,7 @@ using System.Data.Entity;
 using System.Data.SqlTypes;
 using System.Linq;
 using SelbeLix.Operations.Persistence.Sql;
-using SelbeLix.WAP.ApiClient.DataContracts;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.Common.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.DataContracts;
@@ -25,7 +23,7 @@ using System.Data.Entity.Infrastructure;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-    public partial class VConnectDataContext : DbContext, IVConnectRepository, IVConnectDataContext
+    public partial class VConnectDataContext
     {
         /// <summary>
         /// Pages backward through logs: lastId is inclusive, and results are the newest first by

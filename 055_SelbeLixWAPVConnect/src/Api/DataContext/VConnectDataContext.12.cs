@@ -7,14 +7,8 @@ using System.Web;
 
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Data;
-using SelbeLix.WAP.VConnect.Api.Adapter.VMM;
 using SelbeLix.WAP.VConnect.Common;
-using SelbeLix.WAP.VConnect.Common.Exceptions;
-using SelbeLix.WAP.VConnect.Common.Contract;
-using SelbeLix.WAP.VConnect.Api.Data.Configuration;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
-using SelbeLix.WAP.VConnect.Api.Utils;
-using SelbeLix.Operations.Persistence.Sql.Data;
 using SelbeLix.Operations.Persistence.Sql;
 using VC = SelbeLix.WAP.VConnect.Common;
 using VE = SelbeLix.WAP.VConnect.Api.Data.Entities;
@@ -25,11 +19,10 @@ using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
-using SelbeLix.WAP.VConnect.Api.Common;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-    public partial class VConnectDataContext : DbContext, IVConnectDataContext, IVConnectRepository
+    public partial class VConnectDataContext
     {
         #region Convino Providers
         public IQueryable<IVMConfigData> GetVMConfigsInCreatingStatus(ConnectionTypeEnum connectionType)

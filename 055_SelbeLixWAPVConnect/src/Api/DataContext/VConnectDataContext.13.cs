@@ -16,7 +16,7 @@ using Newtonsoft.Json;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-    public partial class VConnectDataContext : DbContext, IVConnectRepository, IVConnectDataContext, IVConnectOpsProviderRepository, IBaseRepository, IOperationsDBContext
+    public partial class VConnectDataContext
     {
         #region vmtemplate
 

@@ -5,31 +5,25 @@ using System.Net.Sockets;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.VConnect.DataContracts.Subscription;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using System;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.DataContracts.Azure;
-using SelbeLix.WAP.VConnect.DataContracts.AzureConnection;
-using SelbeLix.WAP.VConnect.DataContracts.Aws;
 using SelbeLix.WAP.VConnect.DataContracts.Backups;
 using SelbeLix.WAP.VConnect.DataContracts.Commvault;
 using SelbeLix.WAP.VConnect.DataContracts.CustomConnection;
-using SelbeLix.WAP.VConnect.DataContracts.DataDomain;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.DataContracts.Veeam;
 using SelbeLix.WAP.VConnect.DataContracts.OpenStack;
 using SelbeLix.WAP.VConnect.DataContracts.WindowsServer;
-using SelbeLix.WAP.VConnect.Public.Contracts.PackageManagement;
-using SelbeLix.WAP.VConnect.Public.Contracts.Subscription;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using Newtonsoft.Json;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-    public partial class VConnectDataContext : DbContext, IVConnectRepository, IVConnectDataContext, IVConnectOpsProviderRepository, IBaseRepository, IDisposable, IOperationsDBContext
+    public partial class VConnectDataContext
     {
 
         /// <summary>

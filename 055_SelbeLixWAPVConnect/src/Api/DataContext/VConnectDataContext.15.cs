@@ -11,7 +11,6 @@ using SelbeLix.WAP.Common.VConnect.Management.HostingServices.Clients;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts;
-using SelbeLix.WAP.VConnect.DataContracts.Common;
 using SelbeLix.WAP.VConnect.DataContracts.CustomConnection;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceGroups;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
@@ -25,7 +24,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-public partial class VConnectDataContext : DbContext, IVConnectRepository, IVConnectDataContext, IVConnectOpsProviderRepository, IOperationsDBContext
+public partial class VConnectDataContext
 {
     #region SchemaOne
 

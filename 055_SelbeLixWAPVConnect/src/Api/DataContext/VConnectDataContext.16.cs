@@ -11,7 +11,7 @@ using DataMapper = SelbeLix.Operations.Common.DataMapper;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-    public partial class VConnectDataContext : DbContext, DataContracts.IVConnectRepository, Persistence.Sql.IVConnectDataContext
+    public partial class VConnectDataContext
     {
         public static readonly string WilcardUserIdentityName = "*";
 

@@ -12,7 +12,7 @@ using System.Linq;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-    public partial class VConnectDataContext : DbContext, IVConnectRepository, IVConnectDataContext, IVConnectOpsProviderRepository, IBaseRepository, IDisposable, IOperationsDBContext
+    public partial class VConnectDataContext
     {
         public void DeleteDiscoveryJob(long jobId)
         {

@@ -12,7 +12,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts.Discovery;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-    public partial class VConnectDataContext : DbContext, IVConnectDataContext
+    public partial class VConnectDataContext
     {
         public IEnumerable<DiscoveredResourceOut> GetDiscoveredResources(long jobId, long greaterThanOrEqualId = 0, int take = 100)
         {

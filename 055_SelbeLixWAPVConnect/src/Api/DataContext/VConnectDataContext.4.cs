@@ -3,16 +3,10 @@ using System.Linq;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Api.Data.Discovery;
-using SelbeLix.WAP.VConnect.Api.Data.VM;
-using SelbeLix.WAP.VConnect.Api.Data.VMExtension;
-using SelbeLix.WAP.VConnect.Api.Data.Workflows;
 using System;
 using System.Collections.Generic;
 using SelbeLix.WAP.VConnect.Public.Contracts.Discovery;
-using SelbeLix.WAP.VConnect.Public.Contracts.VMExtension;
-using SelbeLix.WAP.VConnect.DataContracts.Sql;
 using SelbeLix.Operations.Persistence.Sql.DataModel;
-using SelbeLix.Diagnostics;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.VConnect.DataContracts.WorkFlowOperations;
 using System.Data.Entity.Infrastructure;
@@ -24,7 +18,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
 	using SelbeLix.WAP.VConnect.Persistence.Sql.Data.Workflows;
 	using SelbeLix.WAP.VConnect.Public.Contracts;
 
-	public partial class VConnectDataContext : DbContext, IVConnectRepository, IVConnectDataContext, IVConnectOpsProviderRepository, IBaseRepository, SelbeLix.Operations.Persistence.Sql.IOperationsDBContext
+	public partial class VConnectDataContext
     {
         #region DiscoveredResources
         /// <summary>

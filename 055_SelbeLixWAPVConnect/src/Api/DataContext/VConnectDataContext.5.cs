@@ -62,7 +62,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
     using DataContracts.CommonEnums;
     using Data.Resources.Orphan;
 
-    public partial class VConnectDataContext : System.Data.Entity.DbContext, IVConnectRepository, IVConnectDataContext, IVConnectOpsProviderRepository, IBaseRepository, IOperationsDBContext
+    public partial class VConnectDataContext
     {
         // Ops
 

@@ -1,13 +1,9 @@
-using SelbeLix.Operations.Persistence.Sql.DataContext;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
-using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Auth;
-using SelbeLix.WAP.VConnect.ApiClient.DataContracts.ScriptExtensions;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.VConnect.ScriptExtensions.DataContract;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -15,13 +11,12 @@ using System.Linq;
 using AppSettingInfo = SelbeLix.WAP.VConnect.ApiClient.DataContracts.AppSettingInfo;
 using SelbeLix.WAP.VConnect.DataContracts.Email;
 using AdditionalConfigSettings = SelbeLix.WAP.VConnect.ApiClient.DataContracts.AdditionalConfigSettings;
-using SelbeLix.WAP.VConnect.DataContracts.ScriptExtensions;
 using System.Configuration.Provider;
 using SelbeLix.WAP.Common;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-    public partial class VConnectDataContext : DbContext, IVConnectRepository
+    public partial class VConnectDataContext
     {
         #region Extended Application Settings
 

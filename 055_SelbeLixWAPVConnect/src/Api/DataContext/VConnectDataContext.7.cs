@@ -7,33 +7,25 @@ using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Common.Data;
-using SelbeLix.WAP.VConnect.Path;
-using SelbeLix.WAP.VConnect.DataContracts.Kpi;
 using SelbeLix.Operations.Common;
 using System.Data.Entity.Migrations;
-using SelbeLix.WAP.VConnect.Persistence.Sql.Migrations;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.Operations.Persistence.Sql;
 using System.Data.Entity.Infrastructure;
-using SelbeLix.Operations.Persistence.Sql.Migrations;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.DataContracts.IpPools;
-using SelbeLix.WAP.VConnect.Persistence.Sql.Helpers;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.Backups;
-using SelbeLix.WAP.VConnect.DataContracts.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SelbeLix.WAP.VConnect.Common.Helpers;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Threading;
 using System.Data.Entity.Core;
-using SelbeLix.WAP.VConnect.DataContracts.Kpi.Helpers;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-    public partial class VConnectDataContext : System.Data.Entity.DbContext, IVConnectRepository, IVConnectDataContext, IVConnectOpsProviderRepository, IBaseRepository, IDisposable, IOperationsDBContext
+    public partial class VConnectDataContext
     {
         /// <summary>
         /// Returns an existing size only when it matches the cores and memory exactly, has no group

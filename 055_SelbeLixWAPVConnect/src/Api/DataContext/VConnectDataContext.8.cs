@@ -24,7 +24,7 @@ using SelbeLix.WAP.VConnect.DataContracts;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-    public partial class VConnectDataContext:DbContext, IVConnectRepository, IVConnectDataContext, IVConnectOpsProviderRepository, IBaseRepository, IDisposable, IOperationsDBContext
+    public partial class VConnectDataContext
     {
         public void AddOperationTemplate(OperationsTemplateStoreData data)
         {

@@ -17,7 +17,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-    public partial class VConnectDataContext : DbContext, IVConnectRepository
+    public partial class VConnectDataContext
     {
         #region ParamSpec
 

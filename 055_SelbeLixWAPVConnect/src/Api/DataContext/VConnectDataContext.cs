@@ -13,57 +13,23 @@ using System.Web;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.ApiClient;
-using SelbeLix.WAP.VConnect.Api.Authentication;
-using SelbeLix.WAP.VConnect.Api.Data.Audit;
-using SelbeLix.WAP.VConnect.Api.Data.Billing;
-using SelbeLix.WAP.VConnect.Api.Data.Deployment;
 using SelbeLix.WAP.VConnect.Api.Data.Discovery;
 using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs;
-using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs.StorageServices;
-using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs.StorageServices.Deployment;
-using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs.VirtualMachines;
-using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs.VirtualMachines.Deployment;
-using SelbeLix.WAP.VConnect.Api.Data.Server;
 using SelbeLix.WAP.VConnect.DataContracts;
-using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs.Database;
-using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs.DataServices;
-using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs.DataServices.Deployment;
-using SelbeLix.WAP.VConnect.Api.Data.RendererMapping;
-using SelbeLix.WAP.VConnect.Api.Data.Subscriptions;
-using SelbeLix.WAP.VConnect.Api.Data.Template;
 using SelbeLix.WAP.VConnect.Api.Data.Quota;
 using SelbeLix.WAP.VConnect.Api.Extensions;
 
-using SelbeLix.WAP.VConnect.Cache;
-
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data;
-using SelbeLix.WAP.VConnect.Persistence.Sql.Data.Usage;
-using SelbeLix.WAP.VConnect.Persistence.Sql.Migrations;
-
-using SelbeLix.WAP.VConnect.Utilities;
 
 using System.ComponentModel.DataAnnotations.Schema;
-using SelbeLix.WAP.Common.Data.Roles;
 using SelbeLix.WAP.VConnect.Common;
-using SelbeLix.WAP.VConnect.Common.ScriptObjects;
-using SelbeLix.WAP.VConnect.Common.Util;
-using SelbeLix.Logging.Core;
-using SelbeLix.Operations.Shared.REST;
 
 using Microsoft.WindowsAzure.Management.Monitoring.ResourceProvider.DataContracts;
-
-
-using SelbeLix.Operations.Shared;
 
 using SelbeLix.WAP.VConnect.ScriptExtensions;
 
 using VConnectApiClient = SelbeLix.WAP.VConnect.ApiClient.VConnectApiClient;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.VConnect.DataContracts.Users;
-using SelbeLix.WAP.VConnect.ScriptExtensions.Common;
-
-using SelbeLix.Operations.Shared.WebAPIClient;
-using SelbeLix.WAP.VConnect.Persistence.Sql.Extensions;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Discovery;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;

@@ -4,7 +4,6 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations {
     using System.Data.Entity.Migrations;
     using System.Data.Entity.Migrations.Infrastructure;
     
-    [GeneratedCode("EntityFramework.Migrations", "6.1.0-beta1-30206")]
     public sealed partial class Initial : DbMigration, IMigrationMetadata {
         public override void Up() {
             CreateTable(

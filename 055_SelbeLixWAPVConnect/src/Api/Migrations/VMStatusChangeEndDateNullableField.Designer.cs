@@ -7,9 +7,6 @@ using System.Text;
 using System.Data.Entity.Migrations.Builders;
 using System.Data.Entity;
 using System.Data.SqlClient;
-using SelbeLix.Operations.Common.Invariants;
-using SelbeLix.Operations.Common.Util;
-using SelbeLix.Operations.Persistence.Sql.EntityFramework;
 using System.Data.Entity.Migrations.Model;
 
 namespace SelbeLix.WAP.VConnect.Api.Migrations

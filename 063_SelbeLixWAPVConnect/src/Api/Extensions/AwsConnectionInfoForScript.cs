@@ -1,4 +1,3 @@
-using SelbeLix.WAP.VConnect.DataContracts.Aws;
 
 namespace SelbeLix.WAP.VConnect.Api.Extensions
 {

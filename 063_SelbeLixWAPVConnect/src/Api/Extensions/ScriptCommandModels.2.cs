@@ -1,8 +1,6 @@
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.Common.PowerShell;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
-using SelbeLix.WAP.VConnect.ScriptExtensions.Aws.Objects;
-using SelbeLix.WAP.VConnect.ScriptExtensions.Custom.Objects;
 using SelbeLix.WAP.VConnect.ScriptExtensions.SpfVmCloud;
 using SelbeLix.WAP.VConnect.ScriptExtensions.SpfVmCloud.Objects;
 using System;

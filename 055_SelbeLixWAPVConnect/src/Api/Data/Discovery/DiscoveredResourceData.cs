@@ -1,6 +1,5 @@
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Discovery;
-using SelbeLix.WAP.VConnect.Public.Contracts.Extensions;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.Operations.Common;
 using System.Collections.Generic;

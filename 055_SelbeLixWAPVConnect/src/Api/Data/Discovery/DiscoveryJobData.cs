@@ -1,5 +1,4 @@
 using SelbeLix.WAP.VConnect.Public.Contracts.Discovery;
-using SelbeLix.WAP.VConnect.Public.Contracts.Extensions;
 using SelbeLix.Operations.Common;
 using System.Data.SqlTypes;
 using System.ComponentModel.DataAnnotations;

@@ -1,5 +1,4 @@
 using SelbeLix.Operations.Common;
-using SelbeLix.Operations.Common.Models;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Discovery;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SelbeLix.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
-using SelbeLix.WAP.VConnect.Persistence.Sql.Mappers;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories.Quotas;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 

@@ -1,6 +1,5 @@
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
-using SelbeLix.WAP.VConnect.DataContracts.Workflows;
 
 namespace SelbeLix.WAP.VConnect.Persistence.Sql.Data.Workflows
 {

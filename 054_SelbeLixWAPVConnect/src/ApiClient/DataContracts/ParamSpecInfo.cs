@@ -1,0 +1,16 @@
+namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts
+{
+    /// <summary>
+    /// A stored parameter specification as listed for a connection type.
+    /// </summary>
+    public class ParamSpecInfo
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string ConnectionTypeHint { get; set; }
+
+        public string OsTypeHint { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using SelbeLix.Operations.Common;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using System;
+using System.Collections.Generic;
+
+namespace SelbeLix.WAP.VConnect.DataContracts
+{
+    /// <summary>
+    /// Stored record contract: the members its entity class and callers use.
+    /// </summary>
+    public interface IGlobalDeploymentTemplatesData
+    {
+        long Id { get; set; }
+        DeploymentTemplateTypeEnum DeploymentTemplateType { get; set; }
+        int OperationTemplateId { get; set; }
+    }
+}

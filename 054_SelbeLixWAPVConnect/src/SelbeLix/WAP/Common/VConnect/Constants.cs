@@ -1,0 +1,25 @@
+namespace SelbeLix.WAP.Common.VConnect
+{
+    /// <summary>
+    /// Names shared by the vConnect API and its extensions.
+    /// </summary>
+    public static class Constants
+    {
+        /// <summary>
+        /// Licensed product features checked before the data-protection and file-storage calls.
+        /// </summary>
+        public static class Features
+        {
+            public const string DataProtectionManager = "DataProtectionManager";
+            public const string FileStorageManager = "FileStorageManager";
+        }
+
+        /// <summary>
+        /// Custom property keys a VM configuration is stored under.
+        /// </summary>
+        public static class GenericProperties
+        {
+            public const string VMPathName = "VMPathName";
+        }
+    }
+}
