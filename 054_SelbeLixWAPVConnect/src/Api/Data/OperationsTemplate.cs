@@ -1,5 +1,6 @@
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.DataContracts;
+using SelbeLix.WAP.VConnect.Public.Contracts;
 using System;
 
 namespace SelbeLix.WAP.VConnect.Api.Data

@@ -11,7 +11,6 @@ using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.Operations.Persistence.Sql;
 using VC = SelbeLix.WAP.VConnect.Common;
-using VE = SelbeLix.WAP.VConnect.Api.Data.Entities;
 using DataContracts = SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.Common;
 using System.ComponentModel.DataAnnotations.Schema;

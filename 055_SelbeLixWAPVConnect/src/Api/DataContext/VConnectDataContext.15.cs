@@ -7,7 +7,6 @@ using System.Linq.Expressions;
 using System.Runtime.Caching;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.Common.VConnect.Management.HostingServices.Clients;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts;

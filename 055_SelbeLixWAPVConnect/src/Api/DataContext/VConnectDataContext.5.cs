@@ -7,7 +7,6 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
-    using VirtualMachineManager;
     using System.Data.SqlClient;
     using Common;
     using System.Data.Entity;

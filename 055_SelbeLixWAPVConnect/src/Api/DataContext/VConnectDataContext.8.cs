@@ -19,7 +19,6 @@ using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceTemplates;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.Roles;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.UserGroups;
-using File = SelbeLix.WAP.VConnect.Api.Data.File;
 using SelbeLix.WAP.VConnect.DataContracts;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext

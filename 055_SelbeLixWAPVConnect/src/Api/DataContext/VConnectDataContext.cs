@@ -28,7 +28,6 @@ using Microsoft.WindowsAzure.Management.Monitoring.ResourceProvider.DataContract
 
 using SelbeLix.WAP.VConnect.ScriptExtensions;
 
-using VConnectApiClient = SelbeLix.WAP.VConnect.ApiClient.VConnectApiClient;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Discovery;
