@@ -11,55 +11,20 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
     using Common;
     using System.Data.Entity;
     using System.Data.Entity.ModelConfiguration.Conventions;
-    using Data.Workflows;
 
     using DataContracts;
-    using DataContracts.Ops;
-    using DataContracts.General;
-    using Api.Data.Backup;
-    using Data.Operation;
-    using DataContracts.Networking;
     using Common.Data;
     using DataContracts.Email;
-    using DataContracts.TokenProvider;
     using ApiClient.DataContracts;
-    using DataContracts.TenancyContracts;
     using System.Data.Entity.Infrastructure;
     using System.Data.Entity.Validation;
     using Persistence.Sql;
-    using Data.Tenancy;
-    using Data.Resources;
-    using DataContracts.MyVMRequest;
-    using Data.Backup;
     using DataContracts.WorkFlowOperations;
 
-    using DataContracts.CostEstimation;
-    using Common.CommonConstants;
 
-    using Common.Diagnostics;
-    using Data.Operation.Persistence.Sql;
-    using DataContracts.VMCostEstimation;
     using Operations.Persistence.Sql;
-    using Data.SchedulerService;
     using Public.Contracts;
-    using DataContracts.Usage;
-    using Data.Usage;
     using DataContracts.Quota;
-    using DataContracts.MyVMRequest.Enums;
-    using DataContracts.TenancyContracts.Enums;
-    using Upgrade;
-    using DataContracts.TenancyContracts.UserSubscriptions;
-    using Common.CustomException;
-    using DataContracts.SchedulerService;
-    using DataContracts.Backup;
-    using Data.ImageReplication;
-    using DataContracts.ImageReplication;
-    using DataContracts.ImageReplication.AzureDataContracts;
-    using Data.Resources.Billing;
-    using DataContracts.Resources.Billing;
-    using DataContracts.Resources;
-    using DataContracts.CommonEnums;
-    using Data.Resources.Orphan;
 
     public partial class VConnectDataContext
     {
