@@ -93,7 +93,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         ResourceTemplates.ResourceTemplateData AddResourceTemplate(string name, string manifestJson, 
                                         ResourceTemplates.ResourceTemplateType templateType, string userId, 
                                         string templateParametersJson = null, string scopeId = null, 
-                                        ResourceTemplates.ResourceTemplateScopeType scope = DataContracts.ResourceTemplates.ResourceTemplateScopeType.Global);
+                                        ResourceTemplates.ResourceTemplateScopeType scope = global::SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates.ResourceTemplateScopeType.Global);
 
         SubscriptionConnectionsData AddSubscriptionConnection(string subscriptionId, ConnectionBasicInfo connectionInfo);
 
@@ -197,7 +197,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
 
         void UpdateLicenseInvalidatedDate(DateTime timestamp);
 
-        IEnumerable<ResourceTemplates.ResourceTemplateData> GetArmTemplates(ResourceTemplates.ResourceTemplateScopeType scope = DataContracts.ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
+        IEnumerable<ResourceTemplates.ResourceTemplateData> GetArmTemplates(ResourceTemplates.ResourceTemplateScopeType scope = global::SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
         
         IEnumerable<IAutomationAssetData> GetAssets();
 
@@ -333,7 +333,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         /// The scope defaults to UnKnown and scopeId to null. Template names are therefore looked
         /// up without a scope unless the caller supplies one.
         /// </summary>
-        ResourceTemplates.ResourceTemplateData GetResourceTemplate(string templateName, ResourceTemplates.ResourceTemplateScopeType scope = DataContracts.ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
+        ResourceTemplates.ResourceTemplateData GetResourceTemplate(string templateName, ResourceTemplates.ResourceTemplateScopeType scope = global::SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
 
         ParamDef GetSpecParamDef(int paramSpecId);
 
@@ -435,7 +435,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
 
         string GetDeploymentRequestDefaultCustomParams();
 
-        IEnumerable<ResourceTemplates.ResourceTemplateData> GetVmResourceTemplates(ResourceTemplates.ResourceTemplateScopeType scope = DataContracts.ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
+        IEnumerable<ResourceTemplates.ResourceTemplateData> GetVmResourceTemplates(ResourceTemplates.ResourceTemplateScopeType scope = global::SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
 
         IVMRuntimeData GetVMRuntimeData(int vmConfigDataId);
 
@@ -530,7 +530,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         /// <summary>
         /// The scope defaults to UnKnown and scopeId to null, the same as in GetResourceTemplate.
         /// </summary>
-        bool IsResourceTemplateExists(string templateName, ResourceTemplates.ResourceTemplateScopeType scope = DataContracts.ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
+        bool IsResourceTemplateExists(string templateName, ResourceTemplates.ResourceTemplateScopeType scope = global::SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
 
         bool IsSelectDataStoreUsingRealFreeSpace();
 
