@@ -2,21 +2,16 @@ using SelbeLix.Operations.Common;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.Common.VConnect;
-using SelbeLix.WAP.Common.VCPaaS;
 using SelbeLix.WAP.VConnect.Api;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.Extensions;
-using SelbeLix.WAP.VConnect.Api.Util;
-using SelbeLix.WAP.VConnect.Api.Util.Constants;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
-using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Assets;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.DataContracts.Azure;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.Backups;
-using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ConnectionMapper;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.Roles;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.UserGroups;
@@ -98,7 +93,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         ResourceTemplates.ResourceTemplateData AddResourceTemplate(string name, string manifestJson, 
                                         ResourceTemplates.ResourceTemplateType templateType, string userId, 
                                         string templateParametersJson = null, string scopeId = null, 
-                                        ResourceTemplates.ResourceTemplateScopeType scope = ResourceTemplates.ResourceTemplateScopeType.Global);
+                                        ResourceTemplates.ResourceTemplateScopeType scope = global::SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates.ResourceTemplateScopeType.Global);
 
         SubscriptionConnectionsData AddSubscriptionConnection(string subscriptionId, ConnectionBasicInfo connectionInfo);
 
@@ -202,7 +197,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
 
         void UpdateLicenseInvalidatedDate(DateTime timestamp);
 
-        IEnumerable<ResourceTemplates.ResourceTemplateData> GetArmTemplates(ResourceTemplates.ResourceTemplateScopeType scope = ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
+        IEnumerable<ResourceTemplates.ResourceTemplateData> GetArmTemplates(ResourceTemplates.ResourceTemplateScopeType scope = global::SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
         
         IEnumerable<IAutomationAssetData> GetAssets();
 
@@ -338,7 +333,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         /// The scope defaults to UnKnown and scopeId to null. Template names are therefore looked
         /// up without a scope unless the caller supplies one.
         /// </summary>
-        ResourceTemplates.ResourceTemplateData GetResourceTemplate(string templateName, ResourceTemplates.ResourceTemplateScopeType scope = ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
+        ResourceTemplates.ResourceTemplateData GetResourceTemplate(string templateName, ResourceTemplates.ResourceTemplateScopeType scope = global::SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
 
         ParamDef GetSpecParamDef(int paramSpecId);
 
@@ -440,7 +435,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
 
         string GetDeploymentRequestDefaultCustomParams();
 
-        IEnumerable<ResourceTemplates.ResourceTemplateData> GetVmResourceTemplates(ResourceTemplates.ResourceTemplateScopeType scope = ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
+        IEnumerable<ResourceTemplates.ResourceTemplateData> GetVmResourceTemplates(ResourceTemplates.ResourceTemplateScopeType scope = global::SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
 
         IVMRuntimeData GetVMRuntimeData(int vmConfigDataId);
 
@@ -535,7 +530,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         /// <summary>
         /// The scope defaults to UnKnown and scopeId to null, the same as in GetResourceTemplate.
         /// </summary>
-        bool IsResourceTemplateExists(string templateName, ResourceTemplates.ResourceTemplateScopeType scope = ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
+        bool IsResourceTemplateExists(string templateName, ResourceTemplates.ResourceTemplateScopeType scope = global::SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates.ResourceTemplateScopeType.UnKnown, string scopeId = null);
 
         bool IsSelectDataStoreUsingRealFreeSpace();
 

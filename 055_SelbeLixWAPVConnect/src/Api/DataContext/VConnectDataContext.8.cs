@@ -19,12 +19,11 @@ using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceTemplates;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.Roles;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.UserGroups;
-using File = SelbeLix.WAP.VConnect.Api.Data.File;
 using SelbeLix.WAP.VConnect.DataContracts;
 
 namespace SelbeLix.WAP.VConnect.Api.DataContext
 {
-    public partial class VConnectDataContext:DbContext, IVConnectRepository, IVConnectDataContext, IVConnectOpsProviderRepository, IBaseRepository, IDisposable, IOperationsDBContext
+    public partial class VConnectDataContext
     {
         public void AddOperationTemplate(OperationsTemplateStoreData data)
         {
