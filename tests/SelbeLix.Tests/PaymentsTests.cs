@@ -9,6 +9,8 @@ using SelbeLix.Payment.CyberSource.Helpers;
 using SelbeLix.Payment.Services;
 using Xunit;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SelbeLix.Tests
 {
     // Payments (026, 027, 074): CyberSource form signing and postback check, gateway plug-in scan.
