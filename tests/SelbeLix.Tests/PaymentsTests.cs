@@ -91,9 +91,7 @@ namespace SelbeLix.Tests
             }
         }
 
-        // EF scans the context's assembly (SelbeLix.Core) for a DbConfiguration; on Mono that scan
-        // throws while the core holds types built on System.Activities, which Mono lacks.
-        [Fact(Skip = "EF DbConfiguration scan of SelbeLix.Core fails on Mono: System.Activities not loadable")]
+        [Fact]
         public void IdentityMappings_AreStoredAndFoundByIdPerMappingType()
         {
             try { DbConfiguration.SetConfiguration(new PgDbConfiguration()); } catch (InvalidOperationException) { }
