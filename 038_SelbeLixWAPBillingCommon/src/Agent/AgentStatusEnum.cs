@@ -13,6 +13,7 @@ namespace SelbeLix.WAP.Billing.Common.Agent
         /// </summary>
         Stoping = 3,
         Stopped = 4,
-        Error = 5
+        Error = 5,
+        ALL = 6
     }
 }
