@@ -25,6 +25,9 @@ using SelbeLix.WAP.Billing.Common.License;
 using SelbeLix.WAP.Billing.Common.Pricing;
 using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.WAP.Billing.Common.WAPContracts;
+using SelbeLix.WAP.Billing.ApiClient.OperationsData;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.License;
+using DeploymentInfoOut = SelbeLix.WAP.VConnect.DataContracts.DeploymentInfoOut;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -356,18 +359,18 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<InvoiceUserPDF>();
         }
 
-        public async Task<FormulaOut> EvaluateCustomrFormula(FormulaIn formulaIn)
+        public async Task<FormulaOut> EvaluateCustomrFormula(string formula)
         {
             var uri = CreateRequestUri(RegisteredPath + "/MeteredPricing/EvaluateCustomFormula", "");
-            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, formulaIn);
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, new FormulaIn { Formula = formula });
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<FormulaOut>();
         }
 
-        public async Task<FormulaOut> EvaluateUnitMultiplierFormula(FormulaIn formulaIn)
+        public async Task<FormulaOut> EvaluateUnitMultiplierFormula(string formula)
         {
             var uri = CreateRequestUri(RegisteredPath + "/MeteredPricing/EvaluateUnitMultiplierFormula", "");
-            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, formulaIn);
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, new FormulaIn { Formula = formula });
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<FormulaOut>();
         }
