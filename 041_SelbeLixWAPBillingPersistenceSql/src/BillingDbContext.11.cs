@@ -24,6 +24,7 @@ using SelbeLix.Payment.Persistence.Sql;
 using SelbeLix.Csp.Persistence.Sql;
 using SelbeLix.Csp.Common;
 using SelbeLix.Payment.Contracts;
+using Log = SelbeLix.WAP.Billing.Common.Log;
 using SelbeLix.Billing.AppSettings.Utilities;
 using System.Data.SqlClient;
 using System.Text.RegularExpressions;
