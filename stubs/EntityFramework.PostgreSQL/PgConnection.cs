@@ -134,7 +134,8 @@ namespace EntityFramework.PostgreSQL
         public PgCommand() : this(new NpgsqlCommand()) { }
         private PgCommand(NpgsqlCommand inner) { _inner = inner; }
 
-        public override string CommandText { get => _inner.CommandText; set => _inner.CommandText = value; }
+        // SQL that the project passes through EF as it is (ExecuteSqlCommand, SqlQuery) may name tables SQL Server's way.
+        public override string CommandText { get => _inner.CommandText; set => _inner.CommandText = PgMigrationSqlGenerator.FromTSql(value); }
         public override int CommandTimeout { get => _inner.CommandTimeout; set => _inner.CommandTimeout = value; }
         public override CommandType CommandType { get => _inner.CommandType; set => _inner.CommandType = value; }
         public override UpdateRowSource UpdatedRowSource { get => _inner.UpdatedRowSource; set => _inner.UpdatedRowSource = value; }

@@ -97,7 +97,7 @@ namespace EntityFramework.PostgreSQL
                     break;
                 case SqlOperation s:
                     // Given SQL is passed through; SQL Server's [bracketed] names become "quoted" ones.
-                    yield return Regex.Replace(s.Sql, @"'(?:[^']|'')*'|\[([^\]\r\n]+)\]", m => m.Groups[1].Success ? Q(m.Groups[1].Value) : m.Value);
+                    yield return FromTSql(s.Sql);
                     break;
                 case HistoryOperation h:
                     foreach (var tree in h.CommandTrees) yield return new PgSqlGenerator(true).Generate(tree);
@@ -106,6 +106,27 @@ namespace EntityFramework.PostgreSQL
                     throw new NotSupportedException("Migration operation " + operation.GetType().Name + " is not supported by the PostgreSQL provider.");
             }
         }
+
+        /// <summary>SQL Server's [bracketed] names as PostgreSQL "quoted" ones; string literals are kept as they are.</summary>
+        /// A T-SQL stored procedure (IF EXISTS (...) DROP PROCEDURE x; CREATE PROCEDURE x @p TYPE, ... AS BEGIN ... END) becomes a
+        /// PL/pgSQL one: parameters and mixed-case names quoted (SQL Server's keywords are upper case), one statement a line.
+        public static string FromTSql(string sql)
+        {
+            if (sql == null) return null;
+            sql = Regex.Replace(sql, @"'(?:[^']|'')*'|\[([^\]\r\n]+)\]", m => m.Groups[1].Success ? Q(m.Groups[1].Value) : m.Value);
+            var o = RegexOptions.Singleline | RegexOptions.IgnoreCase;
+            var drop = Regex.Match(sql, @"^\s*IF\s+EXISTS\s*\(.*\)\s*DROP\s+PROCEDURE\s+(\S+)\s*$", o);
+            if (drop.Success) return "DROP PROCEDURE IF EXISTS " + QuoteNames(drop.Groups[1].Value);
+            var proc = Regex.Match(sql, @"^\s*CREATE\s+PROCEDURE\s+(\S+)(.*?)\bAS\s+BEGIN\b(.*)\bEND\s*$", o);
+            if (!proc.Success) return sql;
+            var body = Regex.Replace(proc.Groups[3].Value.Trim(), @"\s*\n\s*(?=(?:UPDATE|DELETE|INSERT|SELECT)\b)", ";\n", RegexOptions.IgnoreCase);
+            return "CREATE OR REPLACE PROCEDURE " + QuoteNames(proc.Groups[1].Value.Contains(".") ? proc.Groups[1].Value : "dbo." + proc.Groups[1].Value) + "(" + QuoteNames(Regex.Replace(proc.Groups[2].Value.Trim(), @"\bNVARCHAR\b", "varchar", o)) +
+                ") LANGUAGE plpgsql AS $$BEGIN\n" + QuoteNames(body) + ";\nEND$$";
+        }
+
+        private static string QuoteNames(string tsql) =>
+            Regex.Replace(tsql, @"'(?:[^']|'')*'|""[^""]*""|@?\b[A-Za-z_]\w*\b", m =>
+                m.Value[0] == '@' ? Q(m.Value.Substring(1)) : char.IsLetter(m.Value[0]) && m.Value.Any(char.IsLower) && m.Value.Any(char.IsUpper) ? Q(m.Value) : m.Value);
 
         private static string Column(ColumnModel c)
         {

@@ -12,6 +12,9 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
         {
             // Every model change needs an explicit migration class.
             AutomaticMigrationsEnabled = false;
+            // The migrations in this folder describe other tables and columns than BillingDbContext's model (they
+            // alter columns none of them creates); the schema comes from Model/ModelSchema, which EF wrote from the model.
+            MigrationsNamespace = typeof(Model.ModelSchema).Namespace;
         }
 
         protected override void Seed(BillingDbContext context)
