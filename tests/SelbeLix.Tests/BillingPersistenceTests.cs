@@ -101,5 +101,46 @@ namespace SelbeLix.Tests
                 Assert.Contains(db.ListPricingProfileData().Single(p => p.ProfileName == "default").Id, eligibleForSilver);
             }
         }
+
+        [Fact]
+        public void UsageRecords_HourlyAndDailyRecords_AndResourceSummaries()
+        {
+            var t0 = new DateTime(2026, 11, 2, 0, 0, 0, DateTimeKind.Utc);
+            var cpu = new Dictionary<string, string> { { "CPU", "2" } };
+            using (var db = Db())
+            {
+                var profileId = db.ListPricingProfileData().Single(p => p.ProfileName == "default").Id;
+                db.Add(new SubscriptionData { SubscriptionId = "sub-usage", PlanName = "Usage plan", AdminId = "bob@example.test", PricingProfileId = profileId });
+                db.Add(new UsageRecordData
+                {
+                    EventId = 7, SubscriptionId = "sub-usage", ProviderName = "systemcenter", ServiceType = "VirtualMachine", ResourceId = "vm-1",
+                    Properties = cpu, Resources = cpu, StartTime = t0, EndTime = t0.AddHours(1), CreatedTime = t0
+                });
+                for (int h = 0; h < 2; h++)
+                    db.AddBillingHourlyRecord(new BillingHourlyData("sub-usage", "systemcenter", "VirtualMachine", "vm-1", "CPU", t0.AddHours(h), t0.AddHours(h + 1))
+                    { Count = 1, Units = 2, Cost = 1.5m, BillableUnits = 2, BillableCost = 1.5m, Properties = cpu });
+                db.AddBillingDailyRecord(new BillingDailyData("sub-usage", "systemcenter", "VirtualMachine", "vm-1", "CPU", t0, t0.AddDays(1))
+                { Count = 2, Units = 4, Cost = 3m, BillableUnits = 4, BillableCost = 3m, Properties = cpu });
+                db.AddBillingMonthlyResourceSummary(new BillingMonthlyResourceSummaryData
+                {
+                    SubscriptionId = "sub-usage", ProviderName = "systemcenter", ServiceType = "VirtualMachine", MeteredResourceName = "CPU",
+                    Units = 4, Cost = 3m, BillableUnits = 4, BillableCost = 3m, StartTime = new DateTime(2026, 11, 1), EndTime = new DateTime(2026, 12, 1)
+                });
+                db.SaveChanges();
+            }
+            using (var db = Db())
+            {
+                var raw = Assert.Single(db.GetRawUsageRecords(r => r.SubscriptionId == "sub-usage" && !r.IsProcessed).ToList());
+                Assert.Equal("2", raw.Resources["CPU"]);
+                var hours = db.GetBillingHourlyRecords(r => r.SubscriptionId == "sub-usage", q => q.OrderByDescending(r => r.StartTime), take: 1).ToList();
+                Assert.Equal(t0.AddHours(1), Assert.Single(hours).StartTime);
+                Assert.True(db.IsAnyBillingHourlyRecords(r => r.SubscriptionId == "sub-usage" && r.BillableCost == 1.5m));
+                var day = Assert.Single(db.GetBillingResourceDailySummary("sub-usage", t0, t0.AddDays(1)));
+                Assert.Equal(3m, day.BillableCost);
+                Assert.Equal("Usage plan", day.PlanName);
+                Assert.Equal("bob@example.test", day.AdminId);
+                Assert.Equal(4, Assert.Single(db.GetBillingMonthlyResourceSummary(m => m.SubscriptionId == "sub-usage" && m.StartTime == new DateTime(2026, 11, 1))).BillableUnits);
+            }
+        }
     }
 }
