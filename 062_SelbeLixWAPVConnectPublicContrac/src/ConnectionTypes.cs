@@ -68,7 +68,14 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// <summary>
         /// Any other connection type.
         /// </summary>
-        Custom = 100000
+        Custom = 100000,
+
+        /// <summary>
+        /// Names the connection code also uses: vSphere is the vCenter connection, Spf the SPF VM cloud.
+        /// </summary>
+        VSphere = VCenter,
+
+        Spf = SpfVmCloud
     }
 
     /// <summary>

@@ -8,6 +8,7 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
     using SelbeLix.WAP.VConnect.Public.Contracts.Discovery;
     using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
     using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
+    using SelbeLix.WAP.VConnect.Api.Data;
 
     /// <summary>
     /// IVConnectOpsProviderRepository.

@@ -34,7 +34,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         /// </summary>
         public override Public.Contracts.ConnectionTypeEnum ConnectionType
         {
-            get { return SelbeLix.WAP.VConnect.Public.Contracts.ConnectionTypeEnum.AzureConnect; }
+            get { return SelbeLix.WAP.VConnect.Public.Contracts.ConnectionTypeEnum.Azure; }
             set
             {
             }

@@ -159,7 +159,7 @@ namespace SelbeLix.WAP.VConnect.Common
             return connectionParams.ConnectionString;
         }
 
-        Operations.Persistence.Sql.IOperationsDBContext Operations.Persistence.Sql.IOperationsDBContextFactory.Create()
+        SelbeLix.Operations.Persistence.Sql.IOperationsDBContext SelbeLix.Operations.Persistence.Sql.IOperationsDBContextFactory.Create()
         {
             return new VConnectDataContext(_connectionString);
         }

@@ -56,6 +56,17 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
         /// </summary>
         Scheduled = 20,
 
-        WaitingForApproval = 21
+        WaitingForApproval = 21,
+
+        /// <summary>
+        /// Names the VM, backup-schedule and resource-config paths use for the statuses above.
+        /// </summary>
+        PendingApproval = WaitingForApproval,
+        RunScript = CreateRequested,
+        Creating = CreateInProgress,
+        Succeeded = CreatedSuccessfully,
+        Failed = ErrorCreating,
+        DeletePending = DeleteRequested,
+        Deleted = DeletedSuccessfully
     }
 }

@@ -21,6 +21,18 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
 
         Error = 300,
 
-        WaitingForApproval = 400
+        WaitingForApproval = 400,
+
+        /// <summary>
+        /// A VM being set up before its deployment; the other names below are used by the VM and
+        /// resource-config paths for the states above.
+        /// </summary>
+        Configuring = 50,
+
+        Success = Created,
+
+        Active = Created,
+
+        PendingApproval = WaitingForApproval
     }
 }

@@ -15,7 +15,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Commvault
         /// The setter ignores assignments, so deserialization or mapping can never change the type
         /// from CommVault.
         /// </summary>
-        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.CommVault; } set { } }
+        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.Commvault; } set { } }
         public string WebConsoleUrl { get; set; }
         public string UserName {get;set;}
         public string StoragePolicyId { get; set; }
@@ -55,7 +55,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Commvault
         public string VMMServerUsername {get; set;}
         public string VMMServerPassword {get; set;}
         public bool IsVMCloudBackupsEnabled { get; set; }
-        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.CommVault; } set {} }
+        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.Commvault; } set {} }
         
         public CommvaultConnection()
         {
@@ -63,7 +63,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Commvault
             this.LastUpdatedTime = DateTime.UtcNow;
             // No effect, because the overridden setter discards the value; the getter always
             // returns CommVault.
-            this.ConnectionType = ConnectionTypeEnum.CommVault;
+            this.ConnectionType = ConnectionTypeEnum.Commvault;
         }
         public CommvaultConnection(IConnectionData data) : this()
         {

@@ -6,6 +6,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Roles
     public enum IdentityType
     {
         User = 0,
-        Role = 10
+        Role = 10,
+        All = 100
     }
 }

@@ -29,7 +29,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Veeam
         /// <summary>
         /// Always VeeamBackup. The setter discards any value, so mapping cannot overwrite it.
         /// </summary>
-        public override ConnectionTypeEnum ConnectionType { get => ConnectionTypeEnum.VeeamBackup; set { } }
+        public override ConnectionTypeEnum ConnectionType { get => ConnectionTypeEnum.Veeam; set { } }
 
         public string BackupServerName { get; set; }
         public string BackupUserName { get; set; }
@@ -80,7 +80,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Veeam
             DataMapper.Map(data, this);
             // Custom properties are filled after mapping and overwrite any values the mapping set
             // for the same names.
-            DataMapper.FillProperties(this, data.GetCustomProperties(data.IsEncrypted));
+            DataMapper.FillProperties(this, data.GetCustomProperties(data.IsEncrypted, "PlatformConnectionsProtectKey"));
 
             // Builds the cloud details from the connection only when the custom properties did not
             // supply them.

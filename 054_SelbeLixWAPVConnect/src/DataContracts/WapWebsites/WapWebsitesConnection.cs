@@ -22,7 +22,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.WapWebsites
         /// <summary>
         /// Fixed connection type; assigned values are ignored.
         /// </summary>
-        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.WAP_WEBSITES; } set { } }
+        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.WapWebsites; } set { } }
 
         public WapWebsitesConnection() : base()
         {
@@ -54,7 +54,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.WapWebsites
         public string UserName { get; set; }
         public string CloudId { get; set; }
 
-        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.WAP_WEBSITES; } set { } }
+        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.WapWebsites; } set { } }
 
         public WapWebsitesConnectionOut() : base()
         {

@@ -23,7 +23,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.WindowsServer
         /// The type is fixed, and the empty setter throws away any assigned value so
         /// deserialization cannot change it.
         /// </summary>
-        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.WINDOWS_SERVER; } set { } }
+        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.WindowsServer; } set { } }
 
         public WindowsServerConnection()
         {
@@ -61,7 +61,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.WindowsServer
         public string ComputerName { get; set; }
         public string UserName { get; set; }
         public string Status { get { return IsEnabledForProvisioning ? "Enabled" : "Disabled"; } }
-        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.WINDOWS_SERVER; } set { } }
+        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.WindowsServer; } set { } }
 
         public WindowsServerConnectionOut()
         {

@@ -6,6 +6,13 @@ namespace SelbeLix.WAP.VConnect.DataContracts.WorkFlowOperations
     public enum WorkFlowOperationsEnum
     {
         ReconfigureVM = 100,
-        ExecuteCustomCommand = 200
+        ExecuteCustomCommand = 200,
+        ResetAdminPassword = 300,
+        Provision = 400,
+        UpdateVMConfig = 500,
+        VMCustomCommand = 600,
+        ExecuteQuickCommand = 700,
+        PowerOperationVirtualMachine = 800,
+        ResourceGroupCreateVM = 900
     }
 }

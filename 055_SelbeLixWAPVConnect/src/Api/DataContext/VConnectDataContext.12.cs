@@ -28,7 +28,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
         {
             // A VM counts as being created while it is in StandBy and its operation is still in
             // progress, limited to the given connection type.
-            return VMConfigDatas.Where(v => v.CurrentState == (int)VMCurrentState.StandBy && v.OperationStatus == (int)VMOperationStatus.InProgress && v.ConnectionType == (int)connectionType);
+            return VMConfigDatas.Where(v => v.CurrentState == ResourceConfigState.Configuring && v.OperationStatus == ResourceConfigOperationStatus.CreateInProgress && v.ConnectionType == connectionType);
         }
 
         public void DeleteVMConfigById(int id)
@@ -52,7 +52,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
 
         public int GetEnabledCommandsCount(ConnectionTypeEnum connectionType)
         {
-            return ResourceCommands.Count(c => (c.ConnectionType == (int)connectionType) && !c.IsDisabled);
+            return ResourceCommands.Count(c => (c.ConnectionType == connectionType) && !c.IsDisabled);
         }
 
         public IResourceCommandData GetResourceCommand(Int32 commmandId)
@@ -64,7 +64,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
 
         public ResourceCommandData GetResourceCommand(String commandName, Int32 connectionId, ConnectionTypeEnum connectionType)
         {
-            return ResourceCommands.FirstOrDefault(c => c.DisplayName == commandName && c.ConnectionId == connectionId && c.ConnectionType == (int)connectionType);
+            return ResourceCommands.FirstOrDefault(c => c.DisplayName == commandName && c.ConnectionId == connectionId && c.ConnectionType == connectionType);
         }
 
         public IEnumerable<IResourceCommandData> GetCustomCommandsForConnection(Int32 connectionId)
@@ -192,14 +192,14 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
             {
                 // Only vCenter commands whose display name is exactly "Expand Disk" are touched. A
                 // renamed copy keeps its disk-size options.
-                foreach (var command in ResourceCommands.Where(rc => rc.ConnectionType == (int)ConnectionTypeEnum.VCENTER && rc.DisplayName == "Expand Disk"))
+                foreach (var command in ResourceCommands.Where(rc => rc.ConnectionType == ConnectionTypeEnum.VCenter && rc.DisplayName == "Expand Disk"))
                 {
                     // Each command is handled on its own. A command whose definition can't be read
                     // or rewritten is logged and skipped, and the loop goes on with the rest.
                     try
                     {
                         ParamDef actualParamdef = ParamDefHelper.GetParamDef(command.ParamDefJson, command.IsEncrypted);
-                        var diskSizeParam = actualParamdef.GetParam(ScriptParams.DISK_SIZE);
+                        var diskSizeParam = actualParamdef.GetParam(VConnectConstants.VMDiskOperation.DiskSize);
                         // Commands with no disk-size parameter, or with an empty option list, are
                         // left as they are. Only a non-empty list gets cleared.
                         if (diskSizeParam == null || diskSizeParam?.OptionValues.Count == 0)
@@ -233,7 +233,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
         {
             // Blueprint templates, plus those with no template type string, are loaded together
             // with their ParamSpecs.
-            return VMTemplateDefs.Include("ParamSpecs").Where(t => (t.TemplateType == UITemplateType.BLUEPRINT) || (string.IsNullOrEmpty(t.TemplateTypeString))).ToList();
+            return VMTemplateDefs.Include("ParamSpecs").Where(t => (t.TemplateType == UITemplateType.VMTemplate) || (string.IsNullOrEmpty(t.TemplateTypeString))).ToList();
         }
 
         public IEnumerable<IVSphereVMTemplateDefData> GetUITemplateDefs()
@@ -259,7 +259,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
             // Unlike the matching GetUITemplateDefs overload, this one keeps only blueprint
             // templates or those with an empty type.
             return VMTemplateDefs.Where(t => t.ConnectionId == connectionId && (int)t.ConnectionType.Value == (int)connectionType && t.IsEnabled == isEnabled &&
-                                        (t.TemplateType == UITemplateType.BLUEPRINT || (string.IsNullOrEmpty(t.TemplateType.ToString()))));
+                                        (t.TemplateType == UITemplateType.VMTemplate || (string.IsNullOrEmpty(t.TemplateType.ToString()))));
         }
 
         public IQueryable<IVSphereVMTemplateDefData> GetUITemplateDefs(ConnectionTypeEnum connectionType, Int32 connectionId, bool isEnabled)

@@ -159,7 +159,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
                                              + " Wait for the Plan change to complete sync, then try deleting the connection.");
 
             // VMs already in the Deleted state do not block deletion; any other state does.
-            if (this.VMConfigDatas.Any(vm => vm.ConnectionId == connectionId && vm.CurrentState != VMState.Deleted))
+            if (this.VMConfigDatas.Any(vm => vm.ConnectionId == connectionId && vm.CurrentState != ResourceConfigState.Deleted))
                 throw new SelbeLixOpError("Connection has associated VMs, first delete the VMs before deleting the connection.");
 
             if (this.VMTemplateDefs.Any(t => t.ConnectionId == connectionId))
@@ -193,7 +193,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
             // connections enabled for provisioning are considered.
             var allConnections =
                 (from s in SubscriptionConnections.Include("Connection")
-                                                  .Where(sc => (sc.ConnectionType == ConnectionTypeEnum.IaasVsphere || sc.ConnectionType == ConnectionTypeEnum.IaasAzure)
+                                                  .Where(sc => (sc.ConnectionType == ConnectionTypeEnum.VCenter || sc.ConnectionType == ConnectionTypeEnum.Azure)
                                                                && sc.Connection.IsEnabledForProvisioning)
                                                   .ToList()
                  select

@@ -18,6 +18,8 @@ using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.DataContracts.Veeam;
 using SelbeLix.WAP.VConnect.DataContracts.OpenStack;
 using SelbeLix.WAP.VConnect.DataContracts.WindowsServer;
+using SelbeLix.WAP.VConnect.DataContracts.Aws;
+using SelbeLix.WAP.VConnect.DataContracts.DataDomain;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using Newtonsoft.Json;
 
@@ -279,7 +281,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
 
                 toModify.CustomPropertiesString = new PlatformConnectionData(osConnection).CustomPropertiesString;
             }
-            else if (connection.ConnectionType == ConnectionTypeEnum.Datadomain)
+            else if (connection.ConnectionType == ConnectionTypeEnum.DataDomain)
             {
                 var existingDDConnection = new DataDomainConnectionIn(toModify);
                 var ddConnection = (DataDomainConnectionIn)connection;
@@ -611,7 +613,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
             this.SaveChanges();
         }
 
-        public void UpdateAzureConnectionNetworks(AzureConnectionNetworksIn input)
+        public void UpdateAzureConnectionNetworks(AzureConnection.AzureConnectionNetworksIn input)
         {
             var data = GetPlatformConnectionData(input.ConnectionId, input.ConnectionType);
             if (data == null)

@@ -105,7 +105,7 @@ public partial class VConnectDataContext
         {
             SubscriptionId = subscriptionId,
             Name = "default",
-            ProvisioningStatus = ResourceGroupProvisioningStatus.Succeeded,
+            ProvisioningStatus = ResourceGroupProvisioningStatus.Available,
             CreatedTime = DateTime.UtcNow
         };
         ResourceGroups.Add(rg);
@@ -115,7 +115,7 @@ public partial class VConnectDataContext
 
         // First throws if the wildcard identity or the Contributor role has not been seeded yet,
         // so those must exist before this runs.
-        var wc = Identities.First(x => x.Identity == WilcardUserIdentityName && x.IdentityType == UserIdentityType.UserlessProviderContext);
+        var wc = Identities.First(x => x.Identity == WilcardUserIdentityName && x.IdentityType == IdentityType.All);
         var contributor = Roles.First(r => r.Name == "Contributor");
 
         var rgr = new UserIdentityResourceGroupRole()
@@ -146,7 +146,7 @@ public partial class VConnectDataContext
         {
             SubscriptionId = s,
             Name = "default",
-            ProvisioningStatus = ResourceGroupProvisioningStatus.Succeeded,
+            ProvisioningStatus = ResourceGroupProvisioningStatus.Available,
             CreatedTime = DateTime.UtcNow
         }).ToList();
 
@@ -158,7 +158,7 @@ public partial class VConnectDataContext
 
         // Only live VMs with no group yet are reassigned, so VMs already placed in a group keep it
         // and running the seed again leaves them untouched.
-        var allVMs = VMConfigDatas.Where(v => v.CurrentState != VMState.Deleted && v.ResourceGroupId == null).ToList();
+        var allVMs = VMConfigDatas.Where(v => v.CurrentState != ResourceConfigState.Deleted && v.ResourceGroupId == null).ToList();
         // addedRgs holds the same tracked entities, and after the SaveChanges above each one
         // carries its database-generated Id, which the VMs below are pointed at.
         foreach (var rg in addedRgs)

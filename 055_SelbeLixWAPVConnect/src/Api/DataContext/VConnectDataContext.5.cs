@@ -9,22 +9,24 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
     using System.Text;
     using System.Data.SqlClient;
     using Common;
+    using SelbeLix.WAP.Common;
     using System.Data.Entity;
     using System.Data.Entity.ModelConfiguration.Conventions;
 
     using DataContracts;
     using Common.Data;
-    using DataContracts.Email;
+    using SelbeLix.WAP.VConnect.DataContracts.Email;
     using ApiClient.DataContracts;
     using System.Data.Entity.Infrastructure;
     using System.Data.Entity.Validation;
     using Persistence.Sql;
-    using DataContracts.WorkFlowOperations;
+    using SelbeLix.WAP.VConnect.DataContracts.WorkFlowOperations;
+    using SelbeLix.WAP.VConnect.Persistence.Sql.Data.Workflows;
 
 
     using Operations.Persistence.Sql;
     using Public.Contracts;
-    using DataContracts.Quota;
+    using SelbeLix.WAP.VConnect.DataContracts.Quota;
 
     public partial class VConnectDataContext
     {

@@ -267,7 +267,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
                 if (ipAddressAllocation != null)
                 {
                     // IP allocated from one of the ranges, return its assignment info
-                    return new IpAddressAssignmentInfo
+                    return new SelbeLix.WAP.VConnect.DataContracts.IpPools.IpAddressAssignmentInfo
                     {
                         AlternateGateway = ipPool.AlternateGateway,
                         DefaultGateway = ipPool.DefaultGateway,
@@ -476,7 +476,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
         public int GetSubscriptionBackupJobsCount(string subscriptionId)
         {
             return this.ResourceConfigs.Count(bs => bs.SubscriptionId == subscriptionId
-                && bs.ResourceType == ResourceType.BackupJob
+                && bs.ResourceType == ResourceConfigType.BackupSchedule
                 && bs.OperationStatus != ResourceConfigOperationStatus.Deleted
             );
         }
@@ -487,7 +487,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
         public int GetTotalBackupJobsCount(ConnectionTypeEnum connectionType)
         {
             return ResourceConfigs.Count(bs => bs.ConnectionType == connectionType
-                && bs.ResourceType == ResourceType.BackupJob
+                && bs.ResourceType == ResourceConfigType.BackupSchedule
                 && bs.OperationStatus != ResourceConfigOperationStatus.DeletePending
                 && bs.OperationStatus != ResourceConfigOperationStatus.Deleted
             );

@@ -42,11 +42,6 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
     {
         #region Private members
 
-        private readonly string _connectionString;
-        /// <summary>
-        /// Starts as null until it is set.
-        /// </summary>
-        private string _contextKey = null;
 
         #endregion
 
@@ -301,7 +296,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
                 newResourceStatusChange = new ResourceStatusChangeData
                 {
                     ResourceConfigId = resourceConfigId,
-                    ResourceConfigStatus = ResourceConfigStatusType.Enabled,
+                    ResourceConfigStatus = ResourceConfigStatusType.RunTimePower,
                     StartTime = firstResourceMetricSample.TimeCreated,
                     ResourceStatus = firstResourceMetricSample.Total <= 0
                         ? ResourceConfigOperationStatus.Stopped
@@ -337,7 +332,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
             var resourceStatusChange = new ResourceStatusChangeData
             {
                 ResourceConfigId = vmConfigId,
-                ResourceConfigStatus = ResourceConfigStatusType.Enabled,
+                ResourceConfigStatus = ResourceConfigStatusType.RunTimePower,
                 StartTime = startTime,
                 ResourceStatus = status
             };

@@ -1,3 +1,4 @@
+using SelbeLix.WAP.VConnect.DataContracts.Aws;
 
 namespace SelbeLix.WAP.VConnect.Api.Extensions
 {

@@ -396,13 +396,13 @@ namespace SelbeLix.WAP.Common
         public static readonly Dictionary<ConnectionTypeEnum, string> ProductFeatures =
             new Dictionary<ConnectionTypeEnum, string>()
             {
-                {ConnectionTypeEnum.Core, CoreFeature},
-                {ConnectionTypeEnum.AzureConnect, AzureConnectFeature},
-                {ConnectionTypeEnum.SpfVmCloudConnect, SpfVmCloudConnectFeature},
-                {ConnectionTypeEnum.AwsConnect, AwsConnectFeature},
-                {ConnectionTypeEnum.OpenStackConnect, OpenStackConnectFeature},
-                {ConnectionTypeEnum.Backup, BackupFeature},
-                {ConnectionTypeEnum.BackupCommvault, CommvaultBackupFeature},
+                {ConnectionTypeEnum.VCenter, CoreFeature},
+                {ConnectionTypeEnum.Azure, AzureConnectFeature},
+                {ConnectionTypeEnum.SpfVmCloud, SpfVmCloudConnectFeature},
+                {ConnectionTypeEnum.Aws, AwsConnectFeature},
+                {ConnectionTypeEnum.OpenStack, OpenStackConnectFeature},
+                {ConnectionTypeEnum.Veeam, BackupFeature},
+                {ConnectionTypeEnum.Commvault, CommvaultBackupFeature},
                 {ConnectionTypeEnum.WindowsServer,WindowsServerFeature },
                 { ConnectionTypeEnum.SqlServer, SqlServerFeature }
             };

@@ -5,6 +5,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Collections.Generic;
 using System;
+using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
 
 namespace SelbeLix.WAP.VConnect.Api.Data.Discovery
 {
@@ -84,7 +85,7 @@ namespace SelbeLix.WAP.VConnect.Api.Data.Discovery
         {
             // A null list stores null, while an empty list stores its JSON form, so the two stay
             // distinct in the column.
-            this.ConfigJson = configs != null ? configs.JsonSerialize() : null;
+            this.ConfigJson = configs != null ? configs.SerializeJson() : null;
         }
 
         public IEnumerable<DiscoveryJobConfig> GetDiscoveryJobConfigs()

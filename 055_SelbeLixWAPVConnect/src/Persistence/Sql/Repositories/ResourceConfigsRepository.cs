@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs;
 using SelbeLix.WAP.VConnect.DataContracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 
 namespace SelbeLix.WAP.VConnect.Persistence.Sql.Repositories

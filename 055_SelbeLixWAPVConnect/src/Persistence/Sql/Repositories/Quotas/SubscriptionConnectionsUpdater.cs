@@ -1,5 +1,6 @@
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.DataContracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Microsoft.WindowsAzurePack.Samples.DataContracts;
 using System;
 using System.Collections.Generic;
@@ -59,9 +60,9 @@ namespace SelbeLix.WAP.VConnect.Persistence.Sql.Repositories.Quotas
             {
                 if (!connectionsToKeep.Any(cdi => cdi.ConnectionId == sc.ConnectionId && cdi.ConnectionType == sc.ConnectionType))
                 {
-                    var count = _dbContext.VMConfigDatas.Count(vm => (vm.ConnectionId == sc.ConnectionId) && (vm.SubscriptionId == sc.SubscriptionId) && (vm.CurrentState != (int)VMGoalStateEnum.DELETED));
+                    var count = _dbContext.VMConfigDatas.Count(vm => (vm.ConnectionId == sc.ConnectionId) && (vm.SubscriptionId == sc.SubscriptionId) && (vm.CurrentState != ResourceConfigState.Deleted));
                     if (count > 0)
-                        throw new Common.SelbeLixOpError(
+                        throw new SelbeLix.WAP.Common.SelbeLixOpError(
                             $"Connection '{sc.Connection.ConnectionName} ({sc.ConnectionId})' can not be removed from the plan because subscription '{sc.SubscriptionId}' has resources associated with the connection. Associated VM Configs: '{count}'.");
 
                     scToRemove.Add(sc);                    
@@ -76,20 +77,20 @@ namespace SelbeLix.WAP.VConnect.Persistence.Sql.Repositories.Quotas
         {
             switch (pc.ConnectionType)
             {
-                case Public.Contracts.ConnectionTypeEnum.VMwarevCenter:
+                case Public.Contracts.ConnectionTypeEnum.VCenter:
 
                     if (pc.IsBackupEnabled == true)
-                        subConnData.SerializeAndSetCustomProperty(nameof(SubscriptionConnectionsData.IsVMwareBackupsEnabled), true, false, null);
+                        subConnData.SerializeAndSetCustomProperty(nameof(SubscriptionBackupConnectionInfo.IsVMwareBackupsEnabled), true, false, null);
                     else
-                        subConnData.SerializeAndSetCustomProperty(nameof(SubscriptionConnectionsData.IsVMwareBackupsEnabled), false, false, null);
+                        subConnData.SerializeAndSetCustomProperty(nameof(SubscriptionBackupConnectionInfo.IsVMwareBackupsEnabled), false, false, null);
 
                     break;
-                case Public.Contracts.ConnectionTypeEnum.SCVMM:
+                case Public.Contracts.ConnectionTypeEnum.SpfVmCloud:
 
                     if (pc.IsBackupEnabled == true)
-                        subConnData.SerializeAndSetCustomProperty(nameof(SubscriptionConnectionsData.IsHyperVBackupsEnabled), true, false, null);
+                        subConnData.SerializeAndSetCustomProperty(nameof(SubscriptionBackupConnectionInfo.IsHyperVBackupsEnabled), true, false, null);
                     else
-                        subConnData.SerializeAndSetCustomProperty(nameof(SubscriptionConnectionsData.IsHyperVBackupsEnabled), false, false, null);
+                        subConnData.SerializeAndSetCustomProperty(nameof(SubscriptionBackupConnectionInfo.IsHyperVBackupsEnabled), false, false, null);
 
                     break;
             }

@@ -141,7 +141,7 @@ namespace SelbeLix.WAP.VConnect.Persistence.Sql.Repositories.Quotas
             string retMessage;
             if (!isAdmin && !subQuotaUsages.IsWithinLimits(cpuCoreDiff, memDiff, 0, 0, out retMessage))
             {
-                throw new Common.SelbeLixOpError($"Cannot update VM. {retMessage}");
+                throw new SelbeLix.WAP.Common.SelbeLixOpError($"Cannot update VM. {retMessage}");
             }
         }
 
@@ -170,7 +170,7 @@ namespace SelbeLix.WAP.VConnect.Persistence.Sql.Repositories.Quotas
             {
                 var diskName = paramValues.Values.FirstOrDefault(p => p.Name.Equals("DiskName", StringComparison.OrdinalIgnoreCase));
                 if (diskName == null)
-                    throw new Common.SelbeLixOpError("No Value for the Disk Name Parameter");
+                    throw new SelbeLix.WAP.Common.SelbeLixOpError("No Value for the Disk Name Parameter");
 
                 diskPrevSize = GetDiskPrevSize(vmConfigId, context, diskName.Value);
             }
@@ -182,7 +182,7 @@ namespace SelbeLix.WAP.VConnect.Persistence.Sql.Repositories.Quotas
                 var storageDiff = diskCurSize - diskPrevSize;
                 if (!isAdmin && !subQuotaUsages.IsWithinLimits(0, 0, 0, storageDiff, out retMessage))
                 {
-                    throw new Common.SelbeLixOpError($"Cannot update VM. {retMessage}");
+                    throw new SelbeLix.WAP.Common.SelbeLixOpError($"Cannot update VM. {retMessage}");
                 }
             }
         }
@@ -191,13 +191,13 @@ namespace SelbeLix.WAP.VConnect.Persistence.Sql.Repositories.Quotas
         {
             var runTimeDevices = context.GetVMRuntimeDevices(string.Empty, vmConfigId);
             if (runTimeDevices.Count == 0)
-                throw new Common.SelbeLixOpError("No Disks are present for the selected Virtual Machine");
+                throw new SelbeLix.WAP.Common.SelbeLixOpError("No Disks are present for the selected Virtual Machine");
             foreach (var device in runTimeDevices.Where(d => d.Type == "VirtualDisk"))
             {
                 if (device.Name.Equals(diskName, StringComparison.OrdinalIgnoreCase))
                     return device.Information["Size (GB)"].TryParseInt();
             }
-            throw new Common.SelbeLixOpError($"Cannot find the Disk with name {diskName} for the Virtual Machine");
+            throw new SelbeLix.WAP.Common.SelbeLixOpError($"Cannot find the Disk with name {diskName} for the Virtual Machine");
         }
 
         public void UpdateSubscriptionQuotas(string subscriptionId, int[] quotaIds)

@@ -1,0 +1,20 @@
+using SelbeLix.WAP.VConnect.Public.Contracts;
+
+namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM
+{
+    /// <summary>
+    /// A VM template as a connection lists it: id, names and the connection it belongs to.
+    /// </summary>
+    public class VMTemplateBasicInfo
+    {
+        public int VMTemplateId { get; set; }
+
+        public string Name { get; set; }
+
+        public string DisplayName { get; set; }
+
+        public int ConnectionId { get; set; }
+
+        public ConnectionTypeEnum ConnectionType { get; set; }
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using SelbeLix.Operations.Common;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+
+namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
+{
+    /// <summary>
+    /// A System Center VM cloud reached through SPF: the SPF server and login, and the VMM stamp
+    /// and cloud the VMs live in.
+    /// </summary>
+    public class SpfVmCloudConnection : PlatformConnectionImplBase
+    {
+        public string SpfServerUrl { get; set; }
+        public string SpfUserName { get; set; }
+        public string SpfPassword { get; set; }
+        public string SpfDomain { get; set; }
+        public string VmmStampId { get; set; }
+        public string VmmStampName { get; set; }
+        public string VmmStampUserName { get; set; }
+        public string VmmStampPassword { get; set; }
+        public string VmmCloudId { get; set; }
+        public string OperationTemplatesDirectory { get; set; }
+
+        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.SpfVmCloud; } set { } }
+
+        public SpfVmCloudConnection()
+        {
+            CreatedTime = DateTime.UtcNow;
+            LastUpdatedTime = DateTime.UtcNow;
+        }
+
+        public SpfVmCloudConnection(IConnectionData data) : this()
+        {
+            DataMapper.Map(data, this);
+            DataMapper.FillProperties(this, data.GetCustomProperties(data.IsEncrypted, "PlatformConnectionsProtectKey"));
+        }
+    }
+}
