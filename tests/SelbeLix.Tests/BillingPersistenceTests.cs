@@ -4,9 +4,11 @@ using System.Data.Entity;
 using System.Linq;
 using EntityFramework.PostgreSQL;
 using Npgsql;
+using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
+using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
 using Xunit;
 
 namespace SelbeLix.Tests
@@ -140,6 +142,52 @@ namespace SelbeLix.Tests
                 Assert.Equal("Usage plan", day.PlanName);
                 Assert.Equal("bob@example.test", day.AdminId);
                 Assert.Equal(4, Assert.Single(db.GetBillingMonthlyResourceSummary(m => m.SubscriptionId == "sub-usage" && m.StartTime == new DateTime(2026, 11, 1))).BillableUnits);
+            }
+        }
+
+        [Fact]
+        public void UserAndSubscriptionCredits_Invoices_AndLineItems()
+        {
+            var start = new DateTime(2026, 10, 1);
+            var end = new DateTime(2026, 11, 1);
+            using (var db = Db())
+            {
+                db.AddUserCredit("carol@example.test", "USD", 50m, false, "Admin");
+                db.SaveChanges();
+                db.AddUserCredit("carol@example.test", "USD", 25m, false, "Agent");
+                db.SaveChanges();
+                db.Add(new SubscriptionData { SubscriptionId = "sub-inv", PlanName = "Invoice plan", AdminId = "carol@example.test" });
+                db.AddExclusiveSubscriptionCredits(new ExclusiveSubscriptionCreditsIn { SubscriptionId = "sub-inv", PromotionType = PromotionTypeEnum.MonthlyFixedFee, Credits = 10m });
+                db.AddInvoiceLineItems(new BillingInvoiceData
+                {
+                    SubscriptionId = "sub-inv", AccountUserId = "carol@example.test", InvoiceStartTime = start, InvoiceEndTime = end,
+                    InvoiceCreatedTime = end, ISOCurrencySymbol = "USD", CurrencySymbol = "$",
+                    LineItems = new List<BillingInvoiceLineItemData>
+                    {
+                        new BillingInvoiceLineItemData { Description = "CPU hours", Quantity = 4, UnitPrice = 0.75m, Amount = 3m },
+                        new BillingInvoiceLineItemData { Description = "Monthly fee", Quantity = 1, UnitPrice = 20m, Amount = 20m },
+                    }
+                });
+                db.SaveChanges();
+            }
+            using (var db = Db())
+            {
+                // A second credit adds to the balance in its currency; each one is logged.
+                Assert.Equal(75m, db.GetUserCredits(c => c.UserId == "carol@example.test" && c.ISOCurrencySymbol == "USD").Single().CreditBalance);
+                Assert.Equal(2, db.GetUserCreditsLog(l => l.UserId == "carol@example.test").Count());
+                var credit = Assert.Single(db.GetExclusiveSubscriptionCredits("sub-inv"));
+                Assert.Equal(10m, credit.Credits);
+                Assert.NotNull(credit.ExpiryDate);
+
+                Assert.True(db.IsInvoiceGeneratedForSubscription("sub-inv", start, end));
+                Assert.False(db.IsInvoiceGeneratedForSubscription("sub-inv", end, end.AddMonths(1)));
+                var invoices = new BillingInvoicesRepository(db);
+                var invoiceId = invoices.GetBillingInvoices(i => i.SubscriptionId == "sub-inv").Single().Id;
+                invoices.ApproveInvoice(invoiceId);
+                db.SaveChanges();
+                var invoice = invoices.GetBillingInvoice(invoiceId);
+                Assert.Equal(InvoiceProcessingStatusEnum.Validated, invoice.ProcessingStatus);
+                Assert.Equal(23m, invoice.InvoiceLineItems.Sum(l => l.Amount));
             }
         }
     }
