@@ -4,6 +4,9 @@ using System.Data.Entity;
 using System.Linq;
 using EntityFramework.PostgreSQL;
 using Npgsql;
+using SelbeLix.Csp.Common.Models;
+using SelbeLix.Payment.Contracts.Interfaces;
+using SelbeLix.Payment.Persistence.Sql.Data;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Persistence.Sql;
@@ -188,6 +191,65 @@ namespace SelbeLix.Tests
                 var invoice = invoices.GetBillingInvoice(invoiceId);
                 Assert.Equal(InvoiceProcessingStatusEnum.Validated, invoice.ProcessingStatus);
                 Assert.Equal(23m, invoice.InvoiceLineItems.Sum(l => l.Amount));
+            }
+        }
+
+        [Fact]
+        public void CspCustomerProfilesAndSubscriptions_AndPaymentProfilesAndTransactions()
+        {
+            var now = DateTime.UtcNow;
+            long profileId;
+            using (var db = Db())
+            {
+                db.AddCspCustomerProfile(new CspCustomerOut
+                {
+                    Id = "cust-1",
+                    CompanyProfile = new CspCompanyProfileOut { Domain = "contoso.example.test", TenantId = "tenant-1" },
+                    BillingProfile = new CspBillingProfileOut { FirstName = "Dan", LastName = "Lee", Email = "dan@example.test", DefaultAddress = new CspAddressOut { City = "Oslo" } }
+                }, "sub-csp", "dan@example.test", "Pending", TenantSignupStateEnum.Pending);
+                db.AddCspCustomerSubscriptions(new CspCustomerSubscriptionsIn { CustomerId = "cust-1", OfferSubscriptionId = "offer-sub-1", FriendlyName = "Office", Quantity = 3, Status = "Active" });
+                db.SaveChanges();
+                db.ApproveCustomerProfile("sub-csp", "cust-1", "Approved");
+
+                var gateway = (PaymentGatewayConnectionData)db.AddPaymentGatewayConnection(new PaymentGatewayConnectionData
+                {
+                    Name = "cybersource", PaymentGatewayImplTypeName = "SelbeLix.Payment.CyberSource", PaymentGatewayAssemblyPath = "SelbeLix.Core.dll",
+                    CreatedBy = "admin", Created = now, LastUpdatedBy = "admin", LastUpdated = now
+                });
+                var card = (CreditCardPaymentMethodData)db.AddCreditCardPaymentMethod(new CreditCardPaymentMethodData
+                {
+                    AccountNumberMask = "xxxx1111", CardType = "001", CardTypeString = "Visa", ExpiryDate = "12-2030",
+                    CreatedBy = "dan@example.test", Created = now, LastUpdatedBy = "dan@example.test", LastUpdated = now
+                });
+                db.SaveChanges();
+                var profile = (TenantPaymentProfileData)db.AddTenantPaymentProfile(new TenantPaymentProfileData
+                {
+                    TenantBasicProfileId = 42, PaymentGatewayConnectionId = gateway.Id, PaymentMethodId = card.Id, CurrencyCode = "USD", IsDefault = true,
+                    PaymentGatewayUserProfileIdentifier = "gw-profile-1", PaymentGatewayImplTypeName = gateway.PaymentGatewayImplTypeName,
+                    PaymentGatewayAssemblyPath = gateway.PaymentGatewayAssemblyPath, CreatedBy = "dan@example.test", Created = now, LastUpdatedBy = "dan@example.test", LastUpdated = now
+                });
+                db.SaveChanges();
+                profileId = profile.Id;
+                db.AddPaymentTransaction(new PaymentTransactionData
+                {
+                    CommunicationType = PaymentCommunicationType.Request, TenantPaymentProfileId = profileId, TransactionType = "sale", GatewayTransactionType = "authorization",
+                    ReferenceNumber = "INV-1", TransactionUniqueId = Guid.NewGuid(), Amount = 23m, Payload = "{}",
+                    CreatedBy = "agent", Created = now, LastUpdatedBy = "agent", LastUpdated = now, CreatedBySource = "BillingAgent"
+                });
+                db.SaveChanges();
+            }
+            using (var db = Db())
+            {
+                var customer = db.GetCustomerProfileDataForCustomer("cust-1");
+                Assert.Equal("contoso.example.test", customer.Domain);
+                Assert.Equal(TenantSignupStateEnum.QuickVerificationApproved, customer.SignupState);
+                Assert.True(db.HasCustomerProfile("sub-csp", "someone-else@example.test"));
+                Assert.Equal(3, Assert.Single(db.GetCspCustomerSubscriptions("cust-1")).Quantity);
+
+                Assert.Equal("SelbeLix.Payment.CyberSource", db.GetPaymentGatewayConnectionByName("cybersource").PaymentGatewayImplTypeName);
+                var profile = db.GetTenantPaymentProfileByBasicProfileId(42);
+                Assert.Equal(profileId, profile.Id);
+                Assert.Equal(23m, Assert.Single(db.GetPaymentTransactions().Where(t => t.TenantPaymentProfileId == profileId)).Amount);
             }
         }
     }
