@@ -107,9 +107,9 @@ namespace EntityFramework.PostgreSQL
             }
         }
 
-        /// <summary>SQL Server's [bracketed] names as PostgreSQL "quoted" ones; string literals are kept as they are.</summary>
+        /// <summary>SQL Server's [bracketed] names as PostgreSQL "quoted" ones; string literals are kept as they are.
         /// A T-SQL stored procedure (IF EXISTS (...) DROP PROCEDURE x; CREATE PROCEDURE x @p TYPE, ... AS BEGIN ... END) becomes a
-        /// PL/pgSQL one: parameters and mixed-case names quoted (SQL Server's keywords are upper case), one statement a line.
+        /// PL/pgSQL one: parameters and mixed-case names quoted (SQL Server's keywords are upper case), one statement a line.</summary>
         public static string FromTSql(string sql)
         {
             if (sql == null) return null;
