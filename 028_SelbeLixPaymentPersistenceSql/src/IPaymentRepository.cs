@@ -80,6 +80,8 @@ namespace SelbeLix.Payment.Persistence.Sql
         /// written.
         /// </summary>
         int SaveChanges();
+
+        IEnumerable<SelbeLix.WAP.Billing.Common.Contracts.IAppSettingData> GetAppSettings();
     }
     
     public interface IPaymentRepositoryFactory

@@ -70,6 +70,15 @@ namespace SelbeLix
             return value.Split(separators, StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
+        public static List<string> SplitX(this string value, params string[] separators)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return new List<string>();
+            }
+            return value.Split(separators, StringSplitOptions.RemoveEmptyEntries).ToList();
+        }
+
         /// <summary>
         /// Text equality ignoring case under the invariant culture (two nulls are equal).
         /// </summary>

@@ -17,6 +17,7 @@ namespace SelbeLix.Payment.Services
     using Newtonsoft.Json;
     using SelbeLix.PayUMoney.Provider.DataContracts;
     using BillingDataContracts = SelbeLix.WAP.Billing.Common.DataContracts;
+    using Log = SelbeLix.WAP.Billing.Common.Log;
 
 
     /// <summary>

@@ -7,7 +7,7 @@ using System.Runtime.Serialization;
 
 namespace Microsoft.WindowsAzure.Server.Management
 {
-    public enum PlanState { Private = 0, Enabled = 1, Decommissioned = 2 }
+    public enum PlanState { Private = 0, Enabled = 1, Public = 1, Decommissioned = 2 }
     public enum QuotaConfigurationState { NotConfigured = 0, Configured = 1 }
     public enum QuotaSyncState { InSync = 0, Syncing = 1, OutOfSync = 2 }
     public enum SubscriptionState { Active = 0, Enabled = 0, Suspended = 1, Disabled = 1, Deleted = 2 }

@@ -1,4 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using MigraDocCore.Rendering;
+using SelbeLix.Billing.WAP.Services;
+using SelbeLix.Payment.Contracts.DataContracts;
 using SelbeLix.WAP.Billing.Common.License;
+using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.WAP.Common;
 using Xunit;
 
@@ -20,6 +27,39 @@ namespace SelbeLix.Tests
             Assert.Throws<SelbeLixOpError>(() => BillingLicenseManager.CheckNotificationRulesQuota(1));
             // An activation the licensing server did not sign is not installed.
             Assert.Throws<SelbeLixOpError>(() => BillingLicenseManager.ReplaceActivationFile("{\"MachineId\":\"x\",\"Features\":\"{}\",\"Signature\":\"AA==\"}"));
+        }
+    
+        [Fact]
+        public void InvoiceDocument_RendersToAPdfFile()
+        {
+            var settings = new InvoicePdfSettings
+            {
+                CompanyLogoPosition = "Left",
+                InvoiceDisplayName = "Invoice",
+                DefaultDateFormatInCsv = "yyyy-MM-dd",
+                LineItemsTableDescriptionColumnName = "Description",
+                LineItemsTableAmountColumnName = "Amount",
+                LineItemsSumDisplayName = "Total",
+            };
+            var lineItems = new List<CustomerInvoiceLineItem>
+            {
+                new CustomerInvoiceLineItem { Name = "Virtual machine (Small)", Quantity = 720, UnitPrice = 0.05m, Amount = 36m },
+                new CustomerInvoiceLineItem { Name = "Storage (GB)", Quantity = 100, UnitPrice = 0.1m, Amount = 10m },
+            };
+            var invoice = new CAMigraInvoiceDocument(lineItems, "tenant@example.test", "sub-1", new DateTime(2026, 11, 1),
+                new DateTime(2026, 11, 30), "$", false, 0m, 0m, 42, "Production", new DateTime(2026, 12, 1), false, settings);
+
+            var renderer = new PdfDocumentRenderer(true) { Document = invoice.CreateDocument(null) };
+            renderer.RenderDocument();
+            string path = Path.Combine(Path.GetTempPath(), "selbelix-invoice-test.pdf");
+            renderer.PdfDocument.Save(path);
+
+            byte[] head = new byte[4];
+            using (var file = File.OpenRead(path))
+            {
+                file.Read(head, 0, 4);
+            }
+            Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(head));
         }
     }
 }

@@ -6,8 +6,16 @@ namespace SelbeLix.Billing.AppSettings.Model
     /// <summary>
     /// Default company details and sign-up notification texts for user profiles.
     /// </summary>
-    public class UserProfileSettings : BaseSettingsGroupModel
+    public class UserProfileSettings : BillingSettings, ISettingsGroupModel
     {
+        public UserProfileSettings()
+        {
+        }
+
+        public UserProfileSettings(ISettingsReader sr) : base(sr, false)
+        {
+        }
+
         [AppSettingKey(Category = "UserProfile", Label = "Company Name")]
         public string CompanyName { get; set; }
 

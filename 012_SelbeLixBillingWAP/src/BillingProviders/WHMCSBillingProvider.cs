@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Microsoft.WindowsAzure.Server.Management;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
-using SelbeLix.WAP.Billing.Services;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Microsoft.WindowsAzure.Server.AdminManagement;

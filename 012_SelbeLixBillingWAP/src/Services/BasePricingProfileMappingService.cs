@@ -1,5 +1,4 @@
 using SelbeLix.WAP.Billing.Common;
-using SelbeLix.WAP.Billing.Common.Authentication;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Common;

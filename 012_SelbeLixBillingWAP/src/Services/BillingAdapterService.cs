@@ -158,7 +158,7 @@ EnableSsl = _notificationSettings.SMTPIsSSL
             };
             // The template is turned into a deployment record, which is stored rather than run
             // here.
-            var deploymentData = newVac.GetDeploymentData();
+            var deploymentData = new DeploymentData(newVac.GetDeploymentData());
             return deploymentData;
         }
 

@@ -1,3 +1,4 @@
+using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;

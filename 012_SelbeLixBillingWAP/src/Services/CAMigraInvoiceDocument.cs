@@ -42,6 +42,17 @@ namespace SelbeLix.Billing.WAP.Services
 		private static readonly int HeaderRowContentSize = 13;
 		private static readonly string InvoiceSummaryColumnWidth = "17cm";
 
+		static CAMigraInvoiceDocument()
+		{
+			// MigraDocCore loads the logo through an image source implementation: PdfSharpCore's
+			// ImageSharp one.
+			if (MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.ImageSourceImpl == null)
+			{
+				MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.ImageSourceImpl =
+					new PdfSharpCore.Utils.ImageSharpImageSource<SixLabors.ImageSharp.PixelFormats.Rgba32>();
+			}
+		}
+
 		private Document document;
 		private TextFrame summaryFrame;
 		private Table lineItemsTable;
@@ -389,7 +400,7 @@ namespace SelbeLix.Billing.WAP.Services
 		{
 			// The flat layout puts the logo in the primary page header, so it repeats on every
 			// page.
-			Image img = section.Headers.Primary.AddImage(imagePath);
+			Image img = section.Headers.Primary.AddImage(MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.FromFile(imagePath));
 			img.Height = "2.5cm";
 			img.LockAspectRatio = true;
 			img.RelativeVertical = RelativeVertical.Line;
@@ -408,7 +419,7 @@ namespace SelbeLix.Billing.WAP.Services
 		{
 			// The grouped layout places the logo in the section body, so it appears only on the
 			// first page.
-			Image img = section.AddImage(imagePath);
+			Image img = section.AddImage(MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.FromFile(imagePath));
 			img.Height = "2.5cm";
 			img.LockAspectRatio = true;
 			img.RelativeVertical = RelativeVertical.Line;

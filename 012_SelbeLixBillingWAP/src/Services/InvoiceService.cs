@@ -5,6 +5,7 @@ namespace SelbeLix.Billing.WAP.Services
     using System.Linq;
     using System.Management.Automation;
 
+    using SelbeLix.Billing.AppSettings.Model;
     using SelbeLix.Billing.WAP.Services.Contracts;
     using SelbeLix.Billing.WAP.Settings;
     using SelbeLix.WAP.Billing.Common;

@@ -3,7 +3,7 @@ using System.IO;
 using SelbeLix.Billing.WAP.Services.Contracts;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.DataContracts;
-using SelbeLix.WAP.Billing.Common.DataContracts.Customer;
+using SelbeLix.Billing.AppSettings.Model;
 using SelbeLix.WAP.Billing.Common.Extensions;
 using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;

@@ -101,12 +101,12 @@ namespace SelbeLix.Billing.WAP.Services
             {
                 // Unlike UpdateQuota, this path asks the repository to update the lite minimum
                 // monthly fee template subscription as well.
-                var newSubscription = repo.UpdateSubscription(subscription, updateLiteMinimumMonthlyFeeTemplateSubscription: true);
+                var newSubscription = repo.UpdateSubscription(subscription, true);
                 repo.SaveChanges();
 
                 // Only the resulting state is checked, so a subscription that was already
                 // suspended and is updated again sends the suspension e-mail again.
-                if (newSubscription.State == SubscriptionState.Suspended)
+                if (newSubscription.State == State.Suspended)
                 {
                     SubscriptionEmailNotificationHelper.SendSuspendedSubscriptionEmailMessage(
                         subscription.SubscriptionId, repo);
@@ -234,7 +234,7 @@ namespace SelbeLix.Billing.WAP.Services
                             // exception in the following steps propagates and this result is never
                             // returned.
                             result.UpdatedSubscriptionIds.Add(subscription.SubscriptionId);
-                            repo.UpdateSubscription(subscription, updateLiteMinimumMonthlyFeeTemplateSubscription: false);
+                            repo.UpdateSubscription(subscription, false);
                             repo.SaveChanges();
                             // PricingProfileId.Value throws when the subscription has no profile
                             // and the batch supplied none.

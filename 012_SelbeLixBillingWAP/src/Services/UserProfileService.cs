@@ -329,7 +329,7 @@ namespace SelbeLix.Billing.WAP.Services
             using (var selbeLixBillingRepository = _repositoryFactory.Create())
             {
                 return new UserProfileSettingsOut(
-                    new SelbeLix.WAP.Billing.Common.Settings.UserProfileSettings(
+                    new UserProfileSettings(
                         new SettingsReader(selbeLixBillingRepository.GetAppSettings())));
             }
         }

@@ -1,3 +1,4 @@
+using SelbeLix.Billing.AppSettings.Model;
 using SelbeLix.Billing.WAP.Settings;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Settings;

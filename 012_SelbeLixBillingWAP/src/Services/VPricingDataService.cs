@@ -5,11 +5,11 @@ using System.Text;
 using System.Threading.Tasks;
 using SelbeLix.Billing.WAP.Settings;
 using SelbeLix.WAP.Billing.Common;
-using SelbeLix.WAP.Billing.Common.Authentication;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.WAP.Common;
+using Constants = SelbeLix.WAP.Billing.Common.Settings.Constants;
 using Microsoft.WindowsAzure.Management.Models;
 using Newtonsoft.Json;
 
@@ -356,7 +356,7 @@ namespace SelbeLix.Billing.WAP.Services
                     var jsonString = Encoding.UTF8.GetString(input.JsonContent);
                     var ppJsonData = JsonConvert.DeserializeObject<PricingProfileJson>(jsonString);
 
-                    ppJsonData.Id = 0;
+                    ((IPricingProfileData)ppJsonData).Id = 0;
                     ppJsonData.ProfileName = input.ProfileName;
                     var pricingData = db.AddPricingProfile(ppJsonData);
 
@@ -392,7 +392,7 @@ namespace SelbeLix.Billing.WAP.Services
                     var jsonString = Encoding.UTF8.GetString(input.JsonContent);
                     var ppJsonData = JsonConvert.DeserializeObject<PricingProfileJson>(jsonString);
 
-                    ppJsonData.Id = input.Id;
+                    ((IPricingProfileData)ppJsonData).Id = input.Id;
                     ppJsonData.ProfileName = input.ProfileName;
 
                     db.UpdatePricingProfile(ppJsonData);
@@ -470,7 +470,7 @@ namespace SelbeLix.Billing.WAP.Services
             using (var db = _factory.Create())
             {
                 // Disabled profiles are included as well, because loadEnableProfilesOnly is false.
-                return db.GetAllActivePricingProfilesWithMapping(loadEnableProfilesOnly:false);
+                return db.GetAllActivePricingProfilesWithMapping(false);
             }
         }
 

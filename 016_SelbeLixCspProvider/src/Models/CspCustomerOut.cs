@@ -8,7 +8,7 @@ namespace SelbeLix.Csp.Common.Models
         public string Id { get; set; }
         public string CommerceId { get; set; }
         public string AssociatedPartnerId { get; set; }
-        public bool AllowedDelegatedAccess { get; set; }
+        public bool? AllowedDelegatedAccess { get; set; }
         public string RelationshipToPartner { get; set; }
         public CspBillingProfileOut BillingProfile { get; set; }
         public CspCompanyProfileOut CompanyProfile { get; set; }

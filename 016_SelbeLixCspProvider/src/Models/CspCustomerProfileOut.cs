@@ -5,7 +5,7 @@ namespace SelbeLix.Csp.Common.Models
 {
     public class CspCustomerProfileOut
     {
-        public bool AllowDelegatedAccess { get; set; }
+        public bool? AllowDelegatedAccess { get; set; }
         public string AssociatedPartnerId { get; set; }
         public string CommerceId { get; set; }
         public string Id { get; set; }

@@ -22,5 +22,12 @@ namespace SelbeLix.Csp.Common.Models
         public DateTime EffectiveStartDate { get; set; }
         public string OfferName { get; set; }
         public string WapSubscriptionId { get; set; }
+        public int MaxQuantity { get; set; }
+        public int MinQuantity { get; set; }
+        public int AssociatedAddOnCount { get; set; }
+        public List<CspAddonSubscriptionOut> AddOnSubscriptions { get; set; } = new List<CspAddonSubscriptionOut>();
+        public List<CspOfferOut> AvailableAddOnOffers { get; set; } = new List<CspOfferOut>();
+        public List<CspUpgradeOut> Upgrades { get; set; } = new List<CspUpgradeOut>();
+        public List<CspAddOnPurchaseStatus> AddOnPurchaseStausList { get; set; }
     }
 }

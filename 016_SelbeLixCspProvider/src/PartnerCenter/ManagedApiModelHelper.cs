@@ -474,7 +474,7 @@ namespace SelbeLix.Csp.Provider.PartnerCenter
         /// Items and each license's ServicePlans must be non-null. The output keeps the input
         /// order.
         /// </summary>
-        internal static List<CspLicenseOut> GetCspLicenseOutFromLicense(IEnumerable<License> items)
+        internal static List<CspLicenseOut> GetCspLicenseOutFromLicense(IEnumerable<Microsoft.Store.PartnerCenter.Models.Licenses.License> items)
         {
             var cspLicenseOutList = new List<CspLicenseOut>();
             foreach (var license in items)

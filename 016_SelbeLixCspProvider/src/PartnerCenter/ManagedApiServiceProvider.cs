@@ -546,7 +546,7 @@ namespace SelbeLix.Csp.Provider.PartnerCenter
                         }
                         catch (Exception ex)
                         {
-                            if (ex.IsFatalException())
+                            if (SelbeLix.WAP.Billing.Common.ExceptionExtensions.IsFatal(ex))
                             {
                                 throw;
                             }
@@ -697,7 +697,7 @@ namespace SelbeLix.Csp.Provider.PartnerCenter
 
         public async Task<List<CspLicenseOut>> GetAssignedLicenseOfCustomerUser(string customerTenantId, string customerUserId)
         {
-            ResourceCollection<License> customerUserLicenses = null;
+            ResourceCollection<Microsoft.Store.PartnerCenter.Models.Licenses.License> customerUserLicenses = null;
 
             try
             {

@@ -14,6 +14,8 @@ namespace SelbeLix.WAP.Billing.Common.Agent
         Executing,
         CompletedWithError,
         CompletedSuccess,
+        Succeeded = CompletedSuccess,
+        Failed = CompletedWithError,
 
         // Names the billing persistence and jobs use.
         Queued = 100

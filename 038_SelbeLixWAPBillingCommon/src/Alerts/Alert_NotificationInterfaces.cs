@@ -22,7 +22,8 @@ namespace SelbeLix.WAP.Billing.Common.Alerts
     {
         None = 0,
         System = 10,
-        Alert = 20
+        Alert = 20,
+        RuleMatch = Alert,
     }
 
     /// <summary>
@@ -38,6 +39,7 @@ namespace SelbeLix.WAP.Billing.Common.Alerts
         GreaterThanOrEquals = 4,
         NotEquals = 5,
         None,
+        GreaterThanOrEqual = GreaterThanOrEquals,
     }
 
     public enum LogicalOperator
@@ -45,6 +47,10 @@ namespace SelbeLix.WAP.Billing.Common.Alerts
         NONE = 0,
         AND = 10,
         OR = 20,
+        NoOp = NONE,
+        And = AND,
+        Or = OR,
+        Always = 30,
     }
 
     /// <summary>
@@ -57,6 +63,8 @@ namespace SelbeLix.WAP.Billing.Common.Alerts
         WebReportOnly = 10,
         Email = 20,
         EmailOnly = 30,
+        AddToNotificationCenter = 1,
+        Both = Email | AddToNotificationCenter,
     }
 
     /// <summary>
@@ -70,6 +78,8 @@ namespace SelbeLix.WAP.Billing.Common.Alerts
         User = 200,
         AllSubscriptions = 300,
         AllUsers = 400,
+        AllServices = 500,
+        CurrentMonth = 600,
     }
 
     /// <summary>
@@ -80,6 +90,7 @@ namespace SelbeLix.WAP.Billing.Common.Alerts
     {
         None = 0,
         New = 10,
+        Pending = New,
         Queued = 15,
         Dispatched = 20,
         Error = 30,

@@ -18,6 +18,7 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
 
         // Names the billing persistence and jobs use.
         NewRequest = 100,
+        Paid = NewRequest,
         Pending = 110,
         InProcess = 120,
         RequestSucceeded = 130,

@@ -11,7 +11,8 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         [Description("authorization_code")]
         AuthCode = 100,
         [Description("refresh_token")]
-        RefreshToken = 200
+        RefreshToken = 200,
+        refresh_token = RefreshToken
     }
     /// <summary>
     /// Active is 0, the default for an unset status.

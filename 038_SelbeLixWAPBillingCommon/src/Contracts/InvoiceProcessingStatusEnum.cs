@@ -10,7 +10,9 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         PendingApproval = 10,
         ApprovedToProcess = 50,
         Processing = 100,
+        InProgress = Processing,
         ProcessedSuccessfully = 200,
+        Processed = ProcessedSuccessfully,
         ErrorProcessing = 400,
         Cancelled =500,
 

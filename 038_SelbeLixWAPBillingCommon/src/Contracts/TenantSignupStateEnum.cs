@@ -6,8 +6,12 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
     public enum TenantSignupStateEnum
     {
         None,
+        Unknown = None,
         Pending=10,
+        SignupInvoice = Pending,
+        SignupPayment = 5,
         Approved=20,
+        Active = Approved,
         Rejected=30,
 
         // Names the billing persistence and jobs use.

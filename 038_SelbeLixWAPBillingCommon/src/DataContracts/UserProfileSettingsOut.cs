@@ -1,3 +1,5 @@
+using SelbeLix.Billing.AppSettings.Model;
+
 namespace SelbeLix.WAP.Billing.Common.DataContracts
 {
     /// <summary>
@@ -6,6 +8,15 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts
     /// </summary>
     public class UserProfileSettingsOut
     {
+        public UserProfileSettingsOut()
+        {
+        }
+
+        public UserProfileSettingsOut(UserProfileSettings settings)
+        {
+            DataMapper.Map(settings, this);
+        }
+
         public string CompanyName { get; set; }
         public string AddressLine1 { get; set; }
         public string AddressLine2 { get; set; }

@@ -7,6 +7,7 @@ namespace SelbeLix.WAP.Billing.Common.WAP
     {
         NONE = 0,
         WINDOWS = 100,
+        ActiveDirectory = WINDOWS,
         ADFS = 200,
         ASPNET_MEMBERSHIP = 300,
         ADFS_MEMBERSHIP = 400,

@@ -1,3 +1,4 @@
+using SelbeLix.WAP.VConnect.Api.Service;
 using System;
 using System.Collections.Generic;
 using SelbeLix.WAP.Billing.Common;

@@ -37,7 +37,7 @@ namespace SelbeLix.Billing.Lanvitor
 
         public async Task<WapSubscription> GetHybrSubscriptionInfo(string subscriptionId)
         {
-            string endpoint = "api/subscriptions?subscriptionId={0}".FormatInvariantCulture(subscriptionId);
+            string endpoint = SelbeLix.WAP.Common.SelbeLixExtensions.FormatInvariantCulture("api/subscriptions?subscriptionId={0}", subscriptionId);
             // Blocks on .Result before awaiting the body, so the call holds its thread until
             // response headers arrive.
             var response = _httpClient.GetAsync(endpoint).Result;

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace SelbeLix.Csp.Common.Models
+{
+    public class CspAddonSubscriptionOut : CspSubscriptionOut
+    {
+        public CspAddOnPurchaseStatus AddOnPurchaseStatus { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace SelbeLix.Csp.Common.Models
+{
+    public class CspOfferCategoryIn : CspBaseOfferCategory
+    {
+    }
+}
