@@ -32,15 +32,23 @@ namespace SelbeLix.Tests
         [Fact]
         public void InvoiceDocument_RendersToAPdfFile()
         {
-            var settings = new InvoicePdfSettings
+            string logo = Path.Combine(Path.GetTempPath(), "selbelix-invoice-logo.png");
+            using (var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(40, 20))
             {
-                CompanyLogoPosition = "Left",
-                InvoiceDisplayName = "Invoice",
-                DefaultDateFormatInCsv = "yyyy-MM-dd",
-                LineItemsTableDescriptionColumnName = "Description",
-                LineItemsTableAmountColumnName = "Amount",
-                LineItemsSumDisplayName = "Total",
-            };
+                SixLabors.ImageSharp.ImageExtensions.SaveAsPng(image, logo);
+            }
+            // Every display text set (as the seeded settings are), then the logo and formats.
+            var settings = new InvoicePdfSettings();
+            foreach (var property in typeof(InvoicePdfSettings).GetProperties())
+            {
+                if (property.PropertyType == typeof(string) && property.CanWrite)
+                {
+                    property.SetValue(settings, property.Name);
+                }
+            }
+            settings.CompanyLogoPath = logo;
+            settings.CompanyLogoPosition = "Left";
+            settings.DefaultDateFormatInCsv = "yyyy-MM-dd";
             var lineItems = new List<CustomerInvoiceLineItem>
             {
                 new CustomerInvoiceLineItem { Name = "Virtual machine (Small)", Quantity = 720, UnitPrice = 0.05m, Amount = 36m },
