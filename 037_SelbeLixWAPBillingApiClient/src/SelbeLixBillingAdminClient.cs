@@ -214,17 +214,17 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<IMeteredResourcePricingData>();
         }
 
-        public async Task<IPricingProfileData> ClonePricingProfile(int id, string newDisplayName)
+        public async Task<PricingProfile> ClonePricingProfile(int id, string newDisplayName)
         {
             var uri = CreateRequestUri(RegisteredPath + "/PricingProfile/ClonePricingProfile", $"id={HttpUtility.UrlEncode(Convert.ToString(id, CultureInfo.InvariantCulture))}&newDisplayName={HttpUtility.UrlEncode(Convert.ToString(newDisplayName, CultureInfo.InvariantCulture))}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
-            return await response.Content.ReadAsAsync<IPricingProfileData>();
+            return await response.Content.ReadAsAsync<PricingProfile>();
         }
 
-        public async Task CollectSimpleUsage(string subscriptionId, string provider, string service, DateTime startTime, DateTime endTime, string resourceName, string meterName, decimal meterValue, string resourceId = null)
+        public async Task CollectSimpleUsage(string subscriptionId, string providerName, string serviceType, DateTime startTime, DateTime endTime, string resourceName, string meterName, decimal meterValue, string resourceId = null)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/CustomUsageCollector/CollectSimpleUsage", $"subscriptionId={HttpUtility.UrlEncode(Convert.ToString(subscriptionId, CultureInfo.InvariantCulture))}&provider={HttpUtility.UrlEncode(Convert.ToString(provider, CultureInfo.InvariantCulture))}&service={HttpUtility.UrlEncode(Convert.ToString(service, CultureInfo.InvariantCulture))}&startTime={HttpUtility.UrlEncode(Convert.ToString(startTime, CultureInfo.InvariantCulture))}&endTime={HttpUtility.UrlEncode(Convert.ToString(endTime, CultureInfo.InvariantCulture))}&resourceName={HttpUtility.UrlEncode(Convert.ToString(resourceName, CultureInfo.InvariantCulture))}&meterName={HttpUtility.UrlEncode(Convert.ToString(meterName, CultureInfo.InvariantCulture))}&meterValue={HttpUtility.UrlEncode(Convert.ToString(meterValue, CultureInfo.InvariantCulture))}&resourceId={HttpUtility.UrlEncode(Convert.ToString(resourceId, CultureInfo.InvariantCulture))}");
+            var uri = CreateRequestUri(RegisteredPath + "/CustomUsageCollector/CollectSimpleUsage", $"subscriptionId={HttpUtility.UrlEncode(Convert.ToString(subscriptionId, CultureInfo.InvariantCulture))}&provider={HttpUtility.UrlEncode(Convert.ToString(providerName, CultureInfo.InvariantCulture))}&service={HttpUtility.UrlEncode(Convert.ToString(serviceType, CultureInfo.InvariantCulture))}&startTime={HttpUtility.UrlEncode(Convert.ToString(startTime, CultureInfo.InvariantCulture))}&endTime={HttpUtility.UrlEncode(Convert.ToString(endTime, CultureInfo.InvariantCulture))}&resourceName={HttpUtility.UrlEncode(Convert.ToString(resourceName, CultureInfo.InvariantCulture))}&meterName={HttpUtility.UrlEncode(Convert.ToString(meterName, CultureInfo.InvariantCulture))}&meterValue={HttpUtility.UrlEncode(Convert.ToString(meterValue, CultureInfo.InvariantCulture))}&resourceId={HttpUtility.UrlEncode(Convert.ToString(resourceId, CultureInfo.InvariantCulture))}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
         }
@@ -273,7 +273,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             EnsureSucessStatusCode(response);
         }
 
-        public async Task DeleteNotificationRuleAsync(int id)
+        public async Task DeleteNotificationRuleAsync(long id)
         {
             var uri = CreateRequestUri(RegisteredPath + "/Notifications/DeleteRule", "");
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, id);
@@ -319,7 +319,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<CsvDataOut>();
         }
 
-        public async Task<CsvDataOut> DownloadDailyUsage(string subscriptionId, int year, int month, string currencySymbol, bool isOverallUsage, bool isOverallDetailedUsage)
+        public async Task<CsvDataOut> DownloadDailyUsage(string subscriptionId, int year, int month, string currencySymbol, bool isOverallUsage, bool isOverallDetailedUsage = false)
         {
             var uri = CreateRequestUri(RegisteredPath + "/AdminBillingUsage/DownloadDailyUsage", $"subscriptionId={HttpUtility.UrlEncode(Convert.ToString(subscriptionId, CultureInfo.InvariantCulture))}&year={HttpUtility.UrlEncode(Convert.ToString(year, CultureInfo.InvariantCulture))}&month={HttpUtility.UrlEncode(Convert.ToString(month, CultureInfo.InvariantCulture))}&currencySymbol={HttpUtility.UrlEncode(Convert.ToString(currencySymbol, CultureInfo.InvariantCulture))}&isOverallUsage={HttpUtility.UrlEncode(Convert.ToString(isOverallUsage, CultureInfo.InvariantCulture))}&isOverallDetailedUsage={HttpUtility.UrlEncode(Convert.ToString(isOverallDetailedUsage, CultureInfo.InvariantCulture))}");
             var response = await httpClient.GetAsync(uri);
@@ -535,9 +535,9 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<BillingQuotaSettings>();
         }
 
-        public async Task<IEnumerable<BillingResourceDailySummary>> GetBillingResourceDailySummaryForAdmin(string subscriptionId, string from, string to, bool isOverallDetailedUsage, string currencySymbol)
+        public async Task<IEnumerable<BillingResourceDailySummary>> GetBillingResourceDailySummaryForAdmin(string subscriptionId, DateTime from, DateTime to, bool isOverallDetailedUsage, string currencySymbol = null)
         {
-            var uri = CreateRequestUri(RegisteredPath + "/AdminBillingUsage/GetBillingResourceDailySummary", $"subscriptionId={HttpUtility.UrlEncode(Convert.ToString(subscriptionId, CultureInfo.InvariantCulture))}&from={HttpUtility.UrlEncode(Convert.ToString(from, CultureInfo.InvariantCulture))}&to={HttpUtility.UrlEncode(Convert.ToString(to, CultureInfo.InvariantCulture))}&isOverallDetailedUsage={HttpUtility.UrlEncode(Convert.ToString(isOverallDetailedUsage, CultureInfo.InvariantCulture))}&currencySymbol={HttpUtility.UrlEncode(Convert.ToString(currencySymbol, CultureInfo.InvariantCulture))}");
+            var uri = CreateRequestUri(RegisteredPath + "/AdminBillingUsage/GetBillingResourceDailySummary", $"subscriptionId={HttpUtility.UrlEncode(Convert.ToString(subscriptionId, CultureInfo.InvariantCulture))}&from={HttpUtility.UrlEncode(from.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture))}&to={HttpUtility.UrlEncode(to.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture))}&isOverallDetailedUsage={HttpUtility.UrlEncode(Convert.ToString(isOverallDetailedUsage, CultureInfo.InvariantCulture))}&currencySymbol={HttpUtility.UrlEncode(Convert.ToString(currencySymbol, CultureInfo.InvariantCulture))}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<IEnumerable<BillingResourceDailySummary>>();
@@ -583,6 +583,14 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<IEnumerable<string>>();
         }
 
+        public async Task<List<string>> GetCsvColumnOrderForAdmin(bool isOverallUsage)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/AdminBillingUsage/GetCsvColumnOrder", $"isOverallUsage={HttpUtility.UrlEncode(Convert.ToString(isOverallUsage, CultureInfo.InvariantCulture))}");
+            var response = await httpClient.GetAsync(uri);
+            EnsureSucessStatusCode(response);
+            return await response.Content.ReadAsAsync<List<string>>();
+        }
+
         public async Task<IEnumerable<string>> GetCsvColumnOrderForVMSummary()
         {
             var uri = CreateRequestUri(RegisteredPath + "/AdminBillingUsage/GetCsvColumnOrderForVMSummary", "");
@@ -591,12 +599,12 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<IEnumerable<string>>();
         }
 
-        public async Task<IEnumerable<IUsageRecord>> GetCustomUsageRecords(string provider, string service, DateTime startTime, DateTime endTime, bool? isProcessedOnly = null)
+        public async Task<List<UsageRecord>> GetCustomUsageRecords(string provider, string service, DateTime startTime, DateTime endTime, bool? isProcessedOnly = null)
         {
             var uri = CreateRequestUri(RegisteredPath + "/CustomUsageCollector/GetCustomUsageRecords", $"provider={HttpUtility.UrlEncode(Convert.ToString(provider, CultureInfo.InvariantCulture))}&service={HttpUtility.UrlEncode(Convert.ToString(service, CultureInfo.InvariantCulture))}&startTime={HttpUtility.UrlEncode(Convert.ToString(startTime, CultureInfo.InvariantCulture))}&endTime={HttpUtility.UrlEncode(Convert.ToString(endTime, CultureInfo.InvariantCulture))}&isProcessedOnly={HttpUtility.UrlEncode(Convert.ToString(isProcessedOnly, CultureInfo.InvariantCulture))}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
-            return await response.Content.ReadAsAsync<IEnumerable<IUsageRecord>>();
+            return await response.Content.ReadAsAsync<List<UsageRecord>>();
         }
 
         public async Task<List<DailyCostSummaryOut>> GetDashboardDailyCostSummary()
@@ -1131,6 +1139,13 @@ namespace SelbeLix.WAP.Billing.ApiClient
         {
             var uri = CreateRequestUri(RegisteredPath + "/settings/UpdateAzureStackUsageCollectorSettings", "");
             var response = await httpClient.PutAsJsonAsync(uri.AbsoluteUri, azureStackUsageCollectorSettings);
+            EnsureSucessStatusCode(response);
+        }
+
+        public async Task UpdateCspUsageRecordProcessorSettings(CspUsageRecordSettings cspUsageRecordProcessorSettings)
+        {
+            var uri = CreateRequestUri(Urls.UpdateCspUsageRecordProcessorSettingsUrl, "");
+            var response = await httpClient.PutAsJsonAsync(uri.AbsoluteUri, cspUsageRecordProcessorSettings);
             EnsureSucessStatusCode(response);
         }
 

@@ -10,6 +10,7 @@ using SelbeLix.WAP.Billing.Common;
 using Newtonsoft.Json;
 using System.Web;
 using Microsoft.WindowsAzure.Management.Monitoring.ResourceProvider.DataContracts;
+using CostBurnData = SelbeLix.WAP.Billing.Common.DataContracts.CostBurnData;
 
 namespace SelbeLix.WAP.Billing.ApiClient
 {
@@ -435,7 +436,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<TenantAzureStackQuotaFilterOut>();
         }
 
-        public async Task<CsvDataOut> DownloadAzureStackQuotaMonthlySummaryForSubscriptions(string subscriptionId, AzureStack.AzureStackQuotaOverviewIn azureStackQuotaOverviewIn)
+        public async Task<CsvDataOut> DownloadAzureStackQuotaMonthlySummaryForSubscriptions(string subscriptionId, Common.DataContracts.AzureStack.AzureStackQuotaOverviewIn azureStackQuotaOverviewIn)
         {
             string uriString = CreateTenantOverviewUri(subscriptionId, "DownloadAzureStackQuotaMonthlySummaryForSubscriptions");
             var uri = CreateRequestUri(uriString);
@@ -445,7 +446,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
             return await response.Content.ReadAsAsync<CsvDataOut>();
         }
-        public async Task<List<AzureStack.AzureStackQuotaOverviewOut>> GetAzureStackQuotaOverviewForSubscriptions(string subscriptionId, AzureStack.AzureStackQuotaOverviewIn azureStackQuotaOverviewIn)
+        public async Task<List<Common.DataContracts.AzureStack.AzureStackQuotaOverviewOut>> GetAzureStackQuotaOverviewForSubscriptions(string subscriptionId, Common.DataContracts.AzureStack.AzureStackQuotaOverviewIn azureStackQuotaOverviewIn)
         {
             string uriString = CreateTenantOverviewUri(subscriptionId, "GetAzureStackQuotaOverviewForSubscriptions");
             var uri = CreateRequestUri(uriString);
@@ -453,10 +454,10 @@ namespace SelbeLix.WAP.Billing.ApiClient
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, azureStackQuotaOverviewIn);
             EnsureSucessStatusCode(response);
 
-            return await response.Content.ReadAsAsync<List<AzureStack.AzureStackQuotaOverviewOut>>();
+            return await response.Content.ReadAsAsync<List<Common.DataContracts.AzureStack.AzureStackQuotaOverviewOut>>();
         }
 
-        public async Task<List<AzureStack.AzureStackQuotaTrendOut>> GetAzureStackQuotaTrendForSubscription(string subscriptionId, AzureStack.AzureStackQuotaTrendIn azureStackQuotaTrendIn)
+        public async Task<List<Common.DataContracts.AzureStack.AzureStackQuotaTrendOut>> GetAzureStackQuotaTrendForSubscription(string subscriptionId, Common.DataContracts.AzureStack.AzureStackQuotaTrendIn azureStackQuotaTrendIn)
         {
             string uriString = CreateTenantOverviewUri(subscriptionId, "GetAzureStackQuotaTrendForSubscription");
             var uri = CreateRequestUri(uriString);
@@ -464,7 +465,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, azureStackQuotaTrendIn);
             EnsureSucessStatusCode(response);
 
-            return await response.Content.ReadAsAsync<List<AzureStack.AzureStackQuotaTrendOut>>();
+            return await response.Content.ReadAsAsync<List<Common.DataContracts.AzureStack.AzureStackQuotaTrendOut>>();
         }
 
         /// <summary>

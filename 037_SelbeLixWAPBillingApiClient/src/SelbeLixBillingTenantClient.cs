@@ -93,7 +93,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
         /// <summary>
         /// initialize the basic authentication
         /// </summary>
-        public SelbeLixBillingTenantClient(Uri baseEndpoint, string userName, string password, string tenantUserName = null, TimeSpan? timeout = null)
+        public SelbeLixBillingTenantClient(Uri baseEndpoint, string userName, string password, string tenantUserid = null, TimeSpan? timeout = null)
         {
             if (baseEndpoint == null)
             {
@@ -114,11 +114,11 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
             this.httpClient = new HttpClient();
             this.httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", encodedCredential);
-            if (!String.IsNullOrEmpty(tenantUserName))
+            if (!String.IsNullOrEmpty(tenantUserid))
             {
                 // The extra header is sent only when a tenant user name is given. It applies to
                 // every request made by this client.
-                this.httpClient.DefaultRequestHeaders.Add("x-ca-usageandbilling-username", tenantUserName);
+                this.httpClient.DefaultRequestHeaders.Add("x-ca-usageandbilling-username", tenantUserid);
             }
             if (timeout != null)
             {

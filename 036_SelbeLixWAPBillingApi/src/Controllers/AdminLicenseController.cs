@@ -4,6 +4,7 @@ using SelbeLix.Billing.WAP.Services;
 using SelbeLix.License;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.License;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.License;
 using SelbeLix.WAP.Common;
 using System;
 using System.Net.Http;

@@ -205,6 +205,12 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
         }
 
         [HttpPut]
+        public void UpdateCspUsageRecordProcessorSettings(CspUsageRecordSettings cspUsageRecordProcessorSettings)
+        {
+            SettingsService.UpdateCspUsageRecordProcessorSettings(cspUsageRecordProcessorSettings);
+        }
+
+        [HttpPut]
         public void UpdateStripeSettings(StripeSettings stripeSettings)
         {
             SettingsService.UpdateStripeSettings(stripeSettings);
