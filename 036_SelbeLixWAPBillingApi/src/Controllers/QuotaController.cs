@@ -13,6 +13,8 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
 {
     public class QuotaController : BillingCommonApiController
     {
+        public static readonly string LogSourceName = "SelbeLix.WAP.Billing.Core";
+
         private static SubscriptionsService _subscriptionService = null;
 
         public QuotaController()

@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="SelbeLix.WAP.Billing.Api.Global.WebApiApplication" %>
