@@ -9,6 +9,7 @@ using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Common;
+using Constants = SelbeLix.WAP.Billing.Common.Settings.Constants;
 
 namespace SelbeLix.WAP.Billing.Api.Tasks
 {
