@@ -59,7 +59,7 @@ namespace SelbeLix.Billing.Tool
             usageReader.Initialize(configuration);
 
             // An unparsable batch size falls back to 0, which is passed unchanged to the reader.
-            var readBatchSize = ParseExtensions.TryParseInt(takeBatchSize, 0);
+            var readBatchSize = StringExtenstions.TryParseInt(takeBatchSize, 0);
 
             // Initialize last usage id read
             string lastUsageId = null;

@@ -15,6 +15,7 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         AzureUsage = 500,
         ResourceUtilization = 600,
         CommvaultUsage = 700,
-        VConnectUsage = 800
+        VConnectUsage = 800,
+        Aws = 900
     }
 }

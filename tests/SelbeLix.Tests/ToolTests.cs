@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using Newtonsoft.Json;
+using SelbeLix.Billing.Tool;
+using SelbeLix.Common.CommandLineParser;
+using SelbeLix.WAP.Billing.Common.DataContracts;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+	/// <summary>
+	/// The billing tool's local-file jobs, run through ToolUtil.Main in a scratch directory with
+	/// their console input given.
+	/// </summary>
+	public class ToolTests : IDisposable
+	{
+		private readonly string oldDirectory = Directory.GetCurrentDirectory();
+		private readonly string directory = Path.Combine(Path.GetTempPath(), "tooltests-" + Guid.NewGuid().ToString("N"));
+
+		public ToolTests()
+		{
+			Directory.CreateDirectory(directory);
+			Directory.SetCurrentDirectory(directory);
+		}
+
+		public void Dispose()
+		{
+			Directory.SetCurrentDirectory(oldDirectory);
+			// Without MONO_IOMAP the jobs' "\\" paths name files beside the scratch directory.
+			foreach (var file in Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(directory) + "\\*"))
+				File.Delete(file);
+			Directory.Delete(directory, true);
+		}
+
+		private static string Run(ICommandLine tool, string input, params string[] args)
+		{
+			var output = new StringWriter();
+			var consoleOut = Console.Out;
+			var consoleIn = Console.In;
+			Console.SetOut(output);
+			Console.SetIn(new StringReader(input));
+			try
+			{
+				var tools = new ToolUtil();
+				tools.AddTool(tool);
+				tools.Main(args);
+			}
+			finally
+			{
+				Console.SetOut(consoleOut);
+				Console.SetIn(consoleIn);
+			}
+
+			return output.ToString();
+		}
+
+		[Fact]
+		public void GetTierDiscountJsonDataInFile_WritesTiersFromBaseline()
+		{
+			var output = Run(new TierDiscountCommands(), "1000\n2\n30\n12\n-30\n-12\n", "GetTierDiscountJsonDataInFile");
+
+			var fileName = Directory.GetCurrentDirectory() + @"\TierDiscountData.txt";
+			Assert.Contains("Tier Discount Json Data Writen In File - " + fileName, output);
+			var td = JsonConvert.DeserializeObject<TierDiscount>(File.ReadAllText(fileName));
+			Assert.Equal(1000m, td.BaseLine);
+			Assert.Equal(new[] { 700m, 1300m }, td.TierDiscountRate.ConvertAll(t => t.Start));
+			Assert.Equal(new[] { -12m, 12m }, td.TierDiscountRate.ConvertAll(t => t.DiscountPercent));
+		}
+
+		[Fact]
+		public void ResetUsageCostForMAS_WithoutStartTime_PrintsWhatIsMissingAndUsage()
+		{
+			var output = Run(new SqlCommands(), "", "ResetUsageCostForMAS", "/IsSkipPrompts:true");
+
+			Assert.Contains("startTime requires input", output);
+			Assert.Contains("Usage: ResetUsageCostForMAS", output);
+			Assert.DoesNotContain("Executing On", output);
+		}
+	}
+}
