@@ -65,7 +65,7 @@ namespace SelbeLix.Billing.Tool
             {
                 // The flag passed here as true is the only difference from GetDetailedUsageCost,
                 // which passes false and true. Both write the same kind of file result.
-                var result = client.DownloadDailyUsage(null, year, month, currencySymbol, true).Result;
+                var result = client.DownloadDailyUsage(null, year, month, currencySymbol, true, false).Result;
                 // Path.GetFileName drops any directory part of the name the server returns. The
                 // file therefore always lands in the current directory and cannot escape it
                 // through a path.

@@ -28,8 +28,8 @@ namespace SelbeLix.Billing.Tool
 
             // Blocks on the async call. A failure surfaces as an AggregateException that this
             // method does not catch.
-            List<UsageRecord> usageRecords =  selbeLixBillingAdminClient.GetCustomUsageRecords(provider, service, start, end).Result;
-            foreach(UsageRecord usageRecord in usageRecords)
+            var usageRecords =  selbeLixBillingAdminClient.GetCustomUsageRecords(provider, service, start, end).Result;
+            foreach(var usageRecord in usageRecords)
             {
                 Console.WriteLine("Subscription Id: '" + usageRecord.SubscriptionId + "'");
                 Console.WriteLine(string.Format("Start Time: '{0}'", usageRecord.StartTime));
@@ -77,7 +77,7 @@ namespace SelbeLix.Billing.Tool
 
             // Waits for the upload so the tool does not exit before the request finishes. Errors
             // propagate as an AggregateException.
-            selbeLixBillingAdminClient.CollectSimpleUsage(subscriptionId: subscriptionId, providerName:provider, serviceType:service, startTime:start, endTime:end, 
+            selbeLixBillingAdminClient.CollectSimpleUsage(subscriptionId: subscriptionId, provider:provider, service:service, startTime:start, endTime:end, 
                 resourceName:resourceName, meterName:meterName, meterValue: meterValue, resourceId: resourceId).Wait();
         }
 
