@@ -76,5 +76,34 @@ namespace SelbeLix.Tests
 			Assert.Contains("Usage: ResetUsageCostForMAS", output);
 			Assert.DoesNotContain("Executing On", output);
 		}
+
+		[Fact]
+		public void CreateAzureStackPricingJson_WritesProfileFromWorkbook()
+		{
+			using (var book = new ClosedXML.Excel.XLWorkbook())
+			{
+				var sheet = book.AddWorksheet("Sheet1");
+				var headers = new[] { "ProviderName", "ServiceType", "MeteredID", "MeteredResourceDisplayName", "EnableMeter", "MonthlyUnitPrice", "UnitDisplayName", "FilterPropertiesJson" };
+				var values = new object[] { "Microsoft.AzureStack", "Microsoft.Compute", "meter-1", "Base VM Size Hours", "true", 12.5, "Hours", "{\"Size\":\"A1\"}" };
+				for (int i = 0; i < headers.Length; i++)
+				{
+					sheet.Cell(1, i + 1).Value = headers[i];
+					sheet.Cell(2, i + 1).Value = values[i];
+				}
+				book.SaveAs(Path.Combine(directory, "pricing.xlsx"));
+			}
+
+			var output = Run(new AzureStackApiCommands(), "pricing\n", "CreateAzureStackPricingJson");
+
+			Assert.Contains("pricing.xlsx", output);
+			Assert.Contains("Meters Updated", output);
+			var profile = JsonConvert.DeserializeObject<PricingProfileJson>(File.ReadAllText(Directory.GetCurrentDirectory() + "\\New Azure Stack Profile.json"));
+			Assert.Equal("New Azure Stack Profile", profile.ProfileName);
+			var resource = Assert.Single(profile.Resources);
+			Assert.Equal("meter-1", resource.MeteredResourceName);
+			Assert.Equal(12.5m, resource.MonthlyUnitPrice);
+			Assert.True(resource.IsCollectionEnabled);
+			Assert.Equal("A1", resource.FilterProperties["Size"]);
+		}
 	}
 }
