@@ -13,6 +13,9 @@ using Microsoft.WindowsAzure.Management.Monitoring.ResourceProvider.DataContract
 
 namespace SelbeLix.WAP.Billing.ApiClient
 {
+    using AzureStack = SelbeLix.WAP.Billing.Common.DataContracts.AzureStack;
+    using CostBurnData = SelbeLix.WAP.Billing.Common.DataContracts.CostBurnData;
+
     public partial class SelbeLixBillingTenantClient
     {
         #region Overview
