@@ -4,9 +4,14 @@ using System.Data.Entity;
 using System.Linq;
 using EntityFramework.PostgreSQL;
 using Npgsql;
+using SelbeLix.Csp.Common.Models;
+using SelbeLix.Payment.Contracts.Interfaces;
+using SelbeLix.Payment.Persistence.Sql.Data;
+using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
+using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
 using Xunit;
 
 namespace SelbeLix.Tests
@@ -140,6 +145,111 @@ namespace SelbeLix.Tests
                 Assert.Equal("Usage plan", day.PlanName);
                 Assert.Equal("bob@example.test", day.AdminId);
                 Assert.Equal(4, Assert.Single(db.GetBillingMonthlyResourceSummary(m => m.SubscriptionId == "sub-usage" && m.StartTime == new DateTime(2026, 11, 1))).BillableUnits);
+            }
+        }
+
+        [Fact]
+        public void UserAndSubscriptionCredits_Invoices_AndLineItems()
+        {
+            var start = new DateTime(2026, 10, 1);
+            var end = new DateTime(2026, 11, 1);
+            using (var db = Db())
+            {
+                db.AddUserCredit("carol@example.test", "USD", 50m, false, "Admin");
+                db.SaveChanges();
+                db.AddUserCredit("carol@example.test", "USD", 25m, false, "Agent");
+                db.SaveChanges();
+                db.Add(new SubscriptionData { SubscriptionId = "sub-inv", PlanName = "Invoice plan", AdminId = "carol@example.test" });
+                db.AddExclusiveSubscriptionCredits(new ExclusiveSubscriptionCreditsIn { SubscriptionId = "sub-inv", PromotionType = PromotionTypeEnum.MonthlyFixedFee, Credits = 10m });
+                db.AddInvoiceLineItems(new BillingInvoiceData
+                {
+                    SubscriptionId = "sub-inv", AccountUserId = "carol@example.test", InvoiceStartTime = start, InvoiceEndTime = end,
+                    InvoiceCreatedTime = end, ISOCurrencySymbol = "USD", CurrencySymbol = "$",
+                    LineItems = new List<BillingInvoiceLineItemData>
+                    {
+                        new BillingInvoiceLineItemData { Description = "CPU hours", Quantity = 4, UnitPrice = 0.75m, Amount = 3m },
+                        new BillingInvoiceLineItemData { Description = "Monthly fee", Quantity = 1, UnitPrice = 20m, Amount = 20m },
+                    }
+                });
+                db.SaveChanges();
+            }
+            using (var db = Db())
+            {
+                // A second credit adds to the balance in its currency; each one is logged.
+                Assert.Equal(75m, db.GetUserCredits(c => c.UserId == "carol@example.test" && c.ISOCurrencySymbol == "USD").Single().CreditBalance);
+                Assert.Equal(2, db.GetUserCreditsLog(l => l.UserId == "carol@example.test").Count());
+                var credit = Assert.Single(db.GetExclusiveSubscriptionCredits("sub-inv"));
+                Assert.Equal(10m, credit.Credits);
+                Assert.NotNull(credit.ExpiryDate);
+
+                Assert.True(db.IsInvoiceGeneratedForSubscription("sub-inv", start, end));
+                Assert.False(db.IsInvoiceGeneratedForSubscription("sub-inv", end, end.AddMonths(1)));
+                var invoices = new BillingInvoicesRepository(db);
+                var invoiceId = invoices.GetBillingInvoices(i => i.SubscriptionId == "sub-inv").Single().Id;
+                invoices.ApproveInvoice(invoiceId);
+                db.SaveChanges();
+                var invoice = invoices.GetBillingInvoice(invoiceId);
+                Assert.Equal(InvoiceProcessingStatusEnum.Validated, invoice.ProcessingStatus);
+                Assert.Equal(23m, invoice.InvoiceLineItems.Sum(l => l.Amount));
+            }
+        }
+
+        [Fact]
+        public void CspCustomerProfilesAndSubscriptions_AndPaymentProfilesAndTransactions()
+        {
+            var now = DateTime.UtcNow;
+            long profileId;
+            using (var db = Db())
+            {
+                db.AddCspCustomerProfile(new CspCustomerOut
+                {
+                    Id = "cust-1",
+                    CompanyProfile = new CspCompanyProfileOut { Domain = "contoso.example.test", TenantId = "tenant-1" },
+                    BillingProfile = new CspBillingProfileOut { FirstName = "Dan", LastName = "Lee", Email = "dan@example.test", DefaultAddress = new CspAddressOut { City = "Oslo" } }
+                }, "sub-csp", "dan@example.test", "Pending", TenantSignupStateEnum.Pending);
+                db.AddCspCustomerSubscriptions(new CspCustomerSubscriptionsIn { CustomerId = "cust-1", OfferSubscriptionId = "offer-sub-1", FriendlyName = "Office", Quantity = 3, Status = "Active" });
+                db.SaveChanges();
+                db.ApproveCustomerProfile("sub-csp", "cust-1", "Approved");
+
+                var gateway = (PaymentGatewayConnectionData)db.AddPaymentGatewayConnection(new PaymentGatewayConnectionData
+                {
+                    Name = "cybersource", PaymentGatewayImplTypeName = "SelbeLix.Payment.CyberSource", PaymentGatewayAssemblyPath = "SelbeLix.Core.dll",
+                    CreatedBy = "admin", Created = now, LastUpdatedBy = "admin", LastUpdated = now
+                });
+                var card = (CreditCardPaymentMethodData)db.AddCreditCardPaymentMethod(new CreditCardPaymentMethodData
+                {
+                    AccountNumberMask = "xxxx1111", CardType = "001", CardTypeString = "Visa", ExpiryDate = "12-2030",
+                    CreatedBy = "dan@example.test", Created = now, LastUpdatedBy = "dan@example.test", LastUpdated = now
+                });
+                db.SaveChanges();
+                var profile = (TenantPaymentProfileData)db.AddTenantPaymentProfile(new TenantPaymentProfileData
+                {
+                    TenantBasicProfileId = 42, PaymentGatewayConnectionId = gateway.Id, PaymentMethodId = card.Id, CurrencyCode = "USD", IsDefault = true,
+                    PaymentGatewayUserProfileIdentifier = "gw-profile-1", PaymentGatewayImplTypeName = gateway.PaymentGatewayImplTypeName,
+                    PaymentGatewayAssemblyPath = gateway.PaymentGatewayAssemblyPath, CreatedBy = "dan@example.test", Created = now, LastUpdatedBy = "dan@example.test", LastUpdated = now
+                });
+                db.SaveChanges();
+                profileId = profile.Id;
+                db.AddPaymentTransaction(new PaymentTransactionData
+                {
+                    CommunicationType = PaymentCommunicationType.Request, TenantPaymentProfileId = profileId, TransactionType = "sale", GatewayTransactionType = "authorization",
+                    ReferenceNumber = "INV-1", TransactionUniqueId = Guid.NewGuid(), Amount = 23m, Payload = "{}",
+                    CreatedBy = "agent", Created = now, LastUpdatedBy = "agent", LastUpdated = now, CreatedBySource = "BillingAgent"
+                });
+                db.SaveChanges();
+            }
+            using (var db = Db())
+            {
+                var customer = db.GetCustomerProfileDataForCustomer("cust-1");
+                Assert.Equal("contoso.example.test", customer.Domain);
+                Assert.Equal(TenantSignupStateEnum.QuickVerificationApproved, customer.SignupState);
+                Assert.True(db.HasCustomerProfile("sub-csp", "someone-else@example.test"));
+                Assert.Equal(3, Assert.Single(db.GetCspCustomerSubscriptions("cust-1")).Quantity);
+
+                Assert.Equal("SelbeLix.Payment.CyberSource", db.GetPaymentGatewayConnectionByName("cybersource").PaymentGatewayImplTypeName);
+                var profile = db.GetTenantPaymentProfileByBasicProfileId(42);
+                Assert.Equal(profileId, profile.Id);
+                Assert.Equal(23m, Assert.Single(db.GetPaymentTransactions().Where(t => t.TenantPaymentProfileId == profileId)).Amount);
             }
         }
     }
