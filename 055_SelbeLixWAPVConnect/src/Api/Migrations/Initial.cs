@@ -134,6 +134,8 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations {
                         VmGuestInfoOsFullName = c.String(),
                         TimeStamp = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
                         PowerState = c.Int(),
+                        GuestOsId = c.String(),
+                        DiskSizeMB = c.Int(nullable: false),
                     })
                 .PrimaryKey(t => t.Id)
                 .ForeignKey("dbo.ComputeInstances", t => t.ComputeInstanceId, cascadeDelete: true)
@@ -150,6 +152,8 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations {
                     {
                         VMConfigDataId = c.Int(nullable: false),
                         Version = c.Int(nullable: false),
+                        IsHostAllowPowerOnOperations = c.Boolean(nullable: false),
+                        ImageUrl = c.String(),
                         PowerState = c.Int(nullable: false),
                         LastOperationStartTimeSeconds = c.Long(nullable: false),
                         LastOperationEndTimeSeconds = c.Long(nullable: false),

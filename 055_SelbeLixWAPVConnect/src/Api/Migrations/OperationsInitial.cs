@@ -16,7 +16,6 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations
                         HubName = c.String(maxLength: 128),
                         TemplateName = c.String(maxLength: 128),
                         ParametersTemplateName = c.String(maxLength: 128),
-                        ResourceName = c.String(),
                         ResourceGroup = c.String(),
                         Location = c.String(maxLength: 50),
                         State = c.Int(nullable: false),
