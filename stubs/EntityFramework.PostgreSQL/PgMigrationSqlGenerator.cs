@@ -64,7 +64,8 @@ namespace EntityFramework.PostgreSQL
                     yield return "CREATE " + (i.IsUnique ? "UNIQUE " : "") + "INDEX " + Q(Index(i.Table, i.Name)) + " ON " + Name(i.Table) + " (" + Columns(i.Columns) + ")";
                     break;
                 case DropIndexOperation i:
-                    yield return "DROP INDEX " + Q(Schema(i.Table)) + "." + Q(Index(i.Table, i.Name));
+                    // Like EF's SQL Server generator, index and foreign-key drops act only on what exists (vConnect's migrations rely on it).
+                    yield return "DROP INDEX IF EXISTS " + Q(Schema(i.Table)) + "." + Q(Index(i.Table, i.Name));
                     break;
                 case RenameIndexOperation i:
                     yield return "ALTER INDEX " + Q(Schema(i.Table)) + "." + Q(Index(i.Table, i.Name)) + " RENAME TO " + Q(Index(i.Table, i.NewName));
@@ -74,7 +75,7 @@ namespace EntityFramework.PostgreSQL
                         Name(f.PrincipalTable) + (f.PrincipalColumns.Count > 0 ? " (" + Columns(f.PrincipalColumns) + ")" : "") + (f.CascadeDelete ? " ON DELETE CASCADE" : "");
                     break;
                 case DropForeignKeyOperation f:
-                    yield return "ALTER TABLE " + Name(f.DependentTable) + " DROP CONSTRAINT " + Q(f.Name);
+                    yield return "ALTER TABLE " + Name(f.DependentTable) + " DROP CONSTRAINT IF EXISTS " + Q(f.Name);
                     break;
                 case RenameColumnOperation r:
                     yield return "ALTER TABLE " + Name(r.Table) + " RENAME COLUMN " + Q(r.Name) + " TO " + Q(r.NewName);

@@ -9,8 +9,10 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations
         {
             // After this step, VMConfigs connection ids no longer have to match a
             // VSphereConnections row.
+            DropForeignKey("dbo.VMConfigs", "ConnectionId", "dbo.VSphereConnections");
             DropIndex("dbo.VMConfigs", new[] { "ConnectionId" });
             DropForeignKey("dbo.VMConfigs", "VSphereConnectionId", "dbo.VSphereConnections");
+            DropIndex("dbo.VMConfigs", new[] { "VSphereConnectionId" });
             AddColumn("dbo.VMConfigs", "ExtendedPropertiesJson", c => c.String());
         }
         
