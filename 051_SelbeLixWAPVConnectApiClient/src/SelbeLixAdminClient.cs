@@ -21,7 +21,7 @@ namespace SelbeLix.WAP.VConnect.ApiClient
         protected string _password;
         protected string _adminUserName;
 
-        internal readonly AdminApiUrlConstants apiUrlConstants = new AdminApiUrlConstants();
+        internal readonly AdminApiUrlConstants apiUrlConstants;
 
         /// <summary>
         /// Creates an assessment job for one discovered resource and returns the new job id read

@@ -91,23 +91,5 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             return result;
         }
 
-        protected async Task<VMConfigDataInfo> UpdateVMConfig(string subscriptionId, UpdateVMConfigInput input)
-        {
-            // The subscriptionId argument overwrites the one in the input, so the body cannot
-            // target another subscription.
-            input.SubscriptionId = subscriptionId;
-            using (var repo = GetDataContext())
-            {
-                var config = repo.GetVMConfig(subscriptionId, input.VmConfigDataId);
-                VConnectLicenseManager.CheckFeatureLicenseViolations(VConnectConstants.ProductFeatures[config.ConnectionType]);
-                if (!IsAdmin)
-                {
-                    CheckIfUserHasAccess(repo, subscriptionId, config.ResourceGroupId);
-                }
-                // When there is no current user name, the config's last updater is kept as the
-                // updating user.
-                return await GetTenantVMManager(config).UpdateVMConfig(subscriptionId, string.IsNullOrEmpty(CurrentUserName) ? config.UpdatedByUser : CurrentUserName, input);
-            }
-        }
     }
 }

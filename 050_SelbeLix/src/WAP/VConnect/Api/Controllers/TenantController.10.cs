@@ -265,19 +265,6 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             return await Task.FromResult(new OperationResultOut());
         }
 
-        [HttpPost]
-        [CacheOutput(ServerTimeSpan = 300)]
-        public async Task<List<AzureResourceGroup>> GetAzureResourceGroups(string subscriptionId, long resourceGroupId = 0, int subscriptionConnectionId = 0)
-        {
-            var connectedUserInfo = SelbeLix.Api.SelbeLixApi.GetCurrentUserInfo(System.Web.HttpContext.Current);
-
-            using (var context = GetDataContext())
-            {
-                var subscriptionConnection = context.GetSubscriptionConnection(subscriptionConnectionId);
-                return await LoadAzureResourceGroups(subscriptionId, connectedUserInfo, context, subscriptionConnection, resourceGroupId);
-            }
-        }
-
         private async Task<List<AzureResourceGroup>> LoadAzureResourceGroups(string subscriptionId, ConnectedUserInfo connectedUserInfo, VConnectDataContext context, ISubscriptionConnectionsData connectionData, long resourceGroupId)
         {
             const string resourceGroupListCacheKey = "AzureResourceGroups";

@@ -200,6 +200,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // The user info comes from HttpContext.Current before the await, because it is
                 // passed into the deployment and needs the request context.
                 var userInfo = SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
+                CheckInputParamsForSafePowerShellUse(input.TemplateParamValues);
 
                 var deploymentData = await this.InternalDeployResourceTemplate(subscriptionId, input, userInfo);
 
@@ -218,28 +219,6 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // at the same statement inside InternalDeployResourceTemplate.
                 throw ex;
             }
-        }
-
-        // GET api/tenant/GetResourceTemplateDeployOptions/subid/
-        [HttpGet]
-        [SelbeLix.Api.CallLog]
-        public async Task<ResourceTemplateDeployOptions> GetResourceTemplateDeployOptions(string subscriptionId, long? resourceTemplateId = null)
-        {
-            UpdateCallLogSubscriptionAndMethodProperties(subscriptionId, ResourceStringDecoder.GetString(690779078));
-            UpdateCallLogProperty(ResourceStringDecoder.GetString(690779073), resourceTemplateId);
-
-            try
-            {
-                VConnectLicenseManager.CheckLicenseViolations();
-                VConnectLicenseManager.CheckFeatureValidity(ResourceStringDecoder.GetString(690809081));
-
-                return await this.VMService.GetResourceTemplateDeployOptions(subscriptionId, resourceTemplateId);
-            }
-            catch (Exception ex)
-            {
-                UpdateCallLogMessageStatus(string.Format(ResourceStringDecoder.GetString(690778969), ex.Message));
-            }
-            return null;
         }
 
         #region Private methods

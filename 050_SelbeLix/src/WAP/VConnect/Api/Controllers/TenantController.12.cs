@@ -257,7 +257,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [OutputCache.InvalidateCacheOutput("VirtualMachine")]
         public async Task<OperationResultOut> VCenterVMDiskOperation(string subscriptionId, VCenterVMDiskOperationInput input)
         {
-            return await this.VcenterVMOperation(subscriptionId, input);
+            return await this.VCenterVMDiskOperationAsync(subscriptionId, input);
         }
 
         [OutputCache.InvalidateCacheOutput("VirtualMachines")]
@@ -265,7 +265,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [HttpPost]
         public async Task<OperationResultOut> AzureVMDiskOperation(string subscriptionId, AzureVMDiskOperationInput input)
         {
-            return await this.AzureVMOperation(subscriptionId, input);
+            return await VirtualMachineDisksService.AzureVMDiskOperation(subscriptionId, input);
         }
 
         [OutputCache.InvalidateCacheOutput("VirtualMachine")]
@@ -273,15 +273,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [OutputCache.InvalidateCacheOutput("VirtualMachines")]
         public async Task<OperationResultOut> SpfVMDiskOperation(string subscriptionId, SpfVMDiskOperationInput input)
         {
-            return await this.SpfVCenterVMOperation(subscriptionId, input);
-        }
-
-        [OutputCache.InvalidateCacheOutput("VirtualMachines")]
-        [OutputCache.InvalidateCacheOutput("VirtualMachine")]
-        [HttpPost]
-        public async Task<OperationResultOut> AwsVMDiskOperation(string subscriptionId, AwsVMDiskOperationInput input)
-        {
-            return await this.AwsVMOperation(subscriptionId, input);
+            return await VirtualMachineDisksService.SpfVMDiskOperation(subscriptionId, input, CurrentUserName);
         }
 
         #endregion

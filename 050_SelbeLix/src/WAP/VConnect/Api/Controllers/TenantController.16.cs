@@ -165,7 +165,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             return armTemplateModel;
         }
 
-        public async Task<DeploymentRequestCostEstimateOut> GetDeploymentRequestCostEstimate(string tenantId, CreateDeploymentRequestInput input)
+        private async Task<DeploymentRequestCostEstimateOut> GetDeploymentRequestCostEstimateInternalAsync(string tenantId, CreateDeploymentRequestInput input)
         {
             using (var dataContext = GetDataContext())
             {

@@ -123,6 +123,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         #region azure resource group
 
         // Returns the resource groups of the Azure subscription connections of the given connection, without duplicate names.
+        [System.Web.Http.HttpPost]
+        [WebAPI.OutputCache.CacheOutput(ServerTimeSpan = 300)]
         public async Task<List<AzureResourceGroup>> GetAzureResourceGroups(string connectionId, long subscriptionId, int platformSpecifier)
         {
             var retVal=new List<AzureResourceGroup>();
@@ -217,6 +219,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         /// <returns>
         /// The <see cref="ResourceTemplateDeployOptions"/>.
         /// </returns>
+        [System.Web.Http.HttpGet]
+        [SelbeLix.Api.CallLog]
         public async Task<ResourceTemplateDeployOptions> GetResourceTemplateDeployOptions(
             string connectionId,
             long? tenantId)

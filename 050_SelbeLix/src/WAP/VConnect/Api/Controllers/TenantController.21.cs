@@ -34,6 +34,9 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         /// <param name="subscriptionId"> subscriptionId of the subscription for Aws</param>
         /// <param name="vmDiskOperationInput">Aws disk operation input parameter</param>
         /// <returns>OperationResultOut object having the information whether the operation has succeeded or failed</returns>
+        [WebAPI.OutputCache.InvalidateCacheOutput("VirtualMachines")]
+        [WebAPI.OutputCache.InvalidateCacheOutput("VirtualMachine")]
+        [System.Web.Http.HttpPost]
         public async Task<OperationResultOut> AwsVMDiskOperation(string subscriptionId, AwsVMDiskOperationInput vmDiskOperationInput)
         {
             var response = await VirtualMachineDisksService.AwsVMDiskOperation(subscriptionId, vmDiskOperationInput);
@@ -86,57 +89,6 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 }
             }
             return resourceGroup;
-        }
-
-        /// <summary>
-        /// This call deploys any Azure Resource Template
-        /// </summary>
-        /// <param name="subscriptionId">Azure Subscription Id, GUID type Id</param>
-        /// <param name="deployResourceTemplateInput">DeployResourceTemplateInput object containing name,
-        ///  pick template id and fields to update in the template (corresponds to PowerShell script parameters)</param>
-        /// <returns>DeploymentInfoOut object containing Deployment Id, status of deployment, estimated time to complete etc.</returns>
-        public async Task<DeploymentInfoOut> DeployResourceTemplate(string subscriptionId,DeployResourceTemplateInput deployResourceTemplateInput)
-        {
-          
-            // Every failure, including license and input checks, is caught here and recorded in
-            // the call log rather than rethrown.
-            try
-            {
-                // The call log is tagged before the license checks, so a rejected call is still
-                // logged against this subscription and method.
-                UpdateCallLogSubscriptionAndMethodProperties(subscriptionId, "DeployResourceTemplate");
-                VConnectLicenseManager.CheckLicenseViolations();
-                VConnectLicenseManager.CheckFeatureValidity("AzureResourcesFeature");
-
-                ConnectedUserInfo userInfo = SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
-
-                // Template parameter values are checked before any deployment work starts, because
-                // they correspond to PowerShell script parameters.
-                CheckInputParamsForSafePowerShellUse(deployResourceTemplateInput.TemplateParamValues);
-
-                var deployOut = await InternalDeployResourceTemplate(subscriptionId, deployResourceTemplateInput, userInfo);
-
-                // The log records that the deployment started, not that it finished; the returned
-                // status is the state at start.
-                UpdateCallLog(deployOut.DeploymentName, "Deploy Azure Resource Template Started");
-
-                return new DeploymentInfoOut
-                {
-                    Name = deployOut.DeploymentName,
-                    DeploymentId = deployOut.DeploymentId,
-                    ResourceName = deployOut.ResourceName,
-                    Message = "Deploy Azure Resource Template Started",
-                    Status = deployOut.StatusString,
-                    StatusString = deployOut.StatusString
-                };
-            }
-            catch (Exception ex)
-            {
-                UpdateCallLogMessageStatus(string.Format("Error in deploy call: {0}", ex.Message));
-            }
-
-            // A null return means the deployment failed and the reason is only in the call log.
-            return null;    // Over to the caller to check for null.
         }
 
         /// <summary>
