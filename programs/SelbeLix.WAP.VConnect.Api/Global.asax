@@ -1,0 +1,1 @@
+<%@ Application Inherits="SelbeLix.Api.SelbeLixApi" Language="C#" %>
