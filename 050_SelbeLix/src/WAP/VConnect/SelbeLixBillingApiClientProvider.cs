@@ -19,10 +19,10 @@ namespace SelbeLix.WAP.VConnect
             // Clients are built on first use only; ExecutionAndPublication makes concurrent first
             // callers share one instance, and a factory exception is cached and rethrown on later
             // access.
-            this.selbeLixAdminClientLazy = new Lazy<SelbeLixBillingAdminClient>(() => new SelbeLixBillingAdminClient(apiUri, new SelbeLixBillingApiAccountCreds() { UserName = apiUserName, Password = apiPassword }), LazyThreadSafetyMode.ExecutionAndPublication);
+            this.selbeLixAdminClientLazy = new Lazy<SelbeLixBillingAdminClient>(() => new SelbeLixBillingAdminClient(apiUri, apiUserName, apiPassword), LazyThreadSafetyMode.ExecutionAndPublication);
             // Both clients share one Uri and the same credentials but each gets its own
             // credentials object.
-            this.selbeLixTenantClientLazy = new Lazy<SelbeLixBillingTenantClient>(() => new SelbeLixBillingTenantClient(apiUri, new SelbeLixBillingApiAccountCreds() { UserName = apiUserName, Password = apiPassword }), LazyThreadSafetyMode.ExecutionAndPublication);
+            this.selbeLixTenantClientLazy = new Lazy<SelbeLixBillingTenantClient>(() => new SelbeLixBillingTenantClient(apiUri, apiUserName, apiPassword), LazyThreadSafetyMode.ExecutionAndPublication);
         }
 
         public SelbeLixBillingAdminClient SelbeLixAdminClient
