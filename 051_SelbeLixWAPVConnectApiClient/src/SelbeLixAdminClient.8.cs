@@ -2,6 +2,7 @@ using SelbeLix.ApiClient.DataContracts;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.IpPools;
+using IpAddressPoolInput = SelbeLix.WAP.VConnect.ApiClient.DataContracts.IpPools.IpAddressPoolInput;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.License;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.DataContracts;
