@@ -1,7 +1,6 @@
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.DataContracts.DataDomain;
 using SelbeLix.WAP.VConnect.DataContracts.RequestManagement;
-using SelbeLix.WAP.VConnect.Public.Contracts.Portal;
 using System;
 using System.Collections.Generic;
 using System.Linq;

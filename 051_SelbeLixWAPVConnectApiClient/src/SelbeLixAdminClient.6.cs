@@ -1,6 +1,5 @@
 #pragma warning disable 1591 // Missing XML comments
 
-using SelbeLix.WAP.AdminClient;
 using SelbeLix.WAP.SpfClient;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;

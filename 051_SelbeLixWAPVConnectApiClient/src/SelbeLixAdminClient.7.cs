@@ -10,7 +10,6 @@ using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Deployments;
 using SelbeLix.WAP.VConnect.DataContracts.Provider;
 using SelbeLix.WAP.VConnect.DataContracts.RequestManagement;
-using SelbeLix.WAP.VConnect.DataContracts.ResourceProvider;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
 using SelbeLix.WAP.VConnect.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;

@@ -7,7 +7,6 @@ using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.Api.Service.Misc;
 using SelbeLix.WAP.VConnect.DataContracts.Aws;
-using SelbeLix.WAP.VConnect.DataContracts.ProfileConfig;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Public.Contracts;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;
-using SelbeLix.WAP.VConnect.Api.Compiler.Scripting;
 using SelbeLix.WAP.VConnect.Api.Controllers;
 using SelbeLix.WAP.VConnect.Api.Engine;
 using SelbeLix.WAP.VConnect.Api.Service;
@@ -11,7 +10,6 @@ using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Azure;
 using SelbeLix.WAP.VConnect.DataContracts.Backups;
 using SelbeLix.WAP.VConnect.DataContracts.DataDomain;
-using SelbeLix.WAP.VConnect.DataContracts.IsilonFs;
 using SelbeLix.WAP.VConnect.DataContracts.OpenStack;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
@@ -30,7 +28,6 @@ using SelbeLix.WAP.Common;
 using Newtonsoft.Json;
 using WebAPI.OutputCache;
 using System.Text.RegularExpressions;
-using SelbeLix.WAP.VConnect.Compiler.Scripting;
 
 namespace SelbeLix.Api.Controllers
 {

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Http;
 using SelbeLix.WAP.VConnect.Api.Engine;
-using SelbeLix.WAP.VConnect.Api.VirtualInfra;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.VConnect.Public.Contracts.Filters;
 using SimpleClient;
 using WebAPI.OutputCache;
 

@@ -18,7 +18,6 @@ using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Platforms.SpfVmCloud;
 using SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations;
 using SelbeLix.WAP.VConnect.Platforms.SqlServer;
-using SelbeLix.WAP.VConnect.Platforms.SqlServer.Operations;
 using SelbeLix.WAP.VConnect.Platforms.WindowsServer;
 using SelbeLix.WAP.VConnect.Platforms.WindowsServer.Operations;
 using SelbeLix.WAP.VConnect.Platforms.WapWebsites;

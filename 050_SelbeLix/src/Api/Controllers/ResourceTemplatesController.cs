@@ -5,11 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
-using SelbeLix.Api.ExtensionMethods;
-using SelbeLix.Common.Api.ExtensionMethods;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.Common.VConnect.DataContracts;
-using SelbeLix.WAP.Common.VConnect.DataContracts.ResourceTemplates;
 using SelbeLix.WAP.VConnect.Api.Controllers;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.Service;
@@ -18,7 +14,6 @@ using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
 using Newtonsoft.Json;
 using WebAPI.OutputCache;
-using SelbeLix.WAP.VConnect.ApiClient.DataContracts.OperationsTemplate;
 
 namespace SelbeLix.Api.Controllers
 {

@@ -14,7 +14,6 @@ using SelbeLix.Common.Persistence.DataContracts.Common;
 using SelbeLix.Common.VConnect.Persistence.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam;
 using SelbeLix.WAP.VConnect.Api.Service.Validators;
-using SelbeLix.WAP.VConnect.Common.TaskHelper;
 
 namespace SelbeLix.Api.Controllers
 {

@@ -6,8 +6,6 @@ using System.Security.Cryptography;
 using System.Web;
 using SelbeLix.Operations.Common;
 using SelbeLix.Operations.Persistence.Sql;
-using SelbeLix.Licensing;
-using SelbeLix.WAP.ApiClient.WapVConnect.ProvV2;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.Common.PowerShell;
 using SelbeLix.WAP.Common.VConnect;
@@ -31,7 +29,6 @@ using Newtonsoft.Json;
 using SelbeLix.Api;
 using SelbeLix.WAP.VConnect.Api.Service.Email;
 using SelbeLix.WAP.VConnect.Api.Services;
-using SelbeLix.WAP.VConnect.Public.Contracts.Data;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
 {

@@ -7,38 +7,25 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
     using SelbeLix.WAP.VConnect.Api.Models;
     using SelbeLix.WAP.VConnect.Api.Services;
-    using SelbeLix.WAP.VConnect.Api.Shared;
     using SelbeLix.WAP.VConnect.DataContracts;
     using SelbeLix.WAP.VConnect.DataContracts.Deployments;
     using SelbeLix.WAP.VConnect.DataContracts.RequestManagement;
-    using SelbeLix.WAP.VConnect.DataContracts.Windows;
     using System.ComponentModel.DataAnnotations;
     using System.IO;
     using System.Management.Automation;
 
-    using SelbeLix.WAP.License;
     
-    using SelbeLix.WAP.VConnect.Api.Models.InputModels;
 
-    using SelbeLix.WAP.VConnect.DataContracts.IdentityManagement;
-    using SelbeLix.WAP.VConnect.DataContracts.ScriptResults;
     using SelbeLix.WAP.VConnect.DataContracts.Users;
-    using SelbeLix.WAP.VConnect.Persistence.Sql.Queries;
 
     using Trisul.Workflows.Contracts.Models.RequestManagement;
 
     using Envelop = SelbeLix.WAP.VConnect.DataContracts.Envelop;
     using WorkflowStatus = SelbeLix.WAP.VConnect.DataContracts.WorkflowStatus;
     using System.Web.Http.Results;
-    using SelbeLix.WAP.VConnect.DataContracts.Provisioning;
-    using SelbeLix.WAP.VConnect.DataContracts.ProvisionHistory;
     using Miscellaneous.Models.InputModel;
     using SelbeLix.WAP.Common.VConnect;
-    using SelbeLix.WAP.VConnect.DataContracts.Proxies;
-    using SelbeLix.WAP.VConnect.DataContracts.ResourceProviders;
     using DataContracts.DraftWizard;
-    using SelbeLix.WAP.VConnect.DataContracts.Installations;
-    using SelbeLix.WAP.VConnect.Services.Core;
     using System.Data.Entity;
     using System.Linq.Dynamic.Core;
     using Trisul.Workflows.RequestManagement.Data.Approval;

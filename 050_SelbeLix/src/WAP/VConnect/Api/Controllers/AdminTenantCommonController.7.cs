@@ -9,7 +9,6 @@ using SelbeLix.WAP.VConnect.DataContracts.RequestManagement;
 using SelbeLix.WAP.Common;
 using SelbeLix.Operations.Common;
 using SelbeLix.Operations.Persistence.Sql;
-using SelbeLix.Operations.Common.Models.ResourceTypes;
 using SelbeLix.Operations.Persistence.Sql.DataModel;
 using Trisul.Workflows.RequestManagement;
 using Trisul.Workflows.RequestManagementService;

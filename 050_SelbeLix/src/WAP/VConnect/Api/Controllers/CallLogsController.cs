@@ -1,7 +1,6 @@
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.VConnect.Public.Helpers;
 using Microsoft.WindowsAzure.Management.Models;
 using System;
 using System.Collections.Generic;

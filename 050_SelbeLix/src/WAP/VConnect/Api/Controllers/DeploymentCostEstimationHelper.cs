@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 
 using SelbeLix.WAP.VConnect.DataContracts;
 using System.Security.Policy;
-using SelbeLix.WAP.Billing.ApiClient.Client;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Public.Contracts;

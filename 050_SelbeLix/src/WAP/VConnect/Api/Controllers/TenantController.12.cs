@@ -1,7 +1,6 @@
 using SelbeLix.Api;
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.VConnect.Api.ApplicationPermissions.VCApiContext;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.License;
 using SelbeLix.WAP.VConnect.Api.Service;

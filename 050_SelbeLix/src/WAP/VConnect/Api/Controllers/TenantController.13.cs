@@ -23,7 +23,6 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
     using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
     using Newtonsoft.Json;
     using WebAPI.OutputCache;
-    using static SelbeLix.WAP.VConnect.Common.Constants.VconnectApi;
     using ConnectionManager = SelbeLix.WAP.VConnect.Common.Service.ConnectionManager;
     using ValidateVMNameInput = SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM.ValidateVMNameInput;
 

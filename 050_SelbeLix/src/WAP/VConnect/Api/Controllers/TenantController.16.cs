@@ -11,7 +11,6 @@ using SelbeLix.WAP.VConnect.DataContracts.DataContracts.Azure;
 using SelbeLix.WAP.VConnect.DataContracts.DataDomain;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
-using SelbeLix.WAP.VConnect.DataContracts.Script;
 using SelbeLix.WAP.VConnect.Platforms.Azure;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;

@@ -2,14 +2,12 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 {
     using SelbeLix.Api;
     using SelbeLix.Operations.Common;
-    using SelbeLix.Operations.Common.Utils;
     using SelbeLix.Operations.Persistence.Sql;
     using SelbeLix.WAP.Common;
     using SelbeLix.WAP.VConnect.Api.Data;
     using SelbeLix.WAP.VConnect.Api.DataContext;
     using SelbeLix.WAP.VConnect.Api.Engine;
     using SelbeLix.WAP.VConnect.Api.License;
-    using SelbeLix.WAP.VConnect.Api.Tenant;
     using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
     using SelbeLix.WAP.VConnect.Common;
     using SelbeLix.WAP.VConnect.DataContracts;

@@ -1,7 +1,6 @@
 namespace SelbeLix.WAP.VConnect.Api.Controllers
 {
     using SelbeLix.Api;
-    using SelbeLix.Api.Common;
     using SelbeLix.Api.Controllers;
     using SelbeLix.Operations.Persistence.Sql;
     using SelbeLix.WAP.Common;

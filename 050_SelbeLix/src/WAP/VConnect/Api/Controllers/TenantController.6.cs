@@ -1,34 +1,17 @@
 using SelbeLix.Api;
 using SelbeLix.Operations.Common;
-using SelbeLix.Operations.Common.Operations;
 using SelbeLix.VMware.VimClient.Common;
-using SelbeLix.VMware.VimClient.Common.Info.ConfigInfo;
-using SelbeLix.VMware.VimClient.Common.Info.StateInfo;
-using SelbeLix.VMware.VimClient.Common.Models;
-using SelbeLix.VMware.VimClient.Common.Utils;
 using SelbeLix.WAP.ApiClient;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.License;
-using SelbeLix.WAP.VConnect.Api.Properties;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.Common;
-using SelbeLix.WAP.VConnect.Common.Constants;
-using SelbeLix.WAP.VConnect.Common.DeploymentTemplateEditor;
 using SelbeLix.WAP.VConnect.Common.Operations;
-using SelbeLix.WAP.VConnect.Common.Operations.Extensions;
-using SelbeLix.WAP.VConnect.Common.Operations.PowerOffVM;
-using SelbeLix.WAP.VConnect.Common.Operations.ValidatePlatformVMProps;
-using SelbeLix.WAP.VConnect.Common.Operations.ValidateTemplateManifest;
 using SelbeLix.WAP.VConnect.Common.Permissions;
-using SelbeLix.WAP.VConnect.Common.ResourceLocators;
-using SelbeLix.WAP.VConnect.Common.ResourceManager;
 using SelbeLix.WAP.VConnect.DataContracts;
-using SelbeLix.WAP.VConnect.DataContracts.Catalog;
 using SelbeLix.WAP.VConnect.DataContracts.Deployments;
-using SelbeLix.WAP.VConnect.DataContracts.EnterpriseManagement;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
-using SelbeLix.WAP.VConnect.DataContracts.BillingPlan;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.ScriptExtensions;
 using Microsoft.Azure.Management.Storage.Models;
@@ -48,7 +31,6 @@ using System.Web.Http;
 using System.Web.WebSockets;
 using Constants = SelbeLix.WAP.VConnect.Common.Constants.Constants;
 using PermissionManager = SelbeLix.WAP.VConnect.Common.Permissions.PermissionManager;
-using SelbeLix.WAP.VConnect.DataContracts.ServiceCatalog;
 using WebAPI.OutputCache;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
@@ -61,11 +43,8 @@ using System.Security.Policy;
 using Trisul.Workflows.RequestManagement.Data.Submission;
 using Trisul.Workflows.RequestManagementService;
 using Trisul.Workflows.Contracts.Models.RequestManagement.Notifications;
-using SelbeLix.WAP.VConnect.DataContracts.Permissions;
 using Trisul.Workflows.Contracts.Models.RequestManagement.Notifications.Default;
 
-using SelbeLix.WAP.VConnect.DataContracts.AzureTemplates;
-using SelbeLix.WAP.Api.Contracts.Models.Data;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
 {

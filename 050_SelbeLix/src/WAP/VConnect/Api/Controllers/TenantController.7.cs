@@ -10,29 +10,18 @@ using SelbeLix.Api;
 using SelbeLix.Operations.Common;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.Billing.Common;
-using SelbeLix.WAP.Billing.Common.Implementation;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.Common.VConnect.Implementation.ApiContracts;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.License;
-using SelbeLix.WAP.VConnect.Api.Runbooks;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
-using SelbeLix.WAP.VConnect.ApiClient.ScriptExtensions;
 using SelbeLix.WAP.VConnect.Common;
-using SelbeLix.WAP.VConnect.Common.ScriptExtensions;
 using SelbeLix.WAP.VConnect.Common.Service;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Azure;
 using SelbeLix.WAP.VConnect.DataContracts.Deployments;
-using SelbeLix.WAP.VConnect.DataContracts.Plans;
-using SelbeLix.WAP.VConnect.DataContracts.Providers;
-using SelbeLix.WAP.VConnect.DataContracts.Requests;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
-using SelbeLix.WAP.VConnect.DataContracts.Systems;
-using SelbeLix.WAP.VConnect.DataContracts.VirtualMachines;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Platforms.Azure;
-using SelbeLix.WAP.VirtualMachines.DataModel;
 using SelbeLix.WAP.Common.VConnect;
 using Newtonsoft.Json;
 using Microsoft.WindowsAzure.Storage;
@@ -40,8 +29,6 @@ using Microsoft.WindowsAzure.Storage.Table;
 using Microsoft.WindowsAzure;
 
 using System.Threading.Tasks;
-using SelbeLix.WAP.VConnect.DataContracts.Meeting;
-using SelbeLix.WAP.VConnect.DataContracts.Requests.VMStates;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers

@@ -2,19 +2,12 @@ using SelbeLix.Api;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.Data;
-using SelbeLix.WAP.VConnect.Api.Persistence;
 using SelbeLix.WAP.VConnect.Api.License;
-using SelbeLix.WAP.VConnect.Api.Service.Deployment;
 using SelbeLix.WAP.VConnect.Api.Service.Misc;
-using SelbeLix.WAP.VConnect.Api.Transaction;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
-using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Deployments;
-using SelbeLix.WAP.VConnect.Common.Platforms;
-using SelbeLix.WAP.VConnect.Common.Workflows;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Deployments;
-using SelbeLix.WAP.VConnect.DataContracts.Networking;
 using SelbeLix.WAP.VConnect.DataContracts.ServiceRequests;
 using SelbeLix.Operations.Common;
 using SelbeLix.Operations.Persistence.Sql;
@@ -31,9 +24,7 @@ using WebAPI.OutputCache;
 using System.Web;
 using System.Web.Http;
 using Trisul.Workflows.RequestManagementService;
-using SelbeLix.WAP.VConnect.Api.Service.Platforms;
 using SelbeLix.WAP.VConnect.DataContracts.CustomConnection;
-using SelbeLix.WAP.VConnect.Public.Contracts.VMInfo;
 
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers

@@ -9,7 +9,6 @@ using SelbeLix.WAP.Common;
 using System.Data.Entity;
 using Microsoft.Azure.Management.Compute.Models;
 using SelbeLix.WAP.VConnect.Api.DataContext;
-using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Dashboard;
 using SelbeLix.WAP.VConnect.Api.DataContracts;
 using ApiDataContracts = SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 

@@ -7,7 +7,6 @@ using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.ApiClient;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Data;
-using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Platform;
 using SelbeLix.WAP.VConnect.Public.Contracts.VM;
 using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
@@ -19,7 +18,6 @@ using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Api.License;
 using Newtonsoft.Json;
 using System.Text.RegularExpressions;
-using SelbeLix.WAP.VConnect.Public.Contracts.Azure;
 
 using System.Security.Cryptography;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SelbeLix.Operations.Common; 
 using SelbeLix.WAP.VConnect.VMWare.Operations;
-using SelbeLix.WAP.VConnect.VMWare.Operations.Authentication;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Common;
 

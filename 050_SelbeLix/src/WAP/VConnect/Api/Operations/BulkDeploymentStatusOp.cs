@@ -7,15 +7,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using SelbeLix.WAP.VConnect.Api.DataContext;
-using SelbeLix.WAP.VConnect.Api.Handlers;
-using SelbeLix.WAP.VConnect.Api.Operations.Executors;
-using SelbeLix.WAP.VConnect.Common.Constants.Scripts;
 using SelbeLix.WAP.VConnect.Common.Operations;
-using SelbeLix.WAP.VConnect.DataContracts.Contracts;
 using SelbeLix.WAP.VConnect.DataContracts.Enums;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.VConnect.Services.Languages;
 
 namespace SelbeLix.WAP.VConnect.Api.Operations
 {

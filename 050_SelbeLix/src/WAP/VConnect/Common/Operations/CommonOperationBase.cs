@@ -4,7 +4,6 @@ using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Platforms.Azure;
-using SelbeLix.WAP.VConnect.Platforms.Azure.Platform;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;

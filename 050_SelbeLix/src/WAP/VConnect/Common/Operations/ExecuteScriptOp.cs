@@ -1,7 +1,6 @@
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.Common.PowerShell;
 using SelbeLix.WAP.VConnect.Api.Extensions;
-using SelbeLix.WAP.VConnect.DataContracts.Entities.StateTracking;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Assets;

@@ -4,7 +4,6 @@ using System.Linq;
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.Common.PowerShell;
-using SelbeLix.WAP.Resources;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Common.Service;
