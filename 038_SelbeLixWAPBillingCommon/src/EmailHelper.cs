@@ -122,10 +122,10 @@ namespace SelbeLix.WAP.Billing.Common
                 "Payment option: " + paymentOption);
         }
 
-        public void SendInvoicePaidEmailMessage(string userId, string subscriptionId, decimal amount, string invoiceStart, string invoiceEnd, string companyName, string ccEmails)
+        public void SendInvoicePaidEmailMessage(string userId, string subscriptionId, string amount, string invoiceStart, string invoiceEnd, string companyName, string ccEmails)
         {
             Send(userId, ccEmails, "Invoice paid" + (string.IsNullOrEmpty(companyName) ? string.Empty : " - " + companyName),
-                "Thank you for your payment of " + amount.ToString("N2") + ".",
+                "Thank you for your payment of " + amount + ".",
                 "Invoice period: " + invoiceStart + " to " + invoiceEnd,
                 subscriptionId == null ? string.Empty : "Subscription: " + subscriptionId);
         }

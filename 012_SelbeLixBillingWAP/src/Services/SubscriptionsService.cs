@@ -106,7 +106,7 @@ namespace SelbeLix.Billing.WAP.Services
 
                 // Only the resulting state is checked, so a subscription that was already
                 // suspended and is updated again sends the suspension e-mail again.
-                if (newSubscription.State == State.Suspended)
+                if (newSubscription.State == SelbeLix.WAP.Billing.Common.Contracts.State.Suspended)
                 {
                     SubscriptionEmailNotificationHelper.SendSuspendedSubscriptionEmailMessage(
                         subscription.SubscriptionId, repo);
