@@ -7,6 +7,7 @@ using Microsoft.WindowsAzure.Server.AdminManagement;
 
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Agent;
+using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Pricing;
 using SelbeLix.WAP.Common;
 

@@ -12,7 +12,6 @@ using SelbeLix.WAP.Billing.UsageAggregator.Processors.VAC;
 using SelbeLix.WAP.Billing.UsageAggregator.RawUsage;
 using SelbeLix.WAP.Billing.UsageAggregator.Settings;
 using SelbeLix.WAP.Billing.UsageAggregator.WHMCS;
-using SelbeLix.WAP.Billing.UsageAggregator.Processors.AWS;
 
 namespace SelbeLix.WAP.Billing.UsageAggregator
 {
@@ -724,14 +723,14 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
             return processor;
         }
 
-        internal LanvitorSubscriptionEventProcessor CreateLanvitorSubscriptionEventProcessor(LanvitorSubscriptionEventProcessorSettings settings, CoreSettings coreSettings, bool dontStart = false)
+        internal TrisulSubscriptionEventProcessor CreateTrisulSubscriptionEventProcessor(TrisulSubscriptionEventProcessorSettings settings, CoreSettings coreSettings, bool dontStart = false)
         {
             if (!IsEnabled(settings))
             {
                 return null;
             }
 
-            var processor = new LanvitorSubscriptionEventProcessor(settings, coreSettings, instanceIdentifier, stateManager, agentManager, _repoFactory);
+            var processor = new TrisulSubscriptionEventProcessor(settings, coreSettings, instanceIdentifier, stateManager, agentManager, _repoFactory);
             if (!dontStart)
             {
                 processor.Start();

@@ -135,49 +135,49 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
                 AddProcessor(processorHelpers.CreateWhmcsSyncFromProcessor(whmcsSettings, notifSettings, commonSettings));
                 AddProcessor(processorHelpers.CreateUsageEventsProcessor(
                     new UsageEventsProcessorSettings(sr),
-                    usageProcSettings, notifSettings, commonSettings, isPreloadObservations: false));
+                    usageProcSettings, notifSettings, commonSettings, dontStart: false));
 
                 AddProcessor(processorHelpers.CreateAddOnRequestSyncProcessor(
                     new AddOnRequestSyncProcessorSettings(sr), notifSettings, commonSettings,
-                    isPreloadMeteredRes: false));
+                    dontStart: false));
 
                 AddProcessor(processorHelpers.CreateResourceUtilizationProcessor(
-                    new ResourceUtilizationProcessorSettings(sr), commonSettings, isPreloadMeteredRes: false));
+                    new ResourceUtilizationProcessorSettings(sr), commonSettings, dontStart: false));
 
-                AddProcessor(processorHelpers.CreateSubscriptionStateProcessor(new SubscriptionStateProcessorSettings(sr), notifSettings, commonSettings, isPreloadObservations: false));
-                AddProcessor(processorHelpers.CreateVacProcessor(new VacProcessorSettings(sr), commonSettings, isPreloadMeteredRes: false));
+                AddProcessor(processorHelpers.CreateSubscriptionStateProcessor(new SubscriptionStateProcessorSettings(sr), notifSettings, commonSettings, dontStart: false));
+                AddProcessor(processorHelpers.CreateVacProcessor(new VacProcessorSettings(sr), commonSettings, dontStart: false));
 
             }
             else
             {
-                AddProcessor(processorHelpers.CreateLanvitorSubscriptionEventProcessor(
-                    new LanvitorSubscriptionEventProcessorSettings(sr), commonSettings, isPreloadMeteredRes: false));
+                AddProcessor(processorHelpers.CreateTrisulSubscriptionEventProcessor(
+                    new TrisulSubscriptionEventProcessorSettings(sr), commonSettings, dontStart: false));
             }
 
-            UsageRecordProcessor usageProcessor = processorHelpers.CreateUsageProcessor(usageProcSettings, commonSettings, usageRecordSource, isPreloadObservations: false, isWapDeployment: isWapDeployment);
+            UsageRecordProcessor usageProcessor = processorHelpers.CreateUsageProcessor(usageProcSettings, commonSettings, usageRecordSource, dontStart: false, isWapDeployment: isWapDeployment);
             AddProcessor(usageProcessor);
 
-            CommvaultUsageRecordProcessor commvaultUsageRecordProcessor = processorHelpers.CreateCommvaultUsageRecordProcessor(new CommvaultUsageRecordProcessorSettings(sr), commonSettings, isPreloadMeteredRes: false);
+            CommvaultUsageRecordProcessor commvaultUsageRecordProcessor = processorHelpers.CreateCommvaultUsageRecordProcessor(new CommvaultUsageRecordProcessorSettings(sr), commonSettings, dontStart: false);
 
             AddProcessor(commvaultUsageRecordProcessor);
 
             // for Csp
-            CspUsageRecordProcessor cspUsageRecordProcessor = processorHelpers.CreateCspUsageProcessor(new CspUsageRecordProcessorSettings(sr), commonSettings, isPreloadMeteredRes: false);
+            CspUsageRecordProcessor cspUsageRecordProcessor = processorHelpers.CreateCspUsageProcessor(new CspUsageRecordProcessorSettings(sr), commonSettings, dontStart: false);
             AddProcessor(cspUsageRecordProcessor);
 
 
-            AzureStackUsageRecordProcessor azureStackUsageProcessor = processorHelpers.CreateAzureStackUsageProcessor(new AzureStackUsageRecordProcessorSettings(sr), commonSettings, isPreloadMeteredRes: false);
+            AzureStackUsageRecordProcessor azureStackUsageProcessor = processorHelpers.CreateAzureStackUsageProcessor(new AzureStackUsageRecordProcessorSettings(sr), commonSettings, dontStart: false);
             AddProcessor(azureStackUsageProcessor);
 
-            AzureUsageRecordProcessor azureUsageRecordProcessor = processorHelpers.CreateAzureUsageProcessor(new AzureUsageRecordProcessorSettings(sr), commonSettings, isPreloadMeteredRes: false);
+            AzureUsageRecordProcessor azureUsageRecordProcessor = processorHelpers.CreateAzureUsageProcessor(new AzureUsageRecordProcessorSettings(sr), commonSettings, dontStart: false);
             AddProcessor(azureUsageRecordProcessor);
 
 
-            var awsRecordProcessor = processorHelpers.CreateAwsUsageProcessor(new AwsUsageRecordProcessorSettings(sr), commonSettings, isPreloadMeteredRes: false);
+            var awsRecordProcessor = processorHelpers.CreateAwsUsageProcessor(new AwsUsageRecordProcessorSettings(sr), commonSettings, dontStart: false);
             AddProcessor(awsRecordProcessor);
 
             var dailyAggregatorz = processorHelpers.CreateDailyAggregator(
-                new BillingDailyAggregatorSettings(sr), isPreloadObservations: false);
+                new BillingDailyAggregatorSettings(sr), dontStart: false);
             AddProcessor(dailyAggregatorz);
 
             var monthlyAggregatorz = processorHelpers
@@ -200,7 +200,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
 
             var alertRulesProcessor = processorHelpers.CreateAlertRulesProcessor(
                 new AlertRulesProcessorSettings(sr), notifSettings,
-                isPreloadObservations: false);
+                dontStart: false);
             AddProcessor(alertRulesProcessor);
 
             var emailDispatchQueueProcessor =
@@ -213,47 +213,47 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
             AddProcessor(lowCreditsChecker);
 
             var invoiceNotifier = processorHelpers.CreateInvoiceNotifier(new InvoiceNotifierSettings(sr),
-                notifSettings, commonSettings, isPreloadObservations: false);
+                notifSettings, commonSettings, dontStart: false);
             AddProcessor(invoiceNotifier);
 
-            var userProfileChecker = processorHelpers.CreateUserProfileChecker(new UserProfileCheckerSettings(sr), notifSettings, isPreloadObservations: false);
+            var userProfileChecker = processorHelpers.CreateUserProfileChecker(new UserProfileCheckerSettings(sr), notifSettings, dontStart: false);
             AddProcessor(userProfileChecker);
 
-            var minimumMonthlyFeeAggregator = processorHelpers.CreateMinimumMonthlyFeeAggregator(new MinimumMonthlyFeeAggregatorSettings(sr), notifSettings, isPreloadObservations: false);
+            var minimumMonthlyFeeAggregator = processorHelpers.CreateMinimumMonthlyFeeAggregator(new MinimumMonthlyFeeAggregatorSettings(sr), notifSettings, dontStart: false);
             AddProcessor(minimumMonthlyFeeAggregator);
 
             var userInvoiceAggregator = processorHelpers.CreateUserInvoiceAggregator(new UserInvoiceAggregatorSettings(sr),
-                notifSettings, commonSettings, isPreloadObservations: false);
+                notifSettings, commonSettings, dontStart: false);
             AddProcessor(userInvoiceAggregator);
 
             CspLicenseLogProcessor cspLicenseLogRecordProcessor = processorHelpers.CreateCspLicenseLogProcessor(new CspLicenseLogProcessorSettings(sr),
-           commonSettings, isPreloadCspLicenses: false);
+           commonSettings, dontStart: false);
 
             AddProcessor(cspLicenseLogRecordProcessor);
 
-            VConnectUsageCollector vConnectUsageCollector = processorHelpers.CreateVConnectUsageCollector(new VConnectUsageCollectorSettings(sr), isPreloadMeteredRes: false);
+            VConnectUsageCollector vConnectUsageCollector = processorHelpers.CreateVConnectUsageCollector(new VConnectUsageCollectorSettings(sr), dontStart: false);
 
             AddProcessor(vConnectUsageCollector);
 
             // Built with the Azure Stack usage processor's settings, since no settings class of
             // its own is passed.
             AzureStackQuotaCollector azureStackQuotaCollector =
-            processorHelpers.CreateAzureStackQuotaCollector(new AzureStackUsageRecordProcessorSettings(sr), commonSettings, isPreloadMeteredRes: false);
+            processorHelpers.CreateAzureStackQuotaCollector(new AzureStackUsageRecordProcessorSettings(sr), commonSettings, dontStart: false);
 
             AddProcessor(azureStackQuotaCollector);
 
-            AzureStackQuotaDailyAggregator azureStackQuotaDailyAggregator = processorHelpers.CreateAzureStackQuotaDailyAggregator(new AzureStackQuotaDailyAggregatorSettings(sr), commonSettings, isPreloadObservations: false);
+            AzureStackQuotaDailyAggregator azureStackQuotaDailyAggregator = processorHelpers.CreateAzureStackQuotaDailyAggregator(new AzureStackQuotaDailyAggregatorSettings(sr), commonSettings, dontStart: false);
 
             AddProcessor(azureStackQuotaDailyAggregator);
 
-            AzureStackQuotaMonthlyAggregator azureStackQuotaMonthlyAggregator = processorHelpers.CreateAzureStackQuotaMonthlyAggregator(new AzureStackQuotaMonthlyAggregatorSettings(sr), commonSettings, isPreloadObservations: false);
+            AzureStackQuotaMonthlyAggregator azureStackQuotaMonthlyAggregator = processorHelpers.CreateAzureStackQuotaMonthlyAggregator(new AzureStackQuotaMonthlyAggregatorSettings(sr), commonSettings, dontStart: false);
 
             AddProcessor(azureStackQuotaMonthlyAggregator);
 
-            var billingEventsProcessor = processorHelpers.CreateBillingEventsProcessor(new BillingEventsProcessorSettings(sr), isPreloadObservations: false);
+            var billingEventsProcessor = processorHelpers.CreateBillingEventsProcessor(new BillingEventsProcessorSettings(sr), dontStart: false);
             AddProcessor(billingEventsProcessor);
 
-            var generalTasksProcessor = processorHelpers.CreateGeneralTasksProcessor(new GeneralTasksProcessorSettings(sr), commonSettings, new AzureStackUsageRecordProcessorSettings(sr), isPreloadMeteredRes: false);
+            var generalTasksProcessor = processorHelpers.CreateGeneralTasksProcessor(new GeneralTasksProcessorSettings(sr), commonSettings, new AzureStackUsageRecordProcessorSettings(sr), dontStart: false);
             AddProcessor(generalTasksProcessor);
         }
 

@@ -6,7 +6,6 @@ using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Alerts;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.Billing.WAP.Alerts.RuleProviders;
-using SelbeLix.Billing.WAP.Extension.Notifications;
 using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.WAP.Billing.UsageAggregator.Processors;
 using SelbeLix.WAP.Billing.UsageAggregator.Settings;

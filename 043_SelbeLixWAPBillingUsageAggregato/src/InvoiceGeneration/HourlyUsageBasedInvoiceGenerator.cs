@@ -10,7 +10,6 @@ using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using SelbeLix.WAP.Billing.Persistence.Sql.Logic;
 using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
-using SelbeLix.WAP.VConnect.DataContracts.Metering;
 
 namespace SelbeLix.WAP.Billing.UsageAggregator.InvoiceGeneration
 {

@@ -2,16 +2,11 @@ using System;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Billing.Common.Contracts;
-using SelbeLix.WAP.Billing.Common.Logging;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using SelbeLix.WAP.Billing.Common.Exceptions;
 using SelbeLix.Billing;
 using SelbeLix.WAP.Billing.UsageAggregator.Settings;
-using SelbeLix.WAP.Billing.Common.Contracts.Data;
-using SelbeLix.WAP.Billing.UsageAggregator.Operations.Monthly;
 using SelbeLix.WAP.Billing.Common.Agent;
-using SelbeLix.WAP.Billing.UsageAggregator.EmailNotification;
-using SelbeLix.WAP.Billing.UsageAggregator.InvoiceGeneration.Providers;
 
 namespace SelbeLix.WAP.Billing.UsageAggregator.InvoiceGeneration
 {

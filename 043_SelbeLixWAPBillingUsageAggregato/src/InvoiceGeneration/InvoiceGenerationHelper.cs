@@ -9,10 +9,7 @@ using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Billing.Persistence.Sql.Logic;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
-using SelbeLix.WAP.Billing.Services;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.VConnect.DataContracts.Users;
-using SelbeLix.WAP.VConnect.DataContracts.Common;
 using Retail = SelbeLix.Csp.Provider.Interfaces.Retail;
 
 namespace SelbeLix.WAP.Billing.UsageAggregator.InvoiceGeneration

@@ -5,7 +5,6 @@ using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
-using SelbeLix.WAP.Billing.Common.Logging;
 
 namespace SelbeLix.WAP.Billing.UsageAggregator.InvoiceGeneration
 {

@@ -13,7 +13,6 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
     using Common.Contracts;
     using Common;
 
-    using Extensions;
     using System.Data.SqlTypes;
 
     internal class BillingMonthlyAggregator : AggregatorBase

@@ -4,7 +4,6 @@ using System.Data.SqlTypes;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using SelbeLix.License.LicenseEntities;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Contracts;

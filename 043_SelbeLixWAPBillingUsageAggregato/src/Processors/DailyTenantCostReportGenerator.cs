@@ -4,7 +4,6 @@ using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Common.DataContracts.DailyTenantCostReport;
-using SelbeLix.WAP.Billing.Common.DataContracts.UsageEvents;
 using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
 
 namespace SelbeLix.WAP.Billing.UsageAggregator.Processors

@@ -2,7 +2,6 @@ using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Exceptions;
-using SelbeLix.WAP.Billing.Common.Utilities;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
 using SelbeLix.WAP.Billing.UsageAggregator.InvoiceGeneration;
@@ -13,7 +12,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.Billing.WAP.Services;
-using SelbeLix.Billing.Persistence.Sql;
 
 namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
 {

@@ -8,7 +8,6 @@ using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Common.Settings;
-using SelbeLix.WAP.Billing.Common.State;
 using SelbeLix.Billing.Contracts;
 using SelbeLix.Billing.SpfClient;
 using SelbeLix.Billing.WAP.Settings;
@@ -17,7 +16,6 @@ using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
 using SelbeLix.WAP.Billing.UsageAggregator.Settings;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.VConnect.Provider.VConnectProvider;
-using SelbeLix.WAP.Billing.Persistence.Sql.Contracts;
 
 
 namespace SelbeLix.WAP.Billing.UsageAggregator.Processors

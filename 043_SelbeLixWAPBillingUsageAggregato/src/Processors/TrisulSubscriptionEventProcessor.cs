@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using SelbeLix.Csp.Common.Exceptions;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Contracts;

@@ -1,6 +1,5 @@
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
-using SelbeLix.WAP.Billing.Common.Logger;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Billing.Persistence.Sql.Logic;
 using System;

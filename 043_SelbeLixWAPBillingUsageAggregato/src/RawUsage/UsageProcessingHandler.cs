@@ -3,7 +3,6 @@ using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
-using SelbeLix.WAP.Billing.Common.Logger;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

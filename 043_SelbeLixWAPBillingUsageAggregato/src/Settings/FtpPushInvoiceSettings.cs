@@ -1,6 +1,6 @@
 namespace SelbeLix.WAP.Billing.UsageAggregator.Settings
 {
-    using Billing.WAP.Settings;
+    using SelbeLix.Billing.WAP.Settings;
 
     /// <summary>
     /// Settings for pushing invoices over FTP. Port, the flags and the dates are strings.

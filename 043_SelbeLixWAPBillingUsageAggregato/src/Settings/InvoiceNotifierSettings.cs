@@ -1,6 +1,6 @@
 namespace SelbeLix.WAP.Billing.UsageAggregator.Settings
 {
-    using Billing.WAP.Settings;
+    using SelbeLix.Billing.WAP.Settings;
 
     /// <summary>
     /// Invoice notifier settings. The due date and notification date are integers.

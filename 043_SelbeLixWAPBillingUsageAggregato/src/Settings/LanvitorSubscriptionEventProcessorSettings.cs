@@ -1,14 +1,14 @@
 namespace SelbeLix.WAP.Billing.UsageAggregator.Settings
 {
-    using Billing.WAP.Settings;
+    using SelbeLix.Billing.WAP.Settings;
 
     /// <summary>
     /// Subscription event job settings, including the event source to read from.
     /// </summary>
-    public class LanvitorSubscriptionEventProcessorSettings : JobProcessorBaseSettings
+    public class TrisulSubscriptionEventProcessorSettings : JobProcessorBaseSettings
     {
         public string EventSource { get; set; }
-        public LanvitorSubscriptionEventProcessorSettings(SettingsReader sr)
+        public TrisulSubscriptionEventProcessorSettings(SettingsReader sr)
             : base(sr)
         {
         }

@@ -1,6 +1,6 @@
 namespace SelbeLix.WAP.Billing.UsageAggregator.Settings
 {
-    using Billing.WAP.Settings;
+    using SelbeLix.Billing.WAP.Settings;
 
     /// <summary>
     /// Usage extensions job settings, including a path to its settings.

@@ -4,8 +4,6 @@ using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
 using SelbeLix.WAP.Billing.UsageAggregator;
-using SelbeLix.WAP.Billing.UsageAggregator.Operations.Monthly;
-using SelbeLix.WAP.Billing.UsageAggregator.Operations.TimeWindow;
 using System;
 using System.Data.Entity;
 using System.Threading.Tasks;

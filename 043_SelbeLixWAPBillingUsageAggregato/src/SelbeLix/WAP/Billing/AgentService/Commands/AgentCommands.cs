@@ -1,10 +1,6 @@
 using SelbeLix.Common.CommandLineParser;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.UsageAggregator;
-using SelbeLix.WAP.Billing.UsageAggregator.EmailNotification;
-using SelbeLix.WAP.Billing.UsageAggregator.Operations.InputGeneration;
-using SelbeLix.WAP.Billing.UsageAggregator.Operations.Monthly;
-using SelbeLix.WAP.Billing.UsageAggregator.Operations.TimeWindow;
 
 namespace SelbeLix.WAP.Billing.AgentService.Commands
 {
