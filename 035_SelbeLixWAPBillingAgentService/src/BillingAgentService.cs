@@ -75,4 +75,36 @@ namespace SelbeLix.WAP.Billing.AgentService
         /// </summary>
         public long dwWaitHint;
     }
+
+    /// <summary>
+    /// The Windows service (run by mono-service on Linux): starts the agent when the service
+    /// starts and stops it when the service stops.
+    /// </summary>
+    public class BillingAgentService : ServiceBase
+    {
+        private readonly AgentServiceLifeCycleHandler _handler;
+
+        public BillingAgentService()
+        {
+            ServiceName = nameof(BillingAgentService);
+            CanStop = true;
+            CanShutdown = true;
+            _handler = new AgentServiceLifeCycleHandler(ServiceName, new AgentEventLogger());
+        }
+
+        protected override void OnStart(string[] args)
+        {
+            _handler.OnStart();
+        }
+
+        protected override void OnStop()
+        {
+            _handler.OnStop();
+        }
+
+        protected override void OnShutdown()
+        {
+            _handler.OnStop();
+        }
+    }
 }

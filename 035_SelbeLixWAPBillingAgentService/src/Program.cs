@@ -97,7 +97,7 @@ namespace SelbeLix.WAP.Billing.AgentService
             // Any other arguments, including none, fall through to running the aggregator directly
             // against the "DefaultConnection" database.
             DatabaseSetting databaseSetting = PersistenceFactoryForBillingAgent.GetDatabaseSettingFromWebConfig("DefaultConnection");
-            UsageAggregatorMain usageAggregatorMain = new UsageAggregatorMain(typeof(UsageAggregatorMain).Name, new CABillingRepoFactory(databaseSetting), isBillingAgentService: false);
+            UsageAggregatorMain usageAggregatorMain = new UsageAggregatorMain(typeof(UsageAggregatorMain).Name, new CABillingRepoFactory(databaseSetting), isDbInitialized: false);
 
             try
             {

@@ -14,6 +14,11 @@ namespace SelbeLix.WAP.Billing.Common.Agent
         Stoping = 3,
         Stopped = 4,
         Error = 5,
-        ALL = 6
+        ALL = 6,
+
+        // Names the usage aggregator's host uses.
+        Initializing = Starting,
+        Started = Running,
+        Stopping = Stoping
     }
 }

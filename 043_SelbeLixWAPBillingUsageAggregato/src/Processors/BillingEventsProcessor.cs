@@ -71,7 +71,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 {
                     // Non-fatal errors are logged and swallowed so the scheduler keeps running;
                     // fatal ones are rethrown after logging.
-                    var fatalException = e.IsFatal();
+                    var fatalException = SelbeLix.WAP.Billing.Common.ExceptionExtensions.IsFatal(e);
                     var abortMessage = string.Empty;
                     if (fatalException)
                         abortMessage = "Fatal Exception. Aborting.";

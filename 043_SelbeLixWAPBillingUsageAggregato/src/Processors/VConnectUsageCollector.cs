@@ -58,7 +58,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
             }
             catch (Exception e)
             {
-                var fatalException = e.IsFatal();
+                var fatalException = SelbeLix.WAP.Billing.Common.ExceptionExtensions.IsFatal(e);
                 var abortMessage = string.Empty;
                 if (fatalException)
                     abortMessage = "Fatal Exception. Aborting.";

@@ -59,7 +59,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors.Azure
 
         private void GetAzureUsageData()
         {
-            var lanvitorLogWriter = new LanvitorLogWriter();
+            var lanvitorLogWriter = new TrisulLogWriter();
             var reader = new AzureUsageReader(lanvitorLogWriter);
 
             // The reader takes its settings as string pairs; the keys must match the names it

@@ -145,7 +145,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors.CSP
 
         private bool GetCspUsageData(string customerId, string subscriptionId)
         {
-            var reader = new CspUsageReader(new LanvitorLogWriter());
+            var reader = new CspUsageReader(new TrisulLogWriter());
             var dict = new Dictionary<string, string>
             {
                 { "CustomerId", customerId },

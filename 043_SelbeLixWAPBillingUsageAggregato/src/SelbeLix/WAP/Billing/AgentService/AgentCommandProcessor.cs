@@ -116,12 +116,12 @@ namespace SelbeLix.WAP.Billing.AgentService
 						// The result comes from the text the command stored under its id, and
 						// stays null if it stored nothing.
 						cmd.Result = CommandResultWriter.Get(cmd.Id.ToString());
-						cmd.Status = CommandStatusEnum.Completed;
+						cmd.Status = CommandStatusEnum.CompletedSuccess;
 						cmd.CompletedTime = DateTime.UtcNow;
 						db.SaveChanges();
 					}
 					catch (Exception e) {
-						cmd.Status = CommandStatusEnum.Error;
+						cmd.Status = CommandStatusEnum.CompletedWithError;
 						cmd.CompletedTime = DateTime.UtcNow;
 						cmd.Result = e.ToString();
 						db.SaveChanges();
