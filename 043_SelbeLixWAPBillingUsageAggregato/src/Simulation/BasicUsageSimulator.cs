@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Collections.Generic;
+using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Common.SharedUtils;
 using UsageRecord = SelbeLix.Billing.Contracts.UsageRecord;

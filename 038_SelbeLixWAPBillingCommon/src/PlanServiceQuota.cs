@@ -1,0 +1,16 @@
+namespace SelbeLix.WAP.Billing.Common
+{
+    /// <summary>
+    /// One WAP plan's value for a quota setting of a service (null when the plan does not set it).
+    /// </summary>
+    public class PlanServiceQuota
+    {
+        public string PlanId { get; set; }
+
+        public string PlanName { get; set; }
+
+        public string QuotaName { get; set; }
+
+        public string QuotaValue { get; set; }
+    }
+}
