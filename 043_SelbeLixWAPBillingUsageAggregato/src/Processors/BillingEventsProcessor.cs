@@ -5,13 +5,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelbeLix.Billing.Operations;
 using SelbeLix.Infra.Operations.Common.Contracts;
-using SelbeLix.Infra.Operations.Operations;
 using SelbeLix.Infra.Operations.Persistence.Sql;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.DataContracts;
-using SelbeLix.WAP.Billing.Common.DataContracts.UsageEvents;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
 using SelbeLix.WAP.Billing.UsageAggregator.Settings;
@@ -73,7 +71,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 {
                     // Non-fatal errors are logged and swallowed so the scheduler keeps running;
                     // fatal ones are rethrown after logging.
-                    var fatalException = e.IsFatal();
+                    var fatalException = SelbeLix.WAP.Billing.Common.ExceptionExtensions.IsFatal(e);
                     var abortMessage = string.Empty;
                     if (fatalException)
                         abortMessage = "Fatal Exception. Aborting.";

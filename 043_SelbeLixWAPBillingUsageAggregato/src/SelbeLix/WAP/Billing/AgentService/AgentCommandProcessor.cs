@@ -4,8 +4,6 @@ using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
 using SelbeLix.WAP.Billing.UsageAggregator;
-using SelbeLix.WAP.Billing.UsageAggregator.Operations.Monthly;
-using SelbeLix.WAP.Billing.UsageAggregator.Operations.TimeWindow;
 using System;
 using System.Data.Entity;
 using System.Threading.Tasks;
@@ -118,12 +116,12 @@ namespace SelbeLix.WAP.Billing.AgentService
 						// The result comes from the text the command stored under its id, and
 						// stays null if it stored nothing.
 						cmd.Result = CommandResultWriter.Get(cmd.Id.ToString());
-						cmd.Status = CommandStatusEnum.Completed;
+						cmd.Status = CommandStatusEnum.CompletedSuccess;
 						cmd.CompletedTime = DateTime.UtcNow;
 						db.SaveChanges();
 					}
 					catch (Exception e) {
-						cmd.Status = CommandStatusEnum.Error;
+						cmd.Status = CommandStatusEnum.CompletedWithError;
 						cmd.CompletedTime = DateTime.UtcNow;
 						cmd.Result = e.ToString();
 						db.SaveChanges();
