@@ -172,7 +172,7 @@ namespace SelbeLix.Billing.WAP.Services
             {
                 // The result time is taken from the service clock in UTC, not supplied by the
                 // agent.
-                repository.UpdateAgentCommandResult(result.CommandId, result.IsSucess ? CommandStatusEnum.CompletedSuccess : CommandStatusEnum.CompletedWithError, result.Result, DateTime.UtcNow);
+                repository.UpdateAgentCommandResult(result.CommandId, result.IsSucess ? CommandStatusEnum.Succeeded : CommandStatusEnum.Failed, result.Result, DateTime.UtcNow);
                 repository.SaveChanges();
             }
         }

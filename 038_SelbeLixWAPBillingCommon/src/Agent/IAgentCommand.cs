@@ -18,7 +18,13 @@ namespace SelbeLix.WAP.Billing.Common.Agent
         Failed = CompletedWithError,
 
         // Names the billing persistence and jobs use.
-        Queued = 100
+        Queued = 100,
+
+        // Names the billing agent-command operation (009) uses.
+        ENQUEUED = Queued,
+        PICKEDUP = Assigned,
+        INPROGRESS = Executing,
+        FAILED = CompletedWithError
     }
 
     /// <summary>
