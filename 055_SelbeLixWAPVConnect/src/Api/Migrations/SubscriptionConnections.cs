@@ -33,7 +33,7 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations
                     {
                         Id = c.Int(nullable: false, identity: true),
                         ConnectionId = c.Int(nullable: false),
-                        SubscriptionId = c.Int(nullable: false),
+                        SubscriptionId = c.String(maxLength: 128),
                         VendorId = c.String(),
                         DeviceUniqueId = c.String(maxLength: 128),
                         LastModifiedBy = c.DateTime(nullable: false),
