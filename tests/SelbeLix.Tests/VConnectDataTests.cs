@@ -6,7 +6,10 @@ using System.Linq;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Common;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Xunit;
 
 namespace SelbeLix.Tests
@@ -50,6 +53,37 @@ namespace SelbeLix.Tests
                 repo.AddOrUpdateAppSetting("MailNotificationSettingsGroup", "SMTPPassword", "secret", true);
                 Assert.NotEqual("secret", repo.AppSettings.Single(s => s.Key == "SMTPPassword").Value);
                 Assert.Equal("secret", repo.GetAppSettingsInfo("MailNotificationSettingsGroup").Single(s => s.Key == "SMTPPassword").Value);
+            }
+        }
+        [Fact]
+        public void VirtualMachines_StateAndUsage()
+        {
+            using (var repo = Repository())
+            {
+                var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
+                var input = new CreateVMConfigInput { VMName = "vm1", ComputeInstanceId = size.Id, ConnectionId = 7, ConnectionType = ConnectionTypeEnum.VCenter, TemplateParamValues = new ParameterValues() };
+                var vm = (VMConfigData)repo.AddVMConfig("sub-vm", input, null, "admin");
+
+                // A new VM is being configured towards created; the same name on the same connection is refused.
+                Assert.Equal(ResourceConfigState.Configuring, vm.CurrentState);
+                Assert.Equal(ResourceConfigState.Created, vm.DesiredState);
+                Assert.Throws<Exception>(() => repo.AddVMConfig("sub-vm", input, null, "admin"));
+
+                // Once its deployment runs it counts as being created on its platform.
+                Assert.Empty(repo.GetVMConfigsInCreatingStatus(ConnectionTypeEnum.VCenter));
+                vm.OperationStatus = ResourceConfigOperationStatus.CreateInProgress;
+                repo.SaveChanges();
+                Assert.Equal(vm.Id, repo.GetVMConfigsInCreatingStatus(ConnectionTypeEnum.VCenter).Single().Id);
+                Assert.Equal("vm1", repo.GetVMConfig("sub-vm", vm.Id).VMName);
+
+                // Usage: the open raw usage record of a VM is the one without an end time.
+                repo.AddRawUsage(new RawUsageData { VMConfigId = vm.Id, ComputeInstanceName = "Small", UsageStartTime = DateTime.UtcNow.AddHours(-1), UsageEndTime = null });
+                repo.SaveChanges();
+                var open = repo.GetLastRawUsage(vm.Id);
+                Assert.NotNull(open);
+                ((RawUsageData)open).UsageEndTime = DateTime.UtcNow;
+                repo.SaveChanges();
+                Assert.Null(repo.GetLastRawUsage(vm.Id));
             }
         }
     }
