@@ -157,6 +157,9 @@ namespace EntityFramework.PostgreSQL
         {
             _inner.Connection = ((PgConnection)DbConnection)?.Inner;
             _inner.Transaction = ((PgTransaction)DbTransaction)?.Inner;
+            // EF passes enum-typed query parameters (e.g. enum.ToString() in a query) as the enum itself: send its number.
+            foreach (NpgsqlParameter p in _inner.Parameters)
+                if (p.Value is Enum e) p.Value = Convert.ChangeType(e, Enum.GetUnderlyingType(e.GetType()));
             return _inner;
         }
 

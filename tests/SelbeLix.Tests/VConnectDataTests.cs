@@ -5,6 +5,7 @@ using System.Data.Entity.Migrations;
 using System.Linq;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.Data.Quota;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Common;
@@ -84,6 +85,33 @@ namespace SelbeLix.Tests
                 ((RawUsageData)open).UsageEndTime = DateTime.UtcNow;
                 repo.SaveChanges();
                 Assert.Null(repo.GetLastRawUsage(vm.Id));
+            }
+        }
+        [Fact]
+        public void TemplatesParamSpecsAndQuotas()
+        {
+            using (var repo = Repository())
+            {
+                var template = new VMTemplateDefData { Name = "win2019", DisplayName = "Windows 2019", IsEnabled = true, Connection = new VSphereConnectionData { ConnectionName = "vc", HostServerUrl = "https://127.0.0.1/sdk", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow } };
+                repo.VMTemplateDefs.Add(template);
+                var spec = new ParamSpecData { Name = "Network", ConnectionTypeHint = ConnectionTypeEnum.VCenter.ToString() };
+                repo.ParamSpecs.Add(spec);
+                repo.SaveChanges();
+
+                // Parameter specs are listed per connection type, and one mapped to a template can't be removed.
+                Assert.Equal("Network", repo.GetConnectionParamSpecs(ConnectionTypeEnum.VCenter).Single().Name);
+                Assert.Empty(repo.GetConnectionParamSpecs(ConnectionTypeEnum.Azure));
+                repo.AddVMTemplateParamSpec(template.VMTemplateId, spec.Id);
+                repo.SaveChanges();
+                Assert.Equal(spec.Id, repo.GetVMTemplateParamSpec(template.VMTemplateId).ParamSpecId);
+                Assert.Throws<SelbeLixOpError>(() => repo.RemoveParamSpec(spec.Id));
+
+                // Named quotas resolve to their ids in the order asked.
+                repo.Quotas.Add(new QuotaData { Name = "Gold", Version = "1", CreatedDate = DateTime.UtcNow, UpdatedDate = DateTime.UtcNow });
+                repo.Quotas.Add(new QuotaData { Name = "Silver", Version = "1", CreatedDate = DateTime.UtcNow, UpdatedDate = DateTime.UtcNow });
+                repo.SaveChanges();
+                var ids = repo.GetQuotaIds(new[] { "Silver", "Gold" });
+                Assert.Equal(new[] { repo.Quotas.Single(q => q.Name == "Silver").Id, repo.Quotas.Single(q => q.Name == "Gold").Id }, ids);
             }
         }
     }
