@@ -23,6 +23,10 @@ namespace SelbeLix.Tests
 
         static VConnectDataContext Repository()
         {
+            // Another test class points EF's global connection factory at its own database; connection strings go to their own.
+#pragma warning disable 618
+            Database.DefaultConnectionFactory = new EntityFramework.PostgreSQL.PgConnectionFactory();
+#pragma warning restore 618
             var repo = (VConnectDataContext)new VConnectRepositoryFactory(DbSetting).Create();
             if (!_created)
             {

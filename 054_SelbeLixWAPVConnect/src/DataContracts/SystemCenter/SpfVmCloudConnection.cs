@@ -20,6 +20,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
         public string VmmStampUserName { get; set; }
         public string VmmStampPassword { get; set; }
         public string VmmCloudId { get; set; }
+        public string VmmCloudName { get; set; }
         public string OperationTemplatesDirectory { get; set; }
 
         public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.SpfVmCloud; } set { } }

@@ -1,3 +1,4 @@
+using SelbeLix.WAP.VConnect.DataContracts.Aws;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using System;
