@@ -1,0 +1,122 @@
+using System;
+using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Migrations;
+using System.Linq;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.Data.Quota;
+using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
+using SelbeLix.WAP.VConnect.Common;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+    // vConnect data (055): the repository (VConnectDataContext) on PostgreSQL, own database selbelix_test_vconnect.
+    public class VConnectDataTests
+    {
+        static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect", "selbelix", "selbelix");
+        static bool _created;
+
+        static VConnectDataContext Repository()
+        {
+            // Another test class points EF's global connection factory at its own database; connection strings go to their own.
+#pragma warning disable 618
+            Database.DefaultConnectionFactory = new EntityFramework.PostgreSQL.PgConnectionFactory();
+#pragma warning restore 618
+            var repo = (VConnectDataContext)new VConnectRepositoryFactory(DbSetting).Create();
+            if (!_created)
+            {
+                try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
+                repo.Database.Delete();
+                // The given migration chain stops at RemoveVSphereConnectionId (its embedded script is not in the
+                // source), so the schema comes from the model through EF's automatic migration.
+                var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(VConnectDataTests).Assembly };
+                config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(DbSetting), "System.Data.SqlClient");
+                new DbMigrator(config).Update();
+                _created = true;
+            }
+            return repo;
+        }
+
+        [Fact]
+        public void Subscriptions_AndSettings()
+        {
+            using (var repo = Repository())
+            {
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-1", SubscriptionName = "One", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-2", IsDeleted = true, CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                repo.SaveChanges();
+
+                Assert.Equal(1, repo.GetActiveSubscriptionsCount());
+                Assert.Equal("One", repo.GetSubscriptionData("sub-1").SubscriptionName);
+
+                // An encrypted setting is stored protected and read back in clear.
+                repo.AddOrUpdateAppSetting("MailNotificationSettingsGroup", "SMTPPassword", "secret", true);
+                Assert.NotEqual("secret", repo.AppSettings.Single(s => s.Key == "SMTPPassword").Value);
+                Assert.Equal("secret", repo.GetAppSettingsInfo("MailNotificationSettingsGroup").Single(s => s.Key == "SMTPPassword").Value);
+            }
+        }
+        [Fact]
+        public void VirtualMachines_StateAndUsage()
+        {
+            using (var repo = Repository())
+            {
+                var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
+                var input = new CreateVMConfigInput { VMName = "vm1", ComputeInstanceId = size.Id, ConnectionId = 7, ConnectionType = ConnectionTypeEnum.VCenter, TemplateParamValues = new ParameterValues() };
+                var vm = (VMConfigData)repo.AddVMConfig("sub-vm", input, null, "admin");
+
+                // A new VM is being configured towards created; the same name on the same connection is refused.
+                Assert.Equal(ResourceConfigState.Configuring, vm.CurrentState);
+                Assert.Equal(ResourceConfigState.Created, vm.DesiredState);
+                Assert.Throws<Exception>(() => repo.AddVMConfig("sub-vm", input, null, "admin"));
+
+                // Once its deployment runs it counts as being created on its platform.
+                Assert.Empty(repo.GetVMConfigsInCreatingStatus(ConnectionTypeEnum.VCenter));
+                vm.OperationStatus = ResourceConfigOperationStatus.CreateInProgress;
+                repo.SaveChanges();
+                Assert.Equal(vm.Id, repo.GetVMConfigsInCreatingStatus(ConnectionTypeEnum.VCenter).Single().Id);
+                Assert.Equal("vm1", repo.GetVMConfig("sub-vm", vm.Id).VMName);
+
+                // Usage: the open raw usage record of a VM is the one without an end time.
+                repo.AddRawUsage(new RawUsageData { VMConfigId = vm.Id, ComputeInstanceName = "Small", UsageStartTime = DateTime.UtcNow.AddHours(-1), UsageEndTime = null });
+                repo.SaveChanges();
+                var open = repo.GetLastRawUsage(vm.Id);
+                Assert.NotNull(open);
+                ((RawUsageData)open).UsageEndTime = DateTime.UtcNow;
+                repo.SaveChanges();
+                Assert.Null(repo.GetLastRawUsage(vm.Id));
+            }
+        }
+        [Fact]
+        public void TemplatesParamSpecsAndQuotas()
+        {
+            using (var repo = Repository())
+            {
+                var template = new VMTemplateDefData { Name = "win2019", DisplayName = "Windows 2019", IsEnabled = true, Connection = new VSphereConnectionData { ConnectionName = "vc", HostServerUrl = "https://127.0.0.1/sdk", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow } };
+                repo.VMTemplateDefs.Add(template);
+                var spec = new ParamSpecData { Name = "Network", ConnectionTypeHint = ConnectionTypeEnum.VCenter.ToString() };
+                repo.ParamSpecs.Add(spec);
+                repo.SaveChanges();
+
+                // Parameter specs are listed per connection type, and one mapped to a template can't be removed.
+                Assert.Equal("Network", repo.GetConnectionParamSpecs(ConnectionTypeEnum.VCenter).Single().Name);
+                Assert.Empty(repo.GetConnectionParamSpecs(ConnectionTypeEnum.Azure));
+                repo.AddVMTemplateParamSpec(template.VMTemplateId, spec.Id);
+                repo.SaveChanges();
+                Assert.Equal(spec.Id, repo.GetVMTemplateParamSpec(template.VMTemplateId).ParamSpecId);
+                Assert.Throws<SelbeLixOpError>(() => repo.RemoveParamSpec(spec.Id));
+
+                // Named quotas resolve to their ids in the order asked.
+                repo.Quotas.Add(new QuotaData { Name = "Gold", Version = "1", CreatedDate = DateTime.UtcNow, UpdatedDate = DateTime.UtcNow });
+                repo.Quotas.Add(new QuotaData { Name = "Silver", Version = "1", CreatedDate = DateTime.UtcNow, UpdatedDate = DateTime.UtcNow });
+                repo.SaveChanges();
+                var ids = repo.GetQuotaIds(new[] { "Silver", "Gold" });
+                Assert.Equal(new[] { repo.Quotas.Single(q => q.Name == "Silver").Id, repo.Quotas.Single(q => q.Name == "Gold").Id }, ids);
+            }
+        }
+    }
+}
