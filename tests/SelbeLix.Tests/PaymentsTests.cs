@@ -96,8 +96,11 @@ namespace SelbeLix.Tests
         {
             try { DbConfiguration.SetConfiguration(new PgDbConfiguration()); } catch (InvalidOperationException) { }
 #pragma warning disable 618
+            var previousFactory = Database.DefaultConnectionFactory;
             Database.DefaultConnectionFactory = new TestDatabaseFactory();
 #pragma warning restore 618
+            try
+            {
             using (var db = new IdentityMappingManager.MappingDbContext())
             {
                 if (db.Database.Exists()) db.Database.Delete();
@@ -111,6 +114,10 @@ namespace SelbeLix.Tests
             Assert.Equal("17", manager.GetMapping<UserIdentityMapping>("ada@example.test").Result.ExternalId);
             Assert.Null(manager.GetMapping<PlanIdentityMapping>("ada@example.test").Result);
             Assert.Single(manager.GetMappings<PlanIdentityMapping>(m => m.ExternalId == "5").Result);
+            }
+#pragma warning disable 618
+            finally { Database.DefaultConnectionFactory = previousFactory; }
+#pragma warning restore 618
         }
     }
 }
