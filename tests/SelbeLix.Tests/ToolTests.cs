@@ -105,5 +105,27 @@ namespace SelbeLix.Tests
 			Assert.True(resource.IsCollectionEnabled);
 			Assert.Equal("A1", resource.FilterProperties["Size"]);
 		}
+
+		[Fact]
+		public void GetAwsUsageData_WritesCsvOfAthenaRows()
+		{
+			var row = new System.Collections.Generic.Dictionary<string, string>
+			{
+				{ "line_item_resource_id", "i-0abc" },
+				{ "line_item_usage_amount", "2.5" },
+				{ "line_item_usage_start_date", "2026-12-12 00:00:00" },
+				{ "line_item_usage_end_date", "2026-12-12 01:00:00" }
+			};
+			Amazon.Athena.AthenaCatalog.For("tool-test-key", Amazon.RegionEndpoint.USEast1).AddRows("usage_db", "usage_db", new[] { row });
+
+			var output = Run(new AwsUsageCommands(), "", "GetAwsUsageData", "tool-test-key", "secret", "us-east-1", "s3://results/", "usage_db", "1", "24", "10");
+
+			Assert.Contains("Transformed Usage Records: 1", output);
+			Assert.Contains("1 records written for AWS SubscriptionId tool-test-key", output);
+			var lines = File.ReadAllLines(Path.Combine(directory, "RawUsageRecords.csv"));
+			Assert.Equal(2, lines.Length);
+			Assert.Contains("tool-test-key", lines[1]);
+			Assert.Contains("selbelix-Aws", lines[1]);
+		}
 	}
 }
