@@ -9,8 +9,8 @@ using Xunit;
 namespace SelbeLix.Tests
 {
 	/// <summary>
-	/// The billing tool's local-file jobs, run through ToolUtil.Main in a scratch directory with
-	/// their console input given.
+	/// The billing tool's jobs that run here (local files, AWS usage through the Athena stand-in),
+	/// run through ToolUtil.Main in a scratch directory with their console input given.
 	/// </summary>
 	public class ToolTests : IDisposable
 	{
