@@ -205,6 +205,12 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
         }
 
         [HttpPut]
+        public void UpdateCspUsageRecordProcessorSettings(CspUsageRecordSettings cspUsageRecordProcessorSettings)
+        {
+            SettingsService.UpdateCspUsageRecordProcessorSettings(cspUsageRecordProcessorSettings);
+        }
+
+        [HttpPut]
         public void UpdateStripeSettings(StripeSettings stripeSettings)
         {
             SettingsService.UpdateStripeSettings(stripeSettings);
@@ -226,12 +232,6 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
         public void UpdateAzureStackUsageCollectorSettings(AzureStackUsageCollectorSettings azureStackUsageCollectorSettings)
         {
             SettingsService.UpdateAzureStackUsageCollectorSettings(azureStackUsageCollectorSettings);
-        }
-
-        [HttpPut]
-        public void UpdateCspUsageRecordProcessorSettings(CspUsageRecordSettings cspUsageRecordProcessorSettings)
-        {
-            SettingsService.UpdateCspUsageRecordProcessorSettings(cspUsageRecordProcessorSettings);
         }
 
         [HttpPut]
