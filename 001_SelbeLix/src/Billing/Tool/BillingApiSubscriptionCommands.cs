@@ -44,7 +44,7 @@ namespace SelbeLix.Billing.Tool
         {
             // The client is created without a tenant user. The tenant user id is passed per call
             // instead.
-            SelbeLix.WAP.Billing.ApiClient.SelbeLixBillingTenantClient selbeLixBillingTenantClient = new SelbeLix.WAP.Billing.ApiClient.SelbeLixBillingTenantClient(new Uri(ApiEndpoint), Username, Password, tenantUserName: null);
+            SelbeLix.WAP.Billing.ApiClient.SelbeLixBillingTenantClient selbeLixBillingTenantClient = new SelbeLix.WAP.Billing.ApiClient.SelbeLixBillingTenantClient(new Uri(ApiEndpoint), Username, Password, tenantUserid: null);
             try
             {
                 SelbeLix.WAP.Billing.Common.DataContracts.BillingUsageSummaryListOut  overview = selbeLixBillingTenantClient.ListOverviewAsync(subscriptionId, tenantUserid).Result;
@@ -78,7 +78,7 @@ namespace SelbeLix.Billing.Tool
         [CommandLine(Group = "Tenant Subscription")]
         public void GetEnabledFeatures(string subscriptionId, string tenantUserid)
         {
-            SelbeLixBillingTenantClient selbeLixBillingTenantClient = new SelbeLixBillingTenantClient(new Uri(ApiEndpoint), Username, Password, tenantUserName: null);
+            SelbeLixBillingTenantClient selbeLixBillingTenantClient = new SelbeLixBillingTenantClient(new Uri(ApiEndpoint), Username, Password, tenantUserid: null);
             try
             {
                 SelbeLix.WAP.Billing.Common.License.ProductFeatures productFeatures = selbeLixBillingTenantClient.GetEnabledFeatures(subscriptionId, tenantUserid);
