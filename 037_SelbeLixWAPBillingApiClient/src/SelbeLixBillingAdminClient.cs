@@ -70,6 +70,11 @@ namespace SelbeLix.WAP.Billing.ApiClient
             Urls = new AdminRequestUrls(RegisteredServiceName, RegisteredPath);
         }
 
+        public SelbeLixBillingAdminClient(Uri baseEndpoint, SelbeLixBillingApiAccountCreds creds)
+            : this(baseEndpoint, creds.UserName, creds.Password)
+        {
+        }
+
         public SelbeLixBillingAdminClient(Uri baseEndpoint, string userName, string password, TimeSpan? timeout = null)
             : base(baseEndpoint, userName, password, null, timeout)
         {

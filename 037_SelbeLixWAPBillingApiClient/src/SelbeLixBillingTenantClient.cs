@@ -90,6 +90,11 @@ namespace SelbeLix.WAP.Billing.ApiClient
             }
         }
 
+        public SelbeLixBillingTenantClient(Uri baseEndpoint, SelbeLixBillingApiAccountCreds creds)
+            : this(baseEndpoint, creds.UserName, creds.Password)
+        {
+        }
+
         /// <summary>
         /// initialize the basic authentication
         /// </summary>
