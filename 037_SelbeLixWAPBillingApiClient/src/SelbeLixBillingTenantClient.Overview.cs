@@ -14,6 +14,9 @@ using CostBurnData = SelbeLix.WAP.Billing.Common.DataContracts.CostBurnData;
 
 namespace SelbeLix.WAP.Billing.ApiClient
 {
+    using AzureStack = SelbeLix.WAP.Billing.Common.DataContracts.AzureStack;
+    using CostBurnData = SelbeLix.WAP.Billing.Common.DataContracts.CostBurnData;
+
     public partial class SelbeLixBillingTenantClient
     {
         #region Overview

@@ -9,7 +9,6 @@ using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.License;
 using SelbeLix.WAP.VConnect.Common;
-using SelbeLix.WAP.VConnect.Common.Caches;
 using SelbeLix.WAP.VConnect.Common.Permissions;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Azure;
@@ -263,19 +262,6 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public async Task<OperationResultOut> CloneAzureVmImage(string subscriptionId, string name, List<ParamVal> input)
         {
             return await Task.FromResult(new OperationResultOut());
-        }
-
-        [HttpPost]
-        [CacheOutput(ServerTimeSpan = 300)]
-        public async Task<List<AzureResourceGroup>> GetAzureResourceGroups(string subscriptionId, long resourceGroupId = 0, int subscriptionConnectionId = 0)
-        {
-            var connectedUserInfo = SelbeLix.Api.SelbeLixApi.GetCurrentUserInfo(System.Web.HttpContext.Current);
-
-            using (var context = GetDataContext())
-            {
-                var subscriptionConnection = context.GetSubscriptionConnection(subscriptionConnectionId);
-                return await LoadAzureResourceGroups(subscriptionId, connectedUserInfo, context, subscriptionConnection, resourceGroupId);
-            }
         }
 
         private async Task<List<AzureResourceGroup>> LoadAzureResourceGroups(string subscriptionId, ConnectedUserInfo connectedUserInfo, VConnectDataContext context, ISubscriptionConnectionsData connectionData, long resourceGroupId)
