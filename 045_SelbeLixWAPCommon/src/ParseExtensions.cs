@@ -22,6 +22,12 @@ namespace SelbeLix
             return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
         }
 
+        public static long TryParseLong(this string value, long defaultValue = 0)
+        {
+            long result;
+            return long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
+        }
+
         public static decimal TryParseDecimal(this string value, decimal defaultValue = 0m)
         {
             decimal result;

@@ -8,6 +8,7 @@ using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.WAP.Billing.Common.WAPContracts;
 using Microsoft.WindowsAzure.Server.AdminManagement;
 using Microsoft.WindowsAzure.Server.AdminManagement.DataContracts;
+using State = SelbeLix.WAP.Billing.Common.Contracts.State;
 
 namespace SelbeLix.Billing.WAP.Services
 {

@@ -235,12 +235,6 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
         }
 
         [HttpPut]
-        public void UpdateCspUsageRecordProcessorSettings(CspUsageRecordSettings cspUsageRecordProcessorSettings)
-        {
-            SettingsService.UpdateCspUsageRecordProcessorSettings(cspUsageRecordProcessorSettings);
-        }
-
-        [HttpPut]
         public void AddAppSetting(AppSettingInfo input)
         {
             SettingsService.AddAppSetting(input);
