@@ -9,6 +9,7 @@ namespace SelbeLix.Operations.Common
 		WaitingForApproval = 0x0,
 		Approved = 100,
 		Denied = 200,
+		Rejected = 220,
 		CanceledByTimeout = 210,
 		Deploying = 300,
 		Retry = 50,

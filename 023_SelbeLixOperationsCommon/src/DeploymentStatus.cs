@@ -14,6 +14,9 @@ namespace SelbeLix.Operations.Common
 		CanceledByUser = 200,
 		CanceledByTimeout = 210,
 		Error = 400,
-		Completed = 500
+		Failed = 410,
+		RolledBack = 420,
+		Completed = 500,
+		Succeeded = 510
 	}
 }

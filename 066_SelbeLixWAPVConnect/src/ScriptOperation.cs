@@ -23,7 +23,6 @@ using SelbeLix.WAP.VConnect.Common.Service.RestoreVM;
 using SelbeLix.WAP.VConnect.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.Api.Extensions;
-using SelbeLix.WAP.VConnect.Default.Azure;
 using PsHost = SelbeLix.WAP.Common.PowerShell.PsHost;
 
 /// <summary>

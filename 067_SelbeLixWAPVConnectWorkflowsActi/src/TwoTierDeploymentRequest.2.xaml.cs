@@ -11,7 +11,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities
     using System.Runtime.CompilerServices;
     using System.Runtime.Versioning;
     using System.Windows.Markup;
-    public partial class TwoTierDeploymentRequest : Activity, ISupportInitialize, ICompiledExpressionRoot
+    public partial class TwoTierDeploymentRequest : System.Activities.Activity, ISupportInitialize, ICompiledExpressionRoot
     {
         private partial class TwoTierDeploymentRequest_TypedDataContext2_ForReadOnly : TwoTierDeploymentRequest_TypedDataContext1_ForReadOnly
         {

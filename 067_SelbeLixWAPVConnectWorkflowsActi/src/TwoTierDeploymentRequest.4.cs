@@ -11,7 +11,7 @@ using Trisul.Workflows.Contracts.Models.RequestForm;
 using Trisul.Workflows.Contracts.Models.RequestManagement;
 namespace SelbeLix.WAP.VConnect.Workflows.Activities
 {
-  public partial class TwoTierDeploymentRequest : Activity, ISupportInitialize, ICompiledExpressionRoot
+  public partial class TwoTierDeploymentRequest : System.Activities.Activity, ISupportInitialize, ICompiledExpressionRoot
   {
     private partial class TwoTierDeploymentRequest_TypedDataContext2_ForReadOnly:TwoTierDeploymentRequest.TwoTierDeploymentRequest_TypedDataContext1_ForReadOnly
     {

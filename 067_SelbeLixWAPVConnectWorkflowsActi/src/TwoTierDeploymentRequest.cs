@@ -1,4 +1,3 @@
-using SelbeLix.Operations.Common.Workflow;
 using SelbeLix.WAP.Common.VConnect;
 using SelbeLix.WAP.VConnect.ApiClient;
 using SelbeLix.WAP.VConnect.DataContracts;

@@ -12,7 +12,6 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities
     using System.Collections.Generic;
     using System.Runtime.CompilerServices;
     using SelbeLix.WAP.VConnect.ApiClient;
-    using SelbeLix.WAP.VConnect.Workflows.Extensions;
     using Trisul.Workflows.Contracts;
     using Trisul.Workflows.Contracts.Configuration;
     using Trisul.Workflows.Contracts.Enums;
@@ -26,43 +25,8 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities
     public partial class TwoTierDeploymentRequest : System.Activities.Activity, System.ComponentModel.ISupportInitialize, System.Activities.XamlIntegration.ICompiledExpressionRoot
     {
 
-		[System.CodeDom.Compiler.GeneratedCodeAttribute("System.Activities", "4.0.0.0")]
-		[System.ComponentModel.BrowsableAttribute(false)]
-		[System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-		private class TwoTierDeploymentRequest_TypedDataContext2 : TwoTierDeploymentRequest.TwoTierDeploymentRequest_TypedDataContext1
+		private partial class TwoTierDeploymentRequest_TypedDataContext2 : TwoTierDeploymentRequest.TwoTierDeploymentRequest_TypedDataContext1
 		{
-			
-			private int locationsOffset;
-			
-			private static int expectedLocationsCount;
-			
-			protected bool IsApproved;
-			
-			protected long DeploymentRequestId;
-			
-			protected bool IsIgnoreEmailSendErrors;
-			
-			protected int ActiveDeploymentsCount;
-			
-			protected string AssignedDepartment { get; set; }
-			
-			protected System.Collections.Generic.List<string> PossibleTier1ApprovalOutcomes { get; set; }
-			
-			protected System.Collections.Generic.List<string> PossibleTier2ApprovalOutcomes { get; set; }
-			
-			protected string TierApprovalOutcome { get; set; }
-			
-			protected Trisul.Workflows.Contracts.Models.RequestManagement.User RequestedUserInfo { get; set; }
-			
-			protected Trisul.Workflows.Contracts.Models.RequestForm.RequestFormFieldData BudgetFieldData { get; set; }
-			
-			protected string Tier1ApprovalTier { get; set; }
-			
-			protected string Tier2ApprovalTier { get; set; }
-			
-			protected SelbeLix.WAP.VConnect.DataContracts.DeploymentInfoOut DeploymentInfo { get; set; }
-			
-			protected System.Collections.Generic.Dictionary<string, string> DeploymentRequestTokens { get; set; }
 			
 			protected System.Collections.Generic.List<Trisul.Workflows.Contracts.Models.RequestManagement.PromptResponse> TierApprovalResult
 			{
@@ -710,7 +674,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities
         [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Activities", "4.0.0.0")]
         [System.ComponentModel.BrowsableAttribute(false)]
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        private class TwoTierDeploymentRequest_TypedDataContext2_ForReadOnly : TwoTierDeploymentRequest.TwoTierDeploymentRequest_TypedDataContext1_ForReadOnly
+        private partial class TwoTierDeploymentRequest_TypedDataContext2_ForReadOnly : TwoTierDeploymentRequest.TwoTierDeploymentRequest_TypedDataContext1_ForReadOnly
         {
             
             private int locationsOffset;

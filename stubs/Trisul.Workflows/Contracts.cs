@@ -25,6 +25,9 @@ namespace Trisul.Workflows.Contracts.Models.RequestForm
         public string Name { get; set; }
         public RequestFormFieldDataType DataType { get; set; }
         public string Data { get; set; }
+
+        public int ReadAsNumber() { return int.Parse(Data, System.Globalization.CultureInfo.InvariantCulture); }
+        public string ReadAsString() { return Data; }
     }
 
     public class RequestFormField
@@ -86,6 +89,7 @@ namespace Trisul.Workflows.Contracts.Models.RequestManagement
         public string Company { get; set; }
         public string Department { get; set; }
         public string BusinessUnit { get; set; }
+        public string ManagerUserId { get; set; }
         public UserType Type { get; set; }
     }
 

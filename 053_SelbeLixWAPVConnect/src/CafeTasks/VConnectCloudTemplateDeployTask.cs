@@ -1,17 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SelbeLix.Cafe.Common.Client;
-using SelbeLix.Cafe.Common.CloudTaskFlow;
-using SelbeLix.LogService.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Api;
 using SelbeLix.WAP.VConnect.Api.Data;
-using SelbeLix.WAP.VConnect.Api.CafeTasks;
 using SelbeLix.WAP.VConnect.Api.Engine.VMProvision;
 using SelbeLix.WAP.VConnect.Common;
-using SelbeLix.WAP.VConnect.Api.AzurePack.Data.Entities;
 
 namespace SelbeLix.WAP.VConnect.CafeTasks
 {

@@ -7,7 +7,6 @@ using SelbeLix.WAP.VConnect.Api.License;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
-using SelbeLix.WAP.VConnect.Public.Contracts.Vmm;
 using Microsoft.Azure.Management.Compute;
 using System;
 using System.Data.Entity;

@@ -5,10 +5,8 @@ using System.Threading.Tasks;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.Engine.VMProvision;
-using SelbeLix.WAP.VConnect.Api.ScriptWrapper;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.DataContracts;
-using SelbeLix.WAP.VConnect.DataContracts.Provider;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 
 namespace SelbeLix.WAP.VConnect.Api.Engine

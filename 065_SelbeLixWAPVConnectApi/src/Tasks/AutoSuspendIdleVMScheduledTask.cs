@@ -12,7 +12,6 @@ using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.Common.Service;
 using SelbeLix.WAP.VConnect.Api.Engine;
-using SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.Operations.Persistence.Sql;

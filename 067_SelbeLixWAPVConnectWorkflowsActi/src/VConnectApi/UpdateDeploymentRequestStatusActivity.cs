@@ -6,7 +6,6 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities.VConnectApi
 
     using SelbeLix.Operations.Common;
     using SelbeLix.WAP.VConnect.ApiClient;
-    using SelbeLix.WAP.VConnect.DataContracts.Deployments;
     using SelbeLix.WAP.VConnect.Workflows.Activities.Providers;
 
     using Trisul.Workflows.Contracts.Models.RequestForm;

@@ -16,7 +16,6 @@ namespace SelbeLix.WAP.VConnect.Api.Service
     using SelbeLix.WAP.Common.PowerShell;
     using SelbeLix.WAP.Common.PowerShell.PsHost;
     using SelbeLix.WAP.Common.VConnect;
-    using SelbeLix.WAP.VConnect.Common.Provider;
     using SelbeLix.WAP.VConnect.DataContracts;
     using SelbeLix.WAP.VConnect.DataContracts.Backups;
     using SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault;
@@ -32,8 +31,6 @@ namespace SelbeLix.WAP.VConnect.Api.Service
     using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs;
     using SelbeLix.WAP.VConnect.Common.Service.RestoreVM;
     using SelbeLix.WAP.VConnect.DataContracts.IRepository;
-    using SelbeLix.WAP.VConnect.DataContracts.IRepositoryMethodData;
-    using SelbeLix.WAP.VConnect.DataContracts.ResourceConfig.OpInputs;
     using SelbeLix.WAP.VConnect.Persistence.Sql;
     using Newtonsoft.Json;
 

@@ -2,20 +2,14 @@ using System.Collections.Generic;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Service;
-using SelbeLix.WAP.VConnect.Api.Provider;
-using SelbeLix.WAP.VConnect.Api.ResourceConfigConverter;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using ProviderData = SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Newtonsoft.Json;
-using SelbeLix.WAP.Common.License;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.Common.VConnect.Platforms;
 using VNET = SelbeLix.WAP.Common.VConnect.Platforms.Azure.VNet;
-using SelbeLix.WAP.VConnect.Public.Contracts.Provider.Azure;
 using SelbeLix.WAP.Common.VConnect;
-using SelbeLix.WAP.VConnect.Api.Provider.Azure;
 
 namespace SelbeLix.WAP.VConnect.Api.Service
 {

@@ -3,7 +3,6 @@ using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Service;
-using SelbeLix.WAP.SpfClient.Common;
 using SelbeLix.WAP.SpfClient;
 
 namespace SelbeLix.WAP.VConnect.Api.Service

@@ -11,10 +11,7 @@ using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Common.Data;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
-using SelbeLix.WAP.VConnect.Persistence.Sql.Helpers;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.VConnect.Public.Contracts.Ops;
-using SelbeLix.WAP.VConnect.Public.Contracts.Ops.DataModel.Input;
 using WAP.VConnect.Helpers;
 
 namespace SelbeLix.WAP.VConnect.Api.Service

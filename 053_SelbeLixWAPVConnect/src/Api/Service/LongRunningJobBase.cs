@@ -1,13 +1,8 @@
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
-using SelbeLix.WAP.VConnect.ApiClient.DataContracts.LongRunningJob;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
-using SelbeLix.WAP.VConnect.Platforms.Aws.AwsClient;
-using SelbeLix.WAP.VConnect.Platforms.Azure.AzureClient;
 using SelbeLix.WAP.VConnect.Platforms.OpenStack;
-using SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.VmCloudClient;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.VConnect.ScriptExtensions.VmCloudClient;
 using System;
 using System.Threading;
 

@@ -4,7 +4,6 @@ using System.Security;
 using SelbeLix.WAP.Common.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
-using SelbeLix.WAP.VConnect.Platforms.OpenStack.PublicApi;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;

@@ -1,4 +1,3 @@
-using SelbeLix.ApiClient;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Data.Quota;

@@ -27,8 +27,6 @@ using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories;
 using SelbeLix.WAP.VConnect.Platforms.Commvault;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
-using SelbeLix.WAP.VConnect.ScriptExtensions.VcPreCheck;
-using SelbeLix.WAP.VConnect.ScriptExtensions.VcPreCheck.Results;
 namespace SelbeLix.WAP.VConnect.Api.Service
 {
     public class RestorePointsService : AbstractService

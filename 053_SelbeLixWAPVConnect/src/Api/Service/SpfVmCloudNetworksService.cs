@@ -1,12 +1,8 @@
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.Common.VConnect.Exceptions;
 using SelbeLix.WAP.SpfClient;
-using SelbeLix.WAP.SpfClient.Common;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs;
 using SelbeLix.WAP.VConnect.Api.DataContext;
-using SelbeLix.WAP.VConnect.ApiClient.Constants;
-using SelbeLix.WAP.VConnect.Common.DataProviders;
 using SelbeLix.WAP.VConnect.Common.Service;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;

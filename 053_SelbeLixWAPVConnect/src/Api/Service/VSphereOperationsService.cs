@@ -7,7 +7,6 @@ using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.Engine;
 using SelbeLix.WAP.VConnect.Api.Engine.VMProvision;
 using SelbeLix.WAP.VConnect.Api.Extensions;
-using SelbeLix.WAP.VConnect.Common.Operations.VM;
 using SelbeLix.WAP.VConnect.Common.Service.RestoreVM;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.DataContracts.VM;

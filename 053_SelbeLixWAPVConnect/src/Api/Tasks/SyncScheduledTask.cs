@@ -2,7 +2,6 @@ using SelbeLix.WAP.VConnect.Api.Engine;
 using SelbeLix.WAP.VConnect.Api.Tasks.Sync;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
-using SelbeLix.WAP.VConnect.Model.Contracts;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using System;

@@ -1,8 +1,6 @@
 using SelbeLix.Operations.Common;
-using SelbeLix.WAP.SpfClient.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
-using SelbeLix.WAP.VConnect.Public.Contracts.Vmm;
 
 namespace SelbeLix.WAP.VConnect.Common.Attic
 {

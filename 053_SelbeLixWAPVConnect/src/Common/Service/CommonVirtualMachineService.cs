@@ -21,7 +21,6 @@ using SelbeLix.WAP.VConnect.Persistence.Sql.Data;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceTemplates;
 using SelbeLix.WAP.VConnect.Platforms.Azure;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.VConnect.Public.Contracts.Hub;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.ScriptExtensions;
 using Newtonsoft.Json;

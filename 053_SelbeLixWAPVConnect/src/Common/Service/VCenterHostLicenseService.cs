@@ -4,7 +4,6 @@ using System.Linq;
 using System.Diagnostics;
 
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
-using SelbeLix.WAP.VConnect.Platforms.VSphereBase;
 using SimpleClient;
 using SimpleClient.Info;
 using SimpleClient.Providers;
@@ -17,7 +16,6 @@ using SimpleClient.QueryProperties;
 using SimpleClient.Services;
 using SimpleClient.Cluster;
 using SimpleClient.Template;
-using SelbeLix.WAP.Common.Vcloud;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Data;
 using System.Data.Entity;

@@ -3,7 +3,6 @@ using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Platforms.Aws;
-using SelbeLix.WAP.VConnect.Public.Contracts.Persistence;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using System;
 using System.Net;

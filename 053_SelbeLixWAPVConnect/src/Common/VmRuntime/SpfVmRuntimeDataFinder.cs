@@ -1,7 +1,6 @@
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.Api.Data;
-using SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 
 namespace SelbeLix.WAP.VConnect.Common.VmRuntime

@@ -6,7 +6,6 @@ using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.Engine;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Api.DataContext;
-using SelbeLix.WAP.VConnect.Public.Contracts.Persistence;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
 using SelbeLix.WAP.VConnect.Persistence.Sql;

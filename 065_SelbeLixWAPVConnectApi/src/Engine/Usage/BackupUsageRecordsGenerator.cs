@@ -10,7 +10,6 @@ using SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault;
 
 
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.VConnect.Public.Contracts.Common.Users;
 
 using System;
 using System.Threading.Tasks;

@@ -1,8 +1,6 @@
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.DataContracts;
-using SelbeLix.WAP.VConnect.DataContracts.DataDomain;
-using SelbeLix.WAP.VConnect.Platforms.DataDomain;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
-using SelbeLix.WAP.VConnect.Api.Backups.Data;
 using SelbeLix.WAP.VConnect.Api.Backups.Objects;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Public.Contracts;

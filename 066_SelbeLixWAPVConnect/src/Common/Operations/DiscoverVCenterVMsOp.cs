@@ -3,7 +3,6 @@ using SelbeLix.WAP.VConnect.Api.Data.Discovery;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Discovery;
-using SelbeLix.WAP.VConnect.Public.Contracts.Extensions;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Newtonsoft.Json;
 using System;

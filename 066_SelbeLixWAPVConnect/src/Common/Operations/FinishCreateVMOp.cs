@@ -1,24 +1,16 @@
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.Common.ResourceInfo;
 using SelbeLix.WAP.Common.VConnect;
-using SelbeLix.WAP.Common.Vim;
 using SelbeLix.WAP.VConnect.Api.DataContext;
-using SelbeLix.WAP.VConnect.Api.DataContract;
 using SelbeLix.WAP.VConnect.Api.Engine.VMProvision;
-using SelbeLix.WAP.VConnect.Api.Provider.Vmm;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.DataContracts.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.VConnect.Public.Contracts.Extensions;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.VMWare.Operations;
-using SelbeLix.WAP.VConnect.VMWare.Operations.Common.DataContracts;
-using SelbeLix.WAP.VConnect.VMWare.Operations.Operations.DataContracts;
-using SelbeLix.WAP.VConnect.VMWare.Operations.Utils;
 using System;
 using System.IO;
 

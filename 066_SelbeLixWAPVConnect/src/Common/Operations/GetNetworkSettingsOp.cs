@@ -4,10 +4,7 @@ using SelbeLix.WAP.VConnect.Api.Engine.VMProvision;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.VMWare.Operations;
-using SelbeLix.WAP.VConnect.VMWare.Operations.Common.DataContracts;
 using SelbeLix.WAP.VConnect.VMWare.Operations.Operations;
-using SelbeLix.WAP.VConnect.VMWare.Operations.Operations.DataContracts;
-using SelbeLix.WAP.VConnect.VMWare.Operations.Utils;
 using System;
 using System.IO;
 

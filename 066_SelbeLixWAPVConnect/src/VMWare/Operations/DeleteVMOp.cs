@@ -3,7 +3,6 @@ using System.Linq;
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories;
-using SelbeLix.WAP.VConnect.VMWare.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Api.Extensions;

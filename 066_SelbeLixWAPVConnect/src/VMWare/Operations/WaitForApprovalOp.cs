@@ -3,24 +3,16 @@ using System.Security.Cryptography.X509Certificates;
 using SelbeLix.WAP.Common.VConnect;
 using SelbeLix.WAP.VConnect.Common.Operations;
 using SelbeLix.WAP.VConnect.DataContracts;
-using SelbeLix.WAP.VConnect.DataContracts.Interface;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
-using SelbeLix.WAP.VConnect.Public.Contracts.Dto;
-using SelbeLix.WAP.VConnect.ScriptExtensions.PropertyNames;
-using SelbeLix.WAP.VConnect.ScriptExtensions.OperationProviders;
-using SelbeLix.WAP.VConnect.ScriptExtensions.Enum;
-using SelbeLix.WAP.VConnect.ScriptExtensions.InputDto;
 using SelbeLix.Operations.Common;
 using SelbeLix.VMware.VimClient.Common;
 using Vim25Service;
 using System.Management.Automation;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.VConnect.Common.Dto;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using D = SelbeLix.WAP.VConnect.ScriptExtensions.DynamicParameters;
 using Newtonsoft.Json;
-using SelbeLix.WAP.SpfClient.Common;
 
 namespace SelbeLix.WAP.VConnect.VMWare.Operations
 {

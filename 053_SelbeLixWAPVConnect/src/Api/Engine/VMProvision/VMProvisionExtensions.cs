@@ -11,7 +11,6 @@ using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SimpleClient.Providers;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
-using SelbeLix.WAP.VConnect.DataContracts.ScriptDataStructures;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 

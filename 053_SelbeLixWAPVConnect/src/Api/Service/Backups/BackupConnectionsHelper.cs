@@ -1,14 +1,11 @@
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.SpfClient.Provider;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups;
 using SelbeLix.WAP.VConnect.Common.Service.RestoreVM;
-using SelbeLix.WAP.VConnect.Common.Spf;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Platforms.Commvault;
 using SelbeLix.WAP.VConnect.Platforms.OpenStack;
-using SelbeLix.WAP.VConnect.ProviderUI.Service.Backups.Commvault;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using System;
 using System.Collections.Generic;

@@ -1,14 +1,11 @@
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.Common.PowerShell;
-using SelbeLix.WAP.SpfClient.Provider;
 using SelbeLix.WAP.VConnect.Api.Backups.ScriptCommands;
 using SelbeLix.WAP.VConnect.Api.Data;
-using SelbeLix.WAP.VConnect.Api.JsonSerializers;
 using SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault;
 using SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups;
-using SelbeLix.WAP.VConnect.Common.Spf;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Backups;
 using SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.JsonResponses;

@@ -7,7 +7,6 @@ using SelbeLix.WAP.VConnect.Api.Service.Misc;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups;
 using SelbeLix.WAP.VConnect.Common;
-using SelbeLix.WAP.VConnect.Common.Results;
 using SelbeLix.WAP.VConnect.Common.Service;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;

@@ -5,7 +5,6 @@ using SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault;
 using SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups;
-using SelbeLix.WAP.VConnect.Controllers.Backups;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Backups;
 using SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.JsonResponses;

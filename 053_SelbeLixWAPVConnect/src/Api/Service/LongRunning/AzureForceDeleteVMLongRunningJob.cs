@@ -1,9 +1,6 @@
 using SelbeLix.License;
 using SelbeLix.Operations.Common;
-using SelbeLix.WAP.VConnect.Api.Common.LongRunningJobs;
-using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups.Commvault;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
-using SelbeLix.WAP.VConnect.Common.DataContractsOps;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.Platforms.Azure;
 using SelbeLix.WAP.VConnect.Platforms.Azure.Operations;

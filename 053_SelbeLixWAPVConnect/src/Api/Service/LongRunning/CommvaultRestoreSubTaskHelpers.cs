@@ -2,7 +2,6 @@ using SelbeLix.WAP.Common;
 using SelbeLix.WAP.Common.PowerShell;
 using SelbeLix.WAP.Common.PowerShell.PsHost;
 using SelbeLix.WAP.VConnect.Api.Backups.Results;
-using SelbeLix.WAP.VConnect.Common.Backups.CommandInputs.Vmm;
 using SelbeLix.WAP.VConnect.Common.Backups.Objects;
 using SelbeLix.WAP.VConnect.DataContracts.Backups;
 using SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.XmlRequests;

@@ -1,10 +1,8 @@
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Backups.Objects;
 using SelbeLix.WAP.VConnect.Api.Backups.ScriptCommands;
-using SelbeLix.WAP.VConnect.Api.ScriptCommands;
 using SelbeLix.WAP.VConnect.Api.Service.Backups;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups;
-using SelbeLix.WAP.VConnect.ApiClient.DataContracts.LongRunningJob;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Backups;
 using SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault;

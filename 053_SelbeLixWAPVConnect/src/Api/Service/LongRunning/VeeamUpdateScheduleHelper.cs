@@ -1,8 +1,6 @@
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups;
-using SelbeLix.WAP.VConnect.Public.DataContracts.Backups;
 using SelbeLix.WAP.VConnect.Api.Backups.ScriptCommands;
 using SelbeLix.WAP.VConnect.Api.Service.Misc;
-using SelbeLix.WAP.VConnect.DataContracts.Backups.Veeam;
 using SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam;
 using Api.Backups.Objects;
 using SelbeLix.WAP.VConnect.Api.Backups.Objects;
@@ -11,7 +9,6 @@ using SelbeLix.WAP.Common.PowerShell.PsHost;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Api.Backups.Results;
-using SelbeLix.WAP.VConnect.Common.Service.Topology;
 using System.Collections.Generic;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Service;

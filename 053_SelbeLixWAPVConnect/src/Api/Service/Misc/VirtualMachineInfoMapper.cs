@@ -14,8 +14,6 @@ using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Common.Service.RestoreVM;
 using SelbeLix.WAP.VConnect.Common.VmRuntime;
 using SelbeLix.WAP.VConnect.Common.Permissions;
-using SelbeLix.WAP.VConnect.Common.Utilities;
-using SelbeLix.WAP.VConnect.DataContracts.AuditEntry;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceGroups;
 using SelbeLix.WAP.VConnect.Public.Contracts;
@@ -23,7 +21,6 @@ using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
 using Newtonsoft.Json;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data;
 using SelbeLix.Operations.Persistence.Sql;
-using SelbeLix.WAP.VConnect.Public.Contracts.Aws;
 using SelbeLix.WAP.VConnect.Api.Engine;
 using SelbeLix.WAP.VConnect.Common.Cache;
 

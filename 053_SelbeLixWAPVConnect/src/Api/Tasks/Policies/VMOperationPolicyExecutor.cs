@@ -13,7 +13,6 @@ using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Platforms.Aws;
 using SelbeLix.WAP.VConnect.Platforms.Azure;
 using SelbeLix.WAP.VConnect.Platforms.OpenStack;
-using SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using Newtonsoft.Json;
 

@@ -6,7 +6,6 @@ using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
-using SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud;
 using SelbeLix.WAP.VConnect.Common.VmRuntime;
 
 namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync

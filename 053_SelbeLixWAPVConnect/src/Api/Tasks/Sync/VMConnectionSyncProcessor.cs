@@ -1,13 +1,10 @@
 namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
 {
     using SelbeLix.WAP.Common;
-    using SelbeLix.WAP.Common.VConnect.Service.RestoreVM;
-    using SelbeLix.WAP.VConnect.Api.Compute;
     using SelbeLix.WAP.VConnect.Api.Data;
     using SelbeLix.WAP.VConnect.Api.DataContext;
     using SelbeLix.WAP.VConnect.Api.License;
     using SelbeLix.WAP.VConnect.Api.Service;
-    using SelbeLix.WAP.VConnect.Api.Service.VirtualMachine;
     using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
     using SelbeLix.WAP.VConnect.Common.Service.RestoreVM;
     using SelbeLix.WAP.VConnect.DataContracts;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using System.Data.Entity;
-using SelbeLix.WAP.VConnect.Common.Util;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Veeam;
 using SelbeLix.WAP.VConnect.DataContracts.Commvault;

@@ -15,7 +15,6 @@ using SelbeLix.WAP.VConnect.Persistence.Sql;
 using System.Data.Entity;
 using Newtonsoft.Json;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
-using SelbeLix.WAP.VConnect.ApiClient.Resources;
 
 namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
 {

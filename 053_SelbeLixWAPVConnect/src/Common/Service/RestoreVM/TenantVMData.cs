@@ -1,4 +1,3 @@
-using SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SimpleClient;
 

@@ -1,8 +1,6 @@
 namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
 {
-  using SelbeLix.WAP.Api.DataContracts;
   using SelbeLix.WAP.Common;
-  using SelbeLix.WAP.SpfClient.Common.VmCloud;
   using SelbeLix.WAP.VConnect.Api.Service;
   using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
   using SelbeLix.WAP.VConnect.Common;

@@ -4,7 +4,6 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
     using SelbeLix.WAP.VConnect.Api.Service.LongRunning;
     using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
     using SelbeLix.WAP.VConnect.Common.Service.RestoreVM;
-    using SelbeLix.WAP.VConnect.Common.ServiceImplementations;
     using SelbeLix.WAP.VConnect.DataContracts;
     using SelbeLix.WAP.VConnect.DataContracts.DataContracts;
     using SelbeLix.WAP.VConnect.Public.Contracts.Provider;

@@ -1,7 +1,6 @@
 namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
 {
     using SelbeLix.WAP.VConnect.Api.Service.LongRunning;
-    using SelbeLix.WAP.VConnect.Common.ServiceImplementations;
     using SelbeLix.WAP.VConnect.DataContracts;
     using SelbeLix.WAP.VConnect.DataContracts.IRepository;
     using System;

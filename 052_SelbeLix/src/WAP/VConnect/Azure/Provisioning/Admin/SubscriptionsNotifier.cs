@@ -1,4 +1,3 @@
-using SelbeLix.ApiClient.DataContracts;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.Engine;
