@@ -48,9 +48,11 @@ namespace SelbeLix.Operations.Common
             return Get(OperationResultStatus.CompletedWithSuccess, message, null, result, null, 100);
         }
 
-        public static OperationResult GetCompletedWithError(string message, string errorDetails = null)
+        public static OperationResult GetCompletedWithError(string message, string errorDetails = null, string hostOutput = null)
         {
-            return Get(OperationResultStatus.CompletedWithError, message, errorDetails);
+            var result = Get(OperationResultStatus.CompletedWithError, message, errorDetails);
+            result.HostOutput = hostOutput;
+            return result;
         }
 
         public static OperationResult GetCompletedWithErrorAndResult(string message, string errorDetails = null, JsonParameters result = null)
@@ -58,9 +60,11 @@ namespace SelbeLix.Operations.Common
             return Get(OperationResultStatus.CompletedWithError, message, errorDetails, result);
         }
 
-        public static OperationResult GetRetryableError(string message, string exception = null)
+        public static OperationResult GetRetryableError(string message, string exception = null, string hostOutput = null)
         {
-            return Get(OperationResultStatus.RetryableError, message, exception);
+            var result = Get(OperationResultStatus.RetryableError, message, exception);
+            result.HostOutput = hostOutput;
+            return result;
         }
 
         public static OperationResult GetWaitForAsyc(string message, object asyncState)

@@ -40,7 +40,7 @@ namespace SelbeLix.WAP.VConnect.Common.Permissions
                     {
                         // Only the first cached key with a matching username is evicted, so if two
                         // keys share a username the other stays cached.
-                        var u = TenantUserPermissionsCache.Keys.FirstOrDefault(k => k.Username == cep.Identity);
+                        var u = TenantUserPermissionsCache.Keys.FirstOrDefault(k => k.UserId == cep.Identity);
                         if (u != null && !usersToUpdate.Contains(u)) usersToUpdate.Add(u);
                     }
                     else
@@ -49,7 +49,7 @@ namespace SelbeLix.WAP.VConnect.Common.Permissions
                         // user except the default admin.
                         if (cep.Identity != Api.Consts.DefaultGroupName)
                         {
-                            foreach (var u in TenantUserPermissionsCache.Keys.Where(k => k.Username != Api.Consts.DefaultAdminUsername))
+                            foreach (var u in TenantUserPermissionsCache.Keys.Where(k => k.UserId != Api.Consts.DefaultAdminUsername))
                             {
                                 if (!usersToUpdate.Contains(u)) usersToUpdate.Add(u);
                             }
@@ -104,7 +104,7 @@ namespace SelbeLix.WAP.VConnect.Common.Permissions
             {
                 foreach (var user in p.Users)
                 {
-                    ConnectedUserInfo u = TenantUserPermissionsCache.Keys.FirstOrDefault(k => k.Username == user);
+                    ConnectedUserInfo u = TenantUserPermissionsCache.Keys.FirstOrDefault(k => k.UserId == user);
                     if (u != null && !usersToUpdate.Contains(u)) usersToUpdate.Add(u);
                 }
             }
