@@ -24,7 +24,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
     using SelbeLix.WAP.VConnect.Persistence.Sql.Data.Workflows;
 
 
-    using Operations.Persistence.Sql;
+    using SelbeLix.Operations.Persistence.Sql;
     using Public.Contracts;
     using SelbeLix.WAP.VConnect.DataContracts.Quota;
 
