@@ -10,7 +10,6 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Http.Filters;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.VConnect.Api.Service.Helpers;
 
 namespace SelbeLix.Api
 {
