@@ -28,13 +28,13 @@ namespace SelbeLix.AzureStack.Billing.Extension.DataModels
                 // through the setter throws here.
                 if (AzureStackQuotaResources.Count == 0)
                     return new Dictionary<AzureStackQuotaStatusEnum, int>();
-                var ok = AzureStackQuotaResources.Count(azs => azs.QuotaStatus == AzureStackQuotaStatusEnum.Ok);
+                var ok = AzureStackQuotaResources.Count(azs => azs.QuotaStatus == AzureStackQuotaStatusEnum.OK);
                 var warning = AzureStackQuotaResources.Count(azs => azs.QuotaStatus == AzureStackQuotaStatusEnum.Warning);
                 var critical = AzureStackQuotaResources.Count(azs => azs.QuotaStatus == AzureStackQuotaStatusEnum.Critical);
                 // The counts are written into the shared backing dictionary, so every read
                 // overwrites the previous counts and hands back the same instance. Statuses other
                 // than these three are not counted.
-                _azureStackCollectiveQuotaStatus[AzureStackQuotaStatusEnum.Ok] = ok;
+                _azureStackCollectiveQuotaStatus[AzureStackQuotaStatusEnum.OK] = ok;
                 _azureStackCollectiveQuotaStatus[AzureStackQuotaStatusEnum.Warning] = warning;
                 _azureStackCollectiveQuotaStatus[AzureStackQuotaStatusEnum.Critical] = critical;
                 return _azureStackCollectiveQuotaStatus;

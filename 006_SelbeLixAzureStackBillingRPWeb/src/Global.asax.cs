@@ -12,6 +12,7 @@ using Microsoft.Azure.ResourceProvider.Common.Exceptions;
 using SelbeLix.AzureStack.Billing.RP.Web.Common;
 using SelbeLix.AzureStack.Billing.RP.Web.ErrorHandling;
 using Microsoft.Azure.ResourceProvider.Common.Tracing;
+using TraceContext = Microsoft.Azure.ResourceProvider.Common.Tracing.TraceContext;
 
 namespace SelbeLix.AzureStack.Billing.RP.Web
 {

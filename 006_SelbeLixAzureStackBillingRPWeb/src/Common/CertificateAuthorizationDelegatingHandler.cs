@@ -13,7 +13,6 @@ using Microsoft.Azure.ResourceProvider.Routing.Extensions;
 using Microsoft.Azure.ResourceProvider.WebApiLayer.Extensions;
 using Microsoft.Azure.ResourceProvider.WebApiLayer.Http;
 using Microsoft.AzureStack.ResourceProvider.Contracts.Subscriptions;
-using Microsoft.WindowsAzure.Management.Extensions;
 using Newtonsoft.Json;
 
 namespace SelbeLix.AzureStack.Billing.RP.Web.Common

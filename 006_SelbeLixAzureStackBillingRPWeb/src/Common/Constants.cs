@@ -32,7 +32,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Common
         private static readonly Dictionary<UsageMeteredResourceType, UsageMeterDefinition> MeteredResourceIdList = new Dictionary<UsageMeteredResourceType, UsageMeterDefinition>
         {
             {
-                UsageMeteredResourceType.ProvisionedSpace,
+                UsageMeteredResourceType.UsageTotalProvisionedSpace,
                 new UsageMeterDefinition
                 {
                     MeterId = "3C257D47-2438-4F4B-8196-8C4C80C193C6",
@@ -40,7 +40,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Common
                 }
             },
             {
-                UsageMeteredResourceType.ConsumedSpace,
+                UsageMeteredResourceType.UsageTotalConsumedSpace,
                 new UsageMeterDefinition
                 {
                     MeterId = "4E73C46E-CF77-4EF8-8B16-B74EFD85454F",

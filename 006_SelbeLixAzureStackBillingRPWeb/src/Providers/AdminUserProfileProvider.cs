@@ -5,7 +5,6 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
     using System.Threading.Tasks;
     using SelbeLix.WAP.Billing.ApiClient;
     using Microsoft.Azure.ResourceProvider.Contracts;
-    using SubSystems;
     using Contracts;
     using SelbeLix.WAP.Billing.Common;
     using SelbeLix.WAP.Billing.Common.Contracts;

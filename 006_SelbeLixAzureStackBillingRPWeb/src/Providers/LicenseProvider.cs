@@ -7,6 +7,7 @@ using SelbeLix.WAP.Billing.Common;
 using System.Collections.Generic;
 using SelbeLix.WAP.Billing.ApiClient;
 using SelbeLix.WAP.Billing.Common.License;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.License;
 
 namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
 {

@@ -1,5 +1,6 @@
 using SelbeLix.AzureStack.Billing.RP.Web.Providers;
 using SelbeLix.WAP.Billing.Common;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.License;
 using System;
 using System.Net;
 using System.Net.Http;
