@@ -179,6 +179,36 @@ namespace Microsoft.Azure.ResourceProvider.Contracts.ResourceManagement
         public override string ToString() => string.Join("/", Segments);
     }
 
+    /// <summary>A resource id taken apart: "/subscriptions/{id}[/resourceGroups/{group}]/providers/{ns}/{type}/{name}[/{type}/{name}...]".</summary>
+    public class ResourceIdentifier
+    {
+        public string SubscriptionId { get; private set; }
+        public string ResourceGroupName { get; private set; }
+        public ResourceTypeName ResourceType { get; private set; }
+        public ResourceName Name { get; private set; }
+
+        public static bool TryParse(string id, out ResourceIdentifier identifier)
+        {
+            identifier = null;
+            var parts = (id ?? "").Trim('/').Split('/');
+            var providers = Array.FindIndex(parts, p => p.Equals("providers", StringComparison.OrdinalIgnoreCase));
+            if (parts.Length < 2 || !parts[0].Equals("subscriptions", StringComparison.OrdinalIgnoreCase) || providers < 2
+                || (providers != 2 && !(providers == 4 && parts[2].Equals("resourceGroups", StringComparison.OrdinalIgnoreCase))))
+                return false;
+            var rest = parts.Skip(providers + 2).ToArray();
+            if (providers + 1 >= parts.Length || rest.Length == 0 || rest.Length % 2 != 0 || parts.Any(string.IsNullOrEmpty))
+                return false;
+            identifier = new ResourceIdentifier
+            {
+                SubscriptionId = parts[1],
+                ResourceGroupName = providers == 4 ? parts[3] : null,
+                ResourceType = new ResourceTypeName(parts[providers + 1], rest.Where((p, i) => i % 2 == 0)),
+                Name = new ResourceName(rest.Where((p, i) => i % 2 == 1)),
+            };
+            return true;
+        }
+    }
+
     public abstract class ResourceIdentifierBase
     {
         public string SubscriptionId { get; protected set; }

@@ -1,0 +1,102 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Web.Http;
+using System.Web.Http.Dependencies;
+using Microsoft.Azure.ResourceProvider.Authorization;
+using Microsoft.Azure.ResourceProvider.WebApiLayer.Http;
+using SelbeLix.AzureStack.Billing.RP.Web.ApiControllers;
+using SelbeLix.AzureStack.Billing.RP.Web.Common;
+using SelbeLix.AzureStack.Billing.RP.Web.ErrorHandling;
+using SelbeLix.AzureStack.Billing.RP.Web.Providers;
+using SelbeLix.AzureStack.Billing.RP.Web.Repositories;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+    // The Azure Stack billing resource provider (006) hosted in-process: its attribute routes, certificate
+    // handler, exception filter and the subscription controller with its provider and repository.
+    public class AzureStackRpTests
+    {
+        private const string SubscriptionId = "7b2d0a3c-1e55-4e8a-9c1f-2f1a5e6d4b21";
+
+        // Builds what WebApiConfig.Register builds (WebApiConfig waits on the resolver, whose CSP
+        // controllers are left out), with the given certificate handler.
+        private static HttpClient Host(CertificateAuthorizationDelegatingHandler certificateHandler)
+        {
+            var config = new HttpConfiguration();
+            config.MessageHandlers.Add(certificateHandler);
+            config.Filters.Add(new ResourceProviderExceptionFilterAttribute(new TraceLogger()));
+            config.DependencyResolver = new SubscriptionsResolver();
+            config.MapHttpAttributeRoutes();
+            config.EnsureInitialized();
+            return new HttpClient(new HttpServer(config));
+        }
+
+        private static HttpClient HostAsConfigured() =>
+            Host(new CertificateAuthorizationDelegatingHandler(BillingRpConfiguration.AdminAuthenticationMetadataEndpoint, BillingRpConfiguration.TenantAuthenticationMetadataEndpoint, new TraceLogger()));
+
+        private static HttpResponseMessage PutSubscription(HttpClient client, string state, string ns, string quotaType, string quotaIds)
+        {
+            var body = "{\"state\":\"" + state + "\",\"registrationDate\":\"2026-12-13\",\"properties\":{\"namespace\":\"" + ns
+                + "\",\"location\":\"local\",\"quotaType\":\"" + quotaType + "\",\"quotaIds\":" + quotaIds + ",\"tenantId\":\"t1\"}}";
+            var request = new HttpRequestMessage(HttpMethod.Put, "http://127.0.0.1/subscriptions/" + SubscriptionId)
+            {
+                Content = new StringContent(body, Encoding.UTF8, "application/json")
+            };
+            request.Headers.Add("x-ms-client-principal-name", "admin@selbelix.local");
+            return client.SendAsync(request).Result;
+        }
+
+        [Fact]
+        public void AdminSubscriptionNotificationIsTakenAndWarnedOneRefused()
+        {
+            var client = HostAsConfigured();
+
+            var registered = PutSubscription(client, "Registered", "SelbeLix.Billing.Admin", "Anonymous", "[]");
+            Assert.Equal(HttpStatusCode.Created, registered.StatusCode);
+            Assert.Contains("\"namespace\":\"SelbeLix.Billing.Admin\"", registered.Content.ReadAsStringAsync().Result);
+
+            var warned = PutSubscription(client, "Warned", "SelbeLix.Billing.Admin", "Anonymous", "[]");
+            Assert.Equal(HttpStatusCode.BadRequest, warned.StatusCode);
+            Assert.Contains("The admin subscription state 'Warned' is not valid for subscription '" + SubscriptionId + "'", warned.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void TenantSubscriptionWithUnreadableQuotaIsRejected()
+        {
+            var response = PutSubscription(HostAsConfigured(), "Registered", "SelbeLix.Billing", "Explicit", "[\"not-a-quota-id\"]");
+
+            Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+            Assert.Contains("The quota given for subscription '" + SubscriptionId + "' is not valid.", response.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void RequestWithoutAcceptedCertificateIsRefused()
+        {
+            var response = PutSubscription(Host(new CertificateAuthorizationDelegatingHandler(new KnownCertificatesOnly())), "Registered", "SelbeLix.Billing.Admin", "Anonymous", "[]");
+
+            Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+            Assert.Contains("not authorized", response.Content.ReadAsStringAsync().Result);
+        }
+
+        // ARM's certificate check with the signing certificates its metadata endpoint lists (none here):
+        // a request is accepted only with one of them as its client certificate.
+        private sealed class KnownCertificatesOnly : ICertificateAuthorizationProvider
+        {
+            private readonly string[] armThumbprints = new string[0];
+            public bool IsInitialized() => true;
+            public bool IsAuthorized(IHttpRequest request) => request.ClientCertificate != null && Array.IndexOf(armThumbprints, request.ClientCertificate.Thumbprint) >= 0;
+        }
+
+        private sealed class SubscriptionsResolver : IDependencyResolver
+        {
+            public IDependencyScope BeginScope() => this;
+            public object GetService(Type serviceType) =>
+                serviceType == typeof(SubscriptionsController) ? new SubscriptionsController(new SubscriptionProvider(new SubscriptionRepository())) : null;
+            public System.Collections.Generic.IEnumerable<object> GetServices(Type serviceType) => new object[0];
+            public void Dispose() { }
+        }
+    }
+}
