@@ -7,9 +7,7 @@ using Microsoft.Azure.ResourceProvider.Contracts;
 
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.AzureStack.Billing.RP.Web.Common;
-using SelbeLix.AzureStack.Billing.Resources.Strings;
 using WapBillingModel = SelbeLix.WAP.Billing.Common.DataContracts;
-using WapBillingResources = SelbeLix.AzureStack.Billing.Resources.Strings.StringResources;
 using WapBillingApiClient = SelbeLix.WAP.Billing.ApiClient;
 
 namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
@@ -69,7 +67,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
         public async Task<List<AzureStack.Billing.Extension.DataModels.ResourceCountOutModel>> GetResourceCountForSubscriptionsAsync()
         {
             // Resource counts take no currency.
-            var resourceCountResult = await this.adminClient.GetAzureStackResourceCountForSubscriptions();
+            var resourceCountResult = await this.adminClient.GetAzureStackResourceCountForSubscriptions(null);
             return Helper.GetResourceCountOutModelList(resourceCountResult);
         }
     }

@@ -10,17 +10,12 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
     using Microsoft.Azure.ResourceProvider.Contracts;
     using Microsoft.Azure.ResourceProvider.Contracts.ResourceManagement;
     using SelbeLix.AzureStack.Billing.Extension.DataModels;
-    using SelbeLix.AzureStack.Billing.RP.Web.Models;
-    using SelbeLix.AzureStack.Billing.RP.Web.Utilities;
     using SelbeLix.AzureStack.Billing.RP.Web.Common;
 
     using SelbeLix.WAP.Billing.ApiClient;
     using SelbeLix.WAP.Billing.Common;
 
     using SelbeLix.WAP.Billing.Common.DataContracts;
-    using SelbeLix.WAP.Billing.Common.DataValidation;
-    using SelbeLix.WAP.Billing.ApiClient.DataContracts;
-    using SelbeLix.AzureStack.Billing.RP.Web.BillingMainAppRef;
     using Microsoft.AzureStack.ResourceProvider.Contracts.Context;
     using System.Net.Http;
 

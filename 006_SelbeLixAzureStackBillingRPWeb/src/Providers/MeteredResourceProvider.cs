@@ -9,7 +9,6 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
     using SelbeLix.WAP.Billing.Common;
     using SelbeLix.WAP.Billing.Common.DataContracts;
     using SelbeLix.AzureStack.Billing.RP.Web.Common;
-    using SelbeLix.CSP.Common.Common;
     using SelbeLix.AzureStack.Billing.Extension.DataModels;
     using Microsoft.Azure.ResourceProvider.Contracts.ResourceManagement;
 

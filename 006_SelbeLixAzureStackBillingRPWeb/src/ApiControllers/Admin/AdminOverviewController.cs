@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using SelbeLix.AzureStack.Billing.Extension.DataModels;
 using SelbeLix.AzureStack.Billing.RP.Web.Providers;
-using SelbeLix.AzureStack.Billing.RP.Web.Services.Helpers;
 using Microsoft.Azure.ResourceProvider.WebApiLayer.ErrorHandling;
 
 namespace SelbeLix.AzureStack.Billing.RP.Web.ApiControllers.Admin

@@ -1,6 +1,5 @@
 using SelbeLix.AzureStack.Billing.Extension.DataModels;
 using SelbeLix.AzureStack.Billing.RP.Web.Providers;
-using SelbeLix.Csp.Common.Resources;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using Microsoft.Azure.ResourceProvider.Authorization;
 using System;

@@ -1,6 +1,5 @@
 namespace SelbeLix.AzureStack.Billing.RP.Web.ApiControllers.Tenant
 {
-    using SelbeLix.AzureStack.Billing.Extension.DataContracts;
     using SelbeLix.AzureStack.Billing.Extension.DataModels;
     using SelbeLix.AzureStack.Billing.RP.Web.Providers;
     using SelbeLix.WAP.Billing.Common.DataContracts;
