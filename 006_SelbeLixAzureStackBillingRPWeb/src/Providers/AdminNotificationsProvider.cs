@@ -67,7 +67,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
 
         public async Task DeleteNotificationRuleAsync(long id)
         {
-             await adminClient.DeleteNotificationRuleAsync(id);
+             await adminClient.DeleteNotificationRuleAsync((int)id);
         }
 
         public async Task ClearAllAlertRulesAsync()
