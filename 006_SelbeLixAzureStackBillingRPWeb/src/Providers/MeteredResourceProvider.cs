@@ -5,12 +5,10 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
     using System.Threading.Tasks;
     using SelbeLix.WAP.Billing.ApiClient;
     using Microsoft.Azure.ResourceProvider.Contracts;
-    using SubSystems;
     using Contracts;
     using SelbeLix.WAP.Billing.Common;
     using SelbeLix.WAP.Billing.Common.DataContracts;
     using SelbeLix.AzureStack.Billing.RP.Web.Common;
-    using SelbeLix.CSP.Common.Common;
     using SelbeLix.AzureStack.Billing.Extension.DataModels;
     using Microsoft.Azure.ResourceProvider.Contracts.ResourceManagement;
 
