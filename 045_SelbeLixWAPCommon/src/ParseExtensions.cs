@@ -86,14 +86,6 @@ namespace SelbeLix
         }
 
         /// <summary>
-        /// The same, on text separators.
-        /// </summary>
-        public static List<string> SplitX(this string value, params string[] separators)
-        {
-            return string.IsNullOrEmpty(value) ? new List<string>() : value.Split(separators, StringSplitOptions.RemoveEmptyEntries).ToList();
-        }
-
-        /// <summary>
         /// Text equality ignoring case under the invariant culture (two nulls are equal).
         /// </summary>
         public static bool EqualsIgnoreCaseInvarientCulture(this string value, string other)
