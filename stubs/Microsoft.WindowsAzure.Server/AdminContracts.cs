@@ -2,6 +2,7 @@
 // admin subscriptions, provisioning info, plan lists and resource-provider registrations, as plain data classes.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using Microsoft.WindowsAzure.Server.Management;
 
@@ -17,6 +18,8 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
         [DataMember] public string ServiceAdminLivePuid { get; set; }
         [DataMember] public string FriendlyName { get; set; }
         [DataMember] public string OfferFriendlyName { get; set; }
+        // issue 11: the add-ons the subscription holds, from the store's add-ons
+        public IList<PlanAddOn> AddOns { get { return AddOnReferences.Where(r => WapStore.AddOns.ContainsKey(r.AddOnId)).Select(r => WapStore.AddOns[r.AddOnId]).ToList(); } }
     }
 
     [DataContract]
