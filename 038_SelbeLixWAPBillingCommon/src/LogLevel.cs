@@ -7,6 +7,7 @@ namespace SelbeLix.WAP.Billing.Common
     {
         None,
         Debug = 10,
+        Verbose = Debug,
         Information = 20,
         Info = Information,
         Warning = 30,

@@ -262,7 +262,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
                 {
                     // Non-fatal errors while disposing are swallowed, so shutdown can still reach
                     // Stopped. Fatal ones are rethrown.
-                    if (ex.IsFatal())
+                    if (SelbeLix.WAP.Billing.Common.ExceptionExtensions.IsFatal(ex))
                         throw;
                 }
 

@@ -24,7 +24,9 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         RequestSucceeded = 130,
         Completed = 140,
         Error = 150,
-        ReadyForDeletion = 160
+        ReadyForDeletion = 160,
+        // A new add-on request (status 0), as the add-on request sync names it.
+        RequestInitiated = Created
     }
     #endregion
 

@@ -7,5 +7,7 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
     public enum InvoicePaymentStatusEnum
     {
         None , DueDateApproaching = 10 , PaymentOverdue = 20 , Paid = 30 , InProgress = 40 , Failed = 50,
+        // The name the invoice notifier uses.
+        Overdue = PaymentOverdue,
     }
 }

@@ -18,7 +18,8 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
 
         // Names the billing persistence and jobs use.
         Validated = 60,
-        InvoiceBillCalculationApproved = 70
+        InvoiceBillCalculationApproved = 70,
+        Approved = ApprovedToProcess
 
     }
 }

@@ -11,6 +11,12 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
 
         // Names the billing persistence and jobs use.
         ResourceUnit = UnitCredit,
-        ResourceCost = CostCredit
+        ResourceCost = CostCredit,
+        // Names the usage aggregators use: monthly unit credits and fixed-cost credits, and
+        // credits that are not for usage.
+        Monthly = UnitCredit,
+        ContributeUsageCredit = UnitCredit,
+        FixedCost = CostCredit,
+        NonUsageCredit = 30
     }
 }

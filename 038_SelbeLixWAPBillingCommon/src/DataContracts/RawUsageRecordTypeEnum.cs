@@ -10,6 +10,9 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts
 
         INDIVIDUAL_USAGE,
 
-        TIMERANGE_CONTINUOUS_USAGE
+        TIMERANGE_CONTINUOUS_USAGE,
+
+        // A count of uses with a duration: one cost record and one "-Count" record per record.
+        CountAndDuration
     }
 }

@@ -16,6 +16,15 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         ResourceUtilization = 600,
         CommvaultUsage = 700,
         VConnectUsage = 800,
-        Aws = 900
+        Aws = 900,
+        // Source names the usage aggregator's processors write and read (stored by name).
+        System = 1000,
+        ServiceManagement = 1100,
+        MeteredResources = 1200,
+        LicenseGenerator = 1300,
+        CSPUsage = 1400,
+        AzureMandateUsage = 1500,
+        VConnect = 1600,
+        UsageExtension = 1700
     }
 }
