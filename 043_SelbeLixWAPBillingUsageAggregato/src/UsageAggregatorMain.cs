@@ -312,7 +312,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
                 {
                     AgentVersion = 20160425,
                     ComputerName = ComputerName,
-                    IpAddress = SharedUtils.IPAddressHelper.GetMachineIPAddress(),
+                    IpAddress = Common.SharedUtils.IPAddressHelper.GetMachineIPAddress(),
                     Status = status
                 });
             }
