@@ -262,7 +262,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
                 {
                     // Non-fatal errors while disposing are swallowed, so shutdown can still reach
                     // Stopped. Fatal ones are rethrown.
-                    if (ex.IsFatal())
+                    if (SelbeLix.WAP.Billing.Common.ExceptionExtensions.IsFatal(ex))
                         throw;
                 }
 
@@ -312,7 +312,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
                 {
                     AgentVersion = 20160425,
                     ComputerName = ComputerName,
-                    IpAddress = SharedUtils.IPAddressHelper.GetMachineIPAddress(),
+                    IpAddress = Common.SharedUtils.IPAddressHelper.GetMachineIPAddress(),
                     Status = status
                 });
             }
