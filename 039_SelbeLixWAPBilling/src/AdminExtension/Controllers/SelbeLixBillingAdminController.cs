@@ -39,6 +39,7 @@ using SelbeLix.WAP.Billing.ApiClient.OperationsData;
 using SelbeLix.Csp.Common.Entities;
 using System.Reflection;
 using SelbeLix.WAP.Billing.Common.Billing;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.License;
 
 namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
 {

@@ -1,3 +1,4 @@
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.License;
 using SelbeLix.WAP.Billing.Common.License;
 
 namespace SelbeLix.WAP.Billing.Extensions.Admin.Models
