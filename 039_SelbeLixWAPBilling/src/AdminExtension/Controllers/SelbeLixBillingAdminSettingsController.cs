@@ -17,7 +17,7 @@ namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
         private System.Collections.Generic.IEnumerable<string> GetProductFeaturesSynchronously()
         {
             System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
-            var data = ClientFactory.SelbeLixBillingClient.GetProductFeatures();
+            var data = ClientFactory.SelbeLixBillingClient.GetProductFeatures().Result;
             // A missing response or feature list yields an empty list, never null.
             if (data == null || data.EnabledFeatures == null)
             {
