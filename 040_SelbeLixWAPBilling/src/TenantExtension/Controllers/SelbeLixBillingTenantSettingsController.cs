@@ -1,6 +1,7 @@
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Client;
 using SelbeLix.WAP.Billing.Common.License;
+using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.WAP.PortalCommon.Billing;
 using Microsoft.WindowsAzure.Server.Management;
 using System;

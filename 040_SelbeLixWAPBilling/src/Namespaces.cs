@@ -1,0 +1,4 @@
+// Callers name these namespaces in using directives but take no type from them: what they use
+// lives elsewhere (core library, portal stand-ins).
+namespace SelbeLix.WAP.Billing.Common.Client { }
+namespace SelbeLix.WAP.PortalCommon.Billing { }
