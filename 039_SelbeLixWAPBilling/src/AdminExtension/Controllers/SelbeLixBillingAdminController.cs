@@ -40,6 +40,8 @@ using SelbeLix.Csp.Common.Entities;
 using System.Reflection;
 using SelbeLix.WAP.Billing.Common.Billing;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.License;
+using Newtonsoft.Json;
+using DeploymentInfoOut = SelbeLix.WAP.VConnect.DataContracts.DeploymentInfoOut;
 
 namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
 {
