@@ -39,6 +39,9 @@ using SelbeLix.WAP.Billing.ApiClient.OperationsData;
 using SelbeLix.Csp.Common.Entities;
 using System.Reflection;
 using SelbeLix.WAP.Billing.Common.Billing;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.License;
+using Newtonsoft.Json;
+using DeploymentInfoOut = SelbeLix.WAP.VConnect.DataContracts.DeploymentInfoOut;
 
 namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
 {
