@@ -100,3 +100,21 @@ namespace SelbeLix.Tests
         }
     }
 }
+
+namespace SelbeLix.Tests
+{
+    // On Mono, the first use of System.Web's machine key (the vConnect tests' encrypted settings) swaps the
+    // configuration system for the web one, after which the test config's appSettings no longer read; the
+    // provider's settings are therefore read when the test assembly loads.
+    internal static class ReadProviderSettingsFirst
+    {
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Run() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SelbeLix.AzureStack.Billing.RP.Web.Common.BillingRpConfiguration).TypeHandle);
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
