@@ -144,12 +144,14 @@ namespace Microsoft.AzureStack.Configuration
 {
     using System.Configuration;
 
-    /// <summary>Reads the provider's settings from the appSettings of the application's config file.</summary>
+    /// <summary>Reads the provider's settings from the appSettings of the application's config file, as they are at its first use.</summary>
     public static class ConfigurationReader
     {
+        private static readonly System.Collections.Specialized.NameValueCollection Settings = new System.Collections.Specialized.NameValueCollection(ConfigurationManager.AppSettings);
+
         public static string GetString(string name)
         {
-            var value = ConfigurationManager.AppSettings[name];
+            var value = Settings[name];
             if (value == null) throw new ConfigurationErrorsException("Missing setting '" + name + "'.");
             return value;
         }

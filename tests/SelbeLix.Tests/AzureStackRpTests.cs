@@ -105,7 +105,7 @@ namespace SelbeLix.Tests
 {
     // On Mono, the first use of System.Web's machine key (the vConnect tests' encrypted settings) swaps the
     // configuration system for the web one, after which the test config's appSettings no longer read; the
-    // provider's settings are therefore read when the test assembly loads.
+    // provider's settings are therefore read when the test assembly loads (its configuration reader keeps them).
     internal static class ReadProviderSettingsFirst
     {
         [System.Runtime.CompilerServices.ModuleInitializer]
