@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
 using System.Linq;
-using EntityFramework.PostgreSQL;
-using Npgsql;
 using SelbeLix.Billing.WAP.Settings;
 using SelbeLix.WAP.Billing.Common.Alerts;
 using SelbeLix.WAP.Billing.Common.Contracts;
@@ -25,17 +22,7 @@ namespace SelbeLix.Tests
 
         private static CABillingRepoFactory MigratedDatabase()
         {
-            try { DbConfiguration.SetConfiguration(new PgDbConfiguration()); } catch (InvalidOperationException) { }
-            using (var conn = new NpgsqlConnection("Host=127.0.0.1;Database=postgres;Username=selbelix;Password=selbelix"))
-            {
-                conn.Open();
-                NpgsqlConnection.ClearAllPools();
-                using (var cmd = new NpgsqlCommand("DROP DATABASE IF EXISTS " + DbName + "; CREATE DATABASE " + DbName, conn)) cmd.ExecuteNonQuery();
-            }
-            using (var db = new BillingDbContext(ConnectionString))
-            {
-                Assert.True(db.Initialize(isAutoMigrate: true, isSeedData: true), db.InitializationErrorMessage);
-            }
+            Assert.True(BillingTestDatabase.Create(DbName, out var error), error);
             return new CABillingRepoFactory(PersistenceFactoryForBillingAgent.GetDatabaseSettingFromConnectionString(ConnectionString));
         }
 

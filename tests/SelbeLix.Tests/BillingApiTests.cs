@@ -6,9 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Xml.Linq;
-using System.Data.Entity;
-using EntityFramework.PostgreSQL;
-using Npgsql;
 using SelbeLix.WAP.Billing.Api;
 using SelbeLix.WAP.Billing.Api.Tasks;
 using SelbeLix.WAP.Billing.Common.Agent;
@@ -31,18 +28,7 @@ namespace SelbeLix.Tests
 
             public MigratedDatabase()
             {
-                try { DbConfiguration.SetConfiguration(new PgDbConfiguration()); } catch (InvalidOperationException) { }
-                using (var conn = new NpgsqlConnection("Host=127.0.0.1;Database=postgres;Username=selbelix;Password=selbelix"))
-                {
-                    conn.Open();
-                    NpgsqlConnection.ClearAllPools();
-                    using (var cmd = new NpgsqlCommand("DROP DATABASE IF EXISTS " + DbName + "; CREATE DATABASE " + DbName, conn)) cmd.ExecuteNonQuery();
-                }
-                using (var db = new BillingDbContext(ConnectionString))
-                {
-                    Initialized = db.Initialize(isAutoMigrate: true, isSeedData: true);
-                    Error = db.InitializationErrorMessage;
-                }
+                Initialized = BillingTestDatabase.Create(DbName, out Error);
             }
         }
 

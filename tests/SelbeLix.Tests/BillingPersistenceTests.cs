@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
 using System.Linq;
-using EntityFramework.PostgreSQL;
-using Npgsql;
 using SelbeLix.Csp.Common.Models;
 using SelbeLix.Payment.Contracts.Interfaces;
 using SelbeLix.Payment.Persistence.Sql.Data;
@@ -30,18 +27,7 @@ namespace SelbeLix.Tests
 
             public MigratedDatabase()
             {
-                try { DbConfiguration.SetConfiguration(new PgDbConfiguration()); } catch (InvalidOperationException) { }
-                using (var conn = new NpgsqlConnection("Host=127.0.0.1;Database=postgres;Username=selbelix;Password=selbelix"))
-                {
-                    conn.Open();
-                    NpgsqlConnection.ClearAllPools();
-                    using (var cmd = new NpgsqlCommand("DROP DATABASE IF EXISTS " + DbName + "; CREATE DATABASE " + DbName, conn)) cmd.ExecuteNonQuery();
-                }
-                using (var db = new BillingDbContext(ConnectionString))
-                {
-                    Initialized = db.Initialize(isAutoMigrate: true, isSeedData: true);
-                    Error = db.InitializationErrorMessage;
-                }
+                Initialized = BillingTestDatabase.Create(DbName, out Error);
             }
         }
 

@@ -1,11 +1,8 @@
 using System;
-using System.Data.Entity;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
-using EntityFramework.PostgreSQL;
-using Npgsql;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 using Xunit;
 
@@ -24,15 +21,7 @@ namespace SelbeLix.Tests
         {
             public MigratedDatabase()
             {
-                try { DbConfiguration.SetConfiguration(new PgDbConfiguration()); } catch (InvalidOperationException) { }
-                using (var conn = new NpgsqlConnection("Host=127.0.0.1;Database=postgres;Username=selbelix;Password=selbelix"))
-                {
-                    conn.Open();
-                    NpgsqlConnection.ClearAllPools();
-                    using (var cmd = new NpgsqlCommand("DROP DATABASE IF EXISTS " + DbName + "; CREATE DATABASE " + DbName, conn)) cmd.ExecuteNonQuery();
-                }
-                using (var db = new BillingDbContext(ConnectionString))
-                    Assert.True(db.Initialize(isAutoMigrate: true, isSeedData: true), db.InitializationErrorMessage);
+                Assert.True(BillingTestDatabase.Create(DbName, out var error), error);
             }
         }
 
