@@ -17,7 +17,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         public ResourceCommandScope? Scope { get; set; }
         public bool IsApprovalRequired { get; set; }
         public bool IsAutoDeployOnApproval { get; set; }
-        public Common.ParamDef ParamDef { get; set; }   //we store JSON version of this param def in the database. ParamDefJson
+        public SelbeLix.WAP.Common.ParamDef ParamDef { get; set; }   //we store JSON version of this param def in the database. ParamDefJson
         public string ScriptText { get; set; }
 
         public string ResourceType { get; set; }    //cloud service for azure connection

@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace SelbeLix.WAP.VConnect.DataContracts.Announcement
+{
+    public class AnnouncementInfoOut
+    {
+    }
+}

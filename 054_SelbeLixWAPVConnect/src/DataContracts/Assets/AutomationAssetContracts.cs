@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace SelbeLix.WAP.VConnect.DataContracts.Assets
+{
+    public class AutomationAssetInfoIn
+    {
+    }
+
+    public class AutomationAssetInfoOut
+    {
+    }
+}
