@@ -159,7 +159,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
             {
                 // Runs initialization with images; success and any error are read back from the
                 // context, not from an exception.
-                context.Initialize(firstForInitialization: true, initializeImages: true);
+                context.Initialize(isAutoMigrate: true, isSeedData: true);
                 return new UpgradeDBResult()
                 {
                     IsSuccess = context.IsFullyInitialized,

@@ -17,7 +17,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
     /// Helpers to render Razor views outside a real request and to turn payment form definitions
     /// into wizard forms.
     /// </summary>
-    public class DynamicUIHelper
+    public static class DynamicUIHelper
     {
         public static string RenderViewToString(string controllerName, string viewName, object viewData)
         {
@@ -48,7 +48,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
             protected override void ExecuteCore() {}
         }
 
-         public static GenericWizard ConvertToGenericWizard(FormDefinition formDefinition)
+         public static GenericWizard ConvertToGenericWizard(this FormDefinition formDefinition)
          {
             // Every field goes into one step; the wizard always has exactly one step.
             var step = new WizardStep() { Fields = new List<StepField>() };

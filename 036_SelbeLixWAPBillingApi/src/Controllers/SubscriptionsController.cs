@@ -20,6 +20,7 @@ using WebAPI.OutputCache;
 using SelbeLix.Billing.WAP;
 using SelbeLix.Infra.Common;
 using Uri = System.Uri;
+using ServiceUsageSummary = SelbeLix.WAP.Billing.Common.WAPContracts.ServiceUsageSummary;
 using SelbeLix.Infra.Operations.Persistence.Sql;
 using SelbeLix.Infra.Operations.Common;
 
@@ -58,7 +59,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
         public List<ISubscriptionData> GetSubscriptionList()
         {
             var subscriptionsService = RPSettingsService.CreateSubscriptionsService(RepoFactory);
-            var subscriptions = subscriptionsService.GetSubscriptions();
+            var subscriptions = subscriptionsService.GetSubscriptions(null);
             return subscriptions.ToList();
         }
 

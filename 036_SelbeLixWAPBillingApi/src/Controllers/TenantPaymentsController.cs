@@ -1,4 +1,5 @@
 namespace SelbeLix.WAP.Billing.Api.Controllers {
+    using SelbeLix.Billing.AppSettings.Model;
     using SelbeLix.Billing.WAP.Services;
     using SelbeLix.Billing.WAP.Settings;
     using SelbeLix.Payment.Contracts.Definitions;

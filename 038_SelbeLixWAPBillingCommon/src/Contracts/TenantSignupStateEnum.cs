@@ -16,6 +16,11 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
 
         // Names the billing persistence and jobs use.
         QuickVerificationApproved = 40,
-        QuickVerificationFailed = 50
+        QuickVerificationFailed = 50,
+
+        // Names the tenant payments controller uses.
+        SignUpCompleted_PaymentProfileAvailable = Approved,
+        SignUpCompleted_PaymentProfileAvailable_PaymentFailing = 60,
+        SignupRequestedResourcesAvailable_AwaitingApproval = Pending
     }
 }

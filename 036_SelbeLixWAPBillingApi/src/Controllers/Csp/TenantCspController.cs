@@ -21,6 +21,8 @@ using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Common;
 using Microsoft.WindowsAzure.Server.Management;
 using WebAPI.OutputCache;
+using SelbeLixOpError = SelbeLix.Infra.Common.SelbeLixOpError;
+using Utils = SelbeLix.WAP.Common.Utils;
 
 namespace SelbeLix.WAP.Billing.Api.Controllers.Csp
 {
@@ -265,7 +267,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers.Csp
                     {
                         foreach (var addOnOrder in addOnOrderIn)
                         {
-                            addOnOrder.ParentSubscriptionId = parentSubscription[0].id;
+                            addOnOrder.ParentSubscriptionId = parentSubscription[0].Id;
                             await _cspServiceProvider.CreateAddOnSubscription(addOnOrder);
                         }
                     }
@@ -277,7 +279,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers.Csp
             }
             catch (Exception ex)
             {
-                if (ex.IsFatal())
+                if (ExceptionExtensions.IsFatal(ex))
                 {
                     Log.WriteError("TenantCspController.CreateCspSubscription.QueueCspSubscriptionCreateOperationTemplate", ex.ToString());
                     throw;
@@ -299,7 +301,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers.Csp
             }
             catch (Exception ex)
             {
-                if (ex.IsFatal())
+                if (ExceptionExtensions.IsFatal(ex))
                     throw;
                 Log.WriteError("TenantCspController.CreateCspSubscription.QueueCspSubscriptionCreateOperationTemplate", ex.ToString());
             }

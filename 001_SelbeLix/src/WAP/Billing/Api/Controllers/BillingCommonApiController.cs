@@ -1,9 +1,6 @@
-using SelbeLix.WAP.Billing.Common.Helper;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.UI.ClientManager.Users;
 using SelbeLix.WAP.VConnect.DataContracts;
-using SelbeLix.WAP.VConnect.DataContracts.Filters;
 using System.Web;
 using System.Web.Http;
 
