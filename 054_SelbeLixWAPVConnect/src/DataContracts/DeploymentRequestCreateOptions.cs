@@ -2,6 +2,7 @@ using SelbeLix.WAP.Common;
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using System.Collections.Generic;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 
 namespace SelbeLix.WAP.VConnect.DataContracts

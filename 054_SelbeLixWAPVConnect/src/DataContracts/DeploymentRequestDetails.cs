@@ -1,6 +1,7 @@
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
 using System;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 using System.Collections.Generic;
 using Trisul.Workflows.Contracts.Models.RequestForm;
 

@@ -16,7 +16,7 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
         /// The flag and purpose tell the reader whether and how values are protected; they should
         /// match how they were written.
         /// </summary>
-        Dictionary<string, string> GetCustomProperties(bool isEncrypted, string protectPurpose);
+        Dictionary<string, string> GetCustomProperties(bool isEncrypted, string protectPurpose = null);
 
         bool IsEncrypted { get; set; }
 

@@ -61,6 +61,6 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
         /// </summary>
         void SetCustomProperty(string name, string value, bool isEncrypted = false, string protectPurpose = null);
 
-        Dictionary<string, string> GetCustomProperties(bool isEncrypted, string protectPurpose);
+        Dictionary<string, string> GetCustomProperties(bool isEncrypted, string protectPurpose = null);
     }
 }

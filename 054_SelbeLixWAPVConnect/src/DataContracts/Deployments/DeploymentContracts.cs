@@ -1,21 +1,44 @@
-using System;
-using System.Collections.Generic;
+using System.IO;
+using SelbeLix.WAP.Common;
 
 namespace SelbeLix.WAP.VConnect.DataContracts.Deployments
 {
-    public class VMConfigOut
-    {
-    }
-
+    /// <summary>
+    /// The parameter definition a tenant fills for a service request's resource command.
+    /// </summary>
     public class ServiceRequestTenantParamsOut
     {
+        public int CommandId { get; set; }
+        public int ConnectionId { get; set; }
+        public string Description { get; set; }
+        public ParamDef ParamDef { get; set; }
     }
 
+    /// <summary>
+    /// A file attached to a deployment request's form.
+    /// </summary>
     public class DeploymentRequestAttachmentData
     {
+        public string SubscriptionId { get; set; }
+        public long? RequestFormId { get; set; }
+        public long AttachmentId { get; set; }
+        public string Name { get; set; }
+        public bool IsCreateMode { get; set; }
+        public Stream StreamContent { get; set; }
     }
 
+    /// <summary>
+    /// The contents of a deployment request's attachment.
+    /// </summary>
     public class DeploymentRequestAttachmentDataOut
+    {
+        public byte[] FileContents { get; set; }
+    }
+
+    /// <summary>
+    /// A VM configuration as named by the API client.
+    /// </summary>
+    public class VMConfigOut
     {
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api.Data;
 
 namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
 {
