@@ -67,6 +67,10 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
         Succeeded = CreatedSuccessfully,
         Failed = ErrorCreating,
         DeletePending = DeleteRequested,
-        Deleted = DeletedSuccessfully
+        Deleted = DeletedSuccessfully,
+        Completed = CreatedSuccessfully,
+        InProgress = CreateInProgress,
+        Deleting = DeleteInProgress,
+        CallStarted = DeleteInProgress
     }
 }

@@ -171,7 +171,7 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts
     /// </summary>
     public class SubscriptionInput
     {
-        public SubscriptionData Subscription { get; set; }
+        public SelbeLix.ApiClient.DataContracts.Subscription Subscription { get; set; }
         public string[] QuotaNames { get; set; }
     }
 

@@ -78,7 +78,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.OpenStack
     {
         public Scope(string project)
         {
-            this.Project = new Project(project);
+            this.Project = new Project { ProjectId = project };
         } 
 
         [JsonProperty("project")]

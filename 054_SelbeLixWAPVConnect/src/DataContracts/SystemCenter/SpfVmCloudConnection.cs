@@ -22,6 +22,8 @@ namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
         public string VmmCloudId { get; set; }
         public string VmmCloudName { get; set; }
         public string OperationTemplatesDirectory { get; set; }
+        public bool IsSDNConfigured { get; set; }
+        public SpfProviderVersionEnum SpfProviderVersion { get; set; }
 
         public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.SpfVmCloud; } set { } }
 
