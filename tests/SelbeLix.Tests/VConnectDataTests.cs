@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using SelbeLix.ApiClient.DataContracts;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Migrations;
@@ -116,6 +119,32 @@ namespace SelbeLix.Tests
                 repo.SaveChanges();
                 var ids = repo.GetQuotaIds(new[] { "Silver", "Gold" });
                 Assert.Equal(new[] { repo.Quotas.Single(q => q.Name == "Silver").Id, repo.Quotas.Single(q => q.Name == "Gold").Id }, ids);
+            }
+        }
+
+        [Fact]
+        public void Subscriptions_ThroughTheContract()
+        {
+            using (var repo = Repository())
+            {
+                // The portal's subscription contract is stored and read back: state, co-admins and
+                // the tenant operation permissions (as the TenantOperationCommands quota setting).
+                // (UpdateSubscription creates a missing row without the default resource group and
+                // roles, which this database has no seed for.)
+                var subscriptions = new SubscriptionsRepository(repo);
+                subscriptions.UpdateSubscription(new Subscription { SubscriptionId = "sub-c", SubscriptionName = "Contract", AdminId = "admin@c", CoAdminIds = new List<string> { "a@c", "b@c" }, State = SubscriptionState.Suspended });
+                new SubscriptionPermissionsRepository(repo).AddOrUpdateSubscriptionPermissions("[{\"PermissionName\":\"StartVM\",\"IsAllowed\":true}]", "sub-c");
+
+                var back = subscriptions.GetSubscription("sub-c");
+                Assert.Equal("Contract", back.SubscriptionName);
+                Assert.Equal(SubscriptionState.Suspended, back.State);
+                Assert.Equal(new[] { "a@c", "b@c" }, back.CoAdminIds);
+                Assert.Contains("StartVM", back.QuotaSettings.Single(q => q.Key == "TenantOperationCommands").Value);
+                Assert.Null(subscriptions.GetSubscription("sub-none"));
+
+                // Soft-deleted again, so the other tests' active subscription counts don't see it.
+                repo.Subscriptions.Single(s => s.SubscriptionId == "sub-c").IsDeleted = true;
+                repo.SaveChanges();
             }
         }
     }

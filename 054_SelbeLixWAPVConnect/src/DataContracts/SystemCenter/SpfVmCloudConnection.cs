@@ -38,5 +38,17 @@ namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
             DataMapper.Map(data, this);
             DataMapper.FillProperties(this, data.GetCustomProperties(data.IsEncrypted, "PlatformConnectionsProtectKey"));
         }
+
+        /// <summary>The VMM stamp's id (VmmStampId as a Guid).</summary>
+        public Guid StampId()
+        {
+            return Guid.Parse(VmmStampId);
+        }
+
+        /// <summary>The VMM cloud's id (VmmCloudId as a Guid).</summary>
+        public Guid CloudId()
+        {
+            return Guid.Parse(VmmCloudId);
+        }
     }
 }
