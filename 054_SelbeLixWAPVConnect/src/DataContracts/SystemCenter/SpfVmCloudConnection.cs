@@ -22,6 +22,8 @@ namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
         public string VmmCloudId { get; set; }
         public string VmmCloudName { get; set; }
         public string OperationTemplatesDirectory { get; set; }
+        public bool IsSDNConfigured { get; set; }
+        public SpfProviderVersionEnum SpfProviderVersion { get; set; }
 
         public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.SpfVmCloud; } set { } }
 
@@ -35,6 +37,18 @@ namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
         {
             DataMapper.Map(data, this);
             DataMapper.FillProperties(this, data.GetCustomProperties(data.IsEncrypted, "PlatformConnectionsProtectKey"));
+        }
+
+        /// <summary>The VMM stamp's id (VmmStampId as a Guid).</summary>
+        public Guid StampId()
+        {
+            return Guid.Parse(VmmStampId);
+        }
+
+        /// <summary>The VMM cloud's id (VmmCloudId as a Guid).</summary>
+        public Guid CloudId()
+        {
+            return Guid.Parse(VmmCloudId);
         }
     }
 }
