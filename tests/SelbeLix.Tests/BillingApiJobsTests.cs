@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using System.Reflection;
+using System.Web.Http;
+using System.Web.Http.Dispatcher;
+using SelbeLix.Billing.WAP.Alerts.Mappers;
+using SelbeLix.Billing.WAP.Alerts.RuleProviders;
+using SelbeLix.WAP.Billing.Api;
+using SelbeLix.WAP.Billing.Common.Alerts;
+using SelbeLix.WAP.Billing.Common.Contracts;
+using SelbeLix.WAP.Billing.Common.Contracts.API;
+using SelbeLix.WAP.Billing.Common.DataContracts;
+using SelbeLix.WAP.Billing.Persistence.Sql;
+using SelbeLix.WAP.Billing.Persistence.Sql.Data;
+using SelbeLix.WAP.Common;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+    // The billing web API's jobs over HTTP: its own WebApiConfig hosted in-process on a migrated database.
+    public class BillingApiJobsTests : IClassFixture<BillingApiJobsTests.MigratedDatabase>
+    {
+        private const string DbName = "selbelix_test_billingapijobs";
+        private const string ConnectionString = "Data Source=127.0.0.1;Initial Catalog=" + DbName + ";User ID=selbelix;Password=selbelix";
+
+        // A migrated database, made the app's database the way its RP database settings are kept
+        // (DatabaseServer/Name/User/Password in the local key-value store), taken out again at the end.
+        public class MigratedDatabase : IDisposable
+        {
+            private static readonly Dictionary<string, string> Settings = new Dictionary<string, string>
+                { { "DatabaseServer", "127.0.0.1" }, { "DatabaseName", DbName }, { "DatabaseUser", "selbelix" }, { "DatabasePassword", "selbelix" } };
+            public readonly bool Initialized;
+            public readonly string Error;
+
+            public MigratedDatabase()
+            {
+                Initialized = BillingTestDatabase.Create(DbName, out Error);
+                Dispose();
+                foreach (var setting in Settings) KeyValueDataStore.Data.Add(new KeyValueSetting(setting.Key, setting.Value));
+            }
+
+            public void Dispose()
+            {
+                foreach (var key in Settings.Keys.Where(k => KeyValueDataStore.Data.Get().Any(s => s.Key == k)))
+                    KeyValueDataStore.Data.Delete(key);
+            }
+        }
+
+        private readonly MigratedDatabase _database;
+
+        public BillingApiJobsTests(MigratedDatabase database)
+        {
+            _database = database;
+            Assert.True(_database.Initialized, _database.Error);
+        }
+
+        private static HttpClient Client()
+        {
+            var config = new HttpConfiguration();
+            WebApiConfig.Register(config);
+            // What Register adds to the application's (global) configuration.
+            config.Filters.Add(new SelbeLixExceptionHandler());
+            // Controllers of this app only (the test process holds other apps' controllers of the same names).
+            config.Services.Replace(typeof(IAssembliesResolver), new ApiAssembly());
+            return new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
+        }
+
+        private class ApiAssembly : IAssembliesResolver
+        {
+            public ICollection<Assembly> GetAssemblies() => new[] { typeof(WebApiConfig).Assembly };
+        }
+
+        private static async Task<string> Body(HttpResponseMessage response, bool success = true)
+        {
+            var body = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode == success, response.StatusCode + ": " + body);
+            return body;
+        }
+
+        private static BillingDbContext Db() => new BillingDbContext(ConnectionString);
+
+        [Fact]
+        public async Task RPDatabaseSettings_ReadBack_AndAChangeCheckedAgainstTheServer()
+        {
+            using (var client = Client())
+            {
+                var settings = await (await client.GetAsync("admin/settings/GetRPDBSettings")).Content.ReadAsAsync<Dictionary<string, string>>();
+                Assert.Equal(DbName, settings["DatabaseName"]);
+                // New settings are checked by connecting to SQL Server first, which isn't here.
+                var change = await client.PutAsJsonAsync("admin/settings/UpdateRPDBSettings", new RPSettings { { "DatabaseServer", "127.0.0.1" }, { "DatabaseName", "other" } });
+                Assert.Contains("Settings provided is invalid", await Body(change, false));
+            }
+        }
+
+        [Fact]
+        public async Task Subscriptions_ListedFromTheDatabase_AndAnEmptyIdRefused()
+        {
+            using (var db = Db())
+            {
+                db.Add(new SubscriptionData { SubscriptionId = "7f0c1e2a-0000-4000-8000-000000000001", PlanName = "Api plan", AdminId = "erin@billing.test" });
+                db.SaveChanges();
+            }
+            using (var client = Client())
+            {
+                Assert.Contains("erin@billing.test", await Body(await client.GetAsync("admin/subscriptions")));
+
+                var empty = await client.PostAsJsonAsync("admin/subscriptions", new WapSubscription { SubscriptionId = "", AdminId = "erin@billing.test" });
+                Assert.Equal(HttpStatusCode.BadRequest, empty.StatusCode);
+                Assert.Contains("The subscription id is empty.", await Body(empty, false));
+
+                // A well-formed one is refused by the licence check: no licence is activated.
+                var added = await client.PostAsJsonAsync("admin/subscriptions", new WapSubscription { SubscriptionId = Guid.NewGuid().ToString(), AdminId = "erin@billing.test" });
+                Assert.Contains("No valid license for Core", await Body(added, false));
+            }
+        }
+
+        [Fact]
+        public async Task PricingProfiles_ListedWithTheirProviders()
+        {
+            using (var db = Db())
+            {
+                db.Add(new PricingProfileData { ProfileName = "api-gold", ISOCurrencySymbol = "EUR", CurrencySymbol = "E", Region = "default" });
+                db.SaveChanges();
+            }
+            using (var client = Client())
+            {
+                var body = await Body(await client.GetAsync("admin/PricingProfile/ListPricingProfile"));
+                Assert.Contains("api-gold", body);
+                Assert.Contains("\"default\"", body);
+            }
+        }
+
+        [Fact]
+        public async Task AlertRules_AddRefusedWithoutLicence_StoredRulesListed()
+        {
+            var rule = new NotificationRuleIn
+            {
+                DisplayName = "Api low credit", Applicability = "AllSubscriptions", NotificationEmails = "ops@billing.test", IsEnabled = true,
+                RuleParams = new Dictionary<string, string> { { LowCreditValueAlertRuleProvider.Condition_LessThan, "10" }, { LowCreditValueAlertRuleProvider.Condition_GreaterThan, "0" } }
+            };
+            using (var db = Db())
+            {
+                db.AlertRules.Add(new AlertRuleData(LowCreditValueRuleMapper.MapToAlertRule(rule)));
+                db.SaveChanges();
+            }
+            using (var client = Client())
+            {
+                var rules = await Body(await client.GetAsync("admin/Notifications/ListRules"));
+                Assert.Contains("Api low credit", rules);
+                Assert.Contains("ops@billing.test", rules);
+
+                rule.DisplayName = "Second";
+                rule.RuleProviderId = LowCreditValueAlertRuleProvider.RuleProviderId;
+                var add = await client.PostAsJsonAsync("admin/Notifications/AddRule", rule);
+                Assert.Contains("No valid license for Core", await Body(add, false));
+            }
+        }
+
+        [Fact]
+        public async Task Credits_AddedThenCurrentBalance()
+        {
+            using (var client = Client())
+            {
+                var add = await client.PostAsJsonAsync("api/credits/azurepack/AddUserCredits", new UserCreditsInfo { UserId = "gina@billing.test", CreditBalance = 40m });
+                Assert.Contains("\"IsSuccess\":true", await Body(add));
+                await client.PostAsJsonAsync("api/credits/azurepack/AddUserCredits", new UserCreditsInfo { UserId = "gina@billing.test", CreditBalance = 2.5m });
+
+                var balance = await client.GetAsync("api/credits/azurepack/CurrentBalance?userId=gina@billing.test");
+                Assert.Contains("\"Result\":42.5", await Body(balance));
+            }
+        }
+    }
+}
