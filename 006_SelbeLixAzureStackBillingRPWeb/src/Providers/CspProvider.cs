@@ -194,7 +194,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
                 throw new ArgumentException("Bad request");
             }
 
-            var offer = await AdminClient.GetCspOfferById(cspOfferId);
+            var offer = (await AdminClient.GetCspOfferById(cspOfferId)).FirstOrDefault(o => o.Id == cspOfferId);
 
             return offer;
         }

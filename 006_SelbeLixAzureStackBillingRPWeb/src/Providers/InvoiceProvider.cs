@@ -130,6 +130,14 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
             return invoice;
         }
 
+        /// <summary>
+        /// The billing API keeps every invoice: refused as the admin's delete is.
+        /// </summary>
+        public Task DeleteInvoiceAsync(string subscriptionId, string locationName, string invoiceName)
+        {
+            return new AdminInvoiceProvider().DeleteInvoiceAsync(subscriptionId, locationName, invoiceName);
+        }
+
         public async Task<InvoicePDF> DownloadInvoicesAsync(string subscriptionId, int invoiceId)
         {
             return await this.TenantClient.DownloadInvoiceAsync(subscriptionId, invoiceId);

@@ -1,6 +1,7 @@
 namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
 {
     using System;
+    using System.Linq;
     using System.Net.Http;
     using System.Threading.Tasks;
     using SelbeLix.WAP.Billing.ApiClient;
@@ -33,12 +34,18 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
             // Only the first 200 entries of the profile are requested; a profile with more metered
             // prices returns a truncated list.
             var query = new Microsoft.WindowsAzure.Management.Models.Query() { Take = 200 };            
-            return await this.adminClient.ListMeteredPricingData(profileId, null, false, query);
+            var result = await this.adminClient.ListMeteredPricingData(profileId, null, false, query);
+            return new Microsoft.WindowsAzure.Management.Models.QueryResult<MeteredResourcePricingOut>
+            {
+                items = result.items.Cast<MeteredResourcePricingOut>().ToList(),
+                totalCount = result.totalCount,
+                filteredTotalCount = result.filteredTotalCount
+            };
         }
         
         public async Task<MeteredResourcePricingOut> CloneMeteredPricingDataAsync(long id)
         {
-            return await this.adminClient.CloneMeteredPricingData(id);
+            return (MeteredResourcePricingOut)await this.adminClient.CloneMeteredPricingData(id);
         }
        
         public async Task DeleteMeteredPricingDataAsync(long id)

@@ -12,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Management.Automation;
 using System.Threading.Tasks;
+using Constants = SelbeLix.WAP.Billing.Common.Settings.Constants;
 
 namespace SelbeLix.Billing.WAP.Quota
 {

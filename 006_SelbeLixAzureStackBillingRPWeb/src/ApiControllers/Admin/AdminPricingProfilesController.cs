@@ -172,7 +172,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.ApiControllers.Admin
         {
             // Only the body is passed on, so the pricingProfileId in the route does not pick which
             // profile is updated.
-            await pricingProfileProvider.UpdatePricingProfileDetailsAsync(pricingData);
+            await pricingProfileProvider.UpdateProfileDetailsAsync(pricingData);
             return new HttpResponseMessage(HttpStatusCode.OK);
         }
 
@@ -237,7 +237,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.ApiControllers.Admin
         {
             // The list comes from the request body and is passed to the provider together with the
             // route's profile id.
-            await pricingProfileProvider.UpdateMeteredResources(pricingProfileId, meteredResourcesList);
+            await pricingProfileProvider.UpdateMeteredResourcesAsync(pricingProfileId, meteredResourcesList);
             return new HttpResponseMessage(HttpStatusCode.OK);
         }
 
