@@ -21,8 +21,16 @@ namespace SelbeLix.Tests
     {
         private const string SubscriptionId = "7b2d0a3c-1e55-4e8a-9c1f-2f1a5e6d4b21";
 
-        // Builds what WebApiConfig.Register builds (WebApiConfig waits on the resolver, whose CSP
-        // controllers are left out), with the given certificate handler.
+        // The provider's own configuration (handlers, exception filter, ControllerDependencyResolver, attribute routes).
+        private static HttpClient HostAsConfigured()
+        {
+            var config = new HttpConfiguration();
+            SelbeLix.AzureStack.Billing.RP.Web.WebApiConfig.Register(config, new TraceLogger());
+            config.EnsureInitialized();
+            return new HttpClient(new HttpServer(config));
+        }
+
+        // The same pipeline with another certificate handler.
         private static HttpClient Host(CertificateAuthorizationDelegatingHandler certificateHandler)
         {
             var config = new HttpConfiguration();
@@ -33,9 +41,6 @@ namespace SelbeLix.Tests
             config.EnsureInitialized();
             return new HttpClient(new HttpServer(config));
         }
-
-        private static HttpClient HostAsConfigured() =>
-            Host(new CertificateAuthorizationDelegatingHandler(BillingRpConfiguration.AdminAuthenticationMetadataEndpoint, BillingRpConfiguration.TenantAuthenticationMetadataEndpoint, new TraceLogger()));
 
         private static HttpResponseMessage PutSubscription(HttpClient client, string state, string ns, string quotaType, string quotaIds)
         {
@@ -79,6 +84,22 @@ namespace SelbeLix.Tests
 
             Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
             Assert.Contains("not authorized", response.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void TenantInvoiceResourcePutIsAnsweredWithTheResource()
+        {
+            var request = new HttpRequestMessage(HttpMethod.Put, "http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing/locations/local/invoices/inv-42")
+            {
+                Content = new StringContent("{\"name\":\"inv-42\",\"location\":\"local\",\"properties\":{\"amount\":12.5}}", Encoding.UTF8, "application/json")
+            };
+
+            var response = HostAsConfigured().SendAsync(request).Result;
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            var body = response.Content.ReadAsStringAsync().Result;
+            Assert.Contains("inv-42", body);
+            Assert.Contains("12.5", body);
         }
 
         // ARM's certificate check with the signing certificates its metadata endpoint lists (none here):
