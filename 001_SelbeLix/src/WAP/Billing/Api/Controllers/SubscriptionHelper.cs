@@ -4,12 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using SelbeLix.WAP.Billing.Common;
-using SelbeLix.Billing.Entity;
 using SelbeLix.WAP.Common;
 using System.Data.SqlClient;
 using System.Data.Entity.Core.Objects;
 using System.Data;
-using SelbeLix.WAP.VConnect.DataContracts.Filters;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.Billing.Common.Contracts;
 
