@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Text;
 using System.Web.Http;
 using System.Web.Http.Dependencies;
+using System.Web.Http.Dispatcher;
 using Microsoft.Azure.ResourceProvider.Authorization;
 using Microsoft.Azure.ResourceProvider.WebApiLayer.Http;
 using SelbeLix.AzureStack.Billing.RP.Web.ApiControllers;
@@ -26,8 +27,17 @@ namespace SelbeLix.Tests
         {
             var config = new HttpConfiguration();
             SelbeLix.AzureStack.Billing.RP.Web.WebApiConfig.Register(config, new TraceLogger());
+            config.Services.Replace(typeof(IAssembliesResolver), new RpAssembly());
             config.EnsureInitialized();
             return new HttpClient(new HttpServer(config));
+        }
+
+        // Controllers of the provider only: the billing web API, also loaded in the test process, has
+        // controllers of the same names (Subscriptions, AdminInvoices...), which would hide these.
+        private class RpAssembly : IAssembliesResolver
+        {
+            public System.Collections.Generic.ICollection<System.Reflection.Assembly> GetAssemblies() =>
+                new[] { typeof(SelbeLix.AzureStack.Billing.RP.Web.WebApiConfig).Assembly };
         }
 
         // The same pipeline with another certificate handler.
@@ -37,6 +47,7 @@ namespace SelbeLix.Tests
             config.MessageHandlers.Add(certificateHandler);
             config.Filters.Add(new ResourceProviderExceptionFilterAttribute(new TraceLogger()));
             config.DependencyResolver = new SubscriptionsResolver();
+            config.Services.Replace(typeof(IAssembliesResolver), new RpAssembly());
             config.MapHttpAttributeRoutes();
             config.EnsureInitialized();
             return new HttpClient(new HttpServer(config));

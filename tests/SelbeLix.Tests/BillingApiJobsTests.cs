@@ -135,6 +135,35 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
+        public async Task Invoices_ListedForTheAdmin()
+        {
+            var end = new DateTime(2026, 11, 1);
+            using (var db = Db())
+            {
+                db.Add(new SubscriptionData { SubscriptionId = "sub-api-inv", PlanName = "Invoice plan", AdminId = "frank@billing.test" });
+                db.AddInvoiceLineItems(new BillingInvoiceData
+                {
+                    SubscriptionId = "sub-api-inv", AccountUserId = "frank@billing.test", InvoiceStartTime = end.AddMonths(-1), InvoiceEndTime = end,
+                    InvoiceCreatedTime = end, ISOCurrencySymbol = "USD", CurrencySymbol = "$",
+                    LineItems = new List<BillingInvoiceLineItemData> { new BillingInvoiceLineItemData { Description = "CPU hours", Quantity = 4, UnitPrice = 0.75m, Amount = 3m } }
+                });
+                db.SaveChanges();
+            }
+            // The invoices controller keeps its tool and data folders under the app's folder, which a web host names.
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            try
+            {
+                using (var client = Client())
+                {
+                    var body = await Body(await client.GetAsync("admin/Invoice/GetInvoices?isSendAllInvoices=true"));
+                    Assert.Contains("sub-api-inv", body);
+                    Assert.Contains("frank@billing.test", body);
+                }
+            }
+            finally { AppDomain.CurrentDomain.SetData(".appPath", null); }
+        }
+
+        [Fact]
         public async Task AlertRules_AddRefusedWithoutLicence_StoredRulesListed()
         {
             var rule = new NotificationRuleIn
