@@ -1,11 +1,5 @@
 using SelbeLix.WAP.Common;
-using SelbeLix.Operations.Common.OperationTemplates.PreDefinedOperationTemplates.AzurePaaS;
-using SelbeLix.Admin.Common.Models;
 using SelbeLix.WAP.Common.Utilities;
-using SelbeLix.Operations.Common.OperationTemplates.PreDefinedOperationTemplates.Azure;
-using SelbeLix.Operations.Common.OperationTemplates.PreDefinedOperationTemplates.AzureStack;
-using SelbeLix.Operations.Common.OperationTemplates.PreDefinedOperationTemplates.HyperV;
-using SelbeLix.Operations.Common.OperationTemplates.PreDefinedOperationTemplates.VMware;
 
 namespace SelbeLix.Operations.Common
 {

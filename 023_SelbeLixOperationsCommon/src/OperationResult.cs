@@ -67,9 +67,9 @@ namespace SelbeLix.Operations.Common
             return result;
         }
 
-        public static OperationResult GetWaitForAsyc(string message, object asyncState)
+        public static OperationResult GetWaitForAsyc(string message, object asyncState, double percentComplete = -1)
         {
-            return Get(OperationResultStatus.WaitingForAsyncCompletion, message, null, null, asyncState);
+            return Get(OperationResultStatus.WaitingForAsyncCompletion, message, null, null, asyncState, percentComplete);
         }
 
         public static OperationResult GetWaitingExecutionStatus(string message, object asyncState = null, double percentComplete = -1)

@@ -602,7 +602,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
         /// <param name="instanceId">Id of the instance.</param>
         /// <param name="device">name of the device to be attached.</param>
         /// <returns>attach volume response.</returns>
-        public async Task<AttachVolumeResponse> AttachVolume(string volumeId, string instanceId, string device)
+        public async Task<AttachVolumeResponse> AttachVolume(string volumeId, string instanceId, string device = null)
         {
             AttachVolumeRequest request = new AttachVolumeRequest()
             {

@@ -218,7 +218,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws.Operations
 
         protected void UpdateVMConfigStatus(IVConnectOpsProviderRepository context,
                                             OperationResult result,
-                                            string vmUniqueId)
+                                            string vmUniqueId = null)
         {
             // No null check: a missing configuration row throws here.
             IVMConfigData vmConfig = context.GetVMConfig(SubscriptionId, VMConfigDataId);

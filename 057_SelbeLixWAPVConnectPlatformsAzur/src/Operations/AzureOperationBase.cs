@@ -6,7 +6,6 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
     using Public.Contracts;
     using Microsoft.Azure.Management.Compute.Models;
     using Microsoft.Azure.Management.Storage.Models;
-    using CommonConstants = SelbeLix.Operations.Common.Constants;
     using Microsoft.Azure.Management.Websites.Models;
 
     public abstract class AzureOperationBase : VConnectOperation

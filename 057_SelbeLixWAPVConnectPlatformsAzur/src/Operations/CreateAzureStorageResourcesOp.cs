@@ -4,7 +4,6 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
     using SelbeLix.WAP.VConnect.Platforms.Azure;
     using SelbeLix.Operations.Common;
     using Public.Contracts;
-    using CommonConstants = SelbeLix.Operations.Common.Constants;
 
     /// <summary>
     /// Ensures a storage account and a blob container inside it exist. Either one is reused if

@@ -51,7 +51,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.OpenStack.Operations
         /// </summary>
         protected virtual ParameterValues GetParamValues(Public.Contracts.Provider.IVMConfigData config)
         {
-            ParameterValues pv = ((AbstractOperation)this).GetInputParamValues();
+            ParameterValues pv = GetInputParamValues();
             if (config == null) return pv;
                 var paramDefValues = ApiClient.DataContracts.ParamDefHelper.GetParamValues(config.TemplateDefParamValuesString);
             foreach (var ikvp in paramDefValues.Values)

@@ -245,11 +245,11 @@ namespace SelbeLix.WAP.VConnect.Platforms.OpenStack.Operations
         {
             string networkName = "";
             
-            foreach (var pair in ParamDefHelper.GetParamValues(paramValuesString))
+            foreach (var pair in ParamDefHelper.GetParamValues(paramValuesString).Values)
             {
-                if (pair.Value.Name.Equals("NetworkName", StringComparison.OrdinalIgnoreCase))
+                if (pair.Name.Equals("NetworkName", StringComparison.OrdinalIgnoreCase))
                 {
-                    networkName = pair.Value.Value;
+                    networkName = pair.Value;
                     break;
                 }
             }
@@ -257,7 +257,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.OpenStack.Operations
             var openStackClient = GetOpenStackClient(context, Connection.ProjectId);
             // Matches network names exactly and case-sensitively; with duplicate names the first
             // one returned wins.
-            var networkRef = Task.Run(() => openStackClient.GetNetworks(Connection.ProjectId)).Result.Networks.Where(x => x.NetworkName == networkName).Select(x => x.id).FirstOrDefault();
+            var networkRef = Task.Run(() => openStackClient.GetNetworks(Connection.ProjectId)).Result.Networks.Where(x => x.NetworkName == networkName).Select(x => x.NetworkId).FirstOrDefault();
 
             if (string.IsNullOrEmpty(networkRef))
             {
