@@ -1,6 +1,5 @@
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
-using SelbeLix.WAP.VConnect.ApiClient.Contracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Azure;

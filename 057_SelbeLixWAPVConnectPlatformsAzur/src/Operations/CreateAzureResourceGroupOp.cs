@@ -6,14 +6,11 @@ using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Microsoft.Azure.Management.Network;
 using Microsoft.Azure.Management.Network.Models;
-using Microsoft.Azure.Management.ResourceManager.Fluent;
-using Microsoft.Azure.Management.ResourceManager.Fluent.Core;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Azure.Management.Resources.Models;
-using Microsoft.Azure.Management.ResourceManager;
 using System.Net.Http;
 
 namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations

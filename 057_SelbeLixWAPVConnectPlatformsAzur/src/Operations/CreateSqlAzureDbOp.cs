@@ -1,7 +1,6 @@
 using System.Data.SqlClient;
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.Platforms.Azure.Operations;
-using SelbeLix.WAP.VConnect.Platforms.Azure.Operations.Extensions;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 
 namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations

@@ -1,6 +1,5 @@
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.Platforms.Azure.Operations;
-using SelbeLix.WAP.VConnect.Platforms.Azure.Operations.Extensions;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 
 namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations

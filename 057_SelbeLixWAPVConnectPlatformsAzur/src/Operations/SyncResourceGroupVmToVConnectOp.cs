@@ -6,8 +6,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
 
     using ApiClient.DataContracts.VM;
 
-    using Common.VConnect;
-    using Common.VConnect.Operation;
+    using SelbeLix.WAP.Common.VConnect;
 
     using DataContracts;
 

@@ -4,7 +4,6 @@ using SelbeLix.WAP.VConnect.Platforms.Azure.Operations;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using System;
 using Microsoft.Azure.Management.WebSites.Models;
-using SelbeLix.WAP.VConnect.Platforms.Azure.Operations.Extensions;
 
 namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
 {

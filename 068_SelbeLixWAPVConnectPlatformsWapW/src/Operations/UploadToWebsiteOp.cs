@@ -57,7 +57,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.WapWebsites.Operations
 
 			try
 			{
-				var wdHelper = new WebDeployHelper();
+				var wdHelper = new DeploymentObjects.WebDeployHelper();
 				// Trace messages are only reported when the deployment throws; the success result
 				// carries just the change and byte counts.
 				wdHelper.DeploymentTraceEventHandler += WdHelper_DeploymentTraceEventHandler;
