@@ -9,6 +9,7 @@ namespace SelbeLix.Operations.Common
 		Assigned = 10,
 		Queued = 20,
 		Running = 30,
+		InProgress = Running,
 		Retry = 50,
 		Paused = 100,
 		CanceledByUser = 200,

@@ -22,6 +22,7 @@ namespace SelbeLix.Operations.Common
         public OperationResultStatus ResultStatus { get; set; }
         public DateTime ResultTimestamp { get; set; }
         public string HostOutput { get; set; }
+        public string ResultDisplayMessage { get; set; }
 
         public static OperationResult Get(OperationResultStatus status, string message, string exception, JsonParameters result = null, object asyncState = null, double percentComplete = -1)
         {
@@ -67,9 +68,9 @@ namespace SelbeLix.Operations.Common
             return result;
         }
 
-        public static OperationResult GetWaitForAsyc(string message, object asyncState, double percentComplete = -1)
+        public static OperationResult GetWaitForAsyc(string message, object asyncState, double percentComplete = -1, JsonParameters result = null)
         {
-            return Get(OperationResultStatus.WaitingForAsyncCompletion, message, null, null, asyncState, percentComplete);
+            return Get(OperationResultStatus.WaitingForAsyncCompletion, message, null, result, asyncState, percentComplete);
         }
 
         public static OperationResult GetWaitingExecutionStatus(string message, object asyncState = null, double percentComplete = -1)

@@ -10,6 +10,7 @@ namespace SelbeLix.Operations.Common
 		WaitingForAsyncCompletion = 50,
 		WaitForAsync = WaitingForAsyncCompletion,
 		Waiting = WaitingForAsyncCompletion,
+		Wait = WaitingForAsyncCompletion,
 		RetryableError = 100,
 		Retryable = RetryableError,
 		FailureRetryable = RetryableError,
@@ -17,6 +18,7 @@ namespace SelbeLix.Operations.Common
 		Success = CompletedWithSuccess,
 		CompletedWithError = 300,
 		Failed = CompletedWithError,
+		Error = CompletedWithError,
 		FailureNonRetryable = CompletedWithError,
 		WaitingForApproval = 400
 	}

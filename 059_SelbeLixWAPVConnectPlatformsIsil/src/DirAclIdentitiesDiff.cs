@@ -1,5 +1,4 @@
 using SelbeLix.WAP.VConnect.DataContracts.IsilonOneFS;
-using SelbeLix.WAP.VConnect.DataContracts.IsilonOneFS.Account;
 using SelbeLix.WAP.VConnect.Platforms.IsilonOneFs.Services;
 
 namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs

@@ -23,7 +23,7 @@ namespace Microsoft.Azure.Management.WebSites.Models
 
     public abstract class WebResource { public string Id { get; set; } public string Name { get; set; } public string Location { get; set; } public string Type { get; set; } public IDictionary<string, string> Tags { get; set; } }
 
-    public class SkuDescription { public string Name { get; set; } public string Tier { get; set; } public string Size { get; set; } public string Family { get; set; } public int? Capacity { get; set; } }
+    public class SkuDescription { public SkuDescription() { } public SkuDescription(string name, string tier, string size, string family, int? capacity) { Name = name; Tier = tier; Size = size; Family = family; Capacity = capacity; } public string Name { get; set; } public string Tier { get; set; } public string Size { get; set; } public string Family { get; set; } public int? Capacity { get; set; } }
     public class ServerFarmWithRichSku : WebResource { public SkuDescription Sku { get; set; } public string ServerFarmWithRichSkuName { get; set; } public int? NumberOfSites { get; set; } }
     public class ServerFarmCollection { public IList<ServerFarmWithRichSku> Value { get; set; } = new List<ServerFarmWithRichSku>(); public string NextLink { get; set; } }
 
@@ -38,6 +38,13 @@ namespace Microsoft.Azure.Management.WebSites.Models
         public string DefaultHostName { get; set; }
         public IList<HostNameSslState> HostNameSslStates { get; set; }
         public SiteConfig SiteConfig { get; set; }
+        public string SiteName { get; set; }
+        public string ResourceGroup { get; set; }
+        public string RepositorySiteName { get; set; }
+        public string OutboundIpAddresses { get; set; }
+        public bool? ClientAffinityEnabled { get; set; }
+        public bool? ClientCertEnabled { get; set; }
+        public int? ContainerSize { get; set; }
     }
 
     public class VirtualApplication { public string VirtualPath { get; set; } public string PhysicalPath { get; set; } public bool? PreloadEnabled { get; set; } }
@@ -48,6 +55,8 @@ namespace Microsoft.Azure.Management.WebSites.Models
         public string ScmType { get; set; }
         public string NetFrameworkVersion { get; set; }
         public string PhpVersion { get; set; }
+        public string JavaVersion { get; set; }
+        public string PythonVersion { get; set; }
         public bool? Use32BitWorkerProcess { get; set; }
         public bool? WebSocketsEnabled { get; set; }
         public IList<string> DefaultDocuments { get; set; }
@@ -55,7 +64,7 @@ namespace Microsoft.Azure.Management.WebSites.Models
     }
 
     public class StringDictionary : WebResource { public IDictionary<string, string> Properties { get; set; } = new Dictionary<string, string>(); }
-    public class ConnStringValueTypePair { public string Value { get; set; } public DatabaseServerType Type { get; set; } }
+    public class ConnStringValueTypePair { public ConnStringValueTypePair() { } public ConnStringValueTypePair(DatabaseServerType type, string value) { Type = type; Value = value; } public string Value { get; set; } public DatabaseServerType Type { get; set; } }
     public class ConnectionStringDictionary : WebResource { public IDictionary<string, ConnStringValueTypePair> Properties { get; set; } = new Dictionary<string, ConnStringValueTypePair>(); }
     public class HostNameBinding : WebResource { public string SiteName { get; set; } public HostNameType? HostNameType { get; set; } public string DomainId { get; set; } }
     public class CsmPublishingProfileOptions { public string Format { get; set; } }

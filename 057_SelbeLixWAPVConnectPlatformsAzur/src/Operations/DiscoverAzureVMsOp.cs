@@ -1,5 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
+using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.Api.Data.Discovery;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.DataContracts;

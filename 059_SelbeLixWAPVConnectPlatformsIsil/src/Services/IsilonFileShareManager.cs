@@ -1,4 +1,3 @@
-using SelbeLix.WAP.VConnect.Platforms.IsilonOneFs.Client;
 using System;
 using System.Collections.Generic;
 using System.IO;
