@@ -14,6 +14,7 @@ namespace SelbeLix.WAP.Common
         Unhealthy = 5,
         Starting = 6,
         Stopping = 7,
+        Inprocess = 8,
     }
 
     /// <summary>

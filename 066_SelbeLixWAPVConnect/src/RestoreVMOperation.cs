@@ -1,3 +1,4 @@
+using SelbeLix;
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;

@@ -1,3 +1,4 @@
+using SelbeLix;
 using SelbeLix.Operations.Common;
 using Newtonsoft.Json;
 using SelbeLix.WAP.Common;
