@@ -15,5 +15,11 @@ namespace SelbeLix.WAP.Common
             public const string RegionName = "HybrRegion";
             public const string ServiceInstanceName = "HybrServiceInstance";
         }
+
+        /// <summary>
+        /// Log levels of a VM's operation log entry (UpdateVMConfigLastOperation's logLevel).
+        /// </summary>
+        public const string OperationStepErrored = "ERROR";
+        public const string OperationStepInprogress = "INFO";
     }
 }

@@ -136,11 +136,11 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
             using (IVConnectRepository context = GetDataContext())
             {
                 IVMConfigData theVMConfig = context.VMConfigDatas.Single(v => v.Id == vmConfigId);
-                if (theVMConfig.DesiredState == ResourceConfigState.Final)
+                if (theVMConfig.DesiredState == ResourceConfigState.Created)
                 {
                     throw new ApplicationException("VM Creation has been moved as a Deployment op"); 
                 }
-                else if (theVMConfig.DesiredState == ResourceConfigState.Initial)
+                else if (theVMConfig.DesiredState == ResourceConfigState.Deleted)
                 {
                     // Handled by UpdateAzurePack2State
                 }

@@ -25,7 +25,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 		private readonly bool _consolidate;
 		private readonly bool _removeAll;
 		private readonly ICallLogData _calllog;
-		private static readonly VConnectDataContext dbContext = ConfigSettingDataStore.Data.Default.GetDataContext();
+		private static readonly VConnectDataContext dbContext = (VConnectDataContext)ConfigSettingDataStore.Data.Default.GetDataContext();
 		public RemoveSnapshotLongRunningJob(IVConnectRepositoryFactory repositoryFactory, string id, SnapshotInput snapshot, IVMConfigData vmData, VSphereClient vSphereClient, bool removeChildren, bool consolidate, ICallLogData calllog)
 			: base(repositoryFactory, id, id)
 		{

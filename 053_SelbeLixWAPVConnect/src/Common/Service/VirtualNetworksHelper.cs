@@ -2,7 +2,6 @@ using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data;
 using System;
 using System.Linq;
-using VirtualMachines.Common.Exceptions;
 
 namespace SelbeLix.WAP.VConnect.Common.Service
 {

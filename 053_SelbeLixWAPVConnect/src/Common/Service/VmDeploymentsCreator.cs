@@ -7,7 +7,6 @@ using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using System;
 using System.Collections.Generic;
-using VirtualMachines.Common;
 
 namespace SelbeLix.WAP.VConnect.Common.Service
 {

@@ -1,6 +1,5 @@
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data;
 using System.Collections.Generic;
-using VirtualMachines.Common.Exceptions;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.Common.Permissions;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;

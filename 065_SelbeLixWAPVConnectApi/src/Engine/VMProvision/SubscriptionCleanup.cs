@@ -54,7 +54,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine.VMProvision
                     continue;
                 }
                 var hc = new VSphereConnectionData(pc);
-                var scriptEx = new OnDeleteRP(hc, vm.SubscriptionId, vm.SubscriptionId);
+                var scriptEx = new OnDeleteRP(hc, vm.SubscriptionId, vm.SubscriptionId, 0, 0);
                 var sr =
                     VMProvisionExtensions.Execute(context, scriptEx);
                 var success1 = sr.IsSuccess;

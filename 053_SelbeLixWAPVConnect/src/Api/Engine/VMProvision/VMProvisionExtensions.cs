@@ -16,6 +16,8 @@ using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 
 namespace SelbeLix.WAP.VConnect.Api.Engine.VMProvision
 {
+    using Constants = SelbeLix.WAP.Common.Constants;
+
     public static class VMProvisionExtensions
     {
         /// <summary>

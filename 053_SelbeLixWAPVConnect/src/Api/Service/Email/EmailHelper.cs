@@ -23,7 +23,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Email
         /// </summary>
         public static void AddEmailToQueue(IVConnectRepository context, string toEmail, string subject, string body, string ccEmails = null, byte[] attachments = null, string fileName = null)
         {
-            SmtpSettings smtpSettings = context.GetSmtpAppSettings("VConnect");
+            SmtpSettings smtpSettings = context.GetSmtpAppSettings("MailNotificationSettingsGroup");
             if(!smtpSettings.IsSettingsValid)
             {
                 return;

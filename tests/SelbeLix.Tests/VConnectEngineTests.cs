@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Migrations;
+using System.Linq;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.Api.Engine;
+using SelbeLix.WAP.VConnect.Api.Service.Email;
+using SelbeLix.WAP.VConnect.Api.Tasks;
+using SelbeLix.WAP.VConnect.Common;
+using SelbeLix.WAP.VConnect.DataContracts.Email;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories;
+using SmtpServer;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+    // vConnect engine (053, 065): scheduled tasks run once (DoProcess, the job body that Process runs after
+    // checking the database with T-SQL on a SqlConnection, which has no SQL Server here) on a vConnect
+    // database on PostgreSQL, own database selbelix_test_vconnect_engine.
+    public class VConnectEngineTests
+    {
+        static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_engine", "selbelix", "selbelix");
+        static bool _created;
+
+        static VConnectRepositoryFactory Factory()
+        {
+#pragma warning disable 618
+            Database.DefaultConnectionFactory = new EntityFramework.PostgreSQL.PgConnectionFactory();
+#pragma warning restore 618
+            var factory = new VConnectRepositoryFactory(DbSetting);
+            if (!_created)
+            {
+                try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
+                using (var repo = (VConnectDataContext)factory.Create()) repo.Database.Delete();
+                // Same schema set-up as VConnectDataTests: EF's automatic migration from the model.
+                var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(VConnectEngineTests).Assembly };
+                config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(DbSetting), "System.Data.SqlClient");
+                new DbMigrator(config).Update();
+                _created = true;
+            }
+            return factory;
+        }
+
+        [Fact]
+        public void EmailDispatcher_SendsQueuedMail_ToSmtp()
+        {
+            var factory = Factory();
+            using (var smtp = new SmtpStandIn())
+            {
+                using (var repo = (VConnectDataContext)factory.Create())
+                {
+                    var group = "MailNotificationSettingsGroup";
+                    repo.AddOrUpdateAppSetting(group, "SMTPHost", "127.0.0.1", false);
+                    repo.AddOrUpdateAppSetting(group, "SMTPPort", smtp.Port.ToString(), false);
+                    repo.AddOrUpdateAppSetting(group, "SMTPUserId", "vconnect@example.test", false);
+                    repo.AddOrUpdateAppSetting(group, "SMTPPassword", "secret", true);
+                    EmailHelper.SendEmail(repo, "tenant@example.test", "VM Expiry Warning", "<p>vm1 expires soon</p>");
+                }
+
+                new EmailDispatcherScheduleTask(factory).DoProcess();
+
+                var mail = Assert.Single(smtp.Received);
+                Assert.Equal("tenant@example.test", Assert.Single(mail.To));
+                Assert.Contains("Subject: VM Expiry Warning", mail.Data);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                // Dispatched items leave the queue the dispatcher reads.
+                Assert.Empty(new EmailDispatcherRepository(repo).GetItemsToDispatchFromEmailQueue());
+            }
+        }
+
+        [Fact]
+        public void VMProvisioner_CleansUpADeletedSubscription()
+        {
+            var factory = Factory();
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-gone", SubscriptionName = "Gone", IsDeleted = true, CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                repo.SaveChanges();
+            }
+
+            // The provisioner starts the clean-up of deleted subscriptions as a background task.
+            new VMProvisionerScheduledTask(factory).DoProcess();
+
+            var done = false;
+            for (var i = 0; i < 100 && !done; i++)
+            {
+                System.Threading.Thread.Sleep(200);
+                using (var repo = (VConnectDataContext)factory.Create())
+                    done = repo.Subscriptions.Single(s => s.SubscriptionId == "sub-gone").IsCleanupCompletedAfterDelete;
+            }
+            Assert.True(done);
+        }
+
+        [Fact]
+        public void AgentHealthUpdater_StoresHealthOfTheRunningTasks()
+        {
+            var factory = Factory();
+            var services = new List<IBackgroundService>();
+            var email = new EmailDispatcherScheduleTask(factory);
+            services.Add(email);
+            var updater = new AgentHealthStatusUpdaterScheduledTask(factory, services);
+            services.Add(updater);
+
+            // Before its first run a task reports itself in process; the updater stores both tasks' health.
+            updater.DoProcess();
+
+            using (var repo = factory.Create())
+            {
+                var healths = repo.GetAllAgentHealths().ToList();
+                Assert.Equal(AgentHealthStatus.Inprocess, healths.Single(h => h.AgentId == "EmailDispatcherScheduleTask").HealthStatus);
+                Assert.Contains(healths, h => h.AgentId == "AgentHealthStatusUpdaterScheduledTask" && h.MachineName == Environment.MachineName);
+            }
+        }
+    }
+}
