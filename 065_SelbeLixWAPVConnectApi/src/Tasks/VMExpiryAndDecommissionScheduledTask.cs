@@ -75,7 +75,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
                         var subscriptionAdmin = subscription.AdminId;
                         // Only deployed VMs are considered, so a VM that has been deleted drops
                         // out of later runs.
-                        foreach (var vmconfig in context.VMConfigDatas.Where(v => (int)v.CurrentState == (int)State.Deployed && v.SubscriptionId == subscription.SubscriptionId).ToList())
+                        foreach (var vmconfig in context.VMConfigDatas.Where(v => (int)v.CurrentState == (int)ResourceConfigState.Created && v.SubscriptionId == subscription.SubscriptionId).ToList())
                         {
                             try
                             {
@@ -149,7 +149,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
         {
             // Only VMs with ConnectionType None are powered off; for the others an empty result is
             // returned.
-            if (vmConfig.ConnectionType == ConnectionTypeEnum.None)
+            if (vmConfig.ConnectionType == ConnectionTypeEnum.Unknown)
             {
                 var inputVM = new VMOperationInput
                 {
@@ -245,7 +245,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
 
         public void DecommitVM(VMConfigData vmConfig, IVConnectRepository context)
         {
-            if(vmConfig.ConnectionType == ConnectionTypeEnum.None)
+            if(vmConfig.ConnectionType == ConnectionTypeEnum.Unknown)
             {
                 DeleteVMConfigInput deleteVM = new DeleteVMConfigInput();
                 deleteVM.SubscriptionId = vmConfig.SubscriptionId;

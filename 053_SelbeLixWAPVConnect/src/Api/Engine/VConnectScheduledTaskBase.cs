@@ -30,10 +30,10 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
         /// Constructor
         /// </summary>
         /// <param name="repositoryFactory">Reposiotry factory for accessing repositories</param>
-        /// <param name="taskName">Task name</param>
+        /// <param name="name">Task name</param>
         /// <param name="interval">Time interval between two consecutive runs of the task</param>
-        public VConnectScheduledTaskBase(IVConnectRepositoryFactory repositoryFactory, string taskName, TimeSpan interval) :
-            this(repositoryFactory, taskName, interval, TimeSpan.FromMilliseconds(interval.TotalMilliseconds * 10))
+        public VConnectScheduledTaskBase(IVConnectRepositoryFactory repositoryFactory, string name, TimeSpan interval) :
+            this(repositoryFactory, name, interval, TimeSpan.FromMilliseconds(interval.TotalMilliseconds * 10))
         {
         }
 

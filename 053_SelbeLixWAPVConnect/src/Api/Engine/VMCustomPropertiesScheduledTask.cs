@@ -40,7 +40,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
         private static readonly object dictionarySync = new object();
 
         public VMCustomPropertiesScheduledTask(IVConnectRepositoryFactory repositoryFactory)
-            : base(repositoryFactory: repositoryFactory, taskName: "VM Custom Properties Scanner", interval: s_taskInterval)
+            : base(repositoryFactory: repositoryFactory, name: "VM Custom Properties Scanner", interval: s_taskInterval)
         {
         }
 

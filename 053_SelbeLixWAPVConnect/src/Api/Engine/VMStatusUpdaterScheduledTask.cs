@@ -67,8 +67,8 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
                     }
 
                     // Only VMs whose current and desired states are both Configured are fetched.
-                    if (config.CurrentState == ResourceConfigState.Configured
-                        && config.DesiredState == ResourceConfigState.Configured)
+                    if (config.CurrentState == ResourceConfigState.Created
+                        && config.DesiredState == ResourceConfigState.Created)
                     {
                         try
                         {

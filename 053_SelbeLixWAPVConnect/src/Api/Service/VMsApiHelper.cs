@@ -59,7 +59,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         /// </summary>
         List<ComputeInstanceOut> GetComputeInstancesForCreateVM(IVConnectRepository context, string group = null);
         CreateVMOptions GetCreateVMOptions(string subscriptionId, ISubscriptionConnectionsData subConnection);
-        List<DataContracts.SubscriptionConnectionInfo> GetSubscriptionConnectionInfos(string subscriptionId, bool isEnabledOnly);
+        List<SubscriptionConnectionInfo> GetSubscriptionConnectionInfos(string subscriptionId, bool isEnabledOnly);
 
         /// <summary>
         /// gridOptions defaults to null, so implementations must handle a call with no paging or

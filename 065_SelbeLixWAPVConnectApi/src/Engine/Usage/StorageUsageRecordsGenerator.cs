@@ -39,7 +39,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine.Usage
             {
                 // Only DATADOMAIN800 connections are asked for storage use; other connection types
                 // on the subscription are ignored here.
-                var ddsConnections = context.GetSubscriptionConnectionInfos(subscription.SubscriptionId).Where(con => con.ConnectionType == ConnectionTypeEnum.DATADOMAIN800).ToList();
+                var ddsConnections = context.GetSubscriptionConnectionInfos(subscription.SubscriptionId).Where(con => con.ConnectionType == ConnectionTypeEnum.DataDomain).ToList();
 
                 foreach (var connection in ddsConnections)
                 {

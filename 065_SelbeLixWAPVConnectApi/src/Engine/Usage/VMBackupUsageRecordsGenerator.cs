@@ -40,7 +40,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine.Usage
 
             // Grouping by connection id keeps one entry per backup server so the script runs once
             // per server.
-            foreach (var con in context.GetSubscriptionConnectionInfos(subscriptionId, ConnectionTypeEnum.VEEAM600)
+            foreach (var con in context.GetSubscriptionConnectionInfos(subscriptionId, ConnectionTypeEnum.Veeam)
                 .GroupBy(x => x.ConnectionId).Select(y => y.First()).ToList())
             {
                 var backupServerInfo = ServerInfoFactory.GetInstance(context).GetVeeamServerInfo(con.ConnectionId);
