@@ -8,10 +8,13 @@ using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.Engine;
+using SelbeLix.WAP.VConnect.Api.Engine.Usage;
 using SelbeLix.WAP.VConnect.Api.Service.Email;
 using SelbeLix.WAP.VConnect.Api.Tasks;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.DataContracts.Email;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
+using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories;
 using SmtpServer;
 using Xunit;
@@ -95,6 +98,31 @@ namespace SelbeLix.Tests
                     done = repo.Subscriptions.Single(s => s.SubscriptionId == "sub-gone").IsCleanupCompletedAfterDelete;
             }
             Assert.True(done);
+        }
+
+        [Fact]
+        public void VMUsageRecords_FromTheHoursRawUsage()
+        {
+            var factory = Factory();
+            var start = DateTime.UtcNow.Date.AddHours(-2);
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Medium", Category = "General", CPUCores = 2, MemoryMB = 4096, IsEnabled = true });
+                var vm = (VMConfigData)repo.AddVMConfig("sub-usage", new CreateVMConfigInput { VMName = "vm-usage", ComputeInstanceId = size.Id, ConnectionId = 3, ConnectionType = ConnectionTypeEnum.Aws, TemplateParamValues = new ParameterValues() }, null, "admin");
+                // Two raw usages in the hour: 2 cores / 4 GB, then resized to 4 cores / 8 GB.
+                repo.AddRawUsage(new RawUsageData { VMConfigId = vm.Id, ComputeInstanceName = "Medium", ComputeCores = 2, AllocatedCPUCores = 2, AllocatedMemoryMB = 4096, DiskSizeMB = 100, UsageStartTime = start.AddMinutes(-30), UsageEndTime = start.AddMinutes(20) });
+                repo.AddRawUsage(new RawUsageData { VMConfigId = vm.Id, ComputeInstanceName = "Medium", ComputeCores = 4, AllocatedCPUCores = 4, AllocatedMemoryMB = 8192, DiskSizeMB = 100, UsageStartTime = start.AddMinutes(20), UsageEndTime = null });
+                repo.SaveChanges();
+
+                var subscription = new SubscriptionData { SubscriptionId = "sub-usage", AdminId = "admin@example.test" };
+                var record = Assert.Single(new VMUsageRecordsGenerator(start, start.AddHours(1)).GetUsageRecords(repo, subscription, false, new List<string>(), new List<string>()));
+
+                Func<string, string> resource = name => record.Resources.Single(r => r.Key == name).Value;
+                Assert.Equal("4", resource("ComputeUnits"));
+                Assert.Equal("3", resource("CPUAllocationCount-Average"));
+                Assert.Equal("8192", resource("MemoryAllocated-Max"));
+                Assert.Equal("admin@example.test_sub-usage", record.Properties.Single(p => p.Key == "Subscriber").Value);
+            }
         }
 
         [Fact]
