@@ -6,7 +6,10 @@ using System.Data.Entity.Migrations;
 using System.Linq;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs;
 using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Api.Engine;
 using SelbeLix.WAP.VConnect.Api.Engine.Usage;
 using SelbeLix.WAP.VConnect.Api.Service.Email;
@@ -122,6 +125,38 @@ namespace SelbeLix.Tests
                 Assert.Equal("3", resource("CPUAllocationCount-Average"));
                 Assert.Equal("8192", resource("MemoryAllocated-Max"));
                 Assert.Equal("admin@example.test_sub-usage", record.Properties.Single(p => p.Key == "Subscriber").Value);
+            }
+        }
+
+        [Fact]
+        public void ResourceConfigTask_FailsOperationsPastTheTimeout()
+        {
+            var factory = Factory();
+            long stale, fresh;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-rc", SubscriptionName = "Rc", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                var group = new ResourceGroupData { SubscriptionId = "sub-rc", Name = "rg", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                repo.ResourceGroups.Add(group);
+                Func<string, double, ResourceConfigData> config = (name, hoursAgo) => new ResourceConfigData { SubscriptionId = "sub-rc", ResourceName = name, ResourceType = ResourceConfigType.VirtualMachine, ResourceGroup = group, CreateTime = DateTime.UtcNow, LastConfigUpdatedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow.AddHours(-hoursAgo), CurrentState = ResourceConfigState.Configuring, DesiredState = ResourceConfigState.Created, OperationStatus = ResourceConfigOperationStatus.CreateInProgress };
+                var a = config("stale", 7);
+                var b = config("fresh", 1);
+                repo.ResourceConfigs.Add(a);
+                repo.ResourceConfigs.Add(b);
+                repo.SaveChanges();
+                stale = a.Id;
+                fresh = b.Id;
+            }
+
+            // With no stored setting the operation timeout is 6 hours.
+            new ResourceConfigScheduledTask(factory).DoProcess();
+
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var a = repo.ResourceConfigs.Single(rc => rc.Id == stale);
+                Assert.Equal(ResourceConfigState.Error, a.CurrentState);
+                Assert.Equal(ResourceConfigOperationStatus.Failed, a.OperationStatus);
+                Assert.Equal(ResourceConfigOperationStatus.CreateInProgress, repo.ResourceConfigs.Single(rc => rc.Id == fresh).OperationStatus);
             }
         }
 
