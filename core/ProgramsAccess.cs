@@ -1,2 +1,4 @@
 // The billing web API's controllers (036) reach core internals such as AppSettingsPersistor.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SelbeLix.WAP.Billing.Api")]
+// The vConnect web API's controllers (050) use 055's internal SubscriptionQuotaUpdater.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SelbeLix.WAP.VConnect.Api")]

@@ -19,6 +19,8 @@ namespace Microsoft.WindowsAzure.Server.Management
     {
         [DataMember] public string Key { get; set; }
         [DataMember] public string Value { get; set; }
+        /// <summary>The setting's name, as quota validators read it: the Key.</summary>
+        public string QuotaName { get { return Key; } set { Key = value; } }
     }
 
     [DataContract]
@@ -122,6 +124,8 @@ namespace Microsoft.WindowsAzure.Server.Management
     {
         [DataMember] public string Name { get; set; }
         [DataMember] public string DisplayName { get; set; }
+        [DataMember] public string GroupDisplayName { get; set; }
+        [DataMember] public string UnitDisplayName { get; set; }
         [DataMember] public double CurrentValue { get; set; }
         [DataMember] public double Limit { get; set; }
         [DataMember] public string Unit { get; set; }

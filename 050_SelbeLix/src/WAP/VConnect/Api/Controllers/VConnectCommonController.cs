@@ -49,7 +49,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             // Returns null when no config is available. Callers that wrap the result in using must
             // tolerate a null context.
-            return Config?.GetDataContext();
+            return (VConnectDataContext)Config?.GetDataContext();
         }
 
         private IVConnectRepositoryFactory _repoFactory;

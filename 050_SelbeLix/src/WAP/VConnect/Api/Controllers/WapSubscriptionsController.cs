@@ -16,6 +16,8 @@ using SelbeLix.WAP.VConnect.Public.Contracts.Tenant;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.DataContracts;
 using Microsoft.WindowsAzurePack.Samples.DataContracts;
+using Microsoft.WindowsAzure.Server.Management;
+using Subscription = SelbeLix.ApiClient.DataContracts.Subscription;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
 {
