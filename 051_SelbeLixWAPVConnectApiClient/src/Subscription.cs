@@ -22,14 +22,4 @@ namespace SelbeLix.ApiClient.DataContracts
         [DataMember] public int[] QuotaIds { get; set; }
         [DataMember] public List<QuotaSetting> QuotaSettings { get; set; }
     }
-
-    /// <summary>
-    /// A subscription to add with the names of the quotas it gets (SubscriptionsController.AddSubscription).
-    /// </summary>
-    [DataContract]
-    public class SubscriptionInput
-    {
-        [DataMember] public Subscription Subscription { get; set; }
-        [DataMember] public string[] QuotaNames { get; set; }
-    }
 }

@@ -34,6 +34,8 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts
 
     public class SubscriptionInput
     {
+        public SelbeLix.ApiClient.DataContracts.Subscription Subscription { get; set; }
+        public string[] QuotaNames { get; set; }
     }
 
     public class AwsConnectionOut
