@@ -5,3 +5,4 @@ namespace SelbeLix.WAP.VConnect.Api.Security { }
 namespace SelbeLix.WAP.VConnect.Api.Models { }
 namespace SelbeLix.WAP.VConnect.Common.Tenant { }
 namespace SelbeLix.WAP.VConnect.Public.Contracts.Tenant { }
+namespace SelbeLix.WAP.Common.Extensions { }

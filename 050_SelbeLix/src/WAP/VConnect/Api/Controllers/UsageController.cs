@@ -4,6 +4,7 @@ using System.Web.Http;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.DataContracts;
+using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Data;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
