@@ -6,8 +6,6 @@ using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories.Quotas;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using Subscription = SelbeLix.ApiClient.DataContracts.Subscription;
-using SubscriptionState = Microsoft.WindowsAzurePack.Samples.DataContracts.SubscriptionState;
 
 namespace SelbeLix.WAP.VConnect.Persistence.Sql.Repositories
 {
