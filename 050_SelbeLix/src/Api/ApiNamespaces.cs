@@ -6,3 +6,4 @@ namespace SelbeLix.WAP.VConnect.Api.Models { }
 namespace SelbeLix.WAP.VConnect.Common.Tenant { }
 namespace SelbeLix.WAP.VConnect.Public.Contracts.Tenant { }
 namespace SelbeLix.WAP.Common.Extensions { }
+namespace SelbeLix.Api.ParamsHelper { }
