@@ -23,5 +23,10 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
         {
             return (int)Math.Floor(value);
         }
+
+        public static decimal ToDecimal(this double value)
+        {
+            return Convert.ToDecimal(value);
+        }
     }
 }

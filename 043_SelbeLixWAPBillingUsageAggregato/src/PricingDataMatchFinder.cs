@@ -147,7 +147,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
             }
 
             PricingCustomFormulaCalculator formulaCalculator = new PricingCustomFormulaCalculator();
-            var conditionVariables = formulaCalculator.ParseExpression(condition, mrp, isConversionFormula: false);
+            var conditionVariables = formulaCalculator.ParseExpression(condition, mrp);
 
             return PricingCustomFormulaCalculator.EvaluateCondition(conditionVariables, mrp, RawRecordIn);
         }

@@ -5,6 +5,7 @@ using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.WAP.Billing.UsageAggregator.Alerts;
 using SelbeLix.WAP.Billing.UsageAggregator.Processors;
 using SelbeLix.WAP.Billing.UsageAggregator.Processors.Azure;
+using SelbeLix.WAP.Billing.UsageAggregator.Processors.AWS;
 using SelbeLix.WAP.Billing.UsageAggregator.Processors.AzureStack;
 using SelbeLix.WAP.Billing.UsageAggregator.Processors.Commvault;
 using SelbeLix.WAP.Billing.UsageAggregator.Processors.CSP;

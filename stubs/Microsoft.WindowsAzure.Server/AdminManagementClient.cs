@@ -118,6 +118,17 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
             return WapStore.Answer(() => WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription"));
         }
 
+        // WAP re-applies the subscription's quotas to its services; here they are in sync at once.
+        public Task<AdminSubscription> SyncSubscriptionAsync(string subscriptionId)
+        {
+            return WapStore.Answer(() =>
+            {
+                var sub = WapStore.Find(WapStore.Subscriptions, subscriptionId, "Subscription");
+                sub.QuotaSyncState = QuotaSyncState.InSync;
+                return sub;
+            }, true);
+        }
+
         public Task<QueryResult<AdminSubscription>> ListSubscriptionsAsync(Query query)
         {
             return WapStore.Answer(() => WapStore.Page(WapStore.Subscriptions.Values, query,

@@ -10,5 +10,15 @@ namespace SelbeLix.Csp.Common.Models
         public string FriendlyName { get; set; }
         public int Quantity { get; set; }
         public string Status { get; set; }
+        // The license-log sync (043 GeneralTasksProcessor) copies these from the customer's subscriptions.
+        public string CustomerName { get; set; }
+        public string OfferId { get; set; }
+        public string OfferName { get; set; }
+        public string UnitType { get; set; }
+        public string BillingType { get; set; }
+        public string PartnerId { get; set; }
+        public DateTime CreatedDate { get; set; }
+        public DateTime CommitmentEndDate { get; set; }
+        public DateTime EffectiveStartDate { get; set; }
     }
 }

@@ -26,7 +26,12 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         Error = 150,
         ReadyForDeletion = 160,
         // A new add-on request (status 0), as the add-on request sync names it.
-        RequestInitiated = Created
+        RequestInitiated = Created,
+        // The names the add-on event handler and request sync use.
+        NoAction = Created,
+        Queued = Pending,
+        Synching = Syncing,
+        Failed = ErrorCreatingAddOn
     }
     #endregion
 

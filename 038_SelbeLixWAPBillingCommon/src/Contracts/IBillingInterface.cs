@@ -60,7 +60,9 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
 
         // Names the billing persistence and jobs use.
         Created = New,
-        Received = 30
+        Received = 30,
+        // The name the billing events processor uses.
+        Skip = Skipped
     }
 
     public enum BillingEventType

@@ -16,6 +16,10 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         SentWhenSubscriptionWasReactivated = 8,
 
         // Names the billing persistence and jobs use.
-        InvoiceNotNotified = 0
+        InvoiceNotNotified = 0,
+        // The names the invoice generator and invoice notifier use.
+        NotSent = None,
+        DueDateApproaching = SentDueDateApproachingMail,
+        Overdue = SentOverDueMail
     }
 }

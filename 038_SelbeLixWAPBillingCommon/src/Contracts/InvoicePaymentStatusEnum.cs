@@ -9,5 +9,6 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         None , DueDateApproaching = 10 , PaymentOverdue = 20 , Paid = 30 , InProgress = 40 , Failed = 50,
         // The name the invoice notifier uses.
         Overdue = PaymentOverdue,
+        ApproachingDueDate = DueDateApproaching,
     }
 }

@@ -19,7 +19,18 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         // Names the billing persistence and jobs use.
         Validated = 60,
         InvoiceBillCalculationApproved = 70,
-        Approved = ApprovedToProcess
+        Approved = ApprovedToProcess,
+
+        // Names the invoice generator, invoice processor and FTP push use: a generated invoice
+        // (Success, picked up as FreshCreated and auto-approved) or one held for an admin.
+        Pending = Created,
+        Success = 20,
+        FreshCreated = Success,
+        SpecialProcessingRequired = PendingApproval,
+        Error = ErrorProcessing,
+        Sent = ProcessedSuccessfully,
+        ProcessingStarted = Processing,
+        ProcessingComplete = ProcessedSuccessfully
 
     }
 }

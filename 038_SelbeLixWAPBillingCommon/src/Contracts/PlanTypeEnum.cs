@@ -11,6 +11,8 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
 
         // Names the billing persistence and jobs use.
         Subscription = 30,
-        MinimumMonthlyFee = 40
+        MinimumMonthlyFee = 40,
+        // The CSP Azure rate-card profile the general tasks job creates.
+        CSPUsage = 50
     }
 }

@@ -10,6 +10,8 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
 
         // Names the billing persistence and jobs use.
         BasePricingProfile = 200,
-        ScalableCloud = 300
+        ScalableCloud = 300,
+        // The CSP Azure rate-card profile the general tasks job creates.
+        CSPUsage = 400
     }
 }

@@ -13,6 +13,10 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts
         TIMERANGE_CONTINUOUS_USAGE,
 
         // A count of uses with a duration: one cost record and one "-Count" record per record.
-        CountAndDuration
+        CountAndDuration,
+
+        // The names the hourly records generator uses: a per-hour rate, and a total spread over the record's minutes.
+        CountInHour = TIMERANGE_CONTINUOUS_USAGE,
+        LeftOver = TIMERANGE_AGGREGATED_USAGE
     }
 }

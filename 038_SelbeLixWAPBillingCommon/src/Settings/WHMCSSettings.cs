@@ -26,6 +26,21 @@ namespace SelbeLix.WAP.Billing.Common.Settings
         [AppSettingKey(Category = GroupConstants.WHMCS)]
         public string IsUpdateInvoiceProductLineItemDescription { get; set; }
 
+        // The sync-from job's switch, schedule and product list (WhmcsSyncFromProcessor).
+        [AppSettingKey(Category = GroupConstants.WHMCS)]
+        public string SyncFromEnabled { get; set; }
+        [AppSettingKey(Category = GroupConstants.WHMCS)]
+        public string PollingIntervalSeconds { get; set; }
+
+        [AppSettingKey(Category = GroupConstants.WHMCS)]
+        public string ErrorBackoffIntervalSeconds { get; set; }
+
+        [AppSettingKey(Category = GroupConstants.WHMCS)]
+        public string IsMasterExpirationInSeconds { get; set; }
+
+        [AppSettingKey(Category = GroupConstants.WHMCS)]
+        public string ProductIdCSV { get; set; }
+
         public WHMCSSettings(ISettingsReader sr) : base(sr, false)
         {
         }

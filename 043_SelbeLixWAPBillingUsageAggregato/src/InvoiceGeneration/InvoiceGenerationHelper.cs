@@ -10,7 +10,6 @@ using SelbeLix.WAP.Billing.Persistence.Sql.Logic;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
 using SelbeLix.WAP.Common;
-using Retail = SelbeLix.Csp.Provider.Interfaces.Retail;
 
 namespace SelbeLix.WAP.Billing.UsageAggregator.InvoiceGeneration
 {

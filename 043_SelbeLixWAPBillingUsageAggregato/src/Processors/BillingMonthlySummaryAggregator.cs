@@ -201,9 +201,9 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
 				subscriptionId: monthlyRecordIn.SubscriptionId,
 				serviceType: pricing.ServiceType,
 				providerName: pricing.ProviderName,
-				meteredResourceName: pricing.MeteredResourceName,
-				monthDateTime: monthlyRecordIn.StartTime,
-				resourceCreditType: ResourceCreditType.ContributeUsageCredit);
+				mrpName: pricing.MeteredResourceName,
+				recordDateTime: monthlyRecordIn.StartTime,
+				creditType: ResourceCreditType.ContributeUsageCredit);
 
 			var totalCredit = monthlyCredit + usageCredit;
 			// Calculate Billable Units
@@ -217,9 +217,9 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
 				subscriptionId: monthlyRecordIn.SubscriptionId, 
 				serviceType: pricing.ServiceType, 
 				providerName: pricing.ProviderName, 
-				meteredResourceName: pricing.MeteredResourceName, 
-				monthDateTime: monthlyRecordIn.StartTime, 
-				resourceCreditType: ResourceCreditType.NonUsageCredit);
+				mrpName: pricing.MeteredResourceName, 
+				recordDateTime: monthlyRecordIn.StartTime, 
+				creditType: ResourceCreditType.NonUsageCredit);
 
 			monthlyRecordOut.UsageCost = curUsageCost = MeteredResourcePriceCache.CalculateCost(pricing, monthlyRecordOut.BillableUnits, monthlyRecordOut.PricingProfileHierarchy, monthlyRecordOut.MarkupPercent);
 			// The non-usage credit is a money amount, so it is taken off the cost rather than off

@@ -596,7 +596,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
 
         private static async Task<WapSubscription> GetSubscriptionFromHybr(ISubscriptionData subscriptionData, HybrSettings settings)
         {
-            var trisul = new TrisulAdminHelper(settings);
+            var trisul = new SelbeLix.Billing.Lanvitor.LanvitorAdminHelper(settings);
             return await trisul.GetHybrSubscriptionInfo(subscriptionData.SubscriptionId);
         }
 
@@ -1152,11 +1152,11 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
             {
                 CommandName = commandName
             };
-            OperationResult opResult = command.Execute();
+            var opResult = command.Execute();
 
             // The command is polled until it leaves PendingCompletion. There is no delay or limit,
             // so this call blocks for as long as the agent reports pending.
-            while (opResult.ResultStatus == OperationResultStatus.PendingCompletion)
+            while (opResult.ResultStatus == OperationResultStatus.CompletedAsync)
             {
                 opResult = command.GetAsyncResult(opResult.AsyncState);
             }

@@ -85,8 +85,8 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                         }
                     }
 
-                    var areInvoiceNotificationMailEnabled=db.GetAppSetting(SelbeLix.WAP.Billing.Common.Constants.AppSettings.Section.InvoiceEmailNotification.ToString(),
-                        SelbeLix.WAP.Billing.Common.Constants.AppSettings.Key.IsEmailNotificationEnabledForInvoices.ToString());
+                    var areInvoiceNotificationMailEnabled=db.GetAppSetting(GroupConstants.InvoiceEmailNotification,
+                        SelbeLix.WAP.Billing.Common.Settings.Constants.IsEmailNotificationEnabledForInvoices);
 
                     // A missing setting, or a value that does not parse as a bool, leaves invoice
                     // e-mail turned off.
@@ -94,8 +94,8 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                         areInvoiceNotificationMailEnabled.Value.TryParseBool(false);
                     if (isInvoiceMailEnabled)
                     {
-                        var invoiceGenerationIntervalType = db.GetAppSetting(SelbeLix.WAP.Billing.Common.Constants.AppSettings.Section.InvoiceMonthlyDataGenerator.ToString(),
-                        SelbeLix.WAP.Billing.Common.Constants.AppSettings.Key.InvoiceGeneration.ToString())?.Value;
+                        var invoiceGenerationIntervalType = db.GetAppSetting(GroupConstants.InvoiceMonthlyDataGenerator,
+                        SelbeLix.WAP.Billing.Common.Settings.Constants.InvoiceGeneration)?.Value;
 
                         // The comparison is ordinal and case-sensitive, and a missing setting
                         // yields null, which also skips the e-mail step.

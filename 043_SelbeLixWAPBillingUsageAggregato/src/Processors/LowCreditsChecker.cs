@@ -7,6 +7,7 @@ using Microsoft.WindowsAzure.Server.AdminManagement;
 using Microsoft.WindowsAzure.Server.Management;
 using SelbeLix.Billing.WAP.Services;
 using SelbeLix.WAP.Billing.Common;
+using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Settings;

@@ -247,12 +247,12 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
         private static Dictionary<string, DashboardDailyCostSummary> GetDailySummaryCost(DateTime month, ISelbeLixBillingRepository db)
         {
             DateTime currentMonth = month.GetDateTimeAtThisMonth();
-            var subscriptions = db.GetAllSubscriptionsForMonth(currentMonth, considerDateCriteriaForAddOn: true);
+            var subscriptions = db.GetAllSubscriptionsForMonth(currentMonth, includePricingProfile: true);
             var currencyWiseTotal = new Dictionary<string, DashboardDailyCostSummary>();
             List<UserCreditsInfo> allUserCredits = db.ListUserCredits();
             foreach (var subscription in subscriptions)
             {
-                BillingSubscriptionUsageSummary usageSummary = db.GetSubscriptionSummaryForBillingHistory(subscription, subscription.GetPricingProfile(), currentMonth, allUserCredits, subscription.AdminId, revisedRateWise: false);
+                BillingSubscriptionUsageSummary usageSummary = db.GetSubscriptionSummaryForBillingHistory(subscription, subscription.GetPricingProfile(), currentMonth, allUserCredits, subscription.AdminId, isForTenant: false);
                 if (usageSummary == null || usageSummary.ISOCurrencySymbol == null)
                 {
                     continue;

@@ -105,7 +105,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 {
                     var vconnectAdminClient = new SelbeLixVConnectProvider(apiendpoint, userid, password);
                     DateTime currentMonth = DateTime.UtcNow.GetDateTimeAtThisMonth();
-                    var subscriptions = db.GetAllSubscriptionsForMonth(currentMonth).ToList();
+                    var subscriptions = db.GetAllSubscriptionsForMonth(currentMonth, includePricingProfile: false).ToList();
                     foreach (var sub in subscriptions)
                     {
                         var subId = sub.SubscriptionId;
@@ -174,7 +174,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
 
                 var currentMonth = DateTime.UtcNow.GetDateTimeAtThisMonth();
 
-                var subscriptions = db.GetAllSubscriptionsForMonth(currentMonth).ToList();
+                var subscriptions = db.GetAllSubscriptionsForMonth(currentMonth, includePricingProfile: false).ToList();
                 foreach (var sub in subscriptions)
                 {
                     var subId = sub.SubscriptionId;

@@ -15,6 +15,7 @@ using SelbeLix.WAP.Billing.UsageAggregator.Settings;
 using Newtonsoft.Json;
 using Trisul.Org.Cloud.Contracts.Events;
 using Trisul.Org.Cloud.Service.EventProcessor;
+using OperationType = Trisul.Org.Cloud.Contracts.Events.OperationType;
 
 namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
 {
@@ -303,7 +304,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 // A payload of the JSON literal null deserialises to null. The FirstOrDefault call
                 // on the next line then throws, and the catch below turns that into
                 // InvalidDataException.
-                var subscriptionEvents = JsonConvert.DeserializeObject<List<TrisulSubscriptionEvent>>(notificationPayLoad);
+                var subscriptionEvents = JsonConvert.DeserializeObject<List<LanvitorSubscriptionEvent>>(notificationPayLoad);
                 var eventSubscription = subscriptionEvents.FirstOrDefault();
 
                 if (eventSubscription == null)

@@ -32,7 +32,7 @@ namespace SelbeLix.Csp.Persistence.Sql.Data
         /// Name, Rank, Locale and Country come from category, but CategoryId is passed on its own.
         /// A null category throws before any field is set.
         /// </summary>
-        public BaseOfferCategoryData(string offerId, string categoryId, CspBaseOfferCategory category)
+        public BaseOfferCategoryData(string offerId, string categoryId, CspOfferCategoryOut category)
             {
             OfferId = offerId;
             CategoryId = categoryId;
