@@ -11,5 +11,6 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         Overdue = PaymentOverdue,
         // The name the payment helpers use for a paid invoice.
         Settled = Paid,
+        ApproachingDueDate = DueDateApproaching,
     }
 }
