@@ -26,6 +26,7 @@ namespace SelbeLix.Tests
         {
             var config = new HttpConfiguration();
             SelbeLix.AzureStack.Billing.RP.Web.WebApiConfig.Register(config, new TraceLogger());
+            OwnControllersOnly(config, typeof(SubscriptionsController));
             config.EnsureInitialized();
             return new HttpClient(new HttpServer(config));
         }
@@ -38,8 +39,21 @@ namespace SelbeLix.Tests
             config.Filters.Add(new ResourceProviderExceptionFilterAttribute(new TraceLogger()));
             config.DependencyResolver = new SubscriptionsResolver();
             config.MapHttpAttributeRoutes();
+            OwnControllersOnly(config, typeof(SubscriptionsController));
             config.EnsureInitialized();
             return new HttpClient(new HttpServer(config));
+        }
+
+        // The provider and the billing API each run as their own web app; in the test process both are loaded,
+        // and their like-named controllers (SubscriptionsController, AdminCspController, ...) would be ambiguous.
+        private static void OwnControllersOnly(HttpConfiguration config, Type controller) =>
+            config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new OneAssembly(controller.Assembly));
+
+        private sealed class OneAssembly : System.Web.Http.Dispatcher.IAssembliesResolver
+        {
+            private readonly System.Reflection.Assembly assembly;
+            public OneAssembly(System.Reflection.Assembly assembly) { this.assembly = assembly; }
+            public System.Collections.Generic.ICollection<System.Reflection.Assembly> GetAssemblies() => new[] { assembly };
         }
 
         private static HttpResponseMessage PutSubscription(HttpClient client, string state, string ns, string quotaType, string quotaIds)
