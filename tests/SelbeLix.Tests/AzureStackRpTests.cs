@@ -1,7 +1,9 @@
 using System;
 using System.Net;
 using System.Net.Http;
+using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Web.Http;
 using System.Web.Http.Dependencies;
 using Microsoft.Azure.ResourceProvider.Authorization;
@@ -11,6 +13,10 @@ using SelbeLix.AzureStack.Billing.RP.Web.Common;
 using SelbeLix.AzureStack.Billing.RP.Web.ErrorHandling;
 using SelbeLix.AzureStack.Billing.RP.Web.Providers;
 using SelbeLix.AzureStack.Billing.RP.Web.Repositories;
+using SelbeLix.Csp.Common.Models;
+using SelbeLix.WAP.Billing.Common.Contracts;
+using SelbeLix.WAP.Billing.Persistence.Sql;
+using SelbeLix.WAP.Common;
 using Xunit;
 
 namespace SelbeLix.Tests
@@ -114,6 +120,89 @@ namespace SelbeLix.Tests
             var body = response.Content.ReadAsStringAsync().Result;
             Assert.Contains("inv-42", body);
             Assert.Contains("12.5", body);
+        }
+
+        [Fact]
+        public void AdminCspCustomerProfilesComeFromTheBillingApi()
+        {
+            const string dbName = "selbelix_test_azurestackrp";
+            string error;
+            Assert.True(BillingTestDatabase.Create(dbName, out error), error);
+            using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + dbName + ";User ID=selbelix;Password=selbelix"))
+            {
+                db.AddCspCustomerProfile(new CspCustomerOut
+                {
+                    Id = "cust-rp",
+                    CompanyProfile = new CspCompanyProfileOut { Domain = "fabrikam.example.test", TenantId = "tenant-rp" },
+                    BillingProfile = new CspBillingProfileOut { FirstName = "Ana", LastName = "Ruiz", Email = "ana@example.test", DefaultAddress = new CspAddressOut { City = "Lima" } }
+                }, "sub-csp-rp", "ana@example.test", "Pending", TenantSignupStateEnum.Pending);
+                db.SaveChanges();
+            }
+
+            using (new BillingApiOnLocalhost(dbName))
+            {
+                var response = HostAsConfigured().GetAsync("http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing.Admin/locations/local/csp/getCustomerProfiles").Result;
+
+                var body = response.Content.ReadAsStringAsync().Result;
+                Assert.True(response.StatusCode == HttpStatusCode.OK, body);
+                Assert.Contains("\"SubscriptionId\":\"sub-csp-rp\"", body);
+                Assert.Contains("\"displayName\":\"Ana - tenant-rp\"", body);
+            }
+        }
+
+        // The billing web API (036) with its own WebApiConfig, in-process behind a listener on the provider's
+        // configured endpoint, on the database its RP settings (the local key-value store) name.
+        private sealed class BillingApiOnLocalhost : IDisposable
+        {
+            private static readonly string[] Keys = { "DatabaseServer", "DatabaseName", "DatabaseUser", "DatabasePassword" };
+            private readonly HttpListener listener = new HttpListener();
+            private readonly HttpClient api;
+
+            public BillingApiOnLocalhost(string dbName)
+            {
+                RemoveSettings();
+                var values = new[] { "127.0.0.1", dbName, "selbelix", "selbelix" };
+                for (var i = 0; i < Keys.Length; i++) KeyValueDataStore.Data.Add(new KeyValueSetting(Keys[i], values[i]));
+                var config = new HttpConfiguration();
+                SelbeLix.WAP.Billing.Api.WebApiConfig.Register(config);
+                OwnControllersOnly(config, typeof(SelbeLix.WAP.Billing.Api.WebApiConfig));
+                api = new HttpClient(new HttpServer(config));
+                listener.Prefixes.Add(BillingRpConfiguration.BillingMainRpEndpointBaseUri);
+                listener.Start();
+                new Thread(Serve) { IsBackground = true }.Start();
+            }
+
+            private void Serve()
+            {
+                while (true)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (Exception) { return; }
+                    var request = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), context.Request.Url);
+                    if (context.Request.HasEntityBody)
+                    {
+                        request.Content = new StreamContent(context.Request.InputStream);
+                        request.Content.Headers.TryAddWithoutValidation("Content-Type", context.Request.ContentType);
+                    }
+                    var response = api.SendAsync(request).Result;
+                    var body = response.Content == null ? new byte[0] : response.Content.ReadAsByteArrayAsync().Result;
+                    context.Response.StatusCode = (int)response.StatusCode;
+                    context.Response.ContentType = response.Content?.Headers.ContentType?.ToString();
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }
+
+            private static void RemoveSettings()
+            {
+                foreach (var key in Keys.Where(k => KeyValueDataStore.Data.Get().Any(s => s.Key == k))) KeyValueDataStore.Data.Delete(key);
+            }
+
+            public void Dispose()
+            {
+                listener.Close();
+                RemoveSettings();
+            }
         }
 
         // ARM's certificate check with the signing certificates its metadata endpoint lists (none here):
