@@ -122,13 +122,37 @@ namespace SelbeLix.Tests
             Assert.Contains("12.5", body);
         }
 
+        // The billing database behind the billing API for the jobs below: migrated and seeded once (null when it is).
+        private const string RpDatabaseName = "selbelix_test_azurestackrp";
+        private static readonly Lazy<string> RpDatabase = new Lazy<string>(() =>
+        {
+            string error;
+            return BillingTestDatabase.Create(RpDatabaseName, out error) ? null : error ?? "not initialized";
+        });
+
+        [Fact]
+        public void AdminPricingProfileDetailsUpdateReachesTheBillingApi()
+        {
+            Assert.Null(RpDatabase.Value);
+            var profileUrl = "http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing.Admin/locations/local/pricingProfiles/1";
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var client = HostAsConfigured();
+                var profile = Newtonsoft.Json.Linq.JObject.Parse(client.GetStringAsync(profileUrl).Result);
+                profile["Advertisement"] = "Winter offer";
+
+                var put = client.PutAsync(profileUrl + "/UpdateDetails", new StringContent(profile.ToString(), Encoding.UTF8, "application/json")).Result;
+
+                Assert.Equal(HttpStatusCode.OK, put.StatusCode);
+                Assert.Contains("\"Advertisement\":\"Winter offer\"", client.GetStringAsync(profileUrl).Result);
+            }
+        }
+
         [Fact]
         public void AdminCspCustomerProfilesComeFromTheBillingApi()
         {
-            const string dbName = "selbelix_test_azurestackrp";
-            string error;
-            Assert.True(BillingTestDatabase.Create(dbName, out error), error);
-            using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + dbName + ";User ID=selbelix;Password=selbelix"))
+            Assert.Null(RpDatabase.Value);
+            using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + RpDatabaseName + ";User ID=selbelix;Password=selbelix"))
             {
                 db.AddCspCustomerProfile(new CspCustomerOut
                 {
@@ -139,7 +163,7 @@ namespace SelbeLix.Tests
                 db.SaveChanges();
             }
 
-            using (new BillingApiOnLocalhost(dbName))
+            using (new BillingApiOnLocalhost(RpDatabaseName))
             {
                 var response = HostAsConfigured().GetAsync("http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing.Admin/locations/local/csp/getCustomerProfiles").Result;
 
