@@ -1,10 +1,11 @@
 using System;
 using System.Net;
 using System.Net.Http;
+using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Web.Http;
 using System.Web.Http.Dependencies;
-using System.Web.Http.Dispatcher;
 using Microsoft.Azure.ResourceProvider.Authorization;
 using Microsoft.Azure.ResourceProvider.WebApiLayer.Http;
 using SelbeLix.AzureStack.Billing.RP.Web.ApiControllers;
@@ -12,6 +13,10 @@ using SelbeLix.AzureStack.Billing.RP.Web.Common;
 using SelbeLix.AzureStack.Billing.RP.Web.ErrorHandling;
 using SelbeLix.AzureStack.Billing.RP.Web.Providers;
 using SelbeLix.AzureStack.Billing.RP.Web.Repositories;
+using SelbeLix.Csp.Common.Models;
+using SelbeLix.WAP.Billing.Common.Contracts;
+using SelbeLix.WAP.Billing.Persistence.Sql;
+using SelbeLix.WAP.Common;
 using Xunit;
 
 namespace SelbeLix.Tests
@@ -27,17 +32,9 @@ namespace SelbeLix.Tests
         {
             var config = new HttpConfiguration();
             SelbeLix.AzureStack.Billing.RP.Web.WebApiConfig.Register(config, new TraceLogger());
-            config.Services.Replace(typeof(IAssembliesResolver), new RpAssembly());
+            OwnControllersOnly(config, typeof(SubscriptionsController));
             config.EnsureInitialized();
             return new HttpClient(new HttpServer(config));
-        }
-
-        // Controllers of the provider only: the billing web API, also loaded in the test process, has
-        // controllers of the same names (Subscriptions, AdminInvoices...), which would hide these.
-        private class RpAssembly : IAssembliesResolver
-        {
-            public System.Collections.Generic.ICollection<System.Reflection.Assembly> GetAssemblies() =>
-                new[] { typeof(SelbeLix.AzureStack.Billing.RP.Web.WebApiConfig).Assembly };
         }
 
         // The same pipeline with another certificate handler.
@@ -47,10 +44,22 @@ namespace SelbeLix.Tests
             config.MessageHandlers.Add(certificateHandler);
             config.Filters.Add(new ResourceProviderExceptionFilterAttribute(new TraceLogger()));
             config.DependencyResolver = new SubscriptionsResolver();
-            config.Services.Replace(typeof(IAssembliesResolver), new RpAssembly());
             config.MapHttpAttributeRoutes();
+            OwnControllersOnly(config, typeof(SubscriptionsController));
             config.EnsureInitialized();
             return new HttpClient(new HttpServer(config));
+        }
+
+        // The provider and the billing API each run as their own web app; in the test process both are loaded,
+        // and their like-named controllers (SubscriptionsController, AdminCspController, ...) would be ambiguous.
+        private static void OwnControllersOnly(HttpConfiguration config, Type controller) =>
+            config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new OneAssembly(controller.Assembly));
+
+        private sealed class OneAssembly : System.Web.Http.Dispatcher.IAssembliesResolver
+        {
+            private readonly System.Reflection.Assembly assembly;
+            public OneAssembly(System.Reflection.Assembly assembly) { this.assembly = assembly; }
+            public System.Collections.Generic.ICollection<System.Reflection.Assembly> GetAssemblies() => new[] { assembly };
         }
 
         private static HttpResponseMessage PutSubscription(HttpClient client, string state, string ns, string quotaType, string quotaIds)
@@ -111,6 +120,113 @@ namespace SelbeLix.Tests
             var body = response.Content.ReadAsStringAsync().Result;
             Assert.Contains("inv-42", body);
             Assert.Contains("12.5", body);
+        }
+
+        // The billing database behind the billing API for the jobs below: migrated and seeded once (null when it is).
+        private const string RpDatabaseName = "selbelix_test_azurestackrp";
+        private static readonly Lazy<string> RpDatabase = new Lazy<string>(() =>
+        {
+            string error;
+            return BillingTestDatabase.Create(RpDatabaseName, out error) ? null : error ?? "not initialized";
+        });
+
+        [Fact]
+        public void AdminPricingProfileDetailsUpdateReachesTheBillingApi()
+        {
+            Assert.Null(RpDatabase.Value);
+            var profileUrl = "http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing.Admin/locations/local/pricingProfiles/1";
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var client = HostAsConfigured();
+                var profile = Newtonsoft.Json.Linq.JObject.Parse(client.GetStringAsync(profileUrl).Result);
+                profile["Advertisement"] = "Winter offer";
+
+                var put = client.PutAsync(profileUrl + "/UpdateDetails", new StringContent(profile.ToString(), Encoding.UTF8, "application/json")).Result;
+
+                Assert.Equal(HttpStatusCode.OK, put.StatusCode);
+                Assert.Contains("\"Advertisement\":\"Winter offer\"", client.GetStringAsync(profileUrl).Result);
+            }
+        }
+
+        [Fact]
+        public void AdminCspCustomerProfilesComeFromTheBillingApi()
+        {
+            Assert.Null(RpDatabase.Value);
+            using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + RpDatabaseName + ";User ID=selbelix;Password=selbelix"))
+            {
+                db.AddCspCustomerProfile(new CspCustomerOut
+                {
+                    Id = "cust-rp",
+                    CompanyProfile = new CspCompanyProfileOut { Domain = "fabrikam.example.test", TenantId = "tenant-rp" },
+                    BillingProfile = new CspBillingProfileOut { FirstName = "Ana", LastName = "Ruiz", Email = "ana@example.test", DefaultAddress = new CspAddressOut { City = "Lima" } }
+                }, "sub-csp-rp", "ana@example.test", "Pending", TenantSignupStateEnum.Pending);
+                db.SaveChanges();
+            }
+
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var response = HostAsConfigured().GetAsync("http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing.Admin/locations/local/csp/getCustomerProfiles").Result;
+
+                var body = response.Content.ReadAsStringAsync().Result;
+                Assert.True(response.StatusCode == HttpStatusCode.OK, body);
+                Assert.Contains("\"SubscriptionId\":\"sub-csp-rp\"", body);
+                Assert.Contains("\"displayName\":\"Ana - tenant-rp\"", body);
+            }
+        }
+
+        // The billing web API (036) with its own WebApiConfig, in-process behind a listener on the provider's
+        // configured endpoint, on the database its RP settings (the local key-value store) name.
+        private sealed class BillingApiOnLocalhost : IDisposable
+        {
+            private static readonly string[] Keys = { "DatabaseServer", "DatabaseName", "DatabaseUser", "DatabasePassword" };
+            private readonly HttpListener listener = new HttpListener();
+            private readonly HttpClient api;
+
+            public BillingApiOnLocalhost(string dbName)
+            {
+                RemoveSettings();
+                var values = new[] { "127.0.0.1", dbName, "selbelix", "selbelix" };
+                for (var i = 0; i < Keys.Length; i++) KeyValueDataStore.Data.Add(new KeyValueSetting(Keys[i], values[i]));
+                var config = new HttpConfiguration();
+                SelbeLix.WAP.Billing.Api.WebApiConfig.Register(config);
+                OwnControllersOnly(config, typeof(SelbeLix.WAP.Billing.Api.WebApiConfig));
+                api = new HttpClient(new HttpServer(config));
+                listener.Prefixes.Add(BillingRpConfiguration.BillingMainRpEndpointBaseUri);
+                listener.Start();
+                new Thread(Serve) { IsBackground = true }.Start();
+            }
+
+            private void Serve()
+            {
+                while (true)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (Exception) { return; }
+                    var request = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), context.Request.Url);
+                    if (context.Request.HasEntityBody)
+                    {
+                        request.Content = new StreamContent(context.Request.InputStream);
+                        request.Content.Headers.TryAddWithoutValidation("Content-Type", context.Request.ContentType);
+                    }
+                    var response = api.SendAsync(request).Result;
+                    var body = response.Content == null ? new byte[0] : response.Content.ReadAsByteArrayAsync().Result;
+                    context.Response.StatusCode = (int)response.StatusCode;
+                    context.Response.ContentType = response.Content?.Headers.ContentType?.ToString();
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }
+
+            private static void RemoveSettings()
+            {
+                foreach (var key in Keys.Where(k => KeyValueDataStore.Data.Get().Any(s => s.Key == k))) KeyValueDataStore.Data.Delete(key);
+            }
+
+            public void Dispose()
+            {
+                listener.Close();
+                RemoveSettings();
+            }
         }
 
         // ARM's certificate check with the signing certificates its metadata endpoint lists (none here):
