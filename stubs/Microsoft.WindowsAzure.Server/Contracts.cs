@@ -129,8 +129,6 @@ namespace Microsoft.WindowsAzure.Server.Management
         [DataMember] public double CurrentValue { get; set; }
         [DataMember] public double Limit { get; set; }
         [DataMember] public string Unit { get; set; }
-        [DataMember] public string GroupDisplayName { get; set; }
-        [DataMember] public string UnitDisplayName { get; set; }
     }
 
     /// <summary>An error answer of the service management API.</summary>

@@ -12,7 +12,6 @@ namespace SelbeLix.Csp.Common.Models
         public string CompanyName { get; set; }
         public string Domain { get; set; }
         public string TenantId { get; set; }
-        public string SubscriptionId { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
         public string Email { get; set; }
