@@ -119,6 +119,29 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
+        public async Task Subscriptions_UsageSummaryForTheWapPortal()
+        {
+            const string id = "7f0c1e2a-0000-4000-8000-000000000003";
+            using (var db = Db())
+            {
+                var profileId = db.ListPricingProfileData().Single(p => p.ProfileName == "default").Id;
+                db.Add(new SubscriptionData { SubscriptionId = id, PlanName = "Summary plan", AdminId = "hal@billing.test", PricingProfileId = profileId });
+                db.SaveChanges();
+            }
+            using (var client = Client())
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, "admin/subscriptions/" + id + "/usagesummary");
+                request.Headers.Add("x-ms-principal-id", "hal%40billing.test");
+                request.Headers.Referrer = new Uri("http://127.0.0.1:30091/");
+                var body = await Body(await client.SendAsync(request));
+                // The three cost lines, in the currency of the subscription's pricing profile.
+                Assert.Contains("\"DisplayName\":\"Total Cost (before Credits)\"", body);
+                Assert.Contains("\"DisplayName\":\"Billable Cost\"", body);
+                Assert.Contains("\"UnitDisplayName\":\"USD\"", body);
+            }
+        }
+
+        [Fact]
         public async Task PricingProfiles_ListedWithTheirProviders()
         {
             using (var db = Db())
