@@ -10,6 +10,7 @@ using System.Web.Http.Dispatcher;
 using SelbeLix.Billing.WAP.Alerts.Mappers;
 using SelbeLix.Billing.WAP.Alerts.RuleProviders;
 using SelbeLix.WAP.Billing.Api;
+using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Alerts;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Contracts.API;
@@ -76,7 +77,7 @@ namespace SelbeLix.Tests
 
         private static async Task<string> Body(HttpResponseMessage response, bool success = true)
         {
-            var body = await response.Content.ReadAsStringAsync();
+            var body = response.Content == null ? "" : await response.Content.ReadAsStringAsync();
             Assert.True(response.IsSuccessStatusCode == success, response.StatusCode + ": " + body);
             return body;
         }
@@ -223,6 +224,19 @@ namespace SelbeLix.Tests
 
                 var balance = await client.GetAsync("api/credits/azurepack/CurrentBalance?userId=gina@billing.test");
                 Assert.Contains("\"Result\":42.5", await Body(balance));
+            }
+        }
+
+        [Fact]
+        public async Task Agents_StatusReported_ThenListedWithTheServersTime()
+        {
+            using (var client = Client())
+            {
+                await Body(await client.PostAsJsonAsync("admin/Agent/UpdateAgentStatus", new AgentInfo { ComputerName = "agent-host-api", AgentType = "BillingAgent", Status = AgentStatusEnum.Starting }));
+                var agents = await (await client.GetAsync("admin/Agent/GetAgents")).Content.ReadAsAsync<List<AgentInfo>>();
+                var agent = agents.Single(a => a.ComputerName == "agent-host-api");
+                Assert.Equal(AgentStatusEnum.Starting, agent.Status);
+                Assert.True(DateTime.UtcNow - agent.LastUpdatedTime < TimeSpan.FromMinutes(10));
             }
         }
     }
