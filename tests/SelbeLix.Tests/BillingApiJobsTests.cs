@@ -10,6 +10,7 @@ using System.Web.Http.Dispatcher;
 using SelbeLix.Billing.WAP.Alerts.Mappers;
 using SelbeLix.Billing.WAP.Alerts.RuleProviders;
 using SelbeLix.WAP.Billing.Api;
+using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Alerts;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.Contracts.API;
@@ -76,7 +77,7 @@ namespace SelbeLix.Tests
 
         private static async Task<string> Body(HttpResponseMessage response, bool success = true)
         {
-            var body = await response.Content.ReadAsStringAsync();
+            var body = response.Content == null ? "" : await response.Content.ReadAsStringAsync();
             Assert.True(response.IsSuccessStatusCode == success, response.StatusCode + ": " + body);
             return body;
         }
@@ -115,6 +116,29 @@ namespace SelbeLix.Tests
                 // A well-formed one is refused by the licence check: no licence is activated.
                 var added = await client.PostAsJsonAsync("admin/subscriptions", new WapSubscription { SubscriptionId = Guid.NewGuid().ToString(), AdminId = "erin@billing.test" });
                 Assert.Contains("No valid license for Core", await Body(added, false));
+            }
+        }
+
+        [Fact]
+        public async Task Subscriptions_UsageSummaryForTheWapPortal()
+        {
+            const string id = "7f0c1e2a-0000-4000-8000-000000000003";
+            using (var db = Db())
+            {
+                var profileId = db.ListPricingProfileData().Single(p => p.ProfileName == "default").Id;
+                db.Add(new SubscriptionData { SubscriptionId = id, PlanName = "Summary plan", AdminId = "hal@billing.test", PricingProfileId = profileId });
+                db.SaveChanges();
+            }
+            using (var client = Client())
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, "admin/subscriptions/" + id + "/usagesummary");
+                request.Headers.Add("x-ms-principal-id", "hal%40billing.test");
+                request.Headers.Referrer = new Uri("http://127.0.0.1:30091/");
+                var body = await Body(await client.SendAsync(request));
+                // The three cost lines, in the currency of the subscription's pricing profile.
+                Assert.Contains("\"DisplayName\":\"Total Cost (before Credits)\"", body);
+                Assert.Contains("\"DisplayName\":\"Billable Cost\"", body);
+                Assert.Contains("\"UnitDisplayName\":\"USD\"", body);
             }
         }
 
@@ -200,6 +224,19 @@ namespace SelbeLix.Tests
 
                 var balance = await client.GetAsync("api/credits/azurepack/CurrentBalance?userId=gina@billing.test");
                 Assert.Contains("\"Result\":42.5", await Body(balance));
+            }
+        }
+
+        [Fact]
+        public async Task Agents_StatusReported_ThenListedWithTheServersTime()
+        {
+            using (var client = Client())
+            {
+                await Body(await client.PostAsJsonAsync("admin/Agent/UpdateAgentStatus", new AgentInfo { ComputerName = "agent-host-api", AgentType = "BillingAgent", Status = AgentStatusEnum.Starting }));
+                var agents = await (await client.GetAsync("admin/Agent/GetAgents")).Content.ReadAsAsync<List<AgentInfo>>();
+                var agent = agents.Single(a => a.ComputerName == "agent-host-api");
+                Assert.Equal(AgentStatusEnum.Starting, agent.Status);
+                Assert.True(DateTime.UtcNow - agent.LastUpdatedTime < TimeSpan.FromMinutes(10));
             }
         }
     }
