@@ -12,6 +12,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
     public interface IResourceCommandData
     {
         ConnectionTypeEnum ConnectionType { get; set; }
+        ResourceCommandType? Type { get; }
         ResourceCommandScope? Scope { get; }
         int CommandId { get; set; }
         string DisplayName { get; set; }

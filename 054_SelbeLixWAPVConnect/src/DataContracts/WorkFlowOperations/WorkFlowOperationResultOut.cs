@@ -1,5 +1,4 @@
 using SelbeLix.Operations.Common;
-using WLG = SelbeLix.WAP.Common.Logging.CALogger;
 using SelbeLix.WAP.VConnect.DataContracts.WindowsServer;
 
 
