@@ -17,6 +17,7 @@ namespace SelbeLix.WAP.VConnect.ApiClient
     using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates ;
     using SelbeLix.WAP.VConnect.DataContracts.SystemCenter ;
     using SelbeLix.WAP.SpfClient ;
+    using SelbeLix.WAP.VConnect.Api.Data ;
 
     /// <summary>
     /// admin operations against the webapi
