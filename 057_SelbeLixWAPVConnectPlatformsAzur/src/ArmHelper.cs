@@ -944,7 +944,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
         ConfigStatus = ResourceConfigOperationStatus.Succeeded,
         VMName = vm.Name,
         RuntimePowerState = runtimeState,
-        RuntimePowerStateDisplay = (int)ResourceRuntimeState.Started,
+        RuntimePowerStateDisplay = (int)ResourceRuntimeState.Running,
         SubscriptionId = wapSubscriptionId,
         IpAddress = ipAddress,
         GuestFullName = osType,
@@ -954,7 +954,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
         IsHostAllowPowerOnOperations = true,
         IsRuntimeDataValid = true,
         IsShowRDPConnect = true,
-        ToolsStatus = VirtualMachineToolsStatus.VmToolsVersionCurrent,
+        ToolsStatus = VirtualMachineToolsStatus.toolsOk,
         VMRuntimeHostName = vm.Name,
         NumDisks = 1,
         LastUpdatedTime = DateTime.UtcNow,
@@ -1019,10 +1019,10 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
     {
       switch (vmStatus.ToLowerInvariant())
       {
-        case "powerstate/running": return ResourceRuntimeState.Started;
+        case "powerstate/running": return ResourceRuntimeState.Running;
         case "powerstate/stopped":
         case "powerstate/deallocated": return ResourceRuntimeState.Stopped;
-        case "powerstate/deallocating": return ResourceRuntimeState.ShutingDown;
+        case "powerstate/deallocating": return ResourceRuntimeState.Deallocating;
         default: return ResourceRuntimeState.Unknown;
       }
     }
@@ -1681,7 +1681,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
         {
           // Entries with an empty value are skipped rather than cleared.
           if (!string.IsNullOrEmpty(setting.Value.Value))
-            siteConnectionStrings.Properties.UpdateOrAdd(setting.Key, new ConnStringValueTypePair { Value = setting.Value.Value, Type = setting.Value.Type });
+            siteConnectionStrings.Properties[setting.Key] = new ConnStringValueTypePair { Value = setting.Value.Value, Type = setting.Value.Type };
         }
         return await webClient.Sites.UpdateSiteConnectionStringsWithHttpMessagesAsync(resourceGroupName, siteName, siteConnectionStrings);
       }

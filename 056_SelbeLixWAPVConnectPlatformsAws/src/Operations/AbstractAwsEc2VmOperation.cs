@@ -1,5 +1,6 @@
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Aws;
 using SelbeLix.WAP.VConnect.Public.Contracts;

@@ -3,6 +3,7 @@ using Microsoft.Azure.Management.Resources.Models;
 
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;

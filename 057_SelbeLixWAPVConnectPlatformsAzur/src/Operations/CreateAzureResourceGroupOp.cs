@@ -89,7 +89,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
                 // create call is made.
                 if (string.IsNullOrEmpty(location))
                 {
-                    return OperationResult.GetCompletedWithError($"Location or {nameof(JsonParameterNames.DefaultLocation)} value not present. Can not create Resource Group: '{resourceGroupName}'");
+                    return OperationResult.GetCompletedWithError($"Location or DefaultLocation value not present. Can not create Resource Group: '{resourceGroupName}'");
                 }
                 else
                 {

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using SelbeLix.WAP.VConnect.DataContracts.OpenStack;
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Platforms.OpenStack.Operations;
 namespace SelbeLix.WAP.VConnect.Platforms.OpenStack.Operations

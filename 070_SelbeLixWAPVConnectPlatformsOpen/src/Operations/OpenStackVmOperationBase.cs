@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 using SelbeLix.WAP.VConnect.DataContracts.OpenStack;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
