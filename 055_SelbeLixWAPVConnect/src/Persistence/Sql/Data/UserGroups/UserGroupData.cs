@@ -17,6 +17,9 @@ namespace SelbeLix.WAP.VConnect.Persistence.Sql.Data.UserGroups
         public long Id { get; set; }
         [MaxLength(128)]
         public string GroupName { get; set; }
+
+        /// <summary>The group's identity as permissions look it up (its name); not stored.</summary>
+        public string Identity { get { return GroupName; } }
         [MaxLength(128)]
         public string SubscriptionId { get; set; }
 
