@@ -89,5 +89,27 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups
         {
             DataMapper.FillProperties(this, data.GetCustomProperties(false));
         }
+
+        /// <summary>
+        /// Takes the restore point's fields (its id as RestorePointId, its VM as VMName, the
+        /// creation time as round-trip text) for the resource config it is stored in.
+        /// </summary>
+        public BackupRestorePointInfo(BackupRestorePointOut restorePoint, long resourceConfigId)
+        {
+            RestorePointId = restorePoint.Id;
+            SubscriptionId = restorePoint.SubscriptionId;
+            ResourceConfigId = resourceConfigId;
+            VMName = restorePoint.VirtualMachine;
+            VirtualMachine = restorePoint.VirtualMachine;
+            VMPlatform = restorePoint.VMPlatform;
+            JobId = restorePoint.JobId;
+            JobName = restorePoint.JobName;
+            JobFullName = restorePoint.JobFullName;
+            CreationTimeUtc = restorePoint.CreationTimeUtc.ToString("o");
+            Type = restorePoint.Type;
+            State = restorePoint.State;
+            ApproxSize = restorePoint.ApproxSize;
+            EffectiveMemoryMb = restorePoint.EffectiveMemoryMb;
+        }
     }
 }
