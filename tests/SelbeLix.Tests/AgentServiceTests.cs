@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using SelbeLix.Billing.WAP.Settings;
 using SelbeLix.WAP.Billing.Common.Alerts;
@@ -14,15 +16,24 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // Usage aggregator jobs (043) on PostgreSQL, each run once through its DoProcessing.
-    public class AgentServiceTests
+    // Usage aggregator jobs (043) on PostgreSQL, run once through their DoProcessing, and the
+    // agent service exe (035) in its modes.
+    public class AgentServiceTests : IClassFixture<AgentServiceTests.MigratedBillingDatabase>
     {
-        private const string DbName = "selbelix_test_agent";
+        private const string DbName = "selbelix_test_agentsvc";
         private const string ConnectionString = "Data Source=127.0.0.1;Initial Catalog=" + DbName + ";User ID=selbelix;Password=selbelix";
+
+        // The class's database, migrated and seeded once (BillingDbContext initializes a database once per process).
+        public class MigratedBillingDatabase
+        {
+            public MigratedBillingDatabase()
+            {
+                Assert.True(BillingTestDatabase.Create(DbName, out var error), error);
+            }
+        }
 
         private static CABillingRepoFactory MigratedDatabase()
         {
-            Assert.True(BillingTestDatabase.Create(DbName, out var error), error);
             return new CABillingRepoFactory(PersistenceFactoryForBillingAgent.GetDatabaseSettingFromConnectionString(ConnectionString));
         }
 
@@ -61,6 +72,72 @@ namespace SelbeLix.Tests
                 Assert.Equal(DispatchStatus.Dispatched, item.Status);
                 Assert.NotNull(item.DispatchTimestamp);
             }
+        }
+
+        // The agent exe, copied beside a config whose DefaultConnection names this class's
+        // database (its libraries are found through MONO_PATH in its build folder).
+        private static Process StartAgent(string args)
+        {
+            var bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "programs",
+                "SelbeLix.WAP.Billing.AgentService", "bin", "Debug", "net48"));
+            var folder = Path.Combine(Path.GetTempPath(), "selbelix-agent-test");
+            Directory.CreateDirectory(folder);
+            const string exe = "SelbeLix.WAP.Billing.AgentService.exe";
+            File.Copy(Path.Combine(bin, exe), Path.Combine(folder, exe), true);
+            File.WriteAllText(Path.Combine(folder, exe + ".config"), File.ReadAllText(Path.Combine(bin, exe + ".config"))
+                .Replace("Initial Catalog=SelbeLixBilling;", "Initial Catalog=" + DbName + ";")
+                .Replace("\"IsWapDeployment\" value=\"true\"", "\"IsWapDeployment\" value=\"false\""));
+            var start = new ProcessStartInfo("mono", exe + " " + args)
+            {
+                WorkingDirectory = folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
+            };
+            start.EnvironmentVariables["MONO_PATH"] = bin;
+            return Process.Start(start);
+        }
+
+        private static string Finish(Process process)
+        {
+            var output = process.StandardOutput.ReadToEndAsync();
+            Assert.True(process.WaitForExit(120000), "no exit");
+            Assert.Equal(0, process.ExitCode);
+            return output.Result;
+        }
+
+        [Fact(Skip = "The agent exe builds once SelbeLixAdminClient (051, w4vapi) and the Commvault response DTOs (054, w4contracts) are in core (issue 14)")]
+        public void CommandLineMode_PrintsItsStartTime_AnswersWithTheElapsedTime_AndStopsOnExit()
+        {
+            MigratedDatabase();
+            using (var process = StartAgent("commandline"))
+            {
+                process.StandardInput.Write("status\nexit\n");
+                var output = Finish(process);
+
+                Assert.Matches("Started Agent Service in '[0-9:.]+'", output);
+                Assert.Matches("Agent Service Running. Elapsed: '[0-9:.]+'", output);
+                Assert.Contains("Agent Service Stopped", output);
+            }
+        }
+
+        [Fact(Skip = "The agent exe builds once SelbeLixAdminClient (051, w4vapi) and the Commvault response DTOs (054, w4contracts) are in core (issue 14)")]
+        public void SimulationSourceAnsweredNo_ExitsWithNothingWritten()
+        {
+            MigratedDatabase();
+            int Rows()
+            {
+                using (var db = new BillingDbContext(ConnectionString))
+                    return db.Agents.Count() + db.AgentLogs.Count() + db.RawUsageRecords.Count() + db.BillingHourlyRecords.Count();
+            }
+            var before = Rows();
+
+            using (var process = StartAgent("usesimulationsource"))
+            {
+                process.StandardInput.Write("no\n");
+                var output = Finish(process);
+
+                Assert.Contains("Enter Yes to Proceed or No to exit", output);
+                Assert.EndsWith("Exit!", output.Trim());
+            }
+            Assert.Equal(before, Rows());
         }
     }
 }
