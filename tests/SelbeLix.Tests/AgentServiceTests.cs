@@ -103,7 +103,7 @@ namespace SelbeLix.Tests
             return output.Result;
         }
 
-        [Fact(Skip = "The agent exe builds once SelbeLixAdminClient (051, w4vapi) and the Commvault response DTOs (054, w4contracts) are in core (issue 14)")]
+        [Fact]
         public void CommandLineMode_PrintsItsStartTime_AnswersWithTheElapsedTime_AndStopsOnExit()
         {
             MigratedDatabase();
@@ -118,7 +118,7 @@ namespace SelbeLix.Tests
             }
         }
 
-        [Fact(Skip = "The agent exe builds once SelbeLixAdminClient (051, w4vapi) and the Commvault response DTOs (054, w4contracts) are in core (issue 14)")]
+        [Fact]
         public void SimulationSourceAnsweredNo_ExitsWithNothingWritten()
         {
             MigratedDatabase();
