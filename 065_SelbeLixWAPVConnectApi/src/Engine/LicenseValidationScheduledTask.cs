@@ -197,7 +197,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
 
         private void CheckSpfVmCloudLicenseValidityForHosts()
         {
-            var CONNECTION_TYPE_NAME = VConnectConstants.ProductFeatures[Public.Contracts.ConnectionTypeEnum.SPFVM];
+            var CONNECTION_TYPE_NAME = VConnectConstants.ProductFeatures[Public.Contracts.ConnectionTypeEnum.SpfVmCloud];
 
             try
             {

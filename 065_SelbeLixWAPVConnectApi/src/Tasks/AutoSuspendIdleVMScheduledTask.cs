@@ -70,7 +70,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
                     // connection types have no power-off path below.
                     foreach (var vmConfig in context.VMConfigDatas.Where(v => (int)v.CurrentState == (int)VMState.Poweron &&
                                                                               v.SubscriptionId == subscription.SubscriptionId &&
-                                                                              ((Int32?)v.ConnectionType == (Int32?)ConnectionTypeEnum.Vmware || (Int32?)v.ConnectionType == (Int32?)ConnectionTypeEnum.Spf))
+                                                                              ((Int32?)v.ConnectionType == (Int32?)ConnectionTypeEnum.VCenter || (Int32?)v.ConnectionType == (Int32?)ConnectionTypeEnum.Spf))
                                                                   .ToList())
                     {
                         try
@@ -220,7 +220,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
 
                 switch (vmConfig.ConnectionType)
                 {
-                    case ConnectionTypeEnum.Vmware:
+                    case ConnectionTypeEnum.VCenter:
                         {
                             var vSphereOperationsService = new VSphereOperationsService(_repositoryFactory, true);
                             return vSphereOperationsService.VMPowerOperation(vmConfig.SubscriptionId, "AutoSuspendIdleVMExecutor", machineInfoInput);

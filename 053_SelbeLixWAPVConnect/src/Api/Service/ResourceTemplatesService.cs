@@ -248,7 +248,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             {
                 case ConnectionTypeEnum.AzureVirtualMachineModern:
                     return StringConstants.Azure;
-                case ConnectionTypeEnum.AWS:
+                case ConnectionTypeEnum.Aws:
                     return StringConstants.AWS;
                 case ConnectionTypeEnum.OpenStack:
                     return StringConstants.OpenStack;

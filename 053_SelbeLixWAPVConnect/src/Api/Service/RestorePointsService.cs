@@ -236,7 +236,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                         backupRestorePointHostInfo = new BackupRestorePointHostInfo(connectionDetails.HostServerUrl, connectionDetails.UserName);
                         break;
                     }
-                case ConnectionTypeEnum.SPFVMCloud:
+                case ConnectionTypeEnum.SpfVmCloud:
                     {
                         var connectionDetails = new SpfVmCloudConnection(connection);
                         backupRestorePointHostInfo = new BackupRestorePointHostInfo(new VMCloudConnectionDetailsIn()

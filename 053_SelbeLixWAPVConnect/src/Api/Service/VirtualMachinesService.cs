@@ -178,7 +178,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     }
 
                     break;
-                case ConnectionTypeEnum.AWS:
+                case ConnectionTypeEnum.Aws:
                 case ConnectionTypeEnum.Azure:
                     // computeInstanceName must be non-null here, because Replace on null throws
                     // NullReferenceException. An "AWS_" prefix is removed before matching by name
@@ -405,7 +405,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
             lock (_vmLock)
             {
-                if (vmConfig.ConnectionType != ConnectionTypeEnum.AWS)
+                if (vmConfig.ConnectionType != ConnectionTypeEnum.Aws)
                 {
                     int sumOfDisksInGB = 0;
                     var devices = context.GetVMRuntimeDevicesData(vmConfig.Id);
@@ -1284,7 +1284,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
         public IVMConfigData CreateVMConfig(string subscriptionId, CreateVMConfigInput input, string currentUserName, IVConnectRepository context)
         {
-            var maxCount = context.GetAllVMConfigs().Count(p => p.CurrentState != ResourceConfigState.Delete && p.ConnectionType != ConnectionTypeEnum.AWS);       // AWS platform VMs don't count
+            var maxCount = context.GetAllVMConfigs().Count(p => p.CurrentState != ResourceConfigState.Delete && p.ConnectionType != ConnectionTypeEnum.Aws);       // AWS platform VMs don't count
             string vmName;
             try
             {

@@ -18,7 +18,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             VSphereConnectionInfo dbConnctionInfo = null;
             // Only VMware connections are handled; every other connection type throws before any
             // URL is parsed.
-            if (connectionType == ConnectionTypeEnum.VMware)
+            if (connectionType == ConnectionTypeEnum.VCenter)
             {
                 dbConnctionInfo = new VSphereConnectionInfo(
                     repository.PlatformConnections.Find(subcriptionConnnectioninfo.ConnectionId));

@@ -26,7 +26,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
 
             // SPF cloud connections carry the SPF details directly, so no backup settings are
             // parsed.
-            if (cData.ConnectionType == ConnectionTypeEnum.SpfCloud)
+            if (cData.ConnectionType == ConnectionTypeEnum.SpfVmCloud)
             {
                 return new SpfVmCloudConnection(cData);
             }

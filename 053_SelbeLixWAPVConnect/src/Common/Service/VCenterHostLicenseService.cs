@@ -122,7 +122,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                 var allHosts = new Dictionary<string, HostInfo>();
                 // The connection type is compared as ints on both sides so the enum comparison can
                 // be translated into the database query.
-                var allConns = repo.PlatformConnections.Where(x => (int)x.ConnectionType == (int)ConnectionTypes.VSphere);
+                var allConns = repo.PlatformConnections.Where(x => (int)x.ConnectionType == (int)Public.Contracts.ConnectionTypeEnum.VSphere);
                 foreach (var conn in allConns)
                 {
                     var connData = new VSphereConnectionData(conn);

@@ -62,9 +62,9 @@ namespace SelbeLix.WAP.VConnect.Common.VmRuntime
                         throw new SelbeLixOpError(string.Format("Virtual Machine Id is not set for {0}", vmConfig.VMName));
                     }
                     return AzureVmRuntimeDataFinder.UpdateVMRuntimeData(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection, vmUniqueId);
-                case ConnectionTypeEnum.VMware:
+                case ConnectionTypeEnum.VCenter:
                     return VmwareVmRuntimeDataFinder.TryFindVMRuntimeDataAndUpdateCache(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection);
-                case ConnectionTypeEnum.AWS:
+                case ConnectionTypeEnum.Aws:
                     return AwsEc2VmRuntimeDataFinder.UpdateVMRuntimeData(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection, vmUniqueId);
                 case ConnectionTypeEnum.OpenStack:
                     return OpenStackVmRuntimeDataFinder.UpdateVMRuntimeData(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection, vmUniqueId);

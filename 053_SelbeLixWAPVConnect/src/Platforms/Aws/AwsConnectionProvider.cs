@@ -173,7 +173,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
         {
             try
             {
-                int maxVMCount = vConnectRepository.GetAllVMConfigs().Where(obj => obj.CurrentState != ResourceConfigState.Deleted && obj.ConnectionType == ConnectionTypeEnum.AWS).Count() + 1;
+                int maxVMCount = vConnectRepository.GetAllVMConfigs().Where(obj => obj.CurrentState != ResourceConfigState.Deleted && obj.ConnectionType == ConnectionTypeEnum.Aws).Count() + 1;
                 VConnectLicenseManager.CheckVMCountQuota(maxVMCount);
 
                 if (!input.VMTemplateId.HasValue)
@@ -320,7 +320,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
                 context.SaveChanges();
                 VMStatusUpdaterScheduledTask.RemoveFromAccessList(vmConfig);
 
-                string brokeredServicesDir = context.GetOperationTemplatesDir(vmConfig.ConnectionId, ConnectionTypeEnum.AWS);
+                string brokeredServicesDir = context.GetOperationTemplatesDir(vmConfig.ConnectionId, ConnectionTypeEnum.Aws);
 
                 DeleteAwsEc2VmTemplate deleteTemplate =
                     new DeleteAwsEc2VmTemplate(vmConfig.VMName, vmConfig.VMTemplateId.Value, vmConfig.ConnectionId,
@@ -1031,7 +1031,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
                 new SubscriptionQuotaUpdater(context).CheckQuota(subscriptionId, paramValues, customCommand.DisplayName, IsAdmin, input.VMConfigId);
                 context.GetDefaultResourceGroup(subscriptionId);
 
-                string operationTemplatesDir = context.GetOperationTemplatesDir(customCommand.ConnectionId, ConnectionTypeEnum.AWS);
+                string operationTemplatesDir = context.GetOperationTemplatesDir(customCommand.ConnectionId, ConnectionTypeEnum.Aws);
                 string scriptPath = customCommand.ScriptPath;
 
                 // Secure values are protected before they are stored with the deployment

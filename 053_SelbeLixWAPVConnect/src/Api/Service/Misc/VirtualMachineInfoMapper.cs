@@ -564,11 +564,11 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
             }
 
             // update CPU and Memory
-            if (vmInfo.ConnectionType == ConnectionTypeEnum.AWS || vmInfo.ConnectionType == ConnectionTypeEnum.GCE)
+            if (vmInfo.ConnectionType == ConnectionTypeEnum.Aws || vmInfo.ConnectionType == ConnectionTypeEnum.GCE)
             {
                 IComputeInstanceData instanceData = null;
 
-                ConnectionTypeEnum connectionType = vmInfo.ConnectionType == ConnectionTypeEnum.AWS ? ConnectionTypeEnum.AWS : ConnectionTypeEnum.GCE;
+                ConnectionTypeEnum connectionType = vmInfo.ConnectionType == ConnectionTypeEnum.Aws ? ConnectionTypeEnum.Aws : ConnectionTypeEnum.GCE;
                 string instanceId = customData.GetOrDefault(VmCustomProperty.ProviderInstanceId);
                 if (instanceId != null)
                 {

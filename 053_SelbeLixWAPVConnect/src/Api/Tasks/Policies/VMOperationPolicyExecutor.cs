@@ -83,7 +83,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Policies
         /// </summary>
         private static VMOperationResultOut SetVirtualMachineOperation(IVConnectRepositoryFactory repositoryFactory, IVMConfigData vm, IVConnectRepository repository, PlatformConnectionData connectionData, VMOperationInput vmOperationInput)
         {
-            if (vm.ConnectionType == ConnectionTypeEnum.VMware)
+            if (vm.ConnectionType == ConnectionTypeEnum.VCenter)
             {
                 var connectionManager = new VSphereOperationsService(repositoryFactory, true);
                 return connectionManager.VMPowerOperation(vm.SubscriptionId, "VirtualMachingManagement", vmOperationInput);

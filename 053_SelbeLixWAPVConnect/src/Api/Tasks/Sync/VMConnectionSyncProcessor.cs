@@ -55,7 +55,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
 
             List<VMConfigData> newConfigsSinceLastSync = new List<VMConfigData>();
 
-            if (_connection.ConnectionType == ConnectionTypeEnum.Vmware)
+            if (_connection.ConnectionType == ConnectionTypeEnum.VCenter)
             {
                 if (syncOnlyPreviouslyConfigured == true)
                 {
@@ -122,7 +122,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
                     }
                 }
                 else if (
-                    _connection.ConnectionType == ConnectionTypeEnum.Vmware &&
+                    _connection.ConnectionType == ConnectionTypeEnum.VCenter &&
                     config.GetCustomProperty(VConnectConstants.VMPropertyRootFolderPath) != _subscription.RootFolderPathForVMFolders
                     )
                 {
@@ -183,14 +183,14 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
             }
 
             ComputeInstanceData computeInstance = null;
-            if (_connection.ConnectionType == ConnectionTypeEnum.Vmware)
+            if (_connection.ConnectionType == ConnectionTypeEnum.VCenter)
             {
                 // VMware sizes match on exact memory and CPU, and only among sizes with no compute
                 // group.
                 computeInstance = _repository.ComputeInstances.FirstOrDefault(e => e.MemoryMB == vmInfo.ConfigMemoryMB &&
                     e.CPUCores == vmInfo.ConfigNumCpu && e.ComputeInstanceGroup == null);
             }
-            else if (_connection.ConnectionType == ConnectionTypeEnum.AzureARM)
+            else if (_connection.ConnectionType == ConnectionTypeEnum.Azure)
             {
                 // The indexer throws KeyNotFoundException if the machine has no flavor property.
                 var size = vmInfo.CustomProperties[VConnectConstants.VMPropertyVMFlavor];
@@ -204,7 +204,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
                     vmInfo.VMName, size);
                 }
             }
-            else if (_connection.ConnectionType == ConnectionTypeEnum.AwsEC2)
+            else if (_connection.ConnectionType == ConnectionTypeEnum.Aws)
             {
                 computeInstance = _repository.ComputeInstances.FirstOrDefault(e =>
                     e.MemoryMB == vmInfo.ConfigMemoryMB &&
@@ -242,7 +242,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
             }
 
             var connectionProperties = new Dictionary<string, string>();
-            if (_connection.ConnectionType == ConnectionTypeEnum.Vmware)
+            if (_connection.ConnectionType == ConnectionTypeEnum.VCenter)
             {
                 connectionProperties.Add(VConnectConstants.VMPropertyParentResourcePool, vmInfo.ParentResourcePoolName);
                 connectionProperties.Add(VConnectConstants.VMPropertyParentFolder, vmInfo.ParentFolderName);
@@ -257,7 +257,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
                     connectionProperties.Add(VConnectConstants.VMPropertyVMAssetId, vmassetid);
                 }
             }
-            else if (_connection.ConnectionType == ConnectionTypeEnum.AzureARM)
+            else if (_connection.ConnectionType == ConnectionTypeEnum.Azure)
             {
                 AzureConnection connection = new AzureConnection((IConnectionData)_connection);
 

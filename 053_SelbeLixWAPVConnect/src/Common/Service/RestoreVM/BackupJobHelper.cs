@@ -84,11 +84,11 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
 
                 switch (connectionType)
                 {
-                    case ConnectionTypeEnum.VMware:
+                    case ConnectionTypeEnum.VCenter:
                         isBackupsEnabled = additionalSettings.IsVMwareBackupsEnabled;
                         break;
 
-                    case ConnectionTypeEnum.System_Center_Virtual_Machine_Manager:
+                    case ConnectionTypeEnum.SpfVmCloud:
                         isBackupsEnabled = additionalSettings.IsHyperVBackupsEnabled;
                         break;
                 }

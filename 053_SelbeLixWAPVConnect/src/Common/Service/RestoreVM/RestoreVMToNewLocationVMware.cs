@@ -62,7 +62,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
 
                 //Checking for quota
                 RestoreVMHelper.CheckQuota(repository, existingVm, subscriptionId,
-                    ConnectionTypeEnum.VMware, "Restore Virtual Machine");
+                    ConnectionTypeEnum.VCenter, "Restore Virtual Machine");
 
                 string dataStore = null;
                 // Re-checks existingVm for null even though the datastore lookup above already

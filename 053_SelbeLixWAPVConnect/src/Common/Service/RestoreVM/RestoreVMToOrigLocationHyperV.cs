@@ -63,7 +63,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
                 {
                     // Left null when no config row exists, and then the cloud provider is built
                     // without a connection.
-                    connectionData = vconnectRepository.PlatformConnections.FirstOrDefault(x => x.ConnectionId == restoredVm.ConnectionId && x.ConnectionType == (int)(ConnectionTypeEnum.SPFVMCloud));
+                    connectionData = vconnectRepository.PlatformConnections.FirstOrDefault(x => x.ConnectionId == restoredVm.ConnectionId && x.ConnectionType == (int)(ConnectionTypeEnum.SpfVmCloud));
                 }
                 
                 // Reads the restored VM's live CPU and memory from the cloud so the stored config

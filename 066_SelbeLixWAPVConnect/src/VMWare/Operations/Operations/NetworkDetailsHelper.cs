@@ -76,7 +76,7 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations.Operations
             var isDistributedSwitch = false;
             var distributedSwitchName = string.Empty;
             var networkName = nameParm.Value;
-            var jsonNetworks = _dbFacade.GetConnectionNetworksJson(vm.ConnectionId, ConnectionTypeEnum.Vsphere);
+            var jsonNetworks = _dbFacade.GetConnectionNetworksJson(vm.ConnectionId, ConnectionTypeEnum.VCenter);
             VSphereNetworkInfo networkInfo = null;
             if (!string.IsNullOrEmpty(jsonNetworks))
             {
