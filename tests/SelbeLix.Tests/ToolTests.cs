@@ -1,16 +1,21 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using SelbeLix.Billing.Tool;
 using SelbeLix.Common.CommandLineParser;
 using SelbeLix.WAP.Billing.Common.DataContracts;
+using SelbeLix.WAP.Billing.Persistence.Sql;
+using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using Xunit;
 
 namespace SelbeLix.Tests
 {
 	/// <summary>
-	/// The billing tool's jobs that run here (local files, AWS usage through the Athena stand-in),
-	/// run through ToolUtil.Main in a scratch directory with their console input given.
+	/// The billing tool's jobs that run here (database, local files, Commvault usage from answers
+	/// served on 127.0.0.1, AWS usage through the Athena stand-in), run from the built exe with mono
+	/// or through ToolUtil.Main in a scratch directory with their console input given.
 	/// </summary>
 	public class ToolTests : IDisposable
 	{
@@ -30,6 +35,41 @@ namespace SelbeLix.Tests
 			foreach (var file in Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(directory) + "\\*"))
 				File.Delete(file);
 			Directory.Delete(directory, true);
+		}
+
+		private const string DbName = "selbelix_test_tool";
+
+		// Program.cs registers CommvaultUsageCommands, which reads Commvault through 043's CommvaultHelper.
+		private const string ExeWaits = "The tool exe builds once 043's CommvaultHelper is in core: it waits on the Commvault login request DM2ContentIndexing_CheckCredentialReq (054 contracts, w4contracts) (issue 13)";
+
+		// Runs the built exe in the scratch directory. With a database name, a copy of the exe
+		// runs beside a copy of its config whose DefaultConnection names that database.
+		private string RunExe(string dbName, string input, params string[] args)
+		{
+			var bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "programs",
+				"SelbeLix.Billing.Tool", "bin", "Debug", "net48"));
+			var exe = Path.Combine(bin, "SelbeLix.Billing.Tool.exe");
+			if (dbName != null)
+			{
+				var copy = Directory.CreateDirectory(Path.Combine(directory, "bin")).FullName;
+				File.Copy(exe, Path.Combine(copy, "SelbeLix.Billing.Tool.exe"));
+				File.WriteAllText(Path.Combine(copy, "SelbeLix.Billing.Tool.exe.config"),
+					File.ReadAllText(exe + ".config").Replace("Initial Catalog=selbelix_billing", "Initial Catalog=" + dbName));
+				exe = Path.Combine(copy, "SelbeLix.Billing.Tool.exe");
+			}
+			var start = new ProcessStartInfo("mono", string.Join(" ", new[] { exe }.Concat(args).Select(a => "\"" + a + "\"")))
+			{
+				WorkingDirectory = directory, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
+			};
+			start.EnvironmentVariables["MONO_PATH"] = bin;
+			using (var process = Process.Start(start))
+			{
+				process.StandardInput.Write(input);
+				process.StandardInput.Close();
+				var output = process.StandardOutput.ReadToEnd();
+				Assert.True(process.WaitForExit(300000), output);
+				return output;
+			}
 		}
 
 		private static string Run(ICommandLine tool, string input, params string[] args)
@@ -104,6 +144,102 @@ namespace SelbeLix.Tests
 			Assert.Equal(12.5m, resource.MonthlyUnitPrice);
 			Assert.True(resource.IsCollectionEnabled);
 			Assert.Equal("A1", resource.FilterProperties["Size"]);
+		}
+
+		[Fact(Skip = ExeWaits)]
+		public void NoCommand_ListsCommandsByGroup()
+		{
+			var output = RunExe(null, "");
+
+			Assert.Contains("MigrateDatabaseToLatest:", output);
+			Assert.Contains("  ExportMonthUsageFromDb <year> <month> <currencySymbol> [<fileName>]", output);
+			Assert.Contains("Commvault Usage Data:", output);
+			Assert.Contains("  GetAwsUsageData", output);
+		}
+
+		[Fact(Skip = ExeWaits)]
+		public void MigrateDatabaseToLatest_MigratesAndSeedsFreshDatabase()
+		{
+			using (var conn = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Database=postgres;Username=selbelix;Password=selbelix"))
+			using (var cmd = new Npgsql.NpgsqlCommand("DROP DATABASE IF EXISTS " + DbName, conn))
+			{
+				conn.Open();
+				Npgsql.NpgsqlConnection.ClearAllPools();
+				cmd.ExecuteNonQuery();
+			}
+
+			var output = RunExe(DbName, "", "MigrateDatabaseToLatest", "/IsSkipPrompts:true");
+
+			Assert.Contains("Initial Catalog=" + DbName, output);
+			Assert.Contains("DB Migration succeeded!", output);
+			using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + DbName + ";User ID=selbelix;Password=selbelix"))
+				Assert.NotEmpty(db.PricingProfiles.ToList());
+		}
+
+		[Fact(Skip = ExeWaits)]
+		public void ExportMonthUsageFromDb_WritesBillingHistoryOfMonth()
+		{
+			Assert.True(BillingTestDatabase.Create(DbName + "_export", out var error), error);
+			using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + DbName + "_export;User ID=selbelix;Password=selbelix"))
+			{
+				var subscription = new BillingSubscriptionUsageSummary { SubscriptionId = "sub-export", SubscriptionName = "Export", AccountAdminEmailId = "ada@example.test", ISOCurrencySymbol = "USD", TotalCost = 42 };
+				db.BillingHistory.Add(new BillingHistoryData
+				{
+					StartTime = new DateTime(2026, 11, 1), EndTime = new DateTime(2026, 11, 30),
+					BillingHistory = new BillingUsageSummaryListOut { Subscriptions = new System.Collections.Generic.List<BillingSubscriptionUsageSummary> { subscription } }
+				});
+				db.SaveChanges();
+			}
+
+			var output = RunExe(DbName + "_export", "", "ExportMonthUsageFromDb", "2026", "11", "USD", "november");
+
+			Assert.Contains("to file: 'november.csv'", output);
+			var lines = File.ReadAllLines(Path.Combine(directory, "november.csv"));
+			Assert.StartsWith("User,Subscription ID,", lines[0]);
+			var row = Assert.Single(lines, l => l.Contains("sub-export"));
+			Assert.Contains("ada@example.test", row);
+		}
+
+		[Fact(Skip = ExeWaits)]
+		public void GetCommvaultUsageData_WritesCsvOfBackupJobs()
+		{
+			// The Commvault web console's REST answers, served on 127.0.0.1: a login, then one page of backup jobs.
+			var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			port.Start();
+			var url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)port.LocalEndpoint).Port + "/webconsole/api/";
+			port.Stop();
+			var requests = new System.Collections.Generic.List<string>();
+			using (var listener = new System.Net.HttpListener())
+			{
+				listener.Prefixes.Add(url);
+				listener.Start();
+				var serving = System.Threading.Tasks.Task.Run(() =>
+				{
+					for (int i = 0; i < 2; i++)
+					{
+						var context = listener.GetContext();
+						requests.Add(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery + " " + context.Request.Headers["Authtoken"]);
+						var body = context.Request.Url.AbsolutePath.EndsWith("/Login")
+							? "{\"token\":\"QSDK tok-1\",\"userGUID\":\"guid-1\"}"
+							: "{\"totalRecordsWithoutPaging\":1,\"jobs\":[{\"jobSummary\":{\"jobId\":77,\"sizeOfMediaOnDisk\":2048,\"status\":\"Completed\",\"jobStartTime\":1796083200,"
+								+ "\"lastUpdateTime\":1796086800,\"backupLevelName\":\"Full\",\"subclientName\":\"vm-1\",\"subclient\":{\"subclientId\":5,\"clientId\":3}}}]}";
+						var bytes = System.Text.Encoding.UTF8.GetBytes(body);
+						context.Response.ContentType = "application/json";
+						context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+						context.Response.Close();
+					}
+				});
+
+				var output = RunExe(null, "", "GetCommvaultUsageData", url.TrimEnd('/'), "backup-admin", "secret", "10");
+
+				Assert.True(serving.Wait(10000), output);
+				Assert.Equal(new[] { "POST /webconsole/api/Login ", "GET /webconsole/api/Job?jobFilter=backup QSDK tok-1" }, requests);
+				Assert.Contains("1 records written for Commvault user backup-admin", output);
+				var lines = File.ReadAllLines(Path.Combine(directory, "RawUsageRecords.csv"));
+				Assert.Equal(2, lines.Length);
+				Assert.Contains("selbelix-Commvault", lines[1]);
+				Assert.Contains("backup-admin", lines[1]);
+			}
 		}
 
 		[Fact]
