@@ -15,7 +15,8 @@ namespace SelbeLix.Tests
 	/// <summary>
 	/// The billing tool's jobs that run here (database, local files, Commvault usage from answers
 	/// served on 127.0.0.1, AWS usage through the Athena stand-in), run from the built exe with mono
-	/// or through ToolUtil.Main in a scratch directory with their console input given.
+	/// (the Athena stand-in's rows live in this process: through ToolUtil.Main) in a scratch
+	/// directory with their console input given.
 	/// </summary>
 	public class ToolTests : IDisposable
 	{
@@ -38,9 +39,6 @@ namespace SelbeLix.Tests
 		}
 
 		private const string DbName = "selbelix_test_tool";
-
-		// Program.cs registers CommvaultUsageCommands, which reads Commvault through 043's CommvaultHelper.
-		private const string ExeWaits = "The tool exe builds once 043's CommvaultHelper is in core: it waits on the Commvault login request DM2ContentIndexing_CheckCredentialReq (054 contracts, w4contracts) (issue 13)";
 
 		// Runs the built exe in the scratch directory. With a database name, a copy of the exe
 		// runs beside a copy of its config whose DefaultConnection names that database.
@@ -97,7 +95,7 @@ namespace SelbeLix.Tests
 		[Fact]
 		public void GetTierDiscountJsonDataInFile_WritesTiersFromBaseline()
 		{
-			var output = Run(new TierDiscountCommands(), "1000\n2\n30\n12\n-30\n-12\n", "GetTierDiscountJsonDataInFile");
+			var output = RunExe(null, "1000\n2\n30\n12\n-30\n-12\n", "GetTierDiscountJsonDataInFile");
 
 			var fileName = Directory.GetCurrentDirectory() + @"\TierDiscountData.txt";
 			Assert.Contains("Tier Discount Json Data Writen In File - " + fileName, output);
@@ -110,7 +108,7 @@ namespace SelbeLix.Tests
 		[Fact]
 		public void ResetUsageCostForMAS_WithoutStartTime_PrintsWhatIsMissingAndUsage()
 		{
-			var output = Run(new SqlCommands(), "", "ResetUsageCostForMAS", "/IsSkipPrompts:true");
+			var output = RunExe(null, "", "ResetUsageCostForMAS", "/IsSkipPrompts:true");
 
 			Assert.Contains("startTime requires input", output);
 			Assert.Contains("Usage: ResetUsageCostForMAS", output);
@@ -133,7 +131,7 @@ namespace SelbeLix.Tests
 				book.SaveAs(Path.Combine(directory, "pricing.xlsx"));
 			}
 
-			var output = Run(new AzureStackApiCommands(), "pricing\n", "CreateAzureStackPricingJson");
+			var output = RunExe(null, "pricing\n", "CreateAzureStackPricingJson");
 
 			Assert.Contains("pricing.xlsx", output);
 			Assert.Contains("Meters Updated", output);
@@ -146,7 +144,7 @@ namespace SelbeLix.Tests
 			Assert.Equal("A1", resource.FilterProperties["Size"]);
 		}
 
-		[Fact(Skip = ExeWaits)]
+		[Fact]
 		public void NoCommand_ListsCommandsByGroup()
 		{
 			var output = RunExe(null, "");
@@ -157,7 +155,7 @@ namespace SelbeLix.Tests
 			Assert.Contains("  GetAwsUsageData", output);
 		}
 
-		[Fact(Skip = ExeWaits)]
+		[Fact]
 		public void MigrateDatabaseToLatest_MigratesAndSeedsFreshDatabase()
 		{
 			using (var conn = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Database=postgres;Username=selbelix;Password=selbelix"))
@@ -176,7 +174,7 @@ namespace SelbeLix.Tests
 				Assert.NotEmpty(db.PricingProfiles.ToList());
 		}
 
-		[Fact(Skip = ExeWaits)]
+		[Fact]
 		public void ExportMonthUsageFromDb_WritesBillingHistoryOfMonth()
 		{
 			Assert.True(BillingTestDatabase.Create(DbName + "_export", out var error), error);
@@ -200,7 +198,7 @@ namespace SelbeLix.Tests
 			Assert.Contains("ada@example.test", row);
 		}
 
-		[Fact(Skip = ExeWaits)]
+		[Fact]
 		public void GetCommvaultUsageData_WritesCsvOfBackupJobs()
 		{
 			// The Commvault web console's REST answers, served on 127.0.0.1: a login, then one page of backup jobs.
