@@ -4,6 +4,8 @@ namespace SelbeLix.Infra.Operations.DeploymentService
     using SelbeLix.Infra.Operations.Common;
     using SelbeLix.Infra.Operations.Common.DomainModel;
     using SelbeLix.Infra.Operations.Persistence.Sql;
+    using SelbeLix.WAP.Common;
+    using SelbeLix.WAP.VConnect.DataContracts;
     using System;
     using System.Collections.Generic;
     using System.Linq;

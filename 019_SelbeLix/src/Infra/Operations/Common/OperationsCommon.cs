@@ -38,6 +38,7 @@ namespace SelbeLix.Infra.Operations.Common
         Paused = 100,
         CanceledByUser = 200,
         Cancelled = CanceledByUser,
+        Canceled = CanceledByUser,
         CanceledByTimeout = 210,
         Skipped = 250,
         Error = 400,
