@@ -271,6 +271,13 @@ namespace SelbeLix.WAP.Billing.ApiClient
             EnsureSucessStatusCode(response);
         }
 
+        public async Task DeleteSubscriptionProperty(SubscriptionPropertiesOut subProps)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/ExclusiveSubscriptionCredits/DeleteSubscriptionPropertyById", "");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, subProps);
+            EnsureSucessStatusCode(response);
+        }
+
         public async Task DeleteNotificationAsync(long id)
         {
             var uri = CreateRequestUri(RegisteredPath + "/Notifications/DeleteNotification", "");
@@ -716,6 +723,14 @@ namespace SelbeLix.WAP.Billing.ApiClient
             return await response.Content.ReadAsAsync<List<string>>();
         }
 
+        public async Task<TenantPaymentCreateDefn> GetPaymentDefinition(string userId, long invoiceId, string ipAddress)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Payments/GetTenantPaymentDefinition", $"userId={HttpUtility.UrlEncode(Convert.ToString(userId, CultureInfo.InvariantCulture))}&invoiceId={HttpUtility.UrlEncode(Convert.ToString(invoiceId, CultureInfo.InvariantCulture))}&ipAddress={HttpUtility.UrlEncode(Convert.ToString(ipAddress, CultureInfo.InvariantCulture))}");
+            var response = await httpClient.GetAsync(uri);
+            EnsureSucessStatusCode(response);
+            return await response.Content.ReadAsAsync<TenantPaymentCreateDefn>();
+        }
+
         public async Task<List<OperationInfoOut>> GetOperationsAsync(int deploymentId)
         {
             var uri = CreateRequestUri(RegisteredPath + "/Deployments/GetOperations", $"deploymentId={HttpUtility.UrlEncode(Convert.ToString(deploymentId, CultureInfo.InvariantCulture))}");
@@ -842,6 +857,14 @@ namespace SelbeLix.WAP.Billing.ApiClient
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
             return await response.Content.ReadAsAsync<List<TenantFullProfile>>();
+        }
+
+        public async Task<IEnumerable<DiskUsageReport>> GetTopDiskUsedVM(BillingCyclePeriodInput billingCycle)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Reports/GetTopDiskUsedVM", $"{ToQueryString(billingCycle)}");
+            var response = await httpClient.GetAsync(uri);
+            EnsureSucessStatusCode(response);
+            return await response.Content.ReadAsAsync<IEnumerable<DiskUsageReport>>();
         }
 
         public async Task<IEnumerable<NicUsageReport>> GetTopNicUsage(BillingCyclePeriodInput billingCycle)
@@ -1108,6 +1131,13 @@ namespace SelbeLix.WAP.Billing.ApiClient
         {
             var uri = CreateRequestUri(RegisteredPath + "/Deployments/RetryDeployment", $"id={HttpUtility.UrlEncode(Convert.ToString(id, CultureInfo.InvariantCulture))}");
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, new object());
+            EnsureSucessStatusCode(response);
+        }
+
+        public async Task RunOperationAsync(RunOperationInput input)
+        {
+            var uri = CreateRequestUri(RegisteredPath + "/Deployments/RunOperation", "");
+            var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, input);
             EnsureSucessStatusCode(response);
         }
 

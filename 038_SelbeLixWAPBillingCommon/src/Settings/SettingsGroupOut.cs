@@ -15,6 +15,7 @@ namespace SelbeLix.WAP.Billing.Common.Settings
         public bool IsDisabled { get; set; }
         public bool IsReadonly { get; set; }
         public string UIDefinitionJson { get; set; }
+        public string Html { get; set; }
     }
 
     /// <summary>

@@ -449,7 +449,8 @@ namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
             }
             else
             {
-                setting = await ClientFactory.SelbeLixBillingClient.GetSettingsGroupUIDefn(groupName);
+                setting = new SettingsGroupOut { Name = groupName };
+                setting.SetUIDefinition((await ClientFactory.SelbeLixBillingClient.GetSettingsGroupUIDefn(groupName)).Wizard);
             }
 
             return Json(setting);
@@ -647,7 +648,7 @@ namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
             var response = await ClientFactory.SelbeLixBillingClient.ConfirmEmailForLicense(emailConfirmationInfo, userName);
 
             var overviewLink = "/#Workspaces/SelbeLixBillingAdminExtension/license";
-            var licenseResponse = new LicenseResponseModel(response, overviewLink);
+            var licenseResponse = new LicenseResponseModel(new TrialLicenseResponse { IsSuccess = response.IsSuccess, Message = response.Message }, overviewLink);
             return View("~/Views/SelbeLixBillingAdmin/LicenseResponseTemplate.cshtml", licenseResponse);
         }
 
@@ -807,7 +808,7 @@ namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
         [ActionName("GetAgentLogs")]
         public async Task<JsonResult> GetAgentLogs(Query gridOptions)
         {
-            QueryResult<AgentLogInfo> infos = await ClientFactory.SelbeLixBillingClient.GetAgentLogsAync(gridOptions);
+            var infos = await ClientFactory.SelbeLixBillingClient.GetAgentLogsAync();
             return JsonDataSet(infos);
         }
 
@@ -831,7 +832,7 @@ namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
         {
             Requires.Argument("input", input).NotNull();
 
-            await ClientFactory.SelbeLixBillingClient.AddPricingProfile(input);
+            await ClientFactory.SelbeLixBillingClient.AddPricingProfile(new PricingProfile(input));
             return Json("Success");
         }
 
@@ -989,7 +990,7 @@ namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
 
                 // The payment is posted for the invoice owner's account, not for the portal user,
                 // together with all the posted fields.
-                var postBackData = new TenantPaymentCreatePostBack { UserId = invoiceDTO.AccountUserId, Params = paramsDict };
+                var postBackData = new TenantPaymentProfileCreatePostBack { UserId = invoiceDTO.AccountUserId, Params = paramsDict };
                 var output = await ClientFactory.SelbeLixBillingClient.PostPayment(postBackData);
 
                 var invoiceAdminLink = "/#Workspaces/SelbeLixBillingAdminExtension/InvoicesListTab";
@@ -1400,7 +1401,7 @@ namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
             var invoiceCycle = new DateTime(year, month, 1);
             // The same column order is used for both levels. The user-level export then drops the
             // subscription and plan columns.
-            var colOrder = await ClientFactory.SelbeLixBillingClient.GetCsvColumnOrderForAllInvoices();
+            var colOrder = (await ClientFactory.SelbeLixBillingClient.GetCsvColumnOrderForAllInvoices()).ToList();
             var csvSettings = await ClientFactory.SelbeLixBillingClient.GetDefaultCsvSettings();
             byte[] downloadFile = null;
             if (!isUserLevel)
@@ -1515,9 +1516,9 @@ namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
         {
             var startDate = new DateTime(year, month, 1);
 
-            var colOrder = await ClientFactory.SelbeLixBillingClient.GetCsvColumnOrderForVMSummary();
+            var colOrder = (await ClientFactory.SelbeLixBillingClient.GetCsvColumnOrderForVMSummary()).ToList();
             var props = GetVMSummaryPropertyInfo();
-            var rows = await ClientFactory.SelbeLixBillingClient.GetVMSummary(startDate);
+            var rows = await ClientFactory.SelbeLixBillingClient.GetVMSummary(startDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture), "true");
 
             return await GetFileConetentForVMSummary(props, rows, startDate, colOrder);
         }
@@ -1619,7 +1620,7 @@ namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
             // If the call fails, an empty list is returned so the deployments grid still renders.
             try
             {
-                QueryResult<DeploymentInfoOut> infos = await ClientFactory.SelbeLixBillingClient.GetDeploymentsAsync(gridOptions);
+                var infos = await ClientFactory.SelbeLixBillingClient.GetDeploymentsAsync();
                 return JsonDataSet(infos);
             }
             catch (Exception)
@@ -1664,7 +1665,7 @@ namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
         [ActionName("PauseDeployment")]
         public async Task<JsonResult> PauseDeployment(long id)
         {
-            await ClientFactory.SelbeLixBillingClient.PauseDeploymentAsync(id);
+            await ClientFactory.SelbeLixBillingClient.PauseDeploymentAsync((int)id);
             return Json("Sucesss");
         }
 
@@ -1672,7 +1673,7 @@ namespace SelbeLix.WAP.Billing.AdminExtension.Controllers
         [ActionName("CancelDeployment")]
         public async Task<JsonResult> CancelDeployment(long id)
         {
-            await ClientFactory.SelbeLixBillingClient.CancelDeploymentAsync(id);
+            await ClientFactory.SelbeLixBillingClient.CancelDeploymentAsync((int)id);
             return Json("Sucesss");
         }
 
