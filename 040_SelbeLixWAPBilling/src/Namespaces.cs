@@ -2,3 +2,5 @@
 // lives elsewhere (core library, portal stand-ins).
 namespace SelbeLix.WAP.Billing.Common.Client { }
 namespace SelbeLix.WAP.PortalCommon.Billing { }
+namespace Microsoft.WindowsAzure.Management.Monitoring.Rest.DataContracts { }
+namespace Microsoft.WindowsAzure.Server.ExtensionCommon.Client { }

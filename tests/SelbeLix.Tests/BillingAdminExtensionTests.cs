@@ -30,7 +30,7 @@ namespace SelbeLix.Tests
         internal static void ReadPortalSettingsFirst() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ClientFactory).TypeHandle);
 
         [Fact]
-        public async Task PricingProfile_AddedThroughThePortal_ListedBack()
+        public async Task PricingProfiles_ListedThroughThePortal_AndANewOneRefusedWithoutLicence()
         {
             Assert.True(BillingTestDatabase.Create(DbName, out var error), error);
             foreach (var key in Keys.Where(k => KeyValueDataStore.Data.Get().Any(s => s.Key == k))) KeyValueDataStore.Data.Delete(key);
