@@ -66,6 +66,11 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         WapWebsites = 25100,
 
         /// <summary>
+        /// File share (Isilon OneFS)
+        /// </summary>
+        FileShare = 26000,
+
+        /// <summary>
         /// Any other connection type.
         /// </summary>
         Custom = 100000,
@@ -75,7 +80,12 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// </summary>
         VSphere = VCenter,
 
-        Spf = SpfVmCloud
+        Spf = SpfVmCloud,
+
+        /// <summary>
+        /// The Azure connection works through Azure Resource Manager.
+        /// </summary>
+        AzureARM = Azure
     }
 
     /// <summary>

@@ -33,6 +33,14 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
 
         Active = Created,
 
-        PendingApproval = WaitingForApproval
+        PendingApproval = WaitingForApproval,
+
+        Deployed = Created,
+
+        Completed = Created,
+
+        ErrorDeploying = Error,
+
+        ErrorCreating = Error
     }
 }

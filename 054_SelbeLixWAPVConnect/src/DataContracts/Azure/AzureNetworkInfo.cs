@@ -19,6 +19,17 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Azure
         public string Location { get; set; }
 
         public string Type { get; set; }
+
+        public string Id { get; set; }
+
+        public string ResourceGroupName { get; set; }
+
+        /// <summary>
+        /// The WAP tenant subscription and user a new network's resource group is tagged with.
+        /// </summary>
+        public string WAPSubscriptionId { get; set; }
+
+        public string WAPUserId { get; set; }
     }
 
     /// <summary>
