@@ -41,7 +41,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
         {
             var pc = context.GetPlatformConnection(platformConnectionId);
             // Only Azure connections are supported. Any other type throws instead of returning 0.
-            if (pc.ConnectionType == ConnectionType.MicrosoftAzure)
+            if (pc.ConnectionType == ConnectionTypeEnum.Azure)
             {
                 return DiscoverVMs(discoveryJobId, platformConnectionId, context, pc);
             }

@@ -1,6 +1,6 @@
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.VConnect.DataContracts.Deploy;
+using SelbeLix.WAP.VConnect.DataContracts.Deployments;
 
 using Microsoft.Azure.Management.Storage.Models;
 using Microsoft.Azure.Storage;
@@ -126,7 +126,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
             }
             catch (Exception e)
             {
-                Console.WriteLine(string.Format(@"Upload to Az blob failed. OperationId: {0}. Error: {1}", AsyncOpResultUniqueId, e.Message));
+                Console.WriteLine(string.Format(@"Upload to Az blob failed. OperationId: {0}. Error: {1}", OperationId, e.Message));
                 // Cancels only when an exception left the transfer still running.
                 if (transferProcess != null && !transferProcess.IsCompleted)
                 {

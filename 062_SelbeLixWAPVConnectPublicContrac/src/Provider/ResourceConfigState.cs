@@ -41,6 +41,13 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
 
         ErrorDeploying = Error,
 
-        ErrorCreating = Error
+        ErrorCreating = Error,
+
+        /// <summary>
+        /// A resource found on a platform by a discovery job.
+        /// </summary>
+        Discovered = 500,
+
+        DiscoveryFound = Discovered
     }
 }
