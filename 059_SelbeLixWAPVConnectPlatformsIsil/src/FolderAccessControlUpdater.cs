@@ -20,7 +20,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs
 
         public FolderAccessControlUpdater(
             IFileShareManagement fileShareManager,
-            List<string> identitiesToIgnore)
+            List<string> identitiesToIgnore = null)
         {
             this.fileShareManager = fileShareManager;
             this.identitiesToIgnore = identitiesToIgnore;
@@ -33,7 +33,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs
         /// <param name="subscriptionAdminId">Id of the Subscription Admin</param>
         /// <returns>The response of the operation</returns>
         /// <exception cref="SelbeLixOpError">Thrown when the operation isn't successful.</exception>
-        public async Task UpdateOwnerAndAccessControl(SharedFolderIn input, string subscriptionAdminId)
+        public async Task UpdateOwnerAndAccessControl(SharedFolderIn input, string subscriptionAdminId = null)
         {
             // The subscription admin is always given read-write user access. With a null
             // RwUserIdentities this yields ",admin", and SplitCsv drops the empty leading entry.
@@ -155,7 +155,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs
         /// <returns></returns>
         public static DirAclIdentities GetDirAclIdentities(
             DirAcls dirAcls,
-            List<string> identitiesToIgnore)
+            List<string> identitiesToIgnore = null)
         {
             var rwGroup = new List<string>();
             var roGroup = new List<string>();
