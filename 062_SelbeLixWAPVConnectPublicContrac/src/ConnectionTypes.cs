@@ -80,12 +80,7 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// </summary>
         VSphere = VCenter,
 
-        Spf = SpfVmCloud,
-
-        /// <summary>
-        /// The Azure connection works through Azure Resource Manager.
-        /// </summary>
-        AzureARM = Azure
+        Spf = SpfVmCloud
     }
 
     /// <summary>

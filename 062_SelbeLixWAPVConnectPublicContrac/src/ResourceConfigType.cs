@@ -53,11 +53,6 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// <summary>
         /// Anything else.
         /// </summary>
-        Other = 100000,
-
-        /// <summary>
-        /// Name the discovery operations use for a virtual machine.
-        /// </summary>
-        VM = VirtualMachine
+        Other = 100000
     }
 }

@@ -205,7 +205,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws.Operations
 
             // Marks the record as failed deployment and stamps both times with the same UTC moment
             // before saving.
-            vmConfig.CurrentState = ResourceConfigState.ErrorDeploying;
+            vmConfig.CurrentState = ResourceConfigState.Error;
             vmConfig.LastOperationMessage = "Deployment Error. " + errorMsg;
             vmConfig.OperationStatus = ResourceConfigOperationStatus.Error;
             vmConfig.LastConfigUpdatedTime = DateTime.UtcNow;
@@ -233,7 +233,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws.Operations
             if (result.ResultStatus
                 == OperationResultStatus.Success)
             {
-                vmConfig.CurrentState = ResourceConfigState.Deployed;
+                vmConfig.CurrentState = ResourceConfigState.Created;
                 vmConfig.LastOperationMessage = "Success. " + result.ResultMessage;
                 vmConfig.OperationStatus = ResourceConfigOperationStatus.Success;
                 vmConfig.LastConfigUpdatedTime = DateTime.UtcNow;
@@ -242,12 +242,12 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws.Operations
             else if (result.ResultStatus ==
                         OperationResultStatus.FailureNonRetryable)
             {
-                vmConfig.CurrentState = ResourceConfigState.ErrorDeploying;
+                vmConfig.CurrentState = ResourceConfigState.Error;
                 vmConfig.LastOperationMessage = "Deployment Error. " + result.ResultMessage;
                 vmConfig.OperationStatus = ResourceConfigOperationStatus.Error;
                 vmConfig.LastConfigUpdatedTime = DateTime.UtcNow;
                 vmConfig.LastOperationTime = DateTime.UtcNow;
-                vmConfig.CurrentState = ResourceConfigState.ErrorDeploying;
+                vmConfig.CurrentState = ResourceConfigState.Error;
             }
             else if (result.ResultStatus ==
                         OperationResultStatus.FailureRetryable)

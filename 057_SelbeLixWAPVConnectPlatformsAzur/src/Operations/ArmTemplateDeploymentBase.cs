@@ -255,7 +255,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
             IVMConfigData v = context.GetVMConfig(this.SubscriptionId, this.VMConfigDataId);
             if (result.ResultStatus == OperationResultStatus.Success)
             {
-                v.CurrentState = ResourceConfigState.Deployed;
+                v.CurrentState = ResourceConfigState.Created;
                 v.LastOperationMessage = "Success. " + result.ResultMessage;
                 v.OperationStatus = ResourceConfigOperationStatus.Success;
                 v.LastConfigUpdatedTime = DateTime.UtcNow;

@@ -108,7 +108,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
                         PlatformConnectionId = platformConnectionId,
                         ResourceName = vmInfoOutput.VMName,
                         RuntimeState = vmInfoOutput.RuntimePowerState,
-                        ResourceType = VM,
+                        ResourceType = ResourceConfigType.VirtualMachine,
                         SourceUniqueId = vmInfoOutput.UniqueId,
                         SourceContainer = resourceGroup,
                         SourcePath = vm.Id,

@@ -125,7 +125,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
             // only the result is returned.
             if (v != null)
             {
-                v.CurrentState = ResourceConfigState.ErrorCreating;
+                v.CurrentState = ResourceConfigState.Error;
                 // Produces, for example, "Deployment Error. Error creating VM. Operation
                 // 'DeployArmTemplateOp' failed. Exception: ...".
                 v.LastOperationMessage = "Deployment Error. " + opMessage;

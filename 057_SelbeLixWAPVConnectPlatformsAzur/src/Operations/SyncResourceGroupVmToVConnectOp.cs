@@ -89,7 +89,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
                         {
                             ComputeInstanceId = ci?.Id ?? 0,
                             ConnectionId = PlatformConnectionId,
-                            ConnectionType = ConnectionTypeEnum.AzureARM,
+                            ConnectionType = ConnectionTypeEnum.Azure,
                             VMName = vmInfo.VMName
                         },
                         subscriptionQuotaUsage,
@@ -108,7 +108,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
                     // The config is reloaded through the outer repository by its new Id before its
                     // state is marked completed, then saved a second time.
                     var singleOrDefault = vConnectRepository.GetVMConfig(SubscriptionId, vm.Id);
-                    singleOrDefault.CurrentState = ResourceConfigState.Completed;
+                    singleOrDefault.CurrentState = ResourceConfigState.Created;
                     singleOrDefault.LastOperationMessage = "Successfully Syncd.";
                     singleOrDefault.OperationStatus = ResourceConfigOperationStatus.Succeeded;
                     singleOrDefault.LastConfigUpdatedTime = DateTime.UtcNow;

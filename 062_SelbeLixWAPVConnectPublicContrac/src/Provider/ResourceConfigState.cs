@@ -35,14 +35,6 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
 
         PendingApproval = WaitingForApproval,
 
-        Deployed = Created,
-
-        Completed = Created,
-
-        ErrorDeploying = Error,
-
-        ErrorCreating = Error,
-
         /// <summary>
         /// A resource found on a platform by a discovery job.
         /// </summary>
