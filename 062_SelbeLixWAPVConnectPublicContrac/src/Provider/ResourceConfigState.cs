@@ -33,6 +33,13 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
 
         Active = Created,
 
-        PendingApproval = WaitingForApproval
+        PendingApproval = WaitingForApproval,
+
+        /// <summary>
+        /// A resource found on a platform by a discovery job.
+        /// </summary>
+        Discovered = 500,
+
+        DiscoveryFound = Discovered
     }
 }
