@@ -216,7 +216,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             var uri = CreateRequestUri(RegisteredPath + "/MeteredPricing/CloneMeteredPricingData", $"id={HttpUtility.UrlEncode(Convert.ToString(id, CultureInfo.InvariantCulture))}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
-            return await response.Content.ReadAsAsync<IMeteredResourcePricingData>();
+            return await response.Content.ReadAsAsync<MeteredResourcePricingOut>();
         }
 
         public async Task<PricingProfile> ClonePricingProfile(int id, string newDisplayName)
@@ -705,7 +705,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             var uri = CreateRequestUri(RegisteredPath + "/MeteredPricing/GetMeteredPricingData", $"id={HttpUtility.UrlEncode(Convert.ToString(id, CultureInfo.InvariantCulture))}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
-            return await response.Content.ReadAsAsync<IMeteredResourcePricingData>();
+            return await response.Content.ReadAsAsync<MeteredResourcePricingOut>();
         }
 
         public async Task<List<string>> GetMeteredResourceNameList(string providerName, string serviceType)
@@ -945,7 +945,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             var uri = CreateRequestUri(RegisteredPath + "/MeteredPricing/ListFixedFeeAddOnMeterdPricing", $"profileId={HttpUtility.UrlEncode(Convert.ToString(profileId, CultureInfo.InvariantCulture))}&serviceType={HttpUtility.UrlEncode(Convert.ToString(serviceType, CultureInfo.InvariantCulture))}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
-            return await response.Content.ReadAsAsync<IEnumerable<IMeteredResourcePricingData>>();
+            return await response.Content.ReadAsAsync<IEnumerable<MeteredResourcePricingOut>>();
         }
 
         public async Task<IList<BillingInvoiceOut>> ListInvoices(InvoiceFilterInput filter)
@@ -969,7 +969,8 @@ namespace SelbeLix.WAP.Billing.ApiClient
             var uri = CreateRequestUri(RegisteredPath + "/MeteredPricing/ListMeteredPricingData", $"profileId={HttpUtility.UrlEncode(Convert.ToString(profileId, CultureInfo.InvariantCulture))}&providerName={HttpUtility.UrlEncode(Convert.ToString(providerName, CultureInfo.InvariantCulture))}&isOnlyEnabled={HttpUtility.UrlEncode(Convert.ToString(isOnlyEnabled, CultureInfo.InvariantCulture))}&{ToQueryString(gridOptions)}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
-            return await response.Content.ReadAsAsync<QueryResult<IMeteredResourcePricingData>>();
+            var result = await response.Content.ReadAsAsync<QueryResult<MeteredResourcePricingOut>>();
+            return new QueryResult<IMeteredResourcePricingData> { items = result.items.ToList<IMeteredResourcePricingData>(), totalCount = result.totalCount, filteredTotalCount = result.filteredTotalCount };
         }
 
         public async Task<IEnumerable<IMeteredResourcePricingData>> ListMeteredPricingDataForService(string providerName, string serviceType)
@@ -977,7 +978,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             var uri = CreateRequestUri(RegisteredPath + "/MeteredPricing/ListMeteredPricingDataForService", $"providerName={HttpUtility.UrlEncode(Convert.ToString(providerName, CultureInfo.InvariantCulture))}&serviceType={HttpUtility.UrlEncode(Convert.ToString(serviceType, CultureInfo.InvariantCulture))}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
-            return await response.Content.ReadAsAsync<IEnumerable<IMeteredResourcePricingData>>();
+            return await response.Content.ReadAsAsync<IEnumerable<MeteredResourcePricingOut>>();
         }
 
         public async Task<IEnumerable<IMeteredResourcePricingData>> ListMeteredPricingForResource(string providerName, string serviceType, string meteredResourceName)
@@ -985,7 +986,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             var uri = CreateRequestUri(RegisteredPath + "/MeteredPricing/ListMeteredPricingForResource", $"providerName={HttpUtility.UrlEncode(Convert.ToString(providerName, CultureInfo.InvariantCulture))}&serviceType={HttpUtility.UrlEncode(Convert.ToString(serviceType, CultureInfo.InvariantCulture))}&meteredResourceName={HttpUtility.UrlEncode(Convert.ToString(meteredResourceName, CultureInfo.InvariantCulture))}");
             var response = await httpClient.GetAsync(uri);
             EnsureSucessStatusCode(response);
-            return await response.Content.ReadAsAsync<IEnumerable<IMeteredResourcePricingData>>();
+            return await response.Content.ReadAsAsync<IEnumerable<MeteredResourcePricingOut>>();
         }
 
         public async Task<IEnumerable<NotificationRuleOut>> ListNotificationRulesAsync()

@@ -5,7 +5,6 @@ using SelbeLix.WAP.Billing.Common.Contracts;
 
 namespace SelbeLix.WAP.Billing.Persistence.Sql
 {
-    [Serializable]
     public partial class MeteredResourcePricingData : IMeteredResourcePricingData
     {
 

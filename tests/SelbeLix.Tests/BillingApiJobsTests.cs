@@ -9,12 +9,18 @@ using System.Web.Http;
 using System.Web.Http.Dispatcher;
 using SelbeLix.Billing.WAP.Alerts.Mappers;
 using SelbeLix.Billing.WAP.Alerts.RuleProviders;
+using Microsoft.WindowsAzure.Server.Management;
 using SelbeLix.WAP.Billing.Api;
+using SelbeLix.WAP.Billing.ApiClient;
 using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Alerts;
+using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Contracts;
+using SelbeLix.WAP.Billing.Common.Settings;
+using SelbeLix.Billing.WAP.Settings;
 using SelbeLix.WAP.Billing.Common.Contracts.API;
 using SelbeLix.WAP.Billing.Common.DataContracts;
+using SelbeLix.WAP.Billing.Common.WAPContracts;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using SelbeLix.WAP.Common;
@@ -59,7 +65,9 @@ namespace SelbeLix.Tests
             Assert.True(_database.Initialized, _database.Error);
         }
 
-        private static HttpClient Client()
+        private static HttpClient Client() => new HttpClient(ServerOf()) { BaseAddress = new Uri("http://localhost/") };
+
+        private static HttpServer ServerOf()
         {
             var config = new HttpConfiguration();
             WebApiConfig.Register(config);
@@ -67,7 +75,7 @@ namespace SelbeLix.Tests
             config.Filters.Add(new SelbeLixExceptionHandler());
             // Controllers of this app only (the test process holds other apps' controllers of the same names).
             config.Services.Replace(typeof(IAssembliesResolver), new ApiAssembly());
-            return new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
+            return new HttpServer(config);
         }
 
         private class ApiAssembly : IAssembliesResolver
@@ -83,6 +91,148 @@ namespace SelbeLix.Tests
         }
 
         private static BillingDbContext Db() => new BillingDbContext(ConnectionString);
+
+        private static long AddInvoice(string subscriptionId, string userId)
+        {
+            var end = new DateTime(2026, 10, 1);
+            using (var db = Db())
+            {
+                db.Add(new SubscriptionData { SubscriptionId = subscriptionId, PlanName = "Plan " + subscriptionId, AdminId = userId });
+                var invoice = new BillingInvoiceData
+                {
+                    SubscriptionId = subscriptionId, AccountUserId = userId, InvoiceStartTime = end.AddMonths(-1), InvoiceEndTime = end,
+                    InvoiceCreatedTime = end, ISOCurrencySymbol = "USD", CurrencySymbol = "$",
+                    LineItems = new List<BillingInvoiceLineItemData> { new BillingInvoiceLineItemData { Description = "Disk GB", Quantity = 10, UnitPrice = 0.5m, Amount = 5m } }
+                };
+                db.AddInvoiceLineItems(invoice);
+                db.SaveChanges();
+                return db.BillingInvoices.Single(i => i.SubscriptionId == subscriptionId).Id;
+            }
+        }
+
+        [Fact]
+        public async Task WapHooks_SubscriptionChecksAndNotificationsAccepted()
+        {
+            using (var db = Db())
+            {
+                db.Add(new SubscriptionData { SubscriptionId = "sub-api-free", PlanName = "Hook plan", AdminId = "ivy@billing.test" });
+                db.SaveChanges();
+            }
+            using (var client = Client())
+            {
+                // A subscription without a commitment may be deleted.
+                var delete = new UsageEvent<Subscription> { Method = "DELETE", Entity = new Subscription { SubscriptionID = "sub-api-free" } };
+                Assert.Contains("OK", await Body(await client.PostAsJsonAsync("BillingAdapter/subscriptions", delete)));
+                Assert.Contains("N/A", await Body(await client.GetAsync("BillingAdapter/planPrice?id=plan-1&region=default&username=ivy@billing.test")));
+
+                var notification = new UsageEvent<WapSubscription> { Method = "POST", Entity = new WapSubscription { SubscriptionId = "sub-api-free" } };
+                Assert.Equal(HttpStatusCode.NoContent, (await client.PostAsJsonAsync("notifications/subscriptions", notification)).StatusCode);
+            }
+        }
+
+        // The admin client (037) as the WAP admin API forwards it: services/<name>/... reaches the billing API's admin/... routes.
+        private class WapForwarder : MessageProcessingHandler
+        {
+            public WapForwarder(HttpMessageHandler inner) : base(inner) { }
+            protected override HttpRequestMessage ProcessRequest(HttpRequestMessage request, System.Threading.CancellationToken token)
+            {
+                request.RequestUri = new Uri(request.RequestUri.AbsoluteUri.Replace("/services/" + SelbeLixBillingAdminClient.RegisteredServiceName + "/", "/admin/"));
+                return request;
+            }
+            protected override HttpResponseMessage ProcessResponse(HttpResponseMessage response, System.Threading.CancellationToken token) => response;
+        }
+
+        private static SelbeLixBillingAdminClient AdminClient() => new SelbeLixBillingAdminClient(new Uri("http://localhost/"), new WapForwarder(ServerOf()));
+
+        [Fact]
+        public async Task MeteredPricing_ImportedThenReadThroughTheAdminClient()
+        {
+            int profileId;
+            using (var db = Db()) profileId = db.ListPricingProfileData().Single(p => p.ProfileName == "default").Id;
+            using (var client = Client())
+            {
+                // Imported as the Azure Stack meters are (adding one checks its formula with JScript, which Mono doesn't ship).
+                var meters = "[{\"ProviderName\":\"apiprov\",\"ServiceType\":\"vm\",\"MeteredResourceName\":\"cpu\",\"MeteredResourceDisplayName\":\"CPU\",\"MonthlyUnitPrice\":2.5,\"Region\":\"default\"}]";
+                await Body(await client.PostAsJsonAsync("admin/MeteredPricing/UpdateAzureStackMeters", new ImportMeterResourceIn { PricingprofileId = profileId, JsonContent = meters }));
+            }
+            var admin = AdminClient();
+            var price = (await admin.ListMeteredPricingForResource("apiprov", "vm", "cpu")).Single();
+            Assert.Equal(2.5m, price.MonthlyUnitPrice);
+            Assert.Equal("CPU", (await admin.GetMeteredPricingData(price.Id)).MeteredResourceDisplayName);
+        }
+
+        [Fact]
+        public async Task BillingQuota_AddedAndListed_AndASubscriptionMapped()
+        {
+            using (var client = Client())
+            {
+                var added = await client.PostAsJsonAsync("admin/BillingQuota/AddBillingQuota?name=api-quota", new BillingQuotaSettings { EnableEmailNotification = true });
+                var status = await Body(added);
+                Assert.Contains("api-quota", await Body(await client.GetAsync("admin/BillingQuota/GetBillingQuotaList")));
+
+                await Body(await client.PostAsJsonAsync("admin/SubscriptionMapper/AddSubscriptionMapping", new SubscriptionMapperIn { ExternalSubscriptionId = "ext-api-1", RegisteredSubscriptionId = "sub-api-mapped" }));
+                var mappings = await Body(await client.GetAsync("admin/SubscriptionMapper/GetAllSubscriptionMappingOut"));
+                Assert.Contains("ext-api-1", mappings);
+                Assert.Contains("sub-api-mapped", mappings);
+            }
+        }
+
+        [Fact]
+        public async Task CustomUsage_CollectedThenListed_AndTheAggregationStatus()
+        {
+            using (var client = Client())
+            {
+                await Body(await client.GetAsync("admin/CustomUsageCollector/CollectSimpleUsage?subscriptionId=sub-api-usage&provider=apicustom&service=backup" +
+                    "&startTime=2026-11-02T00:00:00Z&endTime=2026-11-02T01:00:00Z&resourceName=vault-1&meterName=GB&meterValue=1.5"));
+                var records = await Body(await client.GetAsync("admin/CustomUsageCollector/GetCustomUsageRecords?provider=apicustom&service=backup&startTime=2026-11-01&endTime=2026-11-03"));
+                Assert.Contains("vault-1", records);
+                Assert.Contains("1.5", records);
+
+                Assert.Contains("\"States\"", await Body(await client.GetAsync("admin/AdminBillingUsage/GetUsageAggregationStatus")));
+            }
+        }
+
+        [Fact]
+        public async Task Invoices_ApprovedThenMarkedPaidOnce()
+        {
+            var id = AddInvoice("sub-api-approve", "jack@billing.test");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            try
+            {
+                using (var client = Client())
+                {
+                    await Body(await client.PostAsJsonAsync("admin/Invoice/ApproveInvoice", id));
+                    await Body(await client.PostAsJsonAsync("admin/Invoice/MarkInvoiceAsPaid", id));
+                    using (var db = Db())
+                    {
+                        var invoice = db.BillingInvoices.Single(i => i.Id == id);
+                        Assert.Equal(InvoiceProcessingStatusEnum.Validated, invoice.ProcessingStatus);
+                        Assert.Equal(InvoicePaymentStatusEnum.Paid, invoice.PaymentStatus);
+                    }
+                    Assert.Contains("Selected Invoice has already been paid for.", await Body(await client.PostAsJsonAsync("admin/Invoice/MarkInvoiceAsPaid", id), false));
+                }
+            }
+            finally { AppDomain.CurrentDomain.SetData(".appPath", null); }
+        }
+
+        [Fact]
+        public async Task Payments_StripeStandInAnswersUnpaid_InvoiceMarkedFailed()
+        {
+            var id = AddInvoice("sub-api-stripe", "kim@billing.test");
+            // The payment services scan the web app's bin/PaymentGateways for gateway plug-ins.
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(SelbeLix.Payment.Services.AdminTenantServiceBase.WebAppBinPath, "PaymentGateways"));
+            using (var client = Client())
+            {
+                var stripe = await client.PostAsJsonAsync("subscriptions/sub-api-stripe/Payments/PayInvoiceViaStripe",
+                    new StripePaymentInfoIn { InvoiceId = id, LoggedInUserId = "kim@billing.test", StripeTokenIn = new StripeTokenIn { Id = "tok_api", ClientIp = "127.0.0.1", StripeCard = new StripeCardIn { Id = "card_api" } } });
+                Assert.Contains("\"Paid\":false", await Body(stripe));
+                using (var db = Db()) Assert.Equal(InvoicePaymentStatusEnum.Failed, db.BillingInvoices.Single(i => i.Id == id).PaymentStatus);
+
+                // The CyberSource form needs the tenant's basic profile first.
+                var form = await client.GetAsync("admin/Payments/GetTenantPaymentDefinition?userId=kim@billing.test&invoiceId=" + id + "&ipAddress=127.0.0.1");
+                Assert.Contains("Basic Profile", await Body(form, false));
+            }
+        }
 
         [Fact]
         public async Task RPDatabaseSettings_ReadBack_AndAChangeCheckedAgainstTheServer()
