@@ -111,15 +111,22 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
-        public async Task WapHooks_SubscriptionChecksAndNotificationsAccepted()
+        public async Task WapHooks_DeleteDeclinedWhileCommitted_NotificationsAccepted()
         {
             using (var db = Db())
             {
                 db.Add(new SubscriptionData { SubscriptionId = "sub-api-free", PlanName = "Hook plan", AdminId = "ivy@billing.test" });
+                db.Add(new SubscriptionData { SubscriptionId = "sub-api-committed", PlanName = "Hook plan", AdminId = "ivy@billing.test", CommitmentExpiryDate = DateTime.UtcNow.AddMonths(3) });
                 db.SaveChanges();
+                // What the app's start does for a WAP deployment (WebAppLifecycleEventHandler.InitCoreSettings), with the WAP admin sign-in set.
+                WAPAdminHelper.InitWAPHelper(new CoreSettings(new SettingsReader(db.GetAppSettings()))
+                    { WindowsAuthSiteEndPoint = "http://127.0.0.1:30072/", WAPAdminEndpointUrl = "http://127.0.0.1:30004/", WAPAdminUserName = "admin", WAPAdminUserPassword = "admin" });
             }
             using (var client = Client())
             {
+                // One committed until a later date may not.
+                var declined = await client.PostAsJsonAsync("BillingAdapter/subscriptions", new UsageEvent<Subscription> { Method = "DELETE", Entity = new Subscription { SubscriptionID = "sub-api-committed" } });
+                Assert.True(declined.StatusCode == HttpStatusCode.Forbidden, await Body(declined, false));
                 // A subscription without a commitment may be deleted.
                 var delete = new UsageEvent<Subscription> { Method = "DELETE", Entity = new Subscription { SubscriptionID = "sub-api-free" } };
                 Assert.Contains("OK", await Body(await client.PostAsJsonAsync("BillingAdapter/subscriptions", delete)));
@@ -193,7 +200,7 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
-        public async Task Invoices_ApprovedThenMarkedPaidOnce()
+        public async Task Invoices_ApprovedMarkedPaidOnceAndRenderedAsPdf()
         {
             var id = AddInvoice("sub-api-approve", "jack@billing.test");
             AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
@@ -210,6 +217,17 @@ namespace SelbeLix.Tests
                         Assert.Equal(InvoicePaymentStatusEnum.Paid, invoice.PaymentStatus);
                     }
                     Assert.Contains("Selected Invoice has already been paid for.", await Body(await client.PostAsJsonAsync("admin/Invoice/MarkInvoiceAsPaid", id), false));
+
+                    // The PDF carries the company logo named in the InvoicePdf settings (a 1x1 PNG here).
+                    var logo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "api-invoice-logo.png");
+                    System.IO.File.WriteAllBytes(logo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg=="));
+                    using (var db = Db())
+                    {
+                        db.AddOrUpdateAppSetting(new AppSettingInfo { Group = "InvoicePdf", Key = "CompanyLogoPath", Value = logo, LastUpdatedTime = DateTime.UtcNow });
+                        db.SaveChanges();
+                    }
+                    var pdf = Newtonsoft.Json.JsonConvert.DeserializeObject<InvoicePDF>(await Body(await client.GetAsync("admin/Invoice/DownloadInvoice?invoiceId=" + id)));
+                    Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf.Data, 0, 4));
                 }
             }
             finally { AppDomain.CurrentDomain.SetData(".appPath", null); }
@@ -231,6 +249,26 @@ namespace SelbeLix.Tests
                 // The CyberSource form needs the tenant's basic profile first.
                 var form = await client.GetAsync("admin/Payments/GetTenantPaymentDefinition?userId=kim@billing.test&invoiceId=" + id + "&ipAddress=127.0.0.1");
                 Assert.Contains("Basic Profile", await Body(form, false));
+            }
+        }
+
+        [Fact]
+        public async Task TenantUsage_OverviewAndHistoryFromTheMonthsBillingHistory()
+        {
+            var month = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1);
+            using (var db = Db())
+            {
+                // What the usage aggregator keeps for the month: the subscription's cost summary.
+                var summary = new BillingSubscriptionUsageSummary { SubscriptionId = "sub-api-tenant", AccountAdminEmailId = "lee@billing.test", PlanName = "Tenant plan", ISOCurrencySymbol = "USD", TotalCost = 12.5m };
+                db.BillingHistory.Add(new BillingHistoryData { StartTime = month, EndTime = month.AddMonths(1), BillingHistory = new BillingUsageSummaryListOut { Subscriptions = new List<BillingSubscriptionUsageSummary> { summary } } });
+                db.SaveChanges();
+            }
+            using (var client = Client())
+            {
+                var overview = await Body(await client.GetAsync("subscriptions/sub-api-tenant/UsageOverview/ListOverview?userId=lee@billing.test"));
+                Assert.Contains("\"TotalCost\":12.5", overview);
+                var history = await Body(await client.GetAsync($"subscriptions/sub-api-tenant/UsageOverview/ListBillingHistory?userId=lee@billing.test&Year={month.Year}&Month={month.Month}"));
+                Assert.Contains("sub-api-tenant", history);
             }
         }
 
