@@ -9,6 +9,7 @@ using System.Web.Http;
 using System.Web.Http.Dispatcher;
 using SelbeLix.Billing.WAP.Alerts.Mappers;
 using SelbeLix.Billing.WAP.Alerts.RuleProviders;
+using Microsoft.WindowsAzure.Server.AdminManagement;
 using Microsoft.WindowsAzure.Server.Management;
 using SelbeLix.WAP.Billing.Api;
 using SelbeLix.WAP.Billing.ApiClient;
@@ -118,15 +119,23 @@ namespace SelbeLix.Tests
                 db.Add(new SubscriptionData { SubscriptionId = "sub-api-free", PlanName = "Hook plan", AdminId = "ivy@billing.test" });
                 db.Add(new SubscriptionData { SubscriptionId = "sub-api-committed", PlanName = "Hook plan", AdminId = "ivy@billing.test", CommitmentExpiryDate = DateTime.UtcNow.AddMonths(3) });
                 db.SaveChanges();
-                // What the app's start does for a WAP deployment (WebAppLifecycleEventHandler.InitCoreSettings), with the WAP admin sign-in set.
-                WAPAdminHelper.InitWAPHelper(new CoreSettings(new SettingsReader(db.GetAppSettings()))
-                    { WindowsAuthSiteEndPoint = "http://127.0.0.1:30072/", WAPAdminEndpointUrl = "http://127.0.0.1:30004/", WAPAdminUserName = "admin", WAPAdminUserPassword = "admin" });
             }
+            InitWap();
             using (var client = Client())
             {
                 // One committed until a later date may not.
                 var declined = await client.PostAsJsonAsync("BillingAdapter/subscriptions", new UsageEvent<Subscription> { Method = "DELETE", Entity = new Subscription { SubscriptionID = "sub-api-committed" } });
                 Assert.True(declined.StatusCode == HttpStatusCode.Forbidden, await Body(declined, false));
+
+                // An add-on whose billing quota blocks its deletion (in the WAP stand-in) is kept.
+                var wap = InitWap();
+                var plan = await wap.CreatePlanAsync(new Plan { DisplayName = "Hook plan" });
+                var quota = new ServiceQuota { ServiceName = SelbeLixBillingAdminClient.RegisteredServiceName, Settings = { new ServiceQuotaSetting { Key = "IsAllowedToDeleteAddOn", Value = "false" } } };
+                var addOn = await wap.CreateAddOnAsync(new PlanAddOn { DisplayName = "Hook add-on", ServiceQuotas = { quota } });
+                var wapSub = await wap.ProvisionSubscriptionAsync(new AzureProvisioningInfo { PlanId = plan.Id, AccountAdminLiveEmailId = "ivy@billing.test" });
+                await wap.SubscribeToAddOn(wapSub.SubscriptionID, new PlanAddOnReference { AddOnId = addOn.Id });
+                var addOnDelete = new UsageEvent<PlanAddOnReference> { Method = "DELETE", EntityParentId = wapSub.SubscriptionID, Entity = new PlanAddOnReference { AddOnId = addOn.Id } };
+                Assert.Contains("Quota\u00A0validation\u00A0failed", await Body(await client.PostAsJsonAsync("BillingAdapter/subscriptionAddons", addOnDelete), false));
                 // A subscription without a commitment may be deleted.
                 var delete = new UsageEvent<Subscription> { Method = "DELETE", Entity = new Subscription { SubscriptionID = "sub-api-free" } };
                 Assert.Contains("OK", await Body(await client.PostAsJsonAsync("BillingAdapter/subscriptions", delete)));
@@ -135,6 +144,15 @@ namespace SelbeLix.Tests
                 var notification = new UsageEvent<WapSubscription> { Method = "POST", Entity = new WapSubscription { SubscriptionId = "sub-api-free" } };
                 Assert.Equal(HttpStatusCode.NoContent, (await client.PostAsJsonAsync("notifications/subscriptions", notification)).StatusCode);
             }
+        }
+
+        // What the app's start does for a WAP deployment (WebAppLifecycleEventHandler.InitCoreSettings), with the WAP admin sign-in set.
+        private static AdminManagementClient InitWap()
+        {
+            using (var db = Db())
+                WAPAdminHelper.InitWAPHelper(new CoreSettings(new SettingsReader(db.GetAppSettings()))
+                    { WindowsAuthSiteEndPoint = "http://127.0.0.1:30072/", WAPAdminEndpointUrl = "http://127.0.0.1:30004/", WAPAdminUserName = "admin", WAPAdminUserPassword = "admin" });
+            return WAPAdminHelper.GetWAPHelper().GetAdminClient();
         }
 
         // The admin client (037) as the WAP admin API forwards it: services/<name>/... reaches the billing API's admin/... routes.
