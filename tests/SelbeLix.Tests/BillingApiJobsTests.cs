@@ -264,9 +264,11 @@ namespace SelbeLix.Tests
                 Assert.Contains("\"Paid\":false", await Body(stripe));
                 using (var db = Db()) Assert.Equal(InvoicePaymentStatusEnum.Failed, db.BillingInvoices.Single(i => i.Id == id).PaymentStatus);
 
-                // The CyberSource form needs the tenant's basic profile first.
+                // The CyberSource form and its postback need the tenant's basic profile first.
                 var form = await client.GetAsync("admin/Payments/GetTenantPaymentDefinition?userId=kim@billing.test&invoiceId=" + id + "&ipAddress=127.0.0.1");
                 Assert.Contains("Basic Profile", await Body(form, false));
+                var postback = await client.PostAsJsonAsync("admin/Payments/PostPayment", new TenantPaymentProfileCreatePostBack { UserId = "kim@billing.test", Params = new Dictionary<string, string> { { "req_reference_number", id.ToString() } } });
+                Assert.Contains("\"IsSuccess\":false", await Body(postback));
             }
         }
 
