@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using SelbeLix.Billing.Contracts;
+using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Billing.Common.Settings;
 using Xunit;
 
@@ -37,6 +39,18 @@ namespace SelbeLix.Tests
             Assert.True(settings.ApplyTax);
             Assert.Equal(0, settings.NotificationEmailDate);
             Assert.Null(settings.FooterContent);
+        }
+
+        [Fact]
+        public void UnitMultiplier_EvaluatesTheFormulaOnTheRecordsResources()
+        {
+            var record = new UsageRecord { Resources = new Dictionary<string, string> { { "disk-gb", "2,5" } } };
+
+            var parsed = new UnitMultiplierCalculator().ParseUnitMultiplier("disk-gb * 4 + 1", null, null);
+
+            Assert.False(parsed.IsConstantExpression);
+            Assert.Equal(11.0, UnitMultiplierCalculator.ComputeUnitMultiplier(parsed, null, record));
+            Assert.Equal(1.0, UnitMultiplierCalculator.ComputeUnitMultiplier(parsed, null, new UsageRecord()));
         }
     }
 }
