@@ -106,7 +106,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         /// Matches a stored record of type T that is for the same subscription, resource, metered
         /// resource price and start time as record.
         /// </summary>
-        public static Func<T, bool> AreBasicallyEqual<T>(IBillingRecord record, DateTime startTime) where T : IBillingRecord
+        public static Func<T, bool> AreBasicallyEqual<T>(IBillingRecord record, DateTime startTime) where T : class, IBillingRecord
         {
             return AreBasicallyEqualExpression<T>(record, startTime).Compile();
         }
@@ -114,7 +114,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         /// <summary>
         /// The same match as AreBasicallyEqual, as an expression a database query can run.
         /// </summary>
-        public static Expression<Func<T, bool>> AreBasicallyEqualExpression<T>(IBillingRecord record, DateTime startTime) where T : IBillingRecord
+        public static Expression<Func<T, bool>> AreBasicallyEqualExpression<T>(IBillingRecord record, DateTime startTime) where T : class, IBillingRecord
         {
             string subscriptionId = record.SubscriptionId;
             string providerName = record.ProviderName;
