@@ -74,6 +74,43 @@ namespace SelbeLix.Tests
             }
         }
 
+        [Fact]
+        public void DailyAggregator_MergesAnHourlyRecordIntoItsDay_AndMarksItProcessed()
+        {
+            var repoFactory = MigratedDatabase();
+            var start = DateTime.UtcNow.Date.AddDays(-1).AddHours(10);
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                // The price cache parses the unit multiplier formula through the JScript evaluator.
+                var pricing = db.MeteredResourcePricing.Add(new MeteredResourcePricingData
+                {
+                    PricingProfileId = 1, ProviderName = "vm", ServiceType = "compute", MeteredResourceName = "cpu-hours", MonthlyUnitPrice = 730m,
+                    UnitMultiplier = 1, UnitMultiplierFormula = "2 * 3", EffectiveStartDate = new DateTime(2000, 1, 1), EffectiveEndDate = new DateTime(2100, 1, 1), IsCollectionEnabled = true
+                });
+                db.SaveChanges();
+                db.BillingHourlyRecords.Add(new BillingHourlyData("sub-daily", "vm", "compute", "vm-1", "cpu-hours", start, start.AddHours(1))
+                {
+                    MeteredResourcePricingDataId = pricing.Id, Count = 1, Units = 6, BillableUnits = 6, AggregatedUnits = 6, CreatedTime = DateTime.UtcNow
+                });
+                db.SaveChanges();
+            }
+            var settings = new BillingDailyAggregatorSettings(new SettingsReader(new List<IAppSettingData>()))
+            {
+                Enabled = "true", ReadBatchSize = "100", PollingIntervalSeconds = "60", ErrorBackoffIntervalSeconds = "30", IsMasterExpirationInSeconds = "60"
+            };
+
+            Assert.True(new BillingDailyAggregator(settings, "test|1", new StateManager(repoFactory), null, repoFactory).DoProcessing().Result);
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var daily = db.BillingDailyRecords.Single(r => r.SubscriptionId == "sub-daily");
+                Assert.Equal(6, daily.Units);
+                Assert.Equal(start.Date, daily.StartTime);
+                Assert.True(daily.Cost > 0);
+                Assert.True(db.BillingHourlyRecords.Single(r => r.SubscriptionId == "sub-daily").IsProcessed);
+            }
+        }
+
         // The agent exe, copied beside a config whose DefaultConnection names this class's
         // database (its libraries are found through MONO_PATH in its build folder).
         private static Process StartAgent(string args)
