@@ -11,5 +11,6 @@ namespace SelbeLix.WAP.Common
         internal const string ScriptClient_Error_UnableToRetrieveRunspac = "Unable to retrieve a runspace for {0}.";
         internal const string ScriptClient_Error_UnableToRetrieveRunspaceWithDetail = "Unable to retrieve a runspace for {0}: {1}";
         internal const string ScriptClient_RunScript_InvalidArgument = "The script to run is not a file or text script.";
+        internal const string Quota_Subscription_Error = "The quota plan is assigned to a subscription and cannot be deleted.";
     }
 }

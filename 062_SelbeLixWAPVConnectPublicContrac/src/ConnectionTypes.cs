@@ -108,4 +108,15 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// </summary>
         Custom = 1000
     }
+
+    /// <summary>
+    /// Connection types of the Commvault platform connections (ProductLicenseService): the parent
+    /// platform is the Commvault connection type; a backup-only connection has a type of its own.
+    /// </summary>
+    public enum PlatformType
+    {
+        CommVaultParentPlatform = ConnectionTypeEnum.Commvault,
+
+        CommVaultBackupOnly = 701
+    }
 }

@@ -7,7 +7,7 @@ namespace SelbeLix.WAP.VConnect.Common
     using System.Threading.Tasks;
 
     using SelbeLix.Operations.Common;
-    using SelbeLix.Operations.DeploymentService;
+    using SelbeLix.Infra.Operations.DeploymentService;
     using SelbeLix.Operations.Persistence.Sql;
     using SelbeLix.WAP.Common;
     using SelbeLix.WAP.VConnect.Api;

@@ -138,7 +138,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 												  new ProductSetting
 													  {
 														  Name = Constants.ALLOWED_VM_MEMORY_SLIDER_INCREMENT_VALUE,
-														  Value = repository.GetMemorySliderIncrementValue(appSettingDatas.ToList().FirstOrDefault(s => s.Name == Constants.ALLOWED_VM_MEMORY_SLIDER_INCREMENT_VALUE)).ToString()
+														  Value = repository.GetMemorySliderIncrementValue(appSettingDatas.ToList().FirstOrDefault(s => s.Key == Constants.ALLOWED_VM_MEMORY_SLIDER_INCREMENT_VALUE)).ToString()
 													  },
 												  new ProductSetting
 													  {
@@ -148,7 +148,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 												  new ProductSetting
 													  {
 														  Name = Constants.ALLOWED_VM_MEMORY_SLIDER_MIN_VALUE,
-														  Value = repository.GetMemorySliderMinimumValue(appSettingDatas.ToList().FirstOrDefault(s => s.Name == Constants.ALLOWED_VM_MEMORY_SLIDER_MIN_VALUE)).ToString()
+														  Value = repository.GetMemorySliderMinimumValue(appSettingDatas.ToList().FirstOrDefault(s => s.Key == Constants.ALLOWED_VM_MEMORY_SLIDER_MIN_VALUE)).ToString()
 													  },
 												  new ProductSetting
 													  {
@@ -339,7 +339,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 		private void ConvertSettingsValueToBool(List<ProductSetting> productSettings, IVConnectRepository repository,
 			IQueryable<AppSettingData> appSettingDatas, string settingName)
 		{
-			var settingValue = appSettingDatas.FirstOrDefault(p => p.Name == settingName).Value;
+			var settingValue = appSettingDatas.FirstOrDefault(p => p.Key == settingName).Value;
 			settingValue = repository.ConvertAppSettingValueToBool(settingValue).ToString();
 			var productSetting = new ProductSetting
 									 {
@@ -394,7 +394,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 		{
 			using (var repository = _repositoryFactory.Create())
 			{
-				var platformConnections = repository.PlatformConnections.Where(p => p.ConnectionType == (int)PlatformType.CommVaultBackupOnly || p.ConnectionType == (int)PlatformType.CommVaultParentPlatform).ToList();
+				var platformConnections = repository.PlatformConnections.Where(p => (int)p.ConnectionType == (int)PlatformType.CommVaultBackupOnly || (int)p.ConnectionType == (int)PlatformType.CommVaultParentPlatform).ToList();
 				foreach (var connection in platformConnections)
 				{
 					// Stops at the first match so the sub-feature is never duplicated.
