@@ -13,15 +13,7 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Extensions
     {
         public static string CompressToBase64String(this string text)
         {
-            var bytes = Encoding.UTF8.GetBytes(text);
-            using (var output = new MemoryStream())
-            {
-                using (var gzip = new GZipStream(output, CompressionMode.Compress))
-                {
-                    gzip.Write(bytes, 0, bytes.Length);
-                }
-                return Convert.ToBase64String(output.ToArray());
-            }
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(text).GZipCompress());
         }
 
         public static string DecompressBase64(this string compressed)

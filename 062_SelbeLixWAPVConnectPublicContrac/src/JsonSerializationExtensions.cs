@@ -18,7 +18,12 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Extensions
 
         public static byte[] JsonSerializeAndCompress(this object value)
         {
-            var bytes = Encoding.UTF8.GetBytes(value.JsonSerialize());
+            return Encoding.UTF8.GetBytes(value.JsonSerialize()).GZipCompress();
+        }
+
+        /// <summary>The bytes GZip-compressed; 050's StringCompressionExtensions compresses through it too.</summary>
+        public static byte[] GZipCompress(this byte[] bytes)
+        {
             using (var output = new MemoryStream())
             {
                 using (var gzip = new GZipStream(output, CompressionMode.Compress))
