@@ -13,6 +13,8 @@ namespace SelbeLix.Tests
         public static bool Create(string dbName, out string error)
         {
             try { DbConfiguration.SetConfiguration(new PgDbConfiguration()); } catch (InvalidOperationException) { }
+            // The app's local key-value store folder, which its installation makes (the tests keep DB settings there).
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "app_data", "products", "selbelix", "wap", "admin"));
             using (var conn = new NpgsqlConnection("Host=127.0.0.1;Database=postgres;Username=selbelix;Password=selbelix"))
             {
                 conn.Open();
