@@ -108,13 +108,14 @@ namespace EntityFramework.PostgreSQL
             }
         }
 
-        /// <summary>SQL Server's [bracketed] names as PostgreSQL "quoted" ones; string literals are kept as they are.
+        /// <summary>SQL Server's [bracketed] names as PostgreSQL "quoted" ones, GETDATE() as LOCALTIMESTAMP; string literals are kept as they are.
         /// A T-SQL stored procedure (IF EXISTS (...) DROP PROCEDURE x; CREATE PROCEDURE x @p TYPE, ... AS BEGIN ... END) becomes a
         /// PL/pgSQL one: parameters and mixed-case names quoted (SQL Server's keywords are upper case), one statement a line.</summary>
         public static string FromTSql(string sql)
         {
             if (sql == null) return null;
             sql = Regex.Replace(sql, @"'(?:[^']|'')*'|\[([^\]\r\n]+)\]", m => m.Groups[1].Success ? Q(m.Groups[1].Value) : m.Value);
+            sql = Regex.Replace(sql, @"\bGETDATE\s*\(\s*\)", "LOCALTIMESTAMP", RegexOptions.IgnoreCase); // SQL Server's clock, e.g. "select GetDate()"
             var o = RegexOptions.Singleline | RegexOptions.IgnoreCase;
             var drop = Regex.Match(sql, @"^\s*IF\s+EXISTS\s*\(.*\)\s*DROP\s+PROCEDURE\s+(\S+)\s*$", o);
             if (drop.Success) return "DROP PROCEDURE IF EXISTS " + QuoteNames(drop.Groups[1].Value);
