@@ -115,7 +115,7 @@ namespace EntityFramework.PostgreSQL
         {
             if (sql == null) return null;
             sql = Regex.Replace(sql, @"'(?:[^']|'')*'|\[([^\]\r\n]+)\]", m => m.Groups[1].Success ? Q(m.Groups[1].Value) : m.Value);
-            sql = Regex.Replace(sql, @"\bGETDATE\s*\(\s*\)", "LOCALTIMESTAMP", RegexOptions.IgnoreCase); // SQL Server's clock, e.g. "select GetDate()"
+            sql = Regex.Replace(sql, @"(?<!FUNCTION\s+)\bGETDATE\s*\(\s*\)", "LOCALTIMESTAMP", RegexOptions.IgnoreCase); // "select GetDate()", also where no migration made getdate()
             var o = RegexOptions.Singleline | RegexOptions.IgnoreCase;
             var drop = Regex.Match(sql, @"^\s*IF\s+EXISTS\s*\(.*\)\s*DROP\s+PROCEDURE\s+(\S+)\s*$", o);
             if (drop.Success) return "DROP PROCEDURE IF EXISTS " + QuoteNames(drop.Groups[1].Value);

@@ -168,6 +168,7 @@ namespace SqlServerTds
                     Database = database,
                     Username = user,
                     Password = Encoding.Unicode.GetString(passwordBytes),
+                    Pooling = false, // one PostgreSQL session per TDS session, as SQL Server has; SqlClient pools on its side
                 }.ConnectionString);
                 _pg.Open();
             }
