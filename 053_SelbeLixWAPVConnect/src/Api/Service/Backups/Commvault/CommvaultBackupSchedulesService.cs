@@ -6,6 +6,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts;
 using System.Threading.Tasks;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Platforms.Commvault;
+using SelbeLix.WAP.VConnect.DataContracts.Commvault;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Service.Misc;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
@@ -165,7 +166,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             {
                 subClientId = id;
 
-                CommvaultGetSubClientResponse subClientResponse = Task.Run( () => commvaultClient.GetSubClient(subClientId)).Result;
+                CommvaultGetSubClientResponse subClientResponse = Task.Run( () => commvaultClient.GetSubClientAsync(subClientId)).Result;
                 if (subClientResponse.Errors != null)
                 {
                     foreach (var error in subClientResponse.Errors)
