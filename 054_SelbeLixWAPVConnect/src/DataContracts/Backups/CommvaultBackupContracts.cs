@@ -11,6 +11,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Backups
         public int ClientId { get; set; }
         public string ClientName { get; set; }
         public int ApplicationId { get; set; }
+        public string AppName { get; set; }
         public int InstanceId { get; set; }
         public string InstanceName { get; set; }
         public int BackupsetId { get; set; }
@@ -26,6 +27,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Backups
     {
         public int ErrorCode { get; set; }
         public string ErrorString { get; set; }
+        public string ErrorMessage { get; set; }
         public CommvaultEntity Entity { get; set; }
     }
 

@@ -14,6 +14,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Commvault
         public string UserName { get; set; }
         public string Password { get; set; }
         public string StoragePolicyId { get; set; }
+        public string StoragePolicyName { get; set; }
         public Backups.VMCloudConnectionDetailsIn VMCloudServerInfo { get; set; }
         public CommvaultConnectionIn()
         {

@@ -158,7 +158,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
             string startDate = DateTime.UtcNow.AddYears(-5).ToString("dd-M-yyyy");
             const string endDate = "01-1-2020";
             string userState = subClientProp.OwnerUserState;
-            string subClientId = subClientProp.SubClientEntity.SubClientId;
+            string subClientId = subClientProp.SubClientEntity.SubClientId.ToString();
             
             var listBackupJobsResponse = System.Threading.Tasks.Task.Run(() => commvaultClient.GetBackupJobsXMLAsync(startDate, endDate, userState, subClientId)).Result;
 

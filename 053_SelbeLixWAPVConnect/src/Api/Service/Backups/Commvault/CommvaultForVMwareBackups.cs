@@ -10,6 +10,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 
 namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
 {

@@ -25,12 +25,12 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
         {
             var getPolicyResponse = 
                 Task.Run(
-                    () => commvaultClient.GetSchedulePropertiesAsync(policyId)).Result;
+                    () => commvaultClient.GetScheduleProperties(policyId)).Result;
             var response = 
                 getPolicyResponse.TaskInfo.Associations;
 
             // Returns one id per association in the schedule's task info, duplicates included.
-            return response.Select(x => x.SubclientId).ToList();
+            return response.Select(x => x.SubclientId.ToString()).ToList();
         }
 
         internal static CommvaultClient GetCommvaultClient(IConnectionData connectionData)
@@ -87,7 +87,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             var commvaultClient = new CommvaultClient(connection.WebConsoleUrl, connection.UserName, connection.Password);
 
             var listPoliciesResponse =
-                Task.Run(() => commvaultClient.GetStoragePoliciesAsync()).Result;
+                Task.Run(() => commvaultClient.GetStoragePolicy()).Result;
             if (listPoliciesResponse.Policies == null)
             {
                 throw new SelbeLixOpError("No Backup Set found");
@@ -103,7 +103,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             var policyId = selectedPolicy.StoragePolicyId.ToString();
 
             var listPolicyPropertiesResponse =
-                Task.Run(() => commvaultClient.GetStoragePolicyPropertiesAsync(policyId)).Result;
+                Task.Run(() => commvaultClient.GetStoragePolicyProperties(policyId)).Result;
             if (listPolicyPropertiesResponse.Copy == null)
             {
                 throw new SelbeLixOpError(

@@ -21,6 +21,12 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.JsonResponses
 
         [JsonProperty("client")]
         public Client Client { get; set; }
+
+        /// <summary>
+        /// True for the pseudo client a restore runs through.
+        /// </summary>
+        [JsonProperty("pseudoClient")]
+        public bool PseudoClient { get; set; }
     }
 
     /// <summary>

@@ -14,6 +14,18 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.JsonResponses
 
         [JsonProperty("clientName")]
         public string ClientName { get; set; }
+
+        [JsonProperty("clientEntity")]
+        public PseudoClientEntity ClientEntity { get; set; }
+    }
+
+    /// <summary>
+    /// The client's type, e.g. VMWAREPSEUDOCLIENT or VIRTUALSERVERPSEUDOCLIENT.
+    /// </summary>
+    public class PseudoClientEntity
+    {
+        [JsonProperty("clientType")]
+        public string ClientType { get; set; }
     }
 
     /// <summary>
