@@ -7,6 +7,10 @@ using System.Threading.Tasks;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Platforms.Commvault;
 using SelbeLix.WAP.VConnect.DataContracts.Commvault;
+using SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.JsonResponses;
+using SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.XmlRequests;
+using Pattern = SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.JsonResponses.SchedulePattern;
+using Task = System.Threading.Tasks.Task;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Service.Misc;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
@@ -26,7 +30,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             BackupScheduleOut backupSchedule;
             var commvaultClient = CommvaultHelpers.GetCommvaultClient(connection);
 
-            CommvaultGetSchedulesResponse allSchedules = Task.Run(() => commvaultClient.GetAllJobs()).Result;
+            CommvaultGetSchedulesResponse allSchedules = Task.Run(() => commvaultClient.GetSchedulesAsync()).Result;
 
             bool isResourceIdFound;
             var backupScheduleList = new List<BackupScheduleOut>();
@@ -47,7 +51,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
                     if (string.IsNullOrEmpty(association.BackupsetName) || !association.BackupsetName.Contains(resourceName))
                         continue;
 
-                    var subClientDetails = Task.Run(() => commvaultClient.GetSubClient(association.SubclientId)).Result;
+                    var subClientDetails = Task.Run(() => commvaultClient.GetSubClientAsync(association.SubclientId.ToString())).Result;
 
                     if (subClientDetails.SubClientProperties == null)
                         continue;

@@ -18,6 +18,9 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.JsonResponses
     {
         [JsonProperty("subclientId")]
         public int SubclientId { get; set; }
+
+        [JsonProperty("backupsetName")]
+        public string BackupsetName { get; set; }
     }
 
     public class ScheduleTaskInfo
