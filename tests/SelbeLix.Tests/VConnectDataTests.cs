@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using SelbeLix.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories;
 using System.Data.Entity;
-using System.Data.Entity.Infrastructure;
-using System.Data.Entity.Migrations;
 using System.Linq;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
@@ -18,10 +16,10 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // vConnect data (055): the repository (VConnectDataContext) on PostgreSQL, own database selbelix_test_vconnect.
+    // vConnect data (055): the repository (VConnectDataContext) on PostgreSQL, own database selbelix_test_vconnect_data.
     public class VConnectDataTests
     {
-        static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect", "selbelix", "selbelix");
+        static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_data", "selbelix", "selbelix");
         static bool _created;
 
         static VConnectDataContext Repository()
@@ -30,19 +28,46 @@ namespace SelbeLix.Tests
 #pragma warning disable 618
             Database.DefaultConnectionFactory = new EntityFramework.PostgreSQL.PgConnectionFactory();
 #pragma warning restore 618
-            var repo = (VConnectDataContext)new VConnectRepositoryFactory(DbSetting).Create();
+            var factory = new VConnectRepositoryFactory(DbSetting);
             if (!_created)
             {
                 try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
-                repo.Database.Delete();
-                // The given migration chain stops at RemoveVSphereConnectionId (its embedded script is not in the
-                // source), so the schema comes from the model through EF's automatic migration.
-                var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(VConnectDataTests).Assembly };
-                config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(DbSetting), "System.Data.SqlClient");
-                new DbMigrator(config).Update();
+                // An empty database, taken to the current schema and seeded as the program does: DbConfigurer's
+                // migration (Configuration) through the factory's forced InitializeDatabase.
+                using (var conn = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Database=postgres;Username=selbelix;Password=selbelix"))
+                {
+                    conn.Open();
+                    Npgsql.NpgsqlConnection.ClearAllPools();
+                    using (var cmd = new Npgsql.NpgsqlCommand("DROP DATABASE IF EXISTS selbelix_test_vconnect_data; CREATE DATABASE selbelix_test_vconnect_data", conn)) cmd.ExecuteNonQuery();
+                }
+                factory.InitializeDatabase(true);
                 _created = true;
             }
-            return repo;
+            return (VConnectDataContext)factory.Create();
+        }
+
+        [Fact]
+        public void Schema_ThroughDbConfigurer_StoresASubscriptionAndAVM()
+        {
+            int vmId;
+            using (var repo = Repository())
+            {
+                // The database check (select GetDate() on a SqlConnection, answered by the SQL Server stand-in) passes,
+                // and the seed stamped the configuration's version.
+                Assert.True(new VConnectRepositoryFactory(DbSetting).ValidateDbSetting(out var message), message);
+                Assert.Equal(SelbeLix.WAP.VConnect.Api.Migrations.Configuration.CurrentDbVersion.ToString(), repo.AppSettings.Single(s => s.Key == "CurrentConfiguredDBVersion").Value);
+
+                // Stored soft-deleted, so the other tests' active subscription counts don't see it.
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-db", SubscriptionName = "Through DbConfigurer", IsDeleted = true, CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                repo.SaveChanges();
+                var size = repo.ComputeInstances.First();
+                vmId = repo.AddVMConfig("sub-db", new CreateVMConfigInput { VMName = "vm-db", ComputeInstanceId = size.Id, ConnectionId = 8, ConnectionType = ConnectionTypeEnum.VCenter, TemplateParamValues = new ParameterValues() }, null, "admin").Id;
+            }
+            using (var repo = (VConnectDataContext)new VConnectRepositoryFactory(DbSetting).Create())
+            {
+                Assert.Equal("Through DbConfigurer", repo.GetSubscriptionData("sub-db").SubscriptionName);
+                Assert.Equal("vm-db", repo.GetVMConfig("sub-db", vmId).VMName);
+            }
         }
 
         [Fact]

@@ -28,6 +28,9 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations
             //Disable initializer
             Database.SetInitializer<VConnectDataContext>(null);
             Database.SetInitializer<DbContext>(null);
+            // The chain in this folder can't run from an empty database (RemoveVSphereConnectionId's embedded script is
+            // not in the source); the schema comes from Model/ModelSchema, which EF wrote from the model.
+            MigrationsNamespace = typeof(Model.ModelSchema).Namespace;
         }
 
         protected override void Seed(VConnectDataContext context)
