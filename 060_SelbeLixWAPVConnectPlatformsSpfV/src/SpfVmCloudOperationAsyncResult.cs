@@ -1,5 +1,4 @@
 using SelbeLix.WAP.SpfClient.Common;
-using SelbeLix.WAP.VConnect.DataContracts.Fabric;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using System;
 

@@ -2,7 +2,6 @@ using SelbeLix.WAP.Common;
 using SelbeLix.WAP.Common.PowerShell;
 using SelbeLix.WAP.Common.PowerShell.PsHost;
 using SelbeLix.WAP.VConnect.Api.Extensions;
-using SelbeLix.WAP.VConnect.DataContracts.Fabric;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;

@@ -8,6 +8,7 @@ namespace System.Data.Services.Client
 {
     public abstract class DataServiceClientRequestMessage
     {
+        public abstract void SetHeader(string headerName, string headerValue);
     }
 
     public class HttpWebRequestMessage : DataServiceClientRequestMessage
@@ -18,6 +19,11 @@ namespace System.Data.Services.Client
         }
 
         public HttpWebRequest HttpWebRequest { get; private set; }
+
+        public override void SetHeader(string headerName, string headerValue)
+        {
+            HttpWebRequest.Headers[headerName] = headerValue;
+        }
     }
 
     public class SendingRequest2EventArgs : EventArgs
@@ -74,5 +80,12 @@ namespace System.Data.Services.Client
         }
 
         public int StatusCode { get; private set; }
+    }
+
+    public sealed class DataServiceQueryException : InvalidOperationException
+    {
+        public DataServiceQueryException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
     }
 }

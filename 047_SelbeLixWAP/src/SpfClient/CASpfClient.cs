@@ -5,17 +5,10 @@ using SelbeLix.WAP.Common;
 using SelbeLix.WAP.Common.VConnect;
 using SelbeLix.WAP.SpfClient;
 using SelbeLix.WAP.SpfClient.Common;
-using SelbeLix.WAP.SpfClient.CommonUtilities;
-using SelbeLix.WAP.SpfClient.OdataUtilities;
 using SelbeLix.WAP.SpfClient.SpfService;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
-using SelbeLix.WAP.VConnect.DataContracts.CommonDataContract;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
-using Microsoft.Data.OData;
-using SpfUtilities;
-using Utilities;
 using UserRole = SelbeLix.WAP.SpfClient.SpfService.UserRole;
-using SelbeLix.WAP.SpfClient.SCOMProcess;
 
 namespace SelbeLix.WAP.SpfClient
 {

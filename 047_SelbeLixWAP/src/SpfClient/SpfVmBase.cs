@@ -9,7 +9,6 @@ namespace SelbeLix.WAP.SpfClient
     using SelbeLix.WAP.SpfClient.SpfService;
     using SelbeLix.WAP.SpfClient.SpfService.MicrosoftCompute;
     using Microsoft.Data.Edm;
-    using Microsoft.Data.OData;
 
     public class SpfVmBase : ISpfVmBase
     {

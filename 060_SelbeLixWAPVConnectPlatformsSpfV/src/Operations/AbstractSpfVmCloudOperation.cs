@@ -7,6 +7,7 @@ using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using System;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 using System.Net;
 
 namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations

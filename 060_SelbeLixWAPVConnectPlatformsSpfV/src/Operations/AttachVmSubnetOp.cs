@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.ScriptExtensions.SpfVmCloud;
-using SelbeLix.WAP.VConnect.DataContracts.Fabric;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.Common;

@@ -6,6 +6,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Newtonsoft.Json;
 using System;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
 using SelbeLix.Operations.Common;
-using SelbeLix.WAP.VConnect.DataContracts.Provider;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.ScriptExtensions.SpfVmCloud;
-using SelbeLix.WAP.VConnect.Api.ScriptExtensions;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Api.Extensions;
 using SelbeLix.WAP.Common;
