@@ -10,6 +10,8 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// </summary>
         VirtualMachine = 10,
 
+        SpfVirtualMachine = VirtualMachine,
+
         /// <summary>
         /// Virtual network.
         /// </summary>

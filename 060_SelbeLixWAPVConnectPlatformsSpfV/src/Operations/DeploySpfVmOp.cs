@@ -227,7 +227,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
             var networks = new List<SpfNetworkInfo>();
             SpfNetworkInfo spfNetworkInfo = null;
 
-            var connection = context.GetConnectionNetworksJson(v.ConnectionId, ConnectionTypeEnum.SpfVmCloudConnection);
+            var connection = context.GetConnectionNetworksJson(v.ConnectionId, ConnectionTypeEnum.SpfVmCloud);
             if (!string.IsNullOrEmpty(connection))
             {
                 // Deserializing the JSON text "null" gives a null list, which the null check below

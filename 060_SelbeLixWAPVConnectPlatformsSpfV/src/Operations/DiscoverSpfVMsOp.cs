@@ -51,7 +51,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
         public static int RunAndUpdateDiscovery(long discoveryJobId, int platformConnectionId, IVConnectOpsProviderRepository context)
         {
             IConnectionData platformConnection = context.GetPlatformConnection(platformConnectionId);
-            if (platformConnection.ConnectionType == PlatformConnectionType.SpfVMCloud)
+            if (platformConnection.ConnectionType == ConnectionTypeEnum.SpfVmCloud)
             {
                 return DiscoverVMs(discoveryJobId, platformConnectionId, context, platformConnection);
             }
@@ -76,7 +76,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
                 {
                     // The whole VM is kept as compressed JSON in ResourceData, alongside the
                     // flattened fields below.
-                    byte[] array = SerializationUtil.JsonSerializeAndCompress(virtualMachine);
+                    byte[] array = virtualMachine.JsonSerializeAndCompress();
                     // The device type match is exact and case-sensitive, so only "VirtualDisk"
                     // devices count toward sizes and DisksInfo.
                     List<VMRuntimeDeviceInfo> virtualDisks = virtualMachine.RuntimeDevices.Where(v => v.Type == "VirtualDisk").ToList();

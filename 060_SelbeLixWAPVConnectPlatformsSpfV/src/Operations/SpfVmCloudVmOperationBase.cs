@@ -131,7 +131,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
                 case "completed":
                     return OperationResult.GetSuccessWithResult(txt);
                 default:
-                    return OperationResult.GetCompletedWithError(txt, details: new JsonObject(spfAsyncResult).ToString());
+                    return OperationResult.GetCompletedWithError(txt, errorDetails: new JsonObject(spfAsyncResult).ToString());
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using SelbeLix.Operations.Common;
+using DesiredState = SelbeLix.WAP.VConnect.Public.Contracts.Provider.ResourceConfigState;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;

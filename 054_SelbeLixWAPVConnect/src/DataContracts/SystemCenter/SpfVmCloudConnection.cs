@@ -11,6 +11,9 @@ namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
     /// </summary>
     public class SpfVmCloudConnection : PlatformConnectionImplBase
     {
+        /// <summary>The part of a VMM owner unit id that marks a tenant's resources.</summary>
+        public const string GlobalSecureTenantIdPrefix = "tenant";
+
         public string SpfServerUrl { get; set; }
         public string SpfUserName { get; set; }
         public string SpfPassword { get; set; }
@@ -43,6 +46,15 @@ namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
         public Guid StampId()
         {
             return Guid.Parse(VmmStampId);
+        }
+
+        /// <summary>
+        /// The user a tenant's VMM user role is named after: the given user, or the connection's
+        /// SPF user when none is given.
+        /// </summary>
+        public string GetUserRoleId(string userName)
+        {
+            return string.IsNullOrEmpty(userName) ? SpfUserName : userName;
         }
 
         /// <summary>The VMM cloud's id (VmmCloudId as a Guid).</summary>
