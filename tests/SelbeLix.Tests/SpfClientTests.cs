@@ -1,0 +1,66 @@
+using System;
+using System.Data.Services.Client;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using SelbeLix.WAP.SpfClient;
+using SelbeLix.WAP.SpfClient.SpfService;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+	/// <summary>
+	/// The SPF client (047) through SpfClientFactory: a VM's console connect fetches the RDP file
+	/// from the VM's console stream link on the SPF server, here an HttpListener on 127.0.0.1.
+	/// </summary>
+	public class SpfClientTests
+	{
+		[Fact]
+		public void ConsoleConnectFetchesTheVmsRdpFileFromItsConsoleStreamLink()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			string root = "http://127.0.0.1:" + port + "/";
+			using (var listener = new HttpListener())
+			{
+				listener.Prefixes.Add(root);
+				listener.Start();
+				var served = Task.Run(() =>
+				{
+					// GET .../VirtualMachines(ID=guid'..',StampId=guid'..')/VMConnection/$value
+					HttpListenerContext ctx = listener.GetContext();
+					Match key = Regex.Match(Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath), @"VirtualMachines\(ID=guid'([^']+)',StampId=guid'([^']+)'\)/VMConnection/\$value$");
+					bool rdp = ctx.Request.AcceptTypes != null && Array.IndexOf(ctx.Request.AcceptTypes, "application/x-rdp") >= 0;
+					ctx.Response.StatusCode = key.Success && rdp ? 200 : 404;
+					byte[] body = Encoding.UTF8.GetBytes(key.Success ? "full address:s:" + ctx.Request.Url.Host + "\r\ngatewayhostname:s:" + key.Groups[2].Value + "\r\npcb:s:" + key.Groups[1].Value + "\r\n" : "");
+					ctx.Response.ContentType = "application/x-rdp";
+					ctx.Response.OutputStream.Write(body, 0, body.Length);
+					ctx.Response.Close();
+				});
+
+				var client = (CASpfClient)SpfClientFactory.GetSpfClient(root + "SC2012R2", "spfadmin", "secret", SpfProviderVersionEnum.Spf2016);
+				Guid stampId = Guid.NewGuid(), vmId = Guid.NewGuid();
+				VMM vmm = client.GetVmm();
+				vmm.AddToVirtualMachines(new VirtualMachine
+				{
+					ID = vmId,
+					StampId = stampId,
+					Name = "web 01",
+					VMConnection = new DataServiceStreamLink { EditLink = new Uri(client.SpfVmmUrl + "/VirtualMachines(ID=guid'" + vmId + "',StampId=guid'" + stampId + "')/VMConnection/$value") }
+				});
+				vmm.SaveChanges();
+
+				byte[] file = client.GetRdpFileForConsoleConnect(stampId, Guid.NewGuid(), vmId, "web 01");
+
+				Assert.True(served.Wait(TimeSpan.FromSeconds(10)));
+				Assert.Equal("full address:s:127.0.0.1\r\ngatewayhostname:s:" + stampId + "\r\npcb:s:" + vmId + "\r\n", Encoding.UTF8.GetString(file));
+				Assert.Equal(root + "SC2012R2/VMM/Microsoft.Management.Odata.svc", client.SpfVmmUrl);
+			}
+		}
+	}
+}
