@@ -4,6 +4,7 @@ using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.SpfClient;
+using SelbeLix.WAP.SpfClient.Common;
 
 namespace SelbeLix.WAP.VConnect.Api.Service
 {

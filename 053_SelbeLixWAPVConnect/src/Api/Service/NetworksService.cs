@@ -15,8 +15,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service
     using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
     using SelbeLix.WAP.VConnect.Public.Contracts;
     using SelbeLix.WAP.VConnect.Persistence.Sql;
-    using DataContracts.SystemCenter;
-    using DataContracts.IRepository;
+    using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
+    using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 
     /// <summary>
     /// This class provides functionality around Virtual Network (V-Net) 

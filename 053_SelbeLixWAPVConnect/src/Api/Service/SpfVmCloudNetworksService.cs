@@ -1,5 +1,6 @@
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.SpfClient;
+using SelbeLix.WAP.SpfClient.Common;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs;
 using SelbeLix.WAP.VConnect.Api.DataContext;

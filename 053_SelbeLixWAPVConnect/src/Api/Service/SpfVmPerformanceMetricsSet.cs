@@ -7,6 +7,7 @@ using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.SpfClient;
+using SelbeLix.WAP.SpfClient.Common;
 
 namespace SelbeLix.WAP.VConnect.Api.Service
 {
