@@ -10,8 +10,6 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// </summary>
         VirtualMachine = 10,
 
-        SpfVirtualMachine = VirtualMachine,
-
         /// <summary>
         /// Virtual network.
         /// </summary>

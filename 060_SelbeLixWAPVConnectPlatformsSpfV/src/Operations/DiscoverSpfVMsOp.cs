@@ -115,7 +115,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
                         
                         ResourceName = virtualMachine.FullName ?? virtualMachine.Name,
                         RuntimeState = GetSpfVmRuntimeState(virtualMachine.Status),
-                        ResourceType = ResourceConfigType.SpfVirtualMachine,
+                        ResourceType = ResourceConfigType.VirtualMachine,
                         SourceUniqueId = virtualMachine.UniqueId,
                         SourceContainer = $"{virtualMachine.CloudId}\\{virtualMachine.StampId}",
                         SourcePath = $"{virtualMachine.SourcePath}",

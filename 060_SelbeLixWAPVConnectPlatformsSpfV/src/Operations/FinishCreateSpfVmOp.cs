@@ -129,7 +129,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
         {
             if (v != null)
             {
-                v.CurrentState = ResourceConfigState.InError;
+                v.CurrentState = ResourceConfigState.Error;
                 v.LastOperationMessage = $"Deployment Error. {opMessage}";
                 v.OperationStatus = configOpStatus;
                 v.LastConfigUpdatedTime = DateTime.UtcNow;

@@ -147,7 +147,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
             }
             else
             {
-                vmConfig.CurrentState = ResourceConfigState.Failure;
+                vmConfig.CurrentState = ResourceConfigState.Error;
                 vmConfig.LastOperationMessage = "Deployment Error. " + text;
                 vmConfig.OperationStatus = ResourceConfigOperationStatus.Error;
                 vmConfig.LastConfigUpdatedTime = DateTime.UtcNow;
@@ -175,7 +175,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
             // RetryableError handled by name between them.
             if ((int)result.ResultStatus == 200)
             {
-                vmConfig.CurrentState = ResourceConfigState.Current;
+                vmConfig.CurrentState = ResourceConfigState.Created;
                 vmConfig.LastOperationMessage = "Success. " + result.ResultMessage;
                 vmConfig.OperationStatus = ResourceConfigOperationStatus.Completed;
                 vmConfig.LastConfigUpdatedTime = DateTime.UtcNow;
@@ -183,12 +183,12 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
             }
             else if (result.ResultStatus == (OperationResultStatus)300)
             {
-                vmConfig.CurrentState = ResourceConfigState.Failure;
+                vmConfig.CurrentState = ResourceConfigState.Error;
                 vmConfig.LastOperationMessage = "Deployment Error. " + result.ResultMessage;
                 vmConfig.OperationStatus = ResourceConfigOperationStatus.Error;
                 vmConfig.LastConfigUpdatedTime = DateTime.UtcNow;
                 vmConfig.LastOperationTime = DateTime.UtcNow;
-                vmConfig.CurrentState = ResourceConfigState.Failure;
+                vmConfig.CurrentState = ResourceConfigState.Error;
             }
             else if (result.ResultStatus == OperationResultStatus.RetryableError)
             {

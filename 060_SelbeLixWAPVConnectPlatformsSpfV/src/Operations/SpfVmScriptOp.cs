@@ -81,10 +81,10 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
                 catch (Exception ex)
                 {
                     var error = "Exception: " + ex.Message;
-                    // A machine whose desired state is NotDeployed is being removed, so the
+                    // A machine whose desired state is Deleted (not deployed) is being removed, so the
                     // failure goes to removal error handling; any other state is recorded as a
                     // provisioning error.
-                    if (vmConfigData.DesiredState == DesiredState.NotDeployed)
+                    if (vmConfigData.DesiredState == DesiredState.Deleted)
                     {
                         return FinishCreateSpfVmOp.OnDeleteError(this.OpDescription, context, vmConfigData, error, ex.ToString(), false);
                     }
@@ -127,7 +127,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
                 // The same split as in the exception path applies. Here the retry flag comes from
                 // the script result, so a script failure can be retried where the helper allows
                 // it.
-                if (vmConfigData.DesiredState == DesiredState.NotDeployed)
+                if (vmConfigData.DesiredState == DesiredState.Deleted)
                     return FinishCreateSpfVmOp.OnDeleteError(this.OpDescription, context, vmConfigData, message, result.Exception, result.IsRetryable);
                 else
                     return FinishCreateSpfVmOp.OnError(this.OpDescription, context, vmConfigData, message, result.Exception, result.IsRetryable);

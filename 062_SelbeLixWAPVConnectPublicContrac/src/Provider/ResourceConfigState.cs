@@ -40,14 +40,6 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
         /// </summary>
         Discovered = 500,
 
-        DiscoveryFound = Discovered,
-
-        Current = Created,
-
-        Failure = Error,
-
-        InError = Error,
-
-        NotDeployed = Deleted
+        DiscoveryFound = Discovered
     }
 }

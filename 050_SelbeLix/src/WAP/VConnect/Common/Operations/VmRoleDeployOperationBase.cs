@@ -247,7 +247,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                         case ResourceConfigState.Deleted:
                             result = OperationResult.GetCompletedWithError(String.Format(VConnectResources.VMDeploymentCanNotBeCompletedBecauseTheVmIsDeleted, vmConfig.VMName, vmConfig.Id, vmConfig.CurrentState));
                             return result;
-                        case ResourceConfigState.InError:
+                        case ResourceConfigState.Error:
                             result = OperationResult.GetCompletedWithError(String.Format(VConnectResources.VMDeploymentCanNotBeCompletedBecauseVmStatusIsInError, vmConfig.VMName, vmConfig.Id, vmConfig.CurrentState, vmConfig.LastOperationMessage));
                             return result;
                         case ResourceConfigState.Provisioned:
