@@ -2,6 +2,8 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations
 {
     using System;
     using SelbeLix.Operations.Common;
+    using SelbeLix.WAP.Common;
+    using ParamVal = SelbeLix.WAP.Common.ParamVal;
     using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
     using SelbeLix.WAP.VConnect.Public.Contracts;
     using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
