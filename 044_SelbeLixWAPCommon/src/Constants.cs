@@ -6,6 +6,14 @@ namespace SelbeLix.WAP.Common
     public static class Constants
     {
         /// <summary>
+        /// Output keys of the VM network settings step.
+        /// </summary>
+        public static class NetworkDetailsKeys
+        {
+            public const string NicSettings = "NicSettings";
+        }
+
+        /// <summary>
         /// App settings naming the organisations' API settings table (base64 of its SAS address), region and
         /// service instance; the same settings the billing side's OrgApiSettingsManager reads.
         /// </summary>

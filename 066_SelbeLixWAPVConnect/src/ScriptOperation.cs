@@ -195,7 +195,7 @@ internal sealed class ScriptOperation : VConnectOperation
 
                     RestoreVMOperation.MarkVmConfigFailed(repository, vmConfig, errorMessage);
                 }
-                return OperationResult.GetCompletedWithError(errorMessage, detail: ex.ToString());
+                return OperationResult.GetCompletedWithError(errorMessage, errorDetails: ex.ToString());
             }
         }
     }
@@ -203,9 +203,9 @@ internal sealed class ScriptOperation : VConnectOperation
     private ExecutionTaskResult GetWrappedExecutionResult(IVConnectOpsProviderRepository repository, bool isPoller, string authToken)
     {
         ISubscriptionData subscription = repository.GetSubscriptionData(this._subscriptionId);
-        IEnumerable<IAutomationAssetData> variableAssets = repository.GetAssets(AssetType.Variable);
-        IEnumerable<IAutomationAssetData> commonCredentialAssets = repository.GetAssets(AssetType.Credential);
-        IEnumerable<IAutomationAssetData> moduleAssets = repository.GetAssets(AssetType.Module);
+        IEnumerable<IAutomationAssetData> variableAssets = repository.GetAssets(AssetType.Variable, AssetScopeType.Global);
+        IEnumerable<IAutomationAssetData> commonCredentialAssets = repository.GetAssets(AssetType.PowerShellCredential, AssetScopeType.Global);
+        IEnumerable<IAutomationAssetData> moduleAssets = repository.GetAssets(AssetType.PowerShellCredential, AssetScopeType.Global);
 
         var additionalSettings = repository.GetAdditionalSettings();
         var connection = repository.GetPlatformConnection(GetConnectionId());

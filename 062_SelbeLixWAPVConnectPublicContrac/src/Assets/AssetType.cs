@@ -29,7 +29,15 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Assets
 		/// Assets can be defined globally and they will be available to any subscripion and tenant
 		/// ScopeId will be null for Global scoped assets.
 		/// </summary>
-		Global=0
+		Global=0,
+		/// <summary>
+		/// Assets of one operations provider (ScopeId names it).
+		/// </summary>
+		Provider=1,
+		/// <summary>
+		/// Assets of one platform connection (ScopeId names it).
+		/// </summary>
+		Connection=2
 	}
 
     /// <summary>

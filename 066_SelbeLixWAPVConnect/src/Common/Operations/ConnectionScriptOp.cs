@@ -156,9 +156,9 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
         {
             var sub = context.GetSubscriptionData(this.SubscriptionId);
 
-            var variableAssetDatas = context.GetAssets(AssetType.Variable);
-            var scriptAssetDatas = context.GetAssets(AssetType.Script);
-            var credentialAssetDatas = context.GetAssets(AssetType.Credentials);
+            var variableAssetDatas = context.GetAssets(AssetType.Variable, AssetScopeType.Global);
+            var scriptAssetDatas = context.GetAssets(AssetType.PowerShellScript, AssetScopeType.Global);
+            var credentialAssetDatas = context.GetAssets(AssetType.PowerShellCredential, AssetScopeType.Global);
             var additionalConfigSettings = context.GetAdditionalSettings();
 
             IConnectionData connectionData = null;

@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 using System;
 using System.Linq;
 using Vim25Api;
-using Constants = SelbeLix.WAP.VConnect.Api.Constants;
+using Constants = SelbeLix.WAP.Common.VConnect.Constants;
 using VirtualMachine = SimpleClient.VMInfo;
 using VSphereClient = SimpleClient.VSphereClient;
 
@@ -64,7 +64,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
         {
 			var platformConnection = context.GetPlatformConnection(platformConnectionId);
 
-			if (platformConnection.ConnectionType == ConnectionTypeEnum.VMWareConnection)
+			if (platformConnection.ConnectionType == ConnectionTypeEnum.VCenter)
 			{
 				return PerformVMwareVMDiscovery(discoveryJobId, platformConnectionId, context, platformConnection);
 			}

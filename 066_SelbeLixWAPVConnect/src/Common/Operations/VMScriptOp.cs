@@ -110,7 +110,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                     // When the VM is being deleted, a thrown exception is reported through the
                     // delete error path. If GetVMConfig itself threw, v is still null and OnError
                     // receives null.
-                    if (v != null && v.DesiredState == ResourceConfigDesiredState.Deleted)
+                    if (v != null && v.DesiredState == ResourceConfigState.Deleted)
                     {
                         return
                             FinishCreateVMOp.OnDeleteError(OpDescription, context, v,
@@ -135,8 +135,8 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 
             var sub = context.GetSubscriptionData(v.SubscriptionId);
             var variableAssetDatas = context.GetAssets(AssetType.Variable, AssetScopeType.Provider);
-            var scriptAssetDatas = context.GetAssets(AssetType.Script, AssetScopeType.Provider);
-            var credentialAssetDatas = context.GetAssets(AssetType.Credential, AssetScopeType.Provider);
+            var scriptAssetDatas = context.GetAssets(AssetType.PowerShellScript, AssetScopeType.Provider);
+            var credentialAssetDatas = context.GetAssets(AssetType.PowerShellCredential, AssetScopeType.Provider);
 
             var additionalConfigSettings = context.GetAdditionalSettings();
 
@@ -368,7 +368,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                 OperationResult result;
                 // VMs being deleted report through the delete error path so the failure is
                 // recorded against the delete instead of the create.
-                if (v.DesiredState == ResourceConfigDesiredState.Deleted)
+                if (v.DesiredState == ResourceConfigState.Deleted)
                 {
                     result = FinishCreateVMOp.OnDeleteError(OpDescription, context, v, message, executionResult.Exception, executionResult.IsRetryable);
                 }

@@ -11,7 +11,6 @@ using System.Management.Automation;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
-using D = SelbeLix.WAP.VConnect.ScriptExtensions.DynamicParameters;
 using Newtonsoft.Json;
 
 namespace SelbeLix.WAP.VConnect.VMWare.Operations
@@ -45,7 +44,7 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations
                 {
                     // Always reports Errored with the not-complete message, so the workflow never
                     // treats this approval step as finished successfully.
-                    return OperationResult.Get(OperationResultStatus.Errored, Resource.WaitForApprovalOp_NotComplete, null);
+                    return OperationResult.Get(OperationResultStatus.Error, Resource.WaitForApprovalOp_NotComplete, null);
                 }
                 catch (Exception ex)
                 {

@@ -25,14 +25,14 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations.Operations
             var parmVals = templateParams.Values;
             // Counts every parameter whose name begins with the network-name prefix, so an
             // unnumbered entry also counts when numbered ones are present alongside it.
-            var noOfNetworks = parmVals.Count(e => e.ParmName.StartsWith(Strings.pNetworkName));
+            var noOfNetworks = parmVals.Count(e => e.Name.StartsWith(Strings.pNetworkName));
             var networkDetails = new NetworkDetails();
             var nicSettings = networkDetails.NicSettings;
             // When an unnumbered network-name parameter exists, only one adapter is built from the
             // unsuffixed names. Otherwise adapters 1..N are built, so names such as prefix1,
             // prefix2, prefix3 give three adapters, and a gap in the numbering throws for the
             // missing index.
-            if (!parmVals.Exists(e => e.ParmName.Equals(Strings.pNetworkName)))
+            if (!parmVals.Exists(e => e.Name.Equals(Strings.pNetworkName)))
             {
                 for (int i = 1; i <= noOfNetworks; i++)
                 {
@@ -51,7 +51,7 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations.Operations
             // entries both go. IP pool parameters are kept.
             foreach (var nfKey in new List<string> { Strings.pNetworkName, Strings.pNetworkType, Strings.pIpMode })
             {
-                parmVals.RemoveAll(x => x.ParmName.StartsWith(nfKey));
+                parmVals.RemoveAll(x => x.Name.StartsWith(nfKey));
             }
             return networkDetails;
         }
@@ -65,10 +65,10 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations.Operations
             var typeString = Strings.pNetworkType + index;
             var modeString = Strings.pIpMode + index; ;
             var ipPoolString = Strings.pIpPool + index;
-            var nameParm = parmVals.FirstOrDefault(e => e.ParmName.Equals(nameString));
-            var typeParm = parmVals.FirstOrDefault(e => e.ParmName.Equals(typeString));
-            var modeParm = parmVals.FirstOrDefault(e => e.ParmName.Equals(modeString));
-            var ipPoolParm = parmVals.FirstOrDefault(e => e.ParmName.Equals(ipPoolString));
+            var nameParm = parmVals.FirstOrDefault(e => e.Name.Equals(nameString));
+            var typeParm = parmVals.FirstOrDefault(e => e.Name.Equals(typeString));
+            var modeParm = parmVals.FirstOrDefault(e => e.Name.Equals(modeString));
+            var ipPoolParm = parmVals.FirstOrDefault(e => e.Name.Equals(ipPoolString));
             if (nameParm == null)
             {
                 throw new Exception("Cannot create VM without network");

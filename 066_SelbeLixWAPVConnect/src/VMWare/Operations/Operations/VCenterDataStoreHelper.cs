@@ -25,7 +25,7 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations.Operations
             //get currently selected datastores from connection entity
             var datastores = new List<VSphereDataStoreInfo>();
             var selectedDataStores = new List<string>();
-            var connection = CAVimClientFactory.GetClient(new VSphereConnectionInfo(connectionInfo), isSsl: false, userName: null, password: null);
+            var connection = CAVimClientFactory.GetClient(new VSphereConnectionInfo(connectionInfo));
             // Given a template name, the template's disk size replaces any totalHardDiskSize
             // passed in.
             if (!string.IsNullOrEmpty(vmTemplateName))
@@ -39,7 +39,7 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations.Operations
 
             //get total disk size required by VM
             var vmStorageSize = GetTotalDiskSizeRequired(vmDetails, totalHardDiskSize);
-            var dataStoreNames = context.GetVCenterConnectionDatastoresString(connectionInfo.ConnectionId, ConnectionTypeEnum.vCloud);
+            var dataStoreNames = context.GetVCenterConnectionDatastoresString(connectionInfo.ConnectionId, ConnectionTypeEnum.VCenter);
 
             var required_datastore_names = context.GetSubscriptionConnectionData(vmDetails.SubscriptionId, vmDetails.ConnectionId, vmDetails.ConnectionType)?.GetCustomProperty(Constants.DataStoreCustomProperty);
 
@@ -157,7 +157,7 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations.Operations
         private static Dictionary<string, long> GetDataStoreDiskInfoInCreatingState(IVConnectOpsProviderRepository context, IVMConfigData vmDetails)
         {
             Dictionary<string, long> dict = new Dictionary<string, long>();
-            List<IVMConfigData> allVmsInCreatingState = context.GetVMConfigsInCreatingStatus(ConnectionTypeEnum.vCloud).ToList();
+            List<IVMConfigData> allVmsInCreatingState = context.GetVMConfigsInCreatingStatus(ConnectionTypeEnum.VCenter).ToList();
             // Removes the current VM so a reservation it already saved on an earlier attempt is
             // not counted against itself.
             allVmsInCreatingState.Remove(vmDetails); //remove current VM info as we dont require it now

@@ -21,5 +21,17 @@ namespace SelbeLix.WAP.Common.VConnect
         {
             public const string VMPathName = "VMPathName";
         }
+
+        /// <summary>
+        /// Names of the configuration values a discovered (managed) VM is recorded with.
+        /// </summary>
+        public static class ManagedVirtualMachineDetailKeys
+        {
+            public const string CpuCores = "CpuCores";
+            public const string MemoryMB = "MemoryMB";
+            public const string DiskSizeMB = "DiskSizeMB";
+            public const string AllocatedDiskMB = "AllocatedDiskMB";
+            public const string DiskInfos = "DiskInfos";
+        }
     }
 }
