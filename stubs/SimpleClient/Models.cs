@@ -32,9 +32,19 @@ namespace SimpleClient
         public VirtualMachinePowerState RuntimePowerState { get; set; }
         public VirtualMachineToolsStatus ToolsStatus { get; set; }
         public DateTime LastUpdatedTime { get; set; } = DateTime.UtcNow;
-        /// <summary>Runtime device properties by name (device key -> value).</summary>
-        public Dictionary<string, string> RuntimeDevices { get; set; } = new Dictionary<string, string>();
+        public bool IsTemplate { get; set; }
+        /// <summary>The VM's devices: name (Key) and type (Value, also Type), a disk's capacity and device.</summary>
+        public List<RuntimeDevice> RuntimeDevices { get; set; } = new List<RuntimeDevice>();
         public Dictionary<string, string> CustomProperties { get; set; } = new Dictionary<string, string>();
+    }
+
+    public class RuntimeDevice
+    {
+        public string Key { get; set; }
+        public string Value { get; set; }
+        public string Type => Value;
+        public long CapacityVirtualDiskBytes { get; set; }
+        public VMware.Vim.VirtualDisk Disk { get; set; }
     }
 
     public class DataStoreSummaryInfo

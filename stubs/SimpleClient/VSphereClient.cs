@@ -129,6 +129,8 @@ namespace SimpleClient
                 ParentResourcePoolName = pool?.Name,
                 ParentResourcePoolId = pool?.MoRef.Value,
                 HostName = new Uri(url).Host,
+                IsTemplate = vm.Summary.Config.Template,
+                RuntimeDevices = disks.Select((d, i) => new RuntimeDevice { Key = "Hard disk " + (i + 1), Value = "HardDisk", CapacityVirtualDiskBytes = d.CapacityInKB * 1024, Disk = d }).ToList(),
             };
         }
 

@@ -2,6 +2,7 @@ using Microsoft.WindowsAzure.Management.Monitoring.ResourceProvider.DataContract
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.DataContracts.VM;
+using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using System;
 using System.Collections.Generic;

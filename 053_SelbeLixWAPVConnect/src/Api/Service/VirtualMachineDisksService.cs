@@ -29,7 +29,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
             // The licence is checked before any repository is opened, so an unlicensed cloud fails
             // without touching data.
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.ProductFeatures[ConnectionTypeEnum.vCenter]);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.ProductFeatures[ConnectionTypeEnum.VCenter]);
             // The operations service is created with false here, whatever IsAdmin this service was
             // given.
             var operations = new VSphereOperationsService(_repositoryFactory, false);

@@ -8,6 +8,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SimpleClient;
 using SimpleClient.Providers;
+using SelbeLix.VMware.VimClient.Result;
 using System;
 
 namespace SelbeLix.WAP.VConnect.Common.VmRuntime

@@ -3,6 +3,7 @@ using SelbeLix.WAP.VConnect.Api.Data.Discovery;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Discovery;
+using SelbeLix.WAP.VConnect.Public.Contracts.Extensions;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Newtonsoft.Json;
 using System;
@@ -157,12 +158,12 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 			switch (virtualMachinePowerState)
 			{
 				case VirtualMachinePowerState.poweredOn:
-					return ResourceRuntimeState.PoweredOn;
+					return ResourceRuntimeState.Running;
 				case VirtualMachinePowerState.suspended:
 					return ResourceRuntimeState.Suspended;
 				case VirtualMachinePowerState.poweredOff:
 				default:
-					return ResourceRuntimeState.PoweredOff;
+					return ResourceRuntimeState.Stopped;
 			}
 		}
 
