@@ -4,7 +4,10 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations
     using SelbeLix.Operations.Common;
     using SelbeLix.WAP.Common;
     using ParamVal = SelbeLix.WAP.Common.ParamVal;
+    using SelbeLix.WAP.VConnect.Api.Engine.VMProvision;
     using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
+    using SelbeLix.WAP.VConnect.Common.Operations;
+    using SelbeLix.WAP.VConnect.DataContracts.IRepository;
     using SelbeLix.WAP.VConnect.Public.Contracts;
     using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
     using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
@@ -65,6 +68,22 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations
                 }
             }
             return output;
+        }
+
+        /// <summary>
+        /// Runs a VM script on the PowerCLI host; a failure marks the VM's creation failed.
+        /// </summary>
+        protected OperationResult RunVMScript(IVConnectOpsProviderRepository context, IVMConfigData vmConfig, SelbeLix.WAP.Common.PowerShell.Script script)
+        {
+            var result = OperationsExtensions.ExecuteScriptOperation<ScriptResult>((IVConnectRepositoryFactory)RepositoryFactory, script, context.GetAdditionalSettings(), scriptTimeout);
+            return result.IsSuccess ? OperationResult.GetSuccess(result.Message) : OnStepError(context, vmConfig, result.Message, result.Exception, result.IsRetryable);
+        }
+
+        protected OperationResult OnStepError(IVConnectOpsProviderRepository context, IVMConfigData vmConfig, string message, string details, bool isRetryable)
+        {
+            message = $"{OpDescription}: {message}";
+            vmConfig?.UpdateStatus(context, message, isRetryable ? ResourceConfigOperationStatus.FailingWillRetry : ResourceConfigOperationStatus.VMCreationFailed, isRetryable ? (ResourceConfigState?)null : ResourceConfigState.Error, true, details);
+            return isRetryable ? OperationResult.GetRetryableError(message) : OperationResult.GetCompletedWithError(message, details);
         }
     }
 }
