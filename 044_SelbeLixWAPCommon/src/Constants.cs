@@ -14,6 +14,32 @@ namespace SelbeLix.WAP.Common
         }
 
         /// <summary>
+        /// vCenter datastore choice: the subscription connection's custom property listing the
+        /// datastores (JSON) its VMs go to, and the VM's custom property holding the chosen one.
+        /// </summary>
+        public const string DataStoreCustomProperty = "DataStores";
+        public const string StorageDetailsCustomProperty = "StorageDetails";
+
+        /// <summary>
+        /// VM template parameters naming the datastore (DATASTORE_ID) and, with no datastore
+        /// named, the datastore cluster to take one from (CloudOfferingServiceName).
+        /// </summary>
+        public static class TemplateParamNames
+        {
+            public const string DATASTORE_ID = "DataStoreName";
+        }
+
+        public static class TaskParameters
+        {
+            public const string CloudOfferingServiceName = "DataStoreCluster";
+        }
+
+        public static class ErrorMessages
+        {
+            public const string NoEligibleDataStoreFound = "No datastore has the {0} GB of free space the VM needs.";
+        }
+
+        /// <summary>
         /// App settings naming the organisations' API settings table (base64 of its SAS address), region and
         /// service instance; the same settings the billing side's OrgApiSettingsManager reads.
         /// </summary>

@@ -48,7 +48,7 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations.Operations
 
 
             //select user defined datastore
-            var userDefinedDataStore = paramValues.Values.Find(pv => pv.ID == Constants.TemplateParamNames.DATASTORE_ID);
+            var userDefinedDataStore = paramValues.Values.Find(pv => pv.Name == Constants.TemplateParamNames.DATASTORE_ID);
             // A datastore chosen in the parameters outranks the subscription's list, which
             // outranks the connection's comma-separated list.
             if (userDefinedDataStore != null && userDefinedDataStore.Value != null)
@@ -68,7 +68,7 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations.Operations
             }
 
 
-            var cosName = paramValues.Values.Find(pv => pv.ID == ComputeProvider.ComputeConstants.TaskParameters.CloudOfferingServiceName)?.Value ?? string.Empty;
+            var cosName = paramValues.Values.Find(pv => pv.Name == Constants.TaskParameters.CloudOfferingServiceName)?.Value ?? string.Empty;
 
             // Datastores come from the storage cluster named by the offering only when no names
             // were selected at all. Otherwise all datastores of the cluster are fetched and
