@@ -1,4 +1,5 @@
 using Microsoft.WindowsAzure.Management.Monitoring.ResourceProvider.DataContracts;
+using SelbeLix.WAP.Common.VConnect;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.DataContracts.VM;

@@ -23,6 +23,20 @@ namespace SelbeLix.WAP.Common.VConnect
         }
 
         /// <summary>
+        /// VM performance metrics: the vCenter performance counters read, and the names and units
+        /// of the metric sets returned (the idle-VM task reads the "CPU Percentage" set).
+        /// </summary>
+        public static class Metrics
+        {
+            public const string VCenterCpuMetric = "cpu.usage.average";
+            public const string VCenterMemoryMetric = "mem.usage.average";
+            public const string PercentageCpuName = "CPU Percentage";
+            public const string PercentageCpuDisplayName = "Percent";
+            public const string AvailableMemBytesName = "Available Memory Bytes";
+            public const string AvailableMemoryBytesDisplayName = "Bytes";
+        }
+
+        /// <summary>
         /// Names of the configuration values a discovered (managed) VM is recorded with.
         /// </summary>
         public static class ManagedVirtualMachineDetailKeys
