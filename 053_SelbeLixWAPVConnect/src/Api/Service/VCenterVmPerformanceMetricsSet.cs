@@ -1,7 +1,9 @@
 using Microsoft.WindowsAzure.Management.Monitoring.ResourceProvider.DataContracts;
+using SelbeLix.WAP.Common.VConnect;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.DataContracts.VM;
+using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using System;
 using System.Collections.Generic;

@@ -3,12 +3,13 @@ using SelbeLix.WAP.VConnect.Api.Data.Discovery;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Discovery;
+using SelbeLix.WAP.VConnect.Public.Contracts.Extensions;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
 using Vim25Api;
-using Constants = SelbeLix.WAP.VConnect.Api.Constants;
+using Constants = SelbeLix.WAP.Common.VConnect.Constants;
 using VirtualMachine = SimpleClient.VMInfo;
 using VSphereClient = SimpleClient.VSphereClient;
 
@@ -64,7 +65,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
         {
 			var platformConnection = context.GetPlatformConnection(platformConnectionId);
 
-			if (platformConnection.ConnectionType == ConnectionTypeEnum.VMWareConnection)
+			if (platformConnection.ConnectionType == ConnectionTypeEnum.VCenter)
 			{
 				return PerformVMwareVMDiscovery(discoveryJobId, platformConnectionId, context, platformConnection);
 			}
@@ -157,12 +158,12 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 			switch (virtualMachinePowerState)
 			{
 				case VirtualMachinePowerState.poweredOn:
-					return ResourceRuntimeState.PoweredOn;
+					return ResourceRuntimeState.Running;
 				case VirtualMachinePowerState.suspended:
 					return ResourceRuntimeState.Suspended;
 				case VirtualMachinePowerState.poweredOff:
 				default:
-					return ResourceRuntimeState.PoweredOff;
+					return ResourceRuntimeState.Stopped;
 			}
 		}
 
