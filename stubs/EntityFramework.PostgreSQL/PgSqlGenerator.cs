@@ -54,8 +54,10 @@ namespace EntityFramework.PostgreSQL
 
             public void Add(string path, string sql)
             {
-                var name = path.Length == 0 ? "C" : path.Substring(path.LastIndexOf('.') + 1);
-                for (var i = 1; Columns.Any(c => c.Item3 == name); i++) name = (path.Length == 0 ? "C" : path.Substring(path.LastIndexOf('.') + 1)) + i;
+                // An unnamed value (a one-row input's scalar, also under a join: "var.") is named C.
+                var last = path.Substring(path.LastIndexOf('.') + 1);
+                var name = last.Length == 0 ? "C" : last;
+                for (var i = 1; Columns.Any(c => c.Item3 == name); i++) name = (last.Length == 0 ? "C" : last) + i;
                 Columns.Add(Tuple.Create(path, sql, name));
             }
 
