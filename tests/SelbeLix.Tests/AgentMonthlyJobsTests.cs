@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SelbeLix.Billing.WAP.Alerts.Mappers;
+using SelbeLix.Billing.WAP.Settings;
+using SelbeLix.WAP.Billing.Common.Alerts;
+using SelbeLix.WAP.Billing.Common.Contracts;
+using SelbeLix.WAP.Billing.Common.DataContracts;
+using SelbeLix.WAP.Billing.Common.Settings;
+using SelbeLix.WAP.Billing.Persistence.Sql;
+using SelbeLix.WAP.Billing.Persistence.Sql.Data;
+using SelbeLix.WAP.Billing.UsageAggregator;
+using SelbeLix.WAP.Billing.UsageAggregator.Alerts;
+using SelbeLix.WAP.Billing.UsageAggregator.Processors;
+using SelbeLix.WAP.Billing.UsageAggregator.Settings;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+    // The agent's monthly jobs, invoice generation and alert rules (043) on PostgreSQL, each run
+    // once through its DoProcessing; each test sets the job states it reads and uses its own rows.
+    public class AgentMonthlyJobsTests : IClassFixture<AgentMonthlyJobsTests.Database>
+    {
+        private const string DbName = "selbelix_test_agentjobs";
+        private const string ConnectionString = "Data Source=127.0.0.1;Initial Catalog=" + DbName + ";User ID=selbelix;Password=selbelix";
+
+        // Migrated and seeded once, with one metered price (in place before the jobs' price cache loads).
+        public class Database
+        {
+            public readonly long PricingId;
+            public readonly int ProfileId;
+
+            public Database()
+            {
+                Assert.True(BillingTestDatabase.Create(DbName, out var error), error);
+                using (var db = new BillingDbContext(ConnectionString))
+                {
+                    ProfileId = db.PricingProfiles.OrderBy(p => p.Id).First().Id;
+                    var pricing = db.MeteredResourcePricing.Add(new MeteredResourcePricingData
+                    {
+                        PricingProfileId = ProfileId, ProviderName = "vm", ServiceType = "compute", MeteredResourceName = "cpu-hours", MonthlyUnitPrice = 730m,
+                        UnitMultiplier = 1, UnitMultiplierFormula = "1", EffectiveStartDate = new DateTime(2000, 1, 1), EffectiveEndDate = new DateTime(2100, 1, 1), IsCollectionEnabled = true
+                    });
+                    db.SaveChanges();
+                    PricingId = pricing.Id;
+                }
+            }
+        }
+
+        private readonly Database _database;
+        private readonly CABillingRepoFactory _repoFactory = new CABillingRepoFactory(PersistenceFactoryForBillingAgent.GetDatabaseSettingFromConnectionString(ConnectionString));
+
+        public AgentMonthlyJobsTests(Database database)
+        {
+            _database = database;
+        }
+
+        private static T Settings<T>(Func<SettingsReader, T> create) where T : JobProcessorBaseSettings
+        {
+            var settings = create(new SettingsReader(new List<IAppSettingData>()));
+            settings.Enabled = "true";
+            settings.ReadBatchSize = "100000";
+            settings.PollingIntervalSeconds = "60";
+            settings.ErrorBackoffIntervalSeconds = "30";
+            settings.IsMasterExpirationInSeconds = "60";
+            return settings;
+        }
+
+        private T Add<T>(T record) where T : class
+        {
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                db.Set<T>().Add(record);
+                db.SaveChanges();
+            }
+            return record;
+        }
+
+        [Fact]
+        public void MonthlyAggregator_MergesADailyRecordIntoItsMonth()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-3);
+            Add(new BillingDailyData("sub-monthly", "vm", "compute", "vm-1", "cpu-hours", day, day.AddDays(1))
+            {
+                MeteredResourcePricingDataId = _database.PricingId, Count = 1, Units = 10, BillableUnits = 10, Cost = 10m, BillableCost = 10m, CreatedTime = DateTime.UtcNow
+            });
+            var state = new StateManager(_repoFactory);
+            state.UpdateUsageState(BillingDailyAggregator.StateName, 0, DateTime.UtcNow);
+            var settings = Settings(sr => new BillingMonthlyAggregatorSettings(sr));
+            settings.DailyUsageCatchupDays = "1";
+
+            Assert.True(new BillingMonthlyAggregator(settings, "test|1", state, null, _repoFactory).DoProcessing().Result);
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var monthly = db.BillingMonthlyRecords.Single(r => r.SubscriptionId == "sub-monthly");
+                Assert.Equal(new DateTime(day.Year, day.Month, 1), monthly.StartTime);
+                Assert.Equal(10, monthly.Units);
+                Assert.True(db.BillingDailyRecords.Single(r => r.SubscriptionId == "sub-monthly").IsProcessed);
+            }
+        }
+
+        [Fact]
+        public void MonthlySummaryAggregator_SummarisesAMonthlyRecordPerResource()
+        {
+            var month = DateTime.UtcNow.Date.AddDays(1 - DateTime.UtcNow.Day);
+            Add(new BillingMonthlyData("sub-summary", "vm", "compute", "vm-1", "cpu-hours", month, month.AddDays(1))
+            {
+                MeteredResourcePricingDataId = _database.PricingId, Count = 1, Units = 10, BillableUnits = 10, Cost = 10m, BillableCost = 10m, UsageCost = 10m, CreatedTime = DateTime.UtcNow
+            });
+            var state = new StateManager(_repoFactory);
+            state.UpdateUsageState(BillingMonthlyAggregator.StateName, 0, month.AddMonths(1));
+
+            Assert.True(new BillingMonthlySummaryAggregator(Settings(sr => new BillingMonthlySummaryAggregatorSettings(sr)), "test|1", state, null, _repoFactory).DoProcessing().Result);
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var summary = db.BillingMonthlyResourceSummaries.Single(r => r.SubscriptionId == "sub-summary");
+                Assert.Equal(month, summary.StartTime);
+                Assert.Equal(10, summary.Units);
+                Assert.True(db.BillingMonthlyRecords.Single(r => r.SubscriptionId == "sub-summary").IsProcessed);
+            }
+        }
+
+        [Fact]
+        public void InvoiceMonthlyDataGenerator_InvoicesAFinishedMonthsSummary()
+        {
+            var month = new DateTime(2001, 1, 1);
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                db.Subscriptions.Add(new SubscriptionData
+                {
+                    SubscriptionId = "sub-invoice", SubscriptionName = "Invoiced", AdminId = "ivy@example.test", PricingProfileId = _database.ProfileId,
+                    CreatedTime = month, UpdatedTime = month, QuotaUpdatedTime = month, DeletedTime = month, OneTimeFeeExpiryDate = month
+                });
+                db.SaveChanges();
+            }
+            Add(new BillingMonthlyResourceSummaryData
+            {
+                SubscriptionId = "sub-invoice", ProviderName = "vm", ServiceType = "compute", MeteredResourceName = "cpu-hours", MeteredResourcePricingDataId = _database.PricingId,
+                Count = 1, Units = 10, BillableUnits = 10, Cost = 10m, BillableCost = 10m, UsageCost = 10m, StartTime = month, EndTime = month.AddMonths(1).AddSeconds(-1), CreatedTime = DateTime.UtcNow
+            });
+            var state = new StateManager(_repoFactory);
+            state.UpdateUsageState(BillingMonthlySummaryAggregator.StateName, 0, month.AddMonths(1).AddDays(9));
+            var reader = new SettingsReader(new List<IAppSettingData>());
+
+            new InvoiceMonthlyDataGenerator(Settings(sr => new InvoiceMonthlyDataGeneratorSettings(sr)), new NotificationsSettings(reader), new CoreSettings(reader), "test|1", state, null, _repoFactory)
+                .DoProcessing().Wait();
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var invoice = db.BillingInvoices.Single(i => i.SubscriptionId == "sub-invoice");
+                Assert.Equal(month, invoice.InvoiceStartTime);
+                Assert.Equal("ivy@example.test", invoice.AccountUserId);
+                Assert.Contains(db.InvoiceLineItems.ToList(), l => l.InvoiceId == invoice.Id && l.Amount == 10m);
+            }
+        }
+
+        [Fact]
+        public void AlertRulesProcessor_RaisesANotificationForAUsageRuleThatMatches()
+        {
+            long ruleId;
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var now = DateTime.UtcNow;
+                db.Subscriptions.Add(new SubscriptionData
+                {
+                    SubscriptionId = "sub-alert", SubscriptionName = "Alerted", AdminId = "al@example.test", PricingProfileId = _database.ProfileId,
+                    CreatedTime = now, UpdatedTime = now, QuotaUpdatedTime = now, DeletedTime = now, OneTimeFeeExpiryDate = now
+                });
+                var rule = new AlertRuleData(UsageExceedsRuleMapper.MapToAlertRule(new NotificationRuleIn
+                {
+                    DisplayName = "Any cost", Applicability = "CurrentMonth", SubscriptionId = "sub-alert", UserId = "al@example.test", IsEnabled = true,
+                    NotificationEmails = "ops@example.test", RuleParams = new Dictionary<string, string> { { "Value", "-1" } }
+                }));
+                rule.NextCheck = now.AddMinutes(-5);
+                db.AlertRules.Add(rule);
+                db.SaveChanges();
+                ruleId = rule.Id;
+            }
+            var settings = Settings(sr => new AlertRulesProcessorSettings(sr));
+
+            new AlertRulesProcessor(settings, new NotificationsSettings(new SettingsReader(new List<IAppSettingData>())), "test|1", new StateManager(_repoFactory), null, _repoFactory)
+                .DoProcessing().Wait();
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                Assert.True(db.AlertRules.Single(r => r.Id == ruleId).NextCheck > DateTime.UtcNow);
+                Assert.Contains(db.Notifications.ToList(), n => n.SubscriptionID == "sub-alert");
+            }
+        }
+    }
+}
