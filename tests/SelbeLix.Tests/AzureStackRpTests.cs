@@ -176,7 +176,7 @@ namespace SelbeLix.Tests
 
         // The billing web API (036) with its own WebApiConfig, in-process behind a listener on the provider's
         // configured endpoint, on the database its RP settings (the local key-value store) name.
-        private sealed class BillingApiOnLocalhost : IDisposable
+        internal sealed class BillingApiOnLocalhost : IDisposable
         {
             private static readonly string[] Keys = { "DatabaseServer", "DatabaseName", "DatabaseUser", "DatabasePassword" };
             private readonly HttpListener listener = new HttpListener();
