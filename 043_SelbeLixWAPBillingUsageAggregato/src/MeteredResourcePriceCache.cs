@@ -6,12 +6,12 @@ using SelbeLix.WAP.Billing.Common.Contracts;
 namespace SelbeLix.WAP.Billing.UsageAggregator
 {
     /// <summary>
-    /// The keyed lists come from Dictionary. MeteredResourcePricingData is backed by a static
-    /// dictionary, so every instance shares it.
+    /// The keyed lists come from Dictionary. MeteredResourcePricingData is each instance's own
+    /// dictionary, so each database's cache (PerDbAggregatorAgentContext) holds its own prices.
     /// </summary>
     public class MeteredResourcePriceCache : Dictionary<MeteredResourcePriceCacheItemKey, List<IMeteredResourcePricingData>>
     {
-        private static readonly Dictionary<long, IMeteredResourcePricingData> _meteredResourcePricingData =
+        private readonly Dictionary<long, IMeteredResourcePricingData> _meteredResourcePricingData =
             new Dictionary<long, IMeteredResourcePricingData>();
 
         public Dictionary<long, IMeteredResourcePricingData> MeteredResourcePricingData
