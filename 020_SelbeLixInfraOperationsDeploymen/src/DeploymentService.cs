@@ -11,7 +11,7 @@ namespace SelbeLix.Infra.Operations.DeploymentService
     /// deployments past the retention period once a day, and starts waiting deployments while a slot
     /// is free.
     /// </summary>
-    public class DeploymentService
+    public partial class DeploymentService
     {
         private readonly SelbeLix.Operations.DeploymentService.AgentDataService _dataService;
         private readonly IOperationsRepository _repository;
@@ -45,6 +45,11 @@ namespace SelbeLix.Infra.Operations.DeploymentService
             _stopEvent.Set();
             _thread?.Join(TimeSpan.FromSeconds(30));
             _thread = null;
+            if (_queue == null)
+            {
+                StopOperationsDeployments();
+                return;
+            }
             lock (_queue.QueueOperationLockObject)
             {
                 _queue.StopAllAsync();
@@ -64,11 +69,17 @@ namespace SelbeLix.Infra.Operations.DeploymentService
                     Console.Error.WriteLine("DeploymentService: " + ex);
                 }
             }
-            while (!_stopEvent.WaitOne(TimeSpan.FromSeconds(Math.Max(1, _settings.NewTemplatesCheckIntervalSeconds))));
+            while (!_stopEvent.WaitOne(TimeSpan.FromSeconds(Math.Max(1, _settings?.NewTemplatesCheckIntervalSeconds ?? _opsSettings.NewDeploymentsCheckIntervalSeconds))));
         }
 
         private void CheckDeployments()
         {
+            if (_opsRepository != null)
+            {
+                CheckOperationsDeployments();
+                return;
+            }
+
             if (_settings.RetentionPeriodDays > 0 && DateTime.UtcNow - _lastPurge > TimeSpan.FromDays(1))
             {
                 _repository.PurgeDeployments(_settings.RetentionPeriodDays);
