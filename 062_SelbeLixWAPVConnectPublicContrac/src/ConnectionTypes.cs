@@ -80,7 +80,9 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// </summary>
         VSphere = VCenter,
 
-        Spf = SpfVmCloud
+        Spf = SpfVmCloud,
+
+        Unspecified = Unknown
     }
 
     /// <summary>

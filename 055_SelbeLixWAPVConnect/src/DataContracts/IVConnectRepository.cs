@@ -39,6 +39,9 @@ namespace SelbeLix.WAP.VConnect.DataContracts
     /// </summary>
     public interface IVConnectRepository : IVConnectDataContext, IVConnectOpsProviderRepository, IBaseRepository
     {
+        string ConnectionContext { get; }
+
+        void SetConnectionContext(string connectionContext);
 
         void AddAgentHealth(IAgentHealthData ahInput);
 

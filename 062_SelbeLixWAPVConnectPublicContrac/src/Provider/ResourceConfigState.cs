@@ -40,6 +40,14 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
         /// </summary>
         Discovered = 500,
 
-        DiscoveryFound = Discovered
+        DiscoveryFound = Discovered,
+
+        Operational = Created,
+
+        VmNotFoundOrDeleted = Deleted,
+
+        NotConfigured = Unknown,
+
+        Failed = Error
     }
 }

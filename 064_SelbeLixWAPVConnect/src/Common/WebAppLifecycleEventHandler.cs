@@ -90,7 +90,7 @@ namespace SelbeLix.WAP.VConnect.Common
                 // any service starts.
                 using (var repository = repositoryFactory.Create())
                 {
-                    ((IVConnectDataContext)repository).Subscriptions.Where(p => string.IsNullOrEmpty(p.FolderName)).ToList().ForEach(s => s.FolderName = s.Name);
+                    ((IVConnectDataContext)repository).Subscriptions.Where(p => string.IsNullOrEmpty(p.FolderName)).ToList().ForEach(s => s.FolderName = s.SubscriptionName);
                     repository.SetConnectionContext(repository.ConnectionContext);
                     repository.SaveChanges();
                     UpdateLicenseAndPermissionedTemplatesOnNewLicense(repository);

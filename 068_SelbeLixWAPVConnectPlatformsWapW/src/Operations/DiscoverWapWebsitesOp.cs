@@ -47,7 +47,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.WapWebsites.Operations
 
 			// Only websites-type connections can be read by this discovery; any other type fails
 			// the whole run rather than returning zero.
-			if (pc.ConnectionType != SelbeLix.WAP.VConnect.Api.Data.Connections.ConnectionType.WapWebsites)
+			if (pc.ConnectionType != ConnectionTypeEnum.WapWebsites)
 			{
 				throw new Exception(string.Format("RunAndUpdateDiscovery: Platform Connection Type: '{0}' Not Supported for Discovery by '{1}'. Connection: '{2} ({3})'",
 				                                  pc.ConnectionType, nameof(DiscoverWapWebsitesOp), pc.ConnectionName, pc.ConnectionId));

@@ -2,6 +2,8 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 {
     using System;
     using System.Collections.Concurrent;
+    using System.Linq;
+    using System.Reflection;
 
     using SelbeLix.Operations.Common;
     using SelbeLix.WAP.VConnect.DataContracts.IRepository;
@@ -63,13 +65,27 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
             var key = operationName.ToLowerInvariant();
             if (!_opTypeCache.TryGetValue(key, out var type))
             {
-                type = SelbeLix.Infra.Common.Utils.GetTypeFromName(operationName, typeof(IOperation));
+                // Templates name their operations by the short type name (typeof(DeleteVMOp).Name).
+                type = SelbeLix.Infra.Common.Utils.GetTypeFromName(operationName, typeof(IOperation))
+                    ?? GetLoadableTypes().FirstOrDefault(t => !t.IsAbstract && typeof(IOperation).IsAssignableFrom(t) && string.Equals(t.Name, operationName, StringComparison.OrdinalIgnoreCase));
                 if (type != null)
                 {
                     _opTypeCache[key] = type;
                 }
             }
             return type;
+        }
+
+        private static Type[] GetLoadableTypes()
+        {
+            try
+            {
+                return typeof(VConnectOperationsProvider).Assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null).ToArray();
+            }
         }
     }
 }
