@@ -40,7 +40,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
             //Get all enabled platform connections
             var flexVmPlatformConnections = repository.PlatformConnections;
             IQueryable<PlatformConnectionData> enabledPlatformConnectionsForProvisioning = from pc in flexVmPlatformConnections
-                                                                                          where pc.IsEnabledForProvisioning && pc.ConnectionType == (int)ConnectionType.VSphere
+                                                                                          where pc.IsEnabledForProvisioning && pc.ConnectionType == SelbeLix.WAP.VConnect.Public.Contracts.ConnectionTypeEnum.VSphere
                                                                                           select pc;
 
             // No enabled vSphere connection means there is nothing to migrate.

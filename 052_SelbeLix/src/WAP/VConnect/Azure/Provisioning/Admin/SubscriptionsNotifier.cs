@@ -1,3 +1,4 @@
+using SelbeLix.ApiClient.DataContracts;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.Engine;
