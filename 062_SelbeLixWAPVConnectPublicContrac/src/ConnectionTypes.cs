@@ -80,9 +80,7 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// </summary>
         VSphere = VCenter,
 
-        Spf = SpfVmCloud,
-
-        Unspecified = Unknown
+        Spf = SpfVmCloud
     }
 
     /// <summary>

@@ -50,12 +50,6 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// </summary>
         WapWebsite = 25101,
 
-        WapWebsites = WapWebsite,
-
-        WapWebsitesConnString = 25102,
-
-        MySql = MySqlDatabase,
-
         /// <summary>
         /// Anything else.
         /// </summary>

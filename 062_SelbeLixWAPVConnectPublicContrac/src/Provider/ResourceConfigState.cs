@@ -40,14 +40,6 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
         /// </summary>
         Discovered = 500,
 
-        DiscoveryFound = Discovered,
-
-        Operational = Created,
-
-        VmNotFoundOrDeleted = Deleted,
-
-        NotConfigured = Unknown,
-
-        Failed = Error
+        DiscoveryFound = Discovered
     }
 }
