@@ -74,6 +74,10 @@ namespace SelbeLix.Tests
             WebApiConfig.Register(config);
             // What Register adds to the application's (global) configuration.
             config.Filters.Add(new SelbeLixExceptionHandler());
+            // What UnityWebActivator sets on it: the app's Unity resolver (controllers' [Dependency] services), here on a
+            // child of the app's container, as the server's disposal disposes its resolver's container.
+            config.DependencyResolver = (System.Web.Http.Dependencies.IDependencyResolver)Activator.CreateInstance(
+                typeof(WebApiConfig).Assembly.GetType("SelbeLix.WAP.Billing.Api.WebApiUnityDependencyResolver"), UnityConfig.GetConfiguredContainer().CreateChildContainer());
             // Controllers of this app only (the test process holds other apps' controllers of the same names).
             config.Services.Replace(typeof(IAssembliesResolver), new ApiAssembly());
             return new HttpServer(config);
@@ -445,6 +449,210 @@ namespace SelbeLix.Tests
                 var agent = agents.Single(a => a.ComputerName == "agent-host-api");
                 Assert.Equal(AgentStatusEnum.Starting, agent.Status);
                 Assert.True(DateTime.UtcNow - agent.LastUpdatedTime < TimeSpan.FromMinutes(10));
+            }
+        }
+        [Fact]
+        public async Task Reports_DashboardAndTheProvidersOfTheMeteredPrices()
+        {
+            using (var db = Db())
+            {
+                var profileId = db.ListPricingProfileData().Single(p => p.ProfileName == "default").Id;
+                db.MeteredResourcePricing.Add(new MeteredResourcePricingData { PricingProfileId = profileId, ProviderName = "rptprov", ServiceType = "rptsvc", MeteredResourceName = "rptdisk", MeteredResourceDisplayName = "Report disk", Region = "default", IsCollectionEnabled = true });
+                db.SaveChanges();
+            }
+            using (var client = Client())
+            {
+                Assert.Contains("rptprov", await Body(await client.GetAsync("admin/Reports/GetProviderNameList")));
+                Assert.Contains("rptsvc", await Body(await client.GetAsync("admin/Reports/GetServiceTypeList?providerName=rptprov")));
+                Assert.Contains("\"ActiveSubscriptionsCount\"", await Body(await client.GetAsync("admin/Reports/GetDashboardData")));
+            }
+        }
+
+        [Fact]
+        public async Task UserProfiles_CreatedByTheTenantListedForTheAdmin_AndTheEnabledFeatures()
+        {
+            long countryId;
+            using (var db = Db())
+            {
+                var country = db.Countries.Add(new CountryData { Code = "NO", Name = "Norway" });
+                db.SaveChanges();
+                countryId = country.Id;
+            }
+            using (var client = Client())
+            {
+                var profile = new TenantBasicProfileIn { BillingFirstName = "Mia", BillingLastName = "Stone", BillingEmailAddress = "mia@billing.test", BillingAddress1 = "Kai 1",
+                    BillingCity = "Oslo", BillingState = "Oslo", BillingPostalCode = "0150", BillingPhoneNumber = "4722000000", BillingFaxNumber = "4722000001", BillingCountryId = countryId, CurrencyCode = "USD" };
+                await Body(await client.PostAsJsonAsync("subscriptions/sub-api-profile/UserProfile/CreateUserProfile?userId=mia@billing.test", profile));
+                Assert.Contains("Oslo", await Body(await client.GetAsync("subscriptions/sub-api-profile/UserProfile/GetTenantProfileByUserId?userId=mia@billing.test")));
+                Assert.Contains("mia@billing.test", await Body(await client.GetAsync("admin/UserProfile/GetTenantBasicProfiles")));
+
+                var features = await Body(await client.GetAsync("subscriptions/sub-api-profile/Main/GetEnabledFeatures?userId=mia@billing.test"));
+                Assert.Contains("Settings", features);
+            }
+        }
+
+        [Fact]
+        public async Task PricingCatalog_MeteredPricesOfAProfile()
+        {
+            int profileId;
+            using (var db = Db())
+            {
+                // The WAP admin sign-in the catalogue's service starts with (on the WAP stand-in).
+                foreach (var setting in new Dictionary<string, string> { { "WindowsAuthSiteEndPoint", "http://127.0.0.1:30072/" }, { "WAPAdminEndpointUrl", "http://127.0.0.1:30004/" },
+                    { "WAPAdminUserName", "admin" }, { "WAPAdminUserPassword", "admin" } })
+                    db.AddOrUpdateAppSetting(new AppSettingInfo { Group = "Core", Key = setting.Key, Value = setting.Value, LastUpdatedTime = DateTime.UtcNow });
+                db.Add(new PricingProfileData { ProfileName = "api-catalog", ISOCurrencySymbol = "USD", CurrencySymbol = "$", Region = "default" });
+                db.SaveChanges();
+                profileId = db.ListPricingProfileData().Single(p => p.ProfileName == "api-catalog").Id;
+                db.MeteredResourcePricing.Add(new MeteredResourcePricingData { PricingProfileId = profileId, ProviderName = "catprov", ServiceType = "vm", MeteredResourceName = "ram", MeteredResourceDisplayName = "Catalogue RAM", MonthlyUnitPrice = 3.25m, Region = "default", IsCollectionEnabled = true });
+                db.SaveChanges();
+            }
+            using (var client = Client())
+            {
+                var body = await Body(await client.GetAsync("subscriptions/sub-api-catalog/PricingCatalog/ListMeteredPricingData?profileId=" + profileId));
+                Assert.Contains("Catalogue RAM", body);
+                Assert.Contains("3.25", body);
+            }
+        }
+
+        [Fact]
+        public async Task SettingsGroups_ListedSavedAndReadBack()
+        {
+            using (var client = Client())
+            {
+                var groups = await Body(await client.GetAsync("admin/settings/GetSettingGroups"));
+                Assert.Contains("MiscSettings", groups);
+                var entity = Newtonsoft.Json.Linq.JObject.Parse(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(await Body(await client.GetAsync("admin/settings/GetSettingGroupEntity?groupName=MiscSettings"))));
+                entity["IsSyncingAzsSubscriptionsEnabled"] = true;
+                await Body(await client.PutAsJsonAsync("admin/settings/SaveSettingsGroup", new SettingsGroupIn { GroupName = "MiscSettings", EntityJson = entity.ToString() }));
+                Assert.Contains("\\\"IsSyncingAzsSubscriptionsEnabled\\\":true", await Body(await client.GetAsync("admin/settings/GetSettingGroupEntity?groupName=MiscSettings")));
+            }
+        }
+
+        [Fact]
+        public async Task Licence_ActivationAndTrialRefused_FeaturesStayUnlicensed()
+        {
+            using (var client = Client())
+            {
+                var activation = await client.PostAsJsonAsync("admin/License/ActivateOnline", new SelbeLix.WAP.VConnect.ApiClient.DataContracts.License.ActivationInfoIn { LicenseKey = "KEY-API-1", EmailId = "owner@billing.test" });
+                await Body(activation, false);
+                var trial = await client.PostAsJsonAsync("admin/License/RequestTrialLicense?userName=owner@billing.test", new SelbeLix.WAP.Billing.Common.License.TrialLicenseRequestIn { CompanyName = "Billing Test", EmailId = "owner@billing.test", FirstName = "Owen" });
+                await Body(trial, false);
+                Assert.Contains("\"EnabledFeatures\"", await Body(await client.GetAsync("admin/License/GetEnabledFeatures")));
+            }
+        }
+
+        [Fact]
+        public async Task AgentCommands_QueuedCommandFetchedThenItsResultRecorded()
+        {
+            long id;
+            using (var db = Db())
+            {
+                var command = db.AddAgentCommand(new AgentCommandInfo { Name = "RunAggregator", AgentComputerName = "agent-host-cmd", ParametersJson = "{}" });
+                db.SaveChanges();
+                id = command.Id;
+            }
+            using (var client = Client())
+            {
+                var commands = await (await client.GetAsync("admin/Agent/GetCommands?computerName=agent-host-cmd")).Content.ReadAsAsync<List<AgentCommandInfo>>();
+                Assert.Equal("RunAggregator", commands.Single().Name);
+                await Body(await client.PostAsJsonAsync("admin/Agent/UpdateCommandResult", new AgentCommandResultInfo { ComputerName = "agent-host-cmd", CommandId = id, IsSucess = true, Result = "done" }));
+                Assert.Equal("[]", await Body(await client.GetAsync("admin/Agent/GetCommands?computerName=agent-host-cmd")));
+            }
+            using (var db = Db()) Assert.Equal(CommandStatusEnum.Succeeded, db.AgentCommands.Single(c => c.Id == id).Status);
+        }
+
+        [Fact]
+        public async Task Csp_CustomerCreatedListedOffersAndAnOrder()
+        {
+            const string appId = "app-api-csp";
+            using (var db = Db())
+            {
+                foreach (var setting in new Dictionary<string, string> { { "AuthenticationAuthorityEndpoint", "http://127.0.0.1:30090/" }, { "AuthenticationApplicationId", appId },
+                    { "ApplicationSecret", "secret" }, { "Domain", "partner.billing.test" }, { "DefaultAuthenticationType", "App" }, { "Market", "US" } })
+                    db.AddOrUpdateAppSetting(new AppSettingInfo { Group = "Csp", Key = setting.Key, Value = setting.Value, LastUpdatedTime = DateTime.UtcNow });
+                db.Add(new SubscriptionData { SubscriptionId = "sub-api-csp", PlanName = "Csp plan", AdminId = "nia@billing.test" });
+                db.SaveChanges();
+            }
+            Microsoft.Store.PartnerCenter.PartnerAccount.For(appId).AddOffer("US", new Microsoft.Store.PartnerCenter.Models.Offers.Offer
+            {
+                Id = "offer-api-1", Name = "Office Api", Country = "US", IsAvailableForPurchase = true, MinimumQuantity = 1, MaximumQuantity = 10,
+                Uri = new Uri("http://127.0.0.1/offers/offer-api-1"), Category = new Microsoft.Store.PartnerCenter.Models.Offers.OfferCategory { Id = "cat", Name = "Office" },
+                Product = new Microsoft.Store.PartnerCenter.Models.Offers.Product { Id = "prod", Name = "Office" },
+                Links = new Microsoft.Store.PartnerCenter.Models.Offers.OfferLinks { LearnMore = new Microsoft.Store.PartnerCenter.Models.Link(new Uri("http://127.0.0.1/learn/offer-api-1")) }
+            });
+            using (var client = Client())
+            {
+                var customer = new SelbeLix.Csp.Common.Models.CspCustomerIn { SubscriptionId = "sub-api-csp", WapUserId = "nia@billing.test", CompanyName = "Nia Ltd", Domain = "nialtd", FirstName = "Nia", LastName = "Berg", Email = "nia@billing.test", City = "Bergen", Country = "NO" };
+                await Body(await client.PostAsJsonAsync("admin/AdminCsp/CreateCspCustomer", customer));
+                var customers = await Body(await client.GetAsync("admin/AdminCsp/GetCustomers"));
+                Assert.Contains("Nia Ltd", customers);
+                Assert.Contains("Office Api", await Body(await client.GetAsync("admin/AdminCsp/ListCspOffers")));
+
+                string customerId;
+                using (var db = Db()) customerId = db.CustomerProfile.Single(c => c.SubscriptionId == "sub-api-csp").CustomerId;
+                var order = new SelbeLix.Csp.Common.Models.CspOrderIn { WapUserId = "nia@billing.test", ReferenceCustomerId = customerId,
+                    LineItems = { new SelbeLix.Csp.Common.Models.CspOrderLineItemIn { LineItemNumber = 0, OfferId = "offer-api-1", FriendlyName = "Office for Nia", Quantity = 3 } } };
+                Assert.Contains("Office for Nia", await Body(await client.PostAsJsonAsync("subscriptions/sub-api-csp/TenantCsp/CreateCspSubscription", order)));
+                Assert.Contains("Office for Nia", await Body(await client.GetAsync("subscriptions/sub-api-csp/TenantCsp/GetCspCustomerSubscriptions?customerTenantId=" + customerId)));
+            }
+        }
+
+        [Fact]
+        public async Task AccountProvisioning_WhmcsAccountCreatesTheWapUserAndSubscription()
+        {
+            // The cloud user exists already (creating one goes through the WAP auth site's membership store).
+            var wap = InitWap();
+            await wap.CreatePlanAsync(new Plan { DisplayName = "Provisioned plan", ServiceQuotas = { new ServiceQuota { ServiceName = SelbeLixBillingAdminClient.RegisteredServiceName } } });
+            await wap.CreateUserAsync(new User { Name = "olga@billing.test", Email = "olga@billing.test" });
+            using (var client = Client())
+            {
+                var account = new NewAccountDetails { EmailId = "olga@billing.test", ProviderName = "WHMCS", PlanName = "Provisioned plan",
+                    AdditionalInfoJson = "{\"UserId\":\"7\",\"ProductId\":\"3\",\"ProductInstanceId\":\"31\",\"IsJustAssociate\":\"false\"}" };
+                var body = await Body(await client.PostAsJsonAsync("api/accounts/azurepack/createaccount", account));
+                Assert.True(body.Contains("\"IsSuccess\":true"), body);
+                Assert.Contains("\"SubscriptionId\":\"", body);
+            }
+        }
+
+        [Fact]
+        public async Task Subscriptions_UpdateRefusedWithoutLicence_DeleteRemovesIt()
+        {
+            const string id = "7f0c1e2a-0000-4000-8000-000000000004";
+            using (var db = Db())
+            {
+                db.Add(new SubscriptionData { SubscriptionId = id, PlanName = "Crud plan", AdminId = "pia@billing.test" });
+                db.SaveChanges();
+            }
+            using (var client = Client())
+            {
+                var update = await client.PutAsJsonAsync("admin/subscriptions", new WapSubscription { SubscriptionId = id, AdminId = "pia@billing.test", SubscriptionName = "Renamed" });
+                Assert.Contains("No valid license for Core", await Body(update, false));
+
+                await Body(await client.DeleteAsync("admin/subscriptions/" + id));
+                using (var db = Db()) Assert.True(db.Subscriptions.Single(s => s.SubscriptionId == id).IsDeleted);
+            }
+        }
+
+        [Fact]
+        public async Task UserAndResourceCredits_AddedByTheAdmin_BalanceAndRemainingCredit()
+        {
+            using (var db = Db())
+            {
+                db.Add(new SubscriptionData { SubscriptionId = "sub-api-credit", PlanName = "Credit plan", AdminId = "quinn@billing.test", PricingProfileId = db.ListPricingProfileData().Single(p => p.ProfileName == "default").Id });
+                db.SaveChanges();
+            }
+            using (var client = Client())
+            {
+                await Body(await client.PostAsJsonAsync("admin/UserCredits/AddUserCredits", new UserCreditsInfo { UserId = "quinn@billing.test", CreditBalance = 15m }));
+                Assert.Contains("\"Result\":15", await Body(await client.GetAsync("api/credits/azurepack/CurrentBalance?userId=quinn@billing.test")));
+
+                var credit = new ResourceCreditDefinitionInfo { SubscriptionId = "sub-api-credit", ProviderName = "crprov", ServiceType = "vm", MeteredResourcePricingName = "cpu",
+                    CreditType = ResourceCreditType.UnitCredit, CreditFrequency = ResourceCreditFrequency.RecurringMonthly, Credit = 100m, StartDate = DateTime.UtcNow.AddDays(-1), EndDate = DateTime.UtcNow.AddMonths(1) };
+                await Body(await client.PostAsJsonAsync("admin/ResourceCredits/AddResourceCredit", credit));
+                var remaining = await Body(await client.PostAsJsonAsync("admin/ResourceCredits/GetRemainingResourceCredit",
+                    new RemainingResourceCreditIn { SubscriptionId = "sub-api-credit", CreditType = ResourceCreditType.UnitCredit, MeteredResourcePricingName = "cpu" }));
+                Assert.Contains("\"RemainingCredit\":100", remaining);
             }
         }
     }

@@ -18,7 +18,7 @@ namespace SelbeLix.WAP.Billing.Common.Agent
         Failed = CompletedWithError,
 
         // Names the billing persistence and jobs use.
-        Queued = 100,
+        Queued = Created,
 
         // Names the billing agent-command operation (009) uses.
         ENQUEUED = Queued,
