@@ -174,6 +174,85 @@ namespace SelbeLix.Tests
             }
         }
 
+        [Fact]
+        public void AdminMeteredResourcesOfAProfileListedFromTheBillingApi()
+        {
+            Assert.Null(RpDatabase.Value);
+            int profileId;
+            using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + RpDatabaseName + ";User ID=selbelix;Password=selbelix"))
+            {
+                profileId = db.ListPricingProfileData().Single(p => p.ProfileName == "default").Id;
+                db.MeteredResourcePricing.Add(new SelbeLix.WAP.Billing.Persistence.Sql.MeteredResourcePricingData { PricingProfileId = profileId, ProviderName = "rpprov", ServiceType = "vm",
+                    MeteredResourceName = "rpdisk", MeteredResourceDisplayName = "RP disk", MonthlyUnitPrice = 1.75m, Region = "default", IsCollectionEnabled = true });
+                db.SaveChanges();
+            }
+
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var response = HostAsConfigured().GetAsync("http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing.Admin/locations/local/meteredResource/" + profileId + "/listMeteredResources").Result;
+
+                var body = response.Content.ReadAsStringAsync().Result;
+                Assert.True(response.StatusCode == HttpStatusCode.OK, body);
+                Assert.Contains("RP disk", body);
+                Assert.Contains("1.75", body);
+            }
+        }
+
+        [Fact]
+        public void GalleryPublishingWithoutCspConfiguredIsRefused()
+        {
+            Assert.Null(RpDatabase.Value);
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var response = HostAsConfigured().PostAsync("http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing.Admin/locations/local/csp/publishToGallery",
+                    new StringContent("{\"CspOfferIds\":[\"offer-1\"]}", Encoding.UTF8, "application/json")).Result;
+
+                // The billing API finds no Partner Center client (CSP is not set up), so no offer is listed and nothing is published.
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                Assert.Contains("An internal server error occurred", response.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void TenantLicenceFeaturesShowTheCallersApprovedProfile()
+        {
+            Assert.Null(RpDatabase.Value);
+            using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + RpDatabaseName + ";User ID=selbelix;Password=selbelix"))
+            {
+                var country = db.Countries.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.CountryData { Code = "PE", Name = "Peru" });
+                db.SaveChanges();
+                db.AddTenantProfile(new SelbeLix.WAP.Billing.Common.DataContracts.TenantBasicProfile { UserId = "rosa@example.test", BillingFirstName = "Rosa", BillingLastName = "Diaz",
+                    BillingAddress1 = "Av 1", BillingCity = "Lima", BillingState = "Lima", BillingPostalCode = "15001", BillingPhoneNumber = "5110000", BillingFaxNumber = "5110001",
+                    BillingEmailAddress = "rosa@example.test", BillingCountryId = country.Id, CurrencyCode = "USD", SignupState = TenantSignupStateEnum.Approved,
+                    Created = DateTime.UtcNow, LastUpdated = DateTime.UtcNow, SignupDate = DateTime.UtcNow, CreatedBy = "Tenant", LastUpdatedBy = "Tenant" });
+                db.SaveChanges();
+            }
+
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                // What the web host sets for the request: its HttpContext, carrying the caller's header, which the tenant providers read.
+                System.Web.HttpContext.Current = new System.Web.HttpContext(new CallerRequest("rosa@example.test"));
+                try
+                {
+                    var request = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing/locations/local/license/tenantLicense");
+                    request.Headers.Add("x-ms-client-principal-name", "rosa@example.test");
+                    var response = HostAsConfigured().SendAsync(request).Result;
+
+                    var body = response.Content.ReadAsStringAsync().Result;
+                    Assert.True(response.StatusCode == HttpStatusCode.OK, body);
+                    Assert.Contains("\"IsTenantApproved\":\"True\"", body);
+                }
+                finally { System.Web.HttpContext.Current = null; }
+            }
+        }
+
+        private sealed class CallerRequest : System.Web.Hosting.SimpleWorkerRequest
+        {
+            private readonly string caller;
+            public CallerRequest(string caller) : base("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new System.IO.StringWriter()) { this.caller = caller; }
+            public override string[][] GetUnknownRequestHeaders() => new[] { new[] { "x-ms-client-principal-name", caller } };
+        }
+
         // The billing web API (036) with its own WebApiConfig, in-process behind a listener on the provider's
         // configured endpoint, on the database its RP settings (the local key-value store) name.
         private sealed class BillingApiOnLocalhost : IDisposable
