@@ -260,7 +260,7 @@ namespace SelbeLix.Tests
         {
             var id = AddInvoice("sub-api-stripe", "kim@billing.test");
             // The payment services scan the web app's bin/PaymentGateways for gateway plug-ins.
-            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(SelbeLix.Payment.Services.AdminTenantServiceBase.WebAppBinPath, "PaymentGateways"));
+            Assert.True(PaymentsTests.AcmePlugIn.Value);
             using (var client = Client())
             {
                 var stripe = await client.PostAsJsonAsync("subscriptions/sub-api-stripe/Payments/PayInvoiceViaStripe",

@@ -48,8 +48,9 @@ namespace SelbeLix.Tests
             Assert.False(CyberSourceValidationHelpers.IsResponseSignatureMatching(posted, "secret-key", "test", "response"));
         }
 
-        [Fact]
-        public void PaymentGatewayScan_FindsThePlugInInBinPaymentGateways()
+        // A gateway plug-in in the web app's bin/PaymentGateways. The payment services scan that folder once per
+        // process, so every test that reaches them puts the plug-in there first (true when it compiled).
+        internal static readonly Lazy<bool> AcmePlugIn = new Lazy<bool>(() =>
         {
             var folder = Path.Combine(AdminTenantServiceBase.WebAppBinPath, "PaymentGateways");
             Directory.CreateDirectory(folder);
@@ -58,8 +59,13 @@ namespace SelbeLix.Tests
             var options = new CompilerParameters { OutputAssembly = Path.Combine(folder, "Acme.PaymentGateway.dll") };
             options.ReferencedAssemblies.Add("System.dll");
             options.ReferencedAssemblies.Add(typeof(AdminTenantServiceBase).Assembly.Location);
-            var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(options, source);
-            Assert.False(compiled.Errors.HasErrors);
+            return !new CSharpCodeProvider().CompileAssemblyFromSource(options, source).Errors.HasErrors;
+        });
+
+        [Fact]
+        public void PaymentGatewayScan_FindsThePlugInInBinPaymentGateways()
+        {
+            Assert.True(AcmePlugIn.Value);
 
             new AdminPaymentGatewayConnectionService(null);
 
