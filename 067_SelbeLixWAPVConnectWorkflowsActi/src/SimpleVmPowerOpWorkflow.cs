@@ -140,7 +140,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities {
         [GeneratedCode("System.Activities", "4.0.0.0"), 
         EditorBrowsableAttribute(EditorBrowsableState.Never), 
         BrowsableAttribute(false)]
-        public object InvokeExpression(int expressionId, IList<LocationReference> locations, ActivityContext activityContext) {
+        public object InvokeExpression(int expressionId, IList<LocationReference> locations, System.Activities.ActivityContext activityContext) {
             if ((this.rootActivity == null)) {
                 this.rootActivity = this;
             }
@@ -337,7 +337,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities {
             
             private static int expectedLocationsCount;
             
-            public SimpleVmPowerOpWorkflow_TypedDataContext0(IList<LocationReference> locations, ActivityContext activityContext, bool computelocationsOffset) : 
+            public SimpleVmPowerOpWorkflow_TypedDataContext0(IList<LocationReference> locations, System.Activities.ActivityContext activityContext, bool computelocationsOffset) : 
                     base(locations, activityContext) {
                 if (computelocationsOffset) {
                     this.SetLocationsOffset((locations.Count - SimpleVmPowerOpWorkflow.SimpleVmPowerOpWorkflow_TypedDataContext0.expectedLocationsCount));
@@ -386,7 +386,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities {
             
             private static int expectedLocationsCount;
             
-            public SimpleVmPowerOpWorkflow_TypedDataContext0_ForReadOnly(IList<LocationReference> locations, ActivityContext activityContext, bool computelocationsOffset) : 
+            public SimpleVmPowerOpWorkflow_TypedDataContext0_ForReadOnly(IList<LocationReference> locations, System.Activities.ActivityContext activityContext, bool computelocationsOffset) : 
                     base(locations, activityContext) {
                 if (computelocationsOffset) {
                     this.SetLocationsOffset((locations.Count - SimpleVmPowerOpWorkflow.SimpleVmPowerOpWorkflow_TypedDataContext0_ForReadOnly.expectedLocationsCount));
@@ -435,7 +435,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities {
             
             private static int expectedLocationsCount;
             
-            public SimpleVmPowerOpWorkflow_TypedDataContext1(IList<LocationReference> locations, ActivityContext activityContext, bool computelocationsOffset) : 
+            public SimpleVmPowerOpWorkflow_TypedDataContext1(IList<LocationReference> locations, System.Activities.ActivityContext activityContext, bool computelocationsOffset) : 
                     base(locations, activityContext, false) {
                 if (computelocationsOffset) {
                     this.SetLocationsOffset((locations.Count - SimpleVmPowerOpWorkflow.SimpleVmPowerOpWorkflow_TypedDataContext1.expectedLocationsCount));
@@ -536,7 +536,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities {
             
             private static int expectedLocationsCount;
             
-            public SimpleVmPowerOpWorkflow_TypedDataContext1_ForReadOnly(IList<LocationReference> locations, ActivityContext activityContext, bool computelocationsOffset) : 
+            public SimpleVmPowerOpWorkflow_TypedDataContext1_ForReadOnly(IList<LocationReference> locations, System.Activities.ActivityContext activityContext, bool computelocationsOffset) : 
                     base(locations, activityContext, false) {
                 if (computelocationsOffset) {
                     this.SetLocationsOffset((locations.Count - SimpleVmPowerOpWorkflow.SimpleVmPowerOpWorkflow_TypedDataContext1_ForReadOnly.expectedLocationsCount));

@@ -81,7 +81,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities.VConnectApi
             // collected.
             if (deploymentRequest != null)
             {
-                var tokens1 = DataMapper.Tokenize(deploymentRequest, "RequestFormDetails.");
+                var tokens1 = Trisul.Workflows.Contracts.Utils.DataMapper.Tokenize(deploymentRequest, "RequestFormDetails.");
                 foreach (var token in tokens1)
                 {
                     AddOrUpdate(token, output);
@@ -90,7 +90,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities.VConnectApi
                 var prefix = $"RequestFormDetails.{nameof(deploymentRequest.SubmittedByUser)}.";
                 // User tokens are written after the form tokens, so on a key clash the user value
                 // overwrites.
-                var tokens2 = DataMapper.Tokenize(deploymentRequest.SubmittedByUser, prefix);
+                var tokens2 = Trisul.Workflows.Contracts.Utils.DataMapper.Tokenize(deploymentRequest.SubmittedByUser, prefix);
                 foreach (var token in tokens2)
                 {
                     AddOrUpdate(token, output);
@@ -130,7 +130,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities.VConnectApi
                     // All prompts share the same prefix, so when several are answered, later
                     // prompts overwrite earlier ones with equal keys.
                     var prefix = "Prompt.";
-                    var tokens3 = DataMapper.Tokenize(promptInfo, prefix);
+                    var tokens3 = Trisul.Workflows.Contracts.Utils.DataMapper.Tokenize(promptInfo, prefix);
                     foreach (var token in tokens3)
                     {
                         AddOrUpdate(token, output);
