@@ -110,6 +110,7 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
         public Uri TestUri { get; set; }
         public bool Succeeded { get; set; }
         public string Message { get; set; }
+        public System.Net.HttpStatusCode ResponseStatusCode { get; set; }
     }
 
     public class ResourceProviderVerificationResult

@@ -212,7 +212,7 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
             }, true);
         }
 
-        public Task<ResourceProvider> UpdateResourceProviderAsync(string name, string instanceId, ResourceProvider rp, bool force)
+        public Task<ResourceProvider> UpdateResourceProviderAsync(string name, string instanceId, ResourceProvider rp, bool canUpdateReservedDomain)
         {
             return WapStore.Answer(() =>
             {
@@ -246,6 +246,7 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
                         var response = await http.GetAsync(test.TestUri).ConfigureAwait(false);
                         r.Succeeded = response.IsSuccessStatusCode;
                         r.Message = response.StatusCode.ToString();
+                        r.ResponseStatusCode = response.StatusCode;
                     }
                 }
                 catch (Exception ex)

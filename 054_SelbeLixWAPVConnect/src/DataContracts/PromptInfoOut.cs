@@ -13,6 +13,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         public int Index { get; set; }
         public Guid InstanceId { get; set; }
         public long RequestFormId { get; set; }
+        public long DeploymentRequestId { get; set; }
         public string Title { get; set; }
         public string ParticipantRoleString { get; set; }
         public List<string> PromptChoices { get; set; }

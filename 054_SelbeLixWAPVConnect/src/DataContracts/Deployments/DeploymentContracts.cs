@@ -21,7 +21,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Deployments
     {
         public string SubscriptionId { get; set; }
         public long? RequestFormId { get; set; }
-        public long AttachmentId { get; set; }
+        public long? AttachmentId { get; set; }
         public string Name { get; set; }
         public bool IsCreateMode { get; set; }
         public Stream StreamContent { get; set; }

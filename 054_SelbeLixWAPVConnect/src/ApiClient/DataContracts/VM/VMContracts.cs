@@ -172,7 +172,7 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM
         public int VMConfigId { get; set; }
         public DateTime? StartTime { get; set; }
         public DateTime? EndTime { get; set; }
-        public string TimeGrain { get; set; }
+        public TimeSpan TimeGrain { get; set; }
 
         public string GetQueryString()
         {
@@ -181,8 +181,8 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM
                 query += "&startTime=" + Uri.EscapeDataString(StartTime.Value.ToUniversalTime().ToString("o"));
             if (EndTime.HasValue)
                 query += "&endTime=" + Uri.EscapeDataString(EndTime.Value.ToUniversalTime().ToString("o"));
-            if (!string.IsNullOrEmpty(TimeGrain))
-                query += "&timeGrain=" + Uri.EscapeDataString(TimeGrain);
+            if (TimeGrain != TimeSpan.Zero)
+                query += "&timeGrain=" + Uri.EscapeDataString(TimeGrain.ToString());
             return query;
         }
     }

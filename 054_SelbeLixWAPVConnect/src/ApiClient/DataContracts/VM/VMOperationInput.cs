@@ -14,5 +14,9 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM
         public int ConnectionId { get; set; }
 
         public string Operation { get; set; }
+
+        public string HostServerUrl { get; set; }
+
+        public string HostName { get; set; }
     }
 }

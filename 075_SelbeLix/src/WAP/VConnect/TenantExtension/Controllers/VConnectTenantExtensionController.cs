@@ -1562,7 +1562,7 @@ namespace SelbeLix.WAP.VConnect.TenantExtension.Controllers
                 throw new Exception("Argument Invalid: CreateVMConfigInput.ConnectionId: " + connectionId);
             }
 
-            if(connectionType == ConnectionTypeEnum.None)
+            if(connectionType == ConnectionTypeEnum.Unknown)
             {
                 throw new Exception("Argument Invalid: CreateVMConfigInput.ConnectionType: Can not be 0 or Host");
             }
