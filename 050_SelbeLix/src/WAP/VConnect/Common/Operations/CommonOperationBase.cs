@@ -69,7 +69,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
             ComputeInstanceOut computeInstance = null;
             // Azure instances come from the template data. Other connection types ask the tenant
             // VM controller for the create options of this subscription and user.
-            if (vmTemplate.ConnectionType == ConnectionType.Azure)
+            if (vmTemplate.ConnectionType == ConnectionTypeEnum.Azure)
             {
                 var computeInstances = AzureConnectionProvider.GetAvailableComputeInstanceOuts(vmTemplateData, context);
                 computeInstance = GetComputeInstance(computeInstances);
