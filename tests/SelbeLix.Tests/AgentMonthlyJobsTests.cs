@@ -3,12 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using SelbeLix.Billing.WAP.Alerts.Mappers;
 using SelbeLix.Billing.WAP.Settings;
+using SelbeLix.WAP.Billing.AgentService;
+using SelbeLix.WAP.Billing.Common.Agent;
 using SelbeLix.WAP.Billing.Common.Alerts;
 using SelbeLix.WAP.Billing.Common.Contracts;
 using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
+using SelbeLix.WAP.Billing.Persistence.Sql.Data.Agent;
 using SelbeLix.WAP.Billing.UsageAggregator;
 using SelbeLix.WAP.Billing.UsageAggregator.Alerts;
 using SelbeLix.WAP.Billing.UsageAggregator.Processors;
@@ -187,6 +190,47 @@ namespace SelbeLix.Tests
             {
                 Assert.True(db.AlertRules.Single(r => r.Id == ruleId).NextCheck > DateTime.UtcNow);
                 Assert.Contains(db.Notifications.ToList(), n => n.SubscriptionID == "sub-alert");
+            }
+        }
+
+        [Fact]
+        public void AgentCommandProcessor_RunsTheStoredStartAndStopCommands()
+        {
+            var start = Add(new AgentCommandData { Name = "StartAllProcessors", AgentComputerName = UsageAggregatorMain.ComputerName, Status = CommandStatusEnum.Created });
+            var stop = Add(new AgentCommandData { Name = "StopAllProcessors", AgentComputerName = UsageAggregatorMain.ComputerName, Status = CommandStatusEnum.Created });
+            var aggregator = new UsageAggregatorMain("test", _repoFactory, isDbInitialized: true);
+            aggregator.InitializeCore();
+
+            new AgentCommandProcessor(aggregator, _repoFactory).ProcessEventsHandlerAsync().Wait();
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                Assert.Equal(CommandStatusEnum.CompletedSuccess, db.AgentCommands.Single(c => c.Id == start.Id).Status);
+                Assert.Equal("Started All Processors", db.AgentCommands.Single(c => c.Id == start.Id).Result);
+                Assert.Equal("Stopped All Processors", db.AgentCommands.Single(c => c.Id == stop.Id).Result);
+                Assert.Equal(AgentStatusEnum.Stopped, db.Agents.Single(a => a.ComputerName == UsageAggregatorMain.ComputerName).Status);
+            }
+        }
+
+        [Fact]
+        public void MinimumMonthlyFeeAggregator_AddsThisMonthsFeeForAProfileThatAppliesIt()
+        {
+            var past = new DateTime(2001, 1, 1);
+            var profile = Add(new PricingProfileData { ProfileName = "Minimum fee", MonthlyFee = 31m, IsMinimumMonthlyFeeApplicable = true, ISOCurrencySymbol = "USD", CurrencySymbol = "$" });
+            Add(new SubscriptionData
+            {
+                SubscriptionId = "sub-mmf", SubscriptionName = "Minimum", AdminId = "mo@example.test", PricingProfileId = profile.Id,
+                CreatedTime = past, UpdatedTime = past, QuotaUpdatedTime = past, DeletedTime = past, OneTimeFeeExpiryDate = past
+            });
+            Add(new SubscriptionMinimumMonthlyFeeData { SubscriptionId = "sub-mmf", AdminId = "mo@example.test", PricingProfileId = profile.Id, StartTime = past, EndTime = past.AddDays(30), CreatedTime = past, SubscriptionUpdatedTime = past });
+
+            new MinimumMonthlyFeeAggregator(Settings(sr => new MinimumMonthlyFeeAggregatorSettings(sr)), new NotificationsSettings(new SettingsReader(new List<IAppSettingData>())), "test|1", new StateManager(_repoFactory), null, _repoFactory)
+                .DoProcessing().Wait();
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var month = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1);
+                Assert.Equal(31m, db.SubscriptionMinimumMonthlyFeeData.Single(f => f.SubscriptionId == "sub-mmf" && f.StartTime == month).MinimumMonthlyFee);
             }
         }
     }
