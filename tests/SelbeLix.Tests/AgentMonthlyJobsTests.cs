@@ -233,5 +233,69 @@ namespace SelbeLix.Tests
                 Assert.Equal(31m, db.SubscriptionMinimumMonthlyFeeData.Single(f => f.SubscriptionId == "sub-mmf" && f.StartTime == month).MinimumMonthlyFee);
             }
         }
+
+        [Fact]
+        public void UserInvoiceAggregator_GroupsAUsersInvoicesIntoOneUserInvoice()
+        {
+            var month = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1);
+            Add(new SubscriptionData
+            {
+                SubscriptionId = "sub-user", SubscriptionName = "User", AdminId = "una@example.test", PricingProfileId = _database.ProfileId,
+                CreatedTime = month, UpdatedTime = month, QuotaUpdatedTime = month, DeletedTime = month, OneTimeFeeExpiryDate = month
+            });
+            var invoice = Add(new BillingInvoiceData
+            {
+                SubscriptionId = "sub-user", SubscriptionName = "User", AccountUserId = "una@example.test", ISOCurrencySymbol = "USD", CurrencySymbol = "$",
+                InvoiceStartTime = month, InvoiceEndTime = month.AddMonths(1).AddSeconds(-1), InvoiceCreatedTime = month
+            });
+            Add(new BillingInvoiceLineItemData { InvoiceId = invoice.Id, Description = "cpu-hours", Quantity = 5, UnitPrice = 2.5m, Amount = 12.5m, ServiceType = "compute", Provider = "vm", MeteredResourcePricingDataId = _database.PricingId, StartTime = month, EndTime = month.AddMonths(1).AddSeconds(-1), CreatedTime = month });
+            Add(new BillingMonthlyData("sub-user", "vm", "compute", "vm-1", "cpu-hours", month, month.AddDays(1))
+            {
+                MeteredResourcePricingDataId = _database.PricingId, Count = 1, Units = 5, BillableUnits = 5, Cost = 12.5m, BillableCost = 12.5m, UsageCost = 12.5m, CreatedTime = month, IsProcessed = true
+            });
+            var state = new StateManager(_repoFactory);
+            state.UpdateUsageState(InvoiceMonthlyDataGenerator.StateName, 0, month);
+            var reader = new SettingsReader(new List<IAppSettingData>());
+            SetAppSetting("InvoiceMonthlyDataGenerator", "InvoiceGeneration", "User");
+            SetAppSetting("InvoiceEmailNotification", "IsEmailNotificationEnabledForInvoices", "True");
+            // The invoice PDF carries the company logo from this setting.
+            var logo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "selbelix-agent-logo.png");
+            using (var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(1, 1)) SixLabors.ImageSharp.ImageExtensions.SaveAsPng(image, logo);
+            var seededLogo = SetAppSetting("InvoicePdf", "CompanyLogoPath", logo);
+            try
+            {
+                new UserInvoiceAggregator(Settings(sr => new UserInvoiceAggregatorSettings(sr)), new NotificationsSettings(reader), new CoreSettings(reader), "test|1", state, null, _repoFactory)
+                    .DoProcessing().Wait();
+            }
+            finally
+            {
+                SetAppSetting("InvoiceMonthlyDataGenerator", "InvoiceGeneration", "Subscription");
+                SetAppSetting("InvoiceEmailNotification", "IsEmailNotificationEnabledForInvoices", "False");
+                SetAppSetting("InvoicePdf", "CompanyLogoPath", seededLogo);
+            }
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var userInvoice = db.BillingUserInvoices.Single(i => i.AccountUserId == "una@example.test");
+                Assert.Equal(month, userInvoice.InvoiceStartTime);
+                // The hours are spread over the one valid day and priced at the monthly unit price: 5 / 24 * 730.
+                Assert.Equal(Math.Round(5m / 24 * 730, 2), Math.Round(db.UserInvoiceLineItems.Where(l => l.UserInvoiceId == userInvoice.Id).Sum(l => l.Amount), 2));
+                Assert.True(userInvoice.IsNotifiedToUser);
+                Assert.True(db.BillingInvoices.Single(i => i.Id == invoice.Id).IsUserInvoicesGrouped);
+            }
+        }
+
+        // Sets a seeded app setting and returns its old value.
+        private static string SetAppSetting(string group, string key, string value)
+        {
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var setting = db.AppSettings.Single(s => s.Group == group && s.Key == key);
+                var old = setting.Value;
+                setting.Value = value;
+                db.SaveChanges();
+                return old;
+            }
+        }
     }
 }
