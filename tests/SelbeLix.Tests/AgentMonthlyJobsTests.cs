@@ -285,6 +285,40 @@ namespace SelbeLix.Tests
             }
         }
 
+        [Fact]
+        public void BillingEventsProcessor_SkipsAnOvertakenEventAndQueuesAPowerOffForTheLatest()
+        {
+            var properties = new Dictionary<string, string> { { "SubscriptionId", "sub-events" }, { "VMId", "vm-7" }, { "VMName", "low-credit-vm" } };
+            BillingEventData Event(int minutesAgo) => Add(new BillingEventData
+            {
+                SubscriptionId = "sub-events", ProviderName = "vconnect", ResourceType = "vm", ResourceId = "vm-7", EventType = BillingEventType.ResourceLowCreditDecommission,
+                Status = BillingEventStatus.New, CustomProperties = properties, CreatedTime = DateTime.UtcNow.AddMinutes(-minutesAgo)
+            });
+            var older = Event(30);
+            var latest = Event(20);
+            var vconnect = new[] { "VConnectApiEndpoint", "VConnectApiUsername", "VConnectApiPassword" };
+            var seeded = vconnect.Select((key, i) => SetAppSetting("VConnectAPI", key, new[] { "http://127.0.0.1:9", "admin", "secret" }[i])).ToList();
+            var settings = Settings(sr => new BillingEventsProcessorSettings(sr));
+            settings.EventProcessBufferTimeInMinutes = 15;
+            try
+            {
+                new BillingEventsProcessor(settings, "test|1", new StateManager(_repoFactory), null, _repoFactory).DoProcessing().Wait();
+            }
+            finally
+            {
+                for (var i = 0; i < vconnect.Length; i++) SetAppSetting("VConnectAPI", vconnect[i], seeded[i]);
+            }
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var skipped = db.BillingEvents.Single(e => e.EventId == older.EventId);
+                Assert.Equal(BillingEventStatus.Skip, skipped.Status);
+                Assert.Contains("1 new events", skipped.Notes);
+                Assert.Equal(BillingEventStatus.Processed, db.BillingEvents.Single(e => e.EventId == latest.EventId).Status);
+                Assert.Single(db.DeploymentTriggers.Where(t => t.EventId == latest.EventId).ToList());
+            }
+        }
+
         // Sets a seeded app setting and returns its old value.
         private static string SetAppSetting(string group, string key, string value)
         {
