@@ -15,13 +15,17 @@ using SelbeLix.WAP.Billing.Persistence.Sql.Data.Agent;
 using SelbeLix.WAP.Billing.UsageAggregator;
 using SelbeLix.WAP.Billing.UsageAggregator.Alerts;
 using SelbeLix.WAP.Billing.UsageAggregator.Processors;
+using SelbeLix.WAP.Billing.UsageAggregator.Processors.AzureStack;
+using SelbeLix.WAP.Billing.Persistence.Sql.Data.Quota;
 using SelbeLix.WAP.Billing.UsageAggregator.Settings;
 using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The agent's monthly jobs, invoice generation and alert rules (043) on PostgreSQL, each run
-    // once through its DoProcessing; each test sets the job states it reads and uses its own rows.
+    // The agent's monthly jobs, invoice generation, user invoices, minimum monthly fee, billing events,
+    // Azure Stack quota roll-ups and alert rules (043) on PostgreSQL, each run once through its
+    // DoProcessing, and the agent's stored commands run by its command processor; each test sets the
+    // job states and settings it reads (restoring shared settings) and uses its own rows.
     public class AgentMonthlyJobsTests : IClassFixture<AgentMonthlyJobsTests.Database>
     {
         private const string DbName = "selbelix_test_agentjobs";
@@ -316,6 +320,34 @@ namespace SelbeLix.Tests
                 Assert.Contains("1 new events", skipped.Notes);
                 Assert.Equal(BillingEventStatus.Processed, db.BillingEvents.Single(e => e.EventId == latest.EventId).Status);
                 Assert.Single(db.DeploymentTriggers.Where(t => t.EventId == latest.EventId).ToList());
+            }
+        }
+
+        [Fact]
+        public void AzureStackQuotaAggregators_KeepTheDaysLastHourlyReadingForTheDayAndMonth()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-5);
+            foreach (var hour in new[] { 1, 2 })
+                Add(new AzureStackQuotaHourlyData("sub-quota", "qa@example.test", "Microsoft.Compute.Admin", "cores", "Cores", day.AddHours(hour), day.AddHours(hour + 1))
+                {
+                    MaxQuota = 10, ConsumedQuota = hour == 1 ? 3 : 5, UnitDisplayName = "Count", CreatedTime = DateTime.UtcNow
+                });
+            var reader = new SettingsReader(new List<IAppSettingData>());
+            var state = new StateManager(_repoFactory);
+            var monthly = Settings(sr => new AzureStackQuotaMonthlyAggregatorSettings(sr));
+            monthly.DailyQuotaCatchupDays = "1";
+
+            new AzureStackQuotaDailyAggregator(Settings(sr => new AzureStackQuotaDailyAggregatorSettings(sr)), new CoreSettings(reader), "test|1", state, null, _repoFactory).DoProcessing().Wait();
+            new AzureStackQuotaMonthlyAggregator(monthly, new CoreSettings(reader), "test|1", state, null, _repoFactory).DoProcessing().Wait();
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var daily = db.AzureStackQuotaDailyRecords.Single(r => r.SubscriptionId == "sub-quota");
+                Assert.Equal(day, daily.StartTime);
+                Assert.Equal(5, daily.ConsumedQuota);
+                var month = db.AzureStackQuotaMonthlyRecords.Single(r => r.SubscriptionId == "sub-quota");
+                Assert.Equal(day.AddDays(1 - day.Day), month.StartTime);
+                Assert.Equal(5, month.ConsumedQuota);
             }
         }
 
