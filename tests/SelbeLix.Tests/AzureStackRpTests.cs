@@ -217,16 +217,7 @@ namespace SelbeLix.Tests
         public void TenantLicenceFeaturesShowTheCallersApprovedProfile()
         {
             Assert.Null(RpDatabase.Value);
-            using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + RpDatabaseName + ";User ID=selbelix;Password=selbelix"))
-            {
-                var country = db.Countries.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.CountryData { Code = "PE", Name = "Peru" });
-                db.SaveChanges();
-                db.AddTenantProfile(new SelbeLix.WAP.Billing.Common.DataContracts.TenantBasicProfile { UserId = "rosa@example.test", BillingFirstName = "Rosa", BillingLastName = "Diaz",
-                    BillingAddress1 = "Av 1", BillingCity = "Lima", BillingState = "Lima", BillingPostalCode = "15001", BillingPhoneNumber = "5110000", BillingFaxNumber = "5110001",
-                    BillingEmailAddress = "rosa@example.test", BillingCountryId = country.Id, CurrencyCode = "USD", SignupState = TenantSignupStateEnum.Approved,
-                    Created = DateTime.UtcNow, LastUpdated = DateTime.UtcNow, SignupDate = DateTime.UtcNow, CreatedBy = "Tenant", LastUpdatedBy = "Tenant" });
-                db.SaveChanges();
-            }
+            AddTenantProfile("rosa@example.test", "Rosa");
 
             using (new BillingApiOnLocalhost(RpDatabaseName))
             {
@@ -243,6 +234,157 @@ namespace SelbeLix.Tests
                     Assert.Contains("\"IsTenantApproved\":\"True\"", body);
                 }
                 finally { System.Web.HttpContext.Current = null; }
+            }
+        }
+
+        private const string Admin = "http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing.Admin/locations/local/";
+        private static BillingDbContext RpDb() => new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + RpDatabaseName + ";User ID=selbelix;Password=selbelix");
+
+        private static string Ok(HttpResponseMessage response)
+        {
+            var body = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.StatusCode == HttpStatusCode.OK, body);
+            return body;
+        }
+
+        private static StringContent Json(object value) => new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(value), Encoding.UTF8, "application/json");
+
+        [Fact]
+        public void AdminBillingQuotaAddedThenListed()
+        {
+            Assert.Null(RpDatabase.Value);
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var client = HostAsConfigured();
+                Ok(client.PutAsync(Admin + "quotas/AddBillingQuota/rp-quota", Json(new SelbeLix.WAP.Billing.Common.DataContracts.BillingQuotaSettings { EnableEmailNotification = true })).Result);
+                Assert.Contains("rp-quota", Ok(client.GetAsync(Admin + "quotas/ListBillingQuotas").Result));
+            }
+        }
+
+        [Fact]
+        public void AdminNotificationRulesListTheStoredAlertRule()
+        {
+            Assert.Null(RpDatabase.Value);
+            using (var db = RpDb())
+            {
+                db.AlertRules.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.AlertRuleData(SelbeLix.Billing.WAP.Alerts.Mappers.LowCreditValueRuleMapper.MapToAlertRule(new SelbeLix.WAP.Billing.Common.Alerts.NotificationRuleIn
+                {
+                    DisplayName = "RP low credit", Applicability = "AllSubscriptions", NotificationEmails = "ops@rp.test", IsEnabled = true,
+                    RuleParams = new System.Collections.Generic.Dictionary<string, string> { { SelbeLix.Billing.WAP.Alerts.RuleProviders.LowCreditValueAlertRuleProvider.Condition_LessThan, "10" }, { SelbeLix.Billing.WAP.Alerts.RuleProviders.LowCreditValueAlertRuleProvider.Condition_GreaterThan, "0" } }
+                })));
+                db.SaveChanges();
+            }
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var rules = Ok(HostAsConfigured().GetAsync(Admin + "adminNotificationRules").Result);
+                Assert.Contains("RP low credit", rules);
+                Assert.Contains("ops@rp.test", rules);
+            }
+        }
+
+        [Fact]
+        public void AdminMiscSettingsSavedThenReadBackInTheSettingsGroup()
+        {
+            Assert.Null(RpDatabase.Value);
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var client = HostAsConfigured();
+                var group = Newtonsoft.Json.Linq.JObject.Parse(Ok(client.GetAsync(Admin + "adminSettingsGroup").Result));
+                var misc = (Newtonsoft.Json.Linq.JObject)group["MiscSettings"];
+                misc["IsSyncingAzsSubscriptionsEnabled"] = true;
+                Ok(client.PutAsync(Admin + "updateMiscSettings", new StringContent(misc.ToString(), Encoding.UTF8, "application/json")).Result);
+                Assert.Contains("\"IsSyncingAzsSubscriptionsEnabled\":true", Ok(client.GetAsync(Admin + "adminSettingsGroup").Result));
+            }
+        }
+
+        [Fact]
+        public void AdminUsageAggregationStatusAndAgentLogsComeFromTheBillingApi()
+        {
+            Assert.Null(RpDatabase.Value);
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var client = HostAsConfigured();
+                Assert.Contains("States", Ok(client.GetAsync(Admin + "usageAggregationStatus").Result));
+                Ok(client.GetAsync(Admin + "usageAggregationStatus/getAgentLogs").Result);
+            }
+        }
+
+        [Fact]
+        public void AdminUserProfilesListTheTenantsProfile()
+        {
+            Assert.Null(RpDatabase.Value);
+            AddTenantProfile("uma@example.test", "Uma");
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+                Assert.Contains("uma@example.test", Ok(HostAsConfigured().GetAsync(Admin + "adminUserProfiles").Result));
+        }
+
+        [Fact]
+        public void TenantOverviewShowsTheMonthsCostOfTheOwnedSubscription()
+        {
+            Assert.Null(RpDatabase.Value);
+            var month = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1);
+            using (var db = RpDb())
+            {
+                var summary = new SelbeLix.WAP.Billing.Common.DataContracts.BillingSubscriptionUsageSummary { SubscriptionId = SubscriptionId, AccountAdminEmailId = "lee@example.test", PlanName = "RP plan", ISOCurrencySymbol = "USD", TotalCost = 12.5m };
+                db.BillingHistory.Add(new SelbeLix.WAP.Billing.Persistence.Sql.BillingHistoryData { StartTime = month, EndTime = month.AddMonths(1),
+                    BillingHistory = new SelbeLix.WAP.Billing.Common.DataContracts.BillingUsageSummaryListOut { Subscriptions = new System.Collections.Generic.List<SelbeLix.WAP.Billing.Common.DataContracts.BillingSubscriptionUsageSummary> { summary } } });
+                db.SaveChanges();
+            }
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing/overviews/list")
+                {
+                    Content = Json(new { Category = "Owned", SubscriptionIdList = new[] { SubscriptionId } })
+                };
+                request.Headers.Add("x-ms-client-principal-name", "lee@example.test");
+                var body = Ok(HostAsConfigured().SendAsync(request).Result);
+                Assert.Contains(SubscriptionId, body);
+                Assert.Contains("12.5", body);
+            }
+        }
+
+        [Fact]
+        public void TenantStripePaymentAnsweredUnpaid()
+        {
+            Assert.Null(RpDatabase.Value);
+            Assert.True(PaymentsTests.AcmePlugIn.Value);
+            long id;
+            using (var db = RpDb())
+            {
+                var end = new DateTime(2026, 10, 1);
+                db.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.SubscriptionData { SubscriptionId = SubscriptionId, PlanName = "RP plan", AdminId = "kim@example.test" });
+                db.AddInvoiceLineItems(new SelbeLix.WAP.Billing.Persistence.Sql.BillingInvoiceData { SubscriptionId = SubscriptionId, AccountUserId = "kim@example.test", InvoiceStartTime = end.AddMonths(-1), InvoiceEndTime = end,
+                    InvoiceCreatedTime = end, ISOCurrencySymbol = "USD", CurrencySymbol = "$",
+                    LineItems = new System.Collections.Generic.List<SelbeLix.WAP.Billing.Persistence.Sql.BillingInvoiceLineItemData> { new SelbeLix.WAP.Billing.Persistence.Sql.BillingInvoiceLineItemData { Description = "Disk GB", Quantity = 10, UnitPrice = 0.5m, Amount = 5m } } });
+                db.SaveChanges();
+                id = db.BillingInvoices.Single(i => i.SubscriptionId == SubscriptionId).Id;
+            }
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing/invoices/PayInvoiceViaStripe")
+                {
+                    Content = Json(new { InvoiceId = id, StripeTokenIn = new { Id = "tok_rp", ClientIp = "127.0.0.1", StripeCard = new { Id = "card_rp" } } })
+                };
+                request.Headers.Add("x-ms-client-principal-name", "kim@example.test");
+                var response = HostAsConfigured().SendAsync(request).Result;
+
+                Assert.NotEqual(HttpStatusCode.OK, response.StatusCode);
+                using (var db = RpDb()) Assert.Equal(InvoicePaymentStatusEnum.Failed, db.BillingInvoices.Single(i => i.Id == id).PaymentStatus);
+            }
+        }
+
+        // An approved tenant's basic profile, as the tenant's sign-up stores it.
+        private static void AddTenantProfile(string userId, string firstName)
+        {
+            using (var db = RpDb())
+            {
+                var country = db.Countries.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.CountryData { Code = firstName.Substring(0, 2).ToUpperInvariant(), Name = "Peru" });
+                db.SaveChanges();
+                db.AddTenantProfile(new SelbeLix.WAP.Billing.Common.DataContracts.TenantBasicProfile { UserId = userId, BillingFirstName = firstName, BillingLastName = "Diaz",
+                    BillingAddress1 = "Av 1", BillingCity = "Lima", BillingState = "Lima", BillingPostalCode = "15001", BillingPhoneNumber = "5110000", BillingFaxNumber = "5110001",
+                    BillingEmailAddress = userId, BillingCountryId = country.Id, CurrencyCode = "USD", SignupState = TenantSignupStateEnum.Approved,
+                    Created = DateTime.UtcNow, LastUpdated = DateTime.UtcNow, SignupDate = DateTime.UtcNow, CreatedBy = "Tenant", LastUpdatedBy = "Tenant" });
+                db.SaveChanges();
             }
         }
 
