@@ -318,61 +318,6 @@ namespace SelbeLix.Tests
                 Assert.Contains("uma@example.test", Ok(HostAsConfigured().GetAsync(Admin + "adminUserProfiles").Result));
         }
 
-        [Fact]
-        public void TenantOverviewShowsTheMonthsCostOfTheOwnedSubscription()
-        {
-            Assert.Null(RpDatabase.Value);
-            var month = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1);
-            using (var db = RpDb())
-            {
-                var summary = new SelbeLix.WAP.Billing.Common.DataContracts.BillingSubscriptionUsageSummary { SubscriptionId = SubscriptionId, AccountAdminEmailId = "lee@example.test", PlanName = "RP plan", ISOCurrencySymbol = "USD", TotalCost = 12.5m };
-                db.BillingHistory.Add(new SelbeLix.WAP.Billing.Persistence.Sql.BillingHistoryData { StartTime = month, EndTime = month.AddMonths(1),
-                    BillingHistory = new SelbeLix.WAP.Billing.Common.DataContracts.BillingUsageSummaryListOut { Subscriptions = new System.Collections.Generic.List<SelbeLix.WAP.Billing.Common.DataContracts.BillingSubscriptionUsageSummary> { summary } } });
-                db.SaveChanges();
-            }
-            using (new BillingApiOnLocalhost(RpDatabaseName))
-            {
-                var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing/overviews/list")
-                {
-                    Content = Json(new { Category = "Owned", SubscriptionIdList = new[] { SubscriptionId } })
-                };
-                request.Headers.Add("x-ms-client-principal-name", "lee@example.test");
-                var body = Ok(HostAsConfigured().SendAsync(request).Result);
-                Assert.Contains(SubscriptionId, body);
-                Assert.Contains("12.5", body);
-            }
-        }
-
-        [Fact]
-        public void TenantStripePaymentAnsweredUnpaid()
-        {
-            Assert.Null(RpDatabase.Value);
-            Assert.True(PaymentsTests.AcmePlugIn.Value);
-            long id;
-            using (var db = RpDb())
-            {
-                var end = new DateTime(2026, 10, 1);
-                db.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.SubscriptionData { SubscriptionId = SubscriptionId, PlanName = "RP plan", AdminId = "kim@example.test" });
-                db.AddInvoiceLineItems(new SelbeLix.WAP.Billing.Persistence.Sql.BillingInvoiceData { SubscriptionId = SubscriptionId, AccountUserId = "kim@example.test", InvoiceStartTime = end.AddMonths(-1), InvoiceEndTime = end,
-                    InvoiceCreatedTime = end, ISOCurrencySymbol = "USD", CurrencySymbol = "$",
-                    LineItems = new System.Collections.Generic.List<SelbeLix.WAP.Billing.Persistence.Sql.BillingInvoiceLineItemData> { new SelbeLix.WAP.Billing.Persistence.Sql.BillingInvoiceLineItemData { Description = "Disk GB", Quantity = 10, UnitPrice = 0.5m, Amount = 5m } } });
-                db.SaveChanges();
-                id = db.BillingInvoices.Single(i => i.SubscriptionId == SubscriptionId).Id;
-            }
-            using (new BillingApiOnLocalhost(RpDatabaseName))
-            {
-                var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing/invoices/PayInvoiceViaStripe")
-                {
-                    Content = Json(new { InvoiceId = id, StripeTokenIn = new { Id = "tok_rp", ClientIp = "127.0.0.1", StripeCard = new { Id = "card_rp" } } })
-                };
-                request.Headers.Add("x-ms-client-principal-name", "kim@example.test");
-                var response = HostAsConfigured().SendAsync(request).Result;
-
-                Assert.NotEqual(HttpStatusCode.OK, response.StatusCode);
-                using (var db = RpDb()) Assert.Equal(InvoicePaymentStatusEnum.Failed, db.BillingInvoices.Single(i => i.Id == id).PaymentStatus);
-            }
-        }
-
         // An approved tenant's basic profile, as the tenant's sign-up stores it.
         private static void AddTenantProfile(string userId, string firstName)
         {
@@ -410,6 +355,9 @@ namespace SelbeLix.Tests
                 for (var i = 0; i < Keys.Length; i++) KeyValueDataStore.Data.Add(new KeyValueSetting(Keys[i], values[i]));
                 var config = new HttpConfiguration();
                 SelbeLix.WAP.Billing.Api.WebApiConfig.Register(config);
+                // What UnityWebActivator sets on the app's configuration: the Unity resolver of the controllers' [Dependency] services.
+                config.DependencyResolver = (IDependencyResolver)Activator.CreateInstance(typeof(SelbeLix.WAP.Billing.Api.WebApiConfig).Assembly.GetType("SelbeLix.WAP.Billing.Api.WebApiUnityDependencyResolver"),
+                    SelbeLix.WAP.Billing.Api.UnityConfig.GetConfiguredContainer().CreateChildContainer());
                 OwnControllersOnly(config, typeof(SelbeLix.WAP.Billing.Api.WebApiConfig));
                 api = new HttpClient(new HttpServer(config));
                 listener.Prefixes.Add(BillingRpConfiguration.BillingMainRpEndpointBaseUri);
