@@ -301,11 +301,18 @@ namespace SelbeLix.Tests
         public void AdminUsageAggregationStatusAndAgentLogsComeFromTheBillingApi()
         {
             Assert.Null(RpDatabase.Value);
+            using (var db = RpDb())
+            {
+                db.AgentLogs.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.Agent.AgentLogData { ComputerName = "rp-agent-host", ComponentId = "UsageCollector", Timestamp = DateTime.UtcNow, Message = "Collected 3 records" });
+                db.SaveChanges();
+            }
             using (new BillingApiOnLocalhost(RpDatabaseName))
             {
                 var client = HostAsConfigured();
                 Assert.Contains("States", Ok(client.GetAsync(Admin + "usageAggregationStatus").Result));
-                Ok(client.GetAsync(Admin + "usageAggregationStatus/getAgentLogs").Result);
+                var logs = Ok(client.GetAsync(Admin + "usageAggregationStatus/getAgentLogs").Result);
+                Assert.Contains("rp-agent-host", logs);
+                Assert.Contains("Collected 3 records", logs);
             }
         }
 
