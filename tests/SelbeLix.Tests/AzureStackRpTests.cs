@@ -217,16 +217,7 @@ namespace SelbeLix.Tests
         public void TenantLicenceFeaturesShowTheCallersApprovedProfile()
         {
             Assert.Null(RpDatabase.Value);
-            using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + RpDatabaseName + ";User ID=selbelix;Password=selbelix"))
-            {
-                var country = db.Countries.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.CountryData { Code = "PE", Name = "Peru" });
-                db.SaveChanges();
-                db.AddTenantProfile(new SelbeLix.WAP.Billing.Common.DataContracts.TenantBasicProfile { UserId = "rosa@example.test", BillingFirstName = "Rosa", BillingLastName = "Diaz",
-                    BillingAddress1 = "Av 1", BillingCity = "Lima", BillingState = "Lima", BillingPostalCode = "15001", BillingPhoneNumber = "5110000", BillingFaxNumber = "5110001",
-                    BillingEmailAddress = "rosa@example.test", BillingCountryId = country.Id, CurrencyCode = "USD", SignupState = TenantSignupStateEnum.Approved,
-                    Created = DateTime.UtcNow, LastUpdated = DateTime.UtcNow, SignupDate = DateTime.UtcNow, CreatedBy = "Tenant", LastUpdatedBy = "Tenant" });
-                db.SaveChanges();
-            }
+            AddTenantProfile("rosa@example.test", "Rosa");
 
             using (new BillingApiOnLocalhost(RpDatabaseName))
             {
@@ -243,6 +234,109 @@ namespace SelbeLix.Tests
                     Assert.Contains("\"IsTenantApproved\":\"True\"", body);
                 }
                 finally { System.Web.HttpContext.Current = null; }
+            }
+        }
+
+        private const string Admin = "http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing.Admin/locations/local/";
+        private static BillingDbContext RpDb() => new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + RpDatabaseName + ";User ID=selbelix;Password=selbelix");
+
+        private static string Ok(HttpResponseMessage response)
+        {
+            var body = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.StatusCode == HttpStatusCode.OK, body);
+            return body;
+        }
+
+        private static StringContent Json(object value) => new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(value), Encoding.UTF8, "application/json");
+
+        [Fact]
+        public void AdminBillingQuotaAddedThenListed()
+        {
+            Assert.Null(RpDatabase.Value);
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var client = HostAsConfigured();
+                Ok(client.PutAsync(Admin + "quotas/AddBillingQuota/rp-quota", Json(new SelbeLix.WAP.Billing.Common.DataContracts.BillingQuotaSettings { EnableEmailNotification = true })).Result);
+                Assert.Contains("rp-quota", Ok(client.GetAsync(Admin + "quotas/ListBillingQuotas").Result));
+            }
+        }
+
+        [Fact]
+        public void AdminNotificationRulesListTheStoredAlertRule()
+        {
+            Assert.Null(RpDatabase.Value);
+            using (var db = RpDb())
+            {
+                db.AlertRules.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.AlertRuleData(SelbeLix.Billing.WAP.Alerts.Mappers.LowCreditValueRuleMapper.MapToAlertRule(new SelbeLix.WAP.Billing.Common.Alerts.NotificationRuleIn
+                {
+                    DisplayName = "RP low credit", Applicability = "AllSubscriptions", NotificationEmails = "ops@rp.test", IsEnabled = true,
+                    RuleParams = new System.Collections.Generic.Dictionary<string, string> { { SelbeLix.Billing.WAP.Alerts.RuleProviders.LowCreditValueAlertRuleProvider.Condition_LessThan, "10" }, { SelbeLix.Billing.WAP.Alerts.RuleProviders.LowCreditValueAlertRuleProvider.Condition_GreaterThan, "0" } }
+                })));
+                db.SaveChanges();
+            }
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var rules = Ok(HostAsConfigured().GetAsync(Admin + "adminNotificationRules").Result);
+                Assert.Contains("RP low credit", rules);
+                Assert.Contains("ops@rp.test", rules);
+            }
+        }
+
+        [Fact]
+        public void AdminMiscSettingsSavedThenReadBackInTheSettingsGroup()
+        {
+            Assert.Null(RpDatabase.Value);
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var client = HostAsConfigured();
+                var group = Newtonsoft.Json.Linq.JObject.Parse(Ok(client.GetAsync(Admin + "adminSettingsGroup").Result));
+                var misc = (Newtonsoft.Json.Linq.JObject)group["MiscSettings"];
+                misc["IsSyncingAzsSubscriptionsEnabled"] = true;
+                Ok(client.PutAsync(Admin + "updateMiscSettings", new StringContent(misc.ToString(), Encoding.UTF8, "application/json")).Result);
+                Assert.Contains("\"IsSyncingAzsSubscriptionsEnabled\":true", Ok(client.GetAsync(Admin + "adminSettingsGroup").Result));
+            }
+        }
+
+        [Fact]
+        public void AdminUsageAggregationStatusAndAgentLogsComeFromTheBillingApi()
+        {
+            Assert.Null(RpDatabase.Value);
+            using (var db = RpDb())
+            {
+                db.AgentLogs.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.Agent.AgentLogData { ComputerName = "rp-agent-host", ComponentId = "UsageCollector", Timestamp = DateTime.UtcNow, Message = "Collected 3 records" });
+                db.SaveChanges();
+            }
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                var client = HostAsConfigured();
+                Assert.Contains("States", Ok(client.GetAsync(Admin + "usageAggregationStatus").Result));
+                var logs = Ok(client.GetAsync(Admin + "usageAggregationStatus/getAgentLogs").Result);
+                Assert.Contains("rp-agent-host", logs);
+                Assert.Contains("Collected 3 records", logs);
+            }
+        }
+
+        [Fact]
+        public void AdminUserProfilesListTheTenantsProfile()
+        {
+            Assert.Null(RpDatabase.Value);
+            AddTenantProfile("uma@example.test", "Uma");
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+                Assert.Contains("uma@example.test", Ok(HostAsConfigured().GetAsync(Admin + "adminUserProfiles").Result));
+        }
+
+        // An approved tenant's basic profile, as the tenant's sign-up stores it.
+        private static void AddTenantProfile(string userId, string firstName)
+        {
+            using (var db = RpDb())
+            {
+                var country = db.Countries.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.CountryData { Code = firstName.Substring(0, 2).ToUpperInvariant(), Name = "Peru" });
+                db.SaveChanges();
+                db.AddTenantProfile(new SelbeLix.WAP.Billing.Common.DataContracts.TenantBasicProfile { UserId = userId, BillingFirstName = firstName, BillingLastName = "Diaz",
+                    BillingAddress1 = "Av 1", BillingCity = "Lima", BillingState = "Lima", BillingPostalCode = "15001", BillingPhoneNumber = "5110000", BillingFaxNumber = "5110001",
+                    BillingEmailAddress = userId, BillingCountryId = country.Id, CurrencyCode = "USD", SignupState = TenantSignupStateEnum.Approved,
+                    Created = DateTime.UtcNow, LastUpdated = DateTime.UtcNow, SignupDate = DateTime.UtcNow, CreatedBy = "Tenant", LastUpdatedBy = "Tenant" });
+                db.SaveChanges();
             }
         }
 
@@ -268,6 +362,9 @@ namespace SelbeLix.Tests
                 for (var i = 0; i < Keys.Length; i++) KeyValueDataStore.Data.Add(new KeyValueSetting(Keys[i], values[i]));
                 var config = new HttpConfiguration();
                 SelbeLix.WAP.Billing.Api.WebApiConfig.Register(config);
+                // What UnityWebActivator sets on the app's configuration: the Unity resolver of the controllers' [Dependency] services.
+                config.DependencyResolver = (IDependencyResolver)Activator.CreateInstance(typeof(SelbeLix.WAP.Billing.Api.WebApiConfig).Assembly.GetType("SelbeLix.WAP.Billing.Api.WebApiUnityDependencyResolver"),
+                    SelbeLix.WAP.Billing.Api.UnityConfig.GetConfiguredContainer().CreateChildContainer());
                 OwnControllersOnly(config, typeof(SelbeLix.WAP.Billing.Api.WebApiConfig));
                 api = new HttpClient(new HttpServer(config));
                 listener.Prefixes.Add(BillingRpConfiguration.BillingMainRpEndpointBaseUri);
