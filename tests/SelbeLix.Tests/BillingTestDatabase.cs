@@ -15,6 +15,9 @@ namespace SelbeLix.Tests
             try { DbConfiguration.SetConfiguration(new PgDbConfiguration()); } catch (InvalidOperationException) { }
             // The app's local key-value store folder, which its installation makes (the tests keep DB settings there).
             System.IO.Directory.CreateDirectory(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "app_data", "products", "selbelix", "wap", "admin"));
+            // The billing API builds its agent service once per process for the first database it serves
+            // (AgentController's static); a test class hosting the API on its own database needs it built anew.
+            typeof(SelbeLix.WAP.Billing.Api.Controllers.AgentController).GetField("agentManagerService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             using (var conn = new NpgsqlConnection("Host=127.0.0.1;Database=postgres;Username=selbelix;Password=selbelix"))
             {
                 conn.Open();
