@@ -58,10 +58,8 @@ namespace SelbeLix.Billing.WAP.Services.Settings
                 try
                 {
                     // Scans every loaded assembly for concrete handler classes.
-                    // An assembly whose types don't all load gives the ones that do (one such assembly
-                    // would otherwise leave out every other assembly's handlers).
                     types = AppDomain.CurrentDomain.GetAssemblies()
-                    .SelectMany(s => { try { return s.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                    .SelectMany(s => s.GetTypes())
                     .Where(p => interfaceType.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract).ToList();
                 }
                 catch (System.Reflection.ReflectionTypeLoadException ex)
