@@ -1,5 +1,6 @@
-// Stand-in for Stripe.net (legacy API): no payment service here. A charge is answered unpaid
-// (card declined) unless a test sets StripeChargeService.ChargesSucceed.
+// Stand-in for Stripe.net (legacy API): no payment service here. A charge is declined unless a test
+// sets StripeChargeService.ChargesSucceed; as with the service's card errors, a decline is thrown
+// as a StripeException, not answered as a charge.
 using System;
 using System.Threading.Tasks;
 
@@ -53,7 +54,9 @@ namespace Stripe
 
         public virtual StripeCharge Create(StripeChargeCreateOptions createOptions)
         {
-            var charge = new StripeCharge
+            if (!ChargesSucceed)
+                throw new StripeException("Your card was declined.");
+            return new StripeCharge
             {
                 Id = "ch_" + Guid.NewGuid().ToString("N"),
                 Amount = createOptions.Amount ?? 0,
@@ -62,18 +65,16 @@ namespace Stripe
                 ReceiptEmail = createOptions.ReceiptEmail,
                 Source = new StripeSource { Id = createOptions.SourceTokenOrExistingSourceId },
                 Created = DateTime.UtcNow,
-                Paid = ChargesSucceed,
-                Status = ChargesSucceed ? "succeeded" : "failed"
+                Paid = true,
+                Status = "succeeded",
+                BalanceTransactionId = "txn_" + Guid.NewGuid().ToString("N")
             };
-            if (ChargesSucceed)
-                charge.BalanceTransactionId = "txn_" + Guid.NewGuid().ToString("N");
-            else
-            {
-                charge.FailureCode = "card_declined";
-                charge.FailureMessage = "Your card was declined.";
-            }
-            return charge;
         }
+    }
+
+    public class StripeException : Exception
+    {
+        public StripeException(string message) : base(message) { }
     }
 
     public class StripeCreditCardOptions
