@@ -122,6 +122,7 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
         VMCreationFailed = 67,
         VMCreationInProgress = 68,
         ValidatimgNetworkSettings = 69,
-        ValidationFailed = 70
+        ValidationFailed = 70,
+        Blocked = 71
     }
 }

@@ -15,6 +15,9 @@ using Newtonsoft.Json;
 using SimpleClient.Info;
 using HostCountInfo = SelbeLix.WAP.VConnect.DataContracts.HostCountInfo;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+using UsageTrackerRestClient = SelbeLix.WAP.Billing.Common.UsageTracker.UsageTrackerRestClient;
+using OSPlatform = SelbeLix.WAP.VConnect.Public.Contracts.OSPlatform;
+using VConfigOperationStatus = SelbeLix.WAP.VConnect.Public.Contracts.Provider.ResourceConfigOperationStatus;
 
 namespace SelbeLix.WAP.VConnect.Api.Engine
 {
