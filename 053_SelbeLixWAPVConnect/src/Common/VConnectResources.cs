@@ -20,5 +20,6 @@ namespace SelbeLix.WAP.VConnect.Common
         public const string VmsStillRunning = "VMs still being deployed: {0}";
         public const string VMDeploymentCompletedSuccesfully = "VM deployment completed successfully.";
         public const string ParameterNotSupplied = "Parameters not supplied: {0}";
+        public const string ResourceTemplateIdNotExists = "Resource template with id {0} does not exist.";
     }
 }

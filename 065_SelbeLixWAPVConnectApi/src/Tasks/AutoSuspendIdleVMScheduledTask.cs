@@ -68,7 +68,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
                 {
                     // Only powered-on VMs on VMware or SPF connections are considered; other
                     // connection types have no power-off path below.
-                    foreach (var vmConfig in context.VMConfigDatas.Where(v => (int)v.CurrentState == (int)VMState.Poweron &&
+                    foreach (var vmConfig in context.VMConfigDatas.Where(v => (int)v.CurrentState == (int)ResourceConfigState.Created &&
                                                                               v.SubscriptionId == subscription.SubscriptionId &&
                                                                               ((Int32?)v.ConnectionType == (Int32?)ConnectionTypeEnum.VCenter || (Int32?)v.ConnectionType == (Int32?)ConnectionTypeEnum.Spf))
                                                                   .ToList())
@@ -153,7 +153,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
 
             // The stored config state alone is not trusted; a missing runtime record or any state
             // other than Started keeps the VM running.
-            if (runtimeData == null || runtimeData.RuntimePowerState != ResourceRuntimeState.Started)
+            if (runtimeData == null || runtimeData.RuntimePowerState != ResourceRuntimeState.Running)
             {
                 return false;
             }

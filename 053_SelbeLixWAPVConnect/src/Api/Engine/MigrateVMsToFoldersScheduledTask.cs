@@ -83,9 +83,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
                         _repositoryFactory,
                         migrateVMsToFolders,
                         repository.GetAdditionalSettings(),
-                        null,
-                        logFilePath: null,
-                        saveScriptDetail: true);
+                        null);
 
                     if (!result.IsSuccess)
                     {
@@ -138,7 +136,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
             //filter the VM for the states
             var qVMInPartial = qJoinSubVM
                                 .Where(
-                                        x => (x.vm.CurrentState != (int)VMState.CreatedSuccessfully) &&
+                                        x => (x.vm.CurrentState != Public.Contracts.Provider.ResourceConfigState.Created) &&
                                               (!x.s.IsDeleted) &&
                                               (string.IsNullOrEmpty(x.vm.FolderName)) &&
                                               (x.vm.ConnectionId == vSpereConnection.ConnectionId) &&

@@ -56,12 +56,12 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
             using (IVConnectRepository context = _repositoryFactory.Create())
             {
                 // Find all SpfVm Cloud Connections and get list of VM Custom Properties from each connection
-                foreach (var sysCenterConnection in context.PlatformConnections.Where(x => x.IsEnabledForProvisioning && x.ConnectionType == (int)PlatformConnectionType.SpfVmCloud).ToList())
+                foreach (var sysCenterConnection in context.PlatformConnections.Where(x => x.IsEnabledForProvisioning && x.ConnectionType == ConnectionTypeEnum.SpfVmCloud).ToList())
                 {
                     //Get List of VM Configs on this SpfVm Cloud Connection
                     List<VMConfigData> vmConfigList = context.VMConfigDatas.Where(w => w.ConnectionId == sysCenterConnection.ConnectionId &&
-                                                                                               w.CurrentState == (int)ResourceConfigState.Available &&
-                                                                                               w.DesiredState == (int)ResourceConfigState.Available).ToList();
+                                                                                               w.CurrentState == ResourceConfigState.Created &&
+                                                                                               w.DesiredState == ResourceConfigState.Created).ToList();
                     // Only configs whose current and desired states are both Available are
                     // queried.
                     VMsInfo vmsInfo = RetrieveUniqueVMInfo(vmConfigList);
@@ -104,8 +104,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
             }
             vmsInfo.VMList = vmConfigList.Select(vm => new VMBasicInfo()
             {
-                VMConfigId = vm.VMConfigId,
-                ConnectionId = vm.ConnectionId
+                VMConfigId = vm.Id
             }).ToList();
             return vmsInfo;
         }

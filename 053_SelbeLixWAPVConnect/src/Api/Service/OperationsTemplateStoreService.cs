@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Api.Data;
 
 namespace SelbeLix.WAP.VConnect.Api.Service
 {

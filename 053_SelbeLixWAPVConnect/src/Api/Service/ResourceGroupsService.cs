@@ -80,7 +80,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
         private static void OnlyAddDefaultResourceGroup(string subscriptionId, List<ResourceGroupUserRoleInfo> infos, VConnectDataContext context, ISubscriptionData sub)
         {
-            if(infos.Count > 0 && !context.VMConfigDatas.Any(t => t.SubscriptionId == subscriptionId && (int)t.CurrentState != (int)VMState.Deleted && t.ResourceGroupId == null))
+            if(infos.Count > 0 && !context.VMConfigDatas.Any(t => t.SubscriptionId == subscriptionId && (int)t.CurrentState != (int)ResourceConfigState.Deleted && t.ResourceGroupId == null))
             {
                 return;
             }
@@ -142,7 +142,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
             ResourceGroupMetrics metrics = new ResourceGroupMetrics();
 
-            IQueryable<VMConfigData> vmQuery  = context.VMConfigDatas.Where(e => e.SubscriptionId == subscriptionId && e.ResourceGroupId == resourceGroupId && (int)e.CurrentState != (int)VMState.Deleted);
+            IQueryable<VMConfigData> vmQuery  = context.VMConfigDatas.Where(e => e.SubscriptionId == subscriptionId && e.ResourceGroupId == resourceGroupId && (int)e.CurrentState != (int)ResourceConfigState.Deleted);
             metrics.TotalVMResources = vmQuery.Count();
             if (metrics.TotalVMResources > 0)
             {
@@ -279,7 +279,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
                 ResourceGroupData toDeleteResourceGroup = rgList.First(rg => rg.Id == input.Id);
 
-                if (toDeleteResourceGroup.VMConfigs.Any( vm=> (int)vm.CurrentState != (int)VMState.Deleted))
+                if (toDeleteResourceGroup.VMConfigs.Any( vm=> (int)vm.CurrentState != (int)ResourceConfigState.Deleted))
                 {
                     throw new SelbeLixOpError("Can't delete the non-empty resource group");
                 }

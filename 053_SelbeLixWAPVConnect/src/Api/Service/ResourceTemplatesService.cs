@@ -10,6 +10,7 @@ using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.Operations.Common;
+using SelbeLix.WAP.VConnect.Common;
 
 namespace SelbeLix.WAP.VConnect.Api.Service
 {
@@ -45,7 +46,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
                     if (resourceTemplateData == null)
                     {
-                        throw new SelbeLixOpError(String.Format(Strings.ResourceTemplateIdNotExists, input.Id));
+                        throw new SelbeLixOpError(String.Format(VConnectResources.ResourceTemplateIdNotExists, input.Id));
                     }
 
                     // validate resource template name if name is different than previous name

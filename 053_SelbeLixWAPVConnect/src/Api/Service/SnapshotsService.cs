@@ -27,6 +27,7 @@ using SimpleClient;
 using SimpleClient.Providers;
 using System.Data.Entity;
 using Vim25Api;
+using LongRunningJobInfo = SelbeLix.WAP.VConnect.ApiClient.DataContracts.LongRunningJobInfo;
 
 namespace SelbeLix.WAP.VConnect.Api.Service
 {

@@ -60,7 +60,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 var innerParamSpecData = vmTempParamSpecData.ParamSpec;
                 // Secure strings in the spec are read masked and then sanitized, so spec secrets
                 // are not returned.
-                paramSpecDef = ParamDefHelper.GetParamDef(innerParamSpecData.ParamDefJson, isSecureStringMasked: true);
+                paramSpecDef = ParamDefHelper.GetParamDef(innerParamSpecData.ParamDefJson);
                 var sanitizedParamSpecDef = ParamDefHelper.SanitizeSecureString(paramSpecDef);
                 paramSpec = new ParamSpecOut()
                 {

@@ -293,7 +293,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             {
                 // resourceConfig can be null here if the failure happened before or during the
                 // lookup. UpdateResourceConfigStatus ignores null.
-                UpdateResourceConfigStatus(resourceConfig, ResourceConfigOperationStatus.Failed, ResourceConfigState.Failed, context);
+                UpdateResourceConfigStatus(resourceConfig, ResourceConfigOperationStatus.Failed, ResourceConfigState.Error, context);
 
                 logsRepository.UpdateCallLog(callLog.TrackingId, true, ex.Message);
                 throw new SelbeLixOpError(ex.Message);
@@ -359,7 +359,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 resourceConfig = AddResourceConfigIfRequired(subscriptionId, input, context, resourceConfig);
                 // The config is marked Deleting before the script runs, so a concurrent read sees
                 // the delete in progress.
-                UpdateResourceConfigStatus(resourceConfig, ResourceConfigOperationStatus.Deleting, ResourceConfigState.Deleting, context);
+                UpdateResourceConfigStatus(resourceConfig, ResourceConfigOperationStatus.Deleting, ResourceConfigState.Deleted, context);
 
                 var onDelete = new OnDeleteNetwork(connection, networkName, input.VirtualSwitchName);
 
@@ -371,14 +371,14 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 }
 
                 // The operation status becomes Deleted while the state is left as Deleting.
-                UpdateResourceConfigStatus(resourceConfig, ResourceConfigOperationStatus.Deleted, ResourceConfigState.Deleting, context);
+                UpdateResourceConfigStatus(resourceConfig, ResourceConfigOperationStatus.Deleted, ResourceConfigState.Deleted, context);
 
                 logsRepository.UpdateCallLog(callLog.TrackingId, false, null);
                 return new OperationResultOut() { IsSuccess = true };
             }
             catch (Exception ex)
             {
-                UpdateResourceConfigStatus(resourceConfig, ResourceConfigOperationStatus.FailedDeleting, ResourceConfigState.Failed, context);
+                UpdateResourceConfigStatus(resourceConfig, ResourceConfigOperationStatus.FailedDeleting, ResourceConfigState.Error, context);
                 logsRepository.UpdateCallLog(callLog.TrackingId, true, ex.Message);
                 throw new SelbeLixOpError(ex.Message);
             }

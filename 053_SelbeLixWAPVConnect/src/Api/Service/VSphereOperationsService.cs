@@ -46,7 +46,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 var callLogsRepository = new CallLogsRepository((VConnectDataContext)dataContext);
                 // A call log entry is written before any work so every attempt is recorded; each
                 // exit path updates it with the failure flag.
-                ICallLogData logData = callLogsRepository.AddCallLog(subscriptionId, userName, OperationCategory.VMRestoreRdp, input.VMName);
+                ICallLogData logData = callLogsRepository.AddCallLog(subscriptionId, userName, CallLogOperationNames.DownloadRDP, input.VMName);
 
                 try
                 {
@@ -78,7 +78,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                         throw new SelbeLixOpError("Subscription Id is NOT matching." + subscriptionId);
 
                     var scriptExtention = new OnCreateRDPFile(vmDetails.Connection, vmDetails, serverAddress);
-                    var result = dataContext.Execute(scriptExtention);
+                    var result = VMProvisionExtensions.Execute(dataContext, scriptExtention);
 
                     if (result.IsSuccess)
                     {
@@ -214,11 +214,11 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
             switch (state)
             {
-                case ResourceRuntimeState.PoweredOn:
+                case ResourceRuntimeState.Running:
                     return Vim25Api.VirtualMachinePowerState.poweredOn;
                 case ResourceRuntimeState.Suspended:
                     return Vim25Api.VirtualMachinePowerState.suspended;
-                case ResourceRuntimeState.PoweredOff:
+                case ResourceRuntimeState.Stopped:
                 default:
                     return Vim25Api.VirtualMachinePowerState.poweredOff;
             }
@@ -279,7 +279,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             }
 
             // The script runs synchronously here; the Task returned is already completed.
-            var executionTaskResult = ScriptExecutionHelper.ExecuteScriptOperation<OnVMDiskOperationResult>(_vConnectRepositoryFactory, runAction, checkLicOnUserId: true);
+            var executionTaskResult = ScriptExecutionHelper.ExecuteScriptOperation<OnVMDiskOperationResult>(_vConnectRepositoryFactory, runAction);
             // A failed script raises an error naming the operation instead of returning a failed
             // result.
             if (!executionTaskResult.IsSuccess)

@@ -30,5 +30,19 @@ namespace SelbeLix.WAP.VConnect.Api.Data
         }
 
         public OperationsTemplateOut() : base() { }
+
+        /// <summary>
+        /// Fills this copy from a stored template, as GetOperationTemplate copies it.
+        /// </summary>
+        public Public.Contracts.IOperationsTemplateStoreData OperationsTemplateData
+        {
+            set
+            {
+                OperationTemplateId = value.OperationTemplateId;
+                Name = value.Name;
+                TemplateJson = value.TemplateJson;
+                TemplatePath = value.TemplatePath;
+            }
+        }
     }
 }

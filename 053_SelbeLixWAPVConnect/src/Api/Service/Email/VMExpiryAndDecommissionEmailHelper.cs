@@ -180,7 +180,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Email
         /// </summary>
         private static ListDictionary AddTagsToListDictionary(VMReplacementTokens tokens, ListDictionary addrs)
         {
-            tokens.Tags.ForEach(t => addrs.Add(t.TagName, t.TagValue));
+            tokens.Tags.ForEach(t => addrs.Add(t.GetTag().TagName, t.GetTag().TagValue));
             return addrs;
         }               
 
