@@ -7,6 +7,7 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
     {
         public const string VMUniqueId = "VMUniqueId";
         public const string VMMorVmid = "VMMorVmid";
+        public const string VirtualMachineTemplateIds = "VirtualMachineTemplateIds";
     }
 
     /// <summary>

@@ -8,7 +8,6 @@ using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using ProviderData = SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Newtonsoft.Json;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using VNET = SelbeLix.WAP.Common.VConnect.Platforms.Azure.VNet;
 using SelbeLix.WAP.Common.VConnect;
 
 namespace SelbeLix.WAP.VConnect.Api.Service

@@ -12,7 +12,6 @@ using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Common.Data;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using WAP.VConnect.Helpers;
 
 namespace SelbeLix.WAP.VConnect.Api.Service
 {

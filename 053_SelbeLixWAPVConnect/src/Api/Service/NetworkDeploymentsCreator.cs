@@ -40,7 +40,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             {
                 foreach (var input in deploymentParams.Inputs)
                 {
-                    var opTemplate = repository.GetOperationTemplatesDir(input.ConnectionId, ConnectionTypeEnum.vConnect);
+                    var opTemplate = repository.GetOperationTemplatesDir(input.ConnectionId, ConnectionTypeEnum.VSphere);
 
                     // The configuration is added to the list before its deployment entry is built,
                     // so it is still marked failed if the save later fails.
@@ -71,7 +71,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     // one, on the same repository that just failed to save.
                     foreach (var resourceConfig in resourceConfigList)
                     {
-                        resourceConfig.CurrentState = ResourceConfigState.DeleteFailed;
+                        resourceConfig.CurrentState = ResourceConfigState.Error;
                         resourceConfig.LastOperationMessage = "Failed to create NetworkDeployment entry. Error " + ex.Message;
                         resourceConfig.LastOperationTime = DateTime.UtcNow;
                         repository.SaveChanges();

@@ -68,8 +68,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 				CreateTime = now,
 				LastConfigUpdatedTime = now,
 				LastOperationTime = now,
-				CurrentState = ResourceConfigState.NotConfigured,
-				DesiredState = ResourceConfigState.Configured,
+				CurrentState = ResourceConfigState.Configuring,
+				DesiredState = ResourceConfigState.Created,
 				OperationStatus = ResourceConfigOperationStatus.Queued,
 				UpdatedByUser = resourceConfigIn.CreatedOrUpdatedByUser,
                 UITemplateId = resourceConfigIn.UITemplateId

@@ -28,7 +28,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using VConnect = SelbeLix.WAP.VConnect.Common.VConnect;
+using VConnect = SelbeLix.WAP.VConnect.Public.Contracts;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 
 
 
@@ -172,7 +173,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
             ISubscriptionConnectionsData connInfo, List<VMTemplateDefData> baseDefs)
         {
             List<VMTemplateDefData> supportedVmTemplateDefs = new List<VMTemplateDefData>();
-            var connCustomProps = connInfo.GetCustomProperty(VConnect.CustomPropertiesConstants.VirtualMachineTemplateIds);
+            var connCustomProps = connInfo.GetCustomProperty(VConnect.CustomPropertyConstants.VirtualMachineTemplateIds);
 
             if (string.IsNullOrEmpty(connCustomProps))
             {

@@ -2,6 +2,7 @@ using SelbeLix.Operations.Common;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Common;
+using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
@@ -66,7 +67,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                     // exception leaves the method.
                     foreach (IVMConfigData vmConfigData in vmConfigs)
                     {
-                        vmConfigData.CurrentState = ResourceConfigState.DeletionFailed;
+                        vmConfigData.CurrentState = ResourceConfigState.Error;
                         vmConfigData.LastOperationMessage = "Couldn't save the VMConfig to database. Exception:" + ex.Message;
                         vmConfigData.LastOperationTime = DateTime.UtcNow;
                         // This save runs on the same context that just failed, and it still holds
