@@ -395,7 +395,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             // names repeat, the first match is taken. If none match, the result is null.
             string displayName = networkInput.IsCreateMode ? networkInput.NetworkName : networkInput.DisplayName;
 
-            return resConfigService.GetResourceConfigs(subscriptionId, ResourceConfigType.VCenterVirtualNetwork, context).FirstOrDefault(f => f.ResourceName == displayName);
+            return resConfigService.GetResourceConfigs(subscriptionId, ResourceConfigType.VirtualNetwork, context).FirstOrDefault(f => f.ResourceName == displayName);
 
         }
 
