@@ -81,20 +81,20 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             ParamDef paramDefExpress = ParamDefHelper.ConvertParamDefToExpress(userInputValuesParamDef);
             ClearOptionValues(paramDefExpress);
             var templateCustomProperties = vmTemplate.Connection != null ? vmTemplate.Connection.ConnectionName : null;
-            const string CONSTPUBLISHEDBY = constants.ConstPublishedBy;
+            const string CONSTPUBLISHEDBY = VConnectConstants.PublishedByProperty;
 
             var sourcevmTemplateId = vmTemplate.GetCustomProperty(CONSTPUBLISHEDBY);
-            var isVMNameComputedParam = paramDef.GetParam(constants.ConstIsVMNameComputed, null);
+            var isVMNameComputedParam = paramDef.GetParam(VConnectConstants.IsVMNameComputedParam, null);
             // A missing IsVMNameComputed parameter counts as false.
             bool isVMNameComputed = isVMNameComputedParam != null && isVMNameComputedParam.DefaultValue.TryParseBool();
             var constNumsockets = GetNumberOfCPUSockets(paramDef);
-            const string ConstTotalHardDiskSizeGB = constants.ConstTotalHardDiskSizeGB;
+            const string ConstTotalHardDiskSizeGB = VConnectConstants.CustomProperties.TotalHardDiskSizeGB;
             var totalHardDiskSizeGB = vmTemplate.GetCustomProperty(ConstTotalHardDiskSizeGB);
 
-            const string ConstIsVMTemplatePublishedToGallery = constants.ConstIsVMTemplatePublishedToGallery;
+            const string ConstIsVMTemplatePublishedToGallery = VConnectConstants.CustomProperties.IsVMTemplatePublishedToGallery;
             var isVMTemplatePublishedToGallery = vmTemplate.GetCustomProperty(ConstIsVMTemplatePublishedToGallery);
 
-            const string ConstPublishedName = constants.ConstPublishedName;
+            const string ConstPublishedName = VConnectConstants.CustomProperties.PublishedName;
             var internalPublishedName = vmTemplate.GetCustomProperty(ConstPublishedName);
 
             var output =  new VMTemplateDef
@@ -131,7 +131,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             // Size options are filled only when the stored template itself has a size parameter.
             var userInputValuesParamDef = ParamDefHelper.ConvertParamDefToUserInput(paramDef, paramSpecDef);
 
-            var sizeParam = paramDef.GetParam(constants.ConstSize, null);
+            var sizeParam = paramDef.GetParam(VConnectConstants.VMSizeParam, null);
             if (sizeParam != null)
             {
                 SetSizeFromGridDefStore(userInputValuesParamDef, sizes);
@@ -153,7 +153,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 {
                     foreach (var parameter in category.Parameters)
                     {
-                        if (parameter.Name == constants.ConstSize)
+                        if (parameter.Name == VConnectConstants.VMSizeParam)
                         {
                             // Options already present are kept as they are and the sizes are not
                             // added.
@@ -201,7 +201,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         private static int GetNumberOfCPUSockets(ParamDef paramDef)
         {
             var result = 1;
-            var numCPUSocketsParam = paramDef.GetParam(constants.ConstComputeNumberofSockets, null);
+            var numCPUSocketsParam = paramDef.GetParam(VConnectConstants.NumCPUSocketsParam, null);
             if (numCPUSocketsParam == null)
             {
                 return result;
@@ -249,7 +249,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     case ConnectionTypeEnum.VSphere:
                         {
                             var vSphereConnectionId = vmTemplateDef.ConnectionId;
-                            var connectionType = vmTemplateDef.ConnectionType;
+                            var connectionType = vmTemplateDef.ConnectionType.Value;
 
                             AssignDataStores(vmTemplateDef.TemplateParamDef, vSphereConnectionId, connectionType);
                             break;
@@ -262,7 +262,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
             foreach (var paramSpecInfo in paramSpecInfos)
             {
-                switch (paramSpecInfo.ConnectionTypeHint)
+                switch (Enum.TryParse(paramSpecInfo.ConnectionTypeHint, out ConnectionTypeEnum hint) ? hint : ConnectionTypeEnum.Unknown)
                 {
                     case ConnectionTypeEnum.VSphere:
                         {
@@ -309,7 +309,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         /// </summary>
         public void AssignDataStores(ParamDef paramDef, int vSphereConnectionId, ConnectionTypeEnum connectionType)
         {
-            var dataStoreOptionValues = paramDef.GetParamsList(constants.ConstDatastore, null);
+            var dataStoreOptionValues = paramDef.GetParamsList(VConnectConstants.CustomProperties.Datastore, null);
             if (dataStoreOptionValues.Count == 0)
             {
                 return;

@@ -12,5 +12,10 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts
         public string ConnectionTypeHint { get; set; }
 
         public string OsTypeHint { get; set; }
+
+        /// <summary>
+        /// The spec's parameter definition, which VMTemplateDefsService fills with static IP pools.
+        /// </summary>
+        public SelbeLix.WAP.Common.ParamDef ParamDef { get; set; }
     }
 }

@@ -462,5 +462,12 @@ namespace SelbeLix.WAP.Common
 
         public const string UnknownComputeInstanceName = "Unknown";
 
+        /// <summary>
+        /// Custom property naming what a VM template was published by, and the template parameter
+        /// holding the CPU socket count (VMTemplateDefsService).
+        /// </summary>
+        public const string PublishedByProperty = "PublishedBy";
+        public const string NumCPUSocketsParam = "NumCPUSockets";
+
     }
 }
