@@ -40,6 +40,11 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
         /// </summary>
         Discovered = 500,
 
-        DiscoveryFound = Discovered
+        DiscoveryFound = Discovered,
+
+        /// <summary>
+        /// A VM config whose machine is no longer found on its platform.
+        /// </summary>
+        VmNotFoundOrDeleted = 600
     }
 }

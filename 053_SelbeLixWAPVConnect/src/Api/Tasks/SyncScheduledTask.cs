@@ -206,7 +206,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
                         LogLevel = "Error",
                         OpMessage = errorMsg,
                         OpTime = DateTime.UtcNow,
-                        ResourceType = GetVCloudResourceTypeStringFromEnum((int)SelbeLix.WAP.VConnect.Public.Contracts.Constants.VCloudResourceType.Tenant),
+                        ResourceType = "Tenant",
                         ResourceName = subscription.SubscriptionId,
                         SubscriptionId = subscription.SubscriptionId,
                         Timestamp = DateTime.UtcNow,

@@ -84,20 +84,22 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
                         // Builds the per-run id as subscription and region, for example
                         // "abc_westus".
                         var subscriptionId = string.Format("{0}_{1}", connection.SubscriptionId, location);
+                        var azureConnection = new AzureConnection(platformconnection);
                         var executor = new ExecuteAzureScripts(connection.SubscriptionId,
                             connection.ConnectionId,
                             connection.ConnectionName,
                             ConnectionTypeEnum.Azure,
-                            platformconnection.GetCustomProperty(Common.CommonCloudBaseKeys.Username),
-                            platformconnection.GetCustomProperty(Common.CommonCloudBaseKeys.EnvironmentName),
-                            platformconnection.GetCustomProperty(Common.CommonCloudBaseKeys.Endpoint),
-                            platformconnection.GetCustomProperty(Common.CommonCloudBaseKeys.Password),
-                            platformconnection.GetCustomProperty(Common.CommonCloudBaseKeys.Domain),
+                            azureConnection.SubscriptionGuid,
+                            azureConnection.AADApplicationId,
+                            azureConnection.AADApplicationPassword,
+                            azureConnection.AADSubscriptionTenantId,
+                            azureConnection.DefaultLocation,
                             subscriptionId,
                             location,
                             true,
                             true,
-                            armScriptsFolderPath
+                            armScriptsFolderPath,
+                            null
                             );
 
                         // The processed script is only built and logged when script logging is
@@ -146,11 +148,8 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
 
             foreach (SubscriptionConnectionsData subscriptionConnection in subscriptionConnections)
             {
-                string environmentName = subscriptionConnection.Connection.GetCustomProperty(Common.CommonCloudBaseKeys.EnvironmentName);
-                string apiEndpoint = subscriptionConnection.Connection.GetCustomProperty(Common.CommonCloudBaseKeys.Endpoint);
-                string username = subscriptionConnection.Connection.GetCustomProperty(Common.CommonCloudBaseKeys.Username);
-                string password = subscriptionConnection.Connection.GetCustomProperty(Common.CommonCloudBaseKeys.Password);
-                var armHelper = new ArmHelper(environmentName, apiEndpoint, username, password, null, null, false);
+                var azureConnection = new AzureConnection(subscriptionConnection.Connection);
+                var armHelper = new ArmHelper(azureConnection.AADApplicationId, azureConnection.AADApplicationPassword, azureConnection.SubscriptionGuid, azureConnection.AADSubscriptionTenantId, null, null, false);
                 locations.AddRange(await armHelper.ListLocations());
             }
 

@@ -82,7 +82,7 @@ namespace SelbeLix.WAP.VConnect.Common.VmRuntime
             EventLogLogger.LogWarning(string.Format("VM object: [{0}], [{1}][{2}] {3}", vmConfig.VMName, vmConfig.Id, vmConfig.SubscriptionId, logMessage));
             // The op log is recorded under the key "OpsProvServerNotFound", with the caller's
             // message.
-            var opLog = VConnectDataContext.GetOpLogForVMConfig(vmConfig, message: logMessage, opKey: logMsg);
+            var opLog = VConnectDataContext.GetOpLogForVMConfig(vmConfig, logMsg + ": " + logMessage);
             repository.OpLogs.Add(opLog);
 
             repository.SaveChanges();
@@ -131,8 +131,8 @@ namespace SelbeLix.WAP.VConnect.Common.VmRuntime
                 NumDisks = vmInfo.NumDisks,
                 RuntimePowerState = vmInfo.RuntimePowerState,
                 VMConfigDataId = vmConfig.Id,
-                VMId = vmInfo.name,
-                ToolsStatus = VirtualMachineToolsStatus.ToolsNotInstalled,
+                VMId = vmInfo.Name,
+                ToolsStatus = VirtualMachineToolsStatus.toolsNotInstalled,
                 VMDevices = vmRuntimeDevices
             };
 
@@ -169,23 +169,23 @@ namespace SelbeLix.WAP.VConnect.Common.VmRuntime
         {
             ResourceRuntimeState powerState = ResourceRuntimeState.Unknown;
             // Mapping is case-insensitive. A null runtimeState throws here. Any state not listed
-            // becomes Other, never Unknown.
+            // becomes Unknown.
             switch (runtimeState.ToLower())
             {
                 case "stopped":
-                    powerState = ResourceRuntimeState.PoweredOff;
+                    powerState = ResourceRuntimeState.Stopped;
                     break;
                 // "starting" is counted as PoweredOn before the VM has actually finished starting.
                 case "starting":
                 case "running":
-                    powerState = ResourceRuntimeState.PoweredOn;
+                    powerState = ResourceRuntimeState.Running;
                     break;
                 case "pausing":
                 case "paused":
                     powerState = ResourceRuntimeState.Suspended;
                     break;
                 default:
-                    powerState = ResourceRuntimeState.Other;
+                    powerState = ResourceRuntimeState.Unknown;
                     break;
             }
             UpdateRuntimePowerStateInCache(vConnectRepository, vmConfigId, powerState);

@@ -29,7 +29,7 @@ namespace SelbeLix.WAP.VConnect.Common.VmRuntime
 
             // Only a config that is both currently and desired Operational is looked up; a missing
             // config or any other state gives null without logging.
-            if (config != null && config.CurrentState == ResourceConfigState.Operational && config.DesiredState == ResourceConfigState.Operational)
+            if (config != null && config.CurrentState == ResourceConfigState.Created && config.DesiredState == ResourceConfigState.Created)
                 return FindVMRuntimeDataAndUpdateCache(vConnectRepositoryFactory, vConnectRepository, config);
             return null;
         }

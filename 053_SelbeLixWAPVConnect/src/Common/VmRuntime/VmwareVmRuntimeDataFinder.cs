@@ -76,7 +76,7 @@ namespace SelbeLix.WAP.VConnect.Common.VmRuntime
                             {
                                 // The entry is marked PowerStateUnknown here and is still removed
                                 // from the cache below.
-                                VMRuntimeCache.UpdateRuntimePowerStateInCache(vConnectRepository, vmConfig.Id, ResourceRuntimeState.PowerStateUnknown);
+                                VMRuntimeCache.UpdateRuntimePowerStateInCache(vConnectRepository, vmConfig.Id, ResourceRuntimeState.Unknown);
                             }
                         }
                     }
@@ -99,12 +99,12 @@ namespace SelbeLix.WAP.VConnect.Common.VmRuntime
         {
             var vmInfo = vMInfoResult.GetResult<VMInfo>();
 
-            // A config left in Warning by a failed validation is set back to Operational once
+            // A config left in Error by a failed validation is set back to Created once
             // vSphere finds the VM.
-            if (vmConfig.CurrentState == ResourceConfigState.Warning
+            if (vmConfig.CurrentState == ResourceConfigState.Error
                 && vmConfig.OperationStatus == ResourceConfigOperationStatus.ValidationFailed)
             {
-                vmConfig.CurrentState = ResourceConfigState.Operational;
+                vmConfig.CurrentState = ResourceConfigState.Created;
                 vmConfig.OperationStatus = ResourceConfigOperationStatus.Passed;
                 vConnectRepository.UpdateVMConfigLastOperation(vmConfig, "",null,null,"Operation success",null);
             }

@@ -73,8 +73,8 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
 
             // Loaded once before the loop, so configs added during this pass are not in this list.
             var current_configs = _repository.VMConfigDatas.Where(vm =>
-                (int)vm.CurrentState != (int)VMConfigurationStateEnum.Deleted &&
-                (int)vm.CurrentState != (int)VMConfigurationStateEnum.NotFound &&
+                (int)vm.CurrentState != (int)ResourceConfigState.Deleted &&
+                (int)vm.CurrentState != (int)ResourceConfigState.VmNotFoundOrDeleted &&
                 vm.SubscriptionId == _subscription.SubscriptionId &&
                 vm.ConnectionType == _connection.ConnectionType).ToList();
 
@@ -151,7 +151,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
         private VMConfigData ToVMConfigData(VMInfo vmInfo, ConnectionTypeEnum connectionType)
         {
             // Validate license for the new VM config being added
-            var count = _repository.VMConfigDatas.Count(e => (int)e.CurrentState != (int)VMConfigurationStateEnum.Deleted && e.ConnectionType == connectionType);
+            var count = _repository.VMConfigDatas.Count(e => (int)e.CurrentState != (int)ResourceConfigState.Deleted && e.ConnectionType == connectionType);
 
             if (!VConnectLicenseManager.IsFeatureWithInQuota(VConnectConstants.ProductFeatures[connectionType], VConnectConstants.PlatformLicenseFeatureName,
                 count + 1))
@@ -193,10 +193,10 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
             else if (_connection.ConnectionType == ConnectionTypeEnum.Azure)
             {
                 // The indexer throws KeyNotFoundException if the machine has no flavor property.
-                var size = vmInfo.CustomProperties[VConnectConstants.VMPropertyVMFlavor];
+                var size = vmInfo.CustomProperties[VConnectConstants.CustomProperties.ComputeInstanceName];
 
                 computeInstance = _repository.ComputeInstances.FirstOrDefault(e =>
-                    e.Name == size && e.ComputeInstanceGroup == VConnectConstants.AzureComputeGroup);
+                    e.Name == size && e.ComputeInstanceGroup == VConnectConstants.ComputeInstanceGroup.AzureDefault);
                 // Only logged. The code below still creates a custom size for this machine.
                 if (computeInstance == null)
                 {
@@ -208,7 +208,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
             {
                 computeInstance = _repository.ComputeInstances.FirstOrDefault(e =>
                     e.MemoryMB == vmInfo.ConfigMemoryMB &&
-                    e.CPUCores == vmInfo.ConfigNumCpu && e.ComputeInstanceGroup == VConnectConstants.AWSComputeGroup);
+                    e.CPUCores == vmInfo.ConfigNumCpu && e.ComputeInstanceGroup == VConnectConstants.ComputeInstanceGroup.AwsDefault);
             }
 
 
@@ -249,7 +249,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
                 connectionProperties.Add(VConnectConstants.VMPropertyVMPathName, vmInfo.VMPathName);
                 connectionProperties.Add(VConnectConstants.VMPropertyRootFolderPath, _subscription.RootFolderPathForVMFolders);
 
-                if (VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.LicenseFeatureName) && _repository.IsRequestManagementWorkflowsEnabled())
+                if (VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.RequestManagementServiceFeature) && _repository.IsRequestManagementWorkflowsEnabled())
                 {
                     // If the asset id property is absent, FirstOrDefault yields a default pair and
                     // a null value is stored.
@@ -265,18 +265,18 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
                 // with spaces removed: "abc" and "West US" give "abc-WestUS".
                 var resourceGroupName = (_subscription.SubscriptionId + '-' + connection.DefaultLocation).Replace(" ", String.Empty);
 
-                connectionProperties.Add(VConnectConstants.VMPropertyAzureResourceGroup, resourceGroupName);
+                connectionProperties.Add(VConnectConstants.CustomProperties.ResourceGroupName, resourceGroupName);
                 connectionProperties.Add(VConnectConstants.VMPropertyAzureLocation, connection.DefaultLocation);
             }
 
             var properties = JsonConvert.SerializeObject(connectionProperties, Formatting.Indented);
 
             VMConfigData vmConfig = new VMConfigData(VirtualMachinesService.CreateNewVMConfigData(
-                _connection, computeInstance, _subscription.SubscriptionId, vmInfo, properties, UtcTimeProvider.DateTimeIsoUTC, _repository, null));
+                _connection, computeInstance, _subscription.SubscriptionId, vmInfo, properties, DateTime.UtcNow.ToString("o"), _repository, null));
 
 
             //Operation Log
-            OperationLogData opLog = VConnectDataContext.GetOpLogForVMConfig(vmConfig, OperationEventIds.VMConfigAddedFromSync, null, null, OperationTypeIds.SyncVM, null);
+            OperationLogData opLog = VConnectDataContext.GetOpLogForVMConfig(vmConfig, "VM configuration added from sync", null, null, "INFO", null);
             // The operation log only goes into the caller's list; it is not saved here.
             _opLogs.Add(opLog);
 

@@ -30,7 +30,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
 
             foreach (var vmConfig in addedNewConfigs)
             {
-                var currentComputeInstance = computeInstances.Where(c => c.ComputeInstanceId == vmConfig.ComputeInstanceId).FirstOrDefault();
+                var currentComputeInstance = computeInstances.Where(c => c.Id == vmConfig.ComputeInstanceId).FirstOrDefault();
 
                 int computeCores = VirtualMachinesService.GetComputeCores(context, currentComputeInstance.CPUCores);
 
@@ -76,20 +76,20 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
             currentDiskSizeMB = 0;
 
             var commandName = customCommand.DisplayName;
-            if (commandName == Properties.Settings.Default.Management_AddDisk)
+            if (commandName == VConnectConstants.VMDiskOperation.AddDisk)
             {
                 // Sizes arrive in GB and are stored in MB, e.g. 500 MB plus a 20 GB disk gives 500
                 // + 20 * 1024 = 20980 MB.
                 currentDiskSizeMB = (Convert.ToInt64(lastDiskSizeMB)) + (Convert.ToInt64(sizeOfDiskInGbOnAdd) * 1024);
             }
-            else if (commandName == Properties.Settings.Default.Management_ShrinkDisk)
+            else if (commandName == VConnectConstants.VMDiskOperation.ExpandDisk)
             {
                 // The new size is the requested GB less the value returned for the disk path, so
                 // only the difference in GB is added to the stored MB.
                 var noOfTotalDisks = sizeOfDiskInGbOnAdd - noOfDisksOnShrink;
                 currentDiskSizeMB = lastDiskSizeMB + (Convert.ToInt64(noOfTotalDisks) * 1024);
             }
-            else if (commandName == Properties.Settings.Default.Management_DeleteExtraDisk)
+            else if (commandName == VConnectConstants.VMDiskOperation.DeleteDisk)
             {
                 // Subtracts the value returned for the disk path, times 1024, from the last
                 // recorded size.
@@ -117,10 +117,10 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
         /// </summary>
         private static long GetSizeOfParameterValue(string commandName, List<ParamVal> paramValues)
         {
-            if (commandName == Properties.Settings.Default.Management_DeleteExtraDisk)
+            if (commandName == VConnectConstants.VMDiskOperation.DeleteDisk)
                 return 0;
 
-            var paramValue = paramValues.Find(x => string.Compare(x.DisplayName, "SizeInGB", true) == 0);
+            var paramValue = paramValues.Find(x => string.Compare(x.Name, "SizeInGB", true) == 0);
             // Convert.ToInt16 throws on values above 32767 or on non-numeric text.
             var sizeOfDiskInGb = paramValue == null ? 0 : Convert.ToInt16(paramValue.Value);
 
@@ -135,9 +135,9 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
         {
             long noOfDisksOnAdd = 0;
 
-            if (commandName != Properties.Settings.Default.Management_AddDisk)
+            if (commandName != VConnectConstants.VMDiskOperation.AddDisk)
             {
-                var paramValue = paramValues.Find(x => string.Compare(x.DisplayName, "DiskPath", true) == 0);
+                var paramValue = paramValues.Find(x => string.Compare(x.Name, "DiskPath", true) == 0);
                 if (paramValue != null)
                     noOfDisksOnAdd = SubscriptionQuotaUpdater.GetDiskPrevSize(vmConfigId, repository, paramValue.Value);
             }

@@ -462,5 +462,19 @@ namespace SelbeLix.WAP.Common
 
         public const string UnknownComputeInstanceName = "Unknown";
 
+        /// <summary>
+        /// Custom property keys a VM found by the platform sync is recorded with (the folder, pool
+        /// and path keys are the ones VMConfigData and VMwareVMLocation read), and the licence
+        /// quota its platform's VM count is checked against.
+        /// </summary>
+        public const string VMPropertyParentResourcePool = "ResourcePoolName";
+        public const string VMPropertyParentFolder = "FolderName";
+        public const string VMPropertyRootFolderPath = "RootFolderPath";
+        public const string VMPropertyVMPathName = "VMPathName";
+        public const string VMPropertyVMAssetId = "VMAssetId";
+        public const string VMPropertyAzureLocation = "Location";
+        public const string VMPropertyRuntimeDevicePrefix = "StorageGB";
+        public const string PlatformLicenseFeatureName = "MaxVMs";
+
     }
 }
