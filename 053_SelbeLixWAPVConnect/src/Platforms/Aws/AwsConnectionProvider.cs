@@ -21,6 +21,7 @@ using SelbeLix.WAP.VConnect.Common.Service.RestoreVM;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceGroups;
 using SelbeLix.WAP.VConnect.DataContracts.VM;
+using SelbeLix.WAP.VConnect.DataContracts.Aws;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories;
 using SelbeLix.WAP.VConnect.Platforms.Aws.CodedOperationTemplates;
