@@ -16,7 +16,7 @@ namespace SelbeLix.WAP.VConnect.ApiClient
     using SelbeLix.WAP.Common ;
     using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates ;
     using SelbeLix.WAP.VConnect.DataContracts.SystemCenter ;
-    using SelbeLix.WAP.SpfClient ;
+    using SelbeLix.WAP.SpfClient.Common ;
     using SelbeLix.WAP.VConnect.Api.Data ;
 
     /// <summary>
@@ -180,13 +180,13 @@ namespace SelbeLix.WAP.VConnect.ApiClient
         }
 
 
-        public async Task<List<ParamSpecInfoOut>> GetParamSpecsAsync ()
+        public async Task<List<ParamSpecInfo>> GetParamSpecsAsync ()
         {
             var requestUri = CreateRequestUri (ApiUrlConstants.UrlParamSpecs + "/Get", "") ;
 
             var response = await httpClient.GetAsync (requestUri, HttpCompletionOption.ResponseContentRead) ;
             EnsureSucessStatusCode (response) ;
-            return await response.Content.ReadAsAsync<List<ParamSpecInfoOut>> () ;
+            return await response.Content.ReadAsAsync<List<ParamSpecInfo>> () ;
         }
 
         public async Task<List<ParamSpecInfo>> GetConnectionParamSpecsAsync (ConnectionTypeEnum connectionType)

@@ -1,6 +1,6 @@
 #pragma warning disable 1591 // Missing XML comments
 
-using SelbeLix.WAP.SpfClient;
+using SelbeLix.WAP.SpfClient.Common;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.DataContracts;
@@ -298,7 +298,7 @@ namespace SelbeLix.WAP.VConnect.ApiClient
             return await response.Content.ReadAsAsync<List<AzureResource>>();
         }
 
-        public async Task<List<AzureNetwork>> GetAzureNetworksByLocation(int connectionId, String location)
+        public async Task<List<AzureNetworkInfo>> GetAzureNetworksByLocation(int connectionId, String location)
         {
             string queryString = string.Format("connectionId={0}&location={1}", connectionId, location);
             // Location is sent as given, with no normalization of case or spacing.
@@ -307,7 +307,7 @@ namespace SelbeLix.WAP.VConnect.ApiClient
             var response = await httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseContentRead);
             EnsureSucessStatusCode(response);
 
-            return await response.Content.ReadAsAsync<List<AzureNetwork>>();
+            return await response.Content.ReadAsAsync<List<AzureNetworkInfo>>();
         }
 
         public async Task<List<AzureResource>> GetAzureNetworkSecurityGroupsByLocation(int connectionId, string location)

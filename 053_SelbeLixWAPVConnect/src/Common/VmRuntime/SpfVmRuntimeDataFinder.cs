@@ -2,6 +2,7 @@ using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+using SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud;
 
 namespace SelbeLix.WAP.VConnect.Common.VmRuntime
 {

@@ -7,6 +7,7 @@ using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.Common.VmRuntime;
+using SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud;
 
 namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
 {

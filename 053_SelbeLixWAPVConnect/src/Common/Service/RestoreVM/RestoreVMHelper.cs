@@ -15,6 +15,7 @@ using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+using SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud;
 using SimpleClient;
 using SimpleClient.CommVaultData;
 using System;
