@@ -138,5 +138,13 @@ namespace SelbeLix.WAP.Common
             public const string HYPER_V = "HYPER_V";
             public const string COMMSERVE_HYPER_V_VMWARE = "COMMSERVE_HYPER_V_VMWARE";
         }
+
+        /// <summary>
+        /// Tenant command permissions added to a subscription's stored ones when missing (SubscriptionPermissionsHelper).
+        /// </summary>
+        public static class Commands
+        {
+            public const string ModifyVMMaxIOPerformance = "ModifyVMMaxIOPerformance";
+        }
     }
 }

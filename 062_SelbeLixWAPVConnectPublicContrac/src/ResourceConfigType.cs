@@ -53,6 +53,11 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// <summary>
         /// Anything else.
         /// </summary>
-        Other = 100000
+        Other = 100000,
+
+        /// <summary>
+        /// A WAP website's connection string to a database server other than SQL Server or MySQL.
+        /// </summary>
+        WapWebsitesConnString = 25102
     }
 }

@@ -284,7 +284,7 @@ internal sealed class ScriptOperation : VConnectOperation
             result.HostOutput = hostUi.Output;
             // Host records are sorted by time so the output reads in the order it was written,
             // even when it came from several streams.
-            result.HostOutputRecords = hostUi.Records.OrderBy(r => r.WhenDateTime).ToList();
+            result.HostOutputRecords = hostUi.Records.OrderBy(r => r.Timestamp).ToList();
 
             var scriptResult = result.Result as ScriptResult;
             if (scriptResult != null)

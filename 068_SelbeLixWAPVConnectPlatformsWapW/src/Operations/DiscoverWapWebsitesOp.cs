@@ -108,7 +108,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.WapWebsites.Operations
 							ResourceName = site.Name,
 							RuntimeState = GetState(site),
 
-							ResourceType = ResourceConfigType.WapWebsites,
+							ResourceType = ResourceConfigType.WapWebsite,
 							SourceUniqueId = site.Name,
 							SourceContainer = $"{cloudId}/{wSystem.Name}/{site.Owner}/{site.Subscription}/{site.WebSpace}",
 							SourcePath = $"{site.UNCPath}",
@@ -177,7 +177,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.WapWebsites.Operations
 	                            }
 	                            else if (conn.Type == DatabaseServerType.MySql)
 	                            {
-	                                connectionDiscoveredResourceData.ResourceType = ResourceConfigType.MySql;
+	                                connectionDiscoveredResourceData.ResourceType = ResourceConfigType.MySqlDatabase;
 	                            }
 	                            else
 	                            {
@@ -209,7 +209,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.WapWebsites.Operations
             {
                 return ResourceRuntimeState.Running;
             }
-            return ResourceRuntimeState.Start;
+            return ResourceRuntimeState.Stopped;
         }
     }
 }

@@ -1172,7 +1172,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 			return errorResult;
 		}
 
-		public void ConfigureAzureConnectionNetworks(AzureConnectionNetworksIn input)
+		public void ConfigureAzureConnectionNetworks(AzureConnection.AzureConnectionNetworksIn input)
 		{
 			using (var vconnectRepository = _vconnectRepositoryFactory.Create())
 			{

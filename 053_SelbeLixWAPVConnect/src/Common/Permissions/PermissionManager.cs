@@ -86,7 +86,7 @@ namespace SelbeLix.WAP.VConnect.Common.Permissions
 			// A user with no tenant identity record still gets a result, built from group
 			// identities alone; names without a matching record are skipped.
 			List<UserIdentityInfo> list = new List<UserIdentityInfo>();
-			UserIdentityInfo userIdentityInfo = GetUserIdentityInfo(userInfo.UserId, IdentityType.Tenant, repository);
+			UserIdentityInfo userIdentityInfo = GetUserIdentityInfo(userInfo.UserId, IdentityType.User, repository);
 			if (userIdentityInfo != null)
 			{
 				list.Add(userIdentityInfo);
@@ -106,7 +106,7 @@ namespace SelbeLix.WAP.VConnect.Common.Permissions
 			list2.AddRange(second);
 			foreach (string current in list2)
 			{
-				userIdentityInfo = GetUserIdentityInfo(current, IdentityType.Group, repository);
+				userIdentityInfo = GetUserIdentityInfo(current, IdentityType.Role, repository);
 				if (userIdentityInfo != null)
 				{
 					list.Add(userIdentityInfo);
@@ -134,7 +134,7 @@ namespace SelbeLix.WAP.VConnect.Common.Permissions
 		/// </summary>
 		public static UserIdentityInfo GetUserIdentityInfo(string identity, IdentityType identityType, IVConnectRepository repository)
 		{
-			UserIdentity userIdentity = ((IVConnectDataContext)repository).Identities.Include(e.ry(-944109374)).Include(e.ry(-944109334)).Include(e.ry(-944109431)).Include(e.ry(-944109404)).Include(e.ry(-944109489)).Include(e.ry(-944109459)).FirstOrDefault((UserIdentity item) => item.Identity == identity && item.IdentityType == (int)identityType);
+			UserIdentity userIdentity = ((IVConnectDataContext)repository).Identities.Include(e.ry(-944109374)).Include(e.ry(-944109334)).Include(e.ry(-944109431)).Include(e.ry(-944109404)).Include(e.ry(-944109489)).Include(e.ry(-944109459)).FirstOrDefault((UserIdentity item) => item.Identity == identity && item.IdentityType == identityType);
 			if (userIdentity != null)
 			{
 				return new UserIdentityInfo(userIdentity);

@@ -133,7 +133,7 @@ namespace SelbeLix.WAP.VConnect.Common.ResourceCommands
             else
             {
                 // if not, we search through all the files to find one that has a valid manifest
-                foreach (var f in p.FileContents.Keys.Where(f => f.ToLowerInvariant().EndsWith(Path.GetExtension(Consts.ResourceCommandAssemblyExtension))))
+                foreach (var f in p.FileContents.Keys.Where(f => f.ToLowerInvariant().EndsWith(Path.GetExtension(Defs.Consts.ResourceCommandAssemblyExtension))))
                 {
                     // try read the resource command manifest from the file
                     retVal = ResourceCommandsHelper.GetResourceCommandManifest(p.FileContents[f]);

@@ -21,7 +21,7 @@ namespace SelbeLix.WAP.VConnect.Common.ResourceCommands
             List<VConnect.DataContracts.ResourceCommandManifest> retVal = new List<DataContracts.ResourceCommandManifest>();
 
             foreach (ConnectionTypeEnum ct in new ConnectionTypeEnum[] 
-                { ConnectionTypeEnum.VmmHyperV, ConnectionTypeEnum.VmmVmm, ConnectionTypeEnum.VSphereVCenter, ConnectionTypeEnum.SpfVmCloud })
+                { ConnectionTypeEnum.VCenter, ConnectionTypeEnum.SpfVmCloud })
             {
 
                 var ctcd = new DirectoryInfo(GetCommandsDir(ct.ToString()));
@@ -30,7 +30,7 @@ namespace SelbeLix.WAP.VConnect.Common.ResourceCommands
                 if (!ctcd.Exists) continue;
                 foreach (var commandDir in ctcd.GetDirectories())
                 {
-                    foreach (var manifestFile in commandDir.GetFiles(Consts.ResourceCommandDefaultManifestFileName))
+                    foreach (var manifestFile in commandDir.GetFiles(Defs.Consts.ResourceCommandDefaultManifestFileName))
                     {
                         var m = GetResourceCommandManifest(File.ReadAllBytes(manifestFile.FullName));
                         if (m != null)

@@ -223,7 +223,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
             if (IsDebugScript && loggingPsHostUserInterface != null)
             {
                 scriptResult.HostOutput = loggingPsHostUserInterface.Output;
-                scriptResult.HostOutputRecords = loggingPsHostUserInterface.Records.OrderBy(r => r.EventDate).ToList();
+                scriptResult.HostOutputRecords = loggingPsHostUserInterface.Records.OrderBy(r => r.Timestamp).ToList();
 
                 ScriptResult psScriptResult = scriptResult.Result as ScriptResult;
                 if (psScriptResult != null)

@@ -191,7 +191,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                 scriptExecutionResult.HostOutput = ui.Output;
                 // Records are sorted by time because output and error events can be logged out of
                 // order.
-                scriptExecutionResult.HostOutputRecords = ui.Records.OrderBy(r => r.Time).ToList();
+                scriptExecutionResult.HostOutputRecords = ui.Records.OrderBy(r => r.Timestamp).ToList();
                 var scriptResult = scriptExecutionResult.Result as ScriptResult;
                 if (scriptResult != null)
                 {

@@ -49,5 +49,10 @@ namespace SelbeLix.WAP.VConnect.Persistence.Sql.Data.Roles
         {
             return Identity;
         }
+
+        public UserIdentityResourceGroupRoleInfo ToDataContract()
+        {
+            return new UserIdentityResourceGroupRoleInfo(this);
+        }
     }
 }
