@@ -80,7 +80,12 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// </summary>
         VSphere = VCenter,
 
-        Spf = SpfVmCloud
+        Spf = SpfVmCloud,
+
+        /// <summary>
+        /// Cloudian object storage (the Azure VMs' backup target).
+        /// </summary>
+        Cloudian = 1000
     }
 
     /// <summary>

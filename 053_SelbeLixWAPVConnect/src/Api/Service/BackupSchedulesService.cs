@@ -74,13 +74,13 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         public List<BackupScheduleOut> GetBackupSchedules(
             string subscriptionId, 
             int connectionId, 
-            ConnectionTypeEnum connectionType = ConnectionTypeEnum.Unspecified)
+            ConnectionTypeEnum connectionType = ConnectionTypeEnum.Unknown)
         {
             // Validate for the License
             var getBackupSchedules = new List<BackupScheduleOut>();
             // An unspecified connection type skips the license check. A known type whose feature
             // is unlicensed returns an empty list.
-            if (connectionType != ConnectionTypeEnum.Unspecified 
+            if (connectionType != ConnectionTypeEnum.Unknown 
                 && (VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.ProductFeatures[connectionType]) == false))
             {
                 return getBackupSchedules;
@@ -94,7 +94,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
                 switch (connection.ConnectionType)
                 {
-                    case ConnectionTypeEnum.BackupServer:
+                    case ConnectionTypeEnum.Veeam:
                         // Backups migrated to Db
                         var veeamBackupScheduleService = new VeeamBackupSchedulesService();
                         // Once schedules have been migrated, they are read from the database;
@@ -115,7 +115,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                         }
 
                         break;
-                    case ConnectionTypeEnum.BackupCommvault:
+                    case ConnectionTypeEnum.Commvault:
                         // Check for schedules in creating state
                         var commvaultIds = context.GetBackupSchedulesInCreatingStatus(subscriptionId, connectionId);
                         foreach (var commvaultId in commvaultIds)
@@ -129,7 +129,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                                 VMPlatform = commvaultId.VMPlatform,
                                 Status = commvaultId.StatusString,
                                 SubscriptionId = commvaultId.SubscriptionId,
-                                LastRun = commvaultId.LastUpdate,
+                                LastRun = commvaultId.CreatedTime.ToString(),
                             });
                         }
                         var commvaultBackupService = new CommvaultBackupSchedulesService();
@@ -162,7 +162,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             var connectionIds = BackupConnectionsHelper.GetSubscriptionBackupConnectionIds(context, subscriptionId);
 
             var subscriptionSettings = context.Subscriptions.FirstOrDefault(p => p.SubscriptionId == subscriptionId);
-            var sourceConnections = context.PlatformConnections.Where(p => p.ConnectionType == ConnectionTypeEnum.BackupServer || p.ConnectionType == ConnectionTypeEnum.BackupCommvault).ToList();
+            var sourceConnections = context.PlatformConnections.Where(p => p.ConnectionType == ConnectionTypeEnum.Veeam || p.ConnectionType == ConnectionTypeEnum.Commvault).ToList();
             foreach (var connection in connectionIds)
             {
                 // A subscription with a backup jobs quota of 0 gets no backup connections listed
@@ -275,7 +275,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
                     var resourceConfigService = new ResourceConfigsService(isAdmin: false);
                     // Resource config creation
-                    if (resourceConfigService.GetCreatedResourceConfigByName(input.Name, subscriptionId, ResourceConfigGroups.VConnectResourceConfigGroup, ResourceConfigType.VmCloudBackup, context) != null)
+                    if (resourceConfigService.GetCreatedResourceConfigByName(input.Name, subscriptionId, ResourceConfigGroups.VConnectResourceConfigGroup, ResourceConfigType.BackupSchedule, context) != null)
                     {
                         throw new SelbeLixOpError(String.Format(StringConstants.BackupScheduleExists, subscriptionId));
                     }
@@ -283,16 +283,16 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     // Validation is ok. Create resource config
                     input.ResourceConfigId = this.CreateResourceConfig(input, context, resourceConfigService, subscriptionId, currentUser).Id;
 
-                    BackupJobLongRunningJob createBackupJobLongRunningJob;
+                    LongRunningJobBase createBackupJobLongRunningJob;
                     switch (connection.ConnectionType)
                     {
-                        case ConnectionTypeEnum.BackupCommvault:
+                        case ConnectionTypeEnum.Commvault:
                             // The quota is checked against the count after adding this job. For
                             // example, with 9 existing jobs the license manager is asked about 10.
                             VConnectLicenseManager.CheckCommvaultBackupJobsQuota(totalBackupJobsCount + 1);
                             createBackupJobLongRunningJob = new CreateCommvaultBackupLongRunningJob(this.repositoryFactory, subscriptionId, input, currentUser, connection, this.cacheProvider, this.cacheKey, callLogIds);
                             break;
-                        case ConnectionTypeEnum.BackupServer:
+                        case ConnectionTypeEnum.Veeam:
                             // Same rule as the Commvault branch: the count passed in includes the
                             // job being created.
                             VConnectLicenseManager.CheckVeeamBackupJobsQuota(totalBackupJobsCount + 1);
@@ -334,13 +334,13 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
             // The default resource group is ensured before the config is added under it. Deleted
             // groups are excluded from that lookup.
-            var resourceGroups = context.ResourceGroups.Where(r => r.ProvisioningStatus != ResourceConfigState.Deleted).ToList();
+            var resourceGroups = context.ResourceGroups.Where(r => r.ProvisioningStatus != DataContracts.ResourceGroups.ResourceGroupProvisioningStatus.Deleted).ToList();
             ResourceGroupsService.GetOrAddDefaultResourceGroup(context, subscriptionId, resourceGroups);
 
             var resourceConfigInput = new ResourceConfigIn()
             {
                 ResourceName = input.Name,
-                ResourceType = ResourceConfigType.VmCloudBackup,
+                ResourceType = ResourceConfigType.BackupSchedule,
                 SubscriptionId = subscriptionId,
                 ResourceGroupName = ResourceConfigGroups.VConnectResourceConfigGroup,
                 ConnectionId = input.BackupConnectionId,
@@ -418,7 +418,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                         // keeping the current name never conflicts with itself.
                         if (resourceConfig.ResourceName != resourceName)
                         {
-                            if (resourceConfigService.GetCreatedResourceConfigByName(resourceName, subscriptionId, ResourceConfigGroups.VConnectResourceConfigGroup, ResourceConfigType.VmCloudBackup, context) != null)
+                            if (resourceConfigService.GetCreatedResourceConfigByName(resourceName, subscriptionId, ResourceConfigGroups.VConnectResourceConfigGroup, ResourceConfigType.BackupSchedule, context) != null)
                             {
                                 throw new SelbeLixOpError(String.Format(StringConstants.BackupScheduleExists, subscriptionId));
                             }
@@ -447,7 +447,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             {
                 // The first vCenter connection of the subscription is treated as the default one;
                 // none at all raises an error naming the subscription.
-                var defaultConnectionInfo = context.GetSubscriptionConnectionInfos(subscriptionId, ConnectionTypeEnum.VcenterServer).FirstOrDefault();
+                var defaultConnectionInfo = context.GetSubscriptionConnectionInfos(subscriptionId, ConnectionTypeEnum.VCenter).FirstOrDefault();
 
                 if (defaultConnectionInfo == null)
                 {
@@ -473,8 +473,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 {
                     // The connection list is materialized before the context is disposed, because
                     // the loop below may make remote SPF calls.
-                    connections = context.PlatformConnections.Where(c => c.ConnectionType == ConnectionTypeEnum.BackupServer ||
-                                                                        c.ConnectionType == ConnectionTypeEnum.BackupCommvault).ToList();
+                    connections = context.PlatformConnections.Where(c => c.ConnectionType == ConnectionTypeEnum.Veeam ||
+                                                                        c.ConnectionType == ConnectionTypeEnum.Commvault).ToList();
                 }
                 foreach (var connection in connections)
                 {
@@ -482,7 +482,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     VMCloudBackupConnectionBasicInfo data = null;
                     switch (connection.ConnectionType)
                     {
-                        case ConnectionTypeEnum.BackupServer:
+                        case ConnectionTypeEnum.Veeam:
                             var backupConnection = new VeeamBackupConnectionIn(connection);
                             if (backupConnection.IsHyperVBackupsEnabled && backupConnection.IsVMCloudBackupsEnabled) 
                             {
@@ -490,7 +490,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                                 connectionDetailsIn = backupConnection.VMCloudServerInfo;
                             }
                             break;
-                        case ConnectionTypeEnum.BackupCommvault:
+                        case ConnectionTypeEnum.Commvault:
                             var commvaultConnection = new CommvaultConnectionIn(connection);
                             if (commvaultConnection.IsHyperVBackupsEnabled && commvaultConnection.IsVMCloudBackupsEnabled) 
                             {
@@ -527,7 +527,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 string vmmStampId = SpfClientFactory.GetSpfClient(vmCloudServerInfo.SPFServerUrl,
                                                                    vmCloudServerInfo.SPFServerUsername,
                                                                    vmCloudServerInfo.SPFServerPassword)
-                                                     .GetStampId(vmCloudServerInfo.VMMServerName);
+                                                     .GetSpfVmCloudStamps().FirstOrDefault(s => s.StampName == vmCloudServerInfo.VMMServerName)?.StampId;
 
                 data.VmmStampId = vmmStampId;
             }
@@ -553,8 +553,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 // A non-backup connection id means the caller passed a platform connection. Its
                 // backup connections are returned as a single info entry without vmPlatform
                 // filtering.
-                if (connectionDetails.ConnectionType != ConnectionTypeEnum.BackupServer 
-                    && connectionDetails.ConnectionType != ConnectionTypeEnum.BackupCommvault)
+                if (connectionDetails.ConnectionType != ConnectionTypeEnum.Veeam 
+                    && connectionDetails.ConnectionType != ConnectionTypeEnum.Commvault)
                 {
                     SubscriptionBackupConnectionInfo subscriptionBackupConnectionInfo = new SubscriptionBackupConnectionInfo();
 
@@ -641,17 +641,17 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             {
                 if (BackupJobHelper.IsBackupEnabledInAdditionalSettings(context, platformConnection.ConnectionType))
                 {
-                    backupConnectionType = ConnectionTypeEnum.BackupServer;
+                    backupConnectionType = ConnectionTypeEnum.Veeam;
                 }
                 else
                 {
-                    backupConnectionType = ConnectionTypeEnum.Unspecified;
+                    backupConnectionType = ConnectionTypeEnum.Unknown;
                 }
             }
 
             // With no backup type resolved, the platform connection has no backup connections and
             // an empty list is returned.
-            if (backupConnectionType == ConnectionTypeEnum.Unspecified) 
+            if (backupConnectionType == ConnectionTypeEnum.Unknown) 
             {
                 return backupConnections;
             }
@@ -662,7 +662,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             // created by the system user.
             if (string.IsNullOrEmpty(backupConnectionIds))
             {
-                var primaryConnection = context.PlatformConnections.FirstOrDefault(p => p.ConnectionType == ConnectionTypeEnum.BackupServer && p.CreatedByUser == VConnectConstants.SystemUserId);
+                var primaryConnection = context.PlatformConnections.FirstOrDefault(p => p.ConnectionType == ConnectionTypeEnum.Veeam && p.CreatedByUser == CommonConsts.SystemUser);
                 conn.Add(primaryConnection.ConnectionId);
             }
             else
@@ -679,7 +679,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
                 switch (backupConnectionType)
                 {
-                    case ConnectionTypeEnum.BackupServer:
+                    case ConnectionTypeEnum.Veeam:
                         var veeamBackupConnection = new VeeamBackupConnectionOut(backupConnection);
 
                         CheckBackupAvailabilityAndGetBackups(
@@ -691,7 +691,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                                      veeamBackupConnection.ConnectionName,
                                      veeamBackupConnection.ConnectionType);
                         break;
-                    case ConnectionTypeEnum.BackupCommvault:
+                    case ConnectionTypeEnum.Commvault:
                         var commvaultConnection = new CommvaultConnectionOut(backupConnection);
 
                         CheckBackupAvailabilityAndGetBackups(
@@ -720,13 +720,13 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             switch (vmPlatform)
             {
                 case BackupJobConstants.VmPlatformHyperv:
-                    connType = ConnectionTypeEnum.SpfServer;
+                    connType = ConnectionTypeEnum.SpfVmCloud;
                     break;
                 case BackupJobConstants.VmPlatformVmware:
-                    connType = ConnectionTypeEnum.VcenterServer;
+                    connType = ConnectionTypeEnum.VCenter;
                     break;
                 default:
-                    connType = ConnectionTypeEnum.Unspecified;
+                    connType = ConnectionTypeEnum.Unknown;
                     break;
             }
 
@@ -744,11 +744,11 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
             // Only the backup flag matching the platform type counts. Any other platform type adds
             // nothing.
-            if (connType == ConnectionTypeEnum.VcenterServer && isVMwareBackupsEnabled)
+            if (connType == ConnectionTypeEnum.VCenter && isVMwareBackupsEnabled)
             {
                 backupConnections.Add(new ConnectionBasicInfo(backupConnectionId, connectionName, backupConnectionType));
             }
-            else if (connType == ConnectionTypeEnum.SpfServer && isHyperVBackupsEnabled)
+            else if (connType == ConnectionTypeEnum.SpfVmCloud && isHyperVBackupsEnabled)
             {
                 backupConnections.Add(new ConnectionBasicInfo(backupConnectionId, connectionName, backupConnectionType));
             }
@@ -784,7 +784,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
                 switch (connection.ConnectionType)
                 {
-                    case ConnectionTypeEnum.BackupCommvault:
+                    case ConnectionTypeEnum.Commvault:
                         var spfScheduleClient = CommvaultHelpers.GetCommvaultClient(connection);
                         var schedulesToRun = CommvaultHelpers.GetSubClientIds(spfScheduleClient, input.JobId);
 
@@ -815,8 +815,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                         // entries successful.
                         CreateBackupJobBase.UpdateCallLogData(context, callLogIds, false, null);
                         break;
-                    case ConnectionTypeEnum.BackupServer:
-                        var veeamScheduleClient = new StartBackupJob(input.JobName, input.JobId, create: true, requireFullSync: true);
+                    case ConnectionTypeEnum.Veeam:
+                        var veeamScheduleClient = new StartBackupJob(input.JobName, input.JobId, isFullBackup: true);
                         ScriptServerInfo scriptServerInfo = VeeamHelpers.GetVeeamServerInfo(this.repositoryFactory, input.BackupConnectionId);
 
                         //// Execute script command
@@ -837,7 +837,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                             resourceConfigService.UpdateResourceConfigOpStatus(
                                 resourceConfig,
                                 ResourceConfigOperationStatus.Creating,
-                                ResourceConfigState.ConfigNotFound,
+                                ResourceConfigState.Unknown,
                                 context);
                         }
 
@@ -883,7 +883,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 this.Diagnostics(context, subscriptionId, input.JobId, userName, connectionStatus, out callLogIds);
                 switch (connection.ConnectionType)
                 {
-                    case ConnectionTypeEnum.BackupCommvault:
+                    case ConnectionTypeEnum.Commvault:
                         var commvaultConnection = new CommvaultConnection(connection);
                         // The Commvault call is async and is blocked on through the thread pool
                         // while the context remains open.
@@ -895,7 +895,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                             callLogIds)).Result;
                         break;
 
-                    case ConnectionTypeEnum.BackupServer:
+                    case ConnectionTypeEnum.Veeam:
                         result = VeeamBackupSchedulesService.EnableDisableVeeamBackupSchedule(
                             this.repositoryFactory,
                             context,
@@ -953,7 +953,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 var connection = context.GetPlatformConnection(input.BackupConnectionId);
                 switch (connection.ConnectionType)
                 {
-                    case ConnectionTypeEnum.BackupCommvault:
+                    case ConnectionTypeEnum.Commvault:
                         var commvaultConnection = new CommvaultConnection(connection);
                         // For Commvault, deleting a schedule is carried out by disabling it
                         // (isEnabling false), not by removing it on the server.
@@ -966,10 +966,10 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                                               callLogIds));
 
                         break;
-                    case ConnectionTypeEnum.BackupServer:
+                    case ConnectionTypeEnum.Veeam:
                         // For Veeam, the job is deleted by script on the backup server, and the
                         // resource config is marked Deleting/ConfigNotFound only after success.
-                        var deleteVeeamBackupSchedule = new DeleteBackupJob(input.JobName, input.JobId);
+                        var deleteVeeamBackupSchedule = new RemoveBackupJob(input.JobName, input.JobId);
                         ScriptServerInfo scriptServerInfo = VeeamHelpers.GetVeeamServerInfo(this.repositoryFactory, input.BackupConnectionId);
 
                         // Execute script command
@@ -989,7 +989,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                             resourceConfigService.UpdateResourceConfigOpStatus(
                                 resourceConfig,
                                 ResourceConfigOperationStatus.Deleting,
-                                ResourceConfigState.ConfigNotFound,
+                                ResourceConfigState.Unknown,
                                 context);
                         }
 

@@ -53,7 +53,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     // reported as a job failure.
                     switch (_createBackupScheduleIn.VMPlatform)
                     {
-                        case AbstractBackupScheduleIn.VMPlatformHyperV:
+                        case Public.Contracts.ScheduleConstants.VMPlatform.HyperV:
                             backupSchedule = await backupJob.HyperV(vconDataContext);
                             // The cache is cleared right after the schedule exists, before details
                             // are saved, and again in finally, so a failure in the update still
@@ -62,7 +62,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                             backupJob.UpdateBackupJobDetails(backupSchedule, vconDataContext);
                             successMessage = "Backup schedule creation succeeded";
                             break;
-                        case AbstractBackupScheduleIn.VMPlatformVMWare:
+                        case Public.Contracts.ScheduleConstants.VMPlatform.VMWare:
                             backupSchedule = await backupJob.VMWare(vconDataContext);
                             RemoveCacheForSubscription();
                             backupJob.UpdateBackupJobDetails(backupSchedule, vconDataContext);
@@ -88,7 +88,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     {
                         var rcService = new ResourceConfigsService(false);
                         var rcData = rcService.GetResourceConfig(_createBackupScheduleIn.ResourceConfigId, vconDataContext);
-                        rcService.UpdateResourceConfigOpStatus(rcData, ResourceConfigOperationStatus.Failed, ResourceConfigState.BackupSchedule_Create_Failed, vconDataContext);
+                        rcService.UpdateResourceConfigOpStatus(rcData, ResourceConfigOperationStatus.Failed, ResourceConfigState.Error, vconDataContext);
                     }
                     vconDataContext.UpdateBackupScheduleStatus(subscriptionId, JobId, ResourceConfigOperationStatus.Failed, null);
                     // The job is marked failed after the resource config and schedule statuses are

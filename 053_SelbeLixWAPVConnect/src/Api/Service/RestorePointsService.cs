@@ -138,7 +138,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
 
             var backupResourceConfigs = new ResourceConfigsService(false).GetResourceConfigs(subscriptionId,
-                    ResourceConfigType.BackupRestorePoint, repository)
+                    ResourceConfigType.RestorePoint, repository)
                 .Where(x => x.ConnectionId == backUpConnectionId);
             var restorePointList = new List<BackupRestorePointOut>();
             foreach (var backupResourceConfig in backupResourceConfigs)
@@ -230,7 +230,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             var connectionType = connection.ConnectionType;
             switch (connectionType)
             {
-                case ConnectionTypeEnum.vSphere:
+                case ConnectionTypeEnum.VCenter:
                     {
                         var connectionDetails = new VSphereConnectionData(connection);
                         backupRestorePointHostInfo = new BackupRestorePointHostInfo(connectionDetails.HostServerUrl, connectionDetails.UserName);
@@ -406,7 +406,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     var obj = new ResourceConfigsService(false);
                     var restoreResourceConfigs = obj.GetResourceConfig(input.ResourceConfigId, repository);
                     obj.UpdateResourceConfigOpStatus(restoreResourceConfigs, ResourceConfigOperationStatus.Ready,
-                        ResourceConfigState.Ok, repository);
+                        ResourceConfigState.Created, repository);
                     return new OperationResultOut()
                     {
                         IsSuccess = true

@@ -63,12 +63,12 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     // through the catch block like any other failure.
                     switch (_backupInput.VMPlatform)
                     {
-                        case Constants.VCMgrClientTypeValue.VMware:
+                        case ScheduleConstants.VMPlatform.VMWare:
                             VMwareBackupVMListUpdater vmwareBackupVMListUpdater = new VMwareBackupVMListUpdater();
                             var connectionInfo = BackupSchedulesService.GetDefaultVCenterSubscriptionConnectionInfo(_repositoryFactory, subscriptionId);
                             vmwareBackupVMListUpdater.Update(_repositoryFactory, subscriptionId, connectionInfo.ConnectionId, connectionInfo.ConnectionType, this._backupInput, ownerUserId);
                             break;
-                        case Constants.VCMgrClientTypeValue.HyperV:
+                        case ScheduleConstants.VMPlatform.HyperV:
                             HyperVBackupVMListUpdater hyperVBackupVMListUpdater = new HyperVBackupVMListUpdater();
                             var spfconnection = SpfConnectionHelper.GetSpfConnectionDetails(repository, _backupInput.ConnectionId);
                             hyperVBackupVMListUpdater.Update(_repositoryFactory, subscriptionId, vmmDataContractConversionFactory: spfconnection.BackupProvider, 
@@ -83,7 +83,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     // updating the call log still reaches the catch block, which logs the job as
                     // failed.
                     LongRunningJobs.JobSucceeded(this.JobId, errorMsg);
-                    UpdateCallLogData(repository, _callLogGuidCollection);
+                    UpdateCallLogData(repository, _callLogGuidCollection, false);
                 }
                 catch (Exception ex)
                 {

@@ -2,6 +2,7 @@ using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Platforms.DataDomain;
 using System;
 using System.Collections.Generic;
 using System.Linq;

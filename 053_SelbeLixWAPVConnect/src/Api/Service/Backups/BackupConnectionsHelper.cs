@@ -49,7 +49,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
                         // Falls back to the first type-600 platform connection created by
                         // ProviderUIUtil.oaProviderName; if none exists, platformCon is null and
                         // the next line throws.
-                        PlatformConnectionData platformCon = repo.PlatformConnections.FirstOrDefault(pc => (int)pc.ConnectionType == 600 && pc.CreatedByUser == ProviderUIUtil.oaProviderName);
+                        PlatformConnectionData platformCon = repo.PlatformConnections.FirstOrDefault(pc => (int)pc.ConnectionType == 600 && pc.CreatedByUser == CommonConsts.SystemUser);
                         backupConnections.Add(platformCon.ConnectionId);
                     }
                     else
@@ -71,7 +71,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
             }
             catch (Exception e)
             {
-                throw new SelbeLixOpError("Exception occurred: ", e);
+                throw new SelbeLixOpError("Exception occurred: " + e.Message, e.ToString());
             }
         }
     }

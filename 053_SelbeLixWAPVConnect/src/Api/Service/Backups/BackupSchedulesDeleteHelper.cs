@@ -140,7 +140,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
                 {
                     ResourceConfigsService rcService = new ResourceConfigsService(false);
                     var operation = rcService.GetResourceConfig(backupschedule.ResourceConfigId, vconnectRepository);
-                    rcService.UpdateResourceConfigOpStatus(operation, ResourceConfigOperationStatus.Remove, ResourceConfigState.Disabled, vconnectRepository);
+                    rcService.UpdateResourceConfigOpStatus(operation, ResourceConfigOperationStatus.Remove, ResourceConfigState.Deleted, vconnectRepository);
                 }
                 var result2 = new OperationResultOut { IsSuccess = true };
                 return result2;

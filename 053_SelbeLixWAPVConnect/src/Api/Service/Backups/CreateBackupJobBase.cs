@@ -62,7 +62,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
         {
             // VMware jobs need a VMM connection for this subscription; without one, no job is
             // attempted and nothing is marked in progress.
-            ISubscriptionConnectionsData connectionDetails = context.GetSubscriptionConnectionInfo(subscriptionId, input.ConnectionId, ConnectionTypeEnum.VMM);
+            ISubscriptionConnectionsData connectionDetails = context.GetSubscriptionConnectionInfo(subscriptionId, input.ConnectionId, ConnectionTypeEnum.SpfVmCloud);
             if (connectionDetails == null)
             {
                 throw new Exception($"Connection details couldn't be fetched for sub {subscriptionId}");
@@ -104,7 +104,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
             var updateResult = createBackupScheduleTask.QueueAndWaitForCompletion();
             if (!updateResult.IsSuccess)
             {
-                serviceObj.UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.OperationFailed, ResourceConfigState.ConfigurationFailed, context);
+                serviceObj.UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.OperationFailed, ResourceConfigState.Error, context);
                 throw new SelbeLixOpError($"Backup schedule update Failed. {updateResult.Message}");
             }
 
@@ -125,7 +125,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
             var getBackupJobObjectsResult = getBackupJobObjectsTask.QueueAndWaitForCompletion();
             if (!getBackupJobObjectsResult.IsSuccess)
             {
-                serviceObj.UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.OperationFailed, ResourceConfigState.ConfigurationFailed, context);
+                serviceObj.UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.OperationFailed, ResourceConfigState.Error, context);
                 throw new SelbeLixOpError($"Backup schedule update Failed. {getBackupJobObjectsResult.Message}");
             }
 
@@ -134,7 +134,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
             // still saved so the config shows what the server holds. Extra objects are accepted.
             if (getBackupJobObjectsResultDetails.Count() < this.input.VirtualMachines.Count)
             {
-                serviceObj.UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.OperationFailed, ResourceConfigState.ConfigurationFailed, context);
+                serviceObj.UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.OperationFailed, ResourceConfigState.Error, context);
                 VeeamBackupSchedulesService.UpdateResourceConfigBackupScheduleDetails(resourceConfig, backupSchedulePartial, context);
                 throw new SelbeLixOpError("Failed to fetch all backup jobs on Veeam . Background schedule operation failed.");
             }
@@ -176,11 +176,11 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
         {
             switch (connectionType)
             {
-                case ConnectionType.VMM:
-                    return VeeamHelpers.GetSelectedVMs(context, subscriptionId, virtualMachines).Select(q => q.FullName).ToList();
-                case ConnectionType.SPF:
+                case ScheduleConstants.VMPlatform.VMWare:
+                    return VeeamHelpers.GetSelectedVMs(context, subscriptionId, virtualMachines).Select(q => q.VMConfig.VMName).ToList();
+                case ScheduleConstants.VMPlatform.HyperV:
                     var spfConnectionDetails = SpfConnectionHelper.GetSpfConnectionDetails(context, connectionId);
-                    return CommvaultHelpers.GetSelectedVMs(subscriptionId, virtualMachines, spfConnectionDetails).Select(q => q.FullName).ToList();
+                    return CommvaultHelpers.GetSelectedVMs(subscriptionId, virtualMachines, spfConnectionDetails).Select(q => q.Name).ToList();
                 default:
                     return new List<string>();
             }

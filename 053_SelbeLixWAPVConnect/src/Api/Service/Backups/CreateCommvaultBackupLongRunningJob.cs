@@ -124,7 +124,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
 
                     // The job is marked Completed before the resource ids and call logs are
                     // written. If those writes throw, the catch then marks the same job Failed.
-                    LongRunningJobBase.UpdateLongRunningJobState(this.JobId, JobOperationStatus.Completed, msg);
+                    LongRunningJobs.JobSucceeded(this.JobId, msg);
 
                     CreateBackupJobBase.UpdateCommvaultBackupScheduleResourceIds(repository, detail.TaskId, createBackupJob.commvaultBackupAttachedVMs);
                     CreateBackupJobBase.UpdateCallLogData(repository, callLogIds, false, null);
@@ -139,7 +139,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
                     // the call logs.
                     repository.UpdateBackupScheduleStatus(this.subscriptionId, this.JobId, (ResourceConfigOperationStatus.Error), (string)null);
                     // update the backup JOB status
-                    LongRunningJobBase.UpdateLongRunningJobState(this.JobId, JobOperationStatus.Failed, message);
+                    LongRunningJobs.JobFailed(this.JobId, message);
                     CreateBackupJobBase.UpdateCallLogData(repository, callLogIds, true, e.Message);
                 }
                 finally

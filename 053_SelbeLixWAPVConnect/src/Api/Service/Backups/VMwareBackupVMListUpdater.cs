@@ -19,6 +19,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 
 namespace SelbeLix.WAP.VConnect.Api.Service.Backups
 {
@@ -58,7 +59,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
             IVConnectOpsProviderRepository context)
         {
             var subConn = context.GetSubscriptionConnectionInfo(subscriptionId, connectionId,
-                ConnectionTypeEnum.vSphere);
+                ConnectionTypeEnum.VCenter);
 
             // With no vSphere connection for this subscription, there are no backup schedules to
             // clean up.

@@ -105,7 +105,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
                         case "Hyper-V":
                             if (isNewRestore)
                             {
-                                PreRestoreTasks(ConnectionTypeEnum.HyperV, "Executing Pre restore Tasks");
+                                PreRestoreTasks(ConnectionTypeEnum.SpfVmCloud, "Executing Pre restore Tasks");
                                 await RestoreVmAsync();
                                 HyperVRestore();
                                 successStatus = "Restore Overwrite Successful";
@@ -151,7 +151,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
                 var vmConfigData = argRepos.VMConfigDatas.FirstOrDefault(r =>
                     r.SubscriptionId == subscriptionId &&
                     r.VMName == _restoreInfo.VirtualMachineName &&
-                    r.ConnectionType == (int)ConnectionTypeEnum.HyperV);
+                    r.ConnectionType == (int)ConnectionTypeEnum.SpfVmCloud);
                 RestoreVMHelper.CheckQuota(argRepos, vmConfigData, subscriptionId, connectionType, actionMessage);
             }
         }
@@ -228,7 +228,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
                 var vmConfigData = repository.VMConfigDatas.FirstOrDefault(r =>
                         r.SubscriptionId == subscriptionId &&
                         r.VMName == _restoreInfo.VirtualMachineName &&
-                        r.ConnectionType == (int)ConnectionTypeEnum.HyperV);
+                        r.ConnectionType == (int)ConnectionTypeEnum.SpfVmCloud);
                 var spfConnection = RestoreVMHelper.GetSpfConnection(repository, subscriptionId, _restoreInfo.VirtualMachineName);
                 // The cloud id is written onto the shared restore info before the post-restoration
                 // tasks read it.

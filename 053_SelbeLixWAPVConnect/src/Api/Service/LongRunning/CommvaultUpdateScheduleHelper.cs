@@ -12,11 +12,11 @@ using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.Platforms.Commvault;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
-using Commvault.Rest.ApiModel.VM;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault;
 using SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.JsonResponses;
 
@@ -90,7 +90,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
             // Calling .Result blocks this thread until the job is created and wraps any failure in
             // an AggregateException.
             var response = Task.Run(() => createCommvaultBackupSchedule.AddVMWareBackupJob(_updatedBackupSchedule.ConnectionId,
-                ConnectionTypeEnum.VMwareVSPC, context)).Result;
+                ConnectionTypeEnum.VCenter, context)).Result;
             var updatedJobDetails = response;
 			UpdateScheduleDetail(context,subscriptionId, _createBackupScheduleIn.Name, updatedJobDetails.TaskId);
         }

@@ -23,7 +23,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
         {
             // The type is checked when the job is constructed, so a wrong type fails the caller's
             // request before any job thread starts.
-            if (connectionType != ConnectionTypeEnum.VeeamVSPC)
+            if (connectionType != ConnectionTypeEnum.Veeam)
                 throw new InvalidOperationException("Connection type can only be VeeamVSPC. Current type is " + connectionType);
 
             _restorePointIn = restorePointIn;

@@ -2,7 +2,6 @@ using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups;
 using SelbeLix.WAP.VConnect.Api.Backups.ScriptCommands;
 using SelbeLix.WAP.VConnect.Api.Service.Misc;
 using SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam;
-using Api.Backups.Objects;
 using SelbeLix.WAP.VConnect.Api.Backups.Objects;
 using SelbeLix.WAP.Common.PowerShell;
 using SelbeLix.WAP.Common.PowerShell.PsHost;

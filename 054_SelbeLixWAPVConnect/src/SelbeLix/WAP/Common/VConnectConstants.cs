@@ -462,5 +462,11 @@ namespace SelbeLix.WAP.Common
 
         public const string UnknownComputeInstanceName = "Unknown";
 
+        // Backup schedule operations and the states they set.
+        public const string Enable = "Enable";
+        public const string Disable = "Disable";
+        public const string Enabled = "Enabled";
+        public const string Disabled = "Disabled";
+
     }
 }

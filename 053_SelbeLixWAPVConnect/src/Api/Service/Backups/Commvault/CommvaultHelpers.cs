@@ -46,7 +46,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             IEnumerable<string> selectedVMs,
             SpfVmCloudConnection connection)
         {
-            var service = new HyperVVirtualMachinesService(isMobileCloudService: false);
+            var service = new HyperVVirtualMachinesService(isAdmin: false);
             var vmList = service.GetVMsForSubscription(subscriptionId, selectedVMs, connection);
             // A null or empty result is turned into an error, so callers never receive an empty
             // list.

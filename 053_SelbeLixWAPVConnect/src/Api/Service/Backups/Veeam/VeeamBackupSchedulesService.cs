@@ -42,7 +42,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
             BackupScheduleOut backupScheduleOut;
             List<BackupScheduleOut> backupSchedules = new List<BackupScheduleOut>();
             ResourceConfigsService resoucreConfigService = new ResourceConfigsService(false);
-            List<ResourceConfigData> resConfigList = resoucreConfigService.GetResourceConfigs(id, ResourceConfigType.VMBackupSchedule, repo)
+            List<ResourceConfigData> resConfigList = resoucreConfigService.GetResourceConfigs(id, ResourceConfigType.BackupSchedule, repo)
                 .Where(resCfg => resCfg.ConnectionId == backupConnectionId).ToList();
             foreach (ResourceConfigData res in resConfigList)
             {
@@ -207,11 +207,11 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
             List<ConnectionBasicInfo> result = new List<ConnectionBasicInfo>();
             if (backupSoft == HyperVConsts.VMPlatformHyperV)
             {
-                result.AddRange(list.Where(a => a.ConnectionType == (int)ConnectionTypeEnum.Veeam));
+                result.AddRange(list.Where(a => a.ConnectionType == ConnectionTypeEnum.Veeam));
             }
             else if (backupSoft == HyperVConsts.VMPlatformAzure)
             {
-                var temp = list.Where(a => a.ConnectionType == (int)ConnectionTypeEnum.Cloudian);
+                var temp = list.Where(a => a.ConnectionType == ConnectionTypeEnum.Cloudian);
                 result.AddRange(temp);
             }
             return result;
@@ -266,7 +266,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
             {
                 ResourceConfigsService resConfigService = new ResourceConfigsService(false);
                 ResourceConfigData resCfg = resConfigService.GetResourceConfig(backupScheduleIn.ResourceConfigId, repo);
-                resConfigService.UpdateResourceConfigOpStatus(resCfg, opStatus, ResourceConfigState.Normal, repo);
+                resConfigService.UpdateResourceConfigOpStatus(resCfg, opStatus, ResourceConfigState.Created, repo);
             }
 
             return new OperationResultOut() { IsSuccess = true };
@@ -281,7 +281,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
             List<BackupScheduleInfo> backupConfigs = new List<BackupScheduleInfo>();
 
             ResourceConfigsService resoucreConfigService = new ResourceConfigsService(false);
-            List<ResourceConfigData> resConfigList = resoucreConfigService.GetResourceConfigsByType(ResourceConfigType.VMBackupSchedule, repo)
+            List<ResourceConfigData> resConfigList = resoucreConfigService.GetResourceConfigsByType(ResourceConfigType.BackupSchedule, repo)
                 .Where(resCfg => resCfg.ConnectionId == connectionId).ToList();
             foreach (ResourceConfigData res in resConfigList)
             {
@@ -304,7 +304,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
             List<BackupRestorePointInfo> backupRPs = new List<BackupRestorePointInfo>();
 
             ResourceConfigsService resoucreConfigService = new ResourceConfigsService(false);
-            List<ResourceConfigData> resConfigList = resoucreConfigService.GetResourceConfigsByType(ResourceConfigType.VMBackupRestorePoint, repo)
+            List<ResourceConfigData> resConfigList = resoucreConfigService.GetResourceConfigsByType(ResourceConfigType.RestorePoint, repo)
                 .Where(resCfg => resCfg.ConnectionId == connectionId).ToList();
             foreach (ResourceConfigData res in resConfigList)
             {
@@ -332,7 +332,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
             if (resCfg.ResourceName != backupSchedule.Name) resCfg.ResourceName = backupSchedule.Name;
             ResourceConfigsService resConfigService = new ResourceConfigsService(false);
             var status = BackupJobDetailsMapper.GetBackupJobStatusEnum(backupSchedule.Status);
-            resConfigService.UpdateResourceConfigOpStatus(resCfg, status, ResourceConfigState.Normal, repo);
+            resConfigService.UpdateResourceConfigOpStatus(resCfg, status, ResourceConfigState.Created, repo);
             // The properties are rebuilt in full from the server's view of the schedule, replacing
             // what was stored.
             BackupScheduleInfo backupConfig = new BackupScheduleInfo(backupSchedule, resCfg.Id);
@@ -404,7 +404,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
                         ResourceConfigIn resCfgIn = new ResourceConfigIn()
                         {
                             ResourceName = backupInfo.Name,
-                            ResourceType = ResourceConfigType.VMBackupSchedule,
+                            ResourceType = ResourceConfigType.BackupSchedule,
                             SubscriptionId = subId,
                             ResourceGroupName = rg.Name,
                             ConnectionId = backupConnectionId,
@@ -423,7 +423,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
                     resConfigService.UpdateResourceConfigProperties(resCfg, backupConfig, repo);
 
                     var opStatus = BackupJobDetailsMapper.GetBackupJobStatusEnum(backupInfo.Status);
-                    resConfigService.UpdateResourceConfigOpStatus(resCfg, opStatus, ResourceConfigState.Normal, repo);
+                    resConfigService.UpdateResourceConfigOpStatus(resCfg, opStatus, ResourceConfigState.Created, repo);
                 }
             }
 
@@ -440,7 +440,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
                         // kept, not deleted, so a job that comes back later is matched again by
                         // its schedule Id.
                         ResourceConfigData resCfg = resConfigService.GetResourceConfig(backupCfg.ResourceConfigId, repo);
-                        resConfigService.UpdateResourceConfigOpStatus(resCfg, ResourceConfigOperationStatus.Missing, ResourceConfigState.Missing, repo);
+                        resConfigService.UpdateResourceConfigOpStatus(resCfg, ResourceConfigOperationStatus.Missing, ResourceConfigState.Error, repo);
                     }
                 }
             }
@@ -487,7 +487,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
                         ResourceConfigIn resCfgIn = new ResourceConfigIn()
                         {
                             ResourceName = backupInfo.Name,
-                            ResourceType = ResourceConfigType.VMBackupRestorePoint,
+                            ResourceType = ResourceConfigType.RestorePoint,
                             SubscriptionId = subId,
                             ResourceGroupName = rg.Name,
                             ConnectionId = backupConnectionId,
@@ -504,7 +504,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
                     resConfigService.UpdateResourceConfigProperties(resCfg, backupConfig, repo);
                     // Every restore point seen on the server is forced back to Existing and
                     // Normal. This also revives records an earlier sync had marked missing.
-                    resConfigService.UpdateResourceConfigOpStatus(resCfg, ResourceConfigOperationStatus.Existing, ResourceConfigState.Normal, repo);
+                    resConfigService.UpdateResourceConfigOpStatus(resCfg, ResourceConfigOperationStatus.Existing, ResourceConfigState.Created, repo);
                 }
             }
 
@@ -519,7 +519,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
                     if (bj == null)
                     {
                         ResourceConfigData resCfg = resConfigService.GetResourceConfig(backupCfg.ResourceConfigId, repo);
-                        resConfigService.UpdateResourceConfigOpStatus(resCfg, ResourceConfigOperationStatus.Missing, ResourceConfigState.Missing, repo);
+                        resConfigService.UpdateResourceConfigOpStatus(resCfg, ResourceConfigOperationStatus.Missing, ResourceConfigState.Error, repo);
                     }
                 }
             }

@@ -9,9 +9,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
     using System;
     using System.Linq;
 
-    using Api.Backups.Commands.SubCommands;
     using Api.Backups.ScriptCommands;
-    using Api.Backups.Veeam;
     using WAP.Common.PowerShell;
 
     /// <summary>
@@ -41,7 +39,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
             var existingBackupJobObjects = script.GetResult(queueTask).Details;
             // Entries without a Uid are dropped, so they are never compared and never removed by
             // this sync.
-            var existingVMIDList = existingBackupJobObjects.Where(x => x.Uid != null).Select(t => t.Uid).ToList(); //reading existing VMIDs from backups
+            var existingVMIDList = existingBackupJobObjects.Where(x => x.ObjectId != null).Select(t => t.ObjectId).ToList(); //reading existing VMIDs from backups
             var selectedVMIDList = input.VirtualMachines;
             
             //vms to be add in backup
@@ -82,7 +80,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
                     {
                         // This lookup always finds an entry, since vmId came from
                         // existingBackupJobObjects through existingVMIDList.
-                        var existingBackupJobObject = existingBackupJobObjects.Where(job => vmId.Equals(job.Uid)).FirstOrDefault();
+                        var existingBackupJobObject = existingBackupJobObjects.Where(job => vmId.Equals(job.ObjectId)).FirstOrDefault();
                         vmListToRemove.Add(new HyperVVirtualMachine() { Id = vmId, Name = existingBackupJobObject.Name, Path = existingBackupJobObject.Location });
                     }
                 }

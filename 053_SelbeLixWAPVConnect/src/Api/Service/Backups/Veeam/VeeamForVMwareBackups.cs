@@ -11,9 +11,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
     using System.Data.Entity;
     using System.Linq;
 
-    using Api.Backups.Commands.SubCommands;
     using Api.Backups.ScriptCommands;
-    using Api.Backups.Veeam;
     using SelbeLix.WAP.VConnect.Api.Data;
     using WAP.Common.PowerShell;
 
@@ -44,10 +42,10 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
 
             // Entries without a Uid are dropped, so they are never compared and never removed by
             // this sync.
-            var existingVMIDList = scriptAllList.GetResult(queueAllTask).Details.Where(x => x.Uid != null).Select(q => q.Uid).ToList(); //reading existing VMIDs from backups
+            var existingVMIDList = scriptAllList.GetResult(queueAllTask).Details.Where(x => x.ObjectId != null).Select(q => q.ObjectId).ToList(); //reading existing VMIDs from backups
             // GetSelectedVMs throws when nothing valid is selected, so an empty selection never
             // reaches the remove step and never empties the job.
-            var selectedVMIDList = VeeamHelpers.GetSelectedVMs(context, subscriptionId, input.VirtualMachines).Select(x => x.Id).ToList(); //get selected vmids
+            var selectedVMIDList = VeeamHelpers.GetSelectedVMs(context, subscriptionId, input.VirtualMachines).Select(x => x.VMId).ToList(); //get selected vmids
 
             //vms to be add in backup
             var vmidListToAdd = selectedVMIDList.Except(existingVMIDList).ToList();

@@ -1,0 +1,122 @@
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+
+namespace SelbeLix.WAP.VConnect.Api.Service
+{
+    /// <summary>
+    /// Messages of the backup schedule services.
+    /// </summary>
+    public static class StringConstants
+    {
+        public const string FeatureNotLicensed = "The feature is not licensed.";
+        public const string BackupScheduleExists = "A backup schedule with this name already exists in subscription {0}.";
+        public const string BackupScheduleCreateFail = "Failed to create the backup schedule: ";
+        public const string BackupScheduleEditFail = "Failed to update the backup schedule: ";
+        public const string BackupScheduleDeleteFail = "Failed to delete the backup schedule: ";
+        public const string BackupScheduleRunFail = "Failed to run the backup schedule: {0} {1} {2}";
+        public const string BackupScheduleInvalidOperation = "The backup schedule operation is not valid.";
+        public const string BackupScheduleConnectionInvalid = "The backup connection is not valid.";
+        public const string BackupSchedulesNotSupported = "Backup schedules are not supported on this connection.";
+        public const string PlatformConnectionNotFound = "No platform connection found for subscription ";
+        public const string PlatformConnectionTypeInvalid = "The platform connection type is not valid for backups.";
+    }
+
+    /// <summary>
+    /// Messages of the Veeam backup job scripts.
+    /// </summary>
+    public static class ResourceStrings
+    {
+        public const string VeeamBackupScheduleNoVMSelected = "No virtual machine is selected for the backup schedule.";
+        public const string VeeamBackupScheduleNoMachineNames = "Could not read the virtual machines of the backup job: ";
+        public const string VeeamAddBackupJobObjectError = "Could not add the virtual machines to the backup job: ";
+        public const string VeeamRemoveBackupJobObjectError = "Could not remove the virtual machines from the backup job: ";
+    }
+
+    /// <summary>
+    /// Messages and titles of the restore point operations.
+    /// </summary>
+    public static class VConnectResource
+    {
+        public const string ConnectionIsNotValid = "The backup connection is not valid.";
+        public const string ErrorFetchingRestorePoint = "Error fetching the restore points: ";
+        public const string CannotFindRestorePointError = "The restore point was not found.";
+        public const string ErrorBackupRestoreVM = "Error restoring the virtual machine: ";
+        public const string ErrorRestorePointDelettion = "The restore point could not be deleted.";
+        public const string ErrorRestorePointDelettionNotSupported = "Deleting restore points is not supported on this connection.";
+        public const string BackupRestoreVMInplaceOperationTitle = "Restore VM to its original location";
+        public const string BackupRestoreVMAlternateOperationTitle = "Restore VM to a new location";
+        public const string RemoveRestorePointOperationTitle = "Remove restore point";
+    }
+
+    public static class VConnectModule
+    {
+        public const string Backups_InplaceRestore = "Backups_InplaceRestore";
+        public const string Backups_AlternateRestore = "Backups_AlternateRestore";
+    }
+
+    public static class RestoreModeType
+    {
+        public const string Inplace = "inplace";
+    }
+
+    public static class AppMessageConstants
+    {
+        public const string ErrorGetVmCloudBackupConnection = "Error reading the VM cloud backup connections: {0}";
+    }
+
+    /// <summary>
+    /// VM platform names as the backup schedules carry them (Azure VMs back up to Cloudian).
+    /// </summary>
+    public static class HyperVConsts
+    {
+        public const string VMPlatformHyperV = VConnectConstants.HyperVVMPlatform;
+        public const string VMPlatformAzure = "Azure";
+    }
+
+    public static class VMPlatforms
+    {
+        public const string HyperV = VConnectConstants.HyperVVMPlatform;
+    }
+
+    public static class BackupJobConstants
+    {
+        public const string VmPlatformHyperv = VConnectConstants.HyperVVMPlatform;
+        public const string VmPlatformVmware = VConnectConstants.VMwareVMPlatform;
+        /// <summary>The subscription connection's navigation property to its platform connection.</summary>
+        public const string ConnectionProperty = "Connection";
+    }
+
+    public static class ResourceConfigGroups
+    {
+        public const string VConnectResourceConfigGroup = "Default"; // the default resource group (ResourceGroupInfo.DefaultResourceGroupName) ensured before a backup config is added
+    }
+
+    /// <summary>
+    /// The user the configuration seed stores on the connections it creates.
+    /// </summary>
+    public static class CommonConsts
+    {
+        public const string SystemUser = "VConnect Configuration Seed";
+    }
+
+    /// <summary>
+    /// Custom properties of the platform and subscription connections naming their backup connections.
+    /// </summary>
+    public static class ProvisioningConstants
+    {
+        public const string BackupConnectionType = "BackupConnectionType";
+        public const string BackupConnectionId = VConnectConstants.CustomProperties.BackupConnections;
+    }
+
+    public static class BackupConstants
+    {
+        public const string BACKUP_CONNECTIONS_KEY_NAME = VConnectConstants.CustomProperties.BackupConnections;
+    }
+
+    public static class T001ProviderConstants
+    {
+        public const ConnectionTypeEnum COMMVAULT_CONN_TYPE = ConnectionTypeEnum.Commvault;
+        public const ConnectionTypeEnum VEEAM_BACKUP_CONN_TYPE = ConnectionTypeEnum.Veeam;
+        public const string ERROR_PREFIX = "Error: ";
+    }
+}

@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using SelbeLix.WAP.VConnect.DataContracts.DataDomain;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+
+namespace SelbeLix.WAP.VConnect.Platforms.DataDomain
+{
+    /// <summary>
+    /// A stored Data Domain connection (management URL and login) read from its platform connection.
+    /// </summary>
+    public class DataDomainConnection : DataDomainConnectionIn
+    {
+        public DataDomainConnection(IConnectionData data) : base(data) { }
+    }
+
+    /// <summary>
+    /// Storage used by one tenant unit of a Data Domain appliance; the tenant unit is named after the subscription.
+    /// </summary>
+    public class DataDomainUsageDetail
+    {
+        public string TenantUnitName { get; set; }
+        public string TenantUnitId { get; set; }
+        public string TenantName { get; set; }
+        public double TotalStorageSize { get; set; }
+    }
+
+    /// <summary>
+    /// Talks to a Data Domain appliance's management REST endpoint with the connection's login.
+    /// </summary>
+    public class DataDomainManager
+    {
+        private readonly DataDomainConnection connection;
+
+        public DataDomainManager(DataDomainConnection connection)
+        {
+            this.connection = connection;
+        }
+
+        /// <summary>
+        /// Reads the appliance's tenant units and returns the usage of those named after one of the given subscriptions.
+        /// </summary>
+        public async Task<List<DataDomainUsageDetail>> GetAllDataDomainUsages(List<string> subscriptionIds)
+        {
+            using (var client = new HttpClient { BaseAddress = new Uri(connection.ServerUrl.TrimEnd('/') + "/") })
+            {
+                var login = Convert.ToBase64String(Encoding.UTF8.GetBytes(connection.UserName + ":" + connection.Password));
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", login);
+                var response = await client.GetAsync("tenant-units");
+                response.EnsureSuccessStatusCode();
+                var units = JsonConvert.DeserializeObject<List<DataDomainUsageDetail>>(await response.Content.ReadAsStringAsync()) ?? new List<DataDomainUsageDetail>();
+                return units.Where(u => subscriptionIds.Contains(u.TenantUnitName)).ToList();
+            }
+        }
+    }
+}
