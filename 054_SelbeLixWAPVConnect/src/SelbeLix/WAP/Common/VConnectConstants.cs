@@ -476,5 +476,11 @@ namespace SelbeLix.WAP.Common
         public const string VMPropertyRuntimeDevicePrefix = "StorageGB";
         public const string PlatformLicenseFeatureName = "MaxVMs";
 
+        // Backup schedule operations and the states they set.
+        public const string Enable = "Enable";
+        public const string Disable = "Disable";
+        public const string Enabled = "Enabled";
+        public const string Disabled = "Disabled";
+
     }
 }
