@@ -21,6 +21,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
 using Newtonsoft.Json;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data;
 using SelbeLix.Operations.Persistence.Sql;
+using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.Api.Engine;
 using SelbeLix.WAP.VConnect.Common.Cache;
 

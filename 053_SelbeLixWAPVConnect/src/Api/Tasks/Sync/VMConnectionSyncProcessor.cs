@@ -312,7 +312,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
             CallLogIn data = new CallLogIn
             {
                 TrackingId = Guid.NewGuid().ToString(),
-                CallingUserId = VirtualMachinesService.GetAbbreviatedUserAccountName(),
+                CallingUserId = Environment.UserName,
                 CallingMethodName = callingMethod,
                 TargetResourceName = itemName,
                 SubscriptionId = subscriptionId,
