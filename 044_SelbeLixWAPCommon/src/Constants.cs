@@ -138,5 +138,26 @@ namespace SelbeLix.WAP.Common
             public const string HYPER_V = "HYPER_V";
             public const string COMMSERVE_HYPER_V_VMWARE = "COMMSERVE_HYPER_V_VMWARE";
         }
+
+        // VM grid sort columns (the grid's names) and the VMConfigSubscription paths they sort by.
+        public const string VMNameUIProp = "VMName";
+        public const string HostingPhysicalServerUIProp = "HostingPhysicalServer";
+        public const string PublicIpAddressUIProp = "PublicIpAddress";
+        public const string IpGeographyUIProp = "IpGeography";
+        public const string OperatingSystemUIProp = "OperatingSystem";
+        public const string AdminEmailUIProp = "AdminEmail";
+        public const string EnabledUIProp = "Enabled";
+        public const string VMConfigProp = "VMConfig";
+        public const string SubUIProp = "Sub";
+        public const string VMConfigDataVMRuntimeProp = "VMConfig.VMRuntime";
+        public const string VMNameProp = "VMName";
+        public const string VMConfigCustomPropertiesStringProp = "CustomPropertiesString";
+        public const string IpAddressProp = "IpAddress";
+        public const string GuestFullNameProp = "GuestFullName";
+        public const string AdminIdProp = "AdminId";
+        public const string CurrentStateProp = "CurrentState";
+        public const string VMConfigComputeInstanceProp = "ComputeInstance";
+        public const string SortPropertyMappingNotFoundForGivenProperty = "No sort mapping for the grid property ";
+        public const string MemSlider = "MemSlider";
     }
 }

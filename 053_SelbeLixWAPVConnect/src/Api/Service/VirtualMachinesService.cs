@@ -157,7 +157,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             IVMConfigData config = context.GetVMConfig(vmConfig.SubscriptionId, vmConfig.Id);
             switch (vmConfig.ConnectionType)
             {
-                case ConnectionTypeEnum.HyperV:
+                case ConnectionTypeEnum.SpfVmCloud:
                 case ConnectionTypeEnum.VSphere:
 
                     // Nothing changes when cores and memory already equal the current instance.
@@ -190,7 +190,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                         config.ComputeInstanceId = ci.Id;
                     }
                     break;
-                case ConnectionTypeEnum.VirtualizationSystemBase:
+                case ConnectionTypeEnum.Custom:
                     break;
 
                 default:
@@ -217,7 +217,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 vMRuntimeData.ConfigMemoryMB = (int)vmInfo.ConfigMemoryMB;
                 vMRuntimeData.ConfigNumCpu = vmInfo.ConfigNumCpu;
                 if (!string.IsNullOrEmpty(vmInfo.HostName))
-                    vMRuntimeData.SetCustomProperty(DataWithCustomPropertyStrings.HostName, vmInfo.HostName);
+                    vMRuntimeData.SetCustomProperty(VMCustomProperty.RuntimeVMHostName, vmInfo.HostName);
                 if (!string.IsNullOrEmpty(vmInfo.GuestFamily))
                     vMRuntimeData.GuestFamily = vmInfo.GuestFamily;
                 if (!string.IsNullOrEmpty(vmInfo.GuestFullName))
@@ -244,7 +244,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 if (vMRuntimeData.LastUpdatedTime == DateTime.MinValue) vMRuntimeData.LastUpdatedTime = DateTime.UtcNow;
 
                 if (!string.IsNullOrEmpty(vmInfo.VmMor))
-                    vMRuntimeData.SetCustomProperty(DataWithCustomPropertyStrings.VmMor, vmInfo.VmMor);
+                    vMRuntimeData.SetCustomProperty(CustomPropertyConstants.VMMorVmid, vmInfo.VmMor);
             }
             else
             {
@@ -270,8 +270,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 };
                 // New records always get HostName and VmMor, even when they are empty. Existing
                 // records get them only when they are non-empty.
-                vMRuntimeData.SetCustomProperty(DataWithCustomPropertyStrings.HostName, vmInfo.HostName);
-                vMRuntimeData.SetCustomProperty(DataWithCustomPropertyStrings.VmMor, vmInfo.VmMor);
+                vMRuntimeData.SetCustomProperty(VMCustomProperty.RuntimeVMHostName, vmInfo.HostName);
+                vMRuntimeData.SetCustomProperty(CustomPropertyConstants.VMMorVmid, vmInfo.VmMor);
 
                 //  Can't be empty for vmware vm.
                 if (vMRuntimeData.LastUpdatedTime == DateTime.MinValue) vMRuntimeData.LastUpdatedTime = DateTime.UtcNow;
@@ -349,14 +349,14 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             switch (p)
             {
                 case Vim25Api.VirtualMachineToolsStatus.toolsNotInstalled:
-                    return VirtualMachineToolsStatus.NotInstalled;
+                    return VirtualMachineToolsStatus.toolsNotInstalled;
                 case Vim25Api.VirtualMachineToolsStatus.toolsNotRunning:
-                    return VirtualMachineToolsStatus.NotRunning;
+                    return VirtualMachineToolsStatus.toolsNotRunning;
                 case Vim25Api.VirtualMachineToolsStatus.toolsOk:
-                    return VirtualMachineToolsStatus.Ok;
+                    return VirtualMachineToolsStatus.toolsOk;
                 case Vim25Api.VirtualMachineToolsStatus.toolsOld:
                 default:
-                    return VirtualMachineToolsStatus.Old;
+                    return VirtualMachineToolsStatus.toolsOld;
             }
         }
         /// <summary>
@@ -369,10 +369,10 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 case Vim25Api.VirtualMachinePowerState.poweredOn:
                     return ResourceRuntimeState.Running;
                 case Vim25Api.VirtualMachinePowerState.suspended:
-                    return ResourceRuntimeState.Paused;
+                    return ResourceRuntimeState.Suspended;
                 case Vim25Api.VirtualMachinePowerState.poweredOff:
                 default:
-                    return ResourceRuntimeState.Off;
+                    return ResourceRuntimeState.Stopped;
             }
         }
 
@@ -385,7 +385,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             switch (p.ToLower())
             {
                 case "off":
-                    return ResourceRuntimeState.Off;
+                    return ResourceRuntimeState.Stopped;
                 case "poweredon":
                 case "starting":
                 case "running":
@@ -393,7 +393,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     return ResourceRuntimeState.Running;
                 case "paused":
                 default:
-                    return ResourceRuntimeState.Paused;
+                    return ResourceRuntimeState.Suspended;
             }
         }
 
@@ -471,12 +471,12 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         public static IVMConfigData CreateNewVMConfigData(PlatformConnectionData pc, IEnumerable<IComputeInstanceData> computeInstances, string subscriptionId, SimpleClient.VMInfo vm, string vmCustomPropsString, string message, IVConnectRepository context, IVMConfigData existingVMDataConfig = null, string ownerUserId = null)
         {
             var cis = computeInstances.ToList();
-            var computeInstance = cis.Where(i => i.DefaultMemSize == vm.ConfigMemoryMB && i.CPUCores == vm.ConfigNumCpu).OrderBy(i => i.DateAdded).FirstOrDefault();
+            var computeInstance = cis.Where(i => i.MemoryMB == vm.ConfigMemoryMB && i.CPUCores == vm.ConfigNumCpu).OrderBy(i => i.CreatedDate).FirstOrDefault();
 
             if (computeInstance == null)
             {
                 // should not be null because we added default instance by giving specific number of CPU Cores
-                computeInstance = cis.OrderByDescending(i => i.DateAdded).First();
+                computeInstance = cis.OrderByDescending(i => i.CreatedDate).First();
             }
             return CreateNewVMConfigData(pc, computeInstance, subscriptionId, vm, vmCustomPropsString, message, context, existingVMDataConfig, ownerUserId);
         }
@@ -492,8 +492,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             var vmConfig = new VMConfigData
             {
                 CreateTime = DateTime.UtcNow,
-                CurrentState = ResourceConfigState.Running, //  We are populating the VM config because the VM exists
-                DesiredState = ResourceConfigState.Running, //  We are populating the VM config because the VM exists
+                CurrentState = ResourceConfigState.Created, //  We are populating the VM config because the VM exists
+                DesiredState = ResourceConfigState.Created, //  We are populating the VM config because the VM exists
                 LastConfigUpdatedTime = DateTime.UtcNow,
                 LastOperationMessage = message,
                 LastOperationTime = DateTime.UtcNow,
@@ -596,8 +596,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         private static List<VMTemplateDef> GetVMTemplateDefs(ISubscriptionConnectionsData subConnection, IVConnectRepository repo)
         {
             // we get the compute instances from the repo in a separate call. the templates have default sizes, but we need to update the values from the ci
-            var templates = repo.GetVMTemplateDefs(subConnection.ConnectionId).ToList<IVSphereVMTemplateDefData>();
-            var mappedTemplates = VMTemplateDefsService.MapVMTemplates(FilterTemplateDefs(subConnection, templates));
+            var templates = repo.GetVMTemplateDefs(subConnection.ConnectionId, true).ToList<IVSphereVMTemplateDefData>();
+            var mappedTemplates = VMTemplateDefsService.MapVMTemplates(FilterTemplateDefs(subConnection, templates), repo.GetComputeInstances().ToList());
 
             return mappedTemplates;
         }
@@ -642,9 +642,9 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             {
                 var vmConfigData = context.GetVMConfig(subscriptionId, input.VmConfigDataId);
                 //  Must be on manual operation failed state and desired state of deploy, to be reset in Manage VM screen.
-                if (vmConfigData.CurrentState == ResourceConfigState.ManualOperationNeeded || vmConfigData.OperationStatus == ResourceConfigOperationStatus.Failed)
+                if (vmConfigData.CurrentState == ResourceConfigState.Error || vmConfigData.OperationStatus == ResourceConfigOperationStatus.Failed)
                 {
-                    if (vmConfigData.DesiredState == ResourceConfigState.Running)
+                    if (vmConfigData.DesiredState == ResourceConfigState.Created)
                     {
                         // Look up the deployment data
                         // Update all statuses to pending
@@ -654,25 +654,25 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                             throw new ApplicationException(string.Format(ErrorMessages.OperationsDeploymentNotFound, input.VmConfigDataId));
                         }
 
-                        deployment.Status = Operations.Common.DeploymentStatus.Processing;
+                        deployment.Status = SelbeLix.Operations.Common.DeploymentStatus.Running;
 
                         // Only Failed and FailedFinal operations are reset. Operations in other
                         // states keep their status and retry count.
                         foreach (var operation in deployment.Operations)
                         {
-                            if (operation.ExecutionStatus == Operations.Common.OperationExecutionStatus.Failed || operation.ExecutionStatus == Operations.Common.OperationExecutionStatus.FailedFinal)
+                            if (operation.ExecutionStatus == SelbeLix.Operations.Common.OperationExecutionStatus.Error)
                             {
                                 //  When users click retry, reset a few fields, and off we go, running operation.
-                                operation.ExecutionStatus = Operations.Common.OperationExecutionStatus.Processing;
+                                operation.ExecutionStatus = SelbeLix.Operations.Common.OperationExecutionStatus.Running;
                                 operation.RetryCount = 0;
                             }
 
                         }
                         // The VM goes back to CreateRequested and InProgress so that the
                         // deployment runs again.
-                        vmConfigData.CurrentState = ResourceConfigState.CreateRequested;
+                        vmConfigData.CurrentState = ResourceConfigState.Configuring;
                         vmConfigData.OperationStatus = ResourceConfigOperationStatus.InProgress;
-                        context.UpdateVMConfigLastOperation(vmConfigData, updatedBy: "Admin");
+                        context.UpdateVMConfigLastOperation(vmConfigData, "Admin");
 
 
                         // The cache is invalidated so that readers see the reset state.
@@ -703,10 +703,9 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                                     i => new ComputeInstanceOut
                                     {
                                         CPUCores = i.CPUCores,
-                                        DefaultMemSize = i.DefaultMemSize,
                                         Category = i.Category,
                                         ComputeInstanceGroup = i.ComputeInstanceGroup,
-                                        DateAdded = i.DateAdded,
+                                        CreatedDate = i.CreatedDate,
                                         Description = i.Description,
                                         Id = i.Id,
                                         MemoryMB = i.MemoryMB,
@@ -782,7 +781,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 query = query.Skip(options.Skip ?? 0).Take(options.Take ?? 25);
 
                 var data = query.ToList();
-                result.items = MapVMInfo(data, subscriptionId, screenshotBase, imageBase, context, options: options);
+                result.items = MapVMInfo(data, subscriptionId, screenshotBase, imageBase, context);
             }
 
             return result;
@@ -881,7 +880,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         /// </summary>
         public byte[] GetScreenShot(string subscriptionId, ScreenshotInput input)
         {
-            VConnectLicenseManager.CheckFeatureLicenseViolations(SelbeLix.WAP.VConnect.Api.License.Features.Names.Screenshots);
+            VConnectLicenseManager.CheckFeatureLicenseViolations(VConnectLicenseManager.Features.Names.Screenshots);
 
             AssertSubscriptionId(subscriptionId);
 
@@ -976,7 +975,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 }
                 else
                 {
-                    result = ParamDefHelper.ConvertParamDefToUserInput(paramDef);
+                    result = ParamDefHelper.ConvertParamDefToUserInput(paramDef, null);
                 }
 
                 return result;
@@ -1284,7 +1283,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
         public IVMConfigData CreateVMConfig(string subscriptionId, CreateVMConfigInput input, string currentUserName, IVConnectRepository context)
         {
-            var maxCount = context.GetAllVMConfigs().Count(p => p.CurrentState != ResourceConfigState.Delete && p.ConnectionType != ConnectionTypeEnum.Aws);       // AWS platform VMs don't count
+            var maxCount = context.GetAllVMConfigs().Count(p => p.CurrentState != ResourceConfigState.Deleted && p.ConnectionType != ConnectionTypeEnum.Aws);       // AWS platform VMs don't count
             string vmName;
             try
             {
@@ -1477,7 +1476,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 // matches, so the rest of the method works from ComputeInstanceId.
                 if (input.IsHotUpdate)
                 {
-                    var computeInstance = context.GetComputeInstance(input.CPUCores, input.MemoryMB);
+                    var computeInstance = context.GetComputeInstance(input.CPUCores, input.MemoryMB, null);
                     if (computeInstance == null)
                     {
                         computeInstance = context.AddCustomComputeInstanceIfNotExists(input.CPUCores, input.MemoryMB);
@@ -1722,7 +1721,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 using (var context = _vConnectRepoFactory.Create())
                 {
                     var vmConfigs = context.VMConfigDatas.Where(vm => vm.SubscriptionId == subscriptionId
-                                                                    && (int)vm.CurrentState != (int)ResourceConfigState.Delete).ToList();
+                                                                    && (int)vm.CurrentState != (int)ResourceConfigState.Deleted).ToList();
 
                     // Count and ElementAt are read again on every pass because vmConfigs is
                     // replaced inside the loop.
@@ -1736,7 +1735,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                             // marked here.
                             VMConfigData validVm = vmConfigs.FirstOrDefault(vm =>
                                                                 vm.VMName == vmToUpdate.VMName
-                                                                && vm.CurrentState != ResourceConfigState.Delete
+                                                                && vm.CurrentState != ResourceConfigState.Deleted
                                                                 && vm.UniqueId == null);
 
                             //  If the data doesn't have a uniqueId it wasn't discovered from vCenter, so our duplicate check: VMName, CurrentState != Delete, and UniqueId null, passes.
@@ -1745,8 +1744,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                                 validVm.UpdatedByUser = userName;
                                 //  Must force deletion.
                                 validVm.OperationStatus = ResourceConfigOperationStatus.Succeeded;
-                                validVm.DesiredState = ResourceConfigState.Delete;
-                                validVm.CurrentState = ResourceConfigState.Delete;
+                                validVm.DesiredState = ResourceConfigState.Deleted;
+                                validVm.CurrentState = ResourceConfigState.Deleted;
                                 // SqlDateTime.MinValue is the smallest value a SQL datetime column
                                 // accepts. DateTime.MinValue lies below that range and would fail
                                 // on save.
@@ -1759,7 +1758,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
                                 // but changing the state in the db would cause the current loop to break because we are using the all config elements instead
                                 vmConfigs = context.VMConfigDatas.Where(vm => vm.SubscriptionId == subscriptionId
-                                                                    && (int)vm.CurrentState != (int)ResourceConfigState.Delete).ToList();
+                                                                    && (int)vm.CurrentState != (int)ResourceConfigState.Deleted).ToList();
                                 // The list was just queried again without the VM now marked
                                 // Delete, so every later entry has moved down one place. Stepping
                                 // i back makes the next pass read index i again instead of
@@ -1814,7 +1813,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
                 var deployment = new DeploymentData(new MigrateVmBetweenSubscriptionsTemplate(vmConfig.VMName, vmConfig.ConnectionId, vmConfig.Id,
                                         uniqueId, newSubscription.SubscriptionId, newSubscription.AdminId, folderName, newSubscription.RootFolderPathForVMFolders, vmConfig.SubscriptionId, userName,
-                                        vmDetail.ResourcePoolName, vmDetail.FolderName, vmDetail.RootFolderPath, templatesLocation).GetDeploymentData());
+                                        vmDetail.ResourcePoolName, vmDetail.FolderName, vmDetail.RootFolderPath, templatesLocation, VConnectConstants.VCenterMigrateVMBetweenSubscriptionsTemplateFileName).GetDeploymentData());
 
                 context.Deployments.Add(deployment);
                 context.SaveChanges();

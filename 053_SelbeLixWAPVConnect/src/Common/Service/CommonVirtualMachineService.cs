@@ -28,7 +28,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using VConnect = SelbeLix.WAP.VConnect.Public.Contracts;
 using ParamVal = SelbeLix.WAP.Common.ParamVal;
 
 
@@ -173,7 +172,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
             ISubscriptionConnectionsData connInfo, List<VMTemplateDefData> baseDefs)
         {
             List<VMTemplateDefData> supportedVmTemplateDefs = new List<VMTemplateDefData>();
-            var connCustomProps = connInfo.GetCustomProperty(VConnect.CustomPropertyConstants.VirtualMachineTemplateIds);
+            var connCustomProps = connInfo.GetCustomProperty(CustomPropertyConstants.VirtualMachineTemplateIds);
 
             if (string.IsNullOrEmpty(connCustomProps))
             {
@@ -246,9 +245,9 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                     resourceTemplates.AddRange(tenantOnlyTemplates);
 
                     //load all resource templates of this subscription
-                    var templates = context.SubscriptionResourceTemplates.Include(nameof(ResourceTemplateData))
+                    var templates = context.SubscriptionResourceTemplates.Include(t => t.ResourceTemplate)
                             .Where(srt => srt.SubscriptionId == subscriptionId).ToList();
-                    resourceTemplates.AddRange(templates.Select(t => t.ResourceTemplateData));
+                    resourceTemplates.AddRange(templates.Select(t => t.ResourceTemplate));
                 }
 
                 // Template options are built once before the loop, since every operation template
@@ -263,19 +262,19 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                     // TemplateType comes out as ARM.
                     switch (resourceTemplateData.TemplateType)
                     {
-                        case ResourceTemplateType.ARM:
+                        case ResourceTemplateType.ArmTemplate:
                             p = GetArmResourceTemplateParamDef(resourceTemplateData);
                             options.ResourceTemplates.Add(p);
                             break;
-                        case ResourceTemplateType.OperationTemplate:
+                        case ResourceTemplateType.VConnectVmTemplate:
                             p = GetOperationTemplateParamDef(vmTemplateOptions, resourceTemplateData);
                             options.ResourceTemplates.Add(p);
                             break;
-                        case SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates.ResourceTemplateType.VMImage:
+                        case SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates.ResourceTemplateType.VmImages:
                             p = GetVmImageTemplateParamDef(resourceTemplateData);
                             options.ResourceTemplates.Add(p);
                             break;
-                        case ResourceTemplateType.MDP:
+                        case ResourceTemplateType.AzureResourceManager:
                             p = GetArmResourceTemplateParamDef((resourceTemplateData));
                             options.ResourceTemplates.Add(p);
                             break;
@@ -297,7 +296,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                 ResourceTemplateId = resourceTemplateData.Id,
                 ResourceTemplateName = resourceTemplateData.Name,
                 Description = resourceTemplateData.Name,
-                TemplateType = ResourceTemplateType.VMImage,
+                TemplateType = ResourceTemplateType.VmImages,
                 Params = paramDef,
             };
             return resourceTemplateParamDef;
@@ -313,7 +312,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                 ResourceTemplateId = resourceTemplateData.Id,
                 ResourceTemplateName = resourceTemplateData.Name,
                 Description = resourceTemplateData.Name,
-                TemplateType = ResourceTemplateType.ARM,
+                TemplateType = ResourceTemplateType.ArmTemplate,
                 Params = new ParamDef(),
             };
             var paramsList = GetArmTemplateParameters(resourceTemplateData);
@@ -376,7 +375,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                 else if (parameter.Value.DefaultValue == null && parameter.Key.EndsWith(ParamDefNames.TemplateVmId, StringComparison.InvariantCultureIgnoreCase))
                 {
                     p.OptionValues.AddRange(vmTemplateOptions);//Choice type should only be used for dropdown
-                    p.Type = ParameterType.Choice;
+                    p.Type = Parameter.OptionType;
                 }
                 paramDef.Sections[0].Categories[0].Parameters.Add(p);
             }
@@ -385,7 +384,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                 ResourceTemplateId = template.Id,
                 ResourceTemplateName = template.Name,
                 Description = templateJProps.Description,
-                TemplateType = ResourceTemplateType.OperationTemplate,
+                TemplateType = ResourceTemplateType.VConnectVmTemplate,
                 Params = paramDef
             };
             return result;
@@ -435,14 +434,14 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                 var deployments = context.Deployments.Where(dep => dep.ResourceId == (data.Id.ToString())
                                 && dep.Status != DeploymentStatus.Succeeded
                                 && dep.Status != DeploymentStatus.Failed
-                                && dep.Status != DeploymentStatus.PartiallySucceeded
-                                 && dep.Status != DeploymentStatus.Canceled
+                                && dep.Status != DeploymentStatus.Completed
+                                 && dep.Status != DeploymentStatus.CanceledByUser
                                 );
 
                 List<long> deploymentIds = new List<long>();
                 foreach (DeploymentData dep in deployments)
                 {
-                    dep.Status = DeploymentStatus.Canceled;
+                    dep.Status = DeploymentStatus.CanceledByUser;
                     deploymentIds.Add(dep.DeploymentId);
                 }
                 // Deployment statuses are saved before their operations are touched, and the ids
@@ -453,14 +452,14 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                 foreach (long depId in deploymentIds)
                 {
                     var operations = context.Operations.Where(op => op.DeploymentId == depId
-                                                   && op.ExecutionStatus != OperationExecutionStatus.Succeeded
-                                                   && op.ExecutionStatus != OperationExecutionStatus.Failed
-                                                   && op.ExecutionStatus != OperationExecutionStatus.PartiallySucceeded
-                                                   && op.ExecutionStatus != OperationExecutionStatus.Canceled);
+                                                   && op.ExecutionStatus != OperationExecutionStatus.Completed
+                                                   && op.ExecutionStatus != OperationExecutionStatus.Error
+                                                   && op.ExecutionStatus != OperationExecutionStatus.CanceledByTimeout
+                                                   && op.ExecutionStatus != OperationExecutionStatus.CanceledByUser);
 
                     foreach (OperationData op in operations)
                     {
-                        op.ExecutionStatus = OperationExecutionStatus.Canceled;
+                        op.ExecutionStatus = OperationExecutionStatus.CanceledByUser;
                         op.LastOperationMessage = $"Canceled by force delete";
                         op.LastOperationTime = DateTime.UtcNow;
                     }
@@ -629,14 +628,14 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                 if (!networkTypes.Contains(networkType))
                     networkTypes.Add(networkType);
             }
-            var r = context.GetComputeInstance(1, 256)?.Id; 
+            var r = context.GetComputeInstance(1, 256, null)?.Id; 
 
             var computeInstances = context.ComputeInstances.Where(net =>
                 networkTypes.Contains(net.ComputeInstanceGroup) && net.Category != VirtualMachineConfigurationType.SnapIn && !net.IsUserDefined && net.Name != SelbeLix.WAP.VConnect.Common.DefaultNames.Compute).ToList();
 
             foreach (var netType in networkTypes)
             {
-                var connCIs = computeInstances.Where(ci => ci.ComputeInstanceGroup == netType).ToList().Select(SelbeLix.WAP.VConnect.Api.Service.ComputeInstancesService.MapToComputeInstanceOut).ToList();
+                var connCIs = computeInstances.Where(ci => ci.ComputeInstanceGroup == netType).ToList().Select(ci => new ComputeInstanceOut(ci)).ToList();
                 string connectionTypeString =  netType ?? VirtualMachineGroup.Default.ToString();
                 networkComputeInstancesMap.Add(connectionTypeString, connCIs);
             }
@@ -661,7 +660,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                     return NetworkTypesNames.Heat;
                 case ConnectionTypeEnum.Aws:
                     return NetworkTypesNames.Aws;
-                case ConnectionTypeEnum.Ovs:
+                case ConnectionTypeEnum.SpfVmCloud:
                     return NetworkTypesNames.Ovs;
                 default:
                     return null;

@@ -19,5 +19,18 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM
         public string Security { get; set; }
 
         public string IgnoreCert { get; set; }
+
+
+        /// <summary>
+        /// Guacamole connection parameter names, and the form field of its JSON sign-in.
+        /// </summary>
+        public static class Fields
+        {
+            public const string Username = "username";
+            public const string Password = "password";
+            public const string Security = "security";
+            public const string IgnoreCert = "ignore-cert";
+            public const string Token = "data";
+        }
     }
 }

@@ -50,6 +50,8 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM
     /// </summary>
     public class VMInfoOut
     {
+        public SubscriptionQuotaUsage SubscriptionQuotaUsage { get; set; }
+
         public int VMConfigDataId { get; set; }
         public string VMName { get; set; }
         public string Name { get; set; }
