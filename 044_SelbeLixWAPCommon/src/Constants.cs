@@ -159,5 +159,12 @@ namespace SelbeLix.WAP.Common
         public const string VMConfigComputeInstanceProp = "ComputeInstance";
         public const string SortPropertyMappingNotFoundForGivenProperty = "No sort mapping for the grid property ";
         public const string MemSlider = "MemSlider";
+        /// <summary>
+        /// Tenant command permissions added to a subscription's stored ones when missing (SubscriptionPermissionsHelper).
+        /// </summary>
+        public static class Commands
+        {
+            public const string ModifyVMMaxIOPerformance = "ModifyVMMaxIOPerformance";
+        }
     }
 }
