@@ -24,6 +24,9 @@ namespace SelbeLix.Operations.Common
         public string HostOutput { get; set; }
         public string ResultDisplayMessage { get; set; }
 
+        /// <summary>True when the operation completed with success.</summary>
+        public bool IsCompletedSuccessfully => ResultStatus == OperationResultStatus.CompletedWithSuccess;
+
         public static OperationResult Get(OperationResultStatus status, string message, string exception, JsonParameters result = null, object asyncState = null, double percentComplete = -1)
         {
             return new OperationResult

@@ -17,6 +17,7 @@ using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories;
 
 using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Azure;
 using SelbeLix.WAP.VConnect.Platforms.Azure;

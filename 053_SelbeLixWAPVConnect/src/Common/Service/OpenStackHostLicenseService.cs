@@ -61,9 +61,9 @@ namespace SelbeLix.WAP.VConnect.Common.Service
             var hostSummary = new UsageTrackerHostSummary()
             {
                 TotalHosts = allHostInfo.Count,
-                TotalHostCpus = allHostInfo.Values.Sum(v => v.VCpus),
-                MinHostCpus = allHostInfo.Values.Min(v => v.VCpus),
-                MaxHostCpus = allHostInfo.Values.Max(v => v.VCpus),
+                TotalHostCpus = allHostInfo.Values.Sum(v => v.TotalVcpus),
+                MinHostCpus = allHostInfo.Values.Min(v => v.TotalVcpus),
+                MaxHostCpus = allHostInfo.Values.Max(v => v.TotalVcpus),
             };
 
             return hostSummary;
@@ -76,9 +76,9 @@ namespace SelbeLix.WAP.VConnect.Common.Service
         /// </summary>
         public void CheckValidity(Dictionary<string, HypervisorDetail> allHostInfo)
         {
-            VConnectLicenseManager.CheckHostCountQuota(allHostInfo.Count, CommonConstants.OpenStack);
+            VConnectLicenseManager.CheckHostCountQuota(allHostInfo.Count, "OpenStack");
 
-            VConnectLicenseManager.CheckCpuPackagesQuota(allHostInfo.Values.Sum(v => v.VCpus), CommonConstants.OpenStack);
+            VConnectLicenseManager.CheckCpuPackagesQuota(allHostInfo.Values.Sum(v => v.TotalVcpus), "OpenStack");
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
             {
                 var allHostInfo = new Dictionary<string, HypervisorDetail>();
                 IEnumerable<VConnect.Api.Data.PlatformConnectionData> openStackConnections = context.PlatformConnections
-                                                                                            .Where(c => c.ConnectionType == (int)ConnectionTypeEnum.OpenStack);
+                                                                                            .Where(c => c.ConnectionType == ConnectionTypeEnum.OpenStack);
 
                 foreach (VConnect.Api.Data.PlatformConnectionData connection in openStackConnections)
                 {
@@ -153,7 +153,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                 // Runs the async call on the thread pool and blocks, which avoids waiting on a
                 // captured synchronization context; a fault surfaces as AggregateException and is
                 // caught below.
-                result = Task.Run(async () => await client.GetHypervisorsAsync()).Result;
+                result = Task.Run(async () => await client.GetHypervisors()).Result;
                 return result;
             }
             catch (Exception ex)

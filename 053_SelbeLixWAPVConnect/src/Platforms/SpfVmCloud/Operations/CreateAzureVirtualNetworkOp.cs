@@ -7,6 +7,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
   using SelbeLix.WAP.VConnect.Platforms.Azure.Operations;
   using SelbeLix.WAP.VConnect.Public.Contracts;
   using SelbeLix.Operations.Common;
+  using ParamVal = SelbeLix.WAP.Common.ParamVal;
   using System;
 
   /// <summary>

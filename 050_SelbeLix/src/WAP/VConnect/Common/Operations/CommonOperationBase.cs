@@ -107,7 +107,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
             // The fallback order is: first instance meeting CpuCores and MemoryMb, then "s1"
             // ignoring case, then the first in the list. The result is null only for an empty
             // list.
-            computeInstance = computeInstances.FirstOrDefault(x => x.WorkerSize.Equals("s1", System.StringComparison.InvariantCultureIgnoreCase));
+            computeInstance = computeInstances.FirstOrDefault(x => x.Name.Equals("s1", System.StringComparison.InvariantCultureIgnoreCase));
 
             if (computeInstance != null)
                 return computeInstance;
@@ -119,12 +119,12 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
         {
             // Names are matched against OptioanlProviderName, then DisplayName, then WorkerSize,
             // ignoring case. Within each step, the first match in list order wins.
-            var computeInstance = computeInstances.FirstOrDefault(x => x.OptioanlProviderName.Equals(computeInstanceName, System.StringComparison.InvariantCultureIgnoreCase));
+            var computeInstance = computeInstances.FirstOrDefault(x => x.Name.Equals(computeInstanceName, System.StringComparison.InvariantCultureIgnoreCase));
             if (computeInstance == null)
-                computeInstance = computeInstances.FirstOrDefault(x => x.DisplayName.Equals(computeInstanceName, System.StringComparison.InvariantCultureIgnoreCase));
+                computeInstance = computeInstances.FirstOrDefault(x => string.Equals(x.Description, computeInstanceName, System.StringComparison.InvariantCultureIgnoreCase));
 
             if (computeInstance == null)
-                computeInstance = computeInstances.FirstOrDefault(x => x.WorkerSize.Equals(computeInstanceName, System.StringComparison.InvariantCultureIgnoreCase));
+                computeInstance = computeInstances.FirstOrDefault(x => x.Name.Equals(computeInstanceName, System.StringComparison.InvariantCultureIgnoreCase));
 
             return computeInstance;
         }
