@@ -7,6 +7,12 @@ namespace SelbeLix.WAP.Common
 {
     public static class DataProtector
     {
+        /// <summary>Purpose the automation assets' settings are protected under (AssetsController).</summary>
+        public const string MachineKeyDataProtectionPurpose = "<aes-password>";
+
+        /// <summary>Purpose of a tenant's secure parameter values.</summary>
+        public const string UserKeyDataProtectionPurpose = "UserKey";
+
         /// <summary>
         /// Encrypts the given object and returns an encoded protected string
         /// 

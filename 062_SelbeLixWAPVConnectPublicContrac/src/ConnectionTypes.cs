@@ -80,7 +80,12 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// </summary>
         VSphere = VCenter,
 
-        Spf = SpfVmCloud
+        Spf = SpfVmCloud,
+
+        /// <summary>
+        /// The local connection CSP subscriptions are deployed through.
+        /// </summary>
+        CspSubscription = 28000
     }
 
     /// <summary>

@@ -284,7 +284,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                     }
                     else
                     {
-                        paramValues.Values.Add(new ParamVal { Name = assetData.Name, Type = assetData.SubType, Value = assetVal });
+                        paramValues.Values.Add(new WAP.Common.ParamVal { Name = assetData.Name, Type = assetData.SubType, Value = assetVal });
                     }
                 }
             }

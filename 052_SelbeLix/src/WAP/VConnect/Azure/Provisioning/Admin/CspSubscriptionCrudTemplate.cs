@@ -29,6 +29,10 @@ namespace SelbeLix.WAP.VConnect.Azure.Provisioning.Admin
 
         public string Admin { get; set; }
 
+        public string TemplatesSubLookupPath { get; set; }
+
+        public string OperationTemplateFileName { get; set; }
+
         /// <summary>
         /// Init runs last, so the operation, connection id and connection type are already set when
         /// the default template items are built.
@@ -36,6 +40,8 @@ namespace SelbeLix.WAP.VConnect.Azure.Provisioning.Admin
         public CspSubscriptionCrudTemplate(long platformConnectionId, string connectionType, string cspSubscriptionOperation, string templatesSubLookupPath, string operationTemplateFileName) : base(templatesSubLookupPath, operationTemplateFileName)
         {
             CspSubscriptionOperation = cspSubscriptionOperation;
+            TemplatesSubLookupPath = templatesSubLookupPath;
+            OperationTemplateFileName = operationTemplateFileName;
             PlatformConnectionId = platformConnectionId;
             ConnectionType = connectionType;
             Init();

@@ -274,11 +274,11 @@ namespace SelbeLix.WAP.VConnect.Azure.Provisioning.Admin
                     var resourceGroup = repository.GetDefaultResourceGroup(subscriptionInfo.SubscriptionId);
                     var input = new ResourceGroupUserRoleInput
                     {
-                        RoleName = VConnectBuiltInRoles.Owner.ToString(),
+                        RoleName = RoleInfo.OwnerRole,
                         UserIdentity = subscriptionInfo.AdminId,
-                        IdentityType = IdentityType.Individual,
+                        IdentityType = IdentityType.User,
                         ExistingIdentity = null,
-                        ExistingIdentityType = IdentityType.Individual,
+                        ExistingIdentityType = IdentityType.User,
                         ResourceGroupSubscriptionId = subscriptionInfo.SubscriptionId,
                         ResourceGroupId = resourceGroup.Id
                     };
