@@ -80,7 +80,17 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// </summary>
         VSphere = VCenter,
 
-        Spf = SpfVmCloud
+        Spf = SpfVmCloud,
+
+        /// <summary>
+        /// Cloudian object storage (the Azure VMs' backup target).
+        /// </summary>
+        Cloudian = 1000,
+
+        /// <summary>
+        /// The local connection CSP subscriptions are deployed through.
+        /// </summary>
+        CspSubscription = 28000
     }
 
     /// <summary>
