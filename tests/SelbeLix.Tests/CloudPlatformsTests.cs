@@ -1,0 +1,126 @@
+using System;
+using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Migrations;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using OpenStackApi;
+using SelbeLix.Infra.Operations.DeploymentService;
+using SelbeLix.Operations.Common;
+using SelbeLix.Operations.Persistence.Sql;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.Common;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
+using SelbeLix.WAP.VConnect.DataContracts.OpenStack;
+using SelbeLix.WAP.VConnect.Platforms.OpenStack;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+    // The public-cloud VM platforms (053 providers over 057/070) against their stand-ins, own database
+    // selbelix_test_cloud_platforms. The OpenStack stand-in listens on 127.0.0.1 ports 80, 8774 and 9696.
+    public class CloudPlatformsTests
+    {
+        static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_cloud_platforms", "selbelix", "selbelix");
+
+        class OpenStackProviders : IOperationsProviderFactory
+        {
+            readonly VConnectRepositoryFactory _factory;
+            public OpenStackProviders(VConnectRepositoryFactory factory) { _factory = factory; }
+            public IOperationsProvider GetOperationProvider(string providerName) { return new OpenStackVmOperationsProvider(_factory); }
+        }
+
+        static VConnectRepositoryFactory Factory()
+        {
+#pragma warning disable 618
+            Database.DefaultConnectionFactory = new EntityFramework.PostgreSQL.PgConnectionFactory();
+#pragma warning restore 618
+            try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
+            var factory = new VConnectRepositoryFactory(DbSetting);
+            using (var repo = (VConnectDataContext)factory.Create()) repo.Database.Delete();
+            var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(CloudPlatformsTests).Assembly };
+            config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(DbSetting), "System.Data.SqlClient");
+            new DbMigrator(config).Update();
+            return factory;
+        }
+
+        static OpenStackConnection OpenStack(string password) =>
+            new OpenStackConnection { Url = "http://127.0.0.1", Domain = "default", UserName = "cloudadmin", Password = password, ProjectId = "proj-1" };
+
+        [Fact]
+        public async System.Threading.Tasks.Task OpenStack_WrongPasswordIsRefused()
+        {
+            using (new OpenStackStandIn("cloudadmin", "s3cret", "proj-1"))
+            {
+                var error = await Assert.ThrowsAsync<SelbeLixOpError>(() => new VConnectOpenStackClient(OpenStack("wrong")).GetToken());
+                Assert.StartsWith("Error occurred while creating connection", error.Message);
+            }
+        }
+
+        [Fact]
+        public void OpenStack_DeleteThroughTheProviderRemovesTheServer()
+        {
+            var factory = Factory();
+            using (var cloud = new OpenStackStandIn("cloudadmin", "s3cret", "proj-1"))
+            {
+                cloud.AddImage("ubuntu-22.04");
+                cloud.AddFlavor("m1.small");
+                var client = new VConnectOpenStackClient(OpenStack("s3cret"));
+                var image = client.GetVmTemplates().Result.Images.Single().Id;
+                var flavor = client.GetComputeInstances().Result.Single().Id;
+                string serverId = client.CreateServer(new CreateInstanceRequest(new CreateInstance { InstanceName = "os-web01", ImageRef = image, FlavorRef = flavor })).Result;
+
+                PlatformConnectionData connection;
+                int vmId;
+                using (var repo = (VConnectDataContext)factory.Create())
+                {
+                    connection = new PlatformConnectionData { ConnectionName = "os-lab", ConnectionType = ConnectionTypeEnum.OpenStack, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                    foreach (var p in new[] { ("Url", "http://127.0.0.1"), ("Domain", "default"), ("UserName", "cloudadmin"), ("Password", "s3cret"), ("ProjectId", "proj-1") })
+                        connection.SetCustomProperty(p.Item1, p.Item2);
+                    repo.PlatformConnections.Add(connection);
+                    repo.SaveChanges();
+                    var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "m1.small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
+                    var vm = (VMConfigData)repo.AddVMConfig("sub-os", new CreateVMConfigInput { VMName = "os-web01", ComputeInstanceId = size.Id, ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.OpenStack, TemplateParamValues = new ParameterValues() }, null, "admin");
+                    vm.UniqueId = serverId;
+                    vm.CurrentState = ResourceConfigState.Success;
+                    vm.SetCustomProperty("ProjectId", "proj-1", false, null);
+                    repo.SaveChanges();
+                    vmId = vm.Id;
+                }
+
+                new OpenStackVMConnectionProvider(connection, factory, factory, false)
+                    .DeleteVMConfig("sub-os", "admin@example.test", new DeleteVMConfigInput { SubscriptionId = "sub-os", VmConfigDataId = vmId });
+
+                var repository = new SqlOperationsRepository(factory);
+                long deploymentId;
+                using (var repo = (VConnectDataContext)factory.Create()) deploymentId = repo.Deployments.Single().DeploymentId;
+                var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
+                var service = new DeploymentService("agent-os", repository, new OpenStackProviders(factory), settings, 1);
+                service.Initialize();
+                service.Start();
+                try
+                {
+                    var watch = Stopwatch.StartNew();
+                    while (watch.Elapsed < TimeSpan.FromSeconds(60) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error)
+                        Thread.Sleep(500);
+                }
+                finally
+                {
+                    service.Stop();
+                }
+
+                var deployment = repository.GetDeployment(deploymentId);
+                Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
+                Assert.Empty(cloud.Servers);
+                using (var repo = (VConnectDataContext)factory.Create())
+                    Assert.Equal(ResourceConfigState.Deleted, repo.GetVMConfig("sub-os", vmId).CurrentState);
+            }
+        }
+    }
+}
