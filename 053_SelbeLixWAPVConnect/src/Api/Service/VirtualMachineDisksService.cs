@@ -55,7 +55,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
         public async Task<OperationResultOut> AzureVMDiskOperation(string subscriptionId, AzureVMDiskOperationInput input)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.ProductFeatures[ConnectionTypeEnum.MSAzure]);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.ProductFeatures[ConnectionTypeEnum.Azure]);
             using (var repository = _repositoryFactory.Create())
             {
                 QuotaCheckVMdiskOperation(repository, subscriptionId, input);
@@ -77,7 +77,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         /// </summary>
         public async Task<OperationResultOut> SpfVMDiskOperation(string subscriptionId, SpfVMDiskOperationInput input, string userName)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.ProductFeatures[ConnectionTypeEnum.SPF]);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.ProductFeatures[ConnectionTypeEnum.SpfVmCloud]);
             using (var repository = _repositoryFactory.Create())
             {
                 var vmConfig = repository.GetVMConfig(subscriptionId, input.VMConfigId);
@@ -101,7 +101,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         /// </summary>
         public async Task<OperationResultOut> AwsVMDiskOperation(string subscriptionId, AwsVMDiskOperationInput input)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.ProductFeatures[ConnectionTypeEnum.Amazon]);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.ProductFeatures[ConnectionTypeEnum.Aws]);
             using (var repository = _repositoryFactory.Create())
             {
                 var vmConfig = repository.GetVMConfig(subscriptionId, input.VMConfigId);

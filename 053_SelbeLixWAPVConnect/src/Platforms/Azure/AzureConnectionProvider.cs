@@ -3,6 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelbeLix.Operations.Common;
 using SelbeLix.Operations.Persistence.Sql;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api.Extensions;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.DataContracts;
@@ -112,6 +114,29 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
         {
             return (groups ?? Enumerable.Empty<Microsoft.Azure.Management.Resources.Models.ResourceGroupExtended>())
                 .Select(g => new AzureResourceGroup { Id = g.Id, Name = g.Name, Location = g.Location, Tags = g.Tags }).ToList();
+        }
+
+        /// <summary>Adds, expands or deletes a data disk of the VM through ARM; answers the disk's name and size.</summary>
+        public async Task<VMDiskOperationResult> VMDiskOperation(string subscriptionId, AzureVMDiskOperationInput input, IConnectionData connection, IVMConfigData vmConfig)
+        {
+            string rg = GetTenantResourceGroupName(subscriptionId);
+            using (var client = await ArmHelper.GetComputeManagementClient())
+            {
+                var vm = await client.VirtualMachines.GetAsync(rg, vmConfig.VMName);
+                var disks = vm.StorageProfile.DataDisks;
+                var disk = disks.FirstOrDefault(d => d.Name == input.DiskName);
+                string operation = input.DiskOperation?.ToLowerInvariant();
+                if (operation == "add")
+                    disks.Add(new Microsoft.Azure.Management.Compute.Models.DataDisk { Name = input.DiskName, DiskSizeGB = input.DiskSize, Lun = disks.Count == 0 ? 0 : disks.Max(d => d.Lun) + 1 });
+                else if (disk != null && operation == "expand")
+                    disk.DiskSizeGB = input.DiskSize;
+                else if (disk != null && operation == "delete")
+                    disks.Remove(disk);
+                else
+                    throw new SelbeLixOpError($"Invalid disk operation '{input.DiskOperation}' on disk '{input.DiskName}' of VM '{vmConfig.VMName}'.");
+                await client.VirtualMachines.CreateOrUpdateAsync(rg, vmConfig.VMName, vm);
+                return new VMDiskOperationResult { DiskName = input.DiskName, DiskSizeGB = input.DiskSize.ToString() };
+            }
         }
 
         /// <summary>The enabled Azure VM sizes a template can be deployed with.</summary>
