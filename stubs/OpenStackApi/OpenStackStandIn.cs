@@ -2,7 +2,8 @@
 // 127.0.0.1 - identity (Keystone) on port 80 under /identity, compute (Nova) on 8774, networking (Neutron) on 9696 -
 // from what calls create (tokens, projects, servers, key pairs, security groups and rules), kept in memory. The
 // cloud's own catalogue (images, flavours, networks) is what its operator adds through AddImage/AddFlavor/AddNetwork.
-// Servers are ACTIVE once created; power actions move them between ACTIVE, SHUTOFF and SUSPENDED.
+// Servers are ACTIVE once created; power actions move them between ACTIVE, SHUTOFF and SUSPENDED. The one account is
+// the cloud's admin: a server list shows the token's project, a server is read, acted on or deleted by id in any project.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -122,12 +123,12 @@ namespace OpenStackApi
                         Reply(ctx, 200, List("servers", mine.Where(s => string.IsNullOrEmpty(Q("uuid")) || (string)s["id"] == Q("uuid"))));
                     else
                     {
-                        var server = mine.FirstOrDefault(s => (string)s["id"] == seg[2]);
+                        var server = _servers.FirstOrDefault(s => (string)s["id"] == seg[2]);
                         Reply(ctx, server == null ? 404 : 200, server == null ? null : new JObject { ["server"] = server });
                     }
                     return;
                 case "DELETE v2.1/servers":
-                    Reply(ctx, _servers.RemoveAll(s => (string)s["id"] == seg[2] && (string)s["tenant_id"] == project) > 0 ? 204 : 404, null); return;
+                    Reply(ctx, _servers.RemoveAll(s => (string)s["id"] == seg[2]) > 0 ? 204 : 404, null); return;
                 // networking
                 case "GET v2.0/networks":
                     Reply(ctx, 200, List("networks", _networks.Where(n => Q("project_id") == null || (string)n["project_id"] == Q("project_id")))); return;

@@ -15,8 +15,10 @@ using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
+using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.OpenStack;
 using SelbeLix.WAP.VConnect.Platforms.OpenStack;
+using SelbeLix.WAP.VConnect.Platforms.OpenStack.CodedOperationTemplates;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Xunit;
@@ -63,6 +65,86 @@ namespace SelbeLix.Tests
             }
         }
 
+        static PlatformConnectionData AddOpenStackConnection(VConnectDataContext repo)
+        {
+            var connection = new PlatformConnectionData { ConnectionName = "os-lab", ConnectionType = ConnectionTypeEnum.OpenStack, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+            foreach (var p in new[] { ("Url", "http://127.0.0.1"), ("Domain", "default"), ("UserName", "cloudadmin"), ("Password", "s3cret"), ("ProjectId", "proj-1") })
+                connection.SetCustomProperty(p.Item1, p.Item2);
+            repo.PlatformConnections.Add(connection);
+            repo.SaveChanges();
+            return connection;
+        }
+
+        // Runs the queued deployment with DeploymentService and the OpenStack operations provider; answers it when done.
+        static IDeploymentData RunDeployment(VConnectRepositoryFactory factory, long deploymentId)
+        {
+            var repository = new SqlOperationsRepository(factory);
+            var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
+            var service = new DeploymentService("agent-os", repository, new OpenStackProviders(factory), settings, 1);
+            service.Initialize();
+            service.Start();
+            try
+            {
+                var watch = Stopwatch.StartNew();
+                while (watch.Elapsed < TimeSpan.FromSeconds(90) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error)
+                    Thread.Sleep(500);
+            }
+            finally
+            {
+                service.Stop();
+            }
+            return repository.GetDeployment(deploymentId);
+        }
+
+        [Fact]
+        public void OpenStack_DeployThroughTheCodedTemplateCreatesTheServer()
+        {
+            var factory = Factory();
+            using (var cloud = new OpenStackStandIn("cloudadmin", "s3cret", "proj-1"))
+            {
+                cloud.AddImage("ubuntu-22.04");
+                cloud.AddFlavor("m1.small");
+                cloud.AddNetwork("net-1", "proj-1");
+                int vmId;
+                long deploymentId;
+                using (var repo = (VConnectDataContext)factory.Create())
+                {
+                    var connection = AddOpenStackConnection(repo);
+                    repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-osd", SubscriptionName = "Os", AdminId = "erin@example.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                    repo.SaveChanges();
+                    repo.AddSubscriptionConnection("sub-osd", new ConnectionBasicInfo { ConnectionId = connection.ConnectionId, ConnectionName = connection.ConnectionName, ConnectionType = ConnectionTypeEnum.OpenStack });
+                    // The schema keys template definitions to the (vCenter) connections table.
+                    var template = new VMTemplateDefData { Name = "ubuntu-22.04", DisplayName = "Ubuntu", IsEnabled = true,
+                        Connection = new VSphereConnectionData { ConnectionName = "os-lab", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow } };
+                    repo.VMTemplateDefs.Add(template);
+                    repo.SaveChanges();
+                    var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "m1.small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
+                    var values = new ParameterValues();
+                    values.Values.Add(new SelbeLix.WAP.Common.ParamVal { Name = "NetworkName", Value = "net-1" });
+                    var vm = (VMConfigData)repo.AddVMConfig("sub-osd", new CreateVMConfigInput { VMName = "os-app01", VMTemplateId = template.VMTemplateId, ComputeInstanceId = size.Id, ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.OpenStack, TemplateParamValues = values }, null, "erin@example.test");
+                    repo.SaveChanges();
+                    vmId = vm.Id;
+                    var deploy = new DeployOpenStackVmTemplate(vm.VMName, template.VMTemplateId, connection.ConnectionId, vm.Id, "sub-osd", "erin@example.test", null, true);
+                    var queued = repo.AddDeployment(new DeploymentData(deploy.GetDeploymentData()));
+                    repo.SaveChanges();
+                    deploymentId = queued.DeploymentId;
+                }
+
+                var deployment = RunDeployment(factory, deploymentId);
+
+                Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
+                var server = Assert.Single(cloud.Servers);
+                Assert.Equal("os-app01", (string)server["name"]);
+                Assert.Equal("ACTIVE", (string)server["status"]);
+                using (var repo = (VConnectDataContext)factory.Create())
+                {
+                    var vm = repo.GetVMConfig("sub-osd", vmId);
+                    Assert.Equal((string)server["id"], vm.UniqueId);
+                    Assert.Equal(ResourceConfigState.Created, vm.CurrentState);
+                }
+            }
+        }
+
         [Fact]
         public void OpenStack_DeleteThroughTheProviderRemovesTheServer()
         {
@@ -80,11 +162,7 @@ namespace SelbeLix.Tests
                 int vmId;
                 using (var repo = (VConnectDataContext)factory.Create())
                 {
-                    connection = new PlatformConnectionData { ConnectionName = "os-lab", ConnectionType = ConnectionTypeEnum.OpenStack, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
-                    foreach (var p in new[] { ("Url", "http://127.0.0.1"), ("Domain", "default"), ("UserName", "cloudadmin"), ("Password", "s3cret"), ("ProjectId", "proj-1") })
-                        connection.SetCustomProperty(p.Item1, p.Item2);
-                    repo.PlatformConnections.Add(connection);
-                    repo.SaveChanges();
+                    connection = AddOpenStackConnection(repo);
                     var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "m1.small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
                     var vm = (VMConfigData)repo.AddVMConfig("sub-os", new CreateVMConfigInput { VMName = "os-web01", ComputeInstanceId = size.Id, ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.OpenStack, TemplateParamValues = new ParameterValues() }, null, "admin");
                     vm.UniqueId = serverId;
@@ -97,25 +175,9 @@ namespace SelbeLix.Tests
                 new OpenStackVMConnectionProvider(connection, factory, factory, false)
                     .DeleteVMConfig("sub-os", "admin@example.test", new DeleteVMConfigInput { SubscriptionId = "sub-os", VmConfigDataId = vmId });
 
-                var repository = new SqlOperationsRepository(factory);
                 long deploymentId;
                 using (var repo = (VConnectDataContext)factory.Create()) deploymentId = repo.Deployments.Single().DeploymentId;
-                var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
-                var service = new DeploymentService("agent-os", repository, new OpenStackProviders(factory), settings, 1);
-                service.Initialize();
-                service.Start();
-                try
-                {
-                    var watch = Stopwatch.StartNew();
-                    while (watch.Elapsed < TimeSpan.FromSeconds(60) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error)
-                        Thread.Sleep(500);
-                }
-                finally
-                {
-                    service.Stop();
-                }
-
-                var deployment = repository.GetDeployment(deploymentId);
+                var deployment = RunDeployment(factory, deploymentId);
                 Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
                 Assert.Empty(cloud.Servers);
                 using (var repo = (VConnectDataContext)factory.Create())
