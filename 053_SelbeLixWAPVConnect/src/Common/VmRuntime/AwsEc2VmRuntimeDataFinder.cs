@@ -101,7 +101,7 @@ namespace SelbeLix.WAP.VConnect.Common.VmRuntime
         {
             // All platforms build their provider the same way: the factory is passed as both
             // repository sources, with caching on.
-            return new AwsConnectionProvider(platformData, vConnectRepositoryFactory, vConnectRepositoryFactory, useCache: true);
+            return new AwsConnectionProvider(platformData, vConnectRepositoryFactory, vConnectRepositoryFactory, isAdmin: true);
         }
     }
 }
