@@ -3,6 +3,8 @@
 // that commands VMM) can't be had, so nothing goes over the wire: every context with the same service
 // root shares one in-memory store of entity sets. AddObject/AddRelatedObject/UpdateObject/DeleteObject/
 // AddLink queue changes, SaveChanges applies them to the store, CreateQuery<T> queries what it holds.
+// The store's service takes the account (credentials) that first saved to it; a request with other
+// credentials is refused with 401, as the server would refuse a wrong login.
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Services.Common;
@@ -17,6 +19,7 @@ namespace System.Data.Services.Client
     public class DataServiceContext
     {
         private static readonly Dictionary<string, Dictionary<string, List<object>>> Stores = new Dictionary<string, Dictionary<string, List<object>>>();
+        private static readonly Dictionary<object, NetworkCredential> Accounts = new Dictionary<object, NetworkCredential>();
 
         private readonly Dictionary<string, List<object>> _sets;
         private readonly List<Change> _changes = new List<Change>();
@@ -71,6 +74,7 @@ namespace System.Data.Services.Client
 
         private IEnumerable<object> Items(string entitySetName)
         {
+            Authenticate(false);
             object[] items;
             lock (_sets)
             {
@@ -127,6 +131,7 @@ namespace System.Data.Services.Client
 
         public DataServiceResponse SaveChanges()
         {
+            Authenticate(_changes.Count > 0);
             var responses = new List<OperationResponse>();
             foreach (Change change in _changes)
             {
@@ -149,6 +154,23 @@ namespace System.Data.Services.Client
             }
             _changes.Clear();
             return new DataServiceResponse(responses);
+        }
+
+        private void Authenticate(bool isSaving)
+        {
+            NetworkCredential given = Credentials == null ? null : Credentials.GetCredential(BaseUri, "Basic");
+            lock (Accounts)
+            {
+                NetworkCredential account;
+                if (!Accounts.TryGetValue(_sets, out account))
+                {
+                    if (isSaving && given != null)
+                        Accounts[_sets] = new NetworkCredential(given.UserName, given.Password, given.Domain);
+                    return;
+                }
+                if (given == null || given.UserName != account.UserName || given.Password != account.Password || (given.Domain ?? "") != (account.Domain ?? ""))
+                    throw new DataServiceQueryException("An error occurred while processing this request.", new DataServiceClientException("Unauthorized", 401));
+            }
         }
 
         private void OnSendingRequest(Change change)

@@ -31,6 +31,7 @@ namespace SelbeLix.WAP.SpfClient.Common
         SpfVmOperationResponse StopVm(Guid stampId, Guid subscriptionId, Guid virtualMachineId, string tenantUserName);
         SpfVmOperationResponse DeleteVm(Guid stampId, Guid subscriptionId, Guid virtualMachineId, string userName);
         List<SpfVmCloudVmTemplate> GetVmTemplates(Guid stampId, Guid? cloudId);
+        void IsVmmStampAndCloudExists(Guid stampId, Guid cloudId);
         void OnException(Exception ex);
     }
 }

@@ -8,6 +8,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.SpfClient;
 using SelbeLix.WAP.SpfClient.Common;
+using SelbeLix.WAP.Common.VConnect;
 
 namespace SelbeLix.WAP.VConnect.Api.Service
 {
@@ -126,21 +127,21 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             else
             {
                 // Filter SCVMM CPU perf metrics
-                SpfPerformanceData cpuPerfMetrics = spfPerformanceDataArray.FirstOrDefault(metrics => Constants.Metrics.SpfCpuMetric.Equals(metrics.Metric));
+                SpfPerformanceData cpuPerfMetrics = spfPerformanceDataArray.FirstOrDefault(metrics => Constants.Metrics.SpfCpuMetric.Equals(metrics.PerformanceCounter));
                 if (cpuPerfMetrics != null)
                 {
                     TransformBatchInfoToWarpMetric(cpuPerfMetrics, cpuResourceMetricSamples);
                 }
 
                 // Filter SCVMM Memory perf metrics
-                SpfPerformanceData memoryPerfMetrics = spfPerformanceDataArray.FirstOrDefault(metrics => Constants.Metrics.SpfMemoryMetric.Equals(metrics.Metric));
+                SpfPerformanceData memoryPerfMetrics = spfPerformanceDataArray.FirstOrDefault(metrics => Constants.Metrics.SpfMemoryMetric.Equals(metrics.PerformanceCounter));
                 if (memoryPerfMetrics != null)
                 {
                     TransformBatchInfoToWarpMetric(memoryPerfMetrics, memoryResourceMetricSamples);
                 }
 
                 // Filter SCVMM Network perf metrics
-                SpfPerformanceData networkPerfMetrics = spfPerformanceDataArray.FirstOrDefault(metrics => Constants.Metrics.SpfNetworkMetric.Equals(metrics.Metric));
+                SpfPerformanceData networkPerfMetrics = spfPerformanceDataArray.FirstOrDefault(metrics => Constants.Metrics.SpfNetworkMetric.Equals(metrics.PerformanceCounter));
                 if (networkPerfMetrics != null)
                 {
                     TransformBatchInfoToWarpMetric(networkPerfMetrics, networkResourceMetricSamples);

@@ -37,7 +37,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
             {
                 // Veeam and Commvault connections store the SPF and VMM server details inside
                 // their backup settings, and both map them to the same fields.
-                case ConnectionTypeEnum.VeeamSpfVmCloud:
+                case ConnectionTypeEnum.Veeam:
 
                     connectionDetailsIn = (new VeeamBackupConnectionIn(cData)).VMCloudServerInfo;
 
@@ -51,7 +51,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                         VmmStampPassword = connectionDetailsIn.VMMServerPassword
                     };
 
-                case ConnectionTypeEnum.CommvaultSpfVmCloud:
+                case ConnectionTypeEnum.Commvault:
                     connectionDetailsIn = (new CommvaultConnectionIn(cData)).VMCloudServerInfo;
 
                     return new SpfVmCloudConnection

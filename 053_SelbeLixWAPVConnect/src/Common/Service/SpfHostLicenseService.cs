@@ -79,13 +79,13 @@ namespace SelbeLix.WAP.VConnect.Common.Service
 
             // CPU socket counts
 
-            summary.TotalHostCpus = hostDetails.Values.Sum((host) => host.NoOfProcessorSockets);
+            summary.TotalHostCpus = hostDetails.Values.Sum((host) => host.CpuCount);
 
             // Min and Max are per-host socket counts; for hosts with 2, 2 and 4 sockets they are 2
             // and 4, with a total of 8.
-            summary.MinHostCpus = hostDetails.Values.Min((host) => host.NoOfProcessorSockets);
+            summary.MinHostCpus = hostDetails.Values.Min((host) => host.CpuCount);
 
-            summary.MaxHostCpus = hostDetails.Values.Max((host) => host.NoOfProcessorSockets);
+            summary.MaxHostCpus = hostDetails.Values.Max((host) => host.CpuCount);
 
             return summary;
         }
@@ -107,7 +107,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
             VConnectLicenseManager.CheckHostCountQuota(allHosts.Count, "");
             // The socket total is the sum of NoOfProcessorSockets; for example, three hosts with
             // 2, 2 and 4 sockets count as 8 packages.
-            VConnectLicenseManager.CheckCpuPackagesQuota(allHosts.Values.Sum((Func<SPFVmHostDetails, int>)(host => host.NoOfProcessorSockets)), "");
+            VConnectLicenseManager.CheckCpuPackagesQuota(allHosts.Values.Sum((Func<SPFVmHostDetails, int>)(host => host.CpuCount)), "");
         }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                 Dictionary<string, SPFVmHostDetails> allHostsInfo = new Dictionary<string, SPFVmHostDetails>();
 
                 // Only SpfVm cloud connections are read; other platform types contribute no hosts.
-                foreach (var conn in Vrepo.PlatformConnections.Where(p => p.ConnectionType == (int)PlatformType.SpfVmCloud))
+                foreach (var conn in Vrepo.PlatformConnections.Where(p => p.ConnectionType == Public.Contracts.ConnectionTypeEnum.SpfVmCloud))
                 {
                     var connection = new SpfVmCloudConnection(conn);
 
@@ -198,12 +198,12 @@ namespace SelbeLix.WAP.VConnect.Common.Service
             try
             {
                 List<SPFVmHostDetails> hosts = new List<SPFVmHostDetails>();
-                GetSpfVmHostDetails script = new GetSpfVmHostDetails(connection: spfConnection);
+                GetSpfVmHostDetails script = new GetSpfVmHostDetails(null, spfConnection);
 
                 // Runs the host-details script through the shared script runner, using the server
                 // information resolved from the repository factory.
                 ExecutionTaskResult result = SpfVmScriptExecutionHelper.ExecuteScriptOperation<SpfVmHostResult>(
-                    script: script,
+                    scriptCommand: script,
                     serverInfo: ServerInfoFactory.GetInstance(repositoryFactory).GetServerInfo());
 
                 // A failed script run is logged and gives an empty list, so callers cannot tell a

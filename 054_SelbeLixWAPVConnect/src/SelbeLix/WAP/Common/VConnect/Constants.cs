@@ -34,6 +34,11 @@ namespace SelbeLix.WAP.Common.VConnect
             public const string PercentageCpuDisplayName = "Percent";
             public const string AvailableMemBytesName = "Available Memory Bytes";
             public const string AvailableMemoryBytesDisplayName = "Bytes";
+            public const string SpfCpuMetric = "CPUUsage";
+            public const string SpfMemoryMetric = "MemoryUsage";
+            public const string SpfNetworkMetric = "NetworkIORead";
+            public const string NetworkInName = "Network In";
+            public const string NetworkInput = "Bytes";
         }
 
         /// <summary>

@@ -1,0 +1,116 @@
+using System;
+using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Migrations;
+using System.Linq;
+using System.Net;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.SpfClient;
+using SelbeLix.WAP.SpfClient.SpfService;
+using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
+using SelbeLix.WAP.VConnect.Common;
+using SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud;
+using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using Xunit;
+using Admin = SelbeLix.WAP.SpfClient.SpfAdmin;
+
+namespace SelbeLix.Tests
+{
+	/// <summary>
+	/// The SPF/VMM platform (053 SpfVmCloudConnectionProvider over the 047 SPF client) against the
+	/// SPF stand-in (stubs/Microsoft.Data.Services.Client, which keeps the account that set the
+	/// service up); vConnect database selbelix_test_spf_platform.
+	/// </summary>
+	public class SpfPlatformTests
+	{
+		static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_spf_platform", "selbelix", "selbelix");
+		static bool _created;
+
+		static VConnectRepositoryFactory Factory()
+		{
+#pragma warning disable 618
+			Database.DefaultConnectionFactory = new EntityFramework.PostgreSQL.PgConnectionFactory();
+#pragma warning restore 618
+			var factory = new VConnectRepositoryFactory(DbSetting);
+			if (!_created)
+			{
+				try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
+				using (var repo = (VConnectDataContext)factory.Create()) repo.Database.Delete();
+				var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(SpfPlatformTests).Assembly };
+				config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(DbSetting), "System.Data.SqlClient");
+				new DbMigrator(config).Update();
+				_created = true;
+			}
+			return factory;
+		}
+
+		[Fact]
+		public void ConnectionWithWrongCredentials_IsRefused()
+		{
+			// The SPF server at this address is set up by its admin account with one stamp and cloud.
+			string url = "http://127.0.0.1:8090/" + Guid.NewGuid().ToString("N") + "/SC2012R2";
+			Guid stampId = Guid.NewGuid(), cloudId = Guid.NewGuid();
+			var admin = (CASpfClient)SpfClientFactory.GetSpfClient(url, "spfadmin", "secret");
+			admin.GetAdmin().AddToStamps(new Admin.Stamp { ID = stampId, Name = "vmm01" });
+			admin.GetAdmin().SaveChanges();
+			admin.GetVmm().AddToClouds(new Cloud { ID = cloudId, StampId = stampId, Name = "Gold" });
+			admin.GetVmm().SaveChanges();
+
+			var right = new SpfVmCloudConnection { SpfServerUrl = url, SpfUserName = "spfadmin", SpfPassword = "secret" };
+			var wrong = new SpfVmCloudConnection { SpfServerUrl = url, SpfUserName = "spfadmin", SpfPassword = "guess" };
+
+			SpfClientFactory.GetSpfClient(right).IsVmmStampAndCloudExists(stampId, cloudId);
+			var refused = Assert.Throws<SelbeLixOpError>(() => SpfClientFactory.GetSpfClient(wrong).IsVmmStampAndCloudExists(stampId, cloudId));
+			Assert.Equal("Unable to access server. Invalid credentials.", refused.Message);
+		}
+
+		[Fact]
+		public void PowerOn_SubmitsTheVmmJob_AndRecordsItOnTheVm()
+		{
+			var factory = Factory();
+			string url = "http://127.0.0.1:8090/" + Guid.NewGuid().ToString("N") + "/SC2012R2";
+			string subscriptionId = Guid.NewGuid().ToString();
+			Guid stampId = Guid.NewGuid(), vmId = Guid.NewGuid();
+			// The tenant's VMM endpoint holds its VM, powered off.
+			var tenantVmm = new VMM(new Uri(url + "/VMM/" + subscriptionId + "/Microsoft.Management.Odata.svc")) { Credentials = new NetworkCredential("spfadmin", "secret") };
+			var spfVm = new VirtualMachine { ID = vmId, StampId = stampId, Name = "app01", Status = "PowerOff" };
+			tenantVmm.AddToVirtualMachines(spfVm);
+			tenantVmm.SaveChanges();
+
+			PlatformConnectionData connection;
+			int vmConfigId;
+			using (var repo = (VConnectDataContext)factory.Create())
+			{
+				connection = new PlatformConnectionData { ConnectionName = "spf-" + subscriptionId, ConnectionType = ConnectionTypeEnum.SpfVmCloud };
+				connection.SetCustomProperty("SpfServerUrl", url);
+				connection.SetCustomProperty("SpfUserName", "spfadmin");
+				connection.SetCustomProperty("SpfPassword", "secret");
+				connection.SetCustomProperty("VmmStampId", stampId.ToString());
+				connection.SetCustomProperty("VmmCloudId", Guid.NewGuid().ToString());
+				repo.PlatformConnections.Add(connection);
+				repo.SaveChanges();
+				var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
+				var vm = (VMConfigData)repo.AddVMConfig(subscriptionId, new CreateVMConfigInput { VMName = "app01", ComputeInstanceId = size.Id, ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.SpfVmCloud, TemplateParamValues = new ParameterValues() }, null, "admin");
+				vm.UniqueId = vmId.ToString();
+				repo.SaveChanges();
+				vmConfigId = vm.Id;
+			}
+
+			var provider = new SpfVmCloudConnectionProvider(connection, factory, factory, false);
+			var result = provider.VMPowerOperation(subscriptionId, "tenant@example.test", new VMOperationInput { VMConfigId = vmConfigId, VMName = "app01", Operation = "on" }).Result;
+
+			Assert.True(result.IsSuccess, result.Message);
+			Assert.Equal("Start", spfVm.Operation);
+			using (var repo = (VConnectDataContext)factory.Create())
+			{
+				Assert.StartsWith("on submitted on VM 'app01'. SPF job: ", repo.VMConfigDatas.Single(v => v.Id == vmConfigId).LastOperationMessage);
+				var call = repo.CallLogs.Single(c => c.SubscriptionId == subscriptionId);
+				Assert.Equal("on", call.CallingMethodName);
+				Assert.False(call.IsError);
+			}
+		}
+	}
+}
