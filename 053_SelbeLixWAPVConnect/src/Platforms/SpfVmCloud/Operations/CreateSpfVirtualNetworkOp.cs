@@ -130,7 +130,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
             LogicalNetworkId = fullNetworkTemplateDeploymentParams?.Values.Find(_ => _.Name == "LogicalNetworkId")?.Value ?? string.Empty,
             SubnetMask = fullNetworkTemplateDeploymentParams?.Values.Find(_ => _.Name == "SubnetMask")?.Value ?? string.Empty,
             StartingIP = fullNetworkTemplateDeploymentParams?.Values.Find(_ => _.Name == "StartingIP")?.Value ?? string.Empty,
-            NumIps = numIpsParam != null ? StringExtensions.TryParseInt(numIpsParam.Value, 0) : 0
+            NumIps = numIpsParam != null ? StringExtenstions.TryParseInt(numIpsParam.Value, 0) : 0
           };
 
           // A failure the service returns in opResult comes back as Failed but is not written to
