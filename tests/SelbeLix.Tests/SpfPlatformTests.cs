@@ -2,8 +2,13 @@ using System;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Migrations;
+using System.Diagnostics;
 using System.Linq;
 using System.Net;
+using System.Threading;
+using SelbeLix.Infra.Operations.DeploymentService;
+using SelbeLix.Operations.Common;
+using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.SpfClient;
 using SelbeLix.WAP.SpfClient.SpfService;
@@ -12,8 +17,12 @@ using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud;
+using SelbeLix.WAP.VConnect.Api;
+using SelbeLix.WAP.VConnect.Platforms.SpfVmCloud;
+using SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.CodedOperationTemplates;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Xunit;
 using Admin = SelbeLix.WAP.SpfClient.SpfAdmin;
 
@@ -45,6 +54,84 @@ namespace SelbeLix.Tests
 				_created = true;
 			}
 			return factory;
+		}
+
+		class SpfProviders : IOperationsProviderFactory
+		{
+			readonly VConnectRepositoryFactory _factory;
+			public SpfProviders(VConnectRepositoryFactory factory) { _factory = factory; }
+			public IOperationsProvider GetOperationProvider(string providerName) { return new SpfVmCloudOperationsProvider(_factory, ServerInfoFactory.GetInstance(_factory)); }
+		}
+
+		static PlatformConnectionData AddConnection(VConnectDataContext repo, string url, Guid stampId)
+		{
+			var connection = new PlatformConnectionData { ConnectionName = "spf-" + Guid.NewGuid().ToString("N"), ConnectionType = ConnectionTypeEnum.SpfVmCloud };
+			connection.SetCustomProperty("SpfServerUrl", url);
+			connection.SetCustomProperty("SpfUserName", "spfadmin");
+			connection.SetCustomProperty("SpfPassword", "secret");
+			connection.SetCustomProperty("VmmStampId", stampId.ToString());
+			connection.SetCustomProperty("VmmCloudId", Guid.NewGuid().ToString());
+			repo.PlatformConnections.Add(connection);
+			repo.SaveChanges();
+			return connection;
+		}
+
+		static VMConfigData AddVm(VConnectDataContext repo, string subscriptionId, int connectionId, Guid vmId)
+		{
+			var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small-" + vmId.ToString("N"), Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
+			var vm = (VMConfigData)repo.AddVMConfig(subscriptionId, new CreateVMConfigInput { VMName = "app01", ComputeInstanceId = size.Id, ConnectionId = connectionId, ConnectionType = ConnectionTypeEnum.SpfVmCloud, TemplateParamValues = new ParameterValues() }, null, "admin");
+			vm.UniqueId = vmId.ToString();
+			repo.SaveChanges();
+			return vm;
+		}
+
+		[Fact]
+		public void DeleteTemplate_RunByTheDeploymentService_RemovesTheVmFromVmm()
+		{
+			var factory = Factory();
+			// VMM served at the connection's URL itself (no SC2012R2 suffix), for admin and tenant calls alike.
+			string url = "http://127.0.0.1:8090/" + Guid.NewGuid().ToString("N") + "/vmm";
+			string subscriptionId = Guid.NewGuid().ToString();
+			Guid stampId = Guid.NewGuid(), vmId = Guid.NewGuid();
+			var vmm = new VMM(new Uri(url)) { Credentials = new NetworkCredential("spfadmin", "secret") };
+			vmm.AddToVirtualMachines(new VirtualMachine { ID = vmId, StampId = stampId, Name = "app01", Status = "PowerOff", Owner = new UserAndRole { RoleID = Guid.Parse(subscriptionId) } });
+			vmm.SaveChanges();
+
+			int vmConfigId;
+			var repository = new SqlOperationsRepository(factory);
+			long deploymentId;
+			using (var repo = (VConnectDataContext)factory.Create())
+			{
+				var connection = AddConnection(repo, url, stampId);
+				vmConfigId = AddVm(repo, subscriptionId, connection.ConnectionId, vmId).Id;
+				var template = new DeleteSpfVmTemplate("app01", 0, connection.ConnectionId, vmConfigId, subscriptionId, "tenant@example.test", null, true);
+				deploymentId = repository.Add(template.GetDeploymentData()).DeploymentId;
+			}
+
+			var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
+			var service = new DeploymentService("agent-spf", repository, new SpfProviders(factory), settings, 2);
+			service.Initialize();
+			service.Start();
+			try
+			{
+				var watch = Stopwatch.StartNew();
+				while (watch.Elapsed < TimeSpan.FromSeconds(60) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error)
+					Thread.Sleep(500);
+			}
+			finally
+			{
+				service.Stop();
+			}
+
+			var deployment = repository.GetDeployment(deploymentId);
+			Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
+			Assert.Empty(vmm.VirtualMachines.Where(v => v.ID == vmId).ToList());
+			using (var repo = (VConnectDataContext)factory.Create())
+			{
+				var vm = repo.VMConfigDatas.Single(v => v.Id == vmConfigId);
+				Assert.Equal(ResourceConfigState.Deleted, vm.CurrentState);
+				Assert.StartsWith("Successfully initiated delete. VM Name:app01. Request Id:", vm.LastOperationMessage);
+			}
 		}
 
 		[Fact]
@@ -84,19 +171,8 @@ namespace SelbeLix.Tests
 			int vmConfigId;
 			using (var repo = (VConnectDataContext)factory.Create())
 			{
-				connection = new PlatformConnectionData { ConnectionName = "spf-" + subscriptionId, ConnectionType = ConnectionTypeEnum.SpfVmCloud };
-				connection.SetCustomProperty("SpfServerUrl", url);
-				connection.SetCustomProperty("SpfUserName", "spfadmin");
-				connection.SetCustomProperty("SpfPassword", "secret");
-				connection.SetCustomProperty("VmmStampId", stampId.ToString());
-				connection.SetCustomProperty("VmmCloudId", Guid.NewGuid().ToString());
-				repo.PlatformConnections.Add(connection);
-				repo.SaveChanges();
-				var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
-				var vm = (VMConfigData)repo.AddVMConfig(subscriptionId, new CreateVMConfigInput { VMName = "app01", ComputeInstanceId = size.Id, ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.SpfVmCloud, TemplateParamValues = new ParameterValues() }, null, "admin");
-				vm.UniqueId = vmId.ToString();
-				repo.SaveChanges();
-				vmConfigId = vm.Id;
+				connection = AddConnection(repo, url, stampId);
+				vmConfigId = AddVm(repo, subscriptionId, connection.ConnectionId, vmId).Id;
 			}
 
 			var provider = new SpfVmCloudConnectionProvider(connection, factory, factory, false);
