@@ -30,8 +30,8 @@ internal sealed class ExecuteScriptJob2 : LongRunningJobBase
       // Only global-scope variables, credentials and connections are loaded; Execute and GetScript
       // query them the same way.
       IEnumerable<IAutomationAssetData> variables = repository.GetAssets(AssetType.Variable, AssetScopeType.Global, null);
-      IEnumerable<IAutomationAssetData> credentials = repository.GetAssets(AssetType.Credential, AssetScopeType.Global, null);
-      IEnumerable<IAutomationAssetData> connections = repository.GetAssets(AssetType.Connection, AssetScopeType.Global, null);
+      IEnumerable<IAutomationAssetData> credentials = repository.GetAssets(AssetType.PowerShellCredential, AssetScopeType.Global, null);
+      IEnumerable<IAutomationAssetData> connections = repository.GetAssets(AssetType.PowerShellScript, AssetScopeType.Global, null);
 
       ExecutionTaskResult taskResult = scriptOp.ExecuteTask(false, null, variables, credentials, connections);
       string generatedScript = scriptOp.GetGeneratedScript();
@@ -54,8 +54,8 @@ internal sealed class ExecuteScriptJob2 : LongRunningJobBase
     using (IVConnectRepository repository = GetDataContext())
     {
       IEnumerable<IAutomationAssetData> variables = repository.GetAssets(AssetType.Variable, AssetScopeType.Global, null);
-      IEnumerable<IAutomationAssetData> credentials = repository.GetAssets(AssetType.Credential, AssetScopeType.Global, null);
-      IEnumerable<IAutomationAssetData> connections = repository.GetAssets(AssetType.Connection, AssetScopeType.Global, null);
+      IEnumerable<IAutomationAssetData> credentials = repository.GetAssets(AssetType.PowerShellCredential, AssetScopeType.Global, null);
+      IEnumerable<IAutomationAssetData> connections = repository.GetAssets(AssetType.PowerShellScript, AssetScopeType.Global, null);
 
       // Builds the script command from a fresh operation and the same global assets, without
       // executing it.

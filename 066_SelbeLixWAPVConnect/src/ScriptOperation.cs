@@ -314,7 +314,7 @@ internal sealed class ScriptOperation : VConnectOperation
             if (!paramValues.Values.Exists(c => c.Name == item.Name))
             {
                 string settingsJson = !item.IsSettingsEncrypted ? item.SettingsJson :
-                                        DataProtector.Unprotect(item.SettingsJson, SecurityHelper.SecureString);
+                                        DataProtector.Unprotect(item.SettingsJson, DataProtector.MachineKeyDataProtectionPurpose);
                 // Encrypted assets, and assets whose names contain "password" or "passwd", go into
                 // the variable list and are not passed as script parameters. Only Int32, Boolean
                 // and SecureString subtypes are added. Any other subtype is dropped silently, and
@@ -340,7 +340,7 @@ internal sealed class ScriptOperation : VConnectOperation
                 {
                     // Plain assets are appended to the portal parameters, so they travel as script
                     // parameters and keep their SubType as the parameter type.
-                    paramValues.Values.Add(new ParamVal { Name = item.Name, Type = item.SubType, Value = settingsJson });
+                    paramValues.Values.Add(new WAP.Common.ParamVal { Name = item.Name, Type = item.SubType, Value = settingsJson });
                 }
             }
         }
@@ -370,7 +370,7 @@ internal sealed class ScriptOperation : VConnectOperation
             if (!commonCredentialAssetList.ContainsKey(item.Name))
             {
                 string settingsJson = !item.IsSettingsEncrypted ? item.SettingsJson :
-                                        DataProtector.Unprotect(item.SettingsJson, SecurityHelper.SecureString);
+                                        DataProtector.Unprotect(item.SettingsJson, DataProtector.MachineKeyDataProtectionPurpose);
                 commonCredentialAssetList.Add(item.Name, settingsJson);
             }
         }
@@ -382,7 +382,7 @@ internal sealed class ScriptOperation : VConnectOperation
             {
 
                 var credentialAsset = JsonConvert.DeserializeObject<PsCredentialSettings>(item.IsSettingsEncrypted ?
-                                        DataProtector.Unprotect(item.SettingsJson, SecurityHelper.SecureString) : item.SettingsJson);
+                                        DataProtector.Unprotect(item.SettingsJson, DataProtector.MachineKeyDataProtectionPurpose) : item.SettingsJson);
 
                 var stringPassword = new SecureString();
                 if (!string.IsNullOrEmpty(credentialAsset.Password))

@@ -115,7 +115,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 
                 // Error records and output objects go through the logging UI as they arrive, so
                 // HostOutput holds both in the order they were written.
-                psContext.OnErrorDataAddedEvent += errorRecord => loggingPsHostUserInterface.WriteErrorLine(errorRecord?.ToString());
+                psContext.OnErrorDataAddedEvent += loggingPsHostUserInterface.AddErrorRecords;
                 psContext.OutputCollection = new System.Management.Automation.PSDataCollection<PSObject>();
                 psContext.OutputCollection.DataAdded += (sender, e) =>
                     loggingPsHostUserInterface.WriteLine(((System.Management.Automation.PSDataCollection<PSObject>)sender)[e.Index]?.ToString());
@@ -167,7 +167,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                     bool alreadyInTemplateVars = inputParamValues.Values.Exists(pv => pv.Name == dataItem.Name);
                     if (alreadyInTemplateVars) continue;
 
-                    string settings = dataItem.IsSettingsEncrypted ? DataProtector.Unprotect(dataItem.SettingsJson, Constants.AutomationSecurityCategory) : dataItem.SettingsJson;
+                    string settings = dataItem.IsSettingsEncrypted ? DataProtector.Unprotect(dataItem.SettingsJson, DataProtector.MachineKeyDataProtectionPurpose) : dataItem.SettingsJson;
                     // An asset is treated as secret if its settings are encrypted or its name
                     // contains "password" or "sharedkey" in any case; such values go into
                     // variablesToPass instead of the parameter list.
@@ -175,7 +175,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                         dataItem.Name.ToLower().Contains("password") || dataItem.Name.ToLower().Contains("sharedkey"))
                     {
                         // secured values are passed as variables instead of parameters
-                        if (dataItem.SubType == AutomationAssetData.Types.Int32)
+                        if (dataItem.SubType == VariableAssetSubTypes.NumberVariable)
                         {
                             var value = Int32.Parse(settings);
                             // Add throws on a name that repeats while ignoring case, for example
@@ -183,19 +183,19 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                             // the general error result.
                             variablesToPass.Add(dataItem.Name, value);
                         }
-                        else if (dataItem.SubType == AutomationAssetData.Types.Boolean)
+                        else if (dataItem.SubType == VariableAssetSubTypes.BooleanVariable)
                         {
                             var value = Boolean.Parse(settings);
                             variablesToPass.Add(dataItem.Name, value);
                         }
-                        else if (dataItem.SubType == AutomationAssetData.Types.String)
+                        else if (dataItem.SubType == VariableAssetSubTypes.StringVariable)
                         {
                             variablesToPass.Add(dataItem.Name, settings);
                         }
                     }
                     else
                     {
-                        inputParamValues.Values.Add(new ParamVal
+                        inputParamValues.Values.Add(new WAP.Common.ParamVal
                         {
                             Name = dataItem.Name,
                             Type = dataItem.SubType,
@@ -210,9 +210,9 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
             // Credential-typed params become variables and every other param stays a script
             // parameter, so this split must run after the variable assets are merged into
             // inputParamValues.
-            foreach (ParamVal paramVal in inputParamValues.Values)
+            foreach (WAP.Common.ParamVal paramVal in inputParamValues.Values)
             {
-                if (paramVal.Type == AutomationAssetData.Types.Credential)
+                if (paramVal.Type == "SecureString")
                 {
                     // Add throws if a secret asset above already took this name, since the
                     // variables dictionary ignores case.
@@ -233,7 +233,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                     // ones are skipped.
                     if (scriptToPass.ContainsKey(dataItem.Name)) continue;
 
-                    string settingsJson = dataItem.IsSettingsEncrypted ? DataProtector.Unprotect(dataItem.SettingsJson, Constants.AutomationSecurityCategory) : dataItem.SettingsJson;
+                    string settingsJson = dataItem.IsSettingsEncrypted ? DataProtector.Unprotect(dataItem.SettingsJson, DataProtector.MachineKeyDataProtectionPurpose) : dataItem.SettingsJson;
                     scriptToPass.Add(dataItem.Name, settingsJson);
                 }
             }
@@ -254,7 +254,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                         var secureString = new SecureString();
 
                         // Converting data into proper credential object
-                        var credentialAssetData = dataItem.IsSettingsEncrypted ? DataProtector.Unprotect(dataItem.SettingsJson, Constants.AutomationSecurityCategory) : dataItem.SettingsJson;
+                        var credentialAssetData = dataItem.IsSettingsEncrypted ? DataProtector.Unprotect(dataItem.SettingsJson, DataProtector.MachineKeyDataProtectionPurpose) : dataItem.SettingsJson;
                         var psCredentialSettings = JsonConvert.DeserializeObject<PsCredentialSettings>(credentialAssetData);
                         // A missing or empty password still yields a PSCredential, one with an
                         // empty SecureString.

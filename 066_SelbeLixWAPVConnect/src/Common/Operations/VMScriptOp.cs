@@ -176,7 +176,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                     psHostContext.PsDataStreams = new List<PSDataStreams>();
                 }
 
-                psHostContext.OnErrorDataAddedEvent += (sender, e, s) => ((LoggingPsHostUserInterface)((PsHostContext)sender).DefaultPsHost.UI).WriteToErrorLog(s);
+                psHostContext.OnErrorDataAddedEvent += ui.AddErrorRecords;
                 psHostContext.OutputCollection = new PSDataCollection<PSObject>();
                 // Each pipeline output object is passed to the logging UI as it arrives, so output
                 // and host writes end up in one log.
@@ -184,7 +184,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                 #endregion
             }
 
-            var scriptExecutionResult = OperationsExtensions.ExecuteScriptOperation<JsonStringResult>((SelbeLix.WAP.VConnect.DataContracts.IRepository.IVConnectRepositoryFactory)RepositoryFactory, script, additionalConfigSettings, scriptTimeout, psHostContext, logOutput: true);
+            var scriptExecutionResult = OperationsExtensions.ExecuteScriptOperation<JsonStringResult>((SelbeLix.WAP.VConnect.DataContracts.IRepository.IVConnectRepositoryFactory)RepositoryFactory, script, additionalConfigSettings, scriptTimeout, psHostContext);
 
             if (_testMode && ui != null)
             {
@@ -215,7 +215,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 
                 // This repository context is created here and not disposed.
                 var templateDef = RepositoryFactory.Create().GetVMTemplateDef(v.VMTemplateId.Value);
-                paramValues.Values.Add(new ParamVal
+                paramValues.Values.Add(new WAP.Common.ParamVal
                 {
                     Name = "Template Name",
                     Type = "String",
@@ -237,16 +237,16 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                 // skipped, so per-VM values take precedence over provider-wide variables. The
                 // comparison here is case-sensitive, unlike the inputParameters dictionary.
                 if (paramValues.Values.Exists(x => x.Name == item.Name)) continue;
-                var settingsJson = item.IsSettingsEncrypted ? DataProtector.Unprotect(item.SettingsJson, AssetKeyText.KeyName) : item.SettingsJson;
+                var settingsJson = item.IsSettingsEncrypted ? DataProtector.Unprotect(item.SettingsJson, DataProtector.MachineKeyDataProtectionPurpose) : item.SettingsJson;
                 // Encrypted variables, and any whose name contains "password" or "pwd", go to
                 // inputParameters as typed values instead of into taskData. Sub-types other than
                 // Integers, Bool and "String" are silently dropped, and a malformed number or
                 // boolean makes Parse throw.
                 if (item.IsSettingsEncrypted || item.Name.ToLower().Contains("password") || item.Name.ToLower().Contains("pwd"))
                 {
-                    if (item.SubType == EncryptedVariableTypeNames.Integers)
+                    if (item.SubType == VariableAssetSubTypes.NumberVariable)
                         inputParameters.Add(item.Name, int.Parse(settingsJson));
-                    else if (item.SubType == EncryptedVariableTypeNames.Bool)
+                    else if (item.SubType == VariableAssetSubTypes.BooleanVariable)
                         inputParameters.Add(item.Name, bool.Parse(settingsJson));
                     else if (item.SubType == "String")
                         inputParameters.Add(item.Name, settingsJson);
@@ -254,7 +254,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                 }
                 else
                 {
-                    paramValues.Values.Add(new ParamVal
+                    paramValues.Values.Add(new WAP.Common.ParamVal
                     {
                         Name = item.Name,
                         Type = item.SubType,
@@ -289,7 +289,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                 // (case-insensitive) are ignored.
                 if (scriptParameters.ContainsKey(item.Name)) continue;
 
-                var settingsJson = item.IsSettingsEncrypted ? DataProtector.Unprotect(item.SettingsJson, AssetKeyText.KeyName) : item.SettingsJson;
+                var settingsJson = item.IsSettingsEncrypted ? DataProtector.Unprotect(item.SettingsJson, DataProtector.MachineKeyDataProtectionPurpose) : item.SettingsJson;
                 scriptParameters.Add(item.Name, settingsJson);
             }
 
@@ -301,7 +301,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                 if (inputParameters.ContainsKey(item.Name)) continue;
                 if (!string.IsNullOrEmpty(item.SettingsJson))
                 {
-                    var settingsJson = item.IsSettingsEncrypted ? DataProtector.Unprotect(item.SettingsJson, AssetKeyText.KeyName) : item.SettingsJson;
+                    var settingsJson = item.IsSettingsEncrypted ? DataProtector.Unprotect(item.SettingsJson, DataProtector.MachineKeyDataProtectionPurpose) : item.SettingsJson;
                     var credSettings = JsonConvert.DeserializeObject<PsCredentialSettings>(settingsJson);
 
                     var securePassword = new System.Security.SecureString();
@@ -342,8 +342,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                     session.GetAdditionalSettings().ScriptsFolder, scriptParameters,
                     inputParameters,
                     isAsyncCallback, asyncStateJson,
-                    unprotectedOSUniqueId: unprotectedUniqueId,
-                    scriptToken: null)
+                    vmId: unprotectedUniqueId)
                 { IsSkipIfFileNotExist = this._skipIfFileNotExist };
             }
 
