@@ -85,7 +85,12 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         /// <summary>
         /// Cloudian object storage (the Azure VMs' backup target).
         /// </summary>
-        Cloudian = 1000
+        Cloudian = 1000,
+
+        /// <summary>
+        /// The local connection CSP subscriptions are deployed through.
+        /// </summary>
+        CspSubscription = 28000
     }
 
     /// <summary>
