@@ -47,7 +47,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud
             using (var context = _vConnectRepoFactory.Create())
             {
                 bool isJson = !string.IsNullOrEmpty(operationsTemplateJson);
-                AddVmDeployment(userName, vmConfig, isJson ? operationsTemplateJson : context.GetOperationTemplatesDir(vmConfig.ConnectionId, vmConfig.ConnectionType),
+                AddVmDeployment(userName, vmConfig, isJson ? operationsTemplateJson : context.GetOperationTemplatesDir(vmConfig.ConnectionId, ConnectionTypeEnum.SpfVmCloud),
                     isJson, context, (IOperationsDBContext)context);
                 context.SaveChanges();
             }
@@ -119,7 +119,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud
                 vmConfig.OperationStatus = ResourceConfigOperationStatus.PowerOffAndDeleteVMInProgress;
                 vmConfig.DesiredState = ResourceConfigState.Deleted;
                 var template = new DeleteSpfVmTemplate(vmConfig.VMName, vmConfig.VMTemplateId ?? 0, vmConfig.ConnectionId, vmConfig.Id, subscriptionId, userName,
-                    context.GetOperationTemplatesDir(vmConfig.ConnectionId, vmConfig.ConnectionType));
+                    context.GetOperationTemplatesDir(vmConfig.ConnectionId, ConnectionTypeEnum.SpfVmCloud));
                 context.Deployments.Add(new DeploymentData(template.GetDeploymentData()));
                 context.SaveChanges();
             }

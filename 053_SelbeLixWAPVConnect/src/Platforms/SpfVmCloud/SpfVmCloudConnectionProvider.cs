@@ -7,7 +7,11 @@ using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.SpfClient;
 using SelbeLix.WAP.SpfClient.Common;
+using SelbeLix.WAP.VConnect.Api;
 using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.Api.Extensions;
+using SelbeLix.WAP.VConnect.Platforms.SpfVmCloud;
+using SelbeLix.WAP.VConnect.ScriptExtensions.SpfVmCloud;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
@@ -159,6 +163,26 @@ namespace SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud
         public Task<VMOperationResultOut> VMPowerOperation(VMOperationInput vmOperationInput)
         {
             return VMPowerOperation(vmOperationInput.SubscriptionId, "administrator", vmOperationInput);
+        }
+
+        /// <summary>
+        /// Runs the disk operation's script (SpfVmCloud\DiskOperation\&lt;op&gt;-Disk-&lt;op&gt;.ps1) on the
+        /// script server against the VM on the SPF cloud; a failed script is an error.
+        /// </summary>
+        public Task<VMDiskOperationResult> VMDiskOperation(string subscriptionId, SpfVMDiskOperationInput input, string userName, IConnectionData connection, IVMConfigData vmConfig)
+        {
+            var paramValues = new ParameterValues();
+            paramValues.Values.Add(new ParamVal("VMId", vmConfig.UniqueId, "string"));
+            paramValues.Values.Add(new ParamVal("DiskName", input.DiskName, "string"));
+            paramValues.Values.Add(new ParamVal("DiskSize", input.DiskSize.ToString(), "int"));
+            paramValues.Values.Add(new ParamVal("LUN", input.LUN, "string"));
+            ServerInfoFactory serverInfo = ServerInfoFactory.GetInstance(_vConnectRepoFactory);
+            var script = new SpfVmScriptCommand(subscriptionId, new SpfVmCloudConnection(connection), paramValues,
+                string.Format("SpfVmCloud\\DiskOperation\\{0}-Disk-{0}.ps1", input.DiskOperation), serverInfo.ScriptsBaseDir);
+            var result = SpfVmScriptExecutionHelper.ExecuteScriptOperation<OnVMDiskOperationResult>(script, serverInfo.GetServerInfo());
+            if (!result.IsSuccess)
+                throw new SelbeLixOpError(string.Format("Disk operation {0} has failed. Reason: {1}", input.DiskOperation, result.Message));
+            return Task.FromResult(result.GetResult<OnVMDiskOperationResult>().Details);
         }
     }
 }
