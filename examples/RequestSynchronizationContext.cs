@@ -1,0 +1,35 @@
+using System.Threading;
+using System.Web;
+
+namespace SelbeLix.Examples
+{
+    /// <summary>
+    /// What ASP.NET on IIS gives an async MVC action and Mono's ASP.NET doesn't: the code after an await, and MVC's
+    /// completion of the action (result filters such as [OutputCache]), run with the request's HttpContext.Current.
+    /// The portal examples' applications set it for each request.
+    /// </summary>
+    public sealed class RequestSynchronizationContext : SynchronizationContext
+    {
+        private readonly HttpContext context;
+
+        public RequestSynchronizationContext(HttpContext context) { this.context = context; }
+
+        public override void Post(SendOrPostCallback d, object state) => ThreadPool.QueueUserWorkItem(_ => Send(d, state));
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            var previous = Current;
+            var previousContext = HttpContext.Current;
+            SetSynchronizationContext(this);
+            HttpContext.Current = context;
+            try { d(state); }
+            finally
+            {
+                HttpContext.Current = previousContext;
+                SetSynchronizationContext(previous);
+            }
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
+    }
+}

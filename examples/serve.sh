@@ -1,0 +1,69 @@
+#!/usr/bin/env bash
+# Serves one portal example (issue 21) over HTTPS on 127.0.0.1 with a self-signed certificate, as the portals are served:
+#   bash examples/serve.sh wap-admin-portal    # https://127.0.0.1:8091/, WAP admin API stand-in on http://127.0.0.1:30004/
+#   bash examples/serve.sh NAME stop            # stops it
+# Builds the example (NO_BUILD=1 skips that), starts fastcgi-mono-server4 and nginx in front; nginx also stands in for
+# the portal's API, forwarding a registered service's path to the API behind it (BILLING_API, VCONNECT_API).
+set -euo pipefail
+cd "$(dirname "$0")/.."
+name=$1
+app=$PWD/examples/$name
+run=${RUN_DIR:-/tmp/selbelix-$name}
+billing=${BILLING_API:-http://127.0.0.1:8081/}
+vconnect=${VCONNECT_API:-http://127.0.0.1:8050/}
+case $name in
+  wap-admin-portal) port=8091 fcgi=9091 api_port=30004 forward="
+    location /services/selbelix-billing/ { proxy_pass ${billing}admin/; }
+    location /services/selbelix-vconnect/ { proxy_pass ${vconnect}admin/; }" ;;
+  *) echo "unknown example: $name" >&2; exit 2 ;;
+esac
+mkdir -p "$run"
+for p in nginx fastcgi; do
+  [ -f "$run/$p.pid" ] && kill "$(cat "$run/$p.pid")" 2>/dev/null || true
+  rm -f "$run/$p.pid"
+done
+[ "${2:-}" = stop ] && exit 0
+
+command -v fastcgi-mono-server4 >/dev/null && command -v nginx >/dev/null ||
+  { apt-get update -qq && apt-get install -y -qq mono-fastcgi-server4 nginx-light; }
+[ -n "${NO_BUILD:-}" ] || dotnet build "$app" -v q -clp:NoSummary
+[ -f "$run/portal.crt" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj /CN=127.0.0.1 \
+  -keyout "$run/portal.key" -out "$run/portal.crt" 2>/dev/null
+
+cat > "$run/nginx.conf" <<CONF
+daemon on;
+pid $run/nginx.pid;
+error_log $run/nginx-error.log;
+events {}
+http {
+  access_log $run/nginx-access.log;
+  client_body_temp_path $run/body;
+  fastcgi_temp_path $run/fastcgi-temp;
+  proxy_temp_path $run/proxy-temp;
+  server {
+    listen 127.0.0.1:$port ssl;
+    ssl_certificate $run/portal.crt;
+    ssl_certificate_key $run/portal.key;
+    root $app;
+    location / {
+      fastcgi_pass 127.0.0.1:$fcgi;
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+    }
+  }
+  server {
+    listen 127.0.0.1:$api_port;$forward
+  }
+}
+CONF
+MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:$fcgi \
+  /logfile="$run/fastcgi.log" /loglevels=Standard >"$run/fastcgi.out" 2>&1 &
+echo $! >"$run/fastcgi.pid"
+nginx -c "$run/nginx.conf"
+for i in $(seq 60); do
+  code=$(curl -sk -o /dev/null -w '%{http_code}' "https://127.0.0.1:$port/" || true)
+  [ "$code" != 000 ] && [ "$code" != 502 ] && break
+  sleep 2
+done
+echo "$name on https://127.0.0.1:$port/ (logs in $run)"
