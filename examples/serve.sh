@@ -1,6 +1,8 @@
 #!/usr/bin/env bash
 # Serves one portal example (issue 21) over HTTPS on 127.0.0.1 with a self-signed certificate, as the portals are served:
 #   bash examples/serve.sh wap-admin-portal    # https://127.0.0.1:8091/, WAP admin API stand-in on http://127.0.0.1:30004/
+#   bash examples/serve.sh wap-tenant-portal   # https://127.0.0.1:8092/, WAP tenant API stand-in on http://127.0.0.1:30005/,
+#                                               # the billing API reached directly through http://127.0.0.1:30006/
 #   bash examples/serve.sh NAME stop            # stops it
 # Builds the example (NO_BUILD=1 skips that), starts fastcgi-mono-server4 and nginx in front; nginx also stands in for
 # the portal's API, forwarding a registered service's path to the API behind it (BILLING_API, VCONNECT_API).
@@ -15,6 +17,13 @@ case $name in
   wap-admin-portal) port=8091 fcgi=9091 api_port=30004 forward="
     location /services/selbelix-billing/ { proxy_pass ${billing}admin/; }
     location /services/selbelix-vconnect/ { proxy_pass ${vconnect}admin/; }" ;;
+  wap-tenant-portal) port=8092 fcgi=9092 api_port=30005 forward="
+    location ~ ^/subscriptions/([^/]+)/services/selbelix-billing/(.*)\$ { proxy_pass ${billing}subscriptions/\$1/\$2\$is_args\$args; }
+    location ~ ^/subscriptions/([^/]+)/services/selbelix-vconnect/(.*)\$ { proxy_pass ${vconnect}subscriptions/\$1/\$2\$is_args\$args; }
+  }
+  server {
+    listen 127.0.0.1:30006;
+    location / { proxy_pass $billing; }" ;;
   *) echo "unknown example: $name" >&2; exit 2 ;;
 esac
 mkdir -p "$run"
@@ -24,9 +33,11 @@ for p in nginx fastcgi; do
 done
 [ "${2:-}" = stop ] && exit 0
 
-command -v fastcgi-mono-server4 >/dev/null && command -v nginx >/dev/null ||
-  { apt-get update -qq && apt-get install -y -qq mono-fastcgi-server4 nginx-light; }
+command -v fastcgi-mono-server4 >/dev/null && command -v nginx >/dev/null && command -v openssl >/dev/null ||
+  { apt-get update -qq && apt-get install -y -qq mono-fastcgi-server4 nginx-light openssl; }
 [ -n "${NO_BUILD:-}" ] || dotnet build "$app" -v q -clp:NoSummary
+# WAP's own data (plans, users, subscriptions) for the WAP stand-in, when the example brings some.
+[ -f "$app/wap-store.json" ] && cp "$app/wap-store.json" "$run/" && export WAP_STANDIN_STORE=$run/wap-store.json
 [ -f "$run/portal.crt" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj /CN=127.0.0.1 \
   -keyout "$run/portal.key" -out "$run/portal.crt" 2>/dev/null
 
@@ -40,6 +51,7 @@ http {
   client_body_temp_path $run/body;
   fastcgi_temp_path $run/fastcgi-temp;
   proxy_temp_path $run/proxy-temp;
+  client_max_body_size 20m;
   server {
     listen 127.0.0.1:$port ssl;
     ssl_certificate $run/portal.crt;

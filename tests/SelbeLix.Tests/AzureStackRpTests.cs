@@ -362,6 +362,7 @@ namespace SelbeLix.Tests
                 for (var i = 0; i < Keys.Length; i++) KeyValueDataStore.Data.Add(new KeyValueSetting(Keys[i], values[i]));
                 var config = new HttpConfiguration();
                 SelbeLix.WAP.Billing.Api.WebApiConfig.Register(config);
+                config.Filters.Add(new SelbeLix.WAP.Common.SelbeLixExceptionHandler()); // what Register adds to the application's (global) configuration
                 // What UnityWebActivator sets on the app's configuration: the Unity resolver of the controllers' [Dependency] services.
                 config.DependencyResolver = (IDependencyResolver)Activator.CreateInstance(typeof(SelbeLix.WAP.Billing.Api.WebApiConfig).Assembly.GetType("SelbeLix.WAP.Billing.Api.WebApiUnityDependencyResolver"),
                     SelbeLix.WAP.Billing.Api.UnityConfig.GetConfiguredContainer().CreateChildContainer());
