@@ -3,6 +3,7 @@
 #   bash examples/serve.sh wap-admin-portal    # https://127.0.0.1:8091/, WAP admin API stand-in on http://127.0.0.1:30004/
 #   bash examples/serve.sh wap-tenant-portal   # https://127.0.0.1:8092/, WAP tenant API stand-in on http://127.0.0.1:30005/,
 #                                               # the billing API reached directly through http://127.0.0.1:30006/
+#   bash examples/serve.sh azurestack-portal   # https://127.0.0.1:8093/ (the extension's home)
 #   bash examples/serve.sh NAME stop            # stops it
 # Builds the example (NO_BUILD=1 skips that), starts fastcgi-mono-server4 and nginx in front; nginx also stands in for
 # the portal's API, forwarding a registered service's path to the API behind it (BILLING_API, VCONNECT_API).
@@ -24,6 +25,7 @@ case $name in
   server {
     listen 127.0.0.1:30006;
     location / { proxy_pass $billing; }" ;;
+  azurestack-portal) port=8093 fcgi=9093 api_port=30093 forward="" ;;
   *) echo "unknown example: $name" >&2; exit 2 ;;
 esac
 mkdir -p "$run"

@@ -32,14 +32,16 @@ namespace SelbeLix.Tests
                 api = new AzureStackRpTests.BillingApiOnLocalhost(DbName);
                 Serve("wap-admin-portal");
                 Serve("wap-tenant-portal");
+                Serve("azurestack-portal");
                 // The browser's trust in the portals' certificates: the examples' own self-signed ones.
-                Certificates = new[] { "wap-admin-portal", "wap-tenant-portal" }.Select(e => new X509Certificate2("/tmp/selbelix-" + e + "/portal.crt").GetCertHashString()).ToList();
+                Certificates = new[] { "wap-admin-portal", "wap-tenant-portal", "azurestack-portal" }.Select(e => new X509Certificate2("/tmp/selbelix-" + e + "/portal.crt").GetCertHashString()).ToList();
             }
 
             public void Dispose()
             {
                 Serve("wap-admin-portal", "stop");
                 Serve("wap-tenant-portal", "stop");
+                Serve("azurestack-portal", "stop");
                 api.Dispose();
                 AppDomain.CurrentDomain.SetData(".appPath", null);
             }
@@ -154,6 +156,13 @@ namespace SelbeLix.Tests
         public void TenantPortal_CoAdminTab_ShownByTheSubscriptionsQuotaSetting()
         {
             Assert.Equal("True", Send("https://127.0.0.1:8092/SelbeLixBillingTenantSettings/IsUsageAndBillingEnabledForCoAdmins", get: true).Body.Trim());
+        }
+
+        [Fact]
+        public void AzureStackPortal_Home_ShowsTheExtensionDefinition()
+        {
+            var body = Send("https://127.0.0.1:8093/", get: true).Body;
+            Assert.Equal("{\"title\":\"BillingOverview\",\"configuration\":{\"armEndpoint\":\"http://127.0.0.1:8083/\",\"armEndpointUri\":\"http://127.0.0.1:8083/\",\"armApiVersion\":\"2015-01-01\",\"billingRpApiVersion\":\"2016-05-01\"}}", body);
         }
     }
 }
