@@ -166,5 +166,7 @@ namespace SelbeLix.WAP.Common
         {
             public const string ModifyVMMaxIOPerformance = "ModifyVMMaxIOPerformance";
         }
+        public const string OverallQuotaForSubscriptionFmt = "The subscription may have at most {0} networks.";
+        public const string DuplicateNetworkFmt = "A network with this name already exists in subscription {0}.";
     }
 }

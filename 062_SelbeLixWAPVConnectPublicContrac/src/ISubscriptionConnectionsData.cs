@@ -49,6 +49,11 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         string CustomPropertiesString { get; set; }
 
         /// <summary>
+        /// Whether the connection is enabled for provisioning.
+        /// </summary>
+        bool ConnectionEnabled { get; }
+
+        /// <summary>
         /// Add the dictionary of custom properties.
         /// </summary>
         /// <param name="name">name of the key</param>

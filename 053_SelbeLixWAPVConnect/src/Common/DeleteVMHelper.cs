@@ -45,7 +45,7 @@ namespace SelbeLix.WAP.VConnect.Common
             vm.UpdateStatus(context, statusMessage,
                 ResourceConfigOperationStatus.Succeeded,
                 ResourceConfigState.Removed, false);
-            context.UpdateLastRawUsage(vm.Id, DateTime.UtcNow);
+            VirtualMachinesService.UpdateLastRawUsage(context, vm.Id, DateTime.UtcNow);
             // The removed status and usage time are saved before the IP is released, so they
             // persist even if the release fails.
             context.SaveChanges();
@@ -54,7 +54,7 @@ namespace SelbeLix.WAP.VConnect.Common
 
             // Backup cleanup needs runtime data to resolve the VM id when UniqueId is empty, so it
             // is skipped when runtime data is null.
-            if ((vm.CurrentState == ResourceConfigState.Present) && (vmRuntimeData != null))
+            if ((vm.CurrentState == ResourceConfigState.Removed) && (vmRuntimeData != null))
             {
                 UpdateBackupSchedule(vm, vmRuntimeData, context);
             }
@@ -68,8 +68,8 @@ namespace SelbeLix.WAP.VConnect.Common
             repository.GetAdditionalSettings();
 
             // Not backup if license is not enough
-            if (!VConnectLicenseManager.IsFeatureEnabled( FeatureKeys.BackupServices ) 
-                && !VConnectLicenseManager.IsFeatureEnabled( FeatureKeys.VeeamBackupServices ))
+            if (!VConnectLicenseManager.IsFeatureEnabled( SelbeLix.WAP.Common.VConnectConstants.BackupFeature ) 
+                && !VConnectLicenseManager.IsFeatureEnabled( SelbeLix.WAP.Common.VConnectConstants.VMwareBackupFeature ))
             {
                 return;
             }
@@ -86,7 +86,7 @@ namespace SelbeLix.WAP.VConnect.Common
                 vmId = vm.UniqueId.Split(':')[2]; // vmId is the 3rd part of uniqueId
             }
 
-            var vConnectSubscription = repository.GetSubscriptionConnectionInfos(vm.SubscriptionId, ConnectionTypeEnum.VenLeaf).ToList();
+            var vConnectSubscription = repository.GetSubscriptionConnectionInfos(vm.SubscriptionId, ConnectionTypeEnum.Veeam).ToList();
             // ToList never returns null, so this check never returns early; an empty list still
             // goes on to the removal.
             if (vConnectSubscription == null)

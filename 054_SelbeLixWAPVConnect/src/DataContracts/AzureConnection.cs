@@ -44,6 +44,14 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         /// Timestamps default to the current UTC time. The data constructor chains here first, so
         /// mapping runs after these defaults are set.
         /// </summary>
+        /// <summary>
+        /// Same Azure subscription.
+        /// </summary>
+        public bool IsDuplicateConnection(AzureConnection other)
+        {
+            return string.Equals(SubscriptionGuid, other.SubscriptionGuid, System.StringComparison.OrdinalIgnoreCase);
+        }
+
         public AzureConnection()
         {
             this.CreatedTime = DateTime.UtcNow;

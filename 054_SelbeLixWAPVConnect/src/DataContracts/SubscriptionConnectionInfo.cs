@@ -20,6 +20,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         public Dictionary<string, string> CustomProperties { get; set; }
         public bool IsEnabledForServiceRequests { get; set; }
         public bool IsExclusiveToTenant { get; set; }
+        public bool ConnectionEnabled { get; set; }
 
         public SubscriptionConnectionInfo()
         {
@@ -49,6 +50,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
             this.CustomPropertiesString = data.CustomPropertiesString;
             this.IsEnabledForServiceRequests = isEnabledForServiceRequests;
             this.IsExclusiveToTenant = isExclusiveToTenant;
+            this.ConnectionEnabled = data.ConnectionEnabled;
         }
 
         public string CustomPropertiesString { get; set; }

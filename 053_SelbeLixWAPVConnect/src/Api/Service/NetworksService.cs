@@ -103,7 +103,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         private List<VirtualNetworkOut> GetSystemCreatedNetworks(IVConnectRepository context, string subscriptionId, string subscriptionName)
         {
             var resourceConfigService = new ResourceConfigsService(false);
-            var resourceConfigs = resourceConfigService.GetResourceConfigs(subscriptionId, ResourceConfigType.Network, context);
+            var resourceConfigs = resourceConfigService.GetResourceConfigs(subscriptionId, ResourceConfigType.VirtualNetwork, context);
 
             // Each config must have a ResourceGroup, since Convert reads its Name.
             var networks = resourceConfigs.Select(rc => Convert(rc, subscriptionName)).ToList();
@@ -172,7 +172,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             {
                 switch (connectionType)
                 {
-                    case ConnectionTypeEnum.VMM:
+                    case ConnectionTypeEnum.VSphere:
                         var vmmNetworksService = new VSphereNetworksService(this.RepositoryFactory, false);
                         networkDetails = vmmNetworksService.GetTenantNetworks(context, subscriptionId, subscriptionName, connectionId, adminId).Select(d => (VirtualNetworkOut)d).ToList();
                         break;
@@ -180,7 +180,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                         var azureNetworksService = new AzureNetworksService(this.RepositoryFactory, false);
                         networkDetails = azureNetworksService.GetTenantNetworks(context, subscriptionId, subscriptionName, connectionId).Select(d => (VirtualNetworkOut)d).ToList();
                         break;
-                    case ConnectionTypeEnum.SpfCluster:
+                    case ConnectionTypeEnum.SpfVmCloud:
                         var spfVmCloudNetworksService = new SpfVmCloudNetworksService(this.RepositoryFactory, false);
                         // No admin id is passed for this platform, unlike the VMM case.
                         networkDetails = spfVmCloudNetworksService.GetTenantNetworks(context, subscriptionId, subscriptionName, connectionId, null).Select(d => (VirtualNetworkOut)d).ToList();
@@ -215,14 +215,14 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             // A connection type not listed here is never treated as a duplicate.
             switch (connectionInfo.ConnectionType)
             {
-                case ConnectionTypeEnum.VMM:
+                case ConnectionTypeEnum.VSphere:
                     var hyperVConnnection = new VSphereConnectionInfo(connectionInfo);
                     if (existingItems.Any(c => new VSphereConnectionInfo(c).IsDuplicateConnection(hyperVConnnection)))
                     {
                         isDuplicateConnection = true;
                     }
                     break;
-                case ConnectionTypeEnum.SpfCluster:
+                case ConnectionTypeEnum.SpfVmCloud:
                     var spfVmCloudConnection = new SpfVmCloudConnection(connectionInfo);
                     if (existingItems.Any(c => new SpfVmCloudConnection(c).IsDuplicateConnection(spfVmCloudConnection)))
                     {
@@ -315,7 +315,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 // updates never hit the quota.
                 if (input.IsCreateMode && input.ResourceConfigId == 0)
                 {
-                    this.ValidateNetworkQuota(context, subscriptionId, input.ConnectionId, ConnectionTypeEnum.VMM);
+                    this.ValidateNetworkQuota(context, subscriptionId, input.ConnectionId, ConnectionTypeEnum.VSphere);
                 }
 
                 // Returns null when not in create mode and ResourceConfigId is zero. The platform
@@ -351,7 +351,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 var resourceConfigData = new ResourceConfigIn
                 {
                     ResourceName = input.NetworkName,
-                    ResourceType = ResourceConfigType.Network,
+                    ResourceType = ResourceConfigType.VirtualNetwork,
                     SubscriptionId = subscriptionId,
                     ResourceGroupName = input.ResourceGroupName,
                     ConnectionId = input.ConnectionId,
@@ -414,7 +414,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             {
                 if (input.IsCreateMode && input.ResourceConfigId == 0)
                 {
-                    this.ValidateNetworkQuota(context, subscriptionId, input.ConnectionId, ConnectionTypeEnum.SpfCluster);
+                    this.ValidateNetworkQuota(context, subscriptionId, input.ConnectionId, ConnectionTypeEnum.SpfVmCloud);
                 }
                 var resourceConfig = CreateOrGetResourceConfig(input, subscriptionId, context);
                 var networksService = new SpfVmCloudNetworksService(this.RepositoryFactory, false);
@@ -449,7 +449,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         /// </summary>
         private void ValidateNetworkOverlap(IVConnectRepository context, string subscriptionId, string resourceGroupName, string networkName, ResourceConfigsService resourceConfigService)
         {
-            var resourceConfig = resourceConfigService.GetCreatedResourceConfigByName(networkName, subscriptionId, resourceGroupName, ResourceConfigType.Network, context);
+            var resourceConfig = resourceConfigService.GetCreatedResourceConfigByName(networkName, subscriptionId, resourceGroupName, ResourceConfigType.VirtualNetwork, context);
             if (resourceConfig != null)
             {
                 // The message is formatted with the subscription id, not the network name.

@@ -78,6 +78,11 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         public static readonly string VMConfig = ResourceLoader.LoadString(397454267);
     }
 
+    public static class ProductSettingsCategory
+    {
+        public const string EmailRequestModel = "EmailRequestModel";
+    }
+
     public static class ObjectCategoryNames
     {
         public const string RealTimeCI = "RealTimeCI";

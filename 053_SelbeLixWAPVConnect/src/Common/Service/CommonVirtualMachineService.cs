@@ -68,7 +68,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
             using (IVConnectRepository context = _vConnectRepoFactory.Create())
             {
                 var subscriptionConnections = context.GetSubscriptionConnectionInfos(subscriptionId)
-                    .Where(sci => sci.ConnectionEnabled).ToList();
+                    .Where(sci => sci.ConnectionEnabled).Cast<SubscriptionConnectionInfo>().ToList();
                 options.SubscriptionConnections = subscriptionConnections;
 
                 List<VMTemplateDef> vmTemplateDefs = getVmTemplateDefsOfSubscription(subscriptionConnections, context);
@@ -96,7 +96,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                 var disabledDataStores = string.IsNullOrEmpty(customProps) ? new List<string>() : JsonConvert.DeserializeObject<List<string>>(customProps);
                 if (string.IsNullOrEmpty(customProps))
                 {
-                    var datastoresString = context.GetVCenterConnectionDatastoresString(conn.ConnectionId);
+                    var datastoresString = context.GetVCenterConnectionDatastoresString(conn.ConnectionId, conn.ConnectionType);
                     // For example, "ds1,ds2" gives ["ds1", "ds2"]; items are not trimmed, so "ds1,
                     // ds2" keeps the leading space on the second name.
                     disabledDataStores = String.IsNullOrEmpty(datastoresString) ? new List<string>() : datastoresString.Split(',').ToList();
@@ -156,7 +156,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
             IEnumerable<ISubscriptionConnectionsData> subscriptionConnections, IVConnectRepository context)
         {
             var opTemplates = context.ListOperationTemplate().ToList();
-            var allOpTemplatesOut = opTemplates.Select(OperationsTemplateService.MapToDataContract).ToList();
+            var allOpTemplatesOut = opTemplates.Select(o => new OperationsTemplateOut { OperationsTemplateData = o }).ToList();
 
             return allOpTemplatesOut;
         }
@@ -565,7 +565,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
             using (IVConnectRepository context = _vConnectRepoFactory.Create())
             {
                 var subscriptionConnections = context.GetSubscriptionConnectionInfos(subscriptionId)
-                    .Where(sci => sci.ConnectionEnabled).ToList();
+                    .Where(sci => sci.ConnectionEnabled).Cast<SubscriptionConnectionInfo>().ToList();
                 options.SubscriptionConnections = subscriptionConnections;
 
                 List<VMTemplateDef> vmTemplateDefs = getVmTemplateDefsOfSubscription(subscriptionConnections, context);

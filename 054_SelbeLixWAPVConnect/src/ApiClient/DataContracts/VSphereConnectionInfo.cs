@@ -72,6 +72,14 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts
         /// New connections default to provisioning on, management allowed and certificate checks
         /// on.
         /// </summary>
+        /// <summary>
+        /// Same vCenter (address, case ignored) and datacenter.
+        /// </summary>
+        public bool IsDuplicateConnection(VSphereConnectionInfo other)
+        {
+            return string.Equals(HostServerUrl, other.HostServerUrl, StringComparison.OrdinalIgnoreCase) && string.Equals(Datacenter, other.Datacenter, StringComparison.OrdinalIgnoreCase);
+        }
+
         public VSphereConnectionInfo()
         {
             IsEnabledForProvisioning = true;

@@ -30,6 +30,14 @@ namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
 
         public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.SpfVmCloud; } set { } }
 
+        /// <summary>
+        /// Same SPF server (address, case ignored) and VMM cloud.
+        /// </summary>
+        public bool IsDuplicateConnection(SpfVmCloudConnection other)
+        {
+            return string.Equals(SpfServerUrl, other.SpfServerUrl, System.StringComparison.OrdinalIgnoreCase) && string.Equals(VmmCloudId, other.VmmCloudId, System.StringComparison.OrdinalIgnoreCase);
+        }
+
         public SpfVmCloudConnection()
         {
             CreatedTime = DateTime.UtcNow;

@@ -67,5 +67,8 @@ namespace SelbeLix.WAP.VConnect.Api.Data
         /// </summary>
         [NotMapped]
         public Dictionary<string, string> CustomProperties { get; set; }
+
+        [NotMapped]
+        public bool ConnectionEnabled => Connection != null && Connection.IsEnabledForProvisioning;
     }
 }

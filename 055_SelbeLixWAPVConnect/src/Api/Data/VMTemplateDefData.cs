@@ -14,6 +14,12 @@ namespace SelbeLix.WAP.VConnect.Api.Data
     {
         [Key, DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public int VMTemplateId { get; set; }
+
+        /// <summary>
+        /// A base definition (its IsBase custom property), offered on every connection.
+        /// </summary>
+        [NotMapped]
+        public bool IsBase => string.Equals(GetCustomProperty("IsBase"), "true", StringComparison.OrdinalIgnoreCase);
         public string Name { get; set; }
         public string DisplayName { get; set; }
         public string Description { get; set; }

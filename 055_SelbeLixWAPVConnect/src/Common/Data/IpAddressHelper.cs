@@ -43,6 +43,52 @@ namespace SelbeLix.WAP.VConnect.Common.Data
             return null;
         }
 
+        /// <summary>
+        /// Ranges of the pool from "a-b" or single "a" entries, comma separated. The first entry that
+        /// is not a valid IPv4 range is given back in invalidString and stops the parse.
+        /// </summary>
+        public static List<IpAddressRangeData> GetIpRanges(string ranges, out string invalidString, int ipAddressPoolId, IpAddressPoolData ipAddressPool)
+        {
+            invalidString = null;
+            var result = new List<IpAddressRangeData>();
+            foreach (var entry in ranges.Split(','))
+            {
+                var ends = entry.Split('-');
+                IPAddress start, end;
+                if (ends.Length > 2 || !IPAddress.TryParse(ends[0].Trim(), out start) || !IPAddress.TryParse(ends[ends.Length - 1].Trim(), out end)
+                    || start.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork || end.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork || ToNumber(start) > ToNumber(end))
+                {
+                    invalidString = entry;
+                    break;
+                }
+                result.Add(new IpAddressRangeData { StartingIp = start.ToString(), EndingIp = end.ToString(), IpAddressPoolId = ipAddressPoolId, IpAddressPool = ipAddressPool });
+            }
+            return result;
+        }
+
+        public static List<IpAddressRangeData> GetRangesContainingIp(string ip, List<IpAddressRangeData> ranges)
+        {
+            var n = ToNumber(IPAddress.Parse(ip));
+            return ranges.Where(r => ToNumber(r.GetStartingIp()) <= n && n <= ToNumber(r.GetEndingIp())).ToList();
+        }
+
+        /// <summary>
+        /// Every address from start to end, the ends included or not.
+        /// </summary>
+        public static List<string> GetIpAddressesInRange(IPAddress start, IPAddress end, bool inclusive)
+        {
+            var result = new List<string>();
+            ulong first = ToNumber(start), last = ToNumber(end);
+            if (!inclusive) { first++; last--; }
+            for (var ip = first; ip <= last; ip++)
+            {
+                var bytes = BitConverter.GetBytes((uint)ip);
+                Array.Reverse(bytes);
+                result.Add(new IPAddress(bytes).ToString());
+            }
+            return result;
+        }
+
         private static uint ToNumber(IPAddress address)
         {
             var bytes = address.GetAddressBytes();

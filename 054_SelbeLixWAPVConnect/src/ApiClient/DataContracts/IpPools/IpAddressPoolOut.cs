@@ -37,5 +37,21 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.IpPools
         public IpAddressPoolOut()
         {
         }
+
+        /// <summary>
+        /// The ranges come out as "start-end" (or the single address), comma separated.
+        /// </summary>
+        public IpAddressPoolOut(SelbeLix.WAP.VConnect.Common.Data.IpAddressPoolData data)
+        {
+            Id = data.Id;
+            Name = data.Name;
+            SubnetMask = data.SubnetMask;
+            DefaultGateway = data.DefaultGateway;
+            AlternateGateway = data.AlternateGateway;
+            DNS = data.Dns;
+            WINS = data.Wins;
+            ReservedIpAddresses = data.ReservedIpAddresses;
+            IpAddressRanges = string.Join(",", System.Linq.Enumerable.Select(data.IpAddressRanges, r => r.StartingIp == r.EndingIp ? r.StartingIp : r.StartingIp + "-" + r.EndingIp));
+        }
     }
 }
