@@ -168,5 +168,8 @@ namespace SelbeLix.WAP.Common
         }
         public const string OverallQuotaForSubscriptionFmt = "The subscription may have at most {0} networks.";
         public const string DuplicateNetworkFmt = "A network with this name already exists in subscription {0}.";
+        // Keys of a coded operation's script result: the id and name of the resource it made.
+        public const string CodedOp_RRId = "RRId";
+        public const string CodedOp_RRName = "RRName";
     }
 }

@@ -117,7 +117,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.VSphere
                 // In demo mode the config is marked provisioned and no deployment is queued.
                 if (Utils.IsDemoMode)
                 {
-                    vmConfig.CurrentState = ResourceConfigState.Provisioned;
+                    vmConfig.CurrentState = ResourceConfigState.Created;
                     return vmConfig;          
                 }
             }
@@ -290,7 +290,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.VSphere
                         // is still found there.
                         if (IsVmFoundInLocation(context, vmConfig))
                         {
-                            DeleteVMOp.CallDeleteVm(_vConnectRepositoryFactory, context, vmConfig, userName, isForce: true);
+                            DeleteVMOp.CallDeleteVm(_vConnectRepositoryFactory, context, vmConfig, userName);
                         }    
                     }  
                     else
@@ -454,7 +454,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.VSphere
 
                 var scriptsFolder = context.GetAdditionalSettings().ScriptsFolder;
                 var folder = context.GetDefaultResourceGroup(subscriptionId);
-                string operationTemplatesDir = context.GetOperationTemplatesDir(customCommand.ConnectionId, Public.Contracts.ConnectionTypeEnum.VMWareVCenter);
+                string operationTemplatesDir = context.GetOperationTemplatesDir(customCommand.ConnectionId, Public.Contracts.ConnectionTypeEnum.VSphere);
                 string resourceCommandScriptPath = customCommand.ScriptPath;
 
                 // Secure string values are protected before they are written into the stored
@@ -590,7 +590,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.VSphere
 
                 // Counts non-deleted vCenter VMs across all subscriptions; the licence limit is
                 // global.
-                int vmCount = context.GetAllVMConfigs().Count(v=>v.CurrentState != ResourceConfigState.Deleted && v.ConnectionType == Public.Contracts.ConnectionTypeEnum.VMWareVCenter);
+                int vmCount = context.GetAllVMConfigs().Count(v=>v.CurrentState != ResourceConfigState.Deleted && v.ConnectionType == Public.Contracts.ConnectionTypeEnum.VSphere);
 
                 VConnectLicenseManager.CheckFeatureLicenseViolations(VConnectConstants.ProductFeatures[vmConfig.ConnectionType]);
                 // The +1 counts the clone being created. For example, 49 existing VMs are checked
@@ -637,8 +637,8 @@ namespace SelbeLix.WAP.VConnect.Platforms.VSphere
                     ComputeInstanceId = vmConfig.ComputeInstanceId,
                     CustomPropertiesString = vmConfig.CustomPropertiesString,
                     CreateTime = DateTime.UtcNow,
-                    CurrentState = ResourceConfigState.NonExistent,
-                    DesiredState = ResourceConfigState.Provisioned,
+                    CurrentState = ResourceConfigState.Configuring,
+                    DesiredState = ResourceConfigState.Created,
                     OperationStatus = ResourceConfigOperationStatus.VMCreationInProgress,
                     ResourceGroupId = vmConfig.ResourceGroupId,
                     UpdatedByUser = userName,
@@ -717,7 +717,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.VSphere
 
         public async Task<VMOperationResultOut> VMPowerOperation(string subscriptionId, string userName, VMOperationInput vmOperationInput)
         {
-            return await VMOperationsService.VMPowerOperation(subscriptionId, userName, vmOperationInput);
+            return await Task.FromResult(VMOperationsService.VMPowerOperation(subscriptionId, userName, vmOperationInput));
         }
         #endregion
 
@@ -806,7 +806,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.VSphere
                     // The VM is removed from the status updater's access list before the delete
                     // job is queued.
                     VMStatusUpdaterScheduledTask.RemoveFromAccessList(vmConfig);
-                    var templatesDirRoot = context.GetOperationTemplatesDir(vmConfig.ConnectionId, Public.Contracts.ConnectionTypeEnum.VMWareVCenter);
+                    var templatesDirRoot = context.GetOperationTemplatesDir(vmConfig.ConnectionId, Public.Contracts.ConnectionTypeEnum.VSphere);
                     
                     var template = new DeleteVMTemplate(vmConfig.VMName, vmConfig.ConnectionId,
                         vmConfig.Id, vmConfig.SubscriptionId, userName, templatesDirRoot, "VCenterStandAloneVMDeleteTemplate.json");

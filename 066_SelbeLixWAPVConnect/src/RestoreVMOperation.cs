@@ -176,13 +176,13 @@ internal sealed class RestoreVMOperation : VConnectOperation
                     }
 
                     var opsName = "RestoreVM";
-                    vmConfig.CurrentState = ResourceConfigState.Restored;
+                    vmConfig.CurrentState = ResourceConfigState.Created;
                     vmConfig.OperationStatus = ResourceConfigOperationStatus.Completed;
                     // UniqueId is replaced with the live VM's id, and the state, status and id are
                     // saved together in one last-operation update.
                     vmConfig.UniqueId = vm.UniqueId;
                     repository.UpdateVMConfigLastOperation(vmConfig, opsName,
-                        modifiedBy: AppInfo.ExecutorName);
+                        server: Environment.MachineName);
 
                     // Raw usage is recorded only after a successful restore. The cast assumes the
                     // repository also implements IVConnectRepository.
@@ -223,9 +223,9 @@ internal sealed class RestoreVMOperation : VConnectOperation
     /// </summary>
     public static void MarkVmConfigFailed(IVConnectOpsProviderRepository repository, IVMConfigData vmConfig, string message)
     {
-        vmConfig.CurrentState = ResourceConfigState.Failed;
+        vmConfig.CurrentState = ResourceConfigState.Error;
         vmConfig.OperationStatus = ResourceConfigOperationStatus.CompletedWithError;
 
-        repository.UpdateVMConfigLastOperation(vmConfig, message, modifiedBy: AppInfo.ExecutorName);
+        repository.UpdateVMConfigLastOperation(vmConfig, message, server: Environment.MachineName);
     }
 }

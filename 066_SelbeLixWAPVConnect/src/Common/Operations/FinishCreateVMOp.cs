@@ -100,7 +100,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 				VirtualMachinesService.UpdateVMRuntimeData(context, vmInfo, vmConfigData);
 				if (!string.IsNullOrEmpty(vmInfo.VMPathName))
 				{
-					vmConfigData.SetCustomProperty(Constants.GenericProperties.VMPathName, vmInfo.VMPathName);
+					vmConfigData.SetCustomProperty(SelbeLix.WAP.Common.VConnect.Constants.GenericProperties.VMPathName, vmInfo.VMPathName);
 				}
 
 				// An existing UniqueId is never overwritten. Only an empty one is filled from
@@ -180,7 +180,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 		private static OperationResult OnError(IVConnectOpsProviderRepository context, IVMConfigData vMConfigData, ResourceConfigOperationStatus opStatus, string opMessage, string stackTrace, bool isRetryable)
 		{
 			if (vMConfigData != null)
-				vMConfigData.UpdateStatus(context, opMessage, opStatus, ResourceConfigState.Failed, true, stackTrace);
+				vMConfigData.UpdateStatus(context, opMessage, opStatus, ResourceConfigState.Error, true, stackTrace);
 
 			if (isRetryable)
 				return OperationResult.GetRetryableError(opMessage);

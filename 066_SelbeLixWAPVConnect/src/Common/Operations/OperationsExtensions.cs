@@ -33,7 +33,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
         }
 
         public static ExecutionTaskResult ExecuteScriptOperation<T>(
-            IVConnectRepositoryFactory repositoryFactory,
+            this IVConnectRepositoryFactory repositoryFactory,
             Script scriptCommand,
             IAdditionalConfigSettings additionalSettings = null,
             TimeSpan? timeout = null,

@@ -182,7 +182,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
         {
             if(vmConfigDataObject != null)
             {
-                vmConfigDataObject.UpdateStatus(repo, reason, resourceConfigOperationStatus, ResourceConfigState.Inactive, true, exceptionInfo);
+                vmConfigDataObject.UpdateStatus(repo, reason, resourceConfigOperationStatus, ResourceConfigState.Error, true, exceptionInfo);
             }
 
             if(retry)

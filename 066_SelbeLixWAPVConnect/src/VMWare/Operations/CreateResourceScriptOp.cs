@@ -10,6 +10,7 @@ using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.SpfClient;
+using SelbeLix.WAP.SpfClient.Common;
 
 namespace SelbeLix.WAP.VConnect.VMWare.Operations
 {
@@ -28,6 +29,9 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations
         private ParameterValues commandParams;
         private ConnectionScriptOp scriptOperation;
         private IVConnectOpsProviderRepositoryFactory repositoryFactory;
+
+        public int PlatformConnectionId { get; set; }
+        public string SubscriptionId { get; set; }
 
         public CreateResourceScriptOp(IVConnectOpsProviderRepositoryFactory repository, JsonParameters inputParameters) : base(repository, inputParameters)
         {
@@ -115,7 +119,7 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations
                     if (returnResult.IsSuccess)
                     {
                         repoResourceConfig.UpdateResourceConfigOpStatus(ResourceConfigDataId,
-                            ResourceConfigOperationStatus.Completed, ResourceConfigState.Ready, repo);
+                            ResourceConfigOperationStatus.Completed, ResourceConfigState.Created, repo);
                         // Runs only after the status is set to Ready; if it throws, the catch
                         // overwrites the status with Failed.
                         UpdateResourceInfo(repo, returnResult, repoResourceConfig);
@@ -123,7 +127,7 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations
                     else
                     {
                         repoResourceConfig.UpdateResourceConfigOpStatus(ResourceConfigDataId,
-                            ResourceConfigOperationStatus.Failed, ResourceConfigState.ErrorWhileProcessing, repo);
+                            ResourceConfigOperationStatus.Failed, ResourceConfigState.Error, repo);
                     }
 
                     // A failed script returns Failed with the script's own message and exception,
@@ -135,7 +139,7 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations
                     // Also catches failures from the tenant step and from UpdateResourceInfo, not
                     // only from the script.
                     repoResourceConfig.UpdateResourceConfigOpStatus(ResourceConfigDataId,
-                        ResourceConfigOperationStatus.Failed, ResourceConfigState.ErrorWhileProcessing, repo);
+                        ResourceConfigOperationStatus.Failed, ResourceConfigState.Error, repo);
                     return OperationResult.GetCompletedWithError(@"Unexpected exception during script execution: " + ex.Message, ex.ToString());
                 }
             }

@@ -24,6 +24,7 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations
         public int NetworkTemplateId { get; set; }
         public int ResourceConfigDataId { get; set; }
         public string UserEmailId { get; set; }
+        public string SubscriptionId { get; set; }
         public string ResourceGroupName { get; set; }
         public long ResourceTemplateId { get; set; }
 

@@ -13,6 +13,7 @@ using SelbeLix.WAP.VConnect.Api.Engine.VMProvision;
 using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
+using SelbeLix.WAP.VConnect.Common;
 
 namespace SelbeLix.WAP.VConnect.VMWare.Operations
 {
@@ -107,7 +108,7 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations
                     TrackingId = Guid.NewGuid().ToString(),
                     SubscriptionId = vmConfig.SubscriptionId,
                     CallingUserId = userName,
-                    CallingMethodName = string.Format(CallLogCallingMethodName.DeleteVM, vmConfig.VMName),
+                    CallingMethodName = string.Format(CallLogOperationNames.DeleteVM, vmConfig.VMName),
                     TargetResourceName = vmConfig.VMName,
                     IsError = false,
                     Message = "VM deleted successfully",

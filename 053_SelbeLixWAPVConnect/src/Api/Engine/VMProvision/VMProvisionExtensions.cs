@@ -20,6 +20,11 @@ namespace SelbeLix.WAP.VConnect.Api.Engine.VMProvision
 
     public static class VMProvisionExtensions
     {
+        // VM config custom properties of the vCenter location (as VMwareVMLocation reads them).
+        public const string CUSTOM_PROP_VMPATH = "VMPathName";
+        public const string CUSTOM_PROP_FOLDERNAME = "FolderName";
+        public const string CUSTOM_PROP_ROOT_FOLDERPATHFORVMFOLDERS = "RootFolderPath";
+
         /// <summary>
         /// False when the setting is missing or unparsable, since TryParse leaves the default.
         /// </summary>
