@@ -146,5 +146,28 @@ namespace SelbeLix.WAP.Common
         {
             public const string ModifyVMMaxIOPerformance = "ModifyVMMaxIOPerformance";
         }
+
+        /// <summary>
+        /// Names of a vConnect quota plan's merged settings (QuotasService.GetQuotaSettings).
+        /// </summary>
+        public const string TenantOperations = "TenantOperations";
+        public const string ConnectionDetails = "ConnectionDetails";
+
+        /// <summary>
+        /// A plan's quota value ids and merged entries to the subscription quota keys SubscriptionQuotaUpdater reads.
+        /// </summary>
+        public static readonly System.Collections.Generic.Dictionary<string, string> QuotaSettingsMap = new System.Collections.Generic.Dictionary<string, string>
+        {
+            { "Cores", "Cores" },
+            { "MemoryMB", "MemoryMB" },
+            { "TotalVMCount", "TotalVMCount" },
+            { "StorageGB", "StorageGB" },
+            { "TotalBackupJobsQuota", "TotalBackupJobsQuota" },
+            { "RestorePointsPerBackupQuota", "RestorePointsPerBackupQuota" },
+            { "SnapshotsPerVMQuota", "SnapshotsPerVMQuota" },
+            { "TotalNetworksQuota", "TotalNetworksQuota" },
+            { TenantOperations, "TenantOperationCommands" },
+            { ConnectionDetails, "PlatformConnections" }
+        };
     }
 }

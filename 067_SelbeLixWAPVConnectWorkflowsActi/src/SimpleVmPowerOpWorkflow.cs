@@ -482,7 +482,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities {
             
             internal System.Linq.Expressions.Expression __Expr2GetTree() {
                 System.Linq.Expressions.Expression<System.Func<SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM.VMOperationResultOut>> expressionTreeLambda = () => this.VmOperationResult;
-                return SimpleVmPowerOpWorkflow.SimpleVmPowerOpWorkflow_TypedDataContext1.RewriteExpressionTree(expressionTreeLambda);
+                return RewriteExpressionTree(expressionTreeLambda);
             }
             
             [System.Diagnostics.DebuggerHidden()]
@@ -577,7 +577,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities {
             
             internal System.Linq.Expressions.Expression __Expr0GetTree() {
                 System.Linq.Expressions.Expression<System.Func<Trisul.Workflows.Contracts.Models.RequestForm.SubmittedRequestFormDetails>> expressionTreeLambda = () => this.RequestFormDetail;
-                return SimpleVmPowerOpWorkflow.SimpleVmPowerOpWorkflow_TypedDataContext1_ForReadOnly.RewriteExpressionTree(expressionTreeLambda);
+                return RewriteExpressionTree(expressionTreeLambda);
             }
             
             [System.Diagnostics.DebuggerHidden()]
@@ -592,7 +592,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities {
             
             internal System.Linq.Expressions.Expression __Expr1GetTree() {
                 System.Linq.Expressions.Expression<System.Func<string>> expressionTreeLambda = () => System.Linq.Enumerable.First(this.RequestFormDetail.Fields, f => f.Name.Equals("SubscriptionId", System.StringComparison.OrdinalIgnoreCase)).ReadAsString();
-                return SimpleVmPowerOpWorkflow.SimpleVmPowerOpWorkflow_TypedDataContext1_ForReadOnly.RewriteExpressionTree(expressionTreeLambda);
+                return RewriteExpressionTree(expressionTreeLambda);
             }
             
             [System.Diagnostics.DebuggerHidden()]
@@ -607,7 +607,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities {
             
             internal System.Linq.Expressions.Expression __Expr3GetTree() {
                 System.Linq.Expressions.Expression<System.Func<string>> expressionTreeLambda = () => System.Linq.Enumerable.First(this.RequestFormDetail.Fields, f => f.Name.Equals("Operation", System.StringComparison.OrdinalIgnoreCase)).ReadAsString();
-                return SimpleVmPowerOpWorkflow.SimpleVmPowerOpWorkflow_TypedDataContext1_ForReadOnly.RewriteExpressionTree(expressionTreeLambda);
+                return RewriteExpressionTree(expressionTreeLambda);
             }
             
             [System.Diagnostics.DebuggerHidden()]
@@ -622,7 +622,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities {
             
             internal System.Linq.Expressions.Expression __Expr4GetTree() {
                 System.Linq.Expressions.Expression<System.Func<int>> expressionTreeLambda = () => System.Linq.Enumerable.First(this.RequestFormDetail.Fields, f => f.Name.Equals("VmConfigId", System.StringComparison.OrdinalIgnoreCase)).ReadAsNumber();
-                return SimpleVmPowerOpWorkflow.SimpleVmPowerOpWorkflow_TypedDataContext1_ForReadOnly.RewriteExpressionTree(expressionTreeLambda);
+                return RewriteExpressionTree(expressionTreeLambda);
             }
             
             [System.Diagnostics.DebuggerHidden()]
@@ -637,7 +637,7 @@ namespace SelbeLix.WAP.VConnect.Workflows.Activities {
             
             internal System.Linq.Expressions.Expression __Expr5GetTree() {
                 System.Linq.Expressions.Expression<System.Func<long>> expressionTreeLambda = () => this.RequestFormDetail.Id;
-                return SimpleVmPowerOpWorkflow.SimpleVmPowerOpWorkflow_TypedDataContext1_ForReadOnly.RewriteExpressionTree(expressionTreeLambda);
+                return RewriteExpressionTree(expressionTreeLambda);
             }
             
             [System.Diagnostics.DebuggerHidden()]

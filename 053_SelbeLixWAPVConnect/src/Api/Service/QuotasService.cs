@@ -351,7 +351,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
             // A connection id with no matching platform connection leaves this null and throws
             // below, failing the whole merge.
-            var connection = realConnections.FirstOrDefault(p => p.Id == quotaConnection);
+            var connection = realConnections.FirstOrDefault(p => p.ConnectionId == quotaConnection);
             var networks = dbConnNetworks.FirstOrDefault(p => p.ConnectionId == quotaConnection);
             var backups = dbConnBackups.FirstOrDefault(p => p.ConnectionId == quotaConnection);
 
