@@ -586,6 +586,20 @@ namespace SelbeLix.WAP.VConnect.Platforms.Commvault
             }
         }
 
+        /// <summary>
+        /// Backup jobs of one subclient between two dates (dd-M-yyyy), for the given owner user state.
+        /// </summary>
+        public async Task<CommvaultListBackupJobResponse> GetBackupJobsXMLAsync(string startDate, string endDate, string userState, string subClientId)
+        {
+            using (HttpClient client = GetClient())
+            {
+                var requestUrl = string.Format("{0}/Job?subclientId={1}&jobFilter=backup&fromTime={2}&toTime={3}&userState={4}", _url, subClientId, Uri.EscapeDataString(startDate), Uri.EscapeDataString(endDate), Uri.EscapeDataString(userState ?? string.Empty));
+                HttpResponseMessage response = await client.GetAsync(requestUrl);
+                EnsureSuccessStatusCode(response, "Error occurred while fetching backup jobs");
+                return JsonConvert.DeserializeObject<CommvaultListBackupJobResponse>(response.Content.ReadAsStringAsync().Result);
+            }
+        }
+
         //Job List API with type as backup
         public async Task<CommvaultListBackupJobResponse> GetBackupJobsAsync(string clientId)
         {

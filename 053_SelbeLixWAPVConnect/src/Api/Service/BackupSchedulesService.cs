@@ -334,7 +334,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
             // The default resource group is ensured before the config is added under it. Deleted
             // groups are excluded from that lookup.
-            var resourceGroups = context.ResourceGroups.Where(r => r.ProvisioningStatus != DataContracts.ResourceGroups.ResourceGroupProvisioningStatus.Deleted).ToList();
+            var resourceGroups = context.ResourceGroups.Where(r => r.ProvisioningStatus != SelbeLix.WAP.VConnect.DataContracts.ResourceGroups.ResourceGroupProvisioningStatus.Deleted).ToList();
             ResourceGroupsService.GetOrAddDefaultResourceGroup(context, subscriptionId, resourceGroups);
 
             var resourceConfigInput = new ResourceConfigIn()

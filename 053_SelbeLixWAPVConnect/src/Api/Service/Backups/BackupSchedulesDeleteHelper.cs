@@ -157,7 +157,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
             // Only the first subclient property entry is used; an empty array throws.
             CommvaultEntity entity = Response.SubClientProperties[0].SubClientEntity;
             CommvaultListBackupJobResponse backupJobsResponse = await commvaultClient.GetBackupJobsForSubClientAsync(entity.ClientId.ToString(), entity.SubClientId.ToString());
-            return backupJobsResponse.Jobs == null ? 0 : backupJobsResponse.Jobs.Where(job => job.SubClient == null || job.SubClient.BackupsetName != null).Select(job => job).ToList().Count;
+            return backupJobsResponse.Jobs == null ? 0 : backupJobsResponse.Jobs.Where(job => job.JobSummary.SubClient == null || job.JobSummary.SubClient.BackupsetName != null).Select(job => job).ToList().Count;
         }
 
         public static CommvaultDeleteScheduleResponse DeleteBackupSchedule(CommvaultClient commvaultClient, string scheduleName, bool isLastSubClient)
@@ -167,7 +167,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
             {
                 // Blocks on the async delete through Task.Run, so the call does not wait on the
                 // caller's synchronization context.
-                response = Task.Run(async () => await commvaultClient.DeleteScheduleAsync(scheduleName, true)).Result;
+                response = Task.Run(async () => await commvaultClient.DeleteSchedulePolicyAsync(scheduleName)).Result;
             }
             else
             {

@@ -119,4 +119,64 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         public const ConnectionTypeEnum VEEAM_BACKUP_CONN_TYPE = ConnectionTypeEnum.Veeam;
         public const string ERROR_PREFIX = "Error: ";
     }
+
+    /// <summary>
+    /// The status of a backup job as the schedule lists it.
+    /// </summary>
+    public static class BackupJobStatus
+    {
+        public const string Active = "Active";
+        public const string Inactive = "Inactive";
+        public const string Running = "Running";
+        public const string NotScheduled = "NotScheduled";
+    }
+
+    /// <summary>
+    /// The daily kinds of a Veeam job schedule.
+    /// </summary>
+    public static class ScheduleFrequency
+    {
+        public const string Daily = "Everyday";
+        public const string WeekDaily = "WeekDays";
+        public const string SpecificWeeks = "SelectedDays";
+    }
+
+    /// <summary>
+    /// Schedule frequencies as the backup schedules list them.
+    /// </summary>
+    public static class ScheduleFrequencyCommvault
+    {
+        public const string Daily = "Daily";
+        public const string Weekly = "Weekly";
+        public const string Monthly = "Monthly";
+        public const string Continuous = "Continuous";
+    }
+
+    /// <summary>
+    /// The platform a Veeam job reports for its VMs.
+    /// </summary>
+    public static class VMPlatform
+    {
+        public const string HyperV = "HyperV";
+        public const string VMware = "VMware";
+    }
+
+    /// <summary>
+    /// The VM platform names the schedules show.
+    /// </summary>
+    public static class ScheduleVMPlatform
+    {
+        public const string WindowsServerHyperV = VConnectConstants.HyperVVMPlatform;
+        public const string VMware = VConnectConstants.VMwareVMPlatform;
+        public const string Unknown = "Unknown";
+    }
+
+    /// <summary>
+    /// Instance names of Commvault's virtual server agents.
+    /// </summary>
+    public static class InstanceNameHelpers
+    {
+        public const string VmwareInstanceName = "VMware";
+        public const string HyperVInstanceName = "Hyper-V";
+    }
 }

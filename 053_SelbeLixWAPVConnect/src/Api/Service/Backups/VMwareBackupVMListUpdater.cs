@@ -70,7 +70,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
 
             // The property holds a JSON array of backup connection ids, for example "[3,7]". An
             // empty or absent value means the subscription has no backups configured.
-            var prop = subConn.GetCustomProperty(VmwareBackupsController.VmwareBackupsCustomPropertyName);
+            var prop = subConn.GetCustomProperty(BackupConstants.BACKUP_CONNECTIONS_KEY_NAME);
 
             if (String.IsNullOrEmpty(prop))
             {
@@ -144,7 +144,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
                         {
 
 
-                            var subClients = subClientResp.SubClientProperties.Where(t => t.Clients.ClientEntity.ClientName.ToUpper().Equals(subscriptionId.ToUpper())).ToList();
+                            var subClients = subClientResp.SubClientProperties.Where(t => t.SubClientEntity.ClientName.ToUpper().Equals(subscriptionId.ToUpper())).ToList();
 
                             if (subClients.Any())
                             {

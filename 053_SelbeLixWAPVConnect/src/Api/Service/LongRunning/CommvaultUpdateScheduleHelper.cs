@@ -111,17 +111,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
                 foreach (var newSubClientsInfo in updateHelper.NewSubClientsInfoList)
                 {
                     var backupSetName = CommvaultHelpers.GetBackupSetName(_updatedBackupSchedule.FullName);
-                    var subClientId = Task.Run(() => new CommvaultCreateSubClientScript().Execute(new CreateSubClientRequestContext(
-                            backupSetName: backupSetName,
-                            instanceId: newSubClientsInfo.InstanceId,
-                            isFileSystemSubclient: false,
-                            excludedTags: newSubClientsInfo.ExcludedTags,
-                            backupSubGroupName: newSubClientsInfo.BackupSubGroupName,
-                            storagePolicyId: newSubClientsInfo.StoragePolicyId,
-                            policyToRun: newSubClientsInfo.PolicyToRun,
-                            exclusionFilters: newSubClientsInfo.ExclusionFilters,
-                            includeTags: newSubClientsInfo.IncludeTags,
-                            commonProperties: commonProperties))).Result.Response.Entity.SubClientId;
+                    var subClientId = Task.Run(() => createCommvaultBackupSchedule.CreateSubClientHyperV(_commvaultClient, backupSetName,
+                            newSubClientsInfo.ClientName, ScheduleConstants.VMPlatform.HyperV, newSubClientsInfo.VmInfoList, commonProperties)).Result.Response.Entity.SubClientId;
                     // Each new sub-client id is appended to the caller's list, so the rebuilt job
                     // covers both the existing and the new sub-clients.
                     updateHelper.SubClientIds.Add(subClientId.ToString());
@@ -146,7 +137,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
             var associations = new List<Associations>();
             foreach (var subClientIdString in subClientIds)
             {
-                var getSubClientResponse = Task.Run(() => { return _commvaultClient.GetSubClient(subClientIdString, CommvaultHelpers.GetCommvaultHyperVjobPolicyType()); }).Result;
+                var getSubClientResponse = Task.Run(() => { return _commvaultClient.GetSubClientAsync(subClientIdString); }).Result;
 
                 if (getSubClientResponse.Errors != null)
                 {
@@ -161,7 +152,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
                 var association = createCommvaultBackupJob.CreateAssociation(subClientEntity, "HyperV");
                 associations.Add(association);
             }
-            var response = Task.Run(() => { return _commvaultClient.AddBackupJobToActivateAutomationPolicy(associations); }).Result;
+            var response = Task.Run(() => { return createCommvaultBackupJob.CreateTask(_commvaultClient, associations); }).Result;
             return response;
         }
         #region Common Method

@@ -257,6 +257,8 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups
 
         public string ScheduleWeekOfMonth { get; set; }
 
+        public VMCloudConnectionDetailsIn VMCloudServerInfo { get; set; }
+
         public string ScheduleDayDesc { get; set; }
 
         public DateTime? NextRunTime { get; set; }

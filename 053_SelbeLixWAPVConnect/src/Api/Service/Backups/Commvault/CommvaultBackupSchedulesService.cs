@@ -127,7 +127,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             return backupScheduleList;
         }
 
-        private static List<BackupVirtualMachineOut> GetBackupVirtualMachines(IVConnectRepository targetRepository, string instanceName, string resourceName, List<CommvaultChild> vmGuidList)
+        private static List<BackupVirtualMachineOut> GetBackupVirtualMachines(IVConnectRepository targetRepository, string instanceName, string resourceName, List<CommvaultSubClientChild> vmGuidList)
         {
             List<BackupVirtualMachineOut> backupVirtualMachines;
             // Only VMware and Hyper-V instances are mapped; any other instance name aborts the

@@ -109,9 +109,9 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             {
                 // Host details are looked up only for the VMs in deletedVms, using their
                 // HostClusterName.
-                var hostClusterDetails = CreateCommvaultBackupJob.GetHostDetails(hyperVVirtualMachines.Where(vm => deletedVms.Contains(vm.Name)).Select(vm => vm.HostClusterName).ToList(), spfVmCloudConnection);
+                var hostClusterDetails = CreateCommvaultBackupJob.GetHostDetails(hyperVVirtualMachines.Where(vm => deletedVms.Contains(vm.Name)).Select(vm => vm.Id).ToList(), spfVmCloudConnection);
 
-                JsonResponses.VsaClients clientResponse = Task.Run(async () => await CreateCommvaultBackupJob.GetPseudoClientsAsync(commvaultClient)).Result;
+                JsonResponses.VsaClients clientResponse = Task.Run(async () => await commvaultClient.GetVSAClientsAsync()).Result;
 
                 foreach (var hostClusterDetail in hostClusterDetails)
                 {

@@ -64,7 +64,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
         internal static string GetBackupSetName(string fullPolicyName) =>
             fullPolicyName.Substring(0, fullPolicyName.LastIndexOf(string.Format("{0}", '_'), System.StringComparison.Ordinal));
 
-        internal static System.DateTime ConvertUnixTimeToUTCTime(int unixTimeStamp)
+        internal static System.DateTime ConvertUnixTimeToUTCTime(long unixTimeStamp)
         {
             System.DateTime dateTime = new System.DateTime(
                 year : 1970,

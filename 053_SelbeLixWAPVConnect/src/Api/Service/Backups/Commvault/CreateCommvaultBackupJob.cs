@@ -59,7 +59,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
         public static BackupJobVMList AddVMWareVMs(IVConnectRepository context, string subscriptionId, int connectionId, ConnectionTypeEnum connectionType, List<string> virtualMachines)
         {
             var vmRuntimeData = VeeamHelpers.GetSelectedVMs(context, subscriptionId, virtualMachines);
-            var vmWareVmList = vmRuntimeData.Select(p => (IVMRuntimeData)p).ToList();
+            var vmWareVmList = vmRuntimeData.Select(p => (Public.Contracts.Provider.IVMRuntimeData)p).ToList();
             return BackupJobHelper.GetBackupJobVMList(vmWareVmList);
         }
 
@@ -170,12 +170,12 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
 
             return hostDetails.Select(p => new SpfHostClusterDetails
             {
-                HostServerUrl = p.SpfVmHostServerName,
-                HostName = p.SpfVmHostName,
-                ClusterDetails = p.HostInfo != null ? new SpfClusterInfo
+                HostName = p.HostName,
+                VmInfoList = p.VmInfoList,
+                ClusterDetails = p.ClusterName != null ? new SpfClusterInfo
                 {
-                    ClusterName = p.HostInfo.ClusterName,
-                    Nodes = p.HostInfo.Nodes
+                    ClusterName = p.ClusterName,
+                    Nodes = p.Nodes
                 } : null
             }).ToList();
         }
@@ -185,7 +185,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
         {
             // First tries an agent whose name equals the host server name, ignoring case. If none
             // matches, it falls back to the cluster nodes.
-            var client = vsaClients.Clients.FirstOrDefault(p => p.ClientName.Equals(hostInfo.HostServerUrl, StringComparison.OrdinalIgnoreCase));
+            var client = vsaClients.Clients.FirstOrDefault(p => p.ClientName.Equals(hostInfo.HostName, StringComparison.OrdinalIgnoreCase));
 
             if (client != null) return client;
 
@@ -405,7 +405,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             string backupType = "2";
             // The retention points from the input are passed as the media retention value.
             MediaOpt mediaOpt = new MediaOpt(backupType, input.RetentionPoints.ToString());
-            BackupOpts backupOption = new BackupOpts(backupLevel: "1", collectFileDetails: "false", media: mediaOpt);
+            BackupOpts backupOption = new BackupOpts(backupLevel: "1", collectMetaInfo: "false", mediaOpts: mediaOpt);
             Options options = new Options(backup: backupOption);
 
             TimeZones timeZone = new TimeZones(timeZoneName: "India_Standard_Time", timeZoneId: "23");
@@ -457,7 +457,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
 
             string backupScheduleName = CommvaultHelpers.GetBackupScheduleName(jobFullName);
 
-            SubTask subTask = new SubTask(subTaskType: "128", taskType: "128", name: backupScheduleName);
+            SubTask subTask = new SubTask(operationType: "128", subTaskType: "128", subTaskName: backupScheduleName);
 
             TaskFlags taskFlags = new TaskFlags(disabled: "false");
 
@@ -496,13 +496,13 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             // schedule covers every association.
             if (associationList.Count == 1)
             {
-                Tasks tasks = new Tasks(taskFlags, "2", "1", "1", "0", null);
+                global::SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.XmlRequests.Tasks tasks = new global::SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.XmlRequests.Tasks(taskFlags, "2", "1", "1", "0", null);
                 return new TaskInfo(options: new SubTasks(options, pattern, subTask), task: tasks, appGroup: null);
             }
 
-            Tasks tasks1 = new Tasks(taskFlags, "2", "1", "1", "1", input.Name);
+            global::SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.XmlRequests.Tasks tasks1 = new global::SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.XmlRequests.Tasks(taskFlags, "2", "1", "1", "1", input.Name);
             SubTasks subTasks = new SubTasks(options, pattern, subTask);
-            AppGroup appGroup = new AppGroup(new AppTypes(subClientApps: "3"));
+            AppGroup appGroup = new AppGroup(new AppTypes(appTypeName: "3"));
 
             return new TaskInfo(options: subTasks, task: tasks1, appGroup: appGroup);
         }

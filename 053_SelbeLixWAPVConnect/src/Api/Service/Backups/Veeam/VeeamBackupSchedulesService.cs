@@ -154,7 +154,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
             foreach (SubscriptionConnectionsData sc in subscriptionConnections)
             {
                 ConnectionBasicInfo item = new ConnectionBasicInfo(sc.Connection);
-                string cusTags = sc.GetCustomProperty(SubscriptionConnectionData.AssociatedVConnectivityConnectionIdsCustomTag);
+                string cusTags = sc.GetCustomProperty(BackupConstants.BACKUP_CONNECTIONS_KEY_NAME);
                 if (string.IsNullOrEmpty(cusTags))
                 {
                     bool backupEnabled = BackupJobHelper.IsBackupEnabledInAdditionalSettings(repo, sc.ConnectionType);
@@ -479,7 +479,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
                     // still reported under another machine name stays unmarked.
                     BackupRestorePointInfo resCfgInfo = restorePointCfgInfos.FirstOrDefault(info =>
                             info.RestorePointId == job.Id.ToString() &&
-                            info.VMName == job.GetVMName());
+                            info.VMName == job.VirtualMachine);
                     ResourceConfigData resCfg;
                     if (resCfgInfo == null)
                     {

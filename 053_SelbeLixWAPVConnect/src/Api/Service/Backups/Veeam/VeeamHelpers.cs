@@ -13,6 +13,9 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
 
     internal class VeeamHelpers
     {
+        internal const string EnableBackupScheduleCmd = "Enable";
+        internal const string DisableBackupScheduleCmd = "Disable";
+
         /// <summary>
         /// Returns the runtime rows for the selected ids that belong to the subscription; ids of
         /// other subscriptions are dropped.

@@ -28,6 +28,9 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.JsonResponses
         [JsonProperty("instanceName")]
         public string InstanceName { get; set; }
 
+        [JsonProperty("backupsetName")]
+        public string BackupsetName { get; set; }
+
     }
 
     public class JobSummary
