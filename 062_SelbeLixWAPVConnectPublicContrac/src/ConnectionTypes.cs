@@ -83,6 +83,11 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
         Spf = SpfVmCloud,
 
         /// <summary>
+        /// Cloudian object storage (the Azure VMs' backup target).
+        /// </summary>
+        Cloudian = 1000,
+
+        /// <summary>
         /// The local connection CSP subscriptions are deployed through.
         /// </summary>
         CspSubscription = 28000
