@@ -166,6 +166,8 @@ namespace SelbeLix.WAP.Common
         {
             public const string ModifyVMMaxIOPerformance = "ModifyVMMaxIOPerformance";
         }
+        public const string OverallQuotaForSubscriptionFmt = "The subscription may have at most {0} networks.";
+        public const string DuplicateNetworkFmt = "A network with this name already exists in subscription {0}.";
 
         /// <summary>
         /// Names of a vConnect quota plan's merged settings (QuotasService.GetQuotaSettings).
