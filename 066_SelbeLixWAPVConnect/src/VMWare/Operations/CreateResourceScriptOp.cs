@@ -5,6 +5,7 @@ using SelbeLix.WAP.VConnect.Api.Extensions;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Common.Operations;
+using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.Public.Contracts;
@@ -170,8 +171,8 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations
             };
             // One subnet entry is always added so the stored network has a subnet list.
             spfResourceInfo.SpfSubnets.Add(spfSubnetModel);
-            repoResourceConfig.UpdateResourceConfigProperties(resourceConfigData, spfResourceInfo,
-                repository);
+            repoResourceConfig.UpdateResourceConfigProperties((Api.Data.ResourceConfigs.ResourceConfigData)resourceConfigData, spfResourceInfo,
+                (IVConnectRepository)repository);
         }
 
         public override OperationResult GetAsyncResult(string asyncState)
