@@ -166,5 +166,33 @@ namespace SelbeLix.WAP.Common
         {
             public const string ModifyVMMaxIOPerformance = "ModifyVMMaxIOPerformance";
         }
+        public const string OverallQuotaForSubscriptionFmt = "The subscription may have at most {0} networks.";
+        public const string DuplicateNetworkFmt = "A network with this name already exists in subscription {0}.";
+        // Keys of a coded operation's script result: the id and name of the resource it made.
+        public const string CodedOp_RRId = "RRId";
+        public const string CodedOp_RRName = "RRName";
+
+        /// <summary>
+        /// Names of a vConnect quota plan's merged settings (QuotasService.GetQuotaSettings).
+        /// </summary>
+        public const string TenantOperations = "TenantOperations";
+        public const string ConnectionDetails = "ConnectionDetails";
+
+        /// <summary>
+        /// A plan's quota value ids and merged entries to the subscription quota keys SubscriptionQuotaUpdater reads.
+        /// </summary>
+        public static readonly System.Collections.Generic.Dictionary<string, string> QuotaSettingsMap = new System.Collections.Generic.Dictionary<string, string>
+        {
+            { "Cores", "Cores" },
+            { "MemoryMB", "MemoryMB" },
+            { "TotalVMCount", "TotalVMCount" },
+            { "StorageGB", "StorageGB" },
+            { "TotalBackupJobsQuota", "TotalBackupJobsQuota" },
+            { "RestorePointsPerBackupQuota", "RestorePointsPerBackupQuota" },
+            { "SnapshotsPerVMQuota", "SnapshotsPerVMQuota" },
+            { "TotalNetworksQuota", "TotalNetworksQuota" },
+            { TenantOperations, "TenantOperationCommands" },
+            { ConnectionDetails, "PlatformConnections" }
+        };
     }
 }

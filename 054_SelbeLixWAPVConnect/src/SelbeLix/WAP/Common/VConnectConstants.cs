@@ -463,13 +463,6 @@ namespace SelbeLix.WAP.Common
         public const string UnknownComputeInstanceName = "Unknown";
 
         /// <summary>
-        /// Custom property naming what a VM template was published by, and the template parameter
-        /// holding the CPU socket count (VMTemplateDefsService).
-        /// </summary>
-        public const string PublishedByProperty = "PublishedBy";
-        public const string NumCPUSocketsParam = "NumCPUSockets";
-
-        /// <summary>
         /// Custom property keys a VM found by the platform sync is recorded with (the folder, pool
         /// and path keys are the ones VMConfigData and VMwareVMLocation read), and the licence
         /// quota its platform's VM count is checked against.
@@ -488,6 +481,13 @@ namespace SelbeLix.WAP.Common
         public const string Disable = "Disable";
         public const string Enabled = "Enabled";
         public const string Disabled = "Disabled";
+
+        /// <summary>
+        /// Custom property naming what a VM template was published by, and the template parameter
+        /// holding the CPU socket count (VMTemplateDefsService).
+        /// </summary>
+        public const string PublishedByProperty = "PublishedBy";
+        public const string NumCPUSocketsParam = "NumCPUSockets";
 
     }
 }
