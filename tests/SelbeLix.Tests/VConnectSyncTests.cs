@@ -80,6 +80,7 @@ namespace SelbeLix.Tests
                     CreateTime = DateTime.UtcNow, LastConfigUpdatedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow
                 };
                 vmConfig.SetCustomProperty("FolderName", "tenant-vms");
+                vmConfig.SetCustomProperty("VMUniqueId", uniqueId);
                 repo.VMConfigDatas.Add(vmConfig);
                 repo.SaveChanges();
                 return Tuple.Create(connection.ConnectionId, vmConfig.Id);

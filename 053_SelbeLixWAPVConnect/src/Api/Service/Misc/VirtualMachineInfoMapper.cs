@@ -21,7 +21,6 @@ using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
 using Newtonsoft.Json;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data;
 using SelbeLix.Operations.Persistence.Sql;
-using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.Api.Engine;
 using SelbeLix.WAP.VConnect.Common.Cache;
 
@@ -410,7 +409,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
             }
         }
 
-        private static long GetDeploymentPercentage(IVConnectRepository repository, IDeploymentData deploymentData)
+        private static long GetDeploymentPercentage(IVConnectRepository repository, SelbeLix.Operations.Common.IDeploymentData deploymentData)
         {
             var operationData =
                 repository.Operations.Where(a => a.DeploymentId == deploymentData.DeploymentId).ToList();
