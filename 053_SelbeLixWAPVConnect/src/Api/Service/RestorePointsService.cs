@@ -196,7 +196,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             {
                 restorePointList.BackupConnectionId = backupConnectionId;
             }
-            return restorePointLists.SelectMany(restorePoint => BackupJobObjectMapper.VeeamRestorePointMapper(restorePoint, subscriptionId)).ToList();
+            return restorePointLists.SelectMany(restorePoint => BackupRestorePointsMapper.Map(restorePoint, subscriptionId)).ToList();
         }
 
         private static List<BackupRestorePointOut> GetCommvaultRestorePoints(string subscriptionId, int backupConnectionId, IVConnectRepository repository)

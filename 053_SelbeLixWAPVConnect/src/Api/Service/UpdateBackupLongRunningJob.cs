@@ -4,6 +4,7 @@ using SelbeLix.WAP.VConnect.Api.Service.Backups;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Common.Service;
 using System;
 using System.Collections.Generic;
 using WebApi.OutputCache.Core.Cache;

@@ -16,6 +16,7 @@ using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+using SelbeLix.WAP.VConnect.Common.Service;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

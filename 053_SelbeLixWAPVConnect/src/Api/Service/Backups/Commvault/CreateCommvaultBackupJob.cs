@@ -21,6 +21,7 @@ using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups;
 using SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam;
 using SelbeLix.WAP.VConnect.Api.Service.Backups;
+using SelbeLix.WAP.VConnect.Common.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;
