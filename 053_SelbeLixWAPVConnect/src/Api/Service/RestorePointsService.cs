@@ -204,10 +204,10 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             var restorePoints = new List<BackupRestorePointOut>();
             var commvaultConnection = new CommvaultConnection(repository.GetPlatformConnection(backupConnectionId));
             var commvaultClient = new CommvaultClient(commvaultConnection.WebConsoleUrl, commvaultConnection.UserName, commvaultConnection.Password);
-            var getJobsResponse = System.Threading.Tasks.Task.Run(async () => await commvaultClient.listJobs()).Result;
+            var getJobsResponse = System.Threading.Tasks.Task.Run(async () => await commvaultClient.GetAllBackupJobsAsync()).Result;
 
             var backupPrefix = BackupJobFormats.GetJobNamePrefix(subscriptionId);
-            var jobs = getJobsResponse.Jobs.Where(j => j.JobSummary.SubClient.ClientId.IdName.StartsWith(backupPrefix)).ToList();
+            var jobs = getJobsResponse.Jobs.Where(j => j.JobSummary.SubClient != null && j.JobSummary.SubClient.BackupsetName != null && j.JobSummary.SubClient.BackupsetName.StartsWith(backupPrefix)).ToList();
             var addedVMs = new Dictionary<string, CommvaultEntity>();
 
             foreach (var job in jobs)

@@ -72,8 +72,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                         case ScheduleConstants.VMPlatform.HyperV:
                             HyperVBackupVMListUpdater hyperVBackupVMListUpdater = new HyperVBackupVMListUpdater();
                             var spfconnection = SpfConnectionHelper.GetSpfConnectionDetails(repository, _backupInput.ConnectionId);
-                            hyperVBackupVMListUpdater.Update(_repositoryFactory, subscriptionId, vmmDataContractConversionFactory: spfconnection.BackupProvider, 
-                            scheduleChange: _backupInput, spfVMMServerConnection: spfconnection, ownerUserId: this.ownerUserId);
+                            hyperVBackupVMListUpdater.Update(_repositoryFactory, subscriptionId, spfconnection.ConnectionType,
+                            _backupInput, spfconnection, this.ownerUserId);
                             break;
                         default:
                             throw new Exception("Platform type is not supported: " + _backupInput.VMPlatform);

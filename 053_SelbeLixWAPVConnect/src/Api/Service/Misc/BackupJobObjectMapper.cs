@@ -1,5 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.DataContracts.Backups;
+using SelbeLix.WAP.VConnect.Platforms.Commvault;
+using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Api.Backups.Objects;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups;
 using SelbeLix.WAP.VConnect.DataContracts;
@@ -31,6 +36,46 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
         public static List<BackupVirtualMachineOut> MapCommvaultHyperV(IVConnectRepository repo, string subscriptionId, List<CommvaultSubClientChild> children)
         {
             return (children ?? new List<CommvaultSubClientChild>()).Select(c => new BackupVirtualMachineOut { Name = c.DisplayName ?? c.Name, HyperVId = c.Id }).ToList();
+        }
+
+        /// <summary>
+        /// One restore point per VM of a finished Commvault backup job's subclient; a VM already listed
+        /// (from a later job) is skipped, so each VM shows its newest restore point.
+        /// </summary>
+        public static List<BackupRestorePointOut> CommvaultSubClientPropertiesMapper(CommvaultClient commvaultClient, Job job, int backupConnectionId, string subClientId,
+            string subscriptionId, Dictionary<string, CommvaultEntity> addedVMs, IVConnectRepository repository)
+        {
+            var properties = System.Threading.Tasks.Task.Run(() => commvaultClient.GetSubClientAsync(subClientId)).Result.SubClientProperties;
+            if (properties == null || properties.Count == 0 || properties[0].Content == null || properties[0].Content.Children == null)
+            {
+                return null;
+            }
+            var entity = properties[0].SubClientEntity;
+            var jobName = BackupJobFormats.GetJobNameFromJobFullNameParts(entity.SubClientName);
+            var points = new List<BackupRestorePointOut>();
+            foreach (var vm in properties[0].Content.Children.Where(c => !addedVMs.ContainsKey(c.Id)))
+            {
+                addedVMs.Add(vm.Id, entity);
+                points.Add(new BackupRestorePointOut
+                {
+                    Id = job.JobSummary.JobId.ToString(),
+                    Name = vm.DisplayName ?? vm.Name,
+                    VirtualMachine = vm.DisplayName ?? vm.Name,
+                    VMPlatform = entity.InstanceName,
+                    BackupConnectionId = backupConnectionId,
+                    BackupConnectionType = ConnectionTypeEnum.Commvault,
+                    JobId = entity.SubClientId.ToString(),
+                    JobFullName = entity.SubClientName,
+                    JobName = jobName,
+                    CreationTimeUtc = DateTimeOffset.FromUnixTimeSeconds(job.JobSummary.LastUpdateTime).UtcDateTime,
+                    ApproxSize = job.JobSummary.SizeOfMediaOnDisk,
+                    State = job.JobSummary.Status,
+                    SubscriptionId = subscriptionId,
+                    BackupClientId = entity.ClientId,
+                    SubClientId = entity.SubClientId
+                });
+            }
+            return points;
         }
 
         private static BackupVirtualMachineOut MapVMwareVM(IVConnectRepository repo, string subscriptionId, string name, string id)
