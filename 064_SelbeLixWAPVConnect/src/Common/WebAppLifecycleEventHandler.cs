@@ -313,7 +313,7 @@ namespace SelbeLix.WAP.VConnect.Common
                     // here is case-sensitive.
                     if (!Enum.TryParse(setting.ApprovalTierMapProvider, out ApprovalTierMapProviderEnum providerName))
                     {
-                        providerName = ApprovalTierMapProviderEnum.Tier1;
+                        providerName = ApprovalTierMapProviderEnum.TierSelectOnBusinessUnitDelegate;
                     }
 
                     _ = rmsContext.RegisterExtension(new ApprovalTierMapProvider(providerName));
