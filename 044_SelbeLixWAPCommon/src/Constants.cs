@@ -73,6 +73,7 @@ namespace SelbeLix.WAP.Common
         public const string LICENSE_EXPIRATION_MESSAGE = "LICENSE_EXPIRATION_MESSAGE";
         public const string IsLicenseExpired = "IsLicenseExpired";
         public const string IS_LICENSE_VALID = "IS_LICENSE_VALID";
+        public const string SUCCESS_RESULT = "Success";
 
         public const string SHOW_ALL_PRODUCT_LOGOS_ON_APPLIANCE_TOP_MENU_BAR = "SHOW_ALL_PRODUCT_LOGOS_ON_APPLIANCE_TOP_MENU_BAR";
         public const string USE_SELBELIX_LOGO_ON_APPLIANCE = "USE_SELBELIX_LOGO_ON_APPLIANCE";

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using SelbeLix.WAP.Common;
 
 namespace SelbeLix.WAP.VConnect.Platforms.Azure
 {
@@ -37,6 +38,48 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
         public static string GetArmDeploymentParametersBareJson(Dictionary<string, ArmParameter> parameters)
         {
             return JsonConvert.SerializeObject(parameters.ToDictionary(p => p.Key, p => new ArmDeploymentParameter { Value = p.Value.DefaultValue }));
+        }
+
+        /// <summary>
+        /// The template's parameters as a ParametersList: one configurable parameter per ARM
+        /// parameter, typed by its ARM type, with its default value as text.
+        /// </summary>
+        public static ParametersList GetParametersList(Template template)
+        {
+            var result = new ParametersList();
+            foreach (var p in template.Parameters)
+            {
+                var defaultValue = p.Value.DefaultValue;
+                result.Add(new Parameter
+                {
+                    Name = p.Key,
+                    Label = p.Key,
+                    Type = GetParameterType(p.Value.Type),
+                    DefaultValue = defaultValue == null ? null : defaultValue as string ?? JsonConvert.SerializeObject(defaultValue)
+                });
+            }
+            return result;
+        }
+
+        private static string GetParameterType(ParameterTypes type)
+        {
+            switch (type)
+            {
+                case ParameterTypes.Securestring:
+                    return Parameter.SecureStringType;
+                case ParameterTypes.Int:
+                    return Parameter.NumberType;
+                case ParameterTypes.Bool:
+                    return Parameter.BoolType;
+                case ParameterTypes.Object:
+                    return Parameter.ArmObjectType;
+                case ParameterTypes.SecureObject:
+                    return Parameter.ArmSecureObjectType;
+                case ParameterTypes.Array:
+                    return Parameter.ArmArrayType;
+                default:
+                    return Parameter.StringType;
+            }
         }
     }
 }

@@ -27,5 +27,6 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         ResourceCommandSource Source { get; set; }
         bool IsDisabled { get; set; }
         bool IsEncrypted { get; set; }
+        string GetCustomProperty(string name);
     }
 }

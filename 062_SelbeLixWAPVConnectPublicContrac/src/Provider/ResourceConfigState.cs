@@ -45,6 +45,8 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
         /// <summary>
         /// A VM config whose machine is no longer found on its platform.
         /// </summary>
-        VmNotFoundOrDeleted = 600
+        VmNotFoundOrDeleted = 600,
+
+        Reconfigured = 700
     }
 }

@@ -21,6 +21,7 @@ using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts;
 using System.Threading.Tasks;
 using SelbeLix.WAP.VConnect.Common;
+using Constants = SelbeLix.WAP.Common.Constants;
 
 
 namespace SelbeLix.WAP.VConnect.Api.Service
@@ -269,7 +270,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             IVSphereConnectionData vmSphereConnection = vmDetails.Connection;
 
             VMDiskOperationParams operationParams = GetDiskOperationParams(input);
-            var runAction = new ExecuteCustomCommand(vmSphereConnection, vmDetails, operationParams.ScriptPath, operationParams.ParamValues);
+            var runAction = new ExecuteCustomCommand(vmSphereConnection, vmDetails, operationParams.ScriptPath, operationParams.ParamValues, null);
             // Logging the processed script is controlled by the script logging setting read once
             // when the type loads.
             if (_isLogDebug)
@@ -302,15 +303,15 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 case "Extend":
                     // SizeDiffMB is the size change in megabytes, passed to PowerShell as an
                     // integer.
-                    paramValues.Add(new ParamVal("SizeDiffMB", input.DiskSize.ToString(), PowerShellDatatype.Int));
-                    paramValues.Add(new ParamVal("ExtendDS", input.DiskStorageFormat, PowerShellDatatype.String));
+                    paramValues.Add(new ParamVal("SizeDiffMB", input.DiskSize.ToString(), Parameter.NumberType));
+                    paramValues.Add(new ParamVal("ExtendDS", input.DiskStorageFormat, Parameter.StringType));
                     break;
                 case "Shrink":
-                    paramValues.Add(new ParamVal("SizeDiffMB", input.DiskSize.ToString(), PowerShellDatatype.Int));
-                    paramValues.Add(new ParamVal("DiskNumber", input.DiskName, PowerShellDatatype.String));
+                    paramValues.Add(new ParamVal("SizeDiffMB", input.DiskSize.ToString(), Parameter.NumberType));
+                    paramValues.Add(new ParamVal("DiskNumber", input.DiskName, Parameter.StringType));
                     break;
                 case "Recreate":
-                    paramValues.Add(new ParamVal("DiskNumber", input.DiskName, PowerShellDatatype.String));
+                    paramValues.Add(new ParamVal("DiskNumber", input.DiskName, Parameter.StringType));
                     break;
                 default:
                     // Operation names are case-sensitive; anything other than Extend, Shrink or

@@ -25,6 +25,11 @@ namespace SelbeLix.WAP.VConnect.Common.Cache
         /// </summary>
         static SubscriptionPermissionsCache instance;
 
+        /// <summary>
+        /// Permission name of the resource-group operations.
+        /// </summary>
+        public const string CacheRscGrpOpPermissions = "ResourceGroupOperations";
+
         SubscriptionPermissionsCache()
         {
         }

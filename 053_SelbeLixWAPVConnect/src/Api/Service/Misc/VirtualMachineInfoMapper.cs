@@ -23,6 +23,7 @@ using SelbeLix.WAP.VConnect.Persistence.Sql.Data;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Api.Engine;
 using SelbeLix.WAP.VConnect.Common.Cache;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups;
 
 namespace SelbeLix.WAP.VConnect.Api.Service.Misc
 {
@@ -177,11 +178,11 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
 
             // The console command is removed only for Azure connections when the tenant may not
             // view the console. Other connection types keep the command in the list.
-            if (!entityCommandsOutDetails.TenantAuthorization.CanViewConsole)
+            if (SubscriptionPermissionsCache.Instance.GetOrFetchItem(context, data.SubscriptionId, ResourceCommandType.Console.ToString()) == SubscriptionPermission.Hide)
             {
                 if (data.ConnectionType != null && data.ConnectionType == (ConnectionTypeEnum)ConnectionTypeEnum.Azure)
                 {
-                    CommandDetails consoleCommand = entityCommandsOutDetails.EntityCommands.FirstOrDefault(c => c.CommandType == (int)ResourceCommandType.Console);
+                    CommandDetails consoleCommand = entityCommandsOutDetails.EntityCommands.FirstOrDefault(c => c.CommandType == ResourceCommandType.Console.ToString());
                     if (consoleCommand != null)
                     {
                         entityCommandsOutDetails.EntityCommands.Remove(consoleCommand);
@@ -194,7 +195,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
                 ComputeInstanceId = data.ComputeInstanceId,
                 ComputeInstanceName = instanceData.Name,
                 ConfigNumCpu = configNumCpu,
-                ConfigMemoryMB = configMemoryMb,
+                ConfigMemoryMB = (int)configMemoryMb,
                 Subscription_Id = data.SubscriptionId,
                 SubscriptionName = sub.SubscriptionName,
                 TenantVMOperationCommands = entityCommandsOutDetails,
@@ -233,7 +234,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
                 // commands with VM scope are offered.
                 if (SubscriptionPermissionsCache.Instance.GetOrFetchItem(context, data.SubscriptionId, SubscriptionPermissionsCache.CacheRscGrpOpPermissions) == SubscriptionPermission.ReadOnly)
                 {
-                    commands = commands.Where(a => a.CommandScope == (int)ResourceCommandScope.VM);
+                    commands = commands.Where(a => a.Scope == ResourceCommandScope.VM);
                 }
                 cloudCommands = commands.Select(MapResourceCommandFromDb).ToList();
 
@@ -382,16 +383,16 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
                     vmInfo.DeploymentPercentage = GetDeploymentPercentage(repository, DeploymentDataObj);
                 }
                 vmInfo.DeploymentStatusDisplayString = DeploymentDataObj.Status.ToString();
-                if (DeploymentDataObj.Status == DeploymentStatus.Succeeded)
+                if (DeploymentDataObj.Status == SelbeLix.Operations.Common.DeploymentStatus.Succeeded)
                 {
                     vmInfo.DeploymentStatusDisplayString += " successfully";
                 }
                 // Error text is shown only for rejected, failed and partly finished deployments.
                 // The message and exception text are joined with no separator.
-                if (DeploymentDataObj.Status == DeploymentStatus.ApprovalRejected
-                    || DeploymentDataObj.Status == DeploymentStatus.Failed
-                    || DeploymentDataObj.Status == DeploymentStatus.PartiallyCompleted
-                    || DeploymentDataObj.Status == DeploymentStatus.PartiallyFailed)
+                if (DeploymentDataObj.Status == SelbeLix.Operations.Common.DeploymentStatus.CanceledByUser
+                    || DeploymentDataObj.Status == SelbeLix.Operations.Common.DeploymentStatus.Failed
+                    || DeploymentDataObj.Status == SelbeLix.Operations.Common.DeploymentStatus.Error
+                    || DeploymentDataObj.Status == SelbeLix.Operations.Common.DeploymentStatus.RolledBack)
                 {
                     string errMessage = DeploymentDataObj.Message ?? string.Empty;
 
@@ -414,7 +415,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
             var operationData =
                 repository.Operations.Where(a => a.DeploymentId == deploymentData.DeploymentId).ToList();
             var nooperations = operationData.Count;
-            var nosuccessOperations = operationData.Count(a => a.Status == (int)DeploymentStatus.Succeeded);
+            var nosuccessOperations = operationData.Count(a => a.ExecutionStatus == SelbeLix.Operations.Common.OperationExecutionStatus.Completed);
             if (nosuccessOperations == 0)
             {
                 return 0;
@@ -437,7 +438,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
                         // Tags are matched by id within the resource group's own subscription,
                         // with one query per tag link.
                         var tagData = context.Tags.Where(t => t.SubscriptionId == data.ResourceGroup.SubscriptionId && t.Id == rgTag.TagId);
-                        List<TagInfo> tags = tagData.Select(t => new TagInfo { SubscriptionId = t.SubscriptionId, Id = t.Id, CreatedTime = t.CreatedTime, TagName = t.TagName, TagValue = t.TagValue }).ToList();
+                        List<TagData> tags = tagData.Select(t => new TagData { SubscriptionId = t.SubscriptionId, Id = t.Id, CreatedTime = t.CreatedTime, TagName = t.TagName, TagValue = t.TagValue }).ToList();
                         ipTags.AddRange(tags);
                     }
                 }
@@ -464,10 +465,10 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
         private static ResourceCommandOut MapResourceCommandFromDb(IResourceCommandData command, bool includeScript)
         {
             // Missing or unparsable custom properties parse to false or 0.
-            bool isCommandPublished = command.GetCustomProperty(ResourceCommandData.CustomProperties.IsCommandPublished).TryParseBool();
-            string publishedName = command.GetCustomProperty(ResourceCommandData.CustomProperties.PublishedName);
-            int workFlowDefinitionId = command.GetCustomProperty(ResourceCommandData.CustomProperties.WorkFlowDefinitionId).TryParseInt(0);
-            int operationTemplateId = command.GetCustomProperty(ResourceCommandData.CustomProperties.OperationTemplateId).TryParseInt(0);
+            bool isCommandPublished = command.GetCustomProperty(VConnectConstants.CustomProperties.IsCommandPublishedToGallery).TryParseBool();
+            string publishedName = command.GetCustomProperty(VConnectConstants.CustomProperties.PublishedName);
+            int workFlowDefinitionId = command.GetCustomProperty(VConnectConstants.CustomProperties.WorkFlowDefinitionId).TryParseInt(0);
+            int operationTemplateId = command.GetCustomProperty(VConnectConstants.CustomProperties.OperationTemplateId).TryParseInt(0);
 
             var result = new ResourceCommandOut
             {
@@ -554,7 +555,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
             }
             // Only powered-on VMs get a live screenshot URL, in the form
             // base/host/configId/name/subscription. All others get the static error image.
-            if (vmInfo.RuntimePowerState == ResourceRuntimeState.PoweredOn)
+            if (vmInfo.RuntimePowerState == ResourceRuntimeState.Running)
             {
                 vmInfo.ImageUrl = string.Format("{0}/{1}/{2}/{3}/{4}", screenshotBase, vmInfo.HostServerUrl, vmInfo.VMConfigDataId, vmInfo.VMName, vmInfo.Subscription_Id);
             }
@@ -564,15 +565,16 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
             }
 
             // update CPU and Memory
-            if (vmInfo.ConnectionType == ConnectionTypeEnum.Aws || vmInfo.ConnectionType == ConnectionTypeEnum.GCE)
+            if (vmInfo.ConnectionType == ConnectionTypeEnum.Aws)
             {
                 IComputeInstanceData instanceData = null;
 
-                ConnectionTypeEnum connectionType = vmInfo.ConnectionType == ConnectionTypeEnum.Aws ? ConnectionTypeEnum.Aws : ConnectionTypeEnum.GCE;
-                string instanceId = customData.GetOrDefault(VmCustomProperty.ProviderInstanceId);
+                ConnectionTypeEnum connectionType = vmInfo.ConnectionType;
+                string instanceId;
+                customData.TryGetValue(VmCustomProperty.ProviderInstanceId, out instanceId);
                 if (instanceId != null)
                 {
-                    instanceData = repository.GetComputeInstance(instanceId.Replace(CommandRunInputAttripute.AttributeGroupPrefixEC2, string.Empty), connectionType);
+                    instanceData = repository.GetComputeInstance(instanceId.Replace(CommandRunInputAttripute.AttributeGroupPrefixEC2, string.Empty), VConnectConstants.ComputeInstanceGroup.AwsDefault);
                 }
                 if (instanceData != null)
                 {
