@@ -28,9 +28,10 @@ namespace SelbeLix.WAP.SpfClient.Common
     /// <summary>
     /// A VMM VM network (or logical network) with its subnets.
     /// </summary>
-    public class SpfNetworkModel
+    public class SpfNetworkModel : SelbeLix.WAP.VConnect.Public.Contracts.Provider.IResourceInfo
     {
         public Guid Id { get; set; }
+        public string NetworkGuid { get; set; }
         public string Name { get; set; }
         public string Description { get; set; }
         public string LogicalNetworkName { get; set; }

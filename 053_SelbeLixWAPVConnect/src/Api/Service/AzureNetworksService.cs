@@ -77,7 +77,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             var armHelper = new ArmHelper(connection.AADApplicationId, connection.AADApplicationPassword, connection.SubscriptionGuid, connection.AADSubscriptionTenantId);
             var networkClient = System.Threading.Tasks.Task.Run<NetworkResourceProviderClient>(async () =>
             {
-                return await armHelper.GetNetworkClient();
+                return await armHelper.GetNetworkManagementClient();
             }).Result;
             return networkClient;
         }
@@ -190,7 +190,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             output.ConnectionId = connectionId;
             output.ConnectionType = ConnectionTypeEnum.Azure;
             // Networks read from Azure are reported as Completed, as they already exist.
-            output.ConfigStatus = ResourceConfigOperationStatus.Completed;
+            output.ConfigStatus = ResourceConfigOperationStatus.CreatedSuccessfully;
             return output;
         }
 
@@ -212,7 +212,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         public OperationResultOut CreateOrUpdateNetwork(IVConnectRepository context, string subscriptionId, ResourceConfigData resourceConfig, AzureNetworkInput input)
         {
             //Update Log
-            var operation = input.IsCreateMode ? ResourceConfigLogOperationsType.CreateNetwork : ResourceConfigLogOperationsType.UpdateNetwork;
+            var operation = input.IsCreateMode ? CallLogOperationNames.CreateNetwork : CallLogOperationNames.UpdateNetwork;
             var repoLogs = new CallLogsRepository((Api.DataContext.VConnectDataContext)context);
             var callLog = repoLogs.AddCallLog(subscriptionId, input.CreatedOrUpdatedBy, operation, input.NetworkName);
 
@@ -274,7 +274,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             catch (Exception ex)
             {
                 // If no config was passed or found, resourceConfig is null and this does nothing.
-                UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.Failed, ResourceConfigState.Failed, context);
+                UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.Failed, ResourceConfigState.Error, context);
                 repoLogs.UpdateCallLog(callLog.TrackingId, true, string.Format(AppConstants.ReadableErrMsgTxt, ex.Message));
                 var errorOpr = input.IsCreateMode ? AppConstants.CreateNetworkOpr : AppConstants.ModifyNetworkOpr;
                 throw new SelbeLixOpError(string.Format(AppConstants.FailedToUpdateNetworkOpr, errorOpr, ex.Message));
@@ -285,7 +285,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
             //Update Log
             var repoLogs = new CallLogsRepository((Api.DataContext.VConnectDataContext)context);
-            var callLog = repoLogs.AddCallLog(subscriptionId, input.CreatedOrUpdatedBy, ResourceConfigLogOperationsType.DeleteNetwork, input.NetworkName);
+            var callLog = repoLogs.AddCallLog(subscriptionId, input.CreatedOrUpdatedBy, CallLogOperationNames.DeleteNetwork, input.NetworkName);
             
             try
             {
@@ -295,7 +295,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 // The config is marked InDelete before Azure is called, so an interrupted delete
                 // leaves that status.
                 resourceConfig = UpdateResourceConfigAndGet(subscriptionId, input, context, resourceConfig);
-                UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.InDelete, ResourceConfigState.AwaitingOperation, context);
+                UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.DeleteInProgress, ResourceConfigState.Configuring, context);
 
                 var resourceGroup = (subscriptionId + "-" + connection.DefaultLocation).Replace(" ", String.Empty);
                 // This synchronous Get is not wrapped by Task.Run, so a CloudException from it
@@ -318,7 +318,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     }
                 }
                 // Deleted is also recorded when Get returns null and no delete is attempted.
-                UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.Deleted, ResourceConfigState.AwaitingOperation, context);
+                UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.DeletedSuccessfully, ResourceConfigState.Configuring, context);
 
                 repoLogs.UpdateCallLog(callLog.TrackingId, false, null);
                 return new OperationResultOut { IsSuccess = true };
@@ -331,7 +331,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 // matches.
                 if (cloudException != null && cloudException.Error != null && cloudException.Error.Code == "NotFound")
                 {
-                    UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.Deleted, ResourceConfigState.AwaitingOperation, context);
+                    UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.DeletedSuccessfully, ResourceConfigState.Configuring, context);
                     EventLogLogger.LogWarning("Expected to delete resource group but it was not found.");
                     return new OperationResultOut { IsSuccess = true };
                 }
@@ -339,7 +339,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 {
                     // Any other failure leaves the config DeleteFailed/Failed and closes the call
                     // log with the error.
-                    UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.DeleteFailed, ResourceConfigState.Failed, context);
+                    UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.DeleteFailed, ResourceConfigState.Error, context);
                     repoLogs.UpdateCallLog(callLog.TrackingId, true, ex.Message);
                     throw new SelbeLixOpError(ex.Message);
                 }
@@ -364,7 +364,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             if (resourceConfig.ResourceName != resourceName) { resourceConfig.ResourceName = resourceName; }
             var configSrv = new ResourceConfigsService(false);
             // Status is written before the properties, and both use the same config instance.
-            configSrv.UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.Completed, ResourceConfigState.Ready, context);
+            configSrv.UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.CreatedSuccessfully, ResourceConfigState.Created, context);
             configSrv.UpdateResourceConfigProperties(resourceConfig, networkInfo, context);
 
         }
@@ -380,7 +380,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 return resourceConfig;
             }
             var configSrv = new ResourceConfigsService(false);
-            var config = configSrv.GetResourceConfigs(subscriptionId, ResourceConfigType.Network, context).FirstOrDefault(x => x.ParentId == input.ConnectionId && x.ResourceName == input.NetworkName);
+            var config = configSrv.GetResourceConfigs(subscriptionId, ResourceConfigType.VirtualNetwork, context).FirstOrDefault(x => x.ConnectionId == input.ConnectionId && x.ResourceName == input.NetworkName);
             return config;
         }
         #endregion Create And Delete Network

@@ -40,7 +40,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
             using (var context = RepositoryFactory.Create())
             {
-                bool isResourceConfigAPISInUse = EnabledFeatures.ProductSettings.GetBoolSetting(ProductSettingsConst.ResourceConfigAPIsInUse);
+                bool isResourceConfigAPISInUse = EnabledFeatures.ProductSettings.GetBoolSetting("ResourceConfigAPIsInUse");
 
 
                 SpfVirtualNetworkOut networkOut = new SpfVirtualNetworkOut();
@@ -109,7 +109,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     LogicalNetworkId = net.LogicalNetworkId,
                     UserId = (net.CreatedOrUpdatedBy),
                     ConnectionId = connectionId,
-                    ConnectionType = ConnectionTypeEnum.SelbeLix_SCVMM
+                    ConnectionType = ConnectionTypeEnum.SpfVmCloud
                 };
 
                 netOut.SpfSubnets.AddRange(spfSubnetsList);
@@ -134,7 +134,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             networkOut.SubscriptionId = subscriptionId;
             networkOut.SubscriptionName = subscriptionName;
             networkOut.ConnectionId = connectionId;
-            networkOut.ConnectionType = ConnectionTypeEnum.SelbeLix_SCVMM;
+            networkOut.ConnectionType = ConnectionTypeEnum.SpfVmCloud;
             networkOut.ConfigStatus = ResourceConfigOperationStatus.Succeeded;
 
             return networkOut;
@@ -183,7 +183,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         public OperationResultOut CreateOrUpdateSpfNetwork(IVConnectRepository context, string subscriptionId, SpfNetworkInput input,
              ResourceConfigData resourceConfig)
         {
-            string intent = input.IsCreateMode ? (ResourceConfigIntentType.Create) : (ResourceConfigIntentType.Update);
+            string intent = input.IsCreateMode ? (CallLogOperationNames.CreateNetwork) : (CallLogOperationNames.UpdateNetwork);
 
             var logsRepository = new CallLogsRepository((VConnectDataContext)context);
             // The log entry is added before the try. A failure while adding it is thrown without
@@ -193,7 +193,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             try
             {
                 var connection = new SpfVmCloudConnection(context.GetPlatformConnection(input.ConnectionId));
-                var spfClient = GetSpfClientFromConnection(context, input.ConnectionId, ConnectionTypeEnum.SelbeLix_SCVMM);
+                var spfClient = GetSpfClientFromConnection(context, input.ConnectionId, ConnectionTypeEnum.SpfVmCloud);
 
                 // The role id is the user's role id joined to the subscription id with a hyphen.
                 var roleID = connection.GetUserRoleId(input.CreatedOrUpdatedBy) + "-" + subscriptionId.ToString();
@@ -245,7 +245,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 // A null response counts as failure, so no resource config is updated for it.
                 if (spfNetworkRes == null)
                 {
-                    throw new SelbeLixOpError(WAPOperationErrorI18n.Errors_SpfNetworkCreationFailed.ToString());
+                    throw new SelbeLixOpError(WAPOperationErrorI18n.Errors_SpfNetworkCreationFailed);
                 }
                 spfNetwork.NetworkGuid = spfNetworkRes.VMNetworkId.ToString();
                 spfNetwork.LogicalNetworkName = spfNetworkRes.LogicalNetworkName;
@@ -266,7 +266,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             {
                 // A null resourceConfig makes this a no-op. Only the message is rethrown, so the
                 // original exception type and stack are lost to callers.
-                UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.Failed, ResourceConfigState.Failed, context);
+                UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.Failed, ResourceConfigState.Error, context);
                 logsRepository.UpdateCallLog(callLog.TrackingId, true, string.Format("Status Message: {0} ", ex.Message));
                 throw new SelbeLixOpError(ex.Message);
             }
@@ -282,7 +282,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             {
                 var connection = new SpfVmCloudConnection(context.GetPlatformConnection(connectionId));
 
-                var spfClient = GetSpfClientFromConnection(context, connectionId, ConnectionTypeEnum.SelbeLix_SCVMM);
+                var spfClient = GetSpfClientFromConnection(context, connectionId, ConnectionTypeEnum.SpfVmCloud);
 
                 var roleID = connection.GetUserRoleId(tenantUserId) + "-" + subscriptionId.ToString();
 
@@ -296,13 +296,13 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         public OperationResultOut DeleteNetwork(string subscriptionId, SpfNetworkInput input, IVConnectRepository context, ResourceConfigData resourceConfig)
         {
             var logsRepository = new CallLogsRepository((VConnectDataContext)context);
-            var callLog = logsRepository.AddCallLog(subscriptionId, input.CreatedOrUpdatedBy, ResourceConfigIntentType.Delete,
+            var callLog = logsRepository.AddCallLog(subscriptionId, input.CreatedOrUpdatedBy, CallLogOperationNames.DeleteNetwork,
                                                  input.NetworkName, null, null, false);
             try
             {
                 var connection = new SpfVmCloudConnection(context.GetPlatformConnection(input.ConnectionId));
 
-                var spfClient = GetSpfClientFromConnection(context, input.ConnectionId, ConnectionTypeEnum.SelbeLix_SCVMM);
+                var spfClient = GetSpfClientFromConnection(context, input.ConnectionId, ConnectionTypeEnum.SpfVmCloud);
                 // GetVirtualNetwork opens its own repository context rather than using the one
                 // passed in. If no network matches, it returns null, the next line throws, and the
                 // failure goes through the catch path.
@@ -315,24 +315,24 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 // machines still use the network therefore ends as DeleteFailed/Failed through the
                 // catch block.
                 UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.Deleting,
-                    ResourceConfigState.Processing, context);
+                    ResourceConfigState.Configuring, context);
 
                 // This check must stay ahead of DeleteSpfVMNetwork. It is the only guard against
                 // removing a network that machines still use.
                 if (spfClient.IsAnyVirtualMachineHasNetwork(connection.StampId(), Guid.Parse(network.NetworkGuid)))
                 {
-                    throw new SelbeLixOpError(WAPOperationErrorI18n.Errors_NetworkCannotbeDeletedWhenVirtualMachinesExsits.DefaultFormat());
+                    throw new SelbeLixOpError(WAPOperationErrorI18n.Errors_NetworkCannotbeDeletedWhenVirtualMachinesExsits);
                 }
                 var spfNetworkRes = spfClient.DeleteSpfVMNetwork(
                     connection.StampId(), Guid.Parse(subscriptionId), Guid.Parse(network.NetworkGuid), input.CreatedOrUpdatedBy);
                 if (spfNetworkRes == null)
                 {
-                    throw new SelbeLixOpError(WAPOperationErrorI18n.Errors_SpfNetworkDeletionFailed.DefaultFormat(), input.NetworkName);
+                    throw new SelbeLixOpError(WAPOperationErrorI18n.Errors_SpfNetworkDeletionFailed, input.NetworkName);
                 }
                 // After a successful delete the config is left Dropped with state Processing, not
                 // Active or Failed.
                 UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.Dropped,
-                    ResourceConfigState.Processing, context);
+                    ResourceConfigState.Configuring, context);
 
                 logsRepository.UpdateCallLog(callLog.TrackingId, false, null);
 
@@ -343,7 +343,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             }
             catch (Exception ex)
             {
-                UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.DeleteFailed, ResourceConfigState.Failed, context);
+                UpdateResourceConfigOpStatus(resourceConfig, ResourceConfigOperationStatus.DeleteFailed, ResourceConfigState.Error, context);
                 logsRepository.UpdateCallLog(callLog.TrackingId, true, ex.Message);
                 throw new SelbeLixOpError(ex.Message);
             }
@@ -398,14 +398,14 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 return resourceConfig;
 
             var resourceConfigService = new ResourceConfigsService(false);
-            var networkConfigs = resourceConfigService.GetResourceConfigs(subscriptionId, ResourceConfigType.Network, context)
-                                                      .Where(r => r.IsEmpty == false)
+            var networkConfigs = resourceConfigService.GetResourceConfigs(subscriptionId, ResourceConfigType.VirtualNetwork, context)
+                                                      .Where(r => !string.IsNullOrEmpty(r.ResourceName))
                                                       .ToList();
 
 
             foreach (var networkConfig in networkConfigs)
             {
-                if (input.NetworkGuid == networkConfig.GetCustomProperty(SpfMapping.SpfNetworkGuid))
+                if (input.NetworkGuid == networkConfig.GetCustomProperty(nameof(SpfNetworkModel.NetworkGuid)))
                 {
                     return networkConfig;
                 }

@@ -6,7 +6,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Azure
     /// <summary>
     /// An Azure virtual network with its first subnet, as offered for a connection.
     /// </summary>
-    public class AzureNetworkInfo
+    public class AzureNetworkInfo : SelbeLix.WAP.VConnect.Public.Contracts.Provider.IResourceInfo
     {
         public string Name { get; set; }
 
