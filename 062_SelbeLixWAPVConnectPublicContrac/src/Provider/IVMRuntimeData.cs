@@ -54,6 +54,9 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Provider
         string CustomPropertiesString { get; set; }
 
         IVMConfigData VMConfig { get;}
+        bool IsFolder { get; }
+        string Name { get; }
+        string Location { get; }
 
         /// <summary>
         /// Guest tools status as reported by vSphere.

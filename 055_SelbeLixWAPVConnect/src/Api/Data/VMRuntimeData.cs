@@ -185,6 +185,11 @@ namespace SelbeLix.WAP.VConnect.Api.Data
 
         #region Implement Provider IVMConfigRuntimeData
 
+        // A runtime row is one VM, never a folder; backup jobs group it by the host it runs on.
+        bool IVMRuntimeData.IsFolder { get { return false; } }
+        string IVMRuntimeData.Name { get { return VMConfig?.VMName; } }
+        string IVMRuntimeData.Location { get { return VMRuntimeHostName; } }
+
         IVMConfigData IVMRuntimeData.VMConfig
         {
             get { return VMConfig; }

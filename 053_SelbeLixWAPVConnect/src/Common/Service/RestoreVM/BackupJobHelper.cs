@@ -26,7 +26,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
 
             // Folder machines are keyed by infrastructure path plus folder name, so two folders
             // with the same name under different paths stay separate groups.
-            var folderVms = vms.Where(p => p.IsFolder).GroupBy(p => GetFolderPath(p)).ToDictionary(k => k.Key, v => v.Select(p => p.Name).ToList());
+            var folderVms = vms.Where(p => p.IsFolder).GroupBy(p => GetFolderPath(p.VMConfig)).ToDictionary(k => k.Key, v => v.Select(p => p.Name).ToList());
             if (folderVms != null)
             {
                 foreach (var item in folderVms)
