@@ -54,9 +54,19 @@ namespace SelbeLix.WAP.VConnect.Common.VmRuntime
             {
                 case ConnectionTypeEnum.Spf:
                     return SpfVmRuntimeDataFinder.UpdateVMRuntimeData(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection, vmUniqueId);
+                case ConnectionTypeEnum.Azure:
+                    if (string.IsNullOrEmpty(vmUniqueId))
+                    {
+                        // Azure throws here instead of returning null like the other failure
+                        // paths.
+                        throw new SelbeLixOpError(string.Format("Virtual Machine Id is not set for {0}", vmConfig.VMName));
+                    }
+                    return AzureVmRuntimeDataFinder.UpdateVMRuntimeData(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection, vmUniqueId);
                 case ConnectionTypeEnum.VCenter:
                     return VmwareVmRuntimeDataFinder.TryFindVMRuntimeDataAndUpdateCache(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection);
-                // Azure, Aws and OpenStack finders wait on their connection providers (not in the build).
+                // Aws waits on AwsEc2VmRuntimeDataFinder, whose AwsConnectionProvider is not in the build.
+                case ConnectionTypeEnum.OpenStack:
+                    return OpenStackVmRuntimeDataFinder.UpdateVMRuntimeData(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection, vmUniqueId);
                 // An unknown type is logged and yields null, the same as a missing connection.
                 default:
                     EventLogLogger.LogError("Connection Type is not recognized for specified Connection Type : " + vmConfig.ConnectionType + " ConnectionId " + vmConfig.ConnectionId);
