@@ -187,7 +187,11 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
                         VSphereConnectionSyncProcessor.SyncForSubscription(factory, subscription, platformConnectionData, allLogs, repository);
                         break;
                     }
-                // Azure waits on AzureConnectionSyncProcessor, whose AzureConnectionProvider is not in the build.
+                case ConnectionTypeEnum.Azure:
+                    {
+                        AzureConnectionSyncProcessor.SyncForSubscription(factory, subscription, platformConnectionData, allLogs, repository);
+                        break;
+                    }
                 case ConnectionTypeEnum.SpfVmCloud:
                     {
                         SpfConnectionSyncProcessor.SyncForSubscription(factory, subscription, platformConnectionData, allLogs, repository);

@@ -64,7 +64,8 @@ namespace SelbeLix.WAP.VConnect.Common.VmRuntime
                     return AzureVmRuntimeDataFinder.UpdateVMRuntimeData(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection, vmUniqueId);
                 case ConnectionTypeEnum.VCenter:
                     return VmwareVmRuntimeDataFinder.TryFindVMRuntimeDataAndUpdateCache(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection);
-                // Aws waits on AwsEc2VmRuntimeDataFinder, whose AwsConnectionProvider is not in the build.
+                case ConnectionTypeEnum.Aws:
+                    return AwsEc2VmRuntimeDataFinder.UpdateVMRuntimeData(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection, vmUniqueId);
                 case ConnectionTypeEnum.OpenStack:
                     return OpenStackVmRuntimeDataFinder.UpdateVMRuntimeData(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection, vmUniqueId);
                 // An unknown type is logged and yields null, the same as a missing connection.
