@@ -12,5 +12,9 @@ namespace SelbeLix.WAP.Common
         internal const string ScriptClient_Error_UnableToRetrieveRunspaceWithDetail = "Unable to retrieve a runspace for {0}: {1}";
         internal const string ScriptClient_RunScript_InvalidArgument = "The script to run is not a file or text script.";
         internal const string Quota_Subscription_Error = "The quota plan is assigned to a subscription and cannot be deleted.";
+        internal const string Failed = "Failed: {0}";
+        internal const string VMTemplateIdNotProvided = "No VM template was given.";
+        internal const string QuotaConsumedForTheSubscription = "The quota of the subscription is used up: {0}";
+        internal const string VMResourceIsBeingNotSafeToRemove = "The VM is busy with another operation and can't be removed now.";
     }
 }

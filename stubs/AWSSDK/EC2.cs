@@ -1,7 +1,8 @@
 // Stands in for the AWS SDK v3 EC2 client (Amazon.EC2, Amazon.EC2.Model). There is no AWS here: the client
 // keeps one in-memory account per access key and region, holding what calls create (key pairs, security
 // groups, instances, tags, volumes, conversion tasks), and answers from it. Instances start "pending" and are
-// "running" at the next look; stop and terminate act likewise.
+// "running" at the next look; stop and terminate act likewise. The first call with an access key opens its
+// account with the secret key it gives; a later call with another secret key is refused (AuthFailure).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,6 +26,13 @@ namespace Amazon.EC2
         private static readonly Dictionary<string, Ec2Account> Accounts = new Dictionary<string, Ec2Account>();
         private int nextId;
 
+        public static Ec2Account For(string accessKey, string secretKey, RegionEndpoint region)
+        {
+            var account = For(accessKey, region);
+            lock (account) if (account.SecretKey == null) account.SecretKey = secretKey;
+            return account;
+        }
+
         public static Ec2Account For(string accessKey, RegionEndpoint region)
         {
             lock (Accounts)
@@ -36,6 +44,7 @@ namespace Amazon.EC2
         }
 
         public string Region;
+        public string SecretKey;
         public readonly List<Reservation> Reservations = new List<Reservation>();
         public readonly List<KeyPair> KeyPairs = new List<KeyPair>();
         public readonly List<SecurityGroup> SecurityGroups = new List<SecurityGroup>();
@@ -78,15 +87,19 @@ namespace Amazon.EC2
     public class AmazonEC2Client : IDisposable
     {
         private readonly Ec2Account account;
+        private readonly string secretKey;
 
         public AmazonEC2Client(string awsAccessKeyId, string awsSecretAccessKey, RegionEndpoint region)
         {
-            account = Ec2Account.For(awsAccessKeyId, region);
+            account = Ec2Account.For(awsAccessKeyId, awsSecretAccessKey, region);
+            secretKey = awsSecretAccessKey;
         }
 
         public AmazonEC2Client(AWSCredentials credentials, RegionEndpoint region)
         {
-            account = Ec2Account.For(credentials.GetCredentials().AccessKey, region);
+            var keys = credentials.GetCredentials();
+            account = Ec2Account.For(keys.AccessKey, keys.SecretKey, region);
+            secretKey = keys.SecretKey;
         }
 
         internal Ec2Account Account => account;
@@ -95,6 +108,8 @@ namespace Amazon.EC2
         {
             lock (account)
             {
+                if (secretKey != account.SecretKey)
+                    throw new AmazonEC2Exception("AWS was not able to validate the provided access credentials", "AuthFailure", HttpStatusCode.Unauthorized);
                 var response = work();
                 response.HttpStatusCode = HttpStatusCode.OK;
                 return response;
@@ -122,7 +137,7 @@ namespace Amazon.EC2
             var reservation = new Reservation { ReservationId = account.NewId("r"), OwnerId = "000000000000" };
             for (int n = 0; n < Math.Max(1, request.MinCount); n++)
             {
-                reservation.Instances.Add(new Instance
+                var instance = new Instance
                 {
                     InstanceId = account.NewId("i"),
                     ImageId = request.ImageId,
@@ -133,7 +148,13 @@ namespace Amazon.EC2
                     State = InstanceState.Of(InstanceStateName.Pending),
                     LaunchTime = DateTime.UtcNow,
                     Placement = new Placement { AvailabilityZone = account.Region + "a" },
-                });
+                };
+                // Each instance boots from its own 8 GiB root volume.
+                var root = new Volume { VolumeId = account.NewId("vol"), Size = 8, VolumeType = VolumeType.Gp2, State = VolumeState.InUse, AvailabilityZone = instance.Placement.AvailabilityZone, CreateTime = DateTime.UtcNow };
+                root.Attachments.Add(new VolumeAttachment { VolumeId = root.VolumeId, InstanceId = instance.InstanceId, Device = "/dev/xvda", State = VolumeAttachmentState.Attached, AttachTime = DateTime.UtcNow });
+                account.Volumes.Add(root);
+                instance.BlockDeviceMappings.Add(new InstanceBlockDeviceMapping { DeviceName = "/dev/xvda", Ebs = new EbsInstanceBlockDevice { VolumeId = root.VolumeId } });
+                reservation.Instances.Add(instance);
             }
             account.Reservations.Add(reservation);
             return new RunInstancesResponse { Reservation = reservation };

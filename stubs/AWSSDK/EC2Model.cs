@@ -43,7 +43,11 @@ namespace Amazon.EC2.Model
         public Placement Placement { get; set; }
         public List<GroupIdentifier> SecurityGroups { get; set; } = new List<GroupIdentifier>();
         public List<Tag> Tags { get; set; } = new List<Tag>();
+        public List<InstanceBlockDeviceMapping> BlockDeviceMappings { get; set; } = new List<InstanceBlockDeviceMapping>();
     }
+
+    public class EbsInstanceBlockDevice { public string VolumeId { get; set; } }
+    public class InstanceBlockDeviceMapping { public string DeviceName { get; set; } public EbsInstanceBlockDevice Ebs { get; set; } }
 
     public class Reservation { public string ReservationId { get; set; } public string OwnerId { get; set; } public List<Instance> Instances { get; set; } = new List<Instance>(); }
     public class KeyPair { public string KeyName { get; set; } public string KeyFingerprint { get; set; } public string KeyMaterial { get; set; } }

@@ -64,7 +64,8 @@ namespace SelbeLix.WAP.VConnect.Common.VmRuntime
                     return AzureVmRuntimeDataFinder.UpdateVMRuntimeData(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection, vmUniqueId);
                 case ConnectionTypeEnum.VCenter:
                     return VmwareVmRuntimeDataFinder.TryFindVMRuntimeDataAndUpdateCache(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection);
-                // TEMP (tempcycle branch only, reverted on merge): Aws case dropped until AwsConnectionProvider builds.
+                case ConnectionTypeEnum.Aws:
+                    return AwsEc2VmRuntimeDataFinder.UpdateVMRuntimeData(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection, vmUniqueId);
                 case ConnectionTypeEnum.OpenStack:
                     return OpenStackVmRuntimeDataFinder.UpdateVMRuntimeData(vConnectRepositoryFactory, vConnectRepository, vmConfig, connection, vmUniqueId);
                 // An unknown type is logged and yields null, the same as a missing connection.

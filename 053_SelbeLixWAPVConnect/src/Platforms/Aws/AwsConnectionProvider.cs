@@ -45,6 +45,7 @@ using System.Data.SqlTypes;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using SimpleClient.Providers;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 
 namespace SelbeLix.WAP.VConnect.Platforms.Aws
 {
@@ -485,7 +486,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
 
             // Filter the allowed templates, if any, and then add to the options
             List<VMTemplateDef> tenantAndSubAllowedTemplates = VMTemplateDefsService.MapVMTemplates(
-                FilterAllowedTemplates(subConnection, tenantTemplates));
+                FilterAllowedTemplates(subConnection, tenantTemplates), context.GetComputeInstances().ToList());
 
             options.TemplateDefs = tenantAndSubAllowedTemplates;
         }
@@ -497,7 +498,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
             List<IVSphereVMTemplateDefData> filteredTemplates = new List<IVSphereVMTemplateDefData>();
 
             string templatesJSon = subConnection.GetCustomProperty(
-                VMConfigConstants.EnabledVmTemplatesCustomProperty);
+                CustomPropNames.Connection.AllowedTemplates);
 
             if (string.IsNullOrEmpty(templatesJSon))
             {
@@ -630,7 +631,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
 
             List<OptionValue> optionValues = new List<OptionValue>();
 
-            if (instanceType.Type == ParameterTypes.Option)
+            if (instanceType.Type == Parameter.OptionType)
                 optionValues.AddRange(instanceType.OptionValues);
             else if (!string.IsNullOrEmpty(instanceType.DefaultValue))
                 optionValues.Add(new OptionValue { Key = instanceType.DefaultValue, Value = instanceType.DefaultValue });
@@ -673,10 +674,10 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
                 ConnectionType = connectionType,
                 SubscriptionId = subscriptionId,
                 ComputerName = vmName,
-                ToolsStatus = VirtualMachineToolsStatus.Unmanaged,
+                ToolsStatus = VirtualMachineToolsStatus.toolsNotInstalled,
                 ConfigStatus = ResourceConfigOperationStatus.Success,
                 RuntimePowerState = runtimeState,
-                RuntimePowerStateDisplay = RuntimeState.Powered_On,
+                RuntimePowerStateDisplay = (int)ResourceRuntimeState.Running,
                 IpAddress = ipAddress
             };
 
@@ -731,9 +732,9 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
             switch (awsVMState.Name.Value.ToLowerInvariant())
             {
                 case AwsConstants.StatusRunning:
-                    return ResourceRuntimeState.Powered_On;
+                    return ResourceRuntimeState.Running;
                 case AwsConstants.StatusStopped:
-                    return ResourceRuntimeState.Powered_Off;
+                    return ResourceRuntimeState.Stopped;
                 default:
                     return ResourceRuntimeState.Unknown;
             }
@@ -1040,7 +1041,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
                 {
                     foreach (ParamVal paramVal in paramValues.Values)
                     {
-                        if (paramVal.Type == ParameterTypes.Password && !string.IsNullOrEmpty(paramVal.Value))
+                        if (paramVal.Type == Parameter.SecureStringType && !string.IsNullOrEmpty(paramVal.Value))
                         {
                             paramVal.Value = DataProtector.Protect(paramVal.Value, "CustomCommandParams");
                         }
@@ -1115,7 +1116,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
 
             ExecuteAwsCustomCommand awsVmDiskOperation = new ExecuteAwsCustomCommand(
                 subscriptionId, pc, vmConfig.UniqueId, operationParams.ScriptPath,
-                operationParams.ParamValues);
+                operationParams.ParamValues, null);
 
             if (IsLogScript)
             {
