@@ -7,6 +7,7 @@ using SelbeLix.Operations.Common;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.License;
+using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Common;
@@ -48,23 +49,13 @@ namespace SelbeLix.WAP.VConnect.Platforms
 
         public abstract Task<VMOperationResultOut> VMPowerOperation(string subscriptionId, string userName, VMOperationInput vmOperationInput);
 
+        public IVirtualMachinesService VMService => new VirtualMachinesService(VConnectRepoFactory, IsAdmin);
+
         public IVMConfigData CreateVmConfig(string subscriptionId, string userName, CreateVMConfigInput input, string operationsTemplateJson = null)
         {
             using (var vcRepo = VConnectRepoFactory.Create())
             {
-                int vmCount = vcRepo.GetAllVMConfigs().Count(v => v.CurrentState != ResourceConfigState.Deleted && v.ConnectionType == ConnectionData.ConnectionType) + 1;
-                VConnectLicenseManager.CheckVMCountQuota(vmCount);
-                if (!input.VMTemplateId.HasValue)
-                    throw new SelbeLixOpError("No VM template given.");
-
-                var computeInstance = vcRepo.GetComputeInstances(c => c.Id == input.ComputeInstanceId).FirstOrDefault();
-                SubscriptionQuotaUsage quotaUsage = vcRepo.GetSubscriptionQuotaUsage(subscriptionId);
-                string errorString;
-                if (!quotaUsage.IsWithinLimits(computeInstance?.CPUCores ?? 1, computeInstance?.MemoryMB ?? 1024, 1, 0, out errorString))
-                    throw new SelbeLixOpError("Quota consumed for the subscription: " + errorString);
-
-                IVMConfigData vmConfig = vcRepo.AddVMConfig(subscriptionId, input, quotaUsage, userName);
-                vcRepo.SaveChanges();
+                IVMConfigData vmConfig = VMService.CreateVMConfig(subscriptionId, input, userName, vcRepo);
 
                 bool isJson = !string.IsNullOrEmpty(operationsTemplateJson);
                 var template = NewDeployTemplate(vmConfig, userName,
@@ -92,11 +83,7 @@ namespace SelbeLix.WAP.VConnect.Platforms
 
         public void DeleteVirtualMachine(DeleteVMConfigInput input) => DeleteVMConfig(input.SubscriptionId, "Admin", input);
 
-        public bool IsVMNameInUse(ValidateVMNameInput input)
-        {
-            using (var vcRepo = VConnectRepoFactory.Create())
-                return vcRepo.GetVMConfigsWithName(input.VMName, input.SubscriptionId, input.ConnectionId).Any();
-        }
+        public bool IsVMNameInUse(ValidateVMNameInput input) => VMService.IsVMNameInUse(input);
 
         public async Task<VMInfoOut> GetVirtualMachine(string subscriptionId, string resourceGroup, string userName, int vmConfigId, string vmName)
         {
