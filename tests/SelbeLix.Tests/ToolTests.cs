@@ -40,6 +40,29 @@ namespace SelbeLix.Tests
 
 		private const string DbName = "selbelix_test_tool";
 
+		// Environment of the exe runs (the WAP stand-in's store file).
+		private readonly System.Collections.Generic.Dictionary<string, string> environment = new System.Collections.Generic.Dictionary<string, string>();
+
+		// A database for the commands that read the tool's DefaultConnection, with the given settings and subscriptions.
+		private static void HostsDatabase(string dbName, string[][] settings, params string[][] subscriptions)
+		{
+			Assert.True(BillingTestDatabase.Create(dbName, out var error), error);
+			using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + dbName + ";User ID=selbelix;Password=selbelix"))
+			{
+				foreach (var s in settings)
+				{
+					string group = s[0], key = s[1];
+					var setting = db.AppSettings.FirstOrDefault(a => a.Group == group && a.Key == key);
+					if (setting == null) db.AppSettings.Add(setting = new AppSettingData { Group = s[0], Key = s[1] });
+					setting.Value = s[2];
+				}
+				var now = DateTime.UtcNow;
+				foreach (var s in subscriptions)
+					db.Subscriptions.Add(new SubscriptionData { SubscriptionId = s[0], SubscriptionName = s[1], AdminId = s[2], CreatedTime = now, UpdatedTime = now, QuotaUpdatedTime = now, DeletedTime = now, OneTimeFeeExpiryDate = now });
+				db.SaveChanges();
+			}
+		}
+
 		// Runs the built exe in the scratch directory. With a database name, a copy of the exe
 		// runs beside a copy of its config whose DefaultConnection names that database.
 		private string RunExe(string dbName, string input, params string[] args)
@@ -50,7 +73,7 @@ namespace SelbeLix.Tests
 			if (dbName != null)
 			{
 				var copy = Directory.CreateDirectory(Path.Combine(directory, "bin")).FullName;
-				File.Copy(exe, Path.Combine(copy, "SelbeLix.Billing.Tool.exe"));
+				File.Copy(exe, Path.Combine(copy, "SelbeLix.Billing.Tool.exe"), true);
 				File.WriteAllText(Path.Combine(copy, "SelbeLix.Billing.Tool.exe.config"),
 					File.ReadAllText(exe + ".config").Replace("Initial Catalog=selbelix_billing", "Initial Catalog=" + dbName));
 				exe = Path.Combine(copy, "SelbeLix.Billing.Tool.exe");
@@ -60,6 +83,8 @@ namespace SelbeLix.Tests
 				WorkingDirectory = directory, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
 			};
 			start.EnvironmentVariables["MONO_PATH"] = bin;
+			foreach (var variable in environment)
+				start.EnvironmentVariables[variable.Key] = variable.Value;
 			using (var process = Process.Start(start))
 			{
 				process.StandardInput.Write(input);
@@ -90,6 +115,69 @@ namespace SelbeLix.Tests
 			}
 
 			return output.ToString();
+		}
+
+		[Fact]
+		public void GetCoAdminsForSubscription_ReadsTheSubscriptionFromTheWapStandIn()
+		{
+			// The WAP admin API stand-in answers from its store file; the tool finds WAP through the Core settings.
+			var store = Path.Combine(directory, "wap-store.json");
+			File.WriteAllText(store, "{\"Subscriptions\":{\"sub-wap\":{\"SubscriptionID\":\"sub-wap\",\"SubscriptionName\":\"WAP plan\",\"AccountAdminLiveEmailId\":\"ada@example.test\",\"CoAdminNames\":[\"bob@example.test\"]}}}");
+			environment["WAP_STANDIN_STORE"] = store;
+			HostsDatabase(DbName + "_wap", new[]
+			{
+				new[] { "Core", "WAPAdminEndpointUrl", "https://127.0.0.1:30004/" }, new[] { "Core", "WAPAdminUserName", "wapadmin" },
+				new[] { "Core", "WAPAdminUserPassword", "secret" }, new[] { "Core", "WindowsAuthSiteEndPoint", "https://127.0.0.1:30072/" }
+			});
+
+			var found = RunExe(DbName + "_wap", "", "GetCoAdminsForSubscription", "sub-wap");
+			var missing = RunExe(DbName + "_wap", "", "GetCoAdminsForSubscription", "sub-none");
+
+			// The command prints the co-admin list's ToString(), as written.
+			Assert.Contains("Co-Admin(s): ", found);
+			Assert.DoesNotContain("ERROR", found);
+			Assert.Contains("Subscription 'sub-none' not found.", missing);
+		}
+
+		[Fact]
+		public void MigrateUsersFromWAPToWHMCS_AddsTheTenantsWhmcsLacks()
+		{
+			var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			port.Start();
+			var url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)port.LocalEndpoint).Port + "/includes/api.php/";
+			port.Stop();
+			HostsDatabase(DbName + "_whmcs", new[] { new[] { "WHMCS", "Url", url }, new[] { "WHMCS", "UserName", "whmcs-admin" }, new[] { "WHMCS", "Password", "secret" } },
+				new[] { "sub-old", "Old plan", "old@example.test" }, new[] { "sub-new", "New plan", "new@example.test" });
+			var actions = new System.Collections.Generic.List<string>();
+			using (var listener = new System.Net.HttpListener())
+			{
+				// WHMCS's API answers, served on 127.0.0.1: one existing client, then the added one's id.
+				listener.Prefixes.Add(url);
+				listener.Start();
+				var serving = System.Threading.Tasks.Task.Run(() =>
+				{
+					for (int i = 0; i < 2; i++)
+					{
+						var context = listener.GetContext();
+						var form = System.Web.HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
+						actions.Add(form["action"] + " " + form["email"]);
+						var body = form["action"] == "getclients"
+							? "{\"result\":\"success\",\"totalresults\":1,\"startnumber\":0,\"numreturned\":1,\"clients\":{\"client\":[{\"id\":\"3\",\"email\":\"old@example.test\"}]}}"
+							: "{\"result\":\"success\",\"clientid\":\"7\"}";
+						var bytes = System.Text.Encoding.UTF8.GetBytes(body);
+						context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+						context.Response.Close();
+					}
+				});
+
+				var output = RunExe(DbName + "_whmcs", "\n", "MigrateUsersFromWAPToWHMCS");
+
+				Assert.True(serving.Wait(10000), output);
+				Assert.Equal(new[] { "getclients ", "addclient new@example.test" }, actions);
+				Assert.Contains("Total number of Billable users: 2", output);
+				Assert.Contains("User 'new@example.test' migrated to WHMCS.", output);
+				Assert.Contains("Number of users migrated: 1", output);
+			}
 		}
 
 		[Fact]
