@@ -146,14 +146,14 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             metrics.TotalVMResources = vmQuery.Count();
             if (metrics.TotalVMResources > 0)
             {
-                metrics.TotalMemoryMB = vmQuery.Sum(e => e.ComputeInstance.MemoryMB);
+                metrics.TotalMemoryMB = (int)vmQuery.Sum(e => e.ComputeInstance.MemoryMB);
                 metrics.TotalCpuCores = vmQuery.Sum(e => e.ComputeInstance.CPUCores);
             }
 
-            IQueryable<DeploymentRequestData> requestQuery = context.DeploymentRequests.Where(e => e.SubscriptionId == subscriptionId && e.ResourceGroupId == resourceGroupId && (int)e.Status != (int)RequestDispatchState.Spam);
+            IQueryable<DeploymentRequestData> requestQuery = context.DeploymentRequests.Where(e => e.SubscriptionId == subscriptionId && e.ResourceGroupId == resourceGroupId && (int)e.Status != (int)SelbeLix.Operations.Common.DeploymentRequestStatus.Rejected);
             metrics.TotalSeviceRequestCount = requestQuery.Count();
             metrics.PendingRequests = requestQuery.Count(e => (int)e.Status == 0);
-            metrics.DeniedRequests = requestQuery.Count(e => (int)e.Status == (int)RequestDispatchState.Denied);
+            metrics.DeniedRequests = requestQuery.Count(e => (int)e.Status == (int)SelbeLix.Operations.Common.DeploymentRequestStatus.Denied);
             return metrics;
         }
 
@@ -202,27 +202,27 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     {
                         SubscriptionId = subscriptionId,
                         Name = input.Name,
-                        ProvisioningStatus = ResourceGroupProvisioningStatus.Created
+                        ProvisioningStatus = ResourceGroupProvisioningStatus.Available
                     };
                     resourceGroupData = context.ResourceGroups.Add(resourceGroupData);
 
-                    List<UserIdentity> identities = context.Identities.Where(e => e.Identity == m_connectedUser.UserId || e.Identity == PermissionManager.FullAccessForTenantAdmins).ToList();
+                    List<UserIdentity> identities = context.Identities.Where(e => e.Identity == m_connectedUser.UserId || e.Identity == VConnectDataContext.WilcardUserIdentityName).ToList();
                     List<RoleData> roles = context.Roles.ToList();
 
-                    UserIdentity adminAssociatedUserIdentity = GetUserIdentity(context, identities, PermissionManager.FullAccessForTenantAdmins, IdentityType.Group);
+                    UserIdentity adminAssociatedUserIdentity = GetUserIdentity(context, identities, VConnectDataContext.WilcardUserIdentityName, IdentityType.All);
 
                     List<UserIdentityResourceGroupRole> roleAssigments = new List<UserIdentityResourceGroupRole>()
                     {
                         new UserIdentityResourceGroupRole
                         {
-                            Identity = GetUserIdentity(context, identities, m_connectedUser.UserId, IdentityType.UPN),
-                            Role = GetRole(context, roles, "Owner", UserRoleLiterals.RoleDescOwner),
+                            Identity = GetUserIdentity(context, identities, m_connectedUser.UserId, IdentityType.User),
+                            Role = GetRole(context, roles, "Owner", "Default Owner Role"),
                             ResourceGroup = resourceGroupData
                         },
                         new UserIdentityResourceGroupRole
                         {
                             Identity = adminAssociatedUserIdentity,
-                            Role = GetRole(context, roles, "Contributor", UserRoleLiterals.RoleDescContributor),
+                            Role = GetRole(context, roles, "Contributor", "Default Contributor Role"),
                             ResourceGroup = resourceGroupData
                         }
                     };
@@ -295,8 +295,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
             List<string> identityTypes = new List<string>
             {
-                IdentityType.Group.ToString(),
-                IdentityType.UPN.ToString(),
+                IdentityType.Role.ToString(),
+                IdentityType.User.ToString(),
             };
 
             List<string> roles = new List<string> 
@@ -400,7 +400,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
             List<UserIdentityResourceGroupRoleInfo> resourceGroupRoles = new List<UserIdentityResourceGroupRoleInfo>();
 
-            if (identityType == IdentityType.Group)
+            if (identityType == IdentityType.Role)
             {
                 UserGroupData userGroup = context.UserGroups.FirstOrDefault(e => e.GroupName == identity);
                 if (userGroup != null && userGroup.GroupUsers.Count > 0)
@@ -410,9 +410,9 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             }
 
             UserIdentityInfo identityInfo = PermissionManager.GetUserIdentityInfo(identity, identityType, context);
-            if (identity == PermissionManager.FullAccessForTenantAdmins)
+            if (identity == VConnectDataContext.WilcardUserIdentityName)
             {
-                resourceGroupRoles = identityInfo.ResourceGroupRoles.Where(e => e.ResourceGroupSubscriptionId == subscriptionId).ToList();
+                resourceGroupRoles = identityInfo.ResourceGroupRoles.Where(e => e.ResourceGroupUserRoleInfo.SubscriptionId == subscriptionId).ToList();
             }
             else
             {
@@ -424,14 +424,14 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
         public static ResourceGroupData GetOrAddDefaultResourceGroup(IVConnectRepository context, string subscriptionId, List<ResourceGroupData> resourceGroups)
         {
-            ResourceGroupData result = resourceGroups.FirstOrDefault(p => p.Name == Api.Const.DEFAULT_RESOURCE_GROUP_NAME && p.SubscriptionId == subscriptionId);
+            ResourceGroupData result = resourceGroups.FirstOrDefault(p => p.Name == "default" && p.SubscriptionId == subscriptionId);
             if(result == null)
             {
                 ResourceGroupData data = new ResourceGroupData
                 {
                     SubscriptionId = subscriptionId,
-                    Name = Api.Const.DEFAULT_RESOURCE_GROUP_NAME,
-                    ProvisioningStatus = ResourceGroupProvisioningStatus.Created
+                    Name = "default",
+                    ProvisioningStatus = ResourceGroupProvisioningStatus.Available
                 };
 
                 result = context.ResourceGroups.Add(data);
