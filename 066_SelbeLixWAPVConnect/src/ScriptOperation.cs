@@ -340,7 +340,7 @@ internal sealed class ScriptOperation : VConnectOperation
                 {
                     // Plain assets are appended to the portal parameters, so they travel as script
                     // parameters and keep their SubType as the parameter type.
-                    paramValues.Values.Add(new WAP.Common.ParamVal { Name = item.Name, Type = item.SubType, Value = settingsJson });
+                    paramValues.Values.Add(new SelbeLix.WAP.Common.ParamVal { Name = item.Name, Type = item.SubType, Value = settingsJson });
                 }
             }
         }

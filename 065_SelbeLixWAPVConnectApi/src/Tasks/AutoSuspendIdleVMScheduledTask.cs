@@ -11,6 +11,7 @@ using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.Common.Service;
+using SelbeLix.WAP.VConnect.Common.Service.SpfVmCloud;
 using SelbeLix.WAP.VConnect.Api.Engine;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Persistence.Sql;

@@ -66,11 +66,11 @@ namespace SelbeLix.WAP.VConnect.Api.Engine.VMProvision
             if (de != null && de.StartsWith("Unable to find a managed entity"))
             {
                 statusMessage = $"Tried deleting a non-successfully created VM and failed. Optimistically marking the state as Deleted in DB. Message: {de}";
-                VMProvisionExtensions.UpdateStatus(v, context, statusMessage, ResourceConfigOperationStatus.Completed, ResourceConfigState.Deleted);
+                VMProvisionExtensions.UpdateStatus(v, context, statusMessage, ResourceConfigOperationStatus.Completed, ResourceConfigState.Deleted, emailOps: true);
                 return;
             }
             statusMessage = $"Error deleting VM entity: {de}";
-            VMProvisionExtensions.UpdateStatus(v, context, statusMessage, ResourceConfigOperationStatus.Error);
+            VMProvisionExtensions.UpdateStatus(v, context, statusMessage, ResourceConfigOperationStatus.Error, emailOps: true);
         }
     }
 }

@@ -13,6 +13,7 @@ using SimpleClient.Providers;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
+using SelbeLix.WAP.VConnect.Api.Service.Email;
 
 namespace SelbeLix.WAP.VConnect.Api.Engine.VMProvision
 {
@@ -44,7 +45,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine.VMProvision
             }
         }
 
-        public static void UpdateStatus(this IVMConfigData v, IVConnectOpsProviderRepository context, string opMessage, ResourceConfigOperationStatus currentStatus, ResourceConfigState? currentState = null, bool isError = false, string stackTrace = null)
+        public static void UpdateStatus(this IVMConfigData v, IVConnectOpsProviderRepository context, string opMessage, ResourceConfigOperationStatus currentStatus, ResourceConfigState? currentState = null, bool isError = false, string stackTrace = null, bool emailOps = false)
         {
             // Captures the state before any change so the message can show old and new states.
             string opStatus = "OperationStatus: " + currentStatus.ToString();
@@ -70,6 +71,9 @@ namespace SelbeLix.WAP.VConnect.Api.Engine.VMProvision
             // Keeps the subscription cache in step with the saved config; a Removed state drops it
             // from the cache.
             SubscriptionConfigUpdater.UpdateVMConfigCache(v);      
+            // emailOps also mails the status line to the operators' mailbox (the SMTP account).
+            if (emailOps && context is IVConnectRepository repository)
+                EmailHelper.SendEmail(repository, repository.GetSmtpAppSettings("MailNotificationSettingsGroup").SMTPUserId, $"VM {v.VMName}: {currentStatus}", updatedMessage);
         }
 
         public static void SetErrorStatus(IVConnectRepository context, IVMConfigData v, string errorMessage, string whileDoingWhat)

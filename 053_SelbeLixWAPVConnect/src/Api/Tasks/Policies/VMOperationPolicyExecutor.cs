@@ -37,7 +37,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Policies
 
                 // VMs whose state is Busy are skipped so an operation is not sent to a VM that is
                 // already mid-operation.
-                foreach (var vm in repository.VMConfigDatas.Where(vm => vm.ConnectionId == connectionId &&  (int)vm.CurrentState != (int)VMOperationResultOut.VMOperationStatus.Busy))
+                foreach (var vm in repository.VMConfigDatas.Where(vm => vm.ConnectionId == connectionId &&  (int)vm.CurrentState != (int)ResourceConfigState.Configuring))
                 {
                     // The policy type is the same for every VM, so either all VMs are processed or
                     // none are.
@@ -106,11 +106,11 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Policies
             {
                 case ConnectionTypeEnum.Azure:
                     return GetAzureConnectionProvider(repositoryFactory, connectionData, false);
-                case ConnectionTypeEnum.spfVmCloud:
+                case ConnectionTypeEnum.SpfVmCloud:
                     return GetSpfVmCloudConnectionProvider(repositoryFactory, connectionData, false);
                 case ConnectionTypeEnum.Aws:
                     return GetAwsConnectionProvider(repositoryFactory, connectionData, false);
-                case ConnectionTypeEnum.Openstack:
+                case ConnectionTypeEnum.OpenStack:
                     return GetOpenstackConnectionProvider(repositoryFactory, connectionData, false);
                 default:
                     throw new NotSupportedException(connectionTypeId.ToString());
