@@ -118,7 +118,7 @@ namespace SelbeLix.Tests
                     EmailHelper.SendEmail(repo, "tenant@example.test", "Started", "<p>hello</p>");
                     repo.DiscoveryJobs.Add(new DiscoveryJobData { CreatedDate = DateTime.UtcNow, SubmittedByUser = "admin", Messages = "queued" });
                     repo.SaveChanges();
-                    var template = new OperationTemplate { Name = "DiscoveryStart", Operations = new[] { new OperationTemplateItem { Name = "UpdateDiscoveryJobStartOp", Provider = "CommonOperationsProvider", Params = new JsonParameters() } }.ToList() };
+                    var template = new OperationTemplate { Name = "DiscoveryStart", Operations = new[] { new OperationTemplateItem { Name = "UpdateDiscoveryJobStartOp", Provider = "VConnectOperationsProvider", Params = new JsonParameters() } }.ToList() };
                     deploymentId = new SqlOperationsRepository(factory).Add(new DeploymentInfo { DeploymentName = "discovery", OperationTemplateJson = template.ToString(), Status = DeploymentStatus.Created, InputParameters = new JsonParameters { { "DiscoveryJobId", "1" } }, CreatedOn = DateTime.UtcNow, StartTime = DateTime.UtcNow, CompletedTime = DateTime.UtcNow }).DeploymentId;
                 }
 
@@ -131,7 +131,8 @@ namespace SelbeLix.Tests
                     while (watch.Elapsed < TimeSpan.FromSeconds(90) && (smtp.Received.Count == 0 || repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error))
                         Thread.Sleep(500);
                     Assert.Equal("tenant@example.test", Assert.Single(smtp.Received).To.Single());
-                    Assert.Equal(DeploymentStatus.Completed, repository.GetDeployment(deploymentId).Status);
+                    var deployment = repository.GetDeployment(deploymentId);
+                    Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
                 }
                 finally
                 {

@@ -391,9 +391,8 @@ namespace SelbeLix.WAP.VConnect.Common
             using (var repository = repositoryFactory.Create())
             {
                 // Prefers the stored database name and falls back to the persistence connection
-                // string. The fallback reads .Value without a null check, so it throws if that
-                // setting is absent.
-                return repository.GetAppSetting(WAPNCServerSecureStorage.TagIdDBName, WAPNCServerSecureStorage.TagIdDBName)?.Value ?? repository.GetAppSetting(WAPNCServerSecureStorage.TagIdApplicationPersistenceConnectionString, WAPNCServerSecureStorage.TagIdApplicationPersistenceConnectionString).Value;
+                // string; null when neither is stored (then the notifier is not added).
+                return repository.GetAppSetting(WAPNCServerSecureStorage.TagIdDBName, WAPNCServerSecureStorage.TagIdDBName)?.Value ?? repository.GetAppSetting(WAPNCServerSecureStorage.TagIdApplicationPersistenceConnectionString, WAPNCServerSecureStorage.TagIdApplicationPersistenceConnectionString)?.Value;
             }
         }
 
