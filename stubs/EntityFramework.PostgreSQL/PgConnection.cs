@@ -86,6 +86,9 @@ namespace EntityFramework.PostgreSQL
             set { _connectionString = value ?? ""; Inner.ConnectionString = PgConnectionStrings.ToNpgsql(value); }
         }
 
+        /// <summary>MultipleActiveResultSets=True: the caller may run commands while a reader is open (SQL Server's MARS).</summary>
+        public bool Mars => System.Text.RegularExpressions.Regex.IsMatch(_connectionString, @"MultipleActiveResultSets\s*=\s*(true|yes)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
         public override string Database => Inner.Database;
         public override string DataSource => Inner.DataSource;
         public override string ServerVersion => Inner.ServerVersion;
@@ -135,7 +138,7 @@ namespace EntityFramework.PostgreSQL
         private PgCommand(NpgsqlCommand inner) { _inner = inner; }
 
         // SQL that the project passes through EF as it is (ExecuteSqlCommand, SqlQuery) may name tables SQL Server's way.
-        public override string CommandText { get => _inner.CommandText; set => _inner.CommandText = PgMigrationSqlGenerator.FromTSql(value); }
+        public override string CommandText { get => _inner.CommandText; set => _inner.CommandText = PgMigrationSqlGenerator.FromTSqlQuery(value); }
         public override int CommandTimeout { get => _inner.CommandTimeout; set => _inner.CommandTimeout = value; }
         public override CommandType CommandType { get => _inner.CommandType; set => _inner.CommandType = value; }
         public override UpdateRowSource UpdatedRowSource { get => _inner.UpdatedRowSource; set => _inner.UpdatedRowSource = value; }
@@ -150,7 +153,22 @@ namespace EntityFramework.PostgreSQL
         protected override DbParameter CreateDbParameter() => _inner.CreateParameter();
         public override int ExecuteNonQuery() => Bind().ExecuteNonQuery();
         public override object ExecuteScalar() => Bind().ExecuteScalar();
-        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) => Bind().ExecuteReader(behavior);
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
+        {
+            var reader = Bind().ExecuteReader(behavior);
+            if (!(((PgConnection)DbConnection)?.Mars ?? false)) return reader;
+            // PostgreSQL runs one command at a time on a connection: under MARS the results are read at once, so the connection is free again.
+            var data = new DataSet();
+            using (reader)
+                do
+                {
+                    var table = data.Tables.Add();
+                    for (var i = 0; i < reader.FieldCount; i++) table.Columns.Add(reader.GetName(i), reader.GetFieldType(i));
+                    var row = new object[reader.FieldCount];
+                    while (reader.Read()) { reader.GetValues(row); table.Rows.Add(row); }
+                } while (reader.NextResult());
+            return data.CreateDataReader();
+        }
 
         public object Clone() => new PgCommand(_inner.Clone()) { DbConnection = DbConnection, DbTransaction = DbTransaction };
 

@@ -111,10 +111,20 @@ namespace EntityFramework.PostgreSQL
         /// <summary>SQL Server's [bracketed] names as PostgreSQL "quoted" ones, GETDATE() as LOCALTIMESTAMP; string literals are kept as they are.
         /// A T-SQL stored procedure (IF EXISTS (...) DROP PROCEDURE x; CREATE PROCEDURE x @p TYPE, ... AS BEGIN ... END) becomes a
         /// PL/pgSQL one: parameters and mixed-case names quoted (SQL Server's keywords are upper case), one statement a line.</summary>
-        public static string FromTSql(string sql)
+        public static string FromTSql(string sql) => FromTSql(sql, false);
+
+        /// <summary>A query as given (EF's raw SQL, SqlConnection's T-SQL): where it names things SQL Server's [way], its bare mixed-case
+        /// names (s.SubscriptionId, aliases) are quoted too, as SQL Server matches them without regard to case.</summary>
+        public static string FromTSqlQuery(string sql) => FromTSql(sql, true);
+
+        private static string FromTSql(string sql, bool query)
         {
             if (sql == null) return null;
-            sql = Regex.Replace(sql, @"'(?:[^']|'')*'|\[([^\]\r\n]+)\]", m => m.Groups[1].Success ? Q(m.Groups[1].Value) : m.Value);
+            var tsql = false;
+            sql = Regex.Replace(sql, @"'(?:[^']|'')*'|\[([^\]\r\n]+)\]", m => m.Groups[1].Success && (tsql = true) ? Q(m.Groups[1].Value) : m.Value);
+            if (query && tsql)
+                sql = Regex.Replace(sql, @"'(?:[^']|'')*'|""[^""]*""|@\w+|\b[A-Za-z_]\w*\b(?!\s*\()", m =>
+                    m.Value.Any(char.IsLower) && m.Value.Any(char.IsUpper) && char.IsLetter(m.Value[0]) && !TSqlKeywords.Contains(m.Value.ToUpperInvariant()) ? Q(m.Value) : m.Value);
             sql = Regex.Replace(sql, @"(?<!FUNCTION\s+)\bGETDATE\s*\(\s*\)", "LOCALTIMESTAMP", RegexOptions.IgnoreCase); // "select GetDate()", also where no migration made getdate()
             var o = RegexOptions.Singleline | RegexOptions.IgnoreCase;
             var drop = Regex.Match(sql, @"^\s*IF\s+EXISTS\s*\(.*\)\s*DROP\s+PROCEDURE\s+(\S+)\s*$", o);
@@ -125,6 +135,9 @@ namespace EntityFramework.PostgreSQL
             return "CREATE OR REPLACE PROCEDURE " + QuoteNames(proc.Groups[1].Value.Contains(".") ? proc.Groups[1].Value : "dbo." + proc.Groups[1].Value) + "(" + QuoteNames(Regex.Replace(proc.Groups[2].Value.Trim(), @"\bNVARCHAR\b", "varchar", o)) +
                 ") LANGUAGE plpgsql AS $$BEGIN\n" + QuoteNames(body) + ";\nEND$$";
         }
+
+        private static readonly string[] TSqlKeywords = ("SELECT FROM WHERE SET AND OR NOT IN IS NULL LIKE ON AS JOIN INNER LEFT RIGHT OUTER CROSS GROUP ORDER BY HAVING " +
+            "UPDATE DELETE INSERT INTO VALUES TOP DISTINCT CASE WHEN THEN ELSE END ASC DESC BETWEEN EXISTS UNION ALL WITH").Split(' ');
 
         private static string QuoteNames(string tsql) =>
             Regex.Replace(tsql, @"'(?:[^']|'')*'|""[^""]*""|@?\b[A-Za-z_]\w*\b", m =>

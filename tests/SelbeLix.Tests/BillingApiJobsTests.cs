@@ -640,12 +640,17 @@ namespace SelbeLix.Tests
             using (var db = Db())
             {
                 db.Add(new SubscriptionData { SubscriptionId = "sub-api-credit", PlanName = "Credit plan", AdminId = "quinn@billing.test", PricingProfileId = db.ListPricingProfileData().Single(p => p.ProfileName == "default").Id });
+                var month = db.GetCurrentMonth();
+                db.BillingMonthlyRunningSummaries.Add(new BillingMonthlyRunningSummaryData { SubscriptionId = "sub-api-credit", ProviderName = "crprov", ServiceType = "vm", MeteredResourceName = "cpu",
+                    Count = 1, Units = 4, BillableUnits = 4, Cost = 4m, BillableCost = 4m, UsageCost = 4m, StartTime = month, EndTime = month.AddMonths(1).AddSeconds(-1), CreatedTime = DateTime.UtcNow });
                 db.SaveChanges();
             }
             using (var client = Client())
             {
                 await Body(await client.PostAsJsonAsync("admin/UserCredits/AddUserCredits", new UserCreditsInfo { UserId = "quinn@billing.test", CreditBalance = 15m }));
                 Assert.Contains("\"Result\":15", await Body(await client.GetAsync("api/credits/azurepack/CurrentBalance?userId=quinn@billing.test")));
+                // The listing runs the given T-SQL cost summary for the active user while reading the balances (MARS): 15 less this month's 4.
+                Assert.Contains("\"RemainingCredits\":11", await Body(await client.GetAsync("admin/UserCredits/ListUserCredits")));
 
                 var credit = new ResourceCreditDefinitionInfo { SubscriptionId = "sub-api-credit", ProviderName = "crprov", ServiceType = "vm", MeteredResourcePricingName = "cpu",
                     CreditType = ResourceCreditType.UnitCredit, CreditFrequency = ResourceCreditFrequency.RecurringMonthly, Credit = 100m, StartDate = DateTime.UtcNow.AddDays(-1), EndDate = DateTime.UtcNow.AddMonths(1) };
