@@ -325,6 +325,64 @@ namespace SelbeLix.Tests
                 Assert.Contains("uma@example.test", Ok(HostAsConfigured().GetAsync(Admin + "adminUserProfiles").Result));
         }
 
+        [Fact]
+        public void AdminAndTenantCreditListingsShowTheCreditLeftAfterTheMonthsCost()
+        {
+            Assert.Null(RpDatabase.Value);
+            using (var db = RpDb())
+            {
+                var month = db.GetCurrentMonth();
+                var profile = db.ListPricingProfileData().Single(p => p.ProfileName == "default");
+                db.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.SubscriptionData { SubscriptionId = "sub-rp-credit", PlanName = "RP credit plan", AdminId = "vera@rp.test", PricingProfileId = profile.Id });
+                db.BillingMonthlyRunningSummaries.Add(new BillingMonthlyRunningSummaryData { SubscriptionId = "sub-rp-credit", ProviderName = "rpprov", ServiceType = "vm", MeteredResourceName = "cpu",
+                    Count = 1, Units = 6, BillableUnits = 6, Cost = 6m, BillableCost = 6m, UsageCost = 6m, StartTime = month, EndTime = month.AddMonths(1).AddSeconds(-1), CreatedTime = DateTime.UtcNow });
+                db.AddUserCredit("vera@rp.test", profile.ISOCurrencySymbol, 20m, false, "Admin");
+                db.SaveChanges();
+            }
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                Assert.Contains("\"RemainingCredits\":14", Ok(HostAsConfigured().GetAsync(Admin + "userCredits").Result));
+                System.Web.HttpContext.Current = new System.Web.HttpContext(new CallerRequest("vera@rp.test"));
+                try
+                {
+                    var request = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing/locations/local/userCredits");
+                    request.Headers.Add("x-ms-client-principal-name", "vera@rp.test");
+                    Assert.Contains("\"RemainingCredits\":14", Ok(HostAsConfigured().SendAsync(request).Result));
+                }
+                finally { System.Web.HttpContext.Current = null; }
+            }
+        }
+
+        [Fact]
+        public void TenantCurrentOverviewShowsTheMonthsCostOfTheCallersSubscription()
+        {
+            Assert.Null(RpDatabase.Value);
+            var month = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1);
+            using (var db = RpDb())
+            {
+                // What the usage aggregator keeps for the month: the subscription's and its owner's cost summaries.
+                var summary = new SelbeLix.WAP.Billing.Common.DataContracts.BillingSubscriptionUsageSummary { SubscriptionId = "sub-rp-tenant", AccountAdminEmailId = "lena@rp.test", PlanName = "RP plan", ISOCurrencySymbol = "USD", TotalCost = 7.25m };
+                var owner = new SelbeLix.WAP.Billing.Common.DataContracts.BillingUserUsageSummary { UserId = "lena@rp.test", ISOCurrencySymbol = "USD", SubscriptionsCount = 1, TotalCost = 7.25m };
+                db.BillingHistory.Add(new BillingHistoryData { StartTime = month, EndTime = month.AddMonths(1), BillingHistory = new SelbeLix.WAP.Billing.Common.DataContracts.BillingUsageSummaryListOut {
+                    Subscriptions = new System.Collections.Generic.List<SelbeLix.WAP.Billing.Common.DataContracts.BillingSubscriptionUsageSummary> { summary },
+                    Users = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<SelbeLix.WAP.Billing.Common.DataContracts.BillingUserUsageSummary>> { { "USD", new System.Collections.Generic.List<SelbeLix.WAP.Billing.Common.DataContracts.BillingUserUsageSummary> { owner } } } } });
+                db.SaveChanges();
+            }
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                System.Web.HttpContext.Current = new System.Web.HttpContext(new CallerRequest("lena@rp.test"));
+                try
+                {
+                    var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing/overviews/userCurrentOverview") { Content = Json(new[] { "sub-rp-tenant" }) };
+                    request.Headers.Add("x-ms-client-principal-name", "lena@rp.test");
+                    var body = Ok(HostAsConfigured().SendAsync(request).Result);
+                    Assert.Contains("\"UserId\":\"lena@rp.test (Owner)\",\"IsOwner\":true", body);
+                    Assert.Contains("\"TotalCost\":7.25", body);
+                }
+                finally { System.Web.HttpContext.Current = null; }
+            }
+        }
+
         // An approved tenant's basic profile, as the tenant's sign-up stores it.
         private static void AddTenantProfile(string userId, string firstName)
         {
