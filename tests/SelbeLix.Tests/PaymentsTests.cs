@@ -73,6 +73,35 @@ namespace SelbeLix.Tests
             Assert.NotNull(acme);
             Assert.Equal("AcmePaymentGatewayConnection", acme.Type.Name);
         }
+
+        // The billing web API served as the README says (.ci/serve-billing-api: fastcgi-mono-server4 behind nginx): its payment
+        // services find the CyberSource plug-in that the API's build puts in bin/PaymentGateways, and offer it to the tenant.
+        [Fact]
+        public void ServedBillingApi_OffersTheCyberSourceGatewayFromItsPlugInFolder()
+        {
+            var root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
+            Action<string> serve = stop =>
+            {
+                var start = new System.Diagnostics.ProcessStartInfo("bash", ".ci/serve-billing-api " + stop) { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true };
+                start.EnvironmentVariables["NO_BUILD"] = "1";
+                start.EnvironmentVariables["PORT"] = "18481";
+                start.EnvironmentVariables["FCGI_PORT"] = "19481";
+                start.EnvironmentVariables["RUN_DIR"] = "/tmp/selbelix-billing-api-payments";
+                using (var process = System.Diagnostics.Process.Start(start))
+                {
+                    var output = process.StandardOutput.ReadToEnd();
+                    Assert.True(process.WaitForExit(300000) && process.ExitCode == 0, output);
+                }
+            };
+            serve("");
+            try
+            {
+                using (var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromMinutes(2) })
+                    Assert.Contains("{\"DisplayName\":\"CyberSource\",\"Value\":\"SelbeLix.Payment.CyberSource.DataContracts.CyberSourceTenantPaymentProfile\"}",
+                        client.GetStringAsync("http://127.0.0.1:18481/subscriptions/sub-pay/Payments/GetSupportedGateways?userId=tess@example.test").Result);
+            }
+            finally { serve("stop"); }
+        }
     }
 }
 
