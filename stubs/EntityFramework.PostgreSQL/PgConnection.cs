@@ -163,7 +163,8 @@ namespace EntityFramework.PostgreSQL
                 do
                 {
                     var table = data.Tables.Add();
-                    for (var i = 0; i < reader.FieldCount; i++) table.Columns.Add(reader.GetName(i), reader.GetFieldType(i));
+                    // (a repeated column name - SELECT * over a join - is kept under a generated one: readers match the first)
+                    for (var i = 0; i < reader.FieldCount; i++) table.Columns.Add(table.Columns.Contains(reader.GetName(i)) ? null : reader.GetName(i), reader.GetFieldType(i));
                     var row = new object[reader.FieldCount];
                     while (reader.Read()) { reader.GetValues(row); table.Rows.Add(row); }
                 } while (reader.NextResult());
