@@ -79,12 +79,14 @@ namespace SelbeLix.Tests
             }
             var task = new VMExpiryAndDecommissionScheduledTask(factory);
             Func<string> lastMail = () => { using (var repo = (VConnectDataContext)factory.Create()) return new EmailDispatcherRepository(repo).GetItemsToDispatchFromEmailQueue().OrderBy(m => m.Id).Last().Subject; };
+            Func<string> lastBody = () => { using (var repo = (VConnectDataContext)factory.Create()) return new EmailDispatcherRepository(repo).GetItemsToDispatchFromEmailQueue().OrderBy(m => m.Id).Last().EmailBody; };
             Func<string, string> flag = name => { using (var repo = (VConnectDataContext)factory.Create()) return repo.VMConfigDatas.Single(v => v.Id == vmId).GetCustomProperty(name); };
 
             // Two days before expiry: the first warning.
             task.DoProcess();
             Assert.Equal("VM Expiry Warning", lastMail());
             Assert.Equal("true", flag("IsVMExpiryWarning1Sent"));
+            Assert.Contains("VM vm-exp expires soon", lastBody());
 
             // Past the expiry date: the expiry mail (the power-off acts only on VMs of connection type Unknown).
             using (var repo = (VConnectDataContext)factory.Create())

@@ -72,7 +72,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     string replacementHtml = replacement.Replace("\r\n", "<br />");
 
                     //blank replacement is removing the tag
-                    body = Regex.Replace(body, keyString, replacementHtml, RegexOptions.IgnoreCase);
+                    body = Regex.Replace(body, Regex.Escape(keyString), replacementHtml, RegexOptions.IgnoreCase);
                 }
             }
 
