@@ -3,7 +3,7 @@ namespace SelbeLix.WAP.Common
     /// <summary>
     /// The library's message strings (its resource table was not part of the source).
     /// </summary>
-    internal static class Resources
+    internal static partial class Resources
     {
         internal const string ScheduledTaskBase_Log_ErrorInProcessing = "Error during processing: {0}.\nError-->\n{1}";
         internal const string ExecutionResult_Error_Format_ExecutionTime = "Operation timed out after {0}: {1}";

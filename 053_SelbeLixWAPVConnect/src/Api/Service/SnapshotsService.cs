@@ -84,7 +84,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 //refresh vm configuration in case it changed due to the restore operation
                 if (vmInfo.ConfigNumCpu != m_currVmConfigData.ComputeInstance.CPUCores || vmInfo.ConfigMemoryMB != m_currVmConfigData.ComputeInstance.MemoryMB)
                 {
-                    IComputeInstanceData computeInstanceData = repository.GetComputeInstance(vmInfo.ConfigNumCpu, vmInfo.ConfigMemoryMB);
+                    IComputeInstanceData computeInstanceData = repository.GetComputeInstance(vmInfo.ConfigNumCpu, vmInfo.ConfigMemoryMB, null);
                     // No matching compute instance exists for this CPU and memory pair, so a
                     // custom one is added to keep ComputeInstanceId pointing at a real row.
                     if (computeInstanceData == null)
@@ -143,7 +143,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 return new List<SnapshotInfo>();
             }
 
-            if (vmConfig.CurrentState != ResourceConfigState.Ok)
+            if (vmConfig.CurrentState != ResourceConfigState.Created)
             {
                 return new List<SnapshotInfo>();
             }
@@ -173,7 +173,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             CallLogsRepository logsRepository = new CallLogsRepository((VConnectDataContext)m_repository);
             // The call log is opened before any check so that permission, quota and duplicate-name
             // failures are also recorded.
-            ICallLogData callLog = logsRepository.AddCallLog(subscriptionId, m_loggedOnUser.ToString(), ProviderOperations.CREATE_SNAPSHOT, vmConfigData.VMName, null, null);
+            ICallLogData callLog = logsRepository.AddCallLog(subscriptionId, m_loggedOnUser.ToString(), CallLogOperationNames.CreateVMSnapshot, vmConfigData.VMName, null, null);
 
             bool isUserRole = !IsAdmin;
 
@@ -225,11 +225,11 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     // A vSphere failure is returned as an unsuccessful result rather than thrown,
                     // unlike the validation failures above.
                     logsRepository.UpdateCallLog(callLog.TrackingId, true, result.Message);
-                    return new VMOperationResultOut { VMName = currVmConfigData.VMName, Operation = ProviderOperations.CREATE_SNAPSHOT, Message = result.Message, IsSuccess = false };
+                    return new VMOperationResultOut { VMName = currVmConfigData.VMName, Operation = CallLogOperationNames.CreateVMSnapshot, Message = result.Message, IsSuccess = false };
                 }
 
                 logsRepository.UpdateCallLog(callLog.TrackingId, false);
-                return new VMOperationResultOut { VMName = currVmConfigData.VMName, Operation = ProviderOperations.CREATE_SNAPSHOT, Message = Consts.SuccessSnapshotCreatedMsg, IsSuccess = result.IsSuccess };
+                return new VMOperationResultOut { VMName = currVmConfigData.VMName, Operation = CallLogOperationNames.CreateVMSnapshot, Message = Consts.SuccessSnapshotCreatedMsg, IsSuccess = result.IsSuccess };
             }
             catch (Exception ex)
             {
@@ -279,7 +279,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             CallLogsRepository logsRepository = new CallLogsRepository((VConnectDataContext)m_repository);
             // The job receives this call log and closes it when the revert finishes, so the entry
             // stays open while the job runs.
-            ICallLogData callLog = logsRepository.AddCallLog(subscriptionId, m_loggedOnUser.ToString(), ProviderOperations.RESTORE_SNAPSHOT, vmConfigData.VMName, null, null);
+            ICallLogData callLog = logsRepository.AddCallLog(subscriptionId, m_loggedOnUser.ToString(), CallLogOperationNames.RevertVMToSnapshot, vmConfigData.VMName, null, null);
 
             bool isUserRole = !IsAdmin;
 
@@ -321,7 +321,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             }
 
             CallLogsRepository logsRepository = new CallLogsRepository((VConnectDataContext)m_repository);
-            ICallLogData callLog = logsRepository.AddCallLog(subscriptionId, m_loggedOnUser.ToString(), ProviderOperations.REMOVE_SNAPSHOT, vmConfigData.VMName, null, null);
+            ICallLogData callLog = logsRepository.AddCallLog(subscriptionId, m_loggedOnUser.ToString(), CallLogOperationNames.RemoveSnapshot, vmConfigData.VMName, null, null);
 
             bool isUserRole = !IsAdmin;
 
@@ -355,7 +355,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         {
 
             CallLogsRepository logsRepository = new CallLogsRepository((VConnectDataContext)m_repository);
-            ICallLogData callLog = logsRepository.AddCallLog(subscriptionId, m_loggedOnUser.ToString(), ProviderOperations.REMOVE_ALL_SNAPSHOTS, input.VMName, null, null);
+            ICallLogData callLog = logsRepository.AddCallLog(subscriptionId, m_loggedOnUser.ToString(), CallLogOperationNames.RemoveAllSnapshots, input.VMName, null, null);
 
             // Removes every snapshot of the VM, matched by unique id.
             bool removeByUniqueId = true;

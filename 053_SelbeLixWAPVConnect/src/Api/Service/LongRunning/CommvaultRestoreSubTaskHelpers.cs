@@ -10,6 +10,7 @@ using SelbeLix.WAP.VConnect.Platforms.Commvault;
 using SelbeLix.WAP.VConnect.ScriptExtensions.Backups.ScriptCommands;
 using System;
 using System.Threading.Tasks;
+using Constants = SelbeLix.WAP.VConnect.Api.Service.LongRunning.CommvaultRestoreConstants;
 
 namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
 {

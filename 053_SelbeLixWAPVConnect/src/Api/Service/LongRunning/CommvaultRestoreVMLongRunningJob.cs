@@ -151,7 +151,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
                 var vmConfigData = argRepos.VMConfigDatas.FirstOrDefault(r =>
                     r.SubscriptionId == subscriptionId &&
                     r.VMName == _restoreInfo.VirtualMachineName &&
-                    r.ConnectionType == (int)ConnectionTypeEnum.SpfVmCloud);
+                    r.ConnectionType == ConnectionTypeEnum.SpfVmCloud);
                 RestoreVMHelper.CheckQuota(argRepos, vmConfigData, subscriptionId, connectionType, actionMessage);
             }
         }
@@ -182,7 +182,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
                 });
                 var migrateVMs = new MigrateVMsToFolders(vSphere, vMListToMigrate, null);
                 var additionalSettings = repository.GetAdditionalSettings();
-                var scriptExecutionResult = ScriptExecutionHelper.ExecuteScriptOperation(this._repositoryFactory, migrateVMs, additionalSettings);
+                var scriptExecutionResult = ScriptExecutionHelper.ExecuteScriptOperation<ScriptResult>(this._repositoryFactory, migrateVMs, additionalSettings);
                 // If the move into the folder and resource pool fails, the job fails. The VM
                 // record is then left unsynced.
                 if (!scriptExecutionResult.IsSuccess)
@@ -228,7 +228,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
                 var vmConfigData = repository.VMConfigDatas.FirstOrDefault(r =>
                         r.SubscriptionId == subscriptionId &&
                         r.VMName == _restoreInfo.VirtualMachineName &&
-                        r.ConnectionType == (int)ConnectionTypeEnum.SpfVmCloud);
+                        r.ConnectionType == ConnectionTypeEnum.SpfVmCloud);
                 var spfConnection = RestoreVMHelper.GetSpfConnection(repository, subscriptionId, _restoreInfo.VirtualMachineName);
                 // The cloud id is written onto the shared restore info before the post-restoration
                 // tasks read it.
@@ -258,6 +258,14 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
         /// Browses the subclient, gathers the client, commcell, host and last job time, then
         /// submits the restore and waits for it.
         /// </summary>
+        /// <summary>
+        /// Logs an error raised inside the job's restore task; the caller rethrows it so the job fails.
+        /// </summary>
+        private void HandleUnobservedExceptions(Exception e)
+        {
+            EventLogLogger.LogError("Commvault restore job {0} failed: {1}", JobId, e);
+        }
+
         private async Task RestoreVmAsync()
         {
             var subclientId = _restoreInfo.SubClientId.ToString();
@@ -266,7 +274,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
             var commvaultClient = new CommvaultClient(cloudInfo.WebConsoleUrl, cloudInfo.UserName, cloudInfo.Password);
 
             //Get Browse Response
-            var browseResponses = await commvaultClient.BrowseSubclientAsync(subclientId);
+            var browseResponses = await commvaultClient.BrowseSubclientAsync(subclientId, "\\");
             // A non-null Messages list on the first browse response is treated as a failure. Only
             // its first message is reported.
             if (browseResponses.BrowseResponses[0].Messages != null)

@@ -32,7 +32,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
             // The count excludes records in state 200 and records with no connection type, and
             // adds one for the machine being restored, so the licence check sees the total as it
             // would be after the restore.
-            VConnectLicenseManager.CheckVMCountQuota(vConnectRepo.VMConfigDatas.Count(v => v.CurrentState != 200 && v.ConnectionType != null && v.ConnectionType == (int)ConnectionType) + 1, source);
+            VConnectLicenseManager.CheckVMCountQuota(vConnectRepo.VMConfigDatas.Count(v => (int)v.CurrentState != 200 && v.ConnectionType != null && v.ConnectionType == ConnectionType) + 1, source);
             // With no new machine record, only the licence count is checked; subscription quota is
             // skipped.
             if (newVM == null)
@@ -66,7 +66,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
         {
             // Matching is case-insensitive on the new machine name within the subscription,
             // ignoring state 200 records, so a repeated sync for the same name adds nothing.
-            var vmCount = vConnectRepo.VMConfigDatas.Where(v => v.CurrentState != 200 && v.SubscriptionId == vConnectSubscriptionId && v.VMName.Equals(backupRestorePoint.NewVirtualMachineName, StringComparison.OrdinalIgnoreCase)).ToList().Count;
+            var vmCount = vConnectRepo.VMConfigDatas.Where(v => (int)v.CurrentState != 200 && v.SubscriptionId == vConnectSubscriptionId && v.VMName.Equals(backupRestorePoint.NewVirtualMachineName, StringComparison.OrdinalIgnoreCase)).ToList().Count;
             IEnumerable<IComputeInstanceData> siList = null;
 
             if (vmCount != 0)
@@ -108,7 +108,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
         /// </summary>
         public static SpfVmCloudConnection GetSpfConnection(IVConnectRepository vConnectRepo, string vConnectSubscriptionId, string vMName)
         {
-            VMConfigData vMConfigInfo = vConnectRepo.VMConfigDatas.FirstOrDefault(v => v.SubscriptionId == vConnectSubscriptionId && v.VMName == vMName && v.ConnectionType == (int)ConnectionTypeEnum.SpfVmCloud);
+            VMConfigData vMConfigInfo = vConnectRepo.VMConfigDatas.FirstOrDefault(v => v.SubscriptionId == vConnectSubscriptionId && v.VMName == vMName && v.ConnectionType == ConnectionTypeEnum.SpfVmCloud);
 
             if (vMConfigInfo != null)
             {
@@ -183,7 +183,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
                 var dataPlaneConnectionProvider = GetSpfVmCloudConnectionProvider(vConnectRepoFactory, dataplaneConnectionData);
                 // Blocking on Result keeps this method synchronous; the machine is looked up by
                 // its new name under the connection owner tenant.
-                dataPlaneVMInfo = DataMapper.Map<VMInfoOut, VMInfo>(dataPlaneConnectionProvider.GetVirtualMachine(vmCloudConnectionDetailsIn.ConnectionOwnerTenantId, "", 0, 0, backupRestorePoint.NewVirtualMachineName).Result);
+                dataPlaneVMInfo = DataMapper.Map<VMInfoOut, VMInfo>(dataPlaneConnectionProvider.GetVirtualMachine(vmCloudConnectionDetailsIn.ConnectionOwnerTenantId, "", null, 0, backupRestorePoint.NewVirtualMachineName).Result);
                 // The unique id is copied into VMId so the stored record carries the data plane
                 // identifier.
                 dataPlaneVMInfo.VMId = dataPlaneVMInfo.UniqueId;

@@ -64,7 +64,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
                 var existingVm = repository.VMConfigDatas.FirstOrDefault(e =>
                     e.SubscriptionId == subscriptionId &&
                     e.VMName == restorePointIn.VirtualMachineName &&
-                    e.ConnectionType == ConnectionTypeEnum.HyperV);
+                    e.ConnectionType == ConnectionTypeEnum.SpfVmCloud);
 
                 // Filled from either the spf stamp or the Veeam config, and later handed to the
                 // post-restore tasks along with isSpfConnection.
@@ -74,9 +74,9 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
                 // this is only done when backup was taken from onprem for a spf namespace
 
                 var spfVmCloudConnection = RestoreVMHelper.GetSpfConnection(
-                    repository: repository,
-                    subscriptionId: subscriptionId,
-                    virtualMachineName: restorePointIn.VirtualMachineName);
+                    vConnectRepo: repository,
+                    vConnectSubscriptionId: subscriptionId,
+                    vMName: restorePointIn.VirtualMachineName);
 
                 // Quota and cloud id are checked only on the spf path; the Veeam-config path keeps
                 // whatever HyperVCloudId the caller supplied.
@@ -84,7 +84,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
                 {
                     //Checking for quota
                     RestoreVMHelper.CheckQuota(repository, existingVm, subscriptionId,
-                        ConnectionTypeEnum.HyperV, "Restore Virtual Machine");
+                        ConnectionTypeEnum.SpfVmCloud, "Restore Virtual Machine");
 
                     // Overwrites any cloud id sent in the request, so the spf record decides where
                     // the VM goes.
@@ -115,19 +115,19 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
                 }
 
                 var beforeRestoreTask = new ScriptExecutionTask<SCVMMBeforeVMRestoreDetailsResult>(
-                    command: new SCVMM_BeforeVMRestoredHyperV(
-                        backupJobJobId: vmName,
+                    operationCommand: new SCVMM_BeforeVMRestoredHyperV(
+                        newVMName: vmName,
                         subscriptionId: subscriptionId,
                         ownerUserId: ownerUserId,
-                        cloudId: restorePointIn.HyperVCloudId,
-                        guestHostname: backupJobRestorePoint.HyperVHostName,
-                        vmName: backupJobRestorePoint.HyperVVMName,
-                        vmId: backupJobRestorePoint.HyperVVMId,
-                        diskPath: backupJobRestorePoint.HyperVVMStoragePathOnHost,
+                        cloud: restorePointIn.HyperVCloudId,
+                        origHostName: backupJobRestorePoint.HyperVHostName,
+                        origVMName: backupJobRestorePoint.HyperVVMName,
+                        origVMId: backupJobRestorePoint.HyperVVMId,
+                        origVMLocation: backupJobRestorePoint.HyperVVMStoragePathOnHost,
                         vmmServerName: vmCloudConnectionDetailsIn.VMMServerName,
-                        vmmServerUser: vmCloudConnectionDetailsIn.VMMServerUsername,
-                        vmmServerPass: vmCloudConnectionDetailsIn.VMMServerPassword),
-                    serverInfo: serverInfo);
+                        vmmUserName: vmCloudConnectionDetailsIn.VMMServerUsername,
+                        vmmPassword: vmCloudConnectionDetailsIn.VMMServerPassword),
+                    scriptServerInfo: serverInfo);
 
                 // Must succeed before the restore, because its result supplies the folder that the
                 // files are restored into.
@@ -148,7 +148,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
                         restorePointIn.BackupJobName,
                         restorePointIn.VirtualMachineName,
                         restorePointIn.Id,
-                        Constants.Ssh.RestoreBackupFilesToOriginalLocationSsh,
+                        backupJobRestorePoint.HyperVHostName,
                         true,
                         vmName,
                         restoreToPath,

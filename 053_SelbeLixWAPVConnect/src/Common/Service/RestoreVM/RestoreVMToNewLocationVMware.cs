@@ -80,29 +80,28 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
                 var vSphereConnection = repository.GetVSphereConnection(vmDetailsHelper.ConnectionId);
 
                 var command = new RestoreVMVMware(
-                    backupJobJobId: restorePointIn.BackupJobName,
-                    veeamVmName: restorePointIn.VirtualMachineName,
-                    backupJobRestorePointId: restorePointIn.Id,
-                    restoreToHost: new Uri(vSphereConnection.HostServerUrl).Host,
-                    datastoreName: datastoreName,
+                    jobName: restorePointIn.BackupJobName,
+                    vmName: restorePointIn.VirtualMachineName,
+                    restorePointId: restorePointIn.Id,
+                    hostServerName: new Uri(vSphereConnection.HostServerUrl).Host,
+                    vmRuntimeHostName: null,
                     datacenter: vSphereConnection.Datacenter,
-                    promoteVm: true,
-                    vmName: restorePointIn.NewVirtualMachineName,
-                    resourcePool: vmDetailsHelper.ResourcePoolName,
+                    isRestoreToNewLocation: true,
+                    newVMName: restorePointIn.NewVirtualMachineName,
+                    resourcePoolName: vmDetailsHelper.ResourcePoolName,
                     folderName: vmDetailsHelper.FolderName,
                     rootFolderPath: vmDetailsHelper.RootFolderPath,
-                    storageProfileId: dataStore,
-                    ownerUserId: "Restore_" + DateTime.UtcNow,
-                    powerOn: false,
-                    blockBackupVms:false);
+                    dataStoreName: datastoreName,
+                    reason: "Restore_" + DateTime.UtcNow,
+                    isPowerUp: false);
 
                 var serverInfo = SelbeLix.WAP.VConnect.Api.
                     ServerInfoFactory.GetInstance(repositoryFactory)
                     .GetVeeamServerInfo(restorePointIn.BackupConnectionId);
 
                 var restoreTask = new ScriptExecutionTask<ScriptResult>(
-                    command: command,
-                    serverInfo: serverInfo);
+                    operationCommand: command,
+                    scriptServerInfo: serverInfo);
                 var rs = restoreTask.QueueAndWaitForCompletion();
                 // A failure here throws before any repository records are written.
                 if (!rs.IsSuccess)
@@ -114,9 +113,9 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
 
                 //Adding resource pool data
                 var vmResourcePoolData = new VMwareVMLocation(
-                               resourcePool: vmDetailsHelper.ResourcePoolName,
-                               folder: vmDetailsHelper.FolderName,
-                               rootFolder: vmDetailsHelper.RootFolderPath);
+                               resourcePoolName: vmDetailsHelper.ResourcePoolName,
+                               folderName: vmDetailsHelper.FolderName,
+                               folderRootPath: vmDetailsHelper.RootFolderPath);
 
                 var client = new VSphereClient(
                     connection: vSphereConnection,
@@ -146,14 +145,13 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
 
                     //Sync the restored vm
                     RestoreVMHelper.SyncRestoredNewVm(
-                        repositoryLocal: repository,
-                        vm: vmInfo,
-                        subscriptionId: subscription.SubscriptionId,
-                        restorePointIn: restorePointIn,
-                        platformConnectionData: platformConnectionData,
-                        existingVm: existingVm,
-                        additionalInfo: authInfo,
-                        ownerUserId: ownerUserId);
+                        vConnectRepo: repository,
+                        vmInfo: vmInfo,
+                        vConnectSubscriptionId: subscription.SubscriptionId,
+                        backupRestorePoint: restorePointIn,
+                        connection: platformConnectionData,
+                        vmConfigData: existingVm,
+                        dataplaneState: authInfo);
 
                     return;
                 }

@@ -38,8 +38,8 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
             // restore script.
             ValidateServerContextIfRequired(vmmCloudServerInfo, restorePointIn, scriptServerInfo);
             // The session label uses the current UTC time, so two restores of the same VM get
-            // different labels. VirtualMachineDetails is a member not declared in this class.
-            var restoreVMToOrigLocation = new RestoreVMHyperV(restorePointIn.BackupJobName, restorePointIn.VirtualMachineName, restorePointIn.Id, VirtualMachineDetails.TargetHostName, false, null, null, $"VConnect_{DateTime.UtcNow}", false, false, vmmCloudServerInfo.VMMServerName, vmmCloudServerInfo.VMMServerUsername, vmmCloudServerInfo.VMMServerPassword);
+            // different labels. No host is named: the VM goes back to its original host.
+            var restoreVMToOrigLocation = new RestoreVMHyperV(restorePointIn.BackupJobName, restorePointIn.VirtualMachineName, restorePointIn.Id, null, false, null, null, $"VConnect_{DateTime.UtcNow}", false, false, vmmCloudServerInfo.VMMServerName, vmmCloudServerInfo.VMMServerUsername, vmmCloudServerInfo.VMMServerPassword);
 
             var restoreOperation = new ScriptExecutionTask<ScriptResult>(restoreVMToOrigLocation, scriptServerInfo);
             // Blocks until the backup server reports completion; a failed result carries both a
@@ -63,7 +63,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
                 {
                     // Left null when no config row exists, and then the cloud provider is built
                     // without a connection.
-                    connectionData = vconnectRepository.PlatformConnections.FirstOrDefault(x => x.ConnectionId == restoredVm.ConnectionId && x.ConnectionType == (int)(ConnectionTypeEnum.SpfVmCloud));
+                    connectionData = vconnectRepository.PlatformConnections.FirstOrDefault(x => x.ConnectionId == restoredVm.ConnectionId && x.ConnectionType == (ConnectionTypeEnum.SpfVmCloud));
                 }
                 
                 // Reads the restored VM's live CPU and memory from the cloud so the stored config
@@ -104,7 +104,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
 
             using (var vconnectRepository = vConnectRepositoryFactory.Create())
             {
-                var veeeamDataConnection = new VeeamBackupConnectionIn(vconnectRepository.GetPlatformConnectionData(restorePointIn.BackupConnectionId, ConnectionTypeEnum.VeeamBackup));
+                var veeeamDataConnection = new VeeamBackupConnectionIn(vconnectRepository.GetPlatformConnectionData(restorePointIn.BackupConnectionId, ConnectionTypeEnum.Veeam));
                 var spfConnection = RestoreVMHelper.GetSpfConnection(vconnectRepository, subscriptionId, restorePointIn.VirtualMachineName);
                 if (spfConnection != null)
                 {

@@ -75,7 +75,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
 
                 // Live VM info is read after the restore, so the sync sees the new VM's identity
                 // and settings.
-                var vmInfoTask = vsphereClient.GetVMInfo(vmConfigData.VMName).GetResult();
+                var vmInfoTask = vsphereClient.GetVMInfo(vmConfigData.VMName).GetResult<SimpleClient.VMInfo>();
                 var vmwarePlatformConnectionData = new PlatformConnectionData(vsphereConnectionData);
                 // Placement properties are carried over from the old config, except the root
                 // folder, which comes from the computed location.

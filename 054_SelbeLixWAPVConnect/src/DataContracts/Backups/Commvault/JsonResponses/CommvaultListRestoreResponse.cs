@@ -64,6 +64,18 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.JsonResponses
 
         [JsonProperty("advancedData")]
         public AdvancedData AdvancedData { get; set; }
+
+        [JsonProperty("nodeProperties")]
+        public NodeProperties NodeProperties { get; set; }
+    }
+
+    /// <summary>
+    /// Marks whether a browsed item is the pseudo client (read by the Commvault restore job).
+    /// </summary>
+    public class NodeProperties
+    {
+        [JsonProperty("pseudoClient")]
+        public bool PseudoClient { get; set; }
     }
 
     /// <summary>
