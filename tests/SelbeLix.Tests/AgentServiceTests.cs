@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using SelbeLix.AzureStack.Billing.RP.Web.Common;
 using SelbeLix.Billing.WAP.Settings;
 using SelbeLix.WAP.Billing.Common.Alerts;
 using SelbeLix.WAP.Billing.Common.Contracts;
+using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.WAP.Billing.Persistence.Sql;
+using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using SelbeLix.WAP.Billing.UsageAggregator;
 using SelbeLix.WAP.Billing.UsageAggregator.Processors;
 using SelbeLix.WAP.Billing.UsageAggregator.Settings;
@@ -113,7 +116,7 @@ namespace SelbeLix.Tests
 
         // The agent exe, copied beside a config whose DefaultConnection names this class's
         // database (its libraries are found through MONO_PATH in its build folder).
-        private static Process StartAgent(string args)
+        private static Process StartAgent(string args, bool isWapDeployment = false)
         {
             var bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "programs",
                 "SelbeLix.WAP.Billing.AgentService", "bin", "Debug", "net48"));
@@ -121,9 +124,13 @@ namespace SelbeLix.Tests
             Directory.CreateDirectory(folder);
             const string exe = "SelbeLix.WAP.Billing.AgentService.exe";
             File.Copy(Path.Combine(bin, exe), Path.Combine(folder, exe), true);
+            foreach (var sample in Directory.GetFiles(bin, "*.csv")) File.Copy(sample, Path.Combine(folder, Path.GetFileName(sample)), true);
+            // The billing API (licence features) is the one a test serves on 127.0.0.1; the usage job's first run comes 1 s after the jobs start.
             File.WriteAllText(Path.Combine(folder, exe + ".config"), File.ReadAllText(Path.Combine(bin, exe + ".config"))
                 .Replace("Initial Catalog=SelbeLixBilling;", "Initial Catalog=" + DbName + ";")
-                .Replace("\"IsWapDeployment\" value=\"true\"", "\"IsWapDeployment\" value=\"false\""));
+                .Replace("http://127.0.0.1:8081/", BillingRpConfiguration.BillingMainRpEndpointBaseUri)
+                .Replace("\"UsageProcessor.ErrorBackoffIntervalSeconds\" value=\"30\"", "\"UsageProcessor.ErrorBackoffIntervalSeconds\" value=\"1\"")
+                .Replace("\"IsWapDeployment\" value=\"true\"", "\"IsWapDeployment\" value=\"" + (isWapDeployment ? "true" : "false") + "\""));
             var start = new ProcessStartInfo("mono", exe + " " + args)
             {
                 WorkingDirectory = folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
@@ -175,6 +182,50 @@ namespace SelbeLix.Tests
                 Assert.EndsWith("Exit!", output.Trim());
             }
             Assert.Equal(before, Rows());
+        }
+
+        [Fact]
+        public void SimulationSourceAnsweredYes_BillsTheShippedSampleUsageForTheListedSubscription()
+        {
+            MigratedDatabase();
+            var past = new DateTime(2001, 1, 1);
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var profile = db.PricingProfiles.OrderBy(p => p.Id).First().Id;
+                db.MeteredResourcePricing.Add(new MeteredResourcePricingData
+                {
+                    PricingProfileId = profile, ProviderName = "systemcenter", ServiceType = "VirtualMachine", MeteredResourceName = "CPU-Allocated", Region = "default",
+                    MonthlyUnitPrice = 720m, UnitMultiplier = 1, UnitMultiplierFormula = "1", EffectiveStartDate = past, EffectiveEndDate = new DateTime(2100, 1, 1), IsCollectionEnabled = true
+                });
+                db.Subscriptions.Add(new SubscriptionData
+                {
+                    SubscriptionId = "simulated-subscription-1", SubscriptionName = "Simulated", PricingProfileId = profile,
+                    CreatedTime = past, UpdatedTime = past, QuotaUpdatedTime = past, DeletedTime = past, OneTimeFeeExpiryDate = past
+                });
+                db.SaveChanges();
+                db.AddOrUpdateAppSetting(new AppSettingInfo { Group = "UsageProcessor", Key = "Enabled", Value = "true", LastUpdatedTime = DateTime.UtcNow });
+            }
+            List<BillingHourlyData> Rows()
+            {
+                using (var db = new BillingDbContext(ConnectionString))
+                    return db.BillingHourlyRecords.Where(r => r.SubscriptionId == "simulated-subscription-1").OrderBy(r => r.StartTime).ToList();
+            }
+
+            using (new AzureStackRpTests.BillingApiOnLocalhost(DbName))
+            using (var process = StartAgent("usesimulationsource", isWapDeployment: true))
+            {
+                process.StandardInput.Write("yes\n");
+                // The aggregator starts its jobs a minute after its start; the usage job then reads the sample's three records.
+                for (var wait = Stopwatch.StartNew(); Rows().Count < 3 && wait.Elapsed < TimeSpan.FromMinutes(4);) System.Threading.Thread.Sleep(5000);
+                process.StandardInput.Write("\n");
+                Assert.Contains("ShuttingDown", Finish(process));
+            }
+
+            // Each sample record billed once, an hour apart, in the week before the run.
+            var rows = Rows();
+            Assert.Equal(new[] { 2.0, 2.0, 4.0 }, rows.Select(r => r.Units));
+            Assert.Equal(rows[0].StartTime.AddHours(1), rows[1].StartTime);
+            Assert.True(rows[0].StartTime > DateTime.UtcNow.AddDays(-8) && rows[0].Cost == 2m);
         }
     }
 }

@@ -53,9 +53,9 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.RawUsage
 
             if (isWapDeployment)
             {
-                var wapUsageSource = UsageSourceEnum.MeteredResources.ToString();
-                // Only records from the metered resources source, or with no source set, move the
-                // stored position forward.
+                var wapUsageSource = UsageSourceEnum.System.ToString();
+                // Only records from WAP's source (tagged System by UsageRecordProcessor), or with no
+                // source set, move the stored position forward.
                 var wapUsageRecords = usageRecords.Where(r => r.UsageSourceString == null || r.UsageSourceString == wapUsageSource).ToList();
                 await UpdateLastIdInState(stateName, wapUsageRecords);
             }
