@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
@@ -18,7 +17,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors.AWS
     /// <summary>
     /// Reads the AWS cost and usage report rows through AwsUsageReader from the position saved in
     /// its state and stores each row as a raw usage record billed to the access key. The
-    /// AWSConnectionString setting holds the reader's settings as "Key=value;..." pairs
+    /// AWSConnectionString setting holds the reader's settings as a JSON object (as the seeder writes it)
     /// (AWSAccessKey, AWSAccessSecretKey, RegionEndPoint, OutputLocation, AWSDatabase,
     /// NumberOfDaysOfUsage, NumberOfHoursOfNoUsage).
     /// </summary>
@@ -38,8 +37,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors.AWS
 
         internal override Task<bool> DoProcessing()
         {
-            var builder = new DbConnectionStringBuilder { ConnectionString = _settings.AWSConnectionString ?? string.Empty };
-            var parameters = builder.Keys.Cast<string>().ToDictionary(k => k, k => builder[k]?.ToString(), StringComparer.OrdinalIgnoreCase);
+            var parameters = new Dictionary<string, string>(Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(_settings.AWSConnectionString ?? "{}"), StringComparer.OrdinalIgnoreCase);
             parameters.TryGetValue("AWSAccessKey", out var accessKey);
 
             var reader = new AwsUsageReader(new TrisulLogWriter());
