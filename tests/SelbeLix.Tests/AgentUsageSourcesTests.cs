@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using Microsoft.WindowsAzure.Server.AdminManagement;
 using Microsoft.WindowsAzure.Server.Management;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -12,6 +13,7 @@ using SelbeLix.Billing.Contracts;
 using SelbeLix.Billing.WAP.Services;
 using SelbeLix.Billing.WAP.Settings;
 using SelbeLix.WAP.Billing.Common.Contracts;
+using SelbeLix.WAP.Billing.Common.DataContracts;
 using SelbeLix.WAP.Billing.Common.Settings;
 using SelbeLix.WAP.Billing.Persistence.Sql;
 using SelbeLix.WAP.Billing.Persistence.Sql.Data;
@@ -21,12 +23,16 @@ using SelbeLix.WAP.Billing.UsageAggregator.Processors.AWS;
 using SelbeLix.WAP.Billing.UsageAggregator.Processors.Commvault;
 using SelbeLix.WAP.Billing.UsageAggregator.RawUsage;
 using SelbeLix.WAP.Billing.UsageAggregator.Settings;
+using SelbeLix.WAP.Billing.UsageAggregator.WHMCS;
+using SelbeLix.WAP.Billing.Common;
+using SelbeLix.WAP.Common;
 using Xunit;
 
 namespace SelbeLix.Tests
 {
     // The agent's usage jobs (043) that read other hosts, each run once against its stand-in: WAP's
-    // usage service, Commvault answers served on 127.0.0.1, AWS Athena.
+    // usage service, Commvault answers served on 127.0.0.1, AWS Athena, the WAP admin API (subscription
+    // expiry, low credit), WHMCS answers served on 127.0.0.1, the vConnect API's usage route on 127.0.0.1.
     public class AgentUsageSourcesTests : IClassFixture<AgentUsageSourcesTests.MigratedBillingDatabase>
     {
         private const string DbName = "selbelix_test_agentsources";
@@ -171,6 +177,157 @@ namespace SelbeLix.Tests
                 var raw = db.RawUsageRecords.Single(r => r.SubscriptionId == "agent-aws-key");
                 Assert.Equal("selbelix-Aws", raw.ProviderName);
                 Assert.Equal(day.AddHours(3), raw.StartTime);
+            }
+        }
+
+        // Serves one JSON answer per request on 127.0.0.1 (chosen by the request), until disposed.
+        private sealed class Answers : IDisposable
+        {
+            private readonly HttpListener listener = new HttpListener();
+            public readonly List<string> Requests = new List<string>();
+            public readonly string Url;
+
+            public Answers(string path, Func<HttpListenerRequest, string, string> answer)
+            {
+                var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+                port.Start();
+                Url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + path;
+                port.Stop();
+                listener.Prefixes.Add(Url);
+                listener.Start();
+                Task.Run(() =>
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context;
+                        try { context = listener.GetContext(); } catch (Exception) { return; }
+                        var body = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+                        lock (Requests) Requests.Add(context.Request.Url.PathAndQuery + " " + body);
+                        var bytes = Encoding.UTF8.GetBytes(answer(context.Request, body));
+                        context.Response.ContentType = "application/json";
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        context.Response.Close();
+                    }
+                });
+            }
+
+            public void Dispose() => listener.Close();
+        }
+
+        // A WAP subscription (in the WAP stand-in) of the given user, known to billing too.
+        private string WapSubscription(string userId)
+        {
+            WAPAdminHelper.InitWAPHelper(new CoreSettings(reader) { WindowsAuthSiteEndPoint = "http://127.0.0.1:30072/", WAPAdminEndpointUrl = "http://127.0.0.1:30004/", WAPAdminUserName = "admin", WAPAdminUserPassword = "admin" });
+            var wap = WAPAdminHelper.GetWAPHelper().GetAdminClient();
+            var plan = wap.CreatePlanAsync(new Plan { DisplayName = "Plan of " + userId }).Result;
+            var id = wap.ProvisionSubscriptionAsync(new AzureProvisioningInfo { PlanId = plan.Id, AccountAdminLiveEmailId = userId }).Result.SubscriptionID;
+            var past = new DateTime(2001, 1, 1);
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                db.Subscriptions.Add(new SubscriptionData
+                {
+                    SubscriptionId = id, SubscriptionName = "WAP", AdminId = userId, PricingProfileId = db.PricingProfiles.OrderBy(p => p.Id).First().Id,
+                    CreatedTime = past, UpdatedTime = past, QuotaUpdatedTime = past, DeletedTime = past, OneTimeFeeExpiryDate = past
+                });
+                db.SaveChanges();
+            }
+            return id;
+        }
+
+        // The user cost summary opens the app's database from the local key-value store (as the installer keeps it).
+        private static void WithDatabaseInStore(Action run)
+        {
+            var store = new Dictionary<string, string> { { "DatabaseServer", "127.0.0.1" }, { "DatabaseName", DbName }, { "DatabaseUser", "selbelix" }, { "DatabasePassword", "selbelix" } };
+            foreach (var setting in store) KeyValueDataStore.Data.Add(new KeyValueSetting(setting.Key, setting.Value));
+            try { run(); }
+            finally { foreach (var key in store.Keys) KeyValueDataStore.Data.Delete(key); }
+        }
+
+        private static SubscriptionState WapState(string subscriptionId) => WAPAdminHelper.GetWAPHelper().GetAdminClient().GetSubscriptionAsync(subscriptionId).Result.State;
+
+        [Fact]
+        public void SubscriptionState_SuspendsTheWapSubscriptionOnItsExpiryDay()
+        {
+            var id = WapSubscription("expiry@example.test");
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                db.AddOrUpdateSubscriptionProperties(id, "ExpiryInDays", DateTime.UtcNow.Date.ToString("yyyy-MM-dd") + ",false", DateTime.UtcNow);
+                db.SaveChanges();
+            }
+
+            new SubscriptionStateProcessor(Timings(new SubscriptionStateProcessorSettings(reader)), new NotificationsSettings(reader), new CoreSettings(reader), "test|1", new StateManager(repoFactory), null, repoFactory)
+                .DoProcessing().Wait();
+
+            // Each subscription is handled on its own (async void), after DoProcessing returns.
+            for (var i = 0; i < 100 && WapState(id) != SubscriptionState.Suspended; i++) System.Threading.Thread.Sleep(100);
+            Assert.Equal(SubscriptionState.Suspended, WapState(id));
+        }
+
+        [Fact]
+        public void LowCredits_SuspendsTheWapSubscriptionsOfAUserWithoutCredit()
+        {
+            var id = WapSubscription("nocredit@example.test");
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                db.UserCredits.Add(new UserCreditsData { UserId = "nocredit@example.test", ISOCurrencySymbol = "USD", CreditBalance = 0, IsLowCreditsCheckerEnabled = true, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow });
+                db.SaveChanges();
+            }
+            var settings = Timings(new LowCreditsCheckerSettings(reader) { IsAutoSuspendSubscriptionOnLowCredit = "true" });
+
+            WithDatabaseInStore(() => new LowCreditsChecker(settings, new NotificationsSettings(reader), new CoreSettings(reader), "test|1", new StateManager(repoFactory), null, repoFactory).DoProcessing().Wait());
+
+            Assert.Equal(SubscriptionState.Suspended, WapState(id));
+            using (var db = new BillingDbContext(ConnectionString))
+                Assert.Equal("LowCreditChecker", db.Subscriptions.Single(s => s.SubscriptionId == id).SuspendedBy);
+        }
+
+        [Fact]
+        public void Whmcs_ClientFundsBecomeTheUsersCredit()
+        {
+            WapSubscription("whmcs@example.test");
+            using (var whmcs = new Answers("/includes/api.php/", (request, body) => body.Contains("action=getclients")
+                ? "{\"result\":\"success\",\"totalresults\":1,\"startnumber\":0,\"numreturned\":1,\"clients\":{\"client\":[{\"id\":\"7\",\"email\":\"whmcs@example.test\"}]}}"
+                : "{\"result\":\"success\",\"clientid\":\"7\",\"totalresults\":1,\"credits\":{\"credit\":[{\"id\":\"1\",\"date\":\"2026-12-01\",\"description\":\"Top-up\",\"amount\":\"25.00\",\"relid\":\"0\"}]}}"))
+            {
+                var settings = new WHMCSSettings(reader) { Url = whmcs.Url, UserName = "api", Password = "secret", ProductIdCSV = "1", PollingIntervalSeconds = "60", ErrorBackoffIntervalSeconds = "1", IsMasterExpirationInSeconds = "60" };
+
+                WithDatabaseInStore(() => new WhmcsSyncFromProcessor(settings, new NotificationsSettings(reader), new CoreSettings(reader), "test|1", new StateManager(repoFactory), repoFactory).ProcessAsync().Wait());
+
+                Assert.Contains(whmcs.Requests, r => r.Contains("action=getcredits&clientid=7"));
+            }
+            using (var db = new BillingDbContext(ConnectionString))
+                Assert.Equal(25m, db.UserCredits.Single(c => c.UserId == "whmcs@example.test").CreditBalance);
+        }
+
+        // The vConnect API's usage route (050 UsageController, not hostable yet: its base controller waits
+        // on 064's WebAppLifecycleEventHandler), answered as it answers: the records after lastID.
+        [Fact]
+        public void VConnectUsage_RecordsOfTheVConnectApiBecomeRawUsage()
+        {
+            var start = DateTime.UtcNow.Date.AddHours(-5);
+            var record = new UsageRecord
+            {
+                EventId = 12, SubscriptionId = "sub-vconnect", ProviderName = "selbelix-vconnect", ServiceType = "VM", ResourceId = "vm-9", StartTime = start, EndTime = start.AddHours(1),
+                Properties = new Dictionary<string, string> { { "VMName", "vm-9" } }, Resources = new Dictionary<string, string> { { "CPU", "2" } }
+            };
+            using (var api = new Answers("/", (request, body) => JsonConvert.SerializeObject(new UsageRecordList { record }.Where(r => r.EventId > long.Parse(request.QueryString["lastID"])).ToList())))
+            {
+                using (var db = new BillingDbContext(ConnectionString))
+                {
+                    db.AddOrUpdateAppSetting(new AppSettingInfo { Group = "VConnectAPI", Key = "VConnectApiEndpoint", Value = api.Url, LastUpdatedTime = DateTime.UtcNow });
+                    db.AddOrUpdateAppSetting(new AppSettingInfo { Group = "VConnectAPI", Key = "VConnectApiUsername", Value = "vconnect", LastUpdatedTime = DateTime.UtcNow });
+                    db.AddOrUpdateAppSetting(new AppSettingInfo { Group = "VConnectAPI", Key = "VConnectApiPassword", Value = "secret", LastUpdatedTime = DateTime.UtcNow });
+                }
+
+                new VConnectUsageCollector(Timings(new VConnectUsageCollectorSettings(reader)), "test|1", new StateManager(repoFactory), null, repoFactory).DoProcessing().Wait();
+
+                Assert.StartsWith("/usage?batchSize=100&lastID=0", api.Requests.Single());
+            }
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var raw = db.RawUsageRecords.Single(r => r.SubscriptionId == "sub-vconnect");
+                Assert.Equal("VConnect", raw.UsageSourceString);
+                Assert.Equal(start, raw.StartTime);
             }
         }
     }
