@@ -32,7 +32,8 @@ namespace SelbeLix.Tests
 {
     // The agent's usage jobs (043) that read other hosts, each run once against its stand-in: WAP's
     // usage service, Commvault answers served on 127.0.0.1, AWS Athena, the WAP admin API (subscription
-    // expiry, low credit), WHMCS answers served on 127.0.0.1, the vConnect API's usage route on 127.0.0.1.
+    // expiry, low credit), WHMCS answers served on 127.0.0.1, the vConnect API's usage route on 127.0.0.1,
+    // an FTP server on 127.0.0.1 (the invoice push).
     public class AgentUsageSourcesTests : IClassFixture<AgentUsageSourcesTests.MigratedBillingDatabase>
     {
         private const string DbName = "selbelix_test_agentsources";
@@ -329,6 +330,95 @@ namespace SelbeLix.Tests
                 Assert.Equal("VConnect", raw.UsageSourceString);
                 Assert.Equal(start, raw.StartTime);
             }
+        }
+
+        // A small FTP server on 127.0.0.1 (passive mode) that signs anyone in and keeps the files stored to it.
+        private sealed class FtpOnLocalhost : IDisposable
+        {
+            private readonly System.Net.Sockets.TcpListener control = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
+            public int Port => ((IPEndPoint)control.LocalEndpoint).Port;
+
+            public FtpOnLocalhost()
+            {
+                control.Start();
+                Task.Run(() =>
+                {
+                    try
+                    {
+                        using (var client = control.AcceptTcpClient())
+                        {
+                            var reader = new System.IO.StreamReader(client.GetStream());
+                            var writer = new System.IO.StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+                            System.Net.Sockets.TcpListener data = null;
+                            writer.WriteLine("220 ready");
+                            for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                            {
+                                var verb = line.Split(' ')[0].ToUpperInvariant();
+                                var argument = line.Length > verb.Length ? line.Substring(verb.Length + 1) : "";
+                                if (verb == "USER") writer.WriteLine("331 password");
+                                else if (verb == "PASS") writer.WriteLine("230 signed in");
+                                else if (verb == "PWD") writer.WriteLine("257 \"/\"");
+                                else if (verb == "CWD") writer.WriteLine("250 ok");
+                                else if (verb == "PASV")
+                                {
+                                    data = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+                                    data.Start();
+                                    var port = ((IPEndPoint)data.LocalEndpoint).Port;
+                                    writer.WriteLine("227 Entering Passive Mode (127,0,0,1," + port / 256 + "," + port % 256 + ")");
+                                }
+                                else if (verb == "STOR")
+                                {
+                                    writer.WriteLine("150 send");
+                                    using (var upload = data.AcceptTcpClient())
+                                    using (var content = new System.IO.MemoryStream())
+                                    {
+                                        upload.GetStream().CopyTo(content);
+                                        lock (Files) Files[argument] = content.ToArray();
+                                    }
+                                    data.Stop();
+                                    writer.WriteLine("226 stored");
+                                }
+                                else if (verb == "QUIT") { writer.WriteLine("221 bye"); break; }
+                                else writer.WriteLine("200 ok");
+                            }
+                        }
+                    }
+                    catch (Exception) { }
+                });
+            }
+
+            public void Dispose() => control.Stop();
+        }
+
+        [Fact]
+        public void FtpPush_SendsTheApprovedUserInvoicesAsCsv()
+        {
+            var month = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-1);
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                db.BillingUserInvoices.Add(new BillingUserInvoiceData
+                {
+                    AccountUserId = "ftp@example.test", InvoiceStartTime = month, InvoiceEndTime = month.AddMonths(1).AddSeconds(-1), InvoiceCreatedTime = DateTime.UtcNow,
+                    ProcessingToFtpServerStatus = InvoiceProcessingStatusEnum.Approved, ISOCurrencySymbol = "USD", CurrencySymbol = "$"
+                });
+                db.SaveChanges();
+            }
+            using (var ftp = new FtpOnLocalhost())
+            {
+                var settings = Timings(new FtpPushInvoiceSettings(reader)
+                {
+                    IsDispatchInvoicesWithZeroAmount = "true", FtpServer = "127.0.0.1", Port = ftp.Port.ToString(), UserName = "ftp", Password = "secret", FtpMode = "FTP", InvoiceFileFormat = "Invoices-[InvoiceCycleDate:yyyy-MM].csv"
+                });
+
+                new FtpPushInvoiceProcessor(settings, new CoreSettings(reader), "test|1", new StateManager(repoFactory), null, repoFactory).DoProcessing().Wait();
+
+                var file = Assert.Single(ftp.Files);
+                Assert.Equal("Invoices-" + month.ToString("yyyy-MM") + ".csv", file.Key.TrimStart('/'));
+                Assert.Contains("ftp@example.test", Encoding.UTF8.GetString(file.Value));
+            }
+            using (var db = new BillingDbContext(ConnectionString))
+                Assert.Equal(InvoiceProcessingStatusEnum.ProcessingComplete, db.BillingUserInvoices.Single(i => i.AccountUserId == "ftp@example.test").ProcessingToFtpServerStatus);
         }
     }
 }
