@@ -2,6 +2,7 @@ using System.Configuration;
 using System.Security.Claims;
 using System.Threading;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.Mvc;
 using System.Web.Routing;
 using SelbeLix.Examples;
@@ -19,6 +20,8 @@ namespace SelbeLix.Examples.WapAdminPortal
         protected void Application_Start()
         {
             RouteTable.Routes.MapRoute("Extensions", "{controller}/{action}");
+            // The extension's views (Views/SelbeLixBillingAdmin/...), rendered after the action's awaits.
+            HostingEnvironment.RegisterVirtualPathProvider(new ApplicationFiles());
         }
 
         protected void Application_PreRequestHandlerExecute() => SynchronizationContext.SetSynchronizationContext(new RequestSynchronizationContext(Context));
