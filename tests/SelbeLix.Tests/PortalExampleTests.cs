@@ -137,6 +137,47 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
+        public void SettingsGroups_EachWithItsTabRenderedByTheExtensionsView()
+        {
+            var body = Send(Admin + "GetSettingGroups").Body;
+            var database = Newtonsoft.Json.Linq.JObject.Parse(body)["data"].First(g => (string)g["Name"] == "DBSettings");
+            Assert.Contains("<div class=\"settings-tab\" data-group=\"DBSettings\">", (string)database["Html"]);
+            Assert.Contains("data-link=\"{:data.Entity.DatabaseServer:}\"", (string)database["Html"]);
+        }
+
+        [Fact]
+        public void PaymentPostback_SaleOfAnInvoice_ThePaymentPageSaysUnpaid()
+        {
+            Func<SelbeLix.WAP.Billing.Persistence.Sql.BillingDbContext> db = () => new SelbeLix.WAP.Billing.Persistence.Sql.BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + DbName + ";User ID=selbelix;Password=selbelix");
+            // The payment services scan the billing API's bin/PaymentGateways for gateway plug-ins (as BillingApiJobsTests).
+            Assert.True(PaymentsTests.AcmePlugIn.Value);
+            long id;
+            using (var context = db())
+            {
+                context.AddInvoiceLineItems(new SelbeLix.WAP.Billing.Persistence.Sql.BillingInvoiceData { SubscriptionId = "sub-portal-pay", AccountUserId = "payer@portal.example", InvoiceStartTime = new DateTime(2026, 9, 1),
+                    InvoiceEndTime = new DateTime(2026, 10, 1), InvoiceCreatedTime = new DateTime(2026, 10, 1), ISOCurrencySymbol = "USD", CurrencySymbol = "$", LineItems = new System.Collections.Generic.List<SelbeLix.WAP.Billing.Persistence.Sql.BillingInvoiceLineItemData>() });
+                context.SaveChanges();
+                id = context.BillingInvoices.Single(i => i.SubscriptionId == "sub-portal-pay").Id;
+            }
+            try
+            {
+                // The gateway's postback of a sale: the invoice's owner has no basic profile yet, so the payment isn't taken.
+                var form = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("req_transaction_type", "sale"), new System.Collections.Generic.KeyValuePair<string, string>("req_reference_number", id.ToString()) });
+                var (status, body) = Send(Admin + "PaymentPostback", form);
+                Assert.True(status == HttpStatusCode.OK && body.Contains("not paid") && body.Contains("You are yet to setup your Basic Profile."), body);
+                Assert.Contains("href=\"/#Workspaces/SelbeLixBillingAdminExtension/InvoicesListTab\"", body);
+            }
+            finally
+            {
+                using (var context = db())
+                {
+                    context.BillingInvoices.Remove(context.BillingInvoices.Single(i => i.Id == id)); // the invoices list stays empty for Invoices_ListedEmpty
+                    context.SaveChanges();
+                }
+            }
+        }
+
+        [Fact]
         public void ActivationFile_Over10MB_Refused()
         {
             var upload = new MultipartFormDataContent { { new ByteArrayContent(new byte[10 * 1024 * 1024 + 1]), "file", "activation.txt" } };
