@@ -4,9 +4,10 @@ using System.Web;
 namespace SelbeLix.Examples
 {
     /// <summary>
-    /// What ASP.NET on IIS gives an async MVC action and Mono's ASP.NET doesn't: the code after an await, and MVC's
-    /// completion of the action (result filters such as [OutputCache]), run with the request's HttpContext.Current.
-    /// The portal examples' applications set it for each request.
+    /// What ASP.NET on IIS gives an async MVC action and Mono's ASP.NET doesn't: MVC's completion of the action (result
+    /// filters such as [OutputCache]) runs with the request's HttpContext.Current. The code after an await inside the
+    /// action still runs without it (Mono keeps it in the call context that the continuation's execution context
+    /// replaces): see ApplicationFiles. The portal examples' applications set it for each request.
     /// </summary>
     public sealed class RequestSynchronizationContext : SynchronizationContext
     {
