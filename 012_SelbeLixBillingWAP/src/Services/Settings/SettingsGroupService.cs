@@ -59,7 +59,7 @@ namespace SelbeLix.Billing.WAP.Services.Settings
                 {
                     // Scans every loaded assembly for concrete handler classes.
                     types = AppDomain.CurrentDomain.GetAssemblies()
-                    // An assembly whose types need a missing one (DacFx's Dataflow under Mono) is skipped, as AppSettingsMigrator does, so the rest are still scanned.
+                    // An assembly whose types fail to load (DacFx under Mono: its ETW provider type) is skipped, as AppSettingsMigrator does, so the rest are still scanned.
                     .SelectMany(s => { try { return s.GetTypes().Where(p => interfaceType.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract).ToList(); } catch (Exception e) when (e is TypeLoadException || e is System.Reflection.ReflectionTypeLoadException) { return new List<Type>(); } })
                     .ToList();
                 }
