@@ -1,7 +1,18 @@
 using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Migrations;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
+using SelbeLix.ApiClient.DataContracts;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.Api.Engine;
+using SelbeLix.WAP.VConnect.Common;
+using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Api.Controllers;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
@@ -14,13 +25,36 @@ namespace SelbeLix.Tests
     // {controller}/{action} route.
     public class VConnectApiTests
     {
+        static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_api", "selbelix", "selbelix");
+
+        static VConnectRepositoryFactory Factory()
+        {
+#pragma warning disable 618
+            Database.DefaultConnectionFactory = new EntityFramework.PostgreSQL.PgConnectionFactory();
+#pragma warning restore 618
+            try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
+            var factory = new VConnectRepositoryFactory(DbSetting);
+            using (var repo = (VConnectDataContext)factory.Create()) repo.Database.Delete();
+            var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(VConnectApiTests).Assembly };
+            config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(DbSetting), "System.Data.SqlClient");
+            new DbMigrator(config).Update();
+            return factory;
+        }
+
         static HttpClient Client()
         {
             // Web API looks for controllers in the loaded assemblies: load the app's.
             Assert.NotNull(typeof(LongRunningJobsController).Assembly);
-            var config = new HttpConfiguration();
+            var config = new HttpConfiguration { IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always };
+            // Other programs' controllers share names (AdminSettings): look only in the app's assembly.
+            config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new AppAssemblies());
             config.Routes.MapHttpRoute("test", "test/{controller}/{action}");
             return new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
+        }
+
+        class AppAssemblies : System.Web.Http.Dispatcher.IAssembliesResolver
+        {
+            public ICollection<System.Reflection.Assembly> GetAssemblies() => new[] { typeof(LongRunningJobsController).Assembly };
         }
 
         [Fact]
@@ -41,6 +75,55 @@ namespace SelbeLix.Tests
                 status = client.GetAsync(url).Result.Content.ReadAsAsync<LongRunningJobStatus>().Result;
                 Assert.Equal(80, status.ProgressPercentage);
                 Assert.Contains("vm-7", status.DataJson);
+            }
+        }
+
+        [Fact]
+        public void AdminSettings_PutThenGetReturnsTheNewSettings()
+        {
+            using (var client = Client())
+            {
+                var put = client.PutAsJsonAsync("test/AdminSettings/UpdateAdminSettings", new AdminSettings { EndpointAddress = "https://127.0.0.1:30004", Username = "admin2", Password = "pw2" }).Result;
+                Assert.Equal(HttpStatusCode.NoContent, put.StatusCode);
+                var got = client.GetAsync("test/AdminSettings/GetAdminSettings").Result.Content.ReadAsAsync<AdminSettings>().Result;
+                Assert.Equal("https://127.0.0.1:30004", got.EndpointAddress);
+                Assert.Equal("admin2", got.Username);
+            }
+        }
+
+        [Fact]
+        public void DataStores_ListsTheConnectionsDatastoresFoundByTheUpdater()
+        {
+            var factory = Factory();
+            const string url = "https://127.0.0.1:18453/sdk";
+            var inventory = global::VMware.Vim.VimInventory.For(url);
+            var dc = inventory.Add(new global::VMware.Vim.Datacenter { Name = "DC-api" }, null);
+            inventory.Add(new global::VMware.Vim.Datastore { Name = "ds-gold", Summary = new global::VMware.Vim.DatastoreSummary { FreeSpace = 5000 } }, dc.MoRef);
+            inventory.Add(new global::VMware.Vim.Datastore { Name = "ds-bronze", Summary = new global::VMware.Vim.DatastoreSummary { FreeSpace = 700 } }, dc.MoRef);
+            int connectionId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var connection = new PlatformConnectionData { ConnectionName = "vc-api", ConnectionType = ConnectionTypeEnum.VCenter, IsEnabledForProvisioning = true, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                connection.SetCustomProperty("HostServerUrl", url);
+                connection.SetCustomProperty("UserName", "administrator@vsphere.local");
+                connection.SetCustomProperty("Password", "secret");
+                connection.SetCustomProperty("Datacenter", "DC-api");
+                connection.SetCustomProperty("Datastores", "ds-gold");
+                repo.PlatformConnections.Add(connection);
+                repo.SaveChanges();
+                connectionId = connection.ConnectionId;
+            }
+
+            new DatastoreStatusUpdaterScheduledTask(factory).DoProcess();
+
+            using (var client = Client())
+            {
+                var list = client.GetAsync("test/DataStores/Get?connectionId=" + connectionId).Result.Content.ReadAsAsync<List<SimpleClient.DataStoreSummaryInfo>>().Result;
+                Assert.Equal(2, list.Count);
+                var gold = list.Find(d => d.Name == "ds-gold");
+                Assert.True(gold.IsConfigured);
+                Assert.Equal(5000, gold.FreespaceBytes);
+                Assert.False(list.Find(d => d.Name == "ds-bronze").IsConfigured);
             }
         }
     }
