@@ -195,5 +195,15 @@ namespace SelbeLix.WAP.Common
             { TenantOperations, "TenantOperationCommands" },
             { ConnectionDetails, "PlatformConnections" }
         };
+
+        /// <summary>
+        /// vConnect configuration (issue 19): the note shown when the additional settings must be
+        /// entered again, the words that mark a setting as secret, and the app setting that allows
+        /// updating and initialising the database from the API.
+        /// </summary>
+        public const string AdditionalSettingsReconfigurationMessage = "The additional settings could not be read with the current database settings; please enter them again.";
+        public const string Password = "Password";
+        public const string Secret = "Secret";
+        public const string EnableUpateAndInitDbActionKey = "EnableUpateAndInitDbAction";
     }
 }

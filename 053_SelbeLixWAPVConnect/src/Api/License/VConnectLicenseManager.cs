@@ -114,6 +114,14 @@ namespace SelbeLix.WAP.VConnect.Api.License
         /// <summary>
         /// Drops the trial licences of the activation once a full licence is present.
         /// </summary>
+        /// <summary>
+        /// The trial licences of the activation (none without one), sent along with a trial request.
+        /// </summary>
+        public static System.Collections.Generic.List<SelbeLix.License.Feature> GetTrial()
+        {
+            return Activation?.ProductInfo?.Features?.Where(f => f.License != null && f.License.Type == LicenseType.Trial).ToList() ?? new System.Collections.Generic.List<SelbeLix.License.Feature>();
+        }
+
         public static void UpdateTrialLicense()
         {
             var features = Activation?.ProductInfo?.Features;

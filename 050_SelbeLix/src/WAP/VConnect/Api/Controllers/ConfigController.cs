@@ -13,6 +13,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
     using SelbeLix.WAP.Common;
     using Trisul.Workflows.WorkflowHost;
     using SelbeLix.WAP.VConnect.Api.Service;
+    using Constants = SelbeLix.WAP.Common.Constants;
 
     /// <summary>
     /// Configuration Controller
@@ -235,7 +236,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             }
 
             var repo = new VConnectRepositoryFactory(this.GetConfigSetting().DbSetting);
-            var productLicenseService = new ProductLicenseService(repo, ignoreSnapshotFilters: true);
+            var productLicenseService = new ProductLicenseService(repo, isAdmin: true);
             return productLicenseService.GetEnabledFeatures();
         }
 
@@ -398,7 +399,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         additionalSettings.VSpherePowerShellPassword,
                         additionalSettings.VSpherePowerShellIsUseSSL,
                         additionalSettings.VSpherePowerShellPort,
-                        requiresAdminPrivileges: true,
+                        isUse32BitShell: true,
                         out errorMessage))
                 {
                     SelbeLixOpError.Throw("Unable to connect to VSphere PowerShell Server: " + errorMessage, null);
@@ -415,7 +416,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         additionalSettings.BackupPassword,
                         additionalSettings.BackupServerIsUseSSL,
                         additionalSettings.BackupServerPort,
-                        requiresAdminPrivileges: false,
+                        isUse32BitShell: false,
                         out errorMessage))
                     {
                         SelbeLixOpError.Throw("Unable to connect to Backup Server: " + errorMessage, null);

@@ -73,7 +73,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [HttpPost]
         public void UploadActivationFile(UploadFileContent fileContent)
         {
-            VConnectLicenseManager.ReplaceActivationFile(fileContent.Content);
+            VConnectLicenseManager.ReplaceActivationFile(System.Text.Encoding.UTF8.GetString(fileContent.Content));
         }
 
         /// <summary>

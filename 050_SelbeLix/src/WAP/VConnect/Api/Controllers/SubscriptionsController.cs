@@ -61,7 +61,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 foreach (var sub in subs)
                 {
                     // Subscriptions with no TenantPermissions quota setting are skipped.
-                    var quotaSetting = sub.QuotaSettings.Find(qs => qs.QuotaNameHint == "TenantPermissions");
+                    var quotaSetting = sub.QuotaSettings.Find(qs => qs.Key == "TenantPermissions");
                     if (quotaSetting != null)
                     {
                         // The setting value must be a JSON list of permission entries. Text that
@@ -69,7 +69,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         var permQuotaList = JsonConvert.DeserializeObject<List<SubscriptionPermissionQuotaIn>>(quotaSetting.Value);
                         // Only the first entry whose operation matches is used. A subscription is
                         // listed only when that entry is allowed.
-                        var perm = permQuotaList.Find(pq => pq.Operation == operationName);
+                        var perm = permQuotaList.Find(pq => pq.PermissionName == operationName);
                         if (perm != null && perm.IsAllowed)
                         {
                             subsWithPermission.Add(sub.SubscriptionId);

@@ -61,13 +61,13 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 EventId = rd.EventId,
                 ExternalRecordId = rd.ExternalRecordId,
                 ResourceId = rd.ResourceId == null ? string.Empty : rd.ResourceId,
-                ProviderName = rd.ResourceProvider,
+                ProviderName = SelbeLix.WAP.VConnect.Api.Service.AppConstants.SelbeLixIdentifier,
                 ServiceType = rd.ServiceType,
                 SubscriptionId = rd.SubscriptionId,
                 StartTime = rd.StartTime,
                 EndTime = rd.EndTime,
-                Properties = rd.Properties.ToDictionary(p => p.PropertyName, p => p.PropertyValue),
-                Resources = rd.Resources.ToDictionary(r => r.ResourceName, r => r.ResourceValue)
+                Properties = rd.Properties.ToDictionary(p => p.Key, p => p.Value),
+                Resources = rd.Resources.ToDictionary(r => r.Key, r => r.Value)
             };
 
             return usageRecord;

@@ -66,12 +66,12 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                             var adminVSphereVmManager = NewAdminVSphereVmManager(repositoryFactory);
                             return adminVSphereVmManager;
                         }
-                    case ConnectionTypeEnum.AzureSubscription:
+                    case ConnectionTypeEnum.Azure:
                         {
                             var controller = GetAzureConnectionProvider(repositoryFactory, connectionData, true);
                             return controller;
                         }
-                    case ConnectionTypeEnum.AwsAccount:
+                    case ConnectionTypeEnum.Aws:
                         {
                             var controller = GetAwsConnectionProvider(repositoryFactory, connectionData, true);
                             return controller;
@@ -113,12 +113,12 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                             var controller = NewTenantVSphereVmManager(repositoryFactory);
                             return controller;
                         }
-                    case ConnectionTypeEnum.AzureSubscription:
+                    case ConnectionTypeEnum.Azure:
                         {
                             var controller = GetAzureConnectionProvider(repositoryFactory, connectionData, false);
                             return controller;
                         }
-                    case ConnectionTypeEnum.AwsAccount:
+                    case ConnectionTypeEnum.Aws:
                         {
                             var controller = GetAwsConnectionProvider(repositoryFactory, connectionData, false);
                             return controller;
