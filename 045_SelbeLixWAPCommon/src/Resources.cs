@@ -16,5 +16,7 @@ namespace SelbeLix.WAP.Common
         internal const string VMTemplateIdNotProvided = "No VM template was given.";
         internal const string QuotaConsumedForTheSubscription = "The quota of the subscription is used up: {0}";
         internal const string VMResourceIsBeingNotSafeToRemove = "The VM is busy with another operation and can't be removed now.";
+        internal const string Create_connection_error = "No VM controller for the connection type ";
+        internal const string ConnectionManager_no_tenant_VM_controller_for_connection_type__0__in_connection__1_ = "No tenant VM controller for connection type {0} in connection {1}.";
     }
 }

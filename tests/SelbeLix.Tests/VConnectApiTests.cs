@@ -5,7 +5,14 @@ using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Migrations;
 using System.Net;
 using System.Net.Http;
+using System.Linq;
+using System.Web;
 using System.Web.Http;
+using Microsoft.WindowsAzure.Server.AdminManagement.DataContracts;
+using Microsoft.WindowsAzure.Server.Management;
+using SelbeLix.WAP.VConnect.Api;
+using SelbeLix.WAP.VConnect.Api.DataContracts;
+using SelbeLix.WAP.VConnect.Api.Utility;
 using SelbeLix.ApiClient.DataContracts;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
@@ -17,6 +24,7 @@ using SelbeLix.WAP.VConnect.Api.Controllers;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using Xunit;
+using Subscription = SelbeLix.ApiClient.DataContracts.Subscription;
 
 namespace SelbeLix.Tests
 {
@@ -124,6 +132,122 @@ namespace SelbeLix.Tests
                 Assert.True(gold.IsConfigured);
                 Assert.Equal(5000, gold.FreespaceBytes);
                 Assert.False(list.Find(d => d.Name == "ds-bronze").IsConfigured);
+            }
+        }
+
+        // The controllers read their database from the request's ConfigSetting, as SelbeLixApi's
+        // Application_AuthenticateRequest puts it there.
+        static T Read<T>(HttpResponseMessage response)
+        {
+            var body = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.IsSuccessStatusCode, body);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(body);
+        }
+
+        static IDisposable UseDatabase()
+        {
+            // Mono's web configuration maps the request's path under the application's virtual path.
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            HttpContext.Current = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new System.IO.StringWriter()));
+            HttpContext.Current.Items[HttpContextItemKeyConstants.ConfigSetting] = new ConfigSetting { Name = "default", DbSetting = DbSetting };
+            return new RequestEnd();
+        }
+
+        class RequestEnd : IDisposable
+        {
+            public void Dispose() => HttpContext.Current = null;
+        }
+
+        [Fact]
+        public void Config_AppSettingIsServedAndSecretsAreBlanked()
+        {
+            var factory = Factory();
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.AddOrUpdateAppSetting("Smtp", "ServerName", "127.0.0.1", false, "Admin");
+                repo.AddOrUpdateAppSetting("Smtp", "SmtpPassword", "pw", false, "Admin");
+            }
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var server = Read<SelbeLix.WAP.VConnect.ApiClient.DataContracts.AppSettingInfo>(client.GetAsync("test/Config/GetAppSetting?group=Smtp&key=ServerName").Result);
+                Assert.Equal("127.0.0.1", server.Value);
+                var password = Read<SelbeLix.WAP.VConnect.ApiClient.DataContracts.AppSettingInfo>(client.GetAsync("test/Config/GetAppSetting?group=Smtp&key=SmtpPassword").Result);
+                Assert.Equal("SmtpPassword", password.Key);
+                Assert.Null(password.Value);
+            }
+        }
+
+        [Fact]
+        public void License_NewSubscriptionIsRefusedWithoutAnActivation()
+        {
+            Factory();
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var response = client.PostAsJsonAsync("test/WapSubscriptions/AddSubscription", new Subscription { SubscriptionId = "sub-unlicensed", AdminId = "tenant@example" }).Result;
+                Assert.False(response.IsSuccessStatusCode);
+                Assert.Contains("The feature 'Core' is not licensed", response.Content.ReadAsStringAsync().Result);
+                Assert.Empty(Read<List<Subscription>>(client.GetAsync("test/WapSubscriptions/GetSubscriptionList").Result));
+            }
+        }
+
+        [Fact]
+        public void WapQuota_UpdateQuotaSetsTheSubscriptionsQuotas()
+        {
+            var factory = Factory();
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-quota", SubscriptionName = "Gold", AdminId = "tenant@example", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                repo.SaveChanges();
+            }
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var batch = new QuotaUpdateBatch
+                {
+                    SubscriptionIdsToUpdate = new List<string> { "sub-quota" },
+                    BaseQuota = new ServiceQuotaSettingList { new ServiceQuotaSetting { Key = "Cores", Value = "8" }, new ServiceQuotaSetting { Key = "MemoryMB", Value = "16384" } }
+                };
+                var result = Read<Microsoft.WindowsAzurePack.Samples.DataContracts.QuotaUpdateResultBatch>(client.PutAsJsonAsync("test/WapQuota/UpdateQuota", batch).Result);
+                Assert.Equal(new[] { "sub-quota" }, result.UpdatedSubscriptionIds);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var sub = repo.Subscriptions.Single(x => x.SubscriptionId == "sub-quota");
+                Assert.Equal(8, sub.CoresQuota);
+                Assert.Equal(16384, sub.MemoryMBQuota);
+            }
+        }
+
+        [Fact]
+        public void Usage_RecordsAreServedInBatchesAfterTheLastId()
+        {
+            var factory = Factory();
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                for (var i = 1; i <= 3; i++)
+                {
+                    repo.UsageRecords.Add(new UsageRecordData
+                    {
+                        ResourceId = "vm-" + i, ExternalRecordId = "vm-" + i, SubscriptionId = "sub-usage", ServiceType = "VirtualMachine",
+                        StartTime = new DateTime(2026, 12, 1, i, 0, 0), EndTime = new DateTime(2026, 12, 1, i, 59, 59),
+                        Properties = new List<UsageRecordProperty> { new UsageRecordProperty("VMName", "web0" + i) },
+                        Resources = new List<UsageRecordResource> { new UsageRecordResource("Cores", "2") }
+                    });
+                }
+                repo.SaveChanges();
+            }
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var first = Read<UsageRecordList>(client.GetAsync("test/Usage/usage?batchSize=2").Result);
+                Assert.Equal(new[] { "vm-1", "vm-2" }, first.Select(r => r.ResourceId));
+                Assert.Equal("web01", first[0].Properties["VMName"]);
+                Assert.Equal("2", first[0].Resources["Cores"]);
+                var rest = Read<UsageRecordList>(client.GetAsync("test/Usage/usage?batchSize=2&lastID=" + first[1].EventId).Result);
+                Assert.Equal("vm-3", Assert.Single(rest).ResourceId);
             }
         }
     }

@@ -250,7 +250,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                         case ResourceConfigState.Error:
                             result = OperationResult.GetCompletedWithError(String.Format(VConnectResources.VMDeploymentCanNotBeCompletedBecauseVmStatusIsInError, vmConfig.VMName, vmConfig.Id, vmConfig.CurrentState, vmConfig.LastOperationMessage));
                             return result;
-                        case ResourceConfigState.Provisioned:
+                        case ResourceConfigState.Created:
                             // Checking next item
                             break;
                         default:
@@ -293,7 +293,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                         {
                             if (this.InputParameters.ContainsKey(parameter.Name))
                             {
-                                paramValues.Values.Add(new ParamVal { Name = parameter.Name, Type = parameter.Type, Value = this.InputParameters[parameter.Name] });
+                                paramValues.Values.Add(new SelbeLix.WAP.Common.ParamVal { Name = parameter.Name, Type = parameter.Type, Value = this.InputParameters[parameter.Name] });
                             }
                             else if (parameter.Validation != null && parameter.Validation.Required)
                             {
@@ -308,7 +308,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
             // display name.
             if (unSpecifiedParameters.Count > 0)
             {
-                var unspecifiedParams = String.Join(",", unSpecifiedParameters.Select(x => x.DisplayName));
+                var unspecifiedParams = String.Join(",", unSpecifiedParameters.Select(x => x.Label));
                 throw new Exception(String.Format(VConnectResources.ParameterNotSupplied, unspecifiedParams));
             }
 
@@ -385,7 +385,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 
             foreach (var value in paramValues.Values)
             {
-                InputTextSanitizer.Validate(value.Value, value.Name, true);
+                InputTextSanitizer.Validate(value.Value, value.Name);
             }
         }
 

@@ -26,6 +26,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
     using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
     using System.Collections.Concurrent;
     using SelbeLix.WAP.VConnect.Public.Contracts;
+    using Resources = SelbeLix.WAP.Common.Resources;
 
     /// <summary>
     /// Maps a stored platform connection to the virtual machine manager for its type, with separate
