@@ -1,11 +1,15 @@
 #!/usr/bin/env bash
 # Serves the vConnect web API (issue 19): fastcgi-mono-server4 on 127.0.0.1:9050 behind nginx on 127.0.0.1:8050.
-# Starts PostgreSQL (.ci/postgres) and builds the app first when its bin/ is missing. Log: /tmp/selbelix-vconnect-api.log
+# Starts PostgreSQL (.ci/postgres) with the database selbelix_vconnect, the SQL Server stand-in (.ci/sqlserver), and builds the app first when its bin/ is missing. Log: /tmp/selbelix-vconnect-api.log, event log (EventLogLogger) under /tmp/selbelix-vconnect-eventlog
 set -euo pipefail
 app=$(cd "$(dirname "$0")" && pwd)
 root=$(cd "$app/../.." && pwd)
 bash "$root/.ci/postgres"
+# The start checks the database through SqlConnection (the SQL Server stand-in) before it builds the schema in it.
+PGPASSWORD=selbelix psql -h 127.0.0.1 -U selbelix -d postgres -tAc "SELECT 1 FROM pg_database WHERE datname='selbelix_vconnect'" | grep -q 1 ||
+    PGPASSWORD=selbelix psql -h 127.0.0.1 -U selbelix -d postgres -qc "CREATE DATABASE selbelix_vconnect"
 [ -f "$app/bin/SelbeLix.WAP.VConnect.Api.dll" ] || (cd "$root" && dotnet build "$app" -v q -clp:NoSummary)
+bash "$root/.ci/sqlserver"
 cat > /etc/nginx/conf.d/selbelix-vconnect-api.conf <<CONF
 server {
     listen 127.0.0.1:8050;
@@ -21,8 +25,22 @@ CONF
 nginx -t -q
 if pgrep -x nginx >/dev/null; then nginx -s reload; else nginx; fi
 pidfile=/tmp/selbelix-vconnect-api.pid
-[ -f "$pidfile" ] && kill "$(cat "$pidfile")" 2>/dev/null || true
-MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:9050 \
-    >/tmp/selbelix-vconnect-api.log 2>&1 &
-echo $! > "$pidfile"
+start() {
+    [ -f "$pidfile" ] && kill "$(cat "$pidfile")" 2>/dev/null || true
+    MONO_EVENTLOG_TYPE=local:/tmp/selbelix-vconnect-eventlog MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:9050 \
+        >/tmp/selbelix-vconnect-api.log 2>&1 &
+    echo $! > "$pidfile"
+    sleep 5
+    # The app starts (database, deployment service, scheduled tasks) on its first request.
+    curl -s -o /dev/null -m 600 -u selbelix:selbelix http://127.0.0.1:8050/ || true
+}
+start
+# On an empty database the first start builds the schema; the deployment service then needs the database's
+# name among the app settings (what the WAP set-up stores): store it once and start again.
+sql() { PGPASSWORD=selbelix psql -h 127.0.0.1 -U selbelix -d selbelix_vconnect -v name=selbelix_vconnect -tAc "$1"; }
+if ! sql 'SELECT 1 FROM dbo."AppSettings" WHERE "Key" = $$DBName$$' | grep -q 1; then
+    echo 'INSERT INTO dbo."AppSettings" ("Group", "Key", "Value", "IsEncrypted", "LastUpdatedTime", "UpdatedByUser") VALUES ($$DBName$$, $$DBName$$, :'"'"'name'"'"', false, now(), $$serve.sh$$)' |
+        PGPASSWORD=selbelix psql -h 127.0.0.1 -U selbelix -d selbelix_vconnect -v name=selbelix_vconnect -q
+    start
+fi
 echo "vConnect API: http://127.0.0.1:8050/ (fastcgi pid $(cat "$pidfile"))"

@@ -98,7 +98,15 @@ namespace SelbeLix.WAP.VConnect.Api.License
         {
             using (var repository = repositoryFactory.Create())
             {
-                var invalidated = repository.GetLicenseInvalidatedDateString();
+                string invalidated = null;
+                try
+                {
+                    invalidated = repository.GetLicenseInvalidatedDateString();
+                }
+                catch (System.Data.Entity.Core.EntityCommandExecutionException)
+                {
+                    // First start on an empty database: the start builds the schema right after this.
+                }
                 if (VConnectLicenseManager.Activation == null || VConnectLicenseManager.IsLicenseExpired())
                 {
                     bannerText = "No valid product licence is activated" + (invalidated == null ? "." : " since " + invalidated + ".");
