@@ -20,6 +20,7 @@ using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.Engine;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Api.Controllers;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
@@ -248,6 +249,44 @@ namespace SelbeLix.Tests
                 Assert.Equal("2", first[0].Resources["Cores"]);
                 var rest = Read<UsageRecordList>(client.GetAsync("test/Usage/usage?batchSize=2&lastID=" + first[1].EventId).Result);
                 Assert.Equal("vm-3", Assert.Single(rest).ResourceId);
+            }
+        }
+
+        [Fact]
+        public void Backups_ConnectionsSchedulesOfSubscriptionsWithABackupQuota()
+        {
+            var factory = Factory();
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-backup", SubscriptionName = "Backed", TotalBackupJobsQuota = 5, CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                var group = new SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups.ResourceGroupData { SubscriptionId = "sub-backup", Name = "rg", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                repo.ResourceGroups.Add(group);
+                repo.ResourceConfigs.Add(new SelbeLix.WAP.VConnect.Api.Data.ResourceConfigs.ResourceConfigData { SubscriptionId = "sub-backup", ConnectionId = 42, ConnectionType = ConnectionTypeEnum.Veeam, ResourceName = "nightly", ResourceType = ResourceConfigType.BackupSchedule, CreateTime = DateTime.UtcNow, LastConfigUpdatedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow, CurrentState = ResourceConfigState.Created, DesiredState = ResourceConfigState.Created, OperationStatus = ResourceConfigOperationStatus.CreateInProgress, ResourceGroup = group });
+                repo.SaveChanges();
+            }
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var schedule = Assert.Single(Read<List<SelbeLix.WAP.VConnect.ApiClient.DataContracts.Backups.BackupScheduleOut>>(client.GetAsync("test/Backups/GetConnectionBackupSchedules?connectionId=42").Result));
+                Assert.Equal("nightly", schedule.Name);
+                Assert.Equal("sub-backup", schedule.SubscriptionId);
+            }
+        }
+
+        [Fact]
+        public void VM_ComputeInstanceSizesAreListed()
+        {
+            var factory = Factory();
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.ComputeInstances.Add(new ComputeInstanceData { Name = "api-medium", Category = "General", CPUCores = 4, MemoryMB = 8192, IsEnabled = true, CreatedDate = DateTime.UtcNow, UpdatedDate = DateTime.UtcNow });
+                repo.SaveChanges();
+            }
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var sizes = Read<List<SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM.ComputeInstanceOut>>(client.GetAsync("test/VM/GetComputeInstances").Result);
+                Assert.Contains(sizes, c => c.Name == "api-medium");
             }
         }
     }
