@@ -113,7 +113,8 @@ namespace SelbeLix.Tests
             var ids = Seed(factory, "https://127.0.0.1:18452/sdk", "sub-status", "db01");
             using (var repo = (VConnectDataContext)factory.Create())
             {
-                VMStatusUpdaterScheduledTask.AddToAccessList(repo.VMConfigDatas.Single(v => v.Id == ids.Item2));
+                // As VirtualMachineInfoMapper hands it over: its size loaded (the updater reads it after this context is gone).
+                VMStatusUpdaterScheduledTask.AddToAccessList(repo.VMConfigDatas.Include(v => v.ComputeInstance).Single(v => v.Id == ids.Item2));
             }
 
             // A VM is refreshed once it has waited one period (30 s) on the access list.
