@@ -17,6 +17,8 @@ using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.OpenStack;
+using SelbeLix.WAP.VConnect.Platforms.Aws;
+using SelbeLix.WAP.VConnect.Platforms.Aws.CodedOperationTemplates;
 using SelbeLix.WAP.VConnect.Platforms.OpenStack;
 using SelbeLix.WAP.VConnect.Platforms.OpenStack.CodedOperationTemplates;
 using SelbeLix.WAP.VConnect.Public.Contracts;
@@ -26,7 +28,8 @@ using Xunit;
 namespace SelbeLix.Tests
 {
     // The public-cloud VM platforms (053 providers over 057/070) against their stand-ins, own database
-    // selbelix_test_cloud_platforms. The OpenStack stand-in listens on 127.0.0.1 ports 80, 8774 and 9696.
+    // selbelix_test_cloud_platforms. The OpenStack stand-in listens on 127.0.0.1 ports 80, 8774 and 9696; the AWS
+    // stand-in is in-process (one account per access key, so each AWS test has its own key).
     public class CloudPlatformsTests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_cloud_platforms", "selbelix", "selbelix");
@@ -36,6 +39,13 @@ namespace SelbeLix.Tests
             readonly VConnectRepositoryFactory _factory;
             public OpenStackProviders(VConnectRepositoryFactory factory) { _factory = factory; }
             public IOperationsProvider GetOperationProvider(string providerName) { return new OpenStackVmOperationsProvider(_factory); }
+        }
+
+        class AwsProviders : IOperationsProviderFactory
+        {
+            readonly VConnectRepositoryFactory _factory;
+            public AwsProviders(VConnectRepositoryFactory factory) { _factory = factory; }
+            public IOperationsProvider GetOperationProvider(string providerName) { return new AwsEc2VmOperationsProvider(_factory); }
         }
 
         static VConnectRepositoryFactory Factory()
@@ -76,11 +86,11 @@ namespace SelbeLix.Tests
         }
 
         // Runs the queued deployment with DeploymentService and the OpenStack operations provider; answers it when done.
-        static IDeploymentData RunDeployment(VConnectRepositoryFactory factory, long deploymentId)
+        static IDeploymentData RunDeployment(VConnectRepositoryFactory factory, long deploymentId, IOperationsProviderFactory providers = null)
         {
             var repository = new SqlOperationsRepository(factory);
             var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
-            var service = new DeploymentService("agent-os", repository, new OpenStackProviders(factory), settings, 1);
+            var service = new DeploymentService("agent-os", repository, providers ?? new OpenStackProviders(factory), settings, 1);
             service.Initialize();
             service.Start();
             try
@@ -183,6 +193,106 @@ namespace SelbeLix.Tests
                 using (var repo = (VConnectDataContext)factory.Create())
                     Assert.Equal(ResourceConfigState.Deleted, repo.GetVMConfig("sub-os", vmId).CurrentState);
             }
+        }
+
+        static VConnectAwsClient Aws(string accessKey, string secretKey)
+        {
+            var client = new VConnectAwsClient();
+            client.SetCreds(accessKey, secretKey, "USEast1");
+            return client;
+        }
+
+        // An AWS connection with these keys, subscription sub-aws on it, an AMI template and the t2.micro size; returns the VM config input.
+        static CreateVMConfigInput AddAwsSubscription(VConnectDataContext repo, string accessKey, string secretKey, string vmName)
+        {
+            var connection = new PlatformConnectionData { ConnectionName = "aws-lab", ConnectionType = ConnectionTypeEnum.Aws, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+            foreach (var p in new[] { ("AwsAccessKeyId", accessKey), ("AwsSecretAccessKey", secretKey), ("RegionName", "USEast1"), ("VpcId", "vpc-1"), ("SubnetId", "subnet-1") })
+                connection.SetCustomProperty(p.Item1, p.Item2);
+            repo.PlatformConnections.Add(connection);
+            repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-aws", SubscriptionName = "Aws", AdminId = "erin@example.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+            var template = new VMTemplateDefData { Name = "ami-1", DisplayName = "Linux", IsEnabled = true,
+                Connection = new VSphereConnectionData { ConnectionName = "aws-lab", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow } };
+            repo.VMTemplateDefs.Add(template);
+            repo.SaveChanges();
+            repo.AddSubscriptionConnection("sub-aws", new ConnectionBasicInfo { ConnectionId = connection.ConnectionId, ConnectionName = connection.ConnectionName, ConnectionType = ConnectionTypeEnum.Aws });
+            var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "T2Micro", Category = "General", CPUCores = 1, MemoryMB = 1024, IsEnabled = true });
+            var values = new ParameterValues();
+            values.Values.Add(new SelbeLix.WAP.Common.ParamVal { Name = "AmiId", Value = "ami-1" });
+            return new CreateVMConfigInput { VMName = vmName, VMTemplateId = template.VMTemplateId, ComputeInstanceId = size.Id, ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.Aws, TemplateParamValues = values };
+        }
+
+        // Queues DeployAwsEc2VmTemplate for a new VM config aws-app01 and runs it; answers the deployment and the VM config.
+        static Tuple<IDeploymentData, IVMConfigData> DeployAwsVm(string accessKey, string secretKey)
+        {
+            var factory = Factory();
+            int vmId;
+            long deploymentId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var input = AddAwsSubscription(repo, accessKey, secretKey, "aws-app01");
+                var vm = repo.AddVMConfig("sub-aws", input, null, "erin@example.test");
+                vmId = vm.Id;
+                var deploy = new DeployAwsEc2VmTemplate(vm.VMName, vm.VMTemplateId.Value, vm.ConnectionId, vm.Id, "sub-aws", "erin@example.test", null, true);
+                var queued = repo.AddDeployment(new DeploymentData(deploy.GetDeploymentData()));
+                repo.SaveChanges();
+                deploymentId = queued.DeploymentId;
+            }
+            var deployment = RunDeployment(factory, deploymentId, new AwsProviders(factory));
+            using (var repo = (VConnectDataContext)factory.Create())
+                return Tuple.Create(deployment, repo.GetVMConfig("sub-aws", vmId));
+        }
+
+        [Fact]
+        public void Aws_WrongSecretKeyIsRefused()
+        {
+            // The account was opened with another secret key: the deploy step's AWS calls are refused and the VM is marked failed.
+            Assert.Empty(Aws("AKIA-WRONG", "s3cret").GetVirtualMachines());
+            var vm = DeployAwsVm("AKIA-WRONG", "not-the-secret").Item2;
+            Assert.Equal(ResourceConfigState.Error, vm.CurrentState);
+            Assert.Contains("not able to validate the provided access credentials", vm.LastOperationMessage);
+            Assert.Empty(Aws("AKIA-WRONG", "s3cret").GetVirtualMachines());
+        }
+
+        [Fact]
+        public void Aws_DeployThroughTheCodedTemplateRunsTheInstance()
+        {
+            var result = DeployAwsVm("AKIA-DEPLOY", "s3cret");
+            Assert.True(result.Item1.Status == DeploymentStatus.Completed, result.Item1.Message + result.Item1.Exception);
+            Assert.Equal(ResourceConfigState.Created, result.Item2.CurrentState);
+            var instance = Aws("AKIA-DEPLOY", "s3cret").GetVirtualMachineById(result.Item2.UniqueId);
+            Assert.Equal("running", instance.State.Name.Value);
+            Assert.Equal("aws-app01", instance.Tags.Single(t => t.Key == "Name").Value);
+        }
+
+        [Fact]
+        public void Aws_DeleteThroughTheProviderTerminatesTheInstance()
+        {
+            var factory = Factory();
+            var client = Aws("AKIA-DELETE", "s3cret");
+            var instance = client.CreateVmFromTemplate(new AwsEc2CreateVmFromTemplateInput { VmName = "aws-web01", SubscriptionId = "sub-aws", AmiId = "ami-1", InstanceType = "t2.micro", SubnetId = "subnet-1" });
+            PlatformConnectionData connection;
+            int vmId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var vm = (VMConfigData)repo.AddVMConfig("sub-aws", AddAwsSubscription(repo, "AKIA-DELETE", "s3cret", "aws-web01"), null, "admin");
+                vm.UniqueId = instance.InstanceId;
+                vm.CurrentState = ResourceConfigState.Created;
+                vm.OperationStatus = ResourceConfigOperationStatus.Success;
+                repo.SaveChanges();
+                vmId = vm.Id;
+                connection = repo.PlatformConnections.Single();
+            }
+
+            new AwsConnectionProvider(connection, factory, factory, false)
+                .DeleteVMConfig("sub-aws", "admin@example.test", new DeleteVMConfigInput { SubscriptionId = "sub-aws", VmConfigDataId = vmId });
+
+            long deploymentId;
+            using (var repo = (VConnectDataContext)factory.Create()) deploymentId = repo.Deployments.Single().DeploymentId;
+            var deployment = RunDeployment(factory, deploymentId, new AwsProviders(factory));
+            Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
+            Assert.Equal("terminated", client.GetVirtualMachineById(instance.InstanceId).State.Name.Value);
+            using (var repo = (VConnectDataContext)factory.Create())
+                Assert.Equal(ResourceConfigState.Deleted, repo.GetVMConfig("sub-aws", vmId).CurrentState);
         }
     }
 }
