@@ -25,22 +25,11 @@ CONF
 nginx -t -q
 if pgrep -x nginx >/dev/null; then nginx -s reload; else nginx; fi
 pidfile=/tmp/selbelix-vconnect-api.pid
-start() {
-    [ -f "$pidfile" ] && kill "$(cat "$pidfile")" 2>/dev/null || true
-    MONO_EVENTLOG_TYPE=local:/tmp/selbelix-vconnect-eventlog MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:9050 \
-        >/tmp/selbelix-vconnect-api.log 2>&1 &
-    echo $! > "$pidfile"
-    sleep 5
-    # The app starts (database, deployment service, scheduled tasks) on its first request.
-    curl -s -o /dev/null -m 600 -u selbelix:selbelix http://127.0.0.1:8050/ || true
-}
-start
-# On an empty database the first start builds the schema; the deployment service then needs the database's
-# name among the app settings (what the WAP set-up stores): store it once and start again.
-sql() { PGPASSWORD=selbelix psql -h 127.0.0.1 -U selbelix -d selbelix_vconnect -v name=selbelix_vconnect -tAc "$1"; }
-if ! sql 'SELECT 1 FROM dbo."AppSettings" WHERE "Key" = $$DBName$$' | grep -q 1; then
-    echo 'INSERT INTO dbo."AppSettings" ("Group", "Key", "Value", "IsEncrypted", "LastUpdatedTime", "UpdatedByUser") VALUES ($$DBName$$, $$DBName$$, :'"'"'name'"'"', false, now(), $$serve.sh$$)' |
-        PGPASSWORD=selbelix psql -h 127.0.0.1 -U selbelix -d selbelix_vconnect -v name=selbelix_vconnect -q
-    start
-fi
+[ -f "$pidfile" ] && kill "$(cat "$pidfile")" 2>/dev/null || true
+MONO_EVENTLOG_TYPE=local:/tmp/selbelix-vconnect-eventlog MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:9050 \
+    >/tmp/selbelix-vconnect-api.log 2>&1 &
+echo $! > "$pidfile"
+sleep 5
+# The app starts (database, deployment service, scheduled tasks) on its first request.
+curl -s -o /dev/null -m 600 -u selbelix:selbelix http://127.0.0.1:8050/ || true
 echo "vConnect API: http://127.0.0.1:8050/ (fastcgi pid $(cat "$pidfile"))"
