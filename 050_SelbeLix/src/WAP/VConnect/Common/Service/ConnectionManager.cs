@@ -26,6 +26,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
     using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
     using System.Collections.Concurrent;
     using SelbeLix.WAP.VConnect.Public.Contracts;
+    using Resources = SelbeLix.WAP.Common.Resources;
 
     /// <summary>
     /// Maps a stored platform connection to the virtual machine manager for its type, with separate
@@ -66,12 +67,12 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                             var adminVSphereVmManager = NewAdminVSphereVmManager(repositoryFactory);
                             return adminVSphereVmManager;
                         }
-                    case ConnectionTypeEnum.AzureSubscription:
+                    case ConnectionTypeEnum.Azure:
                         {
                             var controller = GetAzureConnectionProvider(repositoryFactory, connectionData, true);
                             return controller;
                         }
-                    case ConnectionTypeEnum.AwsAccount:
+                    case ConnectionTypeEnum.Aws:
                         {
                             var controller = GetAwsConnectionProvider(repositoryFactory, connectionData, true);
                             return controller;
@@ -113,12 +114,12 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                             var controller = NewTenantVSphereVmManager(repositoryFactory);
                             return controller;
                         }
-                    case ConnectionTypeEnum.AzureSubscription:
+                    case ConnectionTypeEnum.Azure:
                         {
                             var controller = GetAzureConnectionProvider(repositoryFactory, connectionData, false);
                             return controller;
                         }
-                    case ConnectionTypeEnum.AwsAccount:
+                    case ConnectionTypeEnum.Aws:
                         {
                             var controller = GetAwsConnectionProvider(repositoryFactory, connectionData, false);
                             return controller;
