@@ -383,6 +383,77 @@ namespace SelbeLix.Tests
             }
         }
 
+        // Invoices and payment: the billing API served as the README says (.ci/serve-billing-api) on the provider's configured
+        // endpoint, so that it stores the Stripe secret key encrypted with its SettingsPassphrase and reads it back. The tenant
+        // pays through the provider; the Stripe stand-in declines the charge, and the invoice is left unpaid (marked failed).
+        [Fact]
+        public void TenantStripePaymentIsDeclinedAndTheInvoiceStaysUnpaid()
+        {
+            var root = System.IO.Path.GetFullPath(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
+            Action<string> serve = stop =>
+            {
+                var start = new System.Diagnostics.ProcessStartInfo("bash", ".ci/serve-billing-api " + stop) { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+                start.EnvironmentVariables["NO_BUILD"] = "1";
+                start.EnvironmentVariables["PORT"] = new Uri(BillingRpConfiguration.BillingMainRpEndpointBaseUri).Port.ToString();
+                start.EnvironmentVariables["FCGI_PORT"] = "19281";
+                start.EnvironmentVariables["RUN_DIR"] = "/tmp/selbelix-billing-api-rp-stripe";
+                using (var process = System.Diagnostics.Process.Start(start))
+                {
+                    var errors = process.StandardError.ReadToEndAsync();
+                    var output = process.StandardOutput.ReadToEnd();
+                    Assert.True(process.WaitForExit(300000) && process.ExitCode == 0, output + errors.Result);
+                }
+            };
+            serve("");
+            try
+            {
+                // The served API's database (DefaultConnection in its Web.config), created and migrated through its own route.
+                var client = HostAsConfigured();
+                using (var api = new HttpClient { Timeout = TimeSpan.FromMinutes(5) })
+                    Assert.Contains("\"IsSuccess\":true", api.GetStringAsync(BillingRpConfiguration.BillingMainRpEndpointBaseUri + "admin/settings/UpgradeRPDB").Result);
+                var tenant = "pia-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@rp.test";
+                long invoiceId;
+                using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=SelbeLixBilling;User ID=selbelix;Password=selbelix"))
+                {
+                    var month = db.GetCurrentMonth().AddMonths(-1);
+                    var invoice = new BillingInvoiceData { SubscriptionId = SubscriptionId, SubscriptionName = "RP plan", AccountUserId = tenant, ISOCurrencySymbol = "USD", CurrencySymbol = "$",
+                        InvoiceStartTime = month, InvoiceEndTime = month.AddMonths(1).AddSeconds(-1), InvoiceCreatedTime = month.AddMonths(1) };
+                    db.BillingInvoices.Add(invoice);
+                    db.SaveChanges();
+                    db.InvoiceLineItems.Add(new BillingInvoiceLineItemData { InvoiceId = invoice.Id, Description = "cpu-hours", Quantity = 4, UnitPrice = 2.5m, Amount = 10m, ServiceType = "compute", Provider = "vm", StartTime = month, EndTime = month.AddMonths(1).AddSeconds(-1), CreatedTime = month });
+                    db.SaveChanges();
+                    invoiceId = invoice.Id;
+                }
+
+                // The admin stores the Stripe keys through the provider's settings route.
+                Ok(client.PutAsync(Admin + "updateStripeSettings", Json(new { StripePublishableKey = "pk_test_rp", StripeSecretKey = "sk_test_rp", StripeZeroDecimalCurrencies = "JPY" })).Result);
+
+                System.Web.HttpContext.Current = new System.Web.HttpContext(new CallerRequest(tenant));
+                try
+                {
+                    var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1/subscriptions/" + SubscriptionId + "/providers/SelbeLix.Billing/invoices/PayInvoiceViaStripe")
+                    {
+                        Content = Json(new SelbeLix.WAP.Billing.Common.DataContracts.StripePaymentInfoIn { InvoiceId = invoiceId, StripeTokenIn = new SelbeLix.WAP.Billing.Common.DataContracts.StripeTokenIn { Id = "tok_rp", ClientIp = "127.0.0.1", StripeCard = new SelbeLix.WAP.Billing.Common.DataContracts.StripeCardIn { Id = "card_rp" } } })
+                    };
+                    request.Headers.Add("x-ms-client-principal-name", tenant);
+                    var response = client.SendAsync(request).Result;
+
+                    var body = response.Content.ReadAsStringAsync().Result;
+                    Assert.True(response.StatusCode == HttpStatusCode.InternalServerError, body);
+                    Assert.Contains("Your card was declined.", body);
+                }
+                finally { System.Web.HttpContext.Current = null; }
+
+                using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=SelbeLixBilling;User ID=selbelix;Password=selbelix"))
+                {
+                    Assert.Equal(SelbeLix.WAP.Billing.Common.Contracts.InvoicePaymentStatusEnum.Failed, db.BillingInvoices.Single(i => i.Id == invoiceId).PaymentStatus);
+                    // The key was stored encrypted, not as the admin typed it.
+                    Assert.DoesNotContain(db.AppSettings.ToList(), a => a.Value == "sk_test_rp");
+                }
+            }
+            finally { serve("stop"); }
+        }
+
         // An approved tenant's basic profile, as the tenant's sign-up stores it.
         private static void AddTenantProfile(string userId, string firstName)
         {
