@@ -411,6 +411,7 @@ namespace SelbeLix.Tests
                 var client = HostAsConfigured();
                 using (var api = new HttpClient { Timeout = TimeSpan.FromMinutes(5) })
                     Assert.Contains("\"IsSuccess\":true", api.GetStringAsync(BillingRpConfiguration.BillingMainRpEndpointBaseUri + "admin/settings/UpgradeRPDB").Result);
+                // That database is shared with the README's API, so the tenant is new on each run.
                 var tenant = "pia-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@rp.test";
                 long invoiceId;
                 using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=SelbeLixBilling;User ID=selbelix;Password=selbelix"))
@@ -439,6 +440,7 @@ namespace SelbeLix.Tests
                     var response = client.SendAsync(request).Result;
 
                     var body = response.Content.ReadAsStringAsync().Result;
+                    // The charge reached Stripe (not "The Stripe Secret API key is not configured"): the served API read back the key it stored.
                     Assert.True(response.StatusCode == HttpStatusCode.InternalServerError, body);
                     Assert.Contains("Your card was declined.", body);
                 }
