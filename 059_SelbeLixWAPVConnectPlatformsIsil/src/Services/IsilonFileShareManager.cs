@@ -30,6 +30,9 @@ namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs.Services
         /// </summary>
         private static readonly object _dirQuotaCacheUpdateLock;
 
+        /// <summary>The separator the Path methods below split on ("\\" on Windows, "/" under Mono on Linux).</summary>
+        private static readonly string Sep = Path.DirectorySeparatorChar.ToString();
+
         static IsilonFileShareManager()
         {
             // Both are static, so every instance, whatever cluster it points at, shares one cache
@@ -121,7 +124,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs.Services
             // Example with oneFSPath "X": "/all/abc/share1" becomes "\all\abc\share1". Its
             // directory is "\all\abc" and that directory's parent is "\all", giving
             // "X/abc/share1". Only the last two segments survive.
-            path = path.Replace("/", "\\");
+            path = path.Replace("/", Sep);
             string subFolder = Path.GetDirectoryName(path);
             string parentSubFolder = Path.GetDirectoryName(subFolder);
 
@@ -130,14 +133,14 @@ namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs.Services
             if (parentSubFolder == null)
             {
                 //path level is just one 
-                string vFolder = path.Replace(subFolder, "").Replace("\\", "");
+                string vFolder = path.Replace(subFolder, "").Replace(Sep, "");
                 return Path.Combine(oneFSPath, vFolder).Replace("\\", "/").Replace("//", "/");
             }
 
             // Replace removes every occurrence of the directory text, not just the prefix. The
             // result is the last segment only because the directory text normally appears once.
-            string vDirectory = path.Replace(subFolder, "").Replace("\\", "");
-            string subDirectory = subFolder.Replace(parentSubFolder, "").Replace("\\", "");
+            string vDirectory = path.Replace(subFolder, "").Replace(Sep, "");
+            string subDirectory = subFolder.Replace(parentSubFolder, "").Replace(Sep, "");
 
             return Path.Combine(oneFSPath, subDirectory, vDirectory).Replace("\\", "/").Replace("//", "/");
             
@@ -153,13 +156,13 @@ namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs.Services
         public static string GetOneFSLocalPathOneFolderLevel(string oneFSPath, string path)
         {
 
-            path = path?.Replace("/", "\\");
+            path = path?.Replace("/", Sep);
             string subFolder = Path.GetDirectoryName(path);
             string parentSubFolder = Path.GetDirectoryName(subFolder);
 
             // Only the last segment is kept, so "/all/abc" with oneFSPath "X" gives "X/abc". A
             // null path falls back to oneFSPath alone.
-            string finalFolder = path?.Replace(subFolder, "").Replace("\\", "");
+            string finalFolder = path?.Replace(subFolder, "").Replace(Sep, "");
             return Path.Combine(oneFSPath, finalFolder ?? "").Replace("\\", "/").Replace("//", "/");
         }
 
