@@ -127,6 +127,21 @@ namespace SelbeLix.Tests
 		}
 
 		[Fact]
+		public void DeleteSharedFolder_RemovesItsDirectoryAndQuota()
+		{
+			var factory = Factory();
+			string subscriptionId = AddSubscriptionConnection(factory, "secret");
+			Create(factory, subscriptionId, "old");
+
+			Task.Run(() => IsilonRPSetting.CreateFileShareService(factory, subscriptionId).DeleteSharedFolder(subscriptionId, "old")).Wait();
+
+			string path = "ifs/" + subscriptionId + "/old";
+			Assert.DoesNotContain(path, _cluster.Directories);
+			Assert.DoesNotContain(_cluster.Quotas, q => (string)q["path"] == path);
+			Assert.Contains("ifs/" + subscriptionId, _cluster.Directories);
+		}
+
+		[Fact]
 		public void ConnectionWithWrongPassword_IsRefused()
 		{
 			var factory = Factory();
