@@ -8,10 +8,14 @@ using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.Data.Quota;
 using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+using SelbeLix.Operations.Common;
+using SelbeLix.Operations.Persistence.Sql;
+using SelbeLix.Operations.Persistence.Sql.DataModel;
 using Xunit;
 
 namespace SelbeLix.Tests
@@ -169,6 +173,120 @@ namespace SelbeLix.Tests
 
                 // Soft-deleted again, so the other tests' active subscription counts don't see it.
                 repo.Subscriptions.Single(s => s.SubscriptionId == "sub-c").IsDeleted = true;
+                repo.SaveChanges();
+            }
+        }
+
+        [Fact]
+        public void Subscriptions_AndTheirFolders()
+        {
+            using (var repo = Repository())
+            {
+                // A subscription row without its vCenter folder and resource pool (stored soft-deleted,
+                // so the other tests' active subscription counts don't see it).
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-f", AdminId = "owner@f", IsDeleted = true });
+                repo.SaveChanges();
+                var subscriptions = new SubscriptionsRepository(repo);
+                subscriptions.UpdateSubscription(new Subscription { SubscriptionId = "sub-f", QuotaSettings = new List<QuotaSetting> { new QuotaSetting { Key = "RootFolderPathForVMFolders", Value = "DC1/vm/Tenants" } } });
+
+                // The update names both after the subscription's location (admin and id), under the plan's root folder path.
+                var sub = repo.GetSubscriptionData("sub-f");
+                Assert.Equal("owner@f:sub-f", sub.FolderName);
+                Assert.Equal("owner@f:sub-f", sub.ResourcePoolName);
+                Assert.Equal("DC1/vm/Tenants", sub.RootFolderPathForVMFolders);
+
+                // A folder set earlier is kept; an empty root folder path in the plan clears it.
+                ((SubscriptionData)sub).FolderName = "Tenant F";
+                repo.SaveChanges();
+                subscriptions.UpdateSubscription(new Subscription { SubscriptionId = "sub-f", QuotaSettings = new List<QuotaSetting> { new QuotaSetting { Key = "RootFolderPathForVMFolders", Value = "" } } });
+            }
+            using (var repo = (VConnectDataContext)new VConnectRepositoryFactory(DbSetting).Create())
+            {
+                var sub = repo.GetSubscriptionData("sub-f");
+                Assert.Equal("Tenant F", sub.FolderName);
+                Assert.Null(sub.RootFolderPathForVMFolders);
+            }
+        }
+
+        [Fact]
+        public void DeploymentRequests_AndApprovals()
+        {
+            long approvedId, deniedId;
+            using (var repo = Repository())
+            {
+                // Two requests wait for approval; the subscription's approval definition is set, then changed (one row).
+                // (The subscription is stored soft-deleted, so the other tests' active subscription counts don't see it.)
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-dr", IsDeleted = true });
+                var approved = new DeploymentRequestData { Name = "web", DeploymentTemplateJson = "{}", SubscriptionId = "sub-dr", Type = RequestType.DeploymentRequest, CreatedBy = "user@dr", CreatedDateTime = DateTime.UtcNow, Status = DeploymentRequestStatus.WaitingForApproval };
+                var denied = new DeploymentRequestData { Name = "db", DeploymentTemplateJson = "{}", SubscriptionId = "sub-dr", Type = RequestType.DeploymentRequest, CreatedBy = "user@dr", CreatedDateTime = DateTime.UtcNow, Status = DeploymentRequestStatus.WaitingForApproval };
+                repo.DeploymentRequests.Add(approved);
+                repo.DeploymentRequests.Add(denied);
+                repo.UpdateOrAddSubscriptionRequestDefinition("sub-dr", "MachineRequest", 5);
+                repo.UpdateOrAddSubscriptionRequestDefinition("sub-dr", "MachineRequest", 7);
+
+                // Each request is linked to its approval workflow and request form.
+                repo.DeploymentRequestWorkflows.Add(new DeploymentRequestWorkflow { DeploymentRequestId = approved.Id, RequestWorkflowInstanceId = Guid.NewGuid(), RequestFormId = 41 });
+                repo.DeploymentRequestWorkflows.Add(new DeploymentRequestWorkflow { DeploymentRequestId = denied.Id, RequestWorkflowInstanceId = Guid.NewGuid(), RequestFormId = 42 });
+                repo.SaveChanges();
+                Assert.Equal(DeploymentRequestStatus.WaitingForApproval, repo.DeploymentRequests.Single(r => r.Id == approved.Id).Status);
+
+                // The approvers' answers, as the approve and deny calls store them.
+                approved.Status = DeploymentRequestStatus.Approved;
+                denied.Status = DeploymentRequestStatus.Denied;
+                repo.SaveChanges();
+                approvedId = approved.Id;
+                deniedId = denied.Id;
+
+                // A VM ordered for approval waits in PendingApproval.
+                var vm = repo.AddApprovalVMConfig("sub-dr", new CreateVMConfigInput { VMName = "vm-dr", ComputeInstanceId = repo.ComputeInstances.First().Id, ConnectionId = 9, ConnectionType = ConnectionTypeEnum.VCenter, TemplateParamValues = new ParameterValues() }, "user@dr");
+                Assert.Equal(ResourceConfigOperationStatus.PendingApproval, vm.OperationStatus);
+                Assert.Equal(ResourceConfigState.PendingApproval, vm.CurrentState);
+            }
+            using (var repo = (VConnectDataContext)new VConnectRepositoryFactory(DbSetting).Create())
+            {
+                Assert.Equal(7, repo.GetSubscriptionRequestDefinitions("sub-dr").Single().RequestDefinitionId);
+                // A request form leads back to its request, whose status reads back by name.
+                var form = repo.GetDeploymentRequestWorkFlow(41);
+                Assert.Equal(approvedId, form.DeploymentRequestId);
+                Assert.Equal("Approved", repo.DeploymentRequests.Single(r => r.Id == form.DeploymentRequestId).StatusString);
+                Assert.Equal(deniedId, repo.GetDeploymentRequestWorkFlow(42).DeploymentRequestId);
+                Assert.Equal(DeploymentRequestStatus.Denied, repo.DeploymentRequests.Single(r => r.Id == deniedId).Status);
+                Assert.Null(repo.GetDeploymentRequestWorkFlow(43));
+            }
+        }
+
+        [Fact]
+        public void UsageRecords()
+        {
+            var now = DateTime.UtcNow.Date;
+            using (var repo = Repository())
+            {
+                // Records older than the retention (the seeded 60 days) are purged; newer ones stay.
+                repo.AddUsageRecords(new[]
+                {
+                    new UsageRecordData { ResourceId = "vm-u", SubscriptionId = "sub-u", ServiceType = "VM", StartTime = now.AddDays(-90), EndTime = now.AddDays(-90).AddHours(1) },
+                    new UsageRecordData { ResourceId = "vm-u", SubscriptionId = "sub-u", ServiceType = "VM", StartTime = now.AddDays(-1), EndTime = now.AddDays(-1).AddHours(1) },
+                });
+                repo.PurgeUsageRecords();
+            }
+            using (var repo = (VConnectDataContext)new VConnectRepositoryFactory(DbSetting).Create())
+            {
+                Assert.Equal(now.AddDays(-1), repo.UsageRecords.Single(u => u.SubscriptionId == "sub-u").StartTime);
+
+                // One record per resource, subscription and hour: the same hour again is refused.
+                Assert.Throws<System.Data.Entity.Infrastructure.DbUpdateException>(() => repo.AddUsageRecord(new UsageRecordData { ResourceId = "vm-u", SubscriptionId = "sub-u", ServiceType = "VM", StartTime = now.AddDays(-1), EndTime = now.AddDays(-1).AddHours(1) }));
+            }
+            using (var repo = (VConnectDataContext)new VConnectRepositoryFactory(DbSetting).Create())
+            {
+                // Billing resumes from the earliest hour processed among the subscriptions not deleted.
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-u1", LastProcessedUsageTime = now.AddHours(-5) });
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-u2", LastProcessedUsageTime = now.AddHours(-2) });
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-u3", LastProcessedUsageTime = now.AddHours(-9), IsDeleted = true });
+                repo.SaveChanges();
+                Assert.Equal(now.AddHours(-5), repo.GetLastProcessedBillingUsageTime());
+
+                // Soft-deleted again, so the other tests' active subscription counts don't see them.
+                foreach (var s in repo.Subscriptions.Where(s => s.SubscriptionId.StartsWith("sub-u")).ToList()) s.IsDeleted = true;
                 repo.SaveChanges();
             }
         }
