@@ -228,7 +228,8 @@ namespace SelbeLix.Tests
                 repo.DeploymentRequestWorkflows.Add(new DeploymentRequestWorkflow { DeploymentRequestId = approved.Id, RequestWorkflowInstanceId = Guid.NewGuid(), RequestFormId = 41 });
                 repo.DeploymentRequestWorkflows.Add(new DeploymentRequestWorkflow { DeploymentRequestId = denied.Id, RequestWorkflowInstanceId = Guid.NewGuid(), RequestFormId = 42 });
                 repo.SaveChanges();
-                Assert.Equal(DeploymentRequestStatus.WaitingForApproval, repo.DeploymentRequests.Single(r => r.Id == approved.Id).Status);
+                using (var other = (VConnectDataContext)new VConnectRepositoryFactory(DbSetting).Create())
+                    Assert.Equal(DeploymentRequestStatus.WaitingForApproval, other.DeploymentRequests.Single(r => r.Id == approved.Id).Status);
 
                 // The approvers' answers, as the approve and deny calls store them.
                 approved.Status = DeploymentRequestStatus.Approved;
