@@ -10,20 +10,33 @@ PGPASSWORD=selbelix psql -h 127.0.0.1 -U selbelix -d postgres -tAc "SELECT 1 FRO
     PGPASSWORD=selbelix psql -h 127.0.0.1 -U selbelix -d postgres -qc "CREATE DATABASE selbelix_vconnect"
 [ -f "$app/bin/SelbeLix.WAP.VConnect.Api.dll" ] || (cd "$root" && dotnet build "$app" -v q -clp:NoSummary)
 bash "$root/.ci/sqlserver"
-cat > /etc/nginx/conf.d/selbelix-vconnect-api.conf <<CONF
-server {
-    listen 127.0.0.1:8050;
-    root $app;
-    location / {
-        fastcgi_pass 127.0.0.1:9050;
-        include /etc/nginx/fastcgi_params;
-        fastcgi_param PATH_INFO "";
-        fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+run=/tmp/selbelix-vconnect-api
+mkdir -p "$run"
+[ -f "$run/nginx.pid" ] && kill "$(cat "$run/nginx.pid")" 2>/dev/null || true
+command -v fastcgi-mono-server4 >/dev/null && command -v nginx >/dev/null ||
+    { apt-get update -qq && apt-get install -y -qq mono-fastcgi-server4 nginx-light; }
+cat > "$run/nginx.conf" <<CONF
+daemon on;
+pid $run/nginx.pid;
+error_log $run/nginx-error.log;
+events {}
+http {
+    access_log $run/nginx-access.log;
+    client_body_temp_path $run/body;
+    fastcgi_temp_path $run/fastcgi-temp;
+    server {
+        listen 127.0.0.1:8050;
+        root $app;
+        location / {
+            fastcgi_pass 127.0.0.1:9050;
+            include /etc/nginx/fastcgi_params;
+            fastcgi_param PATH_INFO "";
+            fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+        }
     }
 }
 CONF
-nginx -t -q
-if pgrep -x nginx >/dev/null; then nginx -s reload; else nginx; fi
+nginx -c "$run/nginx.conf"
 pidfile=/tmp/selbelix-vconnect-api.pid
 [ -f "$pidfile" ] && kill "$(cat "$pidfile")" 2>/dev/null || true
 MONO_EVENTLOG_TYPE=local:/tmp/selbelix-vconnect-eventlog MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:9050 \
