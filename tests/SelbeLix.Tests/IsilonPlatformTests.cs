@@ -38,15 +38,7 @@ namespace SelbeLix.Tests
 			lock (Lock)
 			{
 				if (_factory != null) return _factory;
-#pragma warning disable 618
-				Database.DefaultConnectionFactory = new EntityFramework.PostgreSQL.PgConnectionFactory();
-#pragma warning restore 618
-				var factory = new VConnectRepositoryFactory(DbSetting);
-				try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
-				using (var repo = (VConnectDataContext)factory.Create()) repo.Database.Delete();
-				var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(IsilonPlatformTests).Assembly };
-				config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(DbSetting), "System.Data.SqlClient");
-				new DbMigrator(config).Update();
+				var factory = VConnectTestDatabase.Create(DbSetting);
 				_cluster = new IsilonStandIn(18591, "isiadmin", "secret");
 				return _factory = factory;
 			}

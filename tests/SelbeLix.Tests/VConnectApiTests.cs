@@ -38,15 +38,7 @@ namespace SelbeLix.Tests
 
         static VConnectRepositoryFactory Factory()
         {
-#pragma warning disable 618
-            Database.DefaultConnectionFactory = new EntityFramework.PostgreSQL.PgConnectionFactory();
-#pragma warning restore 618
-            try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
-            var factory = new VConnectRepositoryFactory(DbSetting);
-            using (var repo = (VConnectDataContext)factory.Create()) repo.Database.Delete();
-            var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(VConnectApiTests).Assembly };
-            config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(DbSetting), "System.Data.SqlClient");
-            new DbMigrator(config).Update();
+            var factory = VConnectTestDatabase.Create(DbSetting);
             return factory;
         }
 

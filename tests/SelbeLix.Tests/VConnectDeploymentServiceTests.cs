@@ -34,15 +34,7 @@ namespace SelbeLix.Tests
 
         static VConnectRepositoryFactory Factory()
         {
-#pragma warning disable 618
-            Database.DefaultConnectionFactory = new EntityFramework.PostgreSQL.PgConnectionFactory();
-#pragma warning restore 618
-            var factory = new VConnectRepositoryFactory(DbSetting);
-            try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
-            using (var repo = (VConnectDataContext)factory.Create()) repo.Database.Delete();
-            var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(VConnectDeploymentServiceTests).Assembly };
-            config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(DbSetting), "System.Data.SqlClient");
-            new DbMigrator(config).Update();
+            var factory = VConnectTestDatabase.Create(DbSetting);
             return factory;
         }
 

@@ -40,12 +40,7 @@ namespace SelbeLix.Tests
             var factory = new VConnectRepositoryFactory(DbSetting);
             if (!_created)
             {
-                try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
-                using (var repo = (VConnectDataContext)factory.Create()) repo.Database.Delete();
-                // Same schema set-up as VConnectDataTests: EF's automatic migration from the model.
-                var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(VConnectEngineTests).Assembly };
-                config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(DbSetting), "System.Data.SqlClient");
-                new DbMigrator(config).Update();
+                VConnectTestDatabase.Create(DbSetting);
                 _created = true;
             }
             return factory;

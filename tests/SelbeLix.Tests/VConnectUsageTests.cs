@@ -30,11 +30,7 @@ namespace SelbeLix.Tests
             var factory = new VConnectRepositoryFactory(DbSetting);
             if (!_created)
             {
-                try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
-                using (var repo = (VConnectDataContext)factory.Create()) repo.Database.Delete();
-                var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(VConnectUsageTests).Assembly };
-                config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(DbSetting), "System.Data.SqlClient");
-                new DbMigrator(config).Update();
+                VConnectTestDatabase.Create(DbSetting);
                 _created = true;
             }
             return factory;

@@ -1,0 +1,30 @@
+using System;
+using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Migrations;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.Common;
+
+namespace SelbeLix.Tests
+{
+    // A fresh vConnect database for one test class: dropped, then its schema made from the model by EF's
+    // automatic migration (as VConnectDataTests does); returns the factory on it.
+    internal static class VConnectTestDatabase
+    {
+        public static VConnectRepositoryFactory Create(DatabaseSetting setting)
+        {
+#pragma warning disable 618
+            Database.DefaultConnectionFactory = new EntityFramework.PostgreSQL.PgConnectionFactory();
+#pragma warning restore 618
+            try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
+            var factory = new VConnectRepositoryFactory(setting);
+            using (var repo = (VConnectDataContext)factory.Create()) repo.Database.Delete();
+            var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(VConnectTestDatabase).Assembly };
+            config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(setting), "System.Data.SqlClient");
+            new DbMigrator(config).Update();
+            return factory;
+        }
+    }
+}
