@@ -4,7 +4,9 @@
 // root shares one in-memory store of entity sets. AddObject/AddRelatedObject/UpdateObject/DeleteObject/
 // AddLink queue changes, SaveChanges applies them to the store, CreateQuery<T> queries what it holds.
 // The store's service takes the account (credentials) that first saved to it; a request with other
-// credentials is refused with 401, as the server would refuse a wrong login.
+// credentials is refused with 401, as the server would refuse a wrong login. Playing the server's part,
+// SaveChanges gives a new entity with an empty Guid ID a new one and, on a service with a Jobs set
+// (VMM), records each change as a completed job under the response's x-ms-request-id.
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Services.Common;
@@ -142,18 +144,67 @@ namespace System.Data.Services.Client
                     if (!_sets.TryGetValue(change.Set, out set))
                         _sets[change.Set] = set = new List<object>();
                     if (change.Kind == ChangeKind.Add)
+                    {
+                        GiveKey(change.Entity);
                         set.Add(change.Entity);
+                    }
                     else if (change.Kind == ChangeKind.Delete)
                         set.Remove(change.Entity);
                     else if (change.Kind == ChangeKind.Link)
                         Link(change.Entity, change.Property, change.Target);
                 }
                 var response = new OperationResponse(change.Kind == ChangeKind.Add ? 201 : 204);
-                response.Headers["x-ms-request-id"] = Guid.NewGuid().ToString();
+                Guid requestId = Guid.NewGuid();
+                response.Headers["x-ms-request-id"] = requestId.ToString();
+                RecordJob(requestId, change);
                 responses.Add(response);
             }
             _changes.Clear();
             return new DataServiceResponse(responses);
+        }
+
+        // The server keys a new entity: an empty Guid ID gets a new one, as a created VM gets its id.
+        private static void GiveKey(object entity)
+        {
+            PropertyInfo id = entity.GetType().GetProperty("ID");
+            if (id != null && id.PropertyType == typeof(Guid) && id.CanWrite && (Guid)id.GetValue(entity, null) == Guid.Empty)
+                id.SetValue(entity, Guid.NewGuid(), null);
+        }
+
+        // A service with a Jobs set (VMM) tracks each change as a job named by the request id. Here
+        // the change is applied at once, so the job is recorded as completed on the entity's stamp.
+        private void RecordJob(Guid requestId, Change change)
+        {
+            PropertyInfo jobs = GetType().GetProperty("Jobs");
+            if (jobs == null || !jobs.PropertyType.IsGenericType)
+                return;
+            Type jobType = jobs.PropertyType.GetGenericArguments()[0];
+            object job = Activator.CreateInstance(jobType);
+            SetIfPresent(job, "ID", requestId);
+            PropertyInfo stamp = change.Entity.GetType().GetProperty("StampId");
+            if (stamp != null)
+                SetIfPresent(job, "StampId", stamp.GetValue(change.Entity, null));
+            SetIfPresent(job, "Name", change.Kind + " " + change.Entity.GetType().Name);
+            SetIfPresent(job, "Status", "Completed");
+            SetIfPresent(job, "IsCompleted", true);
+            SetIfPresent(job, "EndTime", DateTime.UtcNow);
+            // OData complex values (the job's error info) always come back, empty when nothing went wrong.
+            foreach (PropertyInfo complex in jobType.GetProperties().Where(p => p.CanWrite && p.PropertyType.IsClass && p.PropertyType != typeof(string) && p.PropertyType.GetConstructor(Type.EmptyTypes) != null))
+                complex.SetValue(job, Activator.CreateInstance(complex.PropertyType), null);
+            lock (_sets)
+            {
+                List<object> set;
+                if (!_sets.TryGetValue(jobs.Name, out set))
+                    _sets[jobs.Name] = set = new List<object>();
+                set.Add(job);
+            }
+        }
+
+        private static void SetIfPresent(object entity, string name, object value)
+        {
+            PropertyInfo property = entity.GetType().GetProperty(name);
+            if (property != null && property.CanWrite && value != null)
+                property.SetValue(entity, value, null);
         }
 
         private void Authenticate(bool isSaving)

@@ -131,6 +131,71 @@ namespace SelbeLix.Tests
 		}
 
 		[Fact]
+		public void DeployTemplate_RunByTheDeploymentService_CreatesTheVmInVmm()
+		{
+			var factory = Factory();
+			string url = "http://127.0.0.1:8090/" + Guid.NewGuid().ToString("N") + "/vmm";
+			string subscriptionId = Guid.NewGuid().ToString();
+			Guid stampId = Guid.NewGuid(), vmmTemplateId = Guid.NewGuid();
+			// VMM holds a public Windows template on the stamp and the tenant's user role; the new VM gets its
+			// id from the stand-in, and its job, completed at once, is found by the request id.
+			var vmm = new VMM(new Uri(url)) { Credentials = new NetworkCredential("spfadmin", "secret") };
+			vmm.AddToVMTemplates(new VMTemplate { ID = vmmTemplateId, StampId = stampId, Name = "win2019", Accessibility = "Public", Enabled = true, IsCustomizable = true, OSType = "Windows" });
+			vmm.AddObject("UserRoles", new UserRole { ID = Guid.Parse(subscriptionId), Name = "tenant" });
+			vmm.SaveChanges();
+
+			int vmConfigId;
+			var repository = new SqlOperationsRepository(factory);
+			long deploymentId;
+			using (var repo = (VConnectDataContext)factory.Create())
+			{
+				var connection = AddConnection(repo, url, stampId);
+				repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = subscriptionId, SubscriptionName = "Spf", AdminId = "tenant@example.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+				repo.SaveChanges();
+				var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small-" + Guid.NewGuid().ToString("N"), Category = "General", CPUCores = 2, MemoryMB = 2048, IsEnabled = true });
+				var values = new ParameterValues();
+				values.Values.Add(new SelbeLix.WAP.Common.ParamVal { Name = "VmName", Value = "spf-app01" });
+				values.Values.Add(new SelbeLix.WAP.Common.ParamVal { Name = "SourceTemplateId", Value = vmmTemplateId.ToString() });
+				values.Values.Add(new SelbeLix.WAP.Common.ParamVal { Name = "Password", Value = "P@ssw0rd" });
+				var vm = (VMConfigData)repo.AddVMConfig(subscriptionId, new CreateVMConfigInput { VMName = "spf-app01", ComputeInstanceId = size.Id, ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.SpfVmCloud, TemplateParamValues = values }, null, "tenant@example.test");
+				repo.SaveChanges();
+				vmConfigId = vm.Id;
+				var template = new DeploySpfVmTemplate("spf-app01", 0, connection.ConnectionId, vmConfigId, subscriptionId, "tenant@example.test", null, true);
+				deploymentId = repository.Add(template.GetDeploymentData()).DeploymentId;
+			}
+
+			var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
+			var service = new DeploymentService("agent-spf-deploy", repository, new SpfProviders(factory), settings, 2);
+			service.Initialize();
+			service.Start();
+			try
+			{
+				var watch = Stopwatch.StartNew();
+				while (watch.Elapsed < TimeSpan.FromSeconds(90) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error)
+					Thread.Sleep(500);
+			}
+			finally
+			{
+				service.Stop();
+			}
+
+			var deployment = repository.GetDeployment(deploymentId);
+			var created = vmm.VirtualMachines.Where(v => v.StampId == stampId).ToList().Single();
+			using (var repo = (VConnectDataContext)factory.Create())
+			{
+				var vm = repo.VMConfigDatas.Single(v => v.Id == vmConfigId);
+				Assert.Equal("spf-app01", created.Name);
+				Assert.Equal((byte?)2, created.CPUCount);
+				Assert.Equal(2048, created.Memory);
+				Assert.Equal(created.ID.ToString(), vm.UniqueId);
+				Assert.Equal(ResourceConfigState.Created, vm.CurrentState);
+				Assert.StartsWith("Success. Job 'Add VirtualMachine' Status: Completed.", vm.LastOperationMessage);
+				// The next step attaches the subnet by a PowerShell script on the SPF host; the PowerShell stand-in runs none.
+				Assert.Contains("No output from execution of script OnAttachVmSubnet", deployment.Message);
+			}
+		}
+
+		[Fact]
 		public void ConnectionWithWrongCredentials_IsRefused()
 		{
 			// The SPF server at this address is set up by its admin account with one stamp and cloud.
