@@ -383,6 +383,42 @@ namespace SelbeLix.Tests
             }
         }
 
+        // Usage and history: the tenant downloads a month of the subscription's stored daily usage as CSV.
+        [Fact]
+        public void TenantUsageHistoryDownloadsTheMonthsDailyUsageAsCsv()
+        {
+            Assert.Null(RpDatabase.Value);
+            const string sub = "3c9e1f20-5a7b-4d2e-8f61-0b4c7d9e2a15";
+            var month = new DateTime(2026, 10, 1);
+            using (var db = RpDb())
+            {
+                var profile = db.ListPricingProfileData().Single(p => p.ProfileName == "default");
+                db.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.SubscriptionData { SubscriptionId = sub, PlanName = "RP usage plan", AdminId = "ivo@rp.test", PricingProfileId = profile.Id });
+                db.AddBillingDailyRecord(new BillingDailyData(sub, "rpprov", "vm", "vm-rp-1", "rp-cpu", month.AddDays(2), month.AddDays(3))
+                { Count = 1, Units = 8, Cost = 4.5m, BillableUnits = 8, BillableCost = 4.5m, MeteredResourceDisplayName = "RP cpu hours", Properties = new System.Collections.Generic.Dictionary<string, string> { { "Name", "rp-vm" } }, CreatedTime = DateTime.UtcNow });
+                db.SaveChanges();
+            }
+            using (new BillingApiOnLocalhost(RpDatabaseName))
+            {
+                // The web host also carries the request's HttpContext over the provider's awaits (its synchronization context;
+                // with the execution context not flowed, which on Mono would reset HttpContext.Current after each await).
+                System.Web.HttpContext.Current = new System.Web.HttpContext(new CallerRequest("ivo@rp.test"));
+                SynchronizationContext.SetSynchronizationContext(new RequestSynchronizationContext(System.Web.HttpContext.Current));
+                try
+                {
+                    var request = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/subscriptions/" + sub + "/providers/SelbeLix.Billing/invoices/0/DownloadUsageHistory?startDate=2026-10-01");
+                    request.Headers.Add("x-ms-client-principal-name", "ivo@rp.test");
+                    HttpResponseMessage response;
+                    using (ExecutionContext.SuppressFlow()) response = HostAsConfigured().SendAsync(request).Result;
+                    var csv = Ok(response);
+                    Assert.Equal("text/csv", response.Content.Headers.ContentType.MediaType);
+                    Assert.Contains("RP cpu hours", csv);
+                    Assert.Contains("4.5", csv);
+                }
+                finally { System.Web.HttpContext.Current = null; SynchronizationContext.SetSynchronizationContext(null); }
+            }
+        }
+
         // Invoices and payment: the billing API served as the README says (.ci/serve-billing-api) on the provider's configured
         // endpoint, so that it stores the Stripe secret key encrypted with its SettingsPassphrase and reads it back. The tenant
         // pays through the provider; the Stripe stand-in declines the charge, and the invoice is left unpaid (marked failed).
@@ -469,6 +505,18 @@ namespace SelbeLix.Tests
                     Created = DateTime.UtcNow, LastUpdated = DateTime.UtcNow, SignupDate = DateTime.UtcNow, CreatedBy = "Tenant", LastUpdatedBy = "Tenant" });
                 db.SaveChanges();
             }
+        }
+
+        private sealed class RequestSynchronizationContext : SynchronizationContext
+        {
+            private readonly System.Web.HttpContext context;
+            public RequestSynchronizationContext(System.Web.HttpContext context) { this.context = context; }
+            public override void Post(SendOrPostCallback callback, object state) => ThreadPool.QueueUserWorkItem(_ =>
+            {
+                SetSynchronizationContext(this);
+                System.Web.HttpContext.Current = context;
+                using (ExecutionContext.SuppressFlow()) callback(state);
+            });
         }
 
         private sealed class CallerRequest : System.Web.Hosting.SimpleWorkerRequest
