@@ -400,24 +400,61 @@ namespace SelbeLix.Tests
             }
             using (new BillingApiOnLocalhost(RpDatabaseName))
             {
-                // The web host also carries the request's HttpContext over the provider's awaits (its synchronization context;
-                // with the execution context not flowed, which on Mono would reset HttpContext.Current after each await).
-                System.Web.HttpContext.Current = new System.Web.HttpContext(new CallerRequest("ivo@rp.test"));
-                SynchronizationContext.SetSynchronizationContext(new RequestSynchronizationContext(System.Web.HttpContext.Current));
-                try
-                {
-                    var request = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/subscriptions/" + sub + "/providers/SelbeLix.Billing/invoices/0/DownloadUsageHistory?startDate=2026-10-01");
-                    request.Headers.Add("x-ms-client-principal-name", "ivo@rp.test");
-                    HttpResponseMessage response;
-                    using (ExecutionContext.SuppressFlow()) response = HostAsConfigured().SendAsync(request).Result;
-                    var csv = Ok(response);
-                    Assert.Equal("text/csv", response.Content.Headers.ContentType.MediaType);
-                    Assert.Contains("RP cpu hours", csv);
-                    Assert.Contains("4.5", csv);
-                }
-                finally { System.Web.HttpContext.Current = null; SynchronizationContext.SetSynchronizationContext(null); }
+                var response = SendAs("ivo@rp.test", new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/subscriptions/" + sub + "/providers/SelbeLix.Billing/invoices/0/DownloadUsageHistory?startDate=2026-10-01"));
+                var csv = Ok(response);
+                Assert.Equal("text/csv", response.Content.Headers.ContentType.MediaType);
+                Assert.Contains("RP cpu hours", csv);
+                Assert.Contains("4.5", csv);
             }
         }
+
+        // CSP: the tenant signs up a CSP customer, the admin lists the Partner Center offers, the tenant buys one.
+        [Fact]
+        public void TenantBuysACspOfferTheAdminListsFromPartnerCenter()
+        {
+            Assert.Null(CspDatabase.Value);
+            const string sub = "5e1a7c42-9b3d-4f60-a2c8-6d0e4b1f3a97";
+            using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + CspDatabaseName + ";User ID=selbelix;Password=selbelix"))
+            {
+                db.Add(new SelbeLix.WAP.Billing.Persistence.Sql.Data.SubscriptionData { SubscriptionId = sub, PlanName = "RP csp plan", AdminId = "kai@rp.test" });
+                db.SaveChanges();
+            }
+            var tenant = "http://127.0.0.1/subscriptions/" + sub + "/providers/SelbeLix.Billing/locations/local/Csp/";
+            using (new BillingApiOnLocalhost(CspDatabaseName))
+            {
+                Ok(SendAs("kai@rp.test", new HttpRequestMessage(HttpMethod.Post, tenant + "createCspCustomerProfile") { Content = Json(new CspCustomerIn
+                    { SubscriptionId = sub, CompanyName = "Kai Ltd", Domain = "kailtd", FirstName = "Kai", LastName = "Sato", Email = "kai@rp.test", City = "Osaka", Country = "JP" }) }));
+                Assert.Contains("Office Rp", Ok(HostAsConfigured().GetAsync(Admin + "csp").Result));
+
+                var order = new SelbeLix.AzureStack.Billing.Extension.DataModels.PurchaseLicenseModel { CspEnabledSubscriptions = new System.Collections.Generic.List<string> { sub },
+                    CspOrderIn = new CspOrderIn { LineItems = { new CspOrderLineItemIn { LineItemNumber = 0, OfferId = "offer-rp-1", FriendlyName = "Office for Kai", Quantity = 2 } } } };
+                Assert.Contains("Office for Kai", Ok(SendAs("kai@rp.test", new HttpRequestMessage(HttpMethod.Put, tenant + "cspOffers/offer-rp-1/purchase") { Content = Json(order) })));
+            }
+        }
+
+        // A billing database with CSP set up (the billing API's Csp settings) and an offer in the Partner Center stand-in's account.
+        private const string CspDatabaseName = "selbelix_test_azurestackrp_csp";
+        private static readonly Lazy<string> CspDatabase = new Lazy<string>(() =>
+        {
+            string error;
+            if (!BillingTestDatabase.Create(CspDatabaseName, out error)) return error ?? "not initialized";
+            const string appId = "app-rp-csp";
+            using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + CspDatabaseName + ";User ID=selbelix;Password=selbelix"))
+            {
+                foreach (var setting in new System.Collections.Generic.Dictionary<string, string> { { "AuthenticationAuthorityEndpoint", "http://127.0.0.1:30091/" }, { "AuthenticationApplicationId", appId },
+                    { "ApplicationSecret", "secret" }, { "Domain", "partner.rp.test" }, { "DefaultAuthenticationType", "App" }, { "Market", "US" } })
+                    db.AddOrUpdateAppSetting(new SelbeLix.WAP.Billing.Common.DataContracts.AppSettingInfo { Group = "Csp", Key = setting.Key, Value = setting.Value, LastUpdatedTime = DateTime.UtcNow });
+                db.SaveChanges();
+            }
+            Microsoft.Store.PartnerCenter.PartnerAccount.For(appId).AddOffer("US", new Microsoft.Store.PartnerCenter.Models.Offers.Offer
+            {
+                Id = "offer-rp-1", Name = "Office Rp", Country = "US", IsAvailableForPurchase = true, MinimumQuantity = 1, MaximumQuantity = 10,
+                Uri = new Uri("http://127.0.0.1/offers/offer-rp-1"), Category = new Microsoft.Store.PartnerCenter.Models.Offers.OfferCategory { Id = "cat", Name = "Office" },
+                Product = new Microsoft.Store.PartnerCenter.Models.Offers.Product { Id = "prod", Name = "Office" },
+                Links = new Microsoft.Store.PartnerCenter.Models.Offers.OfferLinks { LearnMore = new Microsoft.Store.PartnerCenter.Models.Link(new Uri("http://127.0.0.1/learn/offer-rp-1")) }
+            });
+            return null;
+        });
 
         // Invoices and payment: the billing API served as the README says (.ci/serve-billing-api) on the provider's configured
         // endpoint, so that it stores the Stripe secret key encrypted with its SettingsPassphrase and reads it back. The tenant
@@ -505,6 +542,21 @@ namespace SelbeLix.Tests
                     Created = DateTime.UtcNow, LastUpdated = DateTime.UtcNow, SignupDate = DateTime.UtcNow, CreatedBy = "Tenant", LastUpdatedBy = "Tenant" });
                 db.SaveChanges();
             }
+        }
+
+        // A tenant request as the web host serves it: the request's HttpContext carries the caller's header, and the host's
+        // synchronization context carries that HttpContext over the providers' awaits (with the execution context not flowed,
+        // which on Mono would reset HttpContext.Current after each await).
+        private static HttpResponseMessage SendAs(string caller, HttpRequestMessage request)
+        {
+            request.Headers.Add("x-ms-client-principal-name", caller);
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new CallerRequest(caller));
+            SynchronizationContext.SetSynchronizationContext(new RequestSynchronizationContext(System.Web.HttpContext.Current));
+            try
+            {
+                using (ExecutionContext.SuppressFlow()) return HostAsConfigured().SendAsync(request).Result;
+            }
+            finally { System.Web.HttpContext.Current = null; SynchronizationContext.SetSynchronizationContext(null); }
         }
 
         private sealed class RequestSynchronizationContext : SynchronizationContext
