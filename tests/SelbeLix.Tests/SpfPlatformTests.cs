@@ -59,6 +59,25 @@ namespace SelbeLix.Tests
 			public IOperationsProvider GetOperationProvider(string providerName) { return new SpfVmCloudOperationsProvider(_factory, ServerInfoFactory.GetInstance(_factory)); }
 		}
 
+		// Runs the queued deployments on a DeploymentService over the SPF provider until this one ends or the time is up.
+		static void RunDeployments(SqlOperationsRepository repository, VConnectRepositoryFactory factory, long deploymentId, int seconds)
+		{
+			var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
+			var service = new DeploymentService("agent-spf", repository, new SpfProviders(factory), settings, 2);
+			service.Initialize();
+			service.Start();
+			try
+			{
+				var watch = Stopwatch.StartNew();
+				while (watch.Elapsed < TimeSpan.FromSeconds(seconds) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error)
+					Thread.Sleep(500);
+			}
+			finally
+			{
+				service.Stop();
+			}
+		}
+
 		static PlatformConnectionData AddConnection(VConnectDataContext repo, string url, Guid stampId)
 		{
 			var connection = new PlatformConnectionData { ConnectionName = "spf-" + Guid.NewGuid().ToString("N"), ConnectionType = ConnectionTypeEnum.SpfVmCloud };
@@ -104,20 +123,7 @@ namespace SelbeLix.Tests
 				deploymentId = repository.Add(template.GetDeploymentData()).DeploymentId;
 			}
 
-			var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
-			var service = new DeploymentService("agent-spf", repository, new SpfProviders(factory), settings, 2);
-			service.Initialize();
-			service.Start();
-			try
-			{
-				var watch = Stopwatch.StartNew();
-				while (watch.Elapsed < TimeSpan.FromSeconds(60) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error)
-					Thread.Sleep(500);
-			}
-			finally
-			{
-				service.Stop();
-			}
+			RunDeployments(repository, factory, deploymentId, 60);
 
 			var deployment = repository.GetDeployment(deploymentId);
 			Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
@@ -164,20 +170,7 @@ namespace SelbeLix.Tests
 				deploymentId = repository.Add(template.GetDeploymentData()).DeploymentId;
 			}
 
-			var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
-			var service = new DeploymentService("agent-spf-deploy", repository, new SpfProviders(factory), settings, 2);
-			service.Initialize();
-			service.Start();
-			try
-			{
-				var watch = Stopwatch.StartNew();
-				while (watch.Elapsed < TimeSpan.FromSeconds(90) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error)
-					Thread.Sleep(500);
-			}
-			finally
-			{
-				service.Stop();
-			}
+			RunDeployments(repository, factory, deploymentId, 90);
 
 			var deployment = repository.GetDeployment(deploymentId);
 			var created = vmm.VirtualMachines.Where(v => v.StampId == stampId).ToList().Single();
