@@ -21,10 +21,10 @@ namespace SelbeLix.WAP.VConnect.Api.Engine.VMProvision
 
     public static class VMProvisionExtensions
     {
-        // VM config custom properties of the vCenter location (as VMwareVMLocation reads them).
-        public const string CUSTOM_PROP_VMPATH = "VMPathName";
-        public const string CUSTOM_PROP_FOLDERNAME = "FolderName";
-        public const string CUSTOM_PROP_ROOT_FOLDERPATHFORVMFOLDERS = "RootFolderPath";
+        // VM config custom properties of the vCenter location (the keys VMwareVMLocation reads).
+        public const string CUSTOM_PROP_VMPATH = VConnectConstants.VMPropertyVMPathName;
+        public const string CUSTOM_PROP_FOLDERNAME = VConnectConstants.VMPropertyParentFolder;
+        public const string CUSTOM_PROP_ROOT_FOLDERPATHFORVMFOLDERS = VConnectConstants.VMPropertyRootFolderPath;
 
         /// <summary>
         /// False when the setting is missing or unparsable, since TryParse leaves the default.
