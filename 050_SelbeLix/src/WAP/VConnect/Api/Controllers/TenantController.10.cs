@@ -13,7 +13,6 @@ using SelbeLix.WAP.VConnect.Common.Permissions;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Azure;
 using SelbeLix.WAP.VConnect.DataContracts.DataContracts.Azure;
-using SelbeLix.WAP.VConnect.DataContracts.Enums;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceGroups;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using SelbeLix.WAP.VConnect.DataContracts.UserGroups;

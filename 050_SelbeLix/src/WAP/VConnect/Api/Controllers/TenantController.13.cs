@@ -16,6 +16,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
     using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
     using SelbeLix.WAP.VConnect.DataContracts;
     using SelbeLix.WAP.VConnect.DataContracts.Azure;
+    using SelbeLix.WAP.VConnect.DataContracts.Deployments;
     using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
     using SelbeLix.WAP.VConnect.DataContracts.WorkFlowOperations;
     using SelbeLix.WAP.VConnect.Persistence.Sql.Repositories;

@@ -6,11 +6,11 @@ using System.Web;
 using System.Web.Hosting;
 using SelbeLix.Api;
 using SelbeLix.WAP.SpfClient;
+using SelbeLix.WAP.SpfClient.Common;
 using SelbeLix.WAP.Billing.Common;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
-using SelbeLix.WAP.VConnect.Api.Exceptions;
 using SelbeLix.WAP.VConnect.Api.License;
 using SelbeLix.WAP.VConnect.Api.Models;
 using SelbeLix.WAP.VConnect.Api.Service;
@@ -20,15 +20,12 @@ using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Azure;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
-using SelbeLix.WAP.VConnect.Operations;
-using SelbeLix.WAP.VConnect.Persistence.Sql.Entities;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Services;
 using Microsoft.WindowsAzure.Storage.Table;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Trisul.Workflows.Contracts.Models.RequestForm;
-using VCloud.Web.Api.Util;
 using SubscriptionConnectionInfoOut = SelbeLix.WAP.VConnect.ApiClient.DataContracts.SubscriptionConnectionInfoOut;
 
 

@@ -23,6 +23,7 @@ using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 using Task = System.Threading.Tasks.Task;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers

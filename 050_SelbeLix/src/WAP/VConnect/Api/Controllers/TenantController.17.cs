@@ -9,6 +9,7 @@ using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using SelbeLix.WAP.VConnect.DataContracts.Azure;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
+using TemplateDetailsLocalShare = SelbeLix.WAP.VConnect.DataContracts.TemplateDetails.LocalShareTemplateDetails;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.Service;

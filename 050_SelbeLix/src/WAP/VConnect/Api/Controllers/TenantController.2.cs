@@ -14,7 +14,6 @@ using SelbeLix.WAP.Common;
 using SelbeLix.WAP.Common.VConnect;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.License;
-using SelbeLix.WAP.VConnect.Api.ScriptExtensions;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.DataContracts;
@@ -28,7 +27,6 @@ using Trisul.Workflows.Contracts.Models.RequestForm;
 using Trisul.Workflows.Contracts.Models.RequestManagement;
 using Trisul.Workflows.Contracts.Models.Reporting;
 using Trisul.Workflows.RequestManagement.Data.Submission;
-using UserData = SelbeLix.WAP.VConnect.DataContracts.UserData;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
 {

@@ -30,6 +30,7 @@ using Microsoft.WindowsAzure;
 
 using System.Threading.Tasks;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
+using TemplateDetailsLocalShare = SelbeLix.WAP.VConnect.DataContracts.TemplateDetails.LocalShareTemplateDetails;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
 {

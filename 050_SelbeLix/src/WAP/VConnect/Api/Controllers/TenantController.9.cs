@@ -11,6 +11,7 @@ using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.DataContracts;
 using System.Collections.Generic;
 using SelbeLix.WAP.VConnect.DataContracts.Deployments;
+using SelbeLix.WAP.VConnect.DataContracts.ServiceRequests;
 using SelbeLix.WAP.VConnect.Api.License;
 using SelbeLix.WAP.VConnect.Common.Permissions;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
