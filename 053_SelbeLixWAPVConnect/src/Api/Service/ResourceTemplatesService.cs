@@ -11,6 +11,7 @@ using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.Operations.Common;
 using SelbeLix.WAP.VConnect.Common;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 
 namespace SelbeLix.WAP.VConnect.Api.Service
 {
@@ -247,7 +248,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
             switch (p)
             {
-                case ConnectionTypeEnum.AzureVirtualMachineModern:
+                case ConnectionTypeEnum.Azure:
                     return StringConstants.Azure;
                 case ConnectionTypeEnum.Aws:
                     return StringConstants.AWS;

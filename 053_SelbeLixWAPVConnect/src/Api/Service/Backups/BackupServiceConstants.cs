@@ -19,6 +19,29 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         public const string BackupSchedulesNotSupported = "Backup schedules are not supported on this connection.";
         public const string PlatformConnectionNotFound = "No platform connection found for subscription ";
         public const string PlatformConnectionTypeInvalid = "The platform connection type is not valid for backups.";
+
+        // Resource templates (ResourceTemplatesService): role types, setting keys and parameter types.
+        public const string TagResourceVM = "VM";
+        public const string TagResourceScript = "Script";
+        public const string TagResourceRunbook = "Runbook";
+        public const string KeyVmOsType = "VmOsType";
+        public const string KeyVmDiskArray = "VmDiskArray";
+        public const string KeyVirtualMachineTemplateId = "VirtualMachineTemplateId";
+        public const string KeyScriptId = "ScriptId";
+        public const string KeyRunbookTemplateId = "RunbookTemplateId";
+        public const string ParamValueVmOsTypeSuffix = "_VmSize";
+        public const string ParamValueDiskNameSuffix = "_DiskCount";
+        public const string ParamValueVmAllowedValue = "AllowedValue";
+        public const string ParamValueDiskArray = "DiskArray";
+        public const string ParamValueSecureString = Parameter.SecureStringType;
+        public const string StringTyoe = Parameter.StringType;
+        public const string GeneralPurpose = "GeneralPurpose";
+        public const string CategoryGuest = "Guest";
+        public const string TagVcpu = " vCPU";
+        public const string TagMemMB = " MB";
+        public const string Azure = VConnectConstants.ComputeInstanceGroup.AzureDefault;
+        public const string AWS = VConnectConstants.ComputeInstanceGroup.AwsDefault;
+        public const string OpenStack = VConnectConstants.ComputeInstanceGroup.OpenStackDefault;
     }
 
     /// <summary>
