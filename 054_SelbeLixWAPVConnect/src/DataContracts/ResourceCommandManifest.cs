@@ -17,6 +17,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         public ResourceCommandScope? Scope { get; set; }
         public bool IsApprovalRequired { get; set; }
         public bool IsAutoDeployOnApproval { get; set; }
+        public bool IsNeededForNewConnection { get; set; }
         public SelbeLix.WAP.Common.ParamDef ParamDef { get; set; }   //we store JSON version of this param def in the database. ParamDefJson
         public string ScriptText { get; set; }
 

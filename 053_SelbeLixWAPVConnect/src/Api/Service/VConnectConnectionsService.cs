@@ -23,6 +23,9 @@ using SelbeLix.WAP.VConnect.DataContracts.Commvault;
 using SelbeLix.WAP.VConnect.DataContracts.Veeam;
 using SelbeLix.WAP.Common.PowerShell;
 using CompatCheckAndMigrate.Helpers;
+using SelbeLix.WAP.SpfClient.Common;
+using SelbeLix.WAP.VConnect.DataContracts.Aws;
+using PropertyKeys = SelbeLix.WAP.Common.VConnectConstants.CustomProperties;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
 using System.Linq.Expressions;
@@ -79,7 +82,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 			{
 				using (var vconnectRepository = _vconnectRepositoryFactory.Create())
 				{
-					List<IConnectionData> spfVmCloudConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.SpfVmCloud);
+					List<IConnectionData> spfVmCloudConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.SpfVmCloud).ToList();
 
 					foreach (IConnectionData conn in spfVmCloudConnections)
 					{
@@ -105,7 +108,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 			{
 				using (var vconnectRepository = _vconnectRepositoryFactory.Create())
 				{
-					List<IConnectionData> sqlServerConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.SqlServer);
+					List<IConnectionData> sqlServerConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.SqlServer).ToList();
 
 					foreach (IConnectionData conn in sqlServerConnections)
 					{
@@ -129,7 +132,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 			{
 				using (var vconnectRepository = _vconnectRepositoryFactory.Create())
 				{
-					List<IConnectionData> azureConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.Azure);
+					List<IConnectionData> azureConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.Azure).ToList();
 
 					foreach (IConnectionData conn in azureConnections)
 					{
@@ -153,7 +156,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 			{
 				using (var vconnectRepository = _vconnectRepositoryFactory.Create())
 				{
-					List<IConnectionData> awsConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.Aws);
+					List<IConnectionData> awsConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.Aws).ToList();
 
 					foreach (IConnectionData conn in awsConnections)
 					{
@@ -178,7 +181,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 				using (var vconnectRepository = _vconnectRepositoryFactory.Create())
 				{
 					Expression<Func<IConnectionData, bool>> filter = x => x.ConnectionType == ConnectionTypeEnum.Azure || x.ConnectionType == ConnectionTypeEnum.Aws;
-					List<IConnectionData> connectionsData = vconnectRepository.GetPlatformConnections(filter);
+					List<IConnectionData> connectionsData = vconnectRepository.GetPlatformConnections(filter).ToList();
 					foreach (IConnectionData c in connectionsData)
 					{
 						connections.Add(new PlatformConnectionImplBase(c));
@@ -199,7 +202,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 			{
 				using (var vconnectRepository = _vconnectRepositoryFactory.Create())
 				{
-					List<IConnectionData> backupConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.VeeamBackupServer);
+					List<IConnectionData> backupConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.Veeam).ToList();
 
 					foreach (IConnectionData conn in backupConnections)
 					{
@@ -223,7 +226,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 			{
 				using (var vconnectRepository = _vconnectRepositoryFactory.Create())
 				{
-					List<IConnectionData> commvaultConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.CommVault);
+					List<IConnectionData> commvaultConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.Commvault).ToList();
 
 					foreach (IConnectionData conn in commvaultConnections)
 					{
@@ -271,7 +274,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 			{
 				using (var vconnectRepository = _vconnectRepositoryFactory.Create())
 				{
-					List<IConnectionData> customConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.Custom);
+					List<IConnectionData> customConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.Custom).ToList();
 
 					foreach (IConnectionData conn in customConnections)
 					{
@@ -320,7 +323,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 			{
 				using (var vconnectRepository = _vconnectRepositoryFactory.Create())
 				{
-					List<IConnectionData> windowsServerConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.WindowsServer);
+					List<IConnectionData> windowsServerConnections = vconnectRepository.GetPlatformConnections(ConnectionTypeEnum.WindowsServer).ToList();
 
 					foreach (IConnectionData conn in windowsServerConnections)
 					{
@@ -398,13 +401,13 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 				case ConnectionTypeEnum.SpfVmCloud:
 					ValidateSpfVmCloudConnection(connection);
 					break;
-				case ConnectionTypeEnum.VeeamBackupServer:
+				case ConnectionTypeEnum.Veeam:
 					// The duplicate-server check runs before the remote connectivity check, so a
 					// name collision fails fast without a network round-trip.
 					ValidateVeeamConnection(connection, isUpdateOnly);
                     ValidateVeeamBackupCloudServerConnection(connection);
 					break;
-				case ConnectionTypeEnum.CommVault:
+				case ConnectionTypeEnum.Commvault:
 					await ValidateCommvaultConnection(connection);
 					break;
 				case ConnectionTypeEnum.WindowsServer:
@@ -495,13 +498,13 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         private void ConfigureNetworks(IVConnectRepository vConnectRepository, IConnection connection, ParamDef createNetworkParamDef)
 		{
 			// Template already exists. Do nothing.
-			if (((IVConnectDataContext)vConnectRepository).VMTemplateDefs.Any(x => x.TemplateType == UITemplateType.ConfigureResources && x.ConnectionId == connection.ConnectionId))
+			if (((IVConnectDataContext)vConnectRepository).VMTemplateDefs.Any(x => x.TemplateType == UITemplateType.NetworkTemplate && x.ConnectionId == connection.ConnectionId))
 			{
 				return;
 			}
 
 			// Add VM Template
-			string name = String.Format(ParamDefHelper.CreateNetworkTemplateNameFormatUi, connection.ConnectionName, ((ConnectionTypeEnum)connection.ConnectionType).ToString(), VMOperation.CreateNetwork);
+			string name = String.Format(ParamDefHelper.CreateNetworkTemplateNameFormatUi, connection.ConnectionName, ((ConnectionTypeEnum)connection.ConnectionType).ToString(), CallLogOperationNames.CreateNetwork);
 
 			// The ParamDef is stored encrypted, and IsEncrypted below must match, or readers will
 			// misinterpret the string.
@@ -516,7 +519,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 				IsEncrypted = true,
 				ConnectionId = connection.ConnectionId,
 				ConnectionType = (ConnectionTypeEnum?)connection.ConnectionType,
-				TemplateType = UITemplateType.ConfigureResources,
+				TemplateType = UITemplateType.NetworkTemplate,
 				Platform = OSPlatform.Windows
 			};
 
@@ -796,7 +799,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 				networks = Newtonsoft.Json.JsonConvert.DeserializeObject<List<VSphereNetworkInfo>>(networksJson);
 			}
 			
-			string dvSwitchesJson = connectionData.GetCustomProperty(PropertyKeys.DvSwitches);
+			string dvSwitchesJson = connectionData.GetCustomProperty(PropertyKeys.DVSwitches);
 			if (!string.IsNullOrEmpty(dvSwitchesJson))
 			{
 				dvSwitches = Newtonsoft.Json.JsonConvert.DeserializeObject<List<VSphereDVSwitchInfo>>(dvSwitchesJson);
@@ -1067,7 +1070,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 			// evaluated once. Two tenants with the same networks but serialized in a different
 			// order land in different groups and are checked separately.
 			subscriptionInfo = tenants.GroupBy(x => x.GetCustomProperty(PropertyKeys.Networks))
-				.Select(x => x.FirstOrDefault()).Select(x => new SubscriptionConnectionInfo(x)).ToList();
+				.Select(x => x.FirstOrDefault()).Select(x => new SubscriptionConnectionInfo(x, x.Connection.ConnectionName, x.Connection.IsEnabledForServiceRequests, x.Connection.IsExclusiveToTenant(x.SubscriptionId))).ToList();
 
 			foreach (var item in subscriptionInfo)
 			{
@@ -1266,7 +1269,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 							}
 						case ConnectionTypeEnum.SpfVmCloud:
 							{
-								var connectionInfo = new SpfVmCloudConnectionOut(new SpfVmCloudConnection(connection));
+								var connectionInfo = new SpfVmCloudConnectionOut(connection);
 								if (connectionInfo.Networks != null)
 								{
 									networks = connectionInfo.Networks.Select(x => x.Name).ToList();
@@ -1284,7 +1287,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 							}
 						case ConnectionTypeEnum.OpenStack:
 							{
-								var connectionInfo = new OpenStackConnectionOut(new OpenStackConnection(connection));
+								var connectionInfo = new OpenStackConnectionOut(connection);
 								if (connectionInfo.Networks != null)
 								{
 									networks = connectionInfo.Networks.Select(x => x.NetworkName).ToList();

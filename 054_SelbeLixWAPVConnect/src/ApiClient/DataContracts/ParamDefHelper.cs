@@ -14,6 +14,7 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts
     public class ParamDefHelper
     {
         private const string protectPurpose = "ParamDefProtectKey";
+        public const string CreateNetworkTemplateNameFormatUi = "{0} ({1}) - {2}";
 
         /// <summary>
         /// Parses the json to parameters list.

@@ -33,6 +33,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.OpenStack
         public string UserName { get; set; }
         public string ProjectId { get; set; }
         public string AvailabilityZone { get; set; }
+        public System.Collections.Generic.List<OpenStackNetworkInfo> Networks { get; set; }
 
         public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.OpenStack; } set { } }
 

@@ -21,6 +21,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
         public string VmmCloudId { get; set; }
         public string VmmCloudName { get; set; }
         public string OperationTemplatesDirectory { get; set; }
+        public List<SpfNetworkInfo> Networks { get; set; }
 
         public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.SpfVmCloud; } set { } }
 
