@@ -1,5 +1,7 @@
 using System.IO;
 using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 
 namespace SelbeLix.WAP.VConnect.DataContracts.Deployments
 {
@@ -38,7 +40,14 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Deployments
     /// <summary>
     /// A VM configuration as named by the API client.
     /// </summary>
-    public class VMConfigOut
+    public class VMConfigOut : VMConfigDataInfo
     {
+        public VMConfigOut()
+        {
+        }
+
+        public VMConfigOut(IVMConfigData data) : base(data)
+        {
+        }
     }
 }
