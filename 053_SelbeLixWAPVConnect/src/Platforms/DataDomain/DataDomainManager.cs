@@ -57,5 +57,24 @@ namespace SelbeLix.WAP.VConnect.Platforms.DataDomain
                 return units.Where(u => subscriptionIds.Contains(u.TenantUnitName)).ToList();
             }
         }
+
+        /// <summary>
+        /// Sends one request to the appliance's management endpoint with the connection's login (the body as JSON)
+        /// and reads the answer as T; a refused login or a failed call throws.
+        /// </summary>
+        public async Task<T> Send<T>(HttpMethod method, string path, object body = null)
+        {
+            using (var client = new HttpClient { BaseAddress = new Uri(connection.ServerUrl.TrimEnd('/') + "/") })
+            using (var request = new HttpRequestMessage(method, path))
+            {
+                var login = Convert.ToBase64String(Encoding.UTF8.GetBytes(connection.UserName + ":" + connection.Password));
+                request.Headers.Authorization = new AuthenticationHeaderValue("Basic", login);
+                if (body != null)
+                    request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+                var response = await client.SendAsync(request);
+                response.EnsureSuccessStatusCode();
+                return JsonConvert.DeserializeObject<T>(await response.Content.ReadAsStringAsync());
+            }
+        }
     }
 }
