@@ -84,7 +84,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.Common.VConnect.Constants.Features.DataProtectionManager);
             using (var context = GetDataContext())
-                await GetDataDomainService(connection.SubscriptionId, context.AddStorageTarget(connection.SubscriptionId, connection)).EnableBackupTarget(null);
+                await GetDataDomainService(connection.ScopeId, context.AddStorageTarget(connection.ScopeId, connection)).EnableBackupTarget(null);
         }
 
         [ActionName("UpdateBackupTarget")]
@@ -93,7 +93,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.Common.VConnect.Constants.Features.DataProtectionManager);
             using (var context = GetDataContext())
-                await GetDataDomainService(connection.SubscriptionId, context.UpdateStorageTarget(connection.ConnectionId, connection)).EnableBackupTarget(null);
+                await GetDataDomainService(connection.ScopeId, context.UpdateStorageTarget(connection.ConnectionId, connection)).EnableBackupTarget(null);
         }
 
         [ActionName("DeleteBackupTarget")]
@@ -390,7 +390,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         private int GetFirstQuotaValue(string subscriptionId, VConnectDataContext context)
         {
             var quotaIds = context.GetSubscriptionLinkedQuotaIds(subscriptionId).ToArray();
-            var quotaSetting = new QuotasService(RepositoryFactory, true).GetQuotaSettings(quotaIds).First(qs => qs.QuotaType == (int)QuotaType.Capacity);
+            var quotaSetting = new QuotasService(RepositoryFactory, true).GetQuotaSettings(quotaIds).First(qs => qs.Key == "Capacity");
             return quotaSetting.Value.TryParseInt(0);
         }
         #endregion
