@@ -46,6 +46,8 @@ namespace SelbeLix.WAP.VConnect.Api.License
             public static class Names
             {
                 public const string Screenshots = "Screenshots";
+                public const string UserGroup = "UserGroup";
+                public const string Snapshots = "Snapshots";
             }
         }
 

@@ -140,7 +140,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         forms = forms?.Skip(dtQuery.Start.Value).Take(dtQuery.Length.Value);
 
                     // The query runs here, inside the using block, before the context is disposed.
-                    forms.ToList().ForEach(row => result.Data.Add(new RequestFormOut(row)));
+                    forms.ToList().ForEach(row => result.Items.Add(new RequestFormOut { Id = row.Id, Title = row.Title, RequestDefinitionId = row.RequestDefinitionId, FormState = row.FormState, SubmittedByUserId = row.SubmittedByUserId, SubmittedDate = row.SubmittedDate }));
                 }
 
                 UpdateCallLogMessageStatus("Completing Request Management query");

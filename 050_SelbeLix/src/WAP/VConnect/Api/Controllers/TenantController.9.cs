@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.Http;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.Service;
+using SelbeLix.WAP.VConnect.Api.Service.Misc;
 using SelbeLix.Api;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
@@ -35,7 +36,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 if (resourceCommand == null)
                     return null;
 
-                ResourceCommandOut res = MapDataToContract(resourceCommand);
+                ResourceCommandOut res = VirtualMachineInfoMapper.MapResourceCommandFromDb(resourceCommand);
                 var paramDef = VMService.GetVMCustomCommandParameters(commandId, true);
                 res.ParamDef = paramDef;
                 return res;
@@ -46,7 +47,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [ActionName("GetServiceRequests")]
         public List<DeploymentRequestInfoOut> GetServiceRequests(string subscriptionId, string userId)
         {
-            return GetDeploymentRequests(subscriptionId, userId).Where(p => p.Status != (int)DeploymentRequestStatus.DeploymentRemoved).ToList();
+            return GetDeploymentRequests(subscriptionId, userId).Where(p => p.Status != DeploymentRequestStatus.Closed.ToString()).ToList();
         }
 
         [HttpGet]
@@ -83,7 +84,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     .Where(p => !p.IsDeleted)
                     .ToList()
                     .Where(p => subscriptions.Contains(p.SubscriptionId))
-                    .Select(p => p.Map())
+                    .Select(p => new SubscriptionInfo(p))
                     .ToList();
                 CreateUserGroupOptions options = new CreateUserGroupOptions
                 {
@@ -100,7 +101,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public List<UserGroupInfo> GetUserGroups(string subscriptionId, string userId)
         {
             VConnectLicenseManager.CheckLicenseViolations(null);
-            VConnectLicenseManager.CheckFeatureValidity(Feature.UserGroup);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectLicenseManager.Features.Names.UserGroup);
 
             if (!RepositoryFactory.ValidateDbSetting())
                 return null;
@@ -130,7 +131,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public void CreateUserGroup(string subscriptionId, UserGroupInput input)
         {
             VConnectLicenseManager.CheckLicenseViolations(null);
-            VConnectLicenseManager.CheckFeatureValidity(Feature.UserGroup);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectLicenseManager.Features.Names.UserGroup);
 
             using (var db = GetDataContext())
             {
@@ -163,7 +164,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public void UpdateUserGroup(string subscriptionId, UserGroupInput input)
         {
             VConnectLicenseManager.CheckLicenseViolations(null);
-            VConnectLicenseManager.CheckFeatureValidity(Feature.UserGroup);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectLicenseManager.Features.Names.UserGroup);
 
             using (var db = GetDataContext())
             {

@@ -51,6 +51,14 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 		    GetBackupSchedulesCacheKey = config.MakeBaseCachekey(typeof(TenantController).FullName, "GetBackupSchedules");
         }
         #endregion End of Constructor
+
+        /// <summary>The call log entry (CallLogAttribute) takes the subscription and the method name from the request's properties.</summary>
+        private void UpdateCallLogSubscriptionAndMethodProperties(string subscriptionId, string methodName)
+        {
+            if (Request == null) return;
+            Request.Properties["SubscriptionId"] = subscriptionId;
+            Request.Properties["CallingMethodName"] = methodName;
+        }
         #region DataDomain 
         #region Helpers
 
