@@ -23,12 +23,10 @@ using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups;
 using Trisul.Workflows.Contracts.Models.RequestManagementServiceFeatures;
 using SelbeLix.WAP.VConnect.Api.License;
-using StringTokens = SelbeLix.WAP.VConnect.DataContracts.Email.StringTokens;
 using ParamVal = SelbeLix.Operations.Common.ParamVal;
 using Newtonsoft.Json;
 using SelbeLix.Api;
 using SelbeLix.WAP.VConnect.Api.Service.Email;
-using SelbeLix.WAP.VConnect.Api.Services;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
 {

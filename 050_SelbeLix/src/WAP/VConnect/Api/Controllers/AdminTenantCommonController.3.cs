@@ -12,7 +12,6 @@ using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.License;
 using SelbeLix.WAP.VConnect.DataContracts;
-using SelbeLix.WAP.VConnect.DataContracts.Admin;
 using SelbeLix.WAP.VConnect.DataContracts.Deployments;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using Microsoft.WindowsAzure.Storage;

@@ -17,7 +17,6 @@ using SelbeLix.WAP.VConnect.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Platforms.Azure;
 using SelbeLix.WAP.VConnect.Platforms.VSphere;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
-using CompatCheckAndMigrate;
 using Trisul.Workflows.Contracts.Models.RequestManagement;
 using Trisul.Workflows.Contracts.Models.Reporting;
 using Trisul.Workflows.RequestManagement.Data.Approval;

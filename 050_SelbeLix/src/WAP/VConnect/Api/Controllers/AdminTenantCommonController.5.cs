@@ -6,7 +6,6 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
     using System.Web.Http;
 
     using SelbeLix.WAP.VConnect.Api.Models;
-    using SelbeLix.WAP.VConnect.Api.Services;
     using SelbeLix.WAP.VConnect.DataContracts;
     using SelbeLix.WAP.VConnect.DataContracts.Deployments;
     using SelbeLix.WAP.VConnect.DataContracts.RequestManagement;
@@ -16,22 +15,16 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
     
 
-    using SelbeLix.WAP.VConnect.DataContracts.Users;
 
     using Trisul.Workflows.Contracts.Models.RequestManagement;
 
-    using Envelop = SelbeLix.WAP.VConnect.DataContracts.Envelop;
-    using WorkflowStatus = SelbeLix.WAP.VConnect.DataContracts.WorkflowStatus;
     using System.Web.Http.Results;
-    using Miscellaneous.Models.InputModel;
     using SelbeLix.WAP.Common.VConnect;
-    using DataContracts.DraftWizard;
     using System.Data.Entity;
     using System.Linq.Dynamic.Core;
     using Trisul.Workflows.RequestManagement.Data.Approval;
     using Trisul.Workflows.RequestManagement.DataContext;
     using Trisul.Workflows.WorkflowManagement.Data.WorkflowStatus;
-    using WorkflowManagement.Data.Low;
 
     public abstract partial class AdminTenantCommonController : VConnectCommonController
     {

@@ -16,7 +16,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Management.Automation;
 using System.Net.Http;
-using SelbeLix.WAP.ApiClient;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Trisul.Workflows.RequestManagement.Data.Approval;
@@ -29,7 +28,6 @@ using DeploymentRequestStatus = SelbeLix.Operations.Common.DeploymentRequestStat
 using Trisul.Workflows.RequestManagement.Shared.Code;
 using Trisul.Workflows.Contracts;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.Workflows;
-using System.Web.Http.OutputCache;
 using System.Text.RegularExpressions;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
@@ -306,27 +304,6 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             }
 
             return new CustomCommandResultOut();
-        }
-
-        /// <summary>
-        /// Returns true only when both the workflow-operation setting and the request-management
-        /// setting are on, and the named operation exists with a positive Id and is enabled.
-        /// </summary>
-        public bool IsWorkFlowOperationEnabled(string operationName)
-        {
-            using (var context = GetDataContext())
-            {
-                if (context.IsWorkflowOperationsEnabled() && context.IsRequestManagementWorkflowsEnabled())
-                {
-                    WorkFlowOperation workFlowOperation = context.GetWorkFlowOperationByName(operationName);
-
-                    // An Id of 0 or less is treated as not configured. A null result from the
-                    // lookup would throw rather than return false.
-                    return workFlowOperation.WorkFlowOperationId > 0 && workFlowOperation.IsEnabled;
-                }
-                
-                return false;
-            }
         }
     }
 }

@@ -27,7 +27,6 @@ using SelbeLix.WAP.VConnect.Platforms.Azure;
 using SelbeLix.WAP.VConnect.Platforms.SqlServer;
 using SelbeLix.WAP.VConnect.Platforms.WapWebsites;
 using SelbeLix.WAP.VConnect.Public.Contracts;
-using SelbeLix.WAP.VConnect.Public.Contracts.VM;
 using SelbeLix.WAP.VConnect.ScriptExtensions;
 using SelbeLix.WAP.VConnect.Services;
 using SelbeLix.WAP.VConnect.Api.Service;
@@ -103,7 +102,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         protected ArmHelper GetArmHelper(IVConnectRepository context, int platformConnectionId)
         {
             var platformConnection = context.GetPlatformConnection(platformConnectionId);
-            var azureConnection = new DataContracts.AzureConnection(platformConnection);
+            var azureConnection = new VConnect.DataContracts.AzureConnection(platformConnection);
 
             var clientHelper = new ArmHelper(azureConnection.AADApplicationId,
                 azureConnection.AADApplicationPassword, azureConnection.SubscriptionGuid,
@@ -124,7 +123,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             if (context != null && platformConnectionId > 0)
             {
                 var platformConnection = context.GetPlatformConnection(platformConnectionId);
-                var awsConnection = new DataContracts.Aws.AwsConnection(platformConnection);
+                var awsConnection = new VConnect.DataContracts.Aws.AwsConnection(platformConnection);
 
                 awsClient.SetCreds(awsConnection.AwsAccessKeyId, awsConnection.AwsSecretAccessKey, awsConnection.RegionName);
             }
@@ -275,7 +274,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             // Tenants whose operation goes through a workflow get a pending request back instead
             // of the command running now; administrators always run it directly.
-            if (!IsAdmin && IsWorkFlowOperationEnabled(input.Operation))
+            if (!IsAdmin && IsWorkFlowOperationEnabled(WorkFlowOperationsEnum.ExecuteQuickCommand.ToString()))
             {
 
                 // Zero quota values with only the VM config id are passed here because a quick
@@ -335,16 +334,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             using (var context = GetDataContext())
             {
-                var vmConfig = await GetVMConfigAsync(context, subscriptionId, vmOperationInput.VMConfigId);
+                var vmConfig = context.GetVMConfig(subscriptionId, vmOperationInput.VMConfigId);
                 VConnectLicenseManager.CheckFeatureLicenseViolations(VConnectConstants.ProductFeatures[vmConfig.ConnectionType]);
-
-                // A non-empty ConfigInfo marks a VM managed by the cluster compute controller;
-                // such VMs are refused before any permission or workflow step.
-                var isClusterVm = !String.IsNullOrEmpty(vmConfig.ConfigInfo);
-                if (isClusterVm)
-                {
-                    throw new SelbeLixOpError("The selected Virtual Machine cannot be Powered On or Powered Off as it is managed by Cluster Compute Controller.".T("selected_virtual_machine_cannot_be_Powered_On_or_Powered_Off_as_it_is_managed_by_cluster_compute_controller"));
-                }
 
                 if (!IsAdmin)
                 {
@@ -368,7 +359,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                 var vmController = GetTenantVMManager(vmConfig);
 
-                return await vmController.VMOperation(subscriptionId, CurrentUserName, vmConfig, vmOperationInput, context);
+                return await vmController.VMPowerOperation(subscriptionId, CurrentUserName, vmOperationInput);
             }
         }
 
@@ -376,15 +367,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             using (var context = GetDataContext())
             {
-                var vmConfig = await GetVMConfigAsync(context, subscriptionId, input.VmConfigDataId);
+                var vmConfig = context.GetVMConfig(subscriptionId, input.VmConfigDataId);
 
-                // Cluster-managed VMs are rejected before the licence check, unlike the power
-                // operation, which checks the licence first.
-                var isClusterVm = !String.IsNullOrEmpty(vmConfig.ConfigInfo);
-                if (isClusterVm)
-                {
-                    throw new SelbeLixOpError("The selected Virtual Machine cannot be Updated as it is managed by Cluster Compute Controller.".T("cluster_vm_not_updatable"));
-                }
                 VConnectLicenseManager.CheckFeatureLicenseViolations(VConnectConstants.ProductFeatures[vmConfig.ConnectionType]);
 
                 if (!IsAdmin)
@@ -393,28 +377,11 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     CheckIfUserHasAccess(context, subscriptionId, vmConfig.ResourceGroupId);
                 }
 
-                var resourceGroupData = context.GetResourceGroupById(vmConfig.ResourceGroupId);
-                // Tenants cannot change a VM while any active monitoring unit exists on its
-                // resource group; administrators are exempt.
-                if (!IsAdmin && context.MonitoringUnits.Any(w => w.ResourceGroupId == resourceGroupData.Id && w.IsActive == true))
-                {
-                    throw new SelbeLixOpError("VM has active monitoring enabled. You can't update VM configurations when monitoring is active.".T("tenant_vm_has_active_monitoring_enabled_cant_update_when_monitoring_is_active"));
-                }
-
                 var vmController = GetTenantVMManager(vmConfig);
-
-                // Changing the connection of an existing VM config is always rejected; the licence
-                // check ahead of the throw makes a licence violation take precedence in the
-                // reported error.
-                if (input.ConnectionId != vmConfig.ConnectionId)
-                {
-                    VConnectLicenseManager.CheckFeatureLicenseViolations(VConnectConstants.ProductFeatures[vmConfig.ConnectionType]);
-                    throw new SelbeLixOpError("Changing connection type of existing vm config is not supported.".T("error_changing_connection_type_of_existing_vm_config"));
-                }
 
                 // Uses the subscription id from the input rather than the route parameter; the
                 // update fails when that subscription has no resource groups.
-                var resourceGroups = context.GetResourceGroups(input.SubscriptionId);
+                var resourceGroups = context.GetSubscriptionResourceGroups(input.SubscriptionId);
                 if (resourceGroups == null || resourceGroups.Count == 0)
                 {
                     throw new SelbeLixOpError("No Server Group exists for this subscription".T("no_resource_group_exists_for_this_subscription"));
@@ -423,7 +390,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // Falls back to System when no user name is available, so the update still has an
                 // author.
                 var userName = String.IsNullOrEmpty(CurrentUserName) ? "System" : CurrentUserName;
-                return await vmController.UpdateVMConfig(subscriptionId, userName, input, context);
+                return await vmController.UpdateVMConfig(subscriptionId, userName, input);
             }
         }
 
