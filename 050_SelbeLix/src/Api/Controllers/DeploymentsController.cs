@@ -25,9 +25,9 @@ using Microsoft.WindowsAzure.Management.Models;
 using Newtonsoft.Json;
 using Query = Microsoft.WindowsAzure.Management.Models.Query;
 using ResourceGroupData = SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups.ResourceGroupData;
-using VMConfigInput = SelbeLix.WAP.VConnect.DataContracts.VM.VMConfigInput;
-using VMConfigOut = SelbeLix.WAP.VConnect.Public.Contracts.Provider.VMConfigOut;
+using VMConfigOut = SelbeLix.WAP.VConnect.DataContracts.Deployments.VMConfigOut;
 using SelbeLix.WAP.VConnect.Common.Service;
+using SelbeLix.WAP.VConnect.Common.Operations;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using Trisul.Workflows.Contracts.Models.RequestForm;
 using Trisul.Workflows.Contracts.Models.RequestManagement;
@@ -195,7 +195,7 @@ namespace SelbeLix.Api.Controllers
             var deploymentInfo = GetSqlOperationsRepository().GetDeployment(id);
             // A cancelled deployment keeps its resource untouched; only live ones get their VM
             // config or request reset below.
-            if (deploymentInfo.Status == DeploymentStatus.Cancelled) return;
+            if (deploymentInfo.Status == DeploymentStatus.CanceledByUser) return;
             var resourceType = deploymentInfo.ResourceType;
             using (var context = GetDataContext())
             {
@@ -208,7 +208,7 @@ namespace SelbeLix.Api.Controllers
                     // Resetting the config to NotConfigured and Pending lets the config processor
                     // pick it up again; without it the retried deployment would run while the
                     // config still reports its old state.
-                    data.CurrentState = ResourceConfigState.NotConfigured;
+                    data.CurrentState = ResourceConfigState.Configuring;
                     data.OperationStatus = ResourceConfigOperationStatus.Pending;
                     context.UpdateVMConfigLastOperation(data, AdminTenantCommonController.RetryDeployment);
 
@@ -216,7 +216,7 @@ namespace SelbeLix.Api.Controllers
                     SubscriptionConfigUpdater.InvalidateVMConfigCache(data.SubscriptionId);
 
                     //Added Email Notification while retry deployment
-                    if (VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.RequestManagementWorkflowsFeature) &&
+                    if (VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.RequestManagementServiceFeature) &&
                         context.IsRequestManagementWorkflowsEnabled())
                     {
                         var deploymentRequestEmailNotificationHelper = new DeploymentRequestEmailNotificationHelper();
@@ -237,7 +237,7 @@ namespace SelbeLix.Api.Controllers
                     request.Status = DeploymentRequestStatus.Approved;
 
                     //Added Email Notification while retry deployment
-                    if (VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.RequestManagementWorkflowsFeature) &&
+                    if (VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.RequestManagementServiceFeature) &&
                         context.IsRequestManagementWorkflowsEnabled())
                     {
                         var deploymentRequestEmailNotificationHelper = new DeploymentRequestEmailNotificationHelper();
@@ -268,14 +268,14 @@ namespace SelbeLix.Api.Controllers
             // Cancelled check sees its current state.
             GetSqlOperationsRepository().ForceRetryOperation(input.DeploymentId, input.OperationId, input.ForceRetryOpsType);
             var deploymentInfo = GetSqlOperationsRepository().GetDeployment(input.DeploymentId);
-            if (deploymentInfo.Status == DeploymentStatus.Cancelled) return;
+            if (deploymentInfo.Status == DeploymentStatus.CanceledByUser) return;
             // Only VM deployments have a VM config to reset; other resource types stop here.
             if (deploymentInfo.ResourceType != OperationConstants.VmResourceType) return;
             using (var context = GetDataContext())
             {
                 var vmConfigId = Int32.Parse(deploymentInfo.ResourceId);
                 VMConfigData data = context.VMConfigDatas.Find(vmConfigId);
-                data.CurrentState = ResourceConfigState.NotConfigured;
+                data.CurrentState = ResourceConfigState.Configuring;
                 data.OperationStatus = ResourceConfigOperationStatus.Pending;
                 context.UpdateVMConfigLastOperation(data, AdminTenantCommonController.RetryDeployment);
 
@@ -307,7 +307,7 @@ namespace SelbeLix.Api.Controllers
                 {
                     // Only operations not yet started are paused; executing, completed or failed
                     // ones keep their status so the record shows what already ran.
-                    if (operationData.ExecutionStatus == OperationExecutionStatus.Pending)
+                    if (operationData.ExecutionStatus == OperationExecutionStatus.Queued)
                     {
                         operationData.ExecutionStatus = OperationExecutionStatus.Paused;
                     }
@@ -329,12 +329,12 @@ namespace SelbeLix.Api.Controllers
                     throw new ApplicationException(string.Format(
                         "Failed to Pause Deployment. Deployment Id:{0} is not found", id));
                 }
-                deployment.Status = DeploymentStatus.Approved;
+                deployment.Status = DeploymentStatus.Running;
                 deployment.Message = AdminTenantCommonController.ApprovedByAdmin;
                 // The operation with id "1-1" is treated as the approval step; marking it
                 // Completed at 100 percent lets the deployment continue past it. If the deployment
                 // has no such operation, FirstOrDefault returns null and the next line throws.
-                var wfs = deployment.Operations.FirstOrDefault(f => f.OperationId == "1-1");
+                var wfs = deployment.Operations.FirstOrDefault(f => f.Order == 1);
                 wfs.ResultMessage = AdminTenantCommonController.ApprovedByAdmin;
                 wfs.ExecutionStatus = OperationExecutionStatus.Completed;
                 wfs.PercentComplete = 100;
@@ -357,7 +357,7 @@ namespace SelbeLix.Api.Controllers
                     throw new ApplicationException(string.Format(
                         "Failed to Pause Deployment. Deployment Id:{0} is not found", id));
                 }
-                deploymentData.Status = DeploymentStatus.Cancelled;
+                deploymentData.Status = DeploymentStatus.CanceledByUser;
 
                 var operations = deploymentData.Operations;
                 foreach (var operationData in operations)
@@ -365,9 +365,9 @@ namespace SelbeLix.Api.Controllers
                     // Only operations that errored or are still executing become Cancelled;
                     // pending, paused and completed ones keep their status.
                     if (operationData.ExecutionStatus == OperationExecutionStatus.Error ||
-                        operationData.ExecutionStatus == OperationExecutionStatus.Executing)
+                        operationData.ExecutionStatus == OperationExecutionStatus.Running)
                     {
-                        operationData.ExecutionStatus = OperationExecutionStatus.Cancelled;
+                        operationData.ExecutionStatus = OperationExecutionStatus.CanceledByUser;
                     }
                 }
                 // The deployment and operation changes are saved before the VM config is touched,
@@ -383,7 +383,7 @@ namespace SelbeLix.Api.Controllers
                     {
                         // The pending status follows the state the config was heading for, so a
                         // later retry knows whether to configure or remove it.
-                        if (vmconfig.DesiredState == ResourceConfigState.Configured)
+                        if (vmconfig.DesiredState == ResourceConfigState.Created)
                             vmconfig.OperationStatus = ResourceConfigOperationStatus.PendingConfigure;
 
                         if (vmconfig.DesiredState == ResourceConfigState.Removed)
@@ -391,7 +391,7 @@ namespace SelbeLix.Api.Controllers
 
                         // Invalid marks the actual state as unknown after an interrupted
                         // operation.
-                        vmconfig.CurrentState = ResourceConfigState.Invalid;
+                        vmconfig.CurrentState = ResourceConfigState.Unknown;
                         vmconfig.LastOperationMessage = AdminTenantCommonController.CancelledByUser;
                         vmconfig.LastConfigUpdatedTime = DateTime.UtcNow;
                         context.SaveChanges();
@@ -433,7 +433,7 @@ namespace SelbeLix.Api.Controllers
             {
                 var deploymentRequests =
                      context.DeploymentRequests
-                        .Where(d => isIncludeCompleted || d.Status != DeploymentRequestStatus.Completed)
+                        .Where(d => isIncludeCompleted || d.Status != DeploymentRequestStatus.DeployedSuccessfully)
                         .ToList();
 
                 foreach (var deploymentRequest in deploymentRequests)
@@ -531,7 +531,7 @@ namespace SelbeLix.Api.Controllers
         [ActionName("GetDeploymentRequestApprovalData")]
         public List<PromptInfoOut> GetDeploymentRequestApprovalData(long deploymentRequestId)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
 
             var connectedUserInfo = SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
             // Approval data is read for the signed-in user, so each caller sees their own approval
@@ -543,7 +543,7 @@ namespace SelbeLix.Api.Controllers
         [ActionName("GetRequestFormForDeploymentRequestId")]
         public SubmittedRequestFormDetails GetRequestFormForDeploymentRequestId(long deploymentRequestId)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
             using (var context = GetDataContext())
             {
                 // Passing null subscription and creator does not narrow the lookup to one
@@ -556,7 +556,7 @@ namespace SelbeLix.Api.Controllers
         [ActionName("DeploymentRequestPrompts")]
         public List<PromptInfoOut> GetDeploymentRequestPrompts(long id)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
 
             return GetDeploymentRequestPromptInfos(id, null);
         }
@@ -566,7 +566,7 @@ namespace SelbeLix.Api.Controllers
         public List<PromptInfoOut> GetPendingUserPrompts(string userId, DateTime? fromDateTime,
                                                                          long? startIndex, int? top)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
 
             return base.GetPendingUserPrompts(userId, fromDateTime, startIndex, top);
         }
@@ -576,7 +576,7 @@ namespace SelbeLix.Api.Controllers
         public List<PromptInfoOut> GetAllUserPrompts(string userId, DateTime? fromDateTime,
             long? startIndex, int? top)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
 
             return GetAllUserPrompts(userId, fromDateTime);
         }
@@ -585,7 +585,7 @@ namespace SelbeLix.Api.Controllers
         public DataTablesQueryResult<PromptInfoOut> GetAllUserPrompts(string userId,
             DateTime? fromDateTime, PromptState? state,DataTablesQuery query)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
 
             return base.GetAllUserPrompts(userId, fromDateTime,state, query);
         }
@@ -594,7 +594,7 @@ namespace SelbeLix.Api.Controllers
         [ActionName("GetPromptDetails")]
         public PromptInfoOut GetPromptDetails(Guid promptId)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
 
             return base.GetPromptDetails(promptId);
         }
@@ -604,7 +604,7 @@ namespace SelbeLix.Api.Controllers
         [ActionName("PendingRequestForms")]
         public DataTablesQueryResult<RequestFormOut> GetPendingRequestForms(DateTime fromDateTime, DataTablesQuery query)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
 
             return GetPendingRequests(fromDateTime, query);
         }
@@ -613,7 +613,7 @@ namespace SelbeLix.Api.Controllers
         [ActionName("CompletedRequestForms")]
         public DataTablesQueryResult<RequestFormOut> GetCompletedRequestForms(DateTime fromDateTime, DataTablesQuery query)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
 
             return GetCompletedRequests(fromDateTime, query);
         }
@@ -622,7 +622,7 @@ namespace SelbeLix.Api.Controllers
         [ActionName("GetPromptRequests")]
         public List<PromptInfoOut> GetPromptRequests(long requestFormId)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
 
             return GetRmsContext().ManagementDataService.GetPromptRequests(
                         requestFormId).AsEnumerable().Select(GetPromptInfoOut).ToList();
@@ -632,7 +632,7 @@ namespace SelbeLix.Api.Controllers
         [ActionName("GetRequestForm")]
         public RequestFormOut GetRequestForm(long requestFormId)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
 
             var requestFormData = GetRmsContext().ManagementDataService.GetRequestForm(requestFormId);
 
@@ -644,7 +644,7 @@ namespace SelbeLix.Api.Controllers
         public List<PromptInfoOut> GetCompletedUserPrompts(string userId, DateTime? fromDateTime,
             long? startIndex, int? top)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
 
             return base.GetCompletedUserPrompts(userId, fromDateTime, startIndex, top);
         }
@@ -653,7 +653,7 @@ namespace SelbeLix.Api.Controllers
         [ActionName("UpdatePrompt")]
         public PromptInfoOut UpdatePrompt(PromptResponseInput input)
         {
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
             var connectedUserInfo = SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
             return UpdatePrompt(input, connectedUserInfo.UserId);
         }
@@ -735,7 +735,7 @@ namespace SelbeLix.Api.Controllers
             // General license violations are checked before the feature check, so either one stops
             // the deployment before anything is created.
             VConnectLicenseManager.CheckLicenseViolations(null);
-            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementWorkflowsFeature);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
             var connectedUserInfo = SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
             // Template parameter values are checked before deploying because they are used in
             // PowerShell.
@@ -776,7 +776,7 @@ namespace SelbeLix.Api.Controllers
                 // The async state holds the child VM role instance deployments; only the first
                 // one, at index 0, is retried, and an empty list would throw.
                 var unSuccessVmRoleInstanceDeploymentInfo =
-                    JsonConvert.DeserializeObject<VmRoleDeploymentOpAsyncData>(operationData.AsyncState)
+                    JsonConvert.DeserializeObject<VmRoleDeployOperationBase.VmRoleDeploymentOpAsyncData>(operationData.AsyncState)
                         .RoleVmInstanceDeployments[0];
                 // Calling RetryDeployment again recurses for the child, which resets its VM config
                 // and sends its own notification.
