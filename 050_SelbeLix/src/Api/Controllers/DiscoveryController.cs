@@ -19,6 +19,7 @@ using SelbeLix.WAP.VConnect.Platforms.SpfVmCloud;
 using SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations;
 using SelbeLix.WAP.VConnect.Platforms.SqlServer;
 using SelbeLix.WAP.VConnect.Platforms.WindowsServer;
+using SelbeLix.WAP.VConnect.Platforms.WindowsServer.Operations;
 using SelbeLix.WAP.VConnect.Platforms.WapWebsites;
 using SelbeLix.WAP.VConnect.Platforms.WapWebsites.Operations;
 using SelbeLix.WAP.VConnect.Platforms.Azure;

@@ -12,6 +12,7 @@ using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Controllers;
 using SelbeLix.WAP.VConnect.DataContracts.RequestManagement;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Entities;
 using Trisul.Workflows.Contracts.Models.Activities;
 using Trisul.Workflows.Contracts.Models.Connections;
 using Trisul.Workflows.Contracts.Models.RequestForm;
