@@ -61,6 +61,34 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
             return result;
         }
 
+        /// <summary>
+        /// The form of an ARM template definition of the given resource type: the template JSON the
+        /// ARM deployment operations take as ArmTemplateJson.
+        /// </summary>
+        public ParamDef GetArmTemplateParamDef(string resourceType)
+        {
+            var paramDef = new ParamDef(resourceType, "ARM Template Configuration", null);
+            var section = new Section { Title = "ARM Template" };
+            section.Categories.Add(new Category
+            {
+                CategoryName = "Template",
+                Parameters =
+                {
+                    new Parameter(true, null, null, null) { Name = "ArmTemplateJson", Label = "ARM Template", Description = resourceType, Type = Parameter.MultiLineString }
+                }
+            });
+            paramDef.Sections.Add(section);
+            return paramDef;
+        }
+
+        /// <summary>
+        /// Azure virtual networks are ARM deployments of the virtual network resource type.
+        /// </summary>
+        public ParamDef GetAzureNetworkTemplateParamDef()
+        {
+            return GetArmTemplateParamDef("Microsoft.Network/virtualNetworks");
+        }
+
         private static string GetParameterType(ParameterTypes type)
         {
             switch (type)

@@ -42,6 +42,8 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM
     public class VMTemplateDefIn : VMTemplateDef
     {
         public bool IsUpdateParamDefOnly { get; set; }
+        public int ParamSpecId { get; set; }
+        public List<ParameterIn> ParametersIn { get; set; }
     }
 
     /// <summary>

@@ -412,6 +412,12 @@ namespace SelbeLix.WAP.Common
 
         public const string SystemCenterService = "systemcenter";
 
+        /// <summary>
+        /// Patterns that parameter defaults are checked against, by index.
+        /// </summary>
+        public const int RegexIndexDigits = 0;
+        public static readonly string[] RegexList = { @"^\d+$" };
+
 
         /// <summary>
         /// IP mode values and network adapter type names. The adapter names follow the vSphere

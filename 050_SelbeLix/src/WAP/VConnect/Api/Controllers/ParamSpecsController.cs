@@ -33,11 +33,11 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public ParamSpecsController() { }
         
         [HttpGet]
-        public List<ParamSpecInfoOut> Get()
+        public List<ParamSpecInfo> Get()
         {
             // Returns null, not an empty list, when the database setting fails validation.
             if (!RepositoryFactory.ValidateDbSetting()) return null; 
-            List<ParamSpecInfoOut> items;
+            List<ParamSpecInfo> items;
             using (VConnectDataContext context = GetDataContext())
             {
                 // The first ToList runs the query, so the conversion to API objects happens in

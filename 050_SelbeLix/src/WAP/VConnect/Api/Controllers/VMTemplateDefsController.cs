@@ -7,13 +7,11 @@ using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.ApiClient;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Data;
-using SelbeLix.WAP.VConnect.Public.Contracts.VM;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.Common;
-using CompatCheckAndMigrateUtility;
 using VMTemplateDef = SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM.VMTemplateDef;
-using ConnectionData = SelbeLix.WAP.VConnect.ApiClient.DataContracts.ConnectionData;
 using SelbeLix.WAP.VConnect.Persistence.Sql;
 using SelbeLix.WAP.VConnect.Api.License;
 using Newtonsoft.Json;
@@ -70,7 +68,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             using (var db = GetDataContext())
             {
                 // get template defs from the database...
-                returnList = VMTemplateDefsService.MapVMTemplates(db.GetUITemplateDefs().ToList());
+                returnList = VMTemplateDefsService.MapVMTemplates(db.GetUITemplateDefs().ToList(), db.GetComputeInstances().ToList());
                 // Each call builds a fresh service over the same repository factory.
                 this.SetupVMTemplateDefsService().AddStaticIpPools(returnList);
                 this.SetupVMTemplateDefsService().AddDataStores(returnList);
@@ -87,7 +85,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             // The licence for the connection type's feature is checked before any database access.
             VConnectLicenseManager.CheckFeatureLicenseViolations(
-                        VConnectConstants.ProductFeatures[template.ConnectionType]);
+                        VConnectConstants.ProductFeatures[template.ConnectionType.Value]);
 
             using (var db = GetDataContext())
             {
@@ -116,7 +114,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     TemplateParamDefString = encryptedParamDef,
                     IsEncrypted = true,
                     ConnectionId = template.ConnectionId,
-                    TemplateType = template.TemplateType ?? UITemplateType.None,
+                    TemplateType = template.TemplateType ?? UITemplateType.VMTemplate,
                     ConnectionType = template.ConnectionType
                 };
 
@@ -163,7 +161,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public void Update(VMTemplateDefIn template)
         {
             VConnectLicenseManager.CheckFeatureLicenseViolations(
-                        VConnectConstants.ProductFeatures[template.ConnectionType]);
+                        VConnectConstants.ProductFeatures[template.ConnectionType.Value]);
 
             using (var db = this.GetDataContext())
             {
@@ -193,7 +191,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     oldTemplateDef.DisplayName = template.DisplayName;
                     oldTemplateDef.Platform = ParsePlatformString(template.Platform);
                     oldTemplateDef.ConnectionId = template.ConnectionId;
-                    oldTemplateDef.ConnectionType = template.ConnectionType;
+                    oldTemplateDef.ConnectionType = template.ConnectionType.Value;
 
                     oldTemplateDef.SetCustomProperty(VConnectKeys.TotalHardDiskSizeGB, template.TotalHardDiskSizeGB.ToString());
                 }
@@ -280,7 +278,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public void Delete(VMTemplateDef template)
         {
             VConnectLicenseManager.CheckFeatureLicenseViolations(
-                        VConnectConstants.ProductFeatures[template.ConnectionType]);
+                        VConnectConstants.ProductFeatures[template.ConnectionType.Value]);
 
             bool flag = false;
 
@@ -289,7 +287,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // Only subscriptions on the template's own connection type and connection id are
                 // searched for references.
                 var UsedConnectionsList =
-                    db.GetSubscriptionConnectionInfos(template.ConnectionType, template.ConnectionId).ToList();
+                    db.GetSubscriptionConnectionInfos(template.ConnectionType.Value, template.ConnectionId).ToList();
 
                 foreach (var item in UsedConnectionsList)
                 {
@@ -383,7 +381,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             {
                 // Lookups are limited to templates of the given connection, so a resource id from
                 // another connection is not matched.
-                var vmTemplateDefs = db.GetVMTemplateDefs(templates.ConnectionId);
+                var vmTemplateDefs = db.GetVMTemplateDefs(templates.ConnectionId, true);
 
                 foreach (var rd in templates.ResourceDetails)
                 {
