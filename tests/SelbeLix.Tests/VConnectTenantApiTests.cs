@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Web;
+using System.Web.Http;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api;
+using SelbeLix.WAP.VConnect.Api.Controllers;
+using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.Api.Utility;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
+using SelbeLix.WAP.VConnect.Common;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+    // The vConnect API's tenant controller (TenantController on AdminTenantCommonController) through Web
+    // API's pipeline, as VConnectApiTests hosts the app's controllers; own database selbelix_test_vconnect_tenant.
+    public class VConnectTenantApiTests
+    {
+        static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_tenant", "selbelix", "selbelix");
+
+        static HttpClient Client()
+        {
+            var config = new HttpConfiguration { IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always };
+            config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new AppAssemblies());
+            config.Routes.MapHttpRoute("test", "test/{controller}/{action}");
+            return new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
+        }
+
+        class AppAssemblies : System.Web.Http.Dispatcher.IAssembliesResolver
+        {
+            public ICollection<System.Reflection.Assembly> GetAssemblies() => new[] { typeof(TenantController).Assembly };
+        }
+
+        // The controllers read their database from the request's ConfigSetting (SelbeLixApi puts it there).
+        static IDisposable UseDatabase()
+        {
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            HttpContext.Current = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new System.IO.StringWriter()));
+            HttpContext.Current.Items[HttpContextItemKeyConstants.ConfigSetting] = new ConfigSetting { Name = "default", DbSetting = DbSetting };
+            return new RequestEnd();
+        }
+
+        class RequestEnd : IDisposable
+        {
+            public void Dispose() => HttpContext.Current = null;
+        }
+
+        // A tenant's VM on a vCenter connection (the stand-in's address), created and running.
+        static int SeedVm(VConnectRepositoryFactory factory, string subscriptionId, string vmName)
+        {
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var connection = new PlatformConnectionData { ConnectionName = "vc-tenant", ConnectionType = ConnectionTypeEnum.VCenter, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                connection.SetCustomProperty("HostServerUrl", "https://127.0.0.1:18471/sdk");
+                repo.PlatformConnections.Add(connection);
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = subscriptionId, SubscriptionName = "Tenant", AdminId = "tenant@example.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                repo.SaveChanges();
+                var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
+                var vm = new VMConfigData
+                {
+                    SubscriptionId = subscriptionId, VMName = vmName, ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.VCenter, ComputeInstanceId = size.Id,
+                    CurrentState = ResourceConfigState.Created, DesiredState = ResourceConfigState.Created, OperationStatus = ResourceConfigOperationStatus.Succeeded,
+                    CreateTime = DateTime.UtcNow, LastConfigUpdatedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow
+                };
+                repo.VMConfigDatas.Add(vm);
+                repo.SaveChanges();
+                return vm.Id;
+            }
+        }
+
+        [Fact]
+        public void VMPowerOff_IsRefusedWithoutALicence_AndTheVMIsLeftAsItWas()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            var vmId = SeedVm(factory, "sub-power", "app01");
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var response = client.PostAsJsonAsync("test/Tenant/VMPowerOperation?subscriptionId=sub-power", new VMOperationInput { SubscriptionId = "sub-power", VMConfigId = vmId, Operation = "PowerOff" }).Result;
+                Assert.False(response.IsSuccessStatusCode);
+                Assert.Contains("No valid product licence is activated.", response.Content.ReadAsStringAsync().Result);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var vm = repo.VMConfigDatas.Single(v => v.Id == vmId);
+                Assert.Equal(ResourceConfigOperationStatus.Succeeded, vm.OperationStatus);
+                Assert.Equal(ResourceConfigState.Created, vm.DesiredState);
+            }
+        }
+    }
+}
