@@ -263,7 +263,7 @@ namespace SelbeLix.Api.Controllers
 
                         return website.JsonSerialize();
                     }
-                case ResourceConfigType.Database:
+                case ResourceConfigType.SqlDatabase:
                     {
                         var db = data.DeserializeJsonCompressed<CompatCheckAndMigrate.DataContracts.Database>();
                         db.ConnectionString = db.GetSanatizedConnString();
