@@ -103,10 +103,12 @@ namespace Trisul.Workflows.RequestManagementService
         {
             RequestForms = data.GetRequestForms(null, null, null, null, true, false).AsQueryable();
             Users = data.GetUserIds().Select(data.GetUser).ToList().AsQueryable();
+            PromptRequests = data.AllPrompts();
         }
 
         public IQueryable<RequestForm> RequestForms { get; }
         public IQueryable<User> Users { get; }
+        public IQueryable<PromptRequestData> PromptRequests { get; }
         public void Dispose() { }
     }
 

@@ -86,7 +86,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             {
                 VMCustomCommandInput vmCustomCommandInput = JsonConvert.DeserializeObject<VMCustomCommandInput>(propBag);
                 // Any other operation value returns the default, newly created result.
-                result = BaseExecuteVMCustomCommand(((VMOperationInput)vmCustomCommandInput).SubscriptionId, vmCustomCommandInput);
+                result = BaseExecuteVMCustomCommand(vmCustomCommandInput.SubscriptionId, vmCustomCommandInput);
             }
             return result;
         }

@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Web;
 using SelbeLix.Api;
 using SelbeLix.License;
+using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
@@ -17,6 +18,7 @@ using SelbeLix.WAP.VConnect.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Platforms.Azure;
 using SelbeLix.WAP.VConnect.Platforms.VSphere;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+using SelbeLix.WAP.VConnect.Public.Contracts;
 using Trisul.Workflows.Contracts.Models.RequestManagement;
 using Trisul.Workflows.Contracts.Models.Reporting;
 using Trisul.Workflows.RequestManagement.Data.Approval;
@@ -33,8 +35,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // Every VM whose state is anything other than DeploymentCompleted is included,
                 // with its provider loaded eagerly.
                 var allVMs =
-                    dataContext.VMConfigDatas.Include(i => i.VMProvider)
-                        .Where(s => s.CurrentState != (int)DeploymentState.DeploymentCompleted).ToList();
+                    dataContext.VMConfigDatas
+                        .Where(s => s.CurrentState != ResourceConfigState.Deleted).ToList();
                 VMsDashboardDetails dashboardData = new VMsDashboardDetails();
                 foreach (var virtualMachine in allVMs)
                 {
@@ -50,7 +52,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         // reporting 40 and 100 give 140.
                         totalStorageAllocated +=
                             virtualMachineDevice.GetCustomProperties()?.
-                                TryGetValue(Constants.DevicePropertyCapacity, string.Empty).TryParseLong() ?? 0;
+                                TryGetValue(VConnectVSphereConstants.CapacityKB, string.Empty).TryParseLong() ?? 0;
                     }
 
                     VMDashboardData vmData = new VMDashboardData
@@ -103,7 +105,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 foreach (var item in context.Deployments.Where(
                     x => x.DeploymentRequestId == input.DeploymentRequestId))
                 {
-                    DeploymentInfoOut deploymentData = this.CreateDeploymentInfoOut(item);
+                    DeploymentInfoOut deploymentData = CreateDeploymentInfoOut(item);
                     result.Add(deploymentData);
                 }
             }
@@ -150,7 +152,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 .ManagementDataService.GetPromptRequests(requestFormId).FirstOrDefault(p => p.PromptStatus == PromptState.Pending);
 
             if (promptRequestData != null)
-                return this.GetPromptInfoOut(promptRequestData);
+                return GetPromptInfoOut(promptRequestData);
             return null;
         }
 
@@ -195,7 +197,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 UpdateCallLogMessageStatus("GetUserPrompts - calling ManagementDataService.GetUserPromptRequestsExcludingStates");
                 var promptInfoOutsList = managementService.ManagementDataService
                     .GetUserPromptRequestsExcludingStates(userId, fromDateTime, startIndex, top, excludeStates)
-                    .Select(this.GetPromptInfoOut)
+                    .Select(GetPromptInfoOut)
                     .ToList();
 
                 UpdateCallLogMessageStatus("GetUserPrompts  - before ApplyUserInfoOnPromptsInfoOut ");
@@ -236,9 +238,9 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             }
 
             var promptInfoOutsList = managementService.ManagementDataService
-                .GetPromptRequests(userId, null, null, 100)
-                .Where(p => p.RequestTime >= fromDateTime)
-                .Select(this.GetPromptInfoOut).ToList();
+                .GetUserPromptRequestsExcludingStates(userId, fromDateTime, null, 100)
+                .Where(p => p.RequestedTime >= fromDateTime)
+                .Select(GetPromptInfoOut).ToList();
 
             var result = this.AttachDeploymentRequestIds(promptInfoOutsList);
             return result;

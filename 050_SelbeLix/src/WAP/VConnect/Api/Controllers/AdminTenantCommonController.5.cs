@@ -52,7 +52,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
             var result = new DataTablesQueryResult<PromptInfoOut>();
 
-            using (RequestManagementDbContext rmsContext = GetRmsContext().DbContextFactory.Create())
+            using (var rmsContext = GetRmsContext().DbContextFactory.Create())
             {
                 // Including the related form lets the title filter, the title sort and the mapping
                 // read it without extra queries per row.
@@ -72,7 +72,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                 if (state.HasValue)
                 {
-                    query = query.Where(x => x.State == (int?)state);
+                    query = query.Where(x => x.State == state);
                 }
 
                 // TotalRecords is counted after the user, date and state filters but before the
@@ -163,7 +163,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         /// </summary>
         public DataTablesQueryResult<RequestFormOut> GetPendingRequests(DateTime? fromDateTime, DataTablesQuery queryIn)
         {
-            return GetFormsPage(fromDateTime, queryIn, AccessChecker.AdminTenantRequestFormState.SentToApprover);
+            return GetFormsPage(fromDateTime, queryIn, RequestFormOptionItems.InProgress);
         }
         /// <summary>
         /// Lists forms that have reached the completed state, through the same paging as pending
@@ -171,7 +171,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         /// </summary>
         public DataTablesQueryResult<RequestFormOut> GetCompletedRequests(DateTime? fromDateTime, DataTablesQuery queryIn)
         {
-            return GetFormsPage(fromDateTime, queryIn, AccessChecker.AdminTenantRequestFormState.Completed);
+            return GetFormsPage(fromDateTime, queryIn, RequestFormOptionItems.Complete);
         }
     }
 }
