@@ -35,7 +35,7 @@ namespace SelbeLix.Api.Controllers
         [HttpPost]
         public async Task Add(AwsConnectionIn connection)
         {
-            connection.ConnectionType = ConnectionTypeEnum.Public;
+            connection.ConnectionType = ConnectionTypeEnum.Aws;
             await this.GetConnectionsService().AddOrUpdatePlatformConnection(connection, false);
         }
 

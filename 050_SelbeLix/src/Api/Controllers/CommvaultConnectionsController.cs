@@ -49,7 +49,7 @@ namespace SelbeLix.Api.Controllers
         [HttpPost]
         public async Task Add(CommvaultConnectionIn connection)
         {
-            connection.ConnectionType = ConnectionTypeEnum.CommvaultCommcell;
+            connection.ConnectionType = ConnectionTypeEnum.Commvault;
             await CreateVConnectConnectionService().AddOrUpdatePlatformConnection(connection, false, null);
         }
 

@@ -24,6 +24,8 @@ using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Common.Service.RestoreVM;
 using SelbeLix.WAP.VConnect.Platforms.SqlServer;
+using SelbeLix.WAP.VConnect.Platforms.DataDomain;
+using SelbeLix.WAP.VConnect.Api.Tasks;
 using SelbeLix.WAP.Common;
 using Newtonsoft.Json;
 using WebAPI.OutputCache;
@@ -160,7 +162,7 @@ namespace SelbeLix.Api.Controllers
 
                     // Data Domain tenant connections are skipped after all their details have been
                     // gathered, so they never appear in the admin list.
-                    if (connectionData.ConnectionType == ConnectionTypeEnum.HyvDD)
+                    if (connectionData.ConnectionType == ConnectionTypeEnum.DataDomain)
                     {
                         var cfg = new DataDomainConnection(context.GetPlatformConnection(connectionData.ConnectionId));
                         if (cfg.IsTenantConnection)
@@ -237,10 +239,10 @@ namespace SelbeLix.Api.Controllers
                 switch (connection.ConnectionType)
                 {
                     case ConnectionTypeEnum.VSphere:
-                        networks  = new VSphereNetworksService(RepositoryFactory).GetVSphereNetworks(context, connectionId);
+                        networks  = new VSphereNetworksService(RepositoryFactory, true).GetVSphereNetworks(context, connectionId);
                         break;
-                    case ConnectionTypeEnum.VConnectHyperV:
-                        networks = new SpfVmCloudNetworksService(RepositoryFactory).GetSpfNetworks(context, connectionId);
+                    case ConnectionTypeEnum.SpfVmCloud:
+                        networks = new SpfVmCloudNetworksService(RepositoryFactory, true).GetSpfNetworks(context, connectionId);
                         break;
                     case ConnectionTypeEnum.Azure:
                         networks = new AzureConnectionOut(connection).Networks?.Select(n => n.Name)?.ToList() ?? new List<string>();
@@ -256,7 +258,7 @@ namespace SelbeLix.Api.Controllers
         public List<ResourceTemplateBasicInfo> GetAdminResourceTemplates(IVConnectRepository context)
         {
             return context.GetVmResourceTemplates(ResourceTemplateScopeType.AllTenants)
-                .Select(r => (ResourceTemplateBasicInfo)r).ToList();
+                .Select(r => new ResourceTemplateBasicInfo(r)).ToList();
         }
 
         /// <summary>
@@ -280,7 +282,7 @@ namespace SelbeLix.Api.Controllers
                 var isBackupEnabled = BackupJobHelper.IsBackupEnabledInAdditionalSettings(context, connection.ConnectionType);
                 // With no backup type stored on the connection, the additional settings decide
                 // whether PRTG_3 connections are taken as backup targets.
-                backupConnectionType = isBackupEnabled ? ConnectionTypeEnum.PRTG_3 : ConnectionTypeEnum.Unknown;
+                backupConnectionType = isBackupEnabled ? ConnectionTypeEnum.Veeam : ConnectionTypeEnum.Unknown;
             }
 
             var possibleBackupRepositories = allConnections.Where(c => c.ConnectionType == backupConnectionType).ToList();
@@ -304,7 +306,7 @@ namespace SelbeLix.Api.Controllers
                 backupConnectionIds.Add(backupConnectionId.ToString());
                 return;
             }
-            if (connectionType == ConnectionTypeEnum.VConnectHyperV && backupSettings.IsVConnectHyperVBackupsEnabled)
+            if (connectionType == ConnectionTypeEnum.SpfVmCloud && backupSettings.IsVConnectHyperVBackupsEnabled)
             {
                 backupConnectionIds.Add(backupConnectionId.ToString());
                 return;
@@ -327,22 +329,22 @@ namespace SelbeLix.Api.Controllers
                 case ConnectionTypeEnum.VSphere:
                     var vSphereNetworks = JsonConvert.DeserializeObject<List<VSphereNetworkInfo>>(networkData);
                     if(vSphereNetworks != null)
-                        networkNames.AddRange(vSphereNetworks.Select(n => n.Name));
+                        networkNames.AddRange(vSphereNetworks.Select(n => n.NetworkName));
                     break;
-                case ConnectionTypeEnum.VConnectHyperV:
+                case ConnectionTypeEnum.SpfVmCloud:
                     var spfNetworks = JsonConvert.DeserializeObject<List<SpfNetworkInfo>>(networkData);
                     if(spfNetworks != null)
                         networkNames.AddRange(spfNetworks.Select(n => n.Name));
                     break;
-                case ConnectionTypeEnum.RHV:
+                case ConnectionTypeEnum.OpenStack:
                     var openStackNetworks = JsonConvert.DeserializeObject<List<OpenStackNetworkInfo>>(networkData);
                     if(openStackNetworks != null)
-                        networkNames.AddRange(openStackNetworks.Select(n => n.FullName));
+                        networkNames.AddRange(openStackNetworks.Select(n => n.NetworkName));
                     break;
                 case ConnectionTypeEnum.Azure:
                     var azureNetworks = JsonConvert.DeserializeObject<List<AzureNetworkInfo>>(networkData);
                     if(azureNetworks != null)
-                        networkNames.AddRange(azureNetworks.Select(n => n.FullName));
+                        networkNames.AddRange(azureNetworks.Select(n => n.Name));
                     break;
             }
 
@@ -432,7 +434,7 @@ namespace SelbeLix.Api.Controllers
         {
             // Runs on a delegate thread and returns at once; errors thrown by SyncConnection do
             // not reach the caller, and no EndInvoke is called.
-            Action t = () => { SyncConnection(connection); };
+            Action t = () => { SyncScheduledTask.AddConnectionToSync(connection.ConnectionId, connection.ConnectionType); };
             t.BeginInvoke(null, null);
         }
 
@@ -576,12 +578,12 @@ namespace SelbeLix.Api.Controllers
         {
             using (var context = GetDataContext())
             {
-                var connectionCommands = context.GetCustomCommandsForConnection(commands.ConnectionId).ToList();
+                var connectionCommands = context.GetCustomCommandsForConnection(commands.ConnectionId).Cast<ResourceCommandData>().ToList();
                 foreach (var command in commands.ResourceDetails)
                 {
                     // Each command id must belong to the connection; an unknown id gives null and
                     // the next line throws before anything is saved.
-                    var connectionCommand = connectionCommands.FirstOrDefault(x => x.ResourceCommandId == command.Id);
+                    var connectionCommand = connectionCommands.FirstOrDefault(x => x.CommandId == command.ResourceId);
                     connectionCommand.SetCustomProperty("iPTPublishStatus", commands.Status.ToString());
                     connectionCommand.SetCustomProperty("FriendlyName", command.PublishedName);
                 }

@@ -10,6 +10,7 @@ using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.DataContracts.DataDomain;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Platforms.DataDomain;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SimpleClient;
@@ -97,7 +98,7 @@ namespace SelbeLix.Api.Controllers
         {
             // The licence check runs before any database access, so an unlicensed call never opens
             // a data context; the same check guards every storage tree action below.
-            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.Operations.License.LicenseFeatures.VConnectFeatures.FT_763486355);
+            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.Common.VConnect.Constants.Features.DataProtectionManager);
 
             using (VConnectDataContext vConnectDataContext = GetDataContext())
             {
@@ -123,7 +124,7 @@ namespace SelbeLix.Api.Controllers
         [HttpPost, ActionName("CreateMTree")]
         public void CreateMTree(string subscriptionId, int connectionId, MTree mtree)
         {
-            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.Operations.License.LicenseFeatures.VConnectFeatures.FT_763486355);
+            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.Common.VConnect.Constants.Features.DataProtectionManager);
 
             using (VConnectDataContext vConnectDataContext = GetDataContext())
             {
@@ -146,7 +147,7 @@ namespace SelbeLix.Api.Controllers
         [HttpPut, ActionName("UpdateMTree")]
         public void UpdateMTree(string subscriptionId, int connectionId, MTree mtree)
         {
-            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.Operations.License.LicenseFeatures.VConnectFeatures.FT_763486355);
+            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.Common.VConnect.Constants.Features.DataProtectionManager);
 
             using (VConnectDataContext vConnectDataContext = GetDataContext())
             {
@@ -168,7 +169,7 @@ namespace SelbeLix.Api.Controllers
         [HttpPost, ActionName("DeleteMTree")]
         public void DeleteMTree(string subscriptionId, int connectionId, MTree mtree)
         {
-            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.Operations.License.LicenseFeatures.VConnectFeatures.FT_763486355);
+            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.Common.VConnect.Constants.Features.DataProtectionManager);
 
             using (VConnectDataContext vConnectDataContext = GetDataContext())
             {

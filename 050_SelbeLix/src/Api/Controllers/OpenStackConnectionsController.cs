@@ -42,7 +42,7 @@ namespace SelbeLix.Api.Controllers
             // Blocks the request thread the same way as the image lookup; only zones whose state
             // reports available reach the caller, so the list can be empty.
             var availabilityInfo = Task.Run(async () => await GetOpenStackZones(connection)).Result.AvailabilityZoneInfo;
-            return availabilityInfo.Where(az => az.ZoneState.Available == true).Select(az => az.ZoneName).ToList();
+            return availabilityInfo.Where(az => az.ZoneState.IsAvailable == true).Select(az => az.ZoneName).ToList();
         }
 
         public async Task<OpenStackImageResponse> GetOpenStackImages(OpenStackConnectionIn connectionIn)
@@ -76,7 +76,7 @@ namespace SelbeLix.Api.Controllers
         {
             // Add always stores the connection as OpenStack, whatever type the caller sent; Update
             // keeps the type it is given.
-            connection.ConnectionType = ConnectionTypeEnum.OPENSTACK;
+            connection.ConnectionType = ConnectionTypeEnum.OpenStack;
             await GetConnectionsService().AddOrUpdatePlatformConnection(connection, false);
         }
 
@@ -124,7 +124,7 @@ namespace SelbeLix.Api.Controllers
                 var connection = new OpenStackConnection(connectionData);
                 var client = new VConnectOpenStackClient(connection);
 
-                return (await client.GetNetworks()).ConnectionNetworks;
+                return (await client.GetNetworks(connection.ProjectId)).ConnectionNetworks;
             }
 
         }

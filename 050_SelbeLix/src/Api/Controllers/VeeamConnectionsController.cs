@@ -10,10 +10,7 @@ using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.DataContracts.Veeam;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.Api.ParamsHelper;
-using SelbeLix.Common.Persistence.DataContracts.Common;
-using SelbeLix.Common.VConnect.Persistence.DataContracts;
 using SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam;
-using SelbeLix.WAP.VConnect.Api.Service.Validators;
 
 namespace SelbeLix.Api.Controllers
 {
@@ -62,7 +59,7 @@ namespace SelbeLix.Api.Controllers
         {
             // The connection type is forced here, so whatever type the client sends is
             // overwritten. Update does not do this and passes the type through unchanged.
-            connection.ConnectionType = ConnectionTypeEnum.VeeamBackup;
+            connection.ConnectionType = ConnectionTypeEnum.Veeam;
             await VConnectConnectionsService().AddOrUpdatePlatformConnection(connection, false);
         }
 

@@ -7,15 +7,11 @@ using System.Web.Http;
 using SelbeLix.Api.ParamsHelper;
 using SelbeLix.WAP.VConnect.Api.Common;
 using SelbeLix.WAP.VConnect.Api.Controllers;
-using SelbeLix.WAP.VConnect.Api.Issues.Helpers;
 using SelbeLix.WAP.VConnect.Api.Service;
-using SelbeLix.WAP.VConnect.Api.Service.PlatformImplementations;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.WindowsServer;
 using WebAPI.OutputCache;
-using SelbeLix.Common.VConnect.Persistence.DataContracts;
-using SelbeLix.Common.Persistence.DataContracts.Common;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using System.Threading.Tasks;
 

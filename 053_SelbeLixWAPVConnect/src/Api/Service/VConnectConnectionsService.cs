@@ -45,6 +45,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 	public class VConnectConnectionsService : AbstractService
 	{
 		private readonly IVConnectRepositoryFactory _vconnectRepositoryFactory;
+		public const string scoperangeforschedtasksetup = "scoperangeforschedtasksetup";
 
 		public VConnectConnectionsService(IVConnectRepositoryFactory repositoryFactory, bool isAdmin)
 			: base(isAdmin)

@@ -17,6 +17,8 @@ namespace SelbeLix.WAP.VConnect.Platforms.DataDomain
     public class DataDomainConnection : DataDomainConnectionIn
     {
         public DataDomainConnection(IConnectionData data) : base(data) { }
+
+        public bool IsTenantConnection { get { return Scope == ConnectionScope.TenantSubscription; } }
     }
 
     /// <summary>

@@ -16,5 +16,10 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM
         public int ConnectionId { get; set; }
 
         public ConnectionTypeEnum ConnectionType { get; set; }
+
+        public static explicit operator VMTemplateBasicInfo(SelbeLix.WAP.VConnect.Api.Data.VMTemplateDefData data)
+        {
+            return new VMTemplateBasicInfo { VMTemplateId = data.VMTemplateId, Name = data.Name, DisplayName = data.DisplayName, ConnectionId = data.ConnectionId, ConnectionType = data.ConnectionType ?? ConnectionTypeEnum.Unknown };
+        }
     }
 }

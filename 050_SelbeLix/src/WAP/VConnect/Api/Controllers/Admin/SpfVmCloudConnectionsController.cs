@@ -227,8 +227,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers.Admin
         public async Task Add(SpfVmCloudConnection connection)
         {
             // Both add and update pass the same scheduled-task scope parameter with value 0.
-            var param = new ParamDef(SelbeLix.WAP.VConnect.Api.Service.VConnectConnectionsService.scoperangeforschedtasksetup, 0);
-            (connection as PlatformConnectionImplBase).ConnectionType = ConnectionTypeEnum.SCVMCLOUD;
+            var param = new ParamDef(SelbeLix.WAP.VConnect.Api.Service.VConnectConnectionsService.scoperangeforschedtasksetup, "0");
+            (connection as PlatformConnectionImplBase).ConnectionType = ConnectionTypeEnum.SpfVmCloud;
             // The false flag marks an insert; the connection type is forced to SCVMCLOUD first
             // whatever the client sent.
             await VConnectConnectionService().AddOrUpdatePlatformConnection(connection, false, param);
@@ -241,7 +241,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers.Admin
         [HttpPut, InvalidateCacheOutput("GetCustomCommands", typeof(SelbeLix.Api.Controllers.ConnectionsController))]
         public async Task Update(SpfVmCloudConnection c)
         {
-            var param = new ParamDef(SelbeLix.WAP.VConnect.Api.Service.VConnectConnectionsService.scoperangeforschedtasksetup, 0);
+            var param = new ParamDef(SelbeLix.WAP.VConnect.Api.Service.VConnectConnectionsService.scoperangeforschedtasksetup, "0");
             await VConnectConnectionService().AddOrUpdatePlatformConnection(c, true, param);
         }
 

@@ -7,6 +7,7 @@ using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using System.Threading.Tasks;
@@ -61,7 +62,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers.Admin
         [HttpPost]
         public async Task Add(SqlServerConnection connection)
         {
-            (connection as PlatformConnectionImplBase).ConnectionType = ConnectionTypeEnum.SQLSERVER;
+            (connection as PlatformConnectionImplBase).ConnectionType = ConnectionTypeEnum.SqlServer;
             // Unlike the SPF controller, no scheduled-task parameter is passed, and the type is
             // forced to SQLSERVER before saving.
             await VConnectConnectionService().AddOrUpdatePlatformConnection(connection, false, null);
