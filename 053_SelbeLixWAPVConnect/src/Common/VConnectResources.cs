@@ -21,5 +21,6 @@ namespace SelbeLix.WAP.VConnect.Common
         public const string VMDeploymentCompletedSuccesfully = "VM deployment completed successfully.";
         public const string ParameterNotSupplied = "Parameters not supplied: {0}";
         public const string ResourceTemplateIdNotExists = "Resource template with id {0} does not exist.";
+        public const string ResourceTemplateExists = "A resource template with this name already exists.";
     }
 }

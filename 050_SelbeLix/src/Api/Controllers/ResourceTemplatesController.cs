@@ -14,6 +14,7 @@ using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
 using Newtonsoft.Json;
 using WebAPI.OutputCache;
+using TextConstants = SelbeLix.WAP.VConnect.Common.VConnectResources;
 
 namespace SelbeLix.Api.Controllers
 {
@@ -62,7 +63,7 @@ namespace SelbeLix.Api.Controllers
             // Logical templates are parsed as a manifest so the name can be taken from it and
             // checked for duplicates; other types are stored as raw JSON under the fixed
             // new-template name with no duplicate check.
-            if (input.TemplateType == ResourceTemplateType.LogicalTemplate)
+            if (input.TemplateType == ResourceTemplateType.VConnectVmTemplate)
             {
                 var definition = CustomJsonSerializer.DeserializeJson<ResourceTemplateManifestV1>(input.TemplateJson);
                 // Parameters without a type default to "SimpleString", so the stored manifest
@@ -102,7 +103,7 @@ namespace SelbeLix.Api.Controllers
         {
             // The current user is passed through so the service can apply it to the created or
             // edited template.
-            ConnectedUserInfo user = HttpContext.Current.GetCurrentUserInfo();
+            ConnectedUserInfo user = SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
             ResourceTemplatesService.AddOrUpdateResourceTemplate(null, input, user);
         }
 
@@ -119,8 +120,8 @@ namespace SelbeLix.Api.Controllers
                 foreach (var subscriptionConnectionsData in connections)
                 {
                     var templatesJson =
-                        subscriptionConnectionsData.GetCustomProperty(PropertiesNames
-                            .TenantSelfServiceResourceTemplates);
+                        subscriptionConnectionsData.GetCustomProperty(VConnectConstants.CustomProperties
+                            .ResourceTemplates);
                     // Connections with no stored template list cannot hold the template and are
                     // skipped.
                     if (!string.IsNullOrEmpty(templatesJson))
@@ -165,7 +166,7 @@ namespace SelbeLix.Api.Controllers
                 {
                     // Cloning reuses ImportResourceTemplate, so a logical clone gets the same
                     // duplicate-name check and parameter defaults as an import.
-                    if (existingTemplate.TemplateType == ResourceTemplateType.LogicalTemplate)
+                    if (existingTemplate.TemplateType == ResourceTemplateType.VConnectVmTemplate)
                     {
                         var definition = CustomJsonSerializer.DeserializeJson<ResourceTemplateManifestV1>(existingTemplate.ResourceTemplateJson);
                         // The new name is written into the manifest itself, because import takes
@@ -221,7 +222,7 @@ namespace SelbeLix.Api.Controllers
             using (var dataContext = GetDataContext())
             {
                 var existingTemplate = dataContext.GetGlobalResourceTemplates()
-                    .Any(template => template.ResourceTemplateId == input.ResourceTemplateId);
+                    .Any(template => template.Id == input.ResourceTemplateId);
                 if (existingTemplate)
                     throw new Exception(TextConstants.ResourceTemplateExists);
 
@@ -232,7 +233,7 @@ namespace SelbeLix.Api.Controllers
                     // the name changes; no JSON for any other type.
                     if (!string.IsNullOrEmpty(input.ResourceTemplateJson))
                     {
-                        if (templateData.TemplateType == ResourceTemplateType.LogicalTemplate)
+                        if (templateData.TemplateType == ResourceTemplateType.VConnectVmTemplate)
                         {
                             var definition = CustomJsonSerializer.DeserializeJson<ResourceTemplateManifestV1>(input.ResourceTemplateJson);
                             // A null input.Name keeps the name already in the supplied manifest.
@@ -248,7 +249,7 @@ namespace SelbeLix.Api.Controllers
                         // In this branch the name is set from input.Name even when it is null.
                         templateData.Name = input.Name;
                     }
-                    else if (templateData.TemplateType == ResourceTemplateType.LogicalTemplate)
+                    else if (templateData.TemplateType == ResourceTemplateType.VConnectVmTemplate)
                     {
                         var definition = CustomJsonSerializer.DeserializeJson<ResourceTemplateManifestV1>(templateData.ResourceTemplateJson);
                         // The manifest name and the row name are kept equal so the stored JSON

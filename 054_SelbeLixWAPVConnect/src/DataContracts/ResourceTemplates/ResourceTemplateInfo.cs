@@ -103,6 +103,11 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
 {
     public class ResourceTemplateBasicInfo
     {
+        /// <summary>Recorded as the creator of imported templates.</summary>
+        public const string OriginDefault = "Default";
+        /// <summary>The name of an imported template whose JSON carries none (not a manifest).</summary>
+        public const string NewResourceTemplateName = "New Resource Template";
+
         public long ResourceTemplateId { get; set; }
         public string DisplayName { get; set; }
 
