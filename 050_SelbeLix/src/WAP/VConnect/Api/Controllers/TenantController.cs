@@ -59,13 +59,6 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             Request.Properties["SubscriptionId"] = subscriptionId;
             Request.Properties["CallingMethodName"] = methodName;
         }
-
-        /// <summary>The call log entry (CallLogAttribute) takes its message from the request's properties.</summary>
-        private void UpdateCallLogMessageStatus(string message)
-        {
-            if (Request == null) return;
-            Request.Properties["Message"] = message;
-        }
         #region DataDomain 
         #region Helpers
 
