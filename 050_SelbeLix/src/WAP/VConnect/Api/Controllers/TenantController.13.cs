@@ -212,7 +212,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // The template lookup runs before TemplateDefs is replaced, so the returned
                 // options hold only the requested template, or no template when the connection
                 // does not offer it.
-                var vmTemplate = result.TemplateDefs.FirstOrDefault(p=>p.Id == vmTemplateId);
+                var vmTemplate = result.TemplateDefs.FirstOrDefault(p=>p.VMTemplateId == vmTemplateId);
                 result.TemplateDefs = 
                 new List<VMTemplateDef>();
                 if (vmTemplate != null)
@@ -232,13 +232,13 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     var filteredInstances = result.ComputeInstances.Where(p => (!string.IsNullOrWhiteSpace(sizeName) && p.Name == sizeName) ||
                                                                                      (sizeId.HasValue && p.Id == sizeId ) || 
                                                                                      (minCpuCores.HasValue && 
-                                                                                      p.CpuCores >= minCpuCores) ||
+                                                                                      p.CPUCores >= minCpuCores) ||
                                                                                      (minMemoryMb.HasValue && 
-                                                                                      p.MemoryMb >= minMemoryMb) ||
+                                                                                      p.MemoryMB >= minMemoryMb) ||
                                                                                      (maxCpuCores.HasValue && 
-                                                                                      p.CpuCores <= maxCpuCores) ||
+                                                                                      p.CPUCores <= maxCpuCores) ||
                                                                                      (maxMemoryMb.HasValue && 
-                                                                                      p.MemoryMb <= maxMemoryMb));
+                                                                                      p.MemoryMB <= maxMemoryMb));
                     
                     result.ComputeInstances = filteredInstances.ToList();
                 }
@@ -506,15 +506,15 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     switch (connectionData.ConnectionType)
                     {
                         case ConnectionTypeEnum.VSphere:
-                            ntwkList = new VSphereNetworksService(RepositoryFactory, bIsAdmin: false)
+                            ntwkList = new VSphereNetworksService(RepositoryFactory, isAdmin: false)
                                 .GetTenantNetworks(connectionData, subscriptionId);
                             break;
-                        case ConnectionTypeEnum.SCVMManager:
-                            ntwkList = new SpfVmCloudNetworksService(RepositoryFactory, bIsAdmin: false)
+                        case ConnectionTypeEnum.SpfVmCloud:
+                            ntwkList = new SpfVmCloudNetworksService(RepositoryFactory, isAdmin: false)
                                 .GetTenantNetworks(connectionData, subscriptionId);
                             break;
-                        case ConnectionTypeEnum.AzureArm:
-                            ntwkList = new AzureNetworksService(RepositoryFactory, bIsAdmin: false)
+                        case ConnectionTypeEnum.Azure:
+                            ntwkList = new AzureNetworksService(RepositoryFactory, isAdmin: false)
                                 .GetTenantNetworks(connectionData, subscriptionId);
                             break;
                     }
@@ -542,17 +542,17 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     var vsphereNtwk = JsonConvert.DeserializeObject<List<VSphereNetworkInfo>>(networkJson);
                     if (vsphereNtwk != null)
                     {
-                        result.AddRange(vsphereNtwk.Select(p => p.Name));
+                        result.AddRange(vsphereNtwk.Select(p => p.NetworkName));
                     }
                     break;
-                case ConnectionTypeEnum.AzureArm:
+                case ConnectionTypeEnum.Azure:
                     var azureNtwk = JsonConvert.DeserializeObject<List<AzureNetworkInfo>>(networkJson);
                     if (azureNtwk != null)
                     {
                         result.AddRange(azureNtwk.Select(p => p.Name));
                     }
                     break;
-                case ConnectionTypeEnum.SCVMManager:
+                case ConnectionTypeEnum.SpfVmCloud:
                     var spfNtwk = JsonConvert.DeserializeObject<List<SpfNetworkInfo>>(networkJson);
                     if (spfNtwk != null)
                     {
