@@ -52,14 +52,14 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             VConnectLicenseManager.CheckLicenseViolations();
             // The backup service call is synchronous and is moved to a worker thread.
-            return await Task.Run(() => BackupSchedulesService.GetShadowCopiesFromWAP(subscriptionId, connectionId));
+            return await Task.Run(() => RestorePointsService.GetRestorePoints(subscriptionId, connectionId));
         }
 
         [HttpPost]
         public async Task<LongRunningJobInfo> RestoreVM(string subscriptionId, BackupRestorePointIn restorePointIn)
         {
             VConnectLicenseManager.CheckLicenseViolations();
-            return await Task.Run(() => RestorePointsService.Restore(subscriptionId, CurrentUserName, restorePointIn));
+            return await Task.Run(() => RestorePointsService.RestoreVM(subscriptionId, restorePointIn, CurrentUserName));
         }
 
         [HttpPost]
@@ -139,7 +139,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             // Runs the synchronous overload on a worker thread. The call binds to the
             // three-argument overload, not to this method.
-            return await Task.Run(() => UpdateVMConfig(subscriptionId, input, CurrentUserName));
+            return await Task.Run(() => base.UpdateVMConfig(subscriptionId, input));
         }
 
         [InvalidateCacheOutput("VirtualMachine")]
