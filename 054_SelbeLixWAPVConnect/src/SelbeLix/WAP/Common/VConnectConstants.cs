@@ -489,5 +489,15 @@ namespace SelbeLix.WAP.Common
         public const string PublishedByProperty = "PublishedBy";
         public const string NumCPUSocketsParam = "NumCPUSockets";
 
+        // Deployment requests (AdminTenantCommonController.2): messages, the creator of system
+        // requests, and the purpose their stored template is protected under.
+        public const string DeploymentRequestExistsWithSameName = "A deployment request with the same name already exists.";
+        public const string ResourceGroupDoesNotExist = "The resource group '{0}' does not exist in subscription '{1}'.";
+        public const string ResourceGroupNotExistErrMsg = "The resource group '{0}' does not exist.";
+        public const string TemplateJsonMissingErrMsg = "The deployment template is missing.";
+        public const string WorkflowNotEnabled = "Request management workflows are not enabled.";
+        public const string DefaultSystemAdmin = "System";
+        public const string VMDeploymentEncryptionDesc = "VMDeployment";
+
     }
 }

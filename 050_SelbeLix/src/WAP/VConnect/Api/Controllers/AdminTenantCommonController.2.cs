@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Web;
 using SelbeLix.Operations.Common;
 using SelbeLix.Operations.Persistence.Sql;
@@ -24,6 +23,7 @@ using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups;
 using Trisul.Workflows.Contracts.Models.RequestManagementServiceFeatures;
 using SelbeLix.WAP.VConnect.Api.License;
 using ParamVal = SelbeLix.Operations.Common.ParamVal;
+using VMCustomProperties = SelbeLix.WAP.Common.VConnectConstants.CustomProperties;
 using Newtonsoft.Json;
 using SelbeLix.Api;
 using SelbeLix.WAP.VConnect.Api.Service.Email;
@@ -119,10 +119,10 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             // All four notification flags are cleared on both paths. This lets the one-week,
             // one-day, on-the-day and expiry notices be sent again for the new date. Without it, a
             // renewed VM would never get those warnings a second time.
-            customProperties.Add(VMCustomProperties.NotifiedVMForDeleteOneWeekEarlier, VMCustomProperties.False);
-            customProperties.Add(VMCustomProperties.NotifiedVMForDeleteOneDayEarlier, VMCustomProperties.False);
-            customProperties.Add(VMCustomProperties.NotifiedVMForDeleteOn, VMCustomProperties.False);
-            customProperties.Add(VMCustomProperties.NotifiedVMForExpiry, VMCustomProperties.False);
+            customProperties.Add(VMCustomProperties.IsVMExpiryWarning1Sent, bool.FalseString);
+            customProperties.Add(VMCustomProperties.IsVMExpiryWarning2Sent, bool.FalseString);
+            customProperties.Add(VMCustomProperties.IsDecommissionWarningSent, bool.FalseString);
+            customProperties.Add(VMCustomProperties.IsVMExpired, bool.FalseString);
             // The expiry date and the flags are written together in one call, so a single
             // SaveChanges by the caller stores them as one unit.
             vmConfigData.SetCustomProperties(customProperties,false);
@@ -137,7 +137,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             // validation stops the loop, so later parameters are not examined.
             foreach (SelbeLix.WAP.Common.ParamVal t in paramValues.Values)
             {
-                InputTextSanitizer.Validate(t.Value, t.Name, true); //even for hidden input fields we should perform this input validation
+                InputTextSanitizer.Validate(t.Value, t.Name); //even for hidden input fields we should perform this input validation
             }
         }
 
@@ -200,7 +200,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             CreateDeploymentRequestInput input)
         {
             VConnectLicenseManager.CheckLicenseViolations();
-            VConnectLicenseManager.CheckFeatureValidity(OpFeatures.RequestManagementWorkflows);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
             UpdateCallLogResourceStatus(input.Name);
             using (VConnectDataContext dbContext = GetDataContext())
             {
@@ -224,7 +224,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             string resourceGroupName, ResourceTemplateImportData input, string deploymentName = null)
         {
             VConnectLicenseManager.CheckLicenseViolations();
-            VConnectLicenseManager.CheckFeatureValidity(OpFeatures.RequestManagementWorkflows);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
             using (VConnectDataContext dbContext = GetDataContext())
             {
                 ConnectedUserInfo userInfo = SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
@@ -304,7 +304,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
             usingCreateDeploymentRequestResult.DeploymentRequestId = deploymentRequestData.Id;
 
-            if (!VConnectLicenseManager.IsFeatureEnabled(OpFeatures.RequestManagementWorkflows)
+            if (!VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.RequestManagementServiceFeature)
                 || !vConnectDataContext.IsRequestManagementWorkflowsEnabled())
             {
                 UpdateCallLogMessageStatus(VConnectConstants.WorkflowNotEnabled);
