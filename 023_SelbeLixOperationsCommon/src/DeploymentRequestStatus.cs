@@ -17,6 +17,8 @@ namespace SelbeLix.Operations.Common
 		DeployedSuccessfully = 500,
 		DeploymentFailed = 60,
 		DeploymentFailedWithError = 70,
-		Closed = 700
+		Closed = 700,
+		// The approval request of a deployment request could not be created.
+		RequestError = 80
 	}
 }

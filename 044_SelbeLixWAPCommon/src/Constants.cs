@@ -205,5 +205,24 @@ namespace SelbeLix.WAP.Common
         public const string Password = "Password";
         public const string Secret = "Secret";
         public const string EnableUpateAndInitDbActionKey = "EnableUpateAndInitDbAction";
+
+        /// <summary>
+        /// A deployment request's approval form (AdminTenantCommonController.3): the request
+        /// definition it is filed under, the parameter types whose fields are not plain text, the
+        /// expiry fields, and the call log and error texts.
+        /// </summary>
+        public const string MachineRequestDefinition = "MachineRequestDefinition";
+        public const string MachineRequestDefinitionId = "MachineRequestDefinitionId";
+        public const string Role = "Role";
+        public const string AzurePortalLinks = "AzurePortalLinks";
+        public const string AzureRmPortal = "AzureRmPortal";
+        public const string AzureStorageLinks = "AzureStorageLinks";
+        public const string ExpirationPeriod = "ExpirationPeriod";
+        public const string CurrentExpirationTime = "CurrentExpirationTime";
+        public const string CreateRequestSuccessMessage = "The approval request was created.";
+        public const string CreateRequestErrorMessage = "The approval request could not be created.";
+        public const string CreateRequestErrorMessageDetails = "The approval request could not be created: {0}";
+        public const string FailedToGetUserPropertiesForAnnotations = "Reading the user's properties for the request annotations failed: {0}";
+        public const string FailedToGetExpirationData = "Reading the request's expiration period failed: {0}";
     }
 }

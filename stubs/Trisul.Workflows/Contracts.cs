@@ -3,6 +3,7 @@
 // workflow store and tracking records, as data the project reads and writes.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace Trisul.Workflows.Contracts.Models.RequestForm
@@ -91,6 +92,13 @@ namespace Trisul.Workflows.Contracts.Models.RequestManagement
         public string BusinessUnit { get; set; }
         public string ManagerUserId { get; set; }
         public UserType Type { get; set; }
+
+        /// <summary>The user's properties by name, those that are set.</summary>
+        public System.Collections.Generic.Dictionary<string, string> GetPropertiesAsDict() => new System.Collections.Generic.Dictionary<string, string>
+        {
+            { nameof(Name), Name }, { nameof(EmailId), EmailId }, { nameof(Company), Company },
+            { nameof(Department), Department }, { nameof(BusinessUnit), BusinessUnit }, { nameof(ManagerUserId), ManagerUserId },
+        }.Where(p => p.Value != null).ToDictionary(p => p.Key, p => p.Value);
     }
 
     public class Participant

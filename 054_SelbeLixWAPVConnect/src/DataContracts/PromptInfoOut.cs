@@ -24,6 +24,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         public string RespondedUserId { get; set; }
         public string Response { get; set; }
         public string ResponseReason { get; set; }
+        public bool IsPromptUser { get; set; }
     }
 
     /// <summary>

@@ -48,7 +48,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                 // When the license lacks request workflows, the call is logged as a success and an
                 // empty result is returned, so deployment continues without approval.
-                if (!VConnectLicenseManager.IsFeatureEnabled(FeaturesEnum.RequestManagementWorkflows))
+                if (!VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.RequestManagementServiceFeature))
                 {
                     UpdateCallLogMessageStatus(Constants.CreateRequestSuccessMessage);
                     return new CreateRequestWorkflowResult();
@@ -75,7 +75,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         else
                         {
                             // check settings table
-                            var setting = context.GetAppSetting(Constants.MachineRequestDefinitionId, SelbeLix.WAP.VConnect.DataContracts.AppSettingCategory.VConnectSelbeLix);
+                            var setting = context.GetAppSetting(VConnectDataContext.RequestManagementSettingsGroupName, Constants.MachineRequestDefinitionId);
                             if (setting != null)
                             {
                                 if (long.TryParse(setting.Value, out var definitionVal))
@@ -95,15 +95,15 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     var formFields = new List<RequestFormFieldData>()
                     {
                         new RequestFormFieldData()
-                            {Name = Constants.DeploymentRequestIdKey, DataType = RequestFormFieldDataType.BigInt, Data = input.DeploymentRequestId.ToString()},
+                            {Name = RequestFormFieldsConstants.DeploymentRequestId, DataType = RequestFormFieldDataType.BigInt, Data = input.DeploymentRequestId.ToString()},
                         new RequestFormFieldData()
                         {
-                            Name = Constants.SubscriptionIdKey, DataType = RequestFormFieldDataType.String, 
+                            Name = RequestFormFieldsConstants.SubscriptionId, DataType = RequestFormFieldDataType.String, 
                             Data = input.SubscriptionId
                         },
                         new RequestFormFieldData()
                         {
-                            Name = Constants.ResourceGroupNameKey, DataType = RequestFormFieldDataType.String, 
+                            Name = RequestFormFieldsConstants.ResourceGroup, DataType = RequestFormFieldDataType.String, 
                             Data = input.ResourceGroupName
                         },
                     };
@@ -112,7 +112,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     {
                         formFields.Add(new RequestFormFieldData()
                         {
-                            Name = Constants.ComputeInstanceDetails, DataType = RequestFormFieldDataType.String, 
+                            Name = RequestFormFieldsConstants.ComputeInstances, DataType = RequestFormFieldDataType.String, 
                             Data = input.ComputeInstanceDetais
                         });
                     }
@@ -121,7 +121,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     {
                         formFields.Add(new RequestFormFieldData()
                         {
-                            Name = Constants.EstimatedTotalCost, DataType = RequestFormFieldDataType.String, 
+                            Name = RequestFormFieldsConstants.EstimatedTotalCost, DataType = RequestFormFieldDataType.String, 
                             Data = input.EstimatedTotalCost
                         });
                     }
@@ -135,7 +135,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                             // Role parameters are sent as BigInt and storage links as
                             // ReferenceLink. Every other type, including portal links, is sent as
                             // a string.
-                            var dataType = type == SelbeLix.WAP.VConnect.DataContracts.Deployments.Constants.Role
+                            var dataType = type == Constants.Role
                                                ? RequestFormFieldDataType.BigInt
                                                : (type == Constants.AzurePortalLinks || type == Constants.AzureRmPortal
                                                       ? RequestFormFieldDataType.String
@@ -211,7 +211,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 var computeInstance = computeInstances.FirstOrDefault(c => c.Name == vmDef.ComputeInstanceSize);
                 if (computeInstance != null)
                 {
-                    instanceSize = string.Format("{0} (CPU: {1}, Memory: {2} MB)", computeInstance.Name, computeInstance.CPUCores ?? 0,
+                    instanceSize = string.Format("{0} (CPU: {1}, Memory: {2} MB)", computeInstance.Name, computeInstance.CPUCores,
                                                  computeInstance.MemoryMB);
                 }
 
@@ -234,7 +234,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         /// </summary>
         private Dictionary<string, string> GetUserAnnotationProperties(string userId, IVConnectRepository repo)
         {
-            if (!VConnectLicenseManager.IsFeatureEnabled(FeaturesEnum.RequestManagementWorkflows))
+            if (!VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.RequestManagementServiceFeature))
             {
                 return null;
             }
@@ -290,7 +290,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         /// </summary>
         private string GetRequestFormValidDays(Int64 deploymentRequestId, VConnectDataContext context)
         {
-            if (!VConnectLicenseManager.IsFeatureEnabled(FeaturesEnum.RequestManagementWorkflows))
+            if (!VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.RequestManagementServiceFeature))
                 return string.Empty;
 
             // Get request form ID from deployment request ID
@@ -310,7 +310,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                     foreach (var field in formFields)
                     {
-                        if (field.Name == SelbeLix.WAP.VConnect.DataContracts.Admin.Constants.ExpirationPeriod)
+                        if (field.Name == Constants.ExpirationPeriod)
                         {
                             if (int.TryParse(field.Data, out var expirationPeriod))
                             {
