@@ -70,8 +70,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 					var parameters = deploymentTemplate.Operations.First().Params;
 					var userParamValues = deploymentTemplate.CommandParams;
 
-					var commandId = parameters[AzureConstants.CommandId].TryParseInt();
-					var connectionId = parameters[AzureConstants.ConnectionId].TryParseInt();
+					var commandId = parameters[BaseConnectionOperationTemplate.CommandId].TryParseInt();
+					var connectionId = parameters[BaseConnectionOperationTemplate.ConnectionId].TryParseInt();
 
 					var resourceTemplate = dbContext.ResourceCommands.FirstOrDefault(rt => rt.CommandId == commandId);
 					if (resourceTemplate == null)
@@ -101,7 +101,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 var resourceDefs = CustomJsonSerializer.DeserializeJson<ResourceDef>(input.ResourceTemplateParamsJson);
                 // If no property is a VM resource, the default pair has a null Value, and the next
                 // line then throws.
-                var vmResource = resourceDefs.Properties.FirstOrDefault(r => r.Value.IsVMResource()).Value;
+                var vmResource = resourceDefs.Properties.FirstOrDefault(r => r.Value is Settings).Value;
                 var userParamValues = vmResource.GetPropertyValues().ToList();
                 var resourceStringJson = CustomJsonSerializer.SerializeJson(input.ParamDefInput);
                 return ParamDefHelper.GetDeploymentUserParameters(resourceStringJson, false, userParamValues);
@@ -153,7 +153,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 				{
 					// Each resource is expected to hold a VM property, and its VM template must
 					// exist in the database; neither is checked.
-					var vmResource = resourceDef.Properties.FirstOrDefault(r => r.Value.IsVMResource());
+					var vmResource = resourceDef.Properties.FirstOrDefault(r => r.Value is Settings);
 					var paramValues = vmResource.Value.GetPropertyValues();
 
 					// ToDictionary throws if two property values share a name.
@@ -167,7 +167,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 					virtualMachineDef.OsType = vmTemplateDef.Platform.ToString();
 
 					var paramDefs = ParamDefHelper.GetDeploymentUserParameters(vmTemplateDef.TemplateParamDefString, vmTemplateDef.IsEncrypted, paramValues);
-					virtualMachineDef.ParamDefs = paramDefs.ConvertParamDefToExpress();
+					virtualMachineDef.ParamDefs = ParamDefHelper.ConvertParamDefToExpress(paramDefs);
 					virtualMachineDefs.Add(virtualMachineDef);
 				}
 				output.VmDefs = virtualMachineDefs;
@@ -175,7 +175,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 				// Approval data is added only when the license feature, the request-management
 				// workflows and a workflow row for this request all exist; if any is missing, the
 				// caller gets the VM definitions with no attachment.
-				if (!VConnectLicenseManager.IsFeatureEnabled(Trisul.Workflows.Contracts.Models.Products.ProductFeature.RequestApprovals) || 
+				if (!VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.RequestManagementServiceFeature) || 
 					!dbContext.IsRequestManagementWorkflowsEnabled() ||
 					requestWorkflow == null)
 				{
