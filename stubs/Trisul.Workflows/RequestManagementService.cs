@@ -109,6 +109,8 @@ namespace Trisul.Workflows.RequestManagementService
         public IQueryable<RequestForm> RequestForms { get; }
         public IQueryable<User> Users { get; }
         public IQueryable<PromptRequestData> PromptRequests { get; }
+        /// <summary>The forms are the store's own records, so changes made to them are already kept.</summary>
+        public void SaveChanges() { }
         public void Dispose() { }
     }
 

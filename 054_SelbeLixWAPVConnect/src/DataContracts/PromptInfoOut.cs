@@ -25,6 +25,8 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         public string Response { get; set; }
         public string ResponseReason { get; set; }
         public bool IsPromptUser { get; set; }
+        public string Subscription_Id { get; set; }
+        public SelbeLix.Operations.Common.RequestType? RequestType { get; set; }
     }
 
     /// <summary>

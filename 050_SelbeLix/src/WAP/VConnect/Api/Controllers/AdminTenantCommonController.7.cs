@@ -50,9 +50,9 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         // deployment request, so it is skipped.
                         if(instanceId == 0 || instanceId == null)
                             continue;
-                        var data = context.DeploymentRequests.FirstOrDefault(x => x.Id == instanceId && x.Status != DeploymentStatus.Deleted);
+                        var data = context.DeploymentRequests.FirstOrDefault(x => x.Id == instanceId);
                         promptDetail.Subscription_Id = data.SubscriptionId;
-                        promptDetail.DeploymentRequestId = instanceId;
+                        promptDetail.DeploymentRequestId = instanceId.Value;
                         promptDetail.RequestType = data.Type;
                         list.Add(promptDetail);
                     }
@@ -89,7 +89,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // support LastOrDefault. When one workflow instance is linked to several requests,
                 // the last row returned wins.
                 var requestId = context.DeploymentRequestWorkflows.Where(x => x.RequestWorkflowInstanceId == output.InstanceId).AsEnumerable().LastOrDefault()?.DeploymentRequestId;
-                output.DeploymentRequestId = requestId;
+                output.DeploymentRequestId = requestId ?? 0;
             }
             finally
             {
@@ -206,7 +206,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     }
 
                     // Forms in the Submitted state cannot have their status changed here.
-                    if (requestForm.RequestStatus == RequestFormState.Submitted.ToString())
+                    if (requestForm.FormState == RequestFormState.Submitted)
                     {
                         throw new Exception(string.Format(Resources.updateWipError, input.RequestFormId));
                     }
@@ -223,7 +223,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                     UpdateCallLogMessageStatus(Resources.UpdateWipRequestFormSuccess);
 
-                    return GetRequestFormOut(requestForm, requestForm.Definition, requestForm.CurrentFields);
+                    return GetRequestFormOut(requestForm);
                 }
 
             }
@@ -259,19 +259,18 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                 var deploymentStatuses = new List<DeploymentStatus>()
                 {
-                    DeploymentStatus.SubmissionPending,
-                    DeploymentStatus.SubmissionFailed,
-                    DeploymentStatus.SubmissionInProgress,
-                    DeploymentStatus.Successful,
-                    DeploymentStatus.Failed,
-                    DeploymentStatus.Deleted
+                    DeploymentStatus.Queued,
+                    DeploymentStatus.Error,
+                    DeploymentStatus.Running,
+                    DeploymentStatus.Succeeded,
+                    DeploymentStatus.Failed
                 };
 
                 // Counts resource-group deployments with the same group name whose status is in
                 // the list above. A count of 2 means two such deployments exist.
                 return vContext.Deployments.Count(
                  x =>
-                   (x.ResourceType == ResourceTypes.ResourceGroup
+                   (x.ResourceType == DeploymentInfo.ResourceType_ResourceGroup
                      && x.ResourceName == resourceGroup.Name)
                       && deploymentStatuses.Contains((DeploymentStatus)x.Status)
                  );
