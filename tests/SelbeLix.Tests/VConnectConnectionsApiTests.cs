@@ -9,6 +9,7 @@ using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api;
 using SelbeLix.WAP.VConnect.Api.Utility;
 using SelbeLix.WAP.VConnect.Api.Controllers;
+using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
@@ -66,6 +67,44 @@ namespace SelbeLix.Tests
             }
             using (var repo = (VConnectDataContext)factory.Create())
                 Assert.Empty(repo.PlatformConnections.Where(c => c.ConnectionType == ConnectionTypeEnum.SqlServer).ToList());
+        }
+        [Fact]
+        public void VCenterConnection_AddRefusedWithoutALicence_AStoredOneIsSyncedAndItsNetworksListed()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            const string url = "https://127.0.0.1:18471/sdk";
+            var inventory = global::VMware.Vim.VimInventory.For(url);
+            var dc = inventory.Add(new global::VMware.Vim.Datacenter { Name = "DC-conn" }, null);
+            inventory.Add(new global::VMware.Vim.Network { Name = "net-front" }, dc.MoRef);
+            inventory.Add(new global::VMware.Vim.Network { Name = "net-back" }, dc.MoRef);
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                // A new vCenter connection counts its hosts against the licence: there is none.
+                var connection = new VSphereConnectionInfo { ConnectionName = "vc-conn", HostServerUrl = url, UserName = "administrator@vsphere.local", Password = "secret", Datacenter = "DC-conn", IsEnabledForProvisioning = true };
+                var added = client.PostAsJsonAsync("test/Connections/Add", connection).Result;
+                Assert.False(added.IsSuccessStatusCode);
+                Assert.Contains("The feature 'Core' is not licensed", added.Content.ReadAsStringAsync().Result);
+
+                using (var repo = (VConnectDataContext)factory.Create())
+                {
+                    Assert.Empty(repo.PlatformConnections.ToList());
+                    var stored = new PlatformConnectionData { ConnectionName = "vc-conn", ConnectionType = ConnectionTypeEnum.VCenter, IsEnabledForProvisioning = true, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                    stored.SetCustomProperty("HostServerUrl", url);
+                    stored.SetCustomProperty("UserName", connection.UserName);
+                    stored.SetCustomProperty("Password", connection.Password);
+                    stored.SetCustomProperty("Datacenter", "DC-conn");
+                    repo.PlatformConnections.Add(stored);
+                    repo.SaveChanges();
+                    connection.ConnectionId = stored.ConnectionId;
+                }
+                connection.ConnectionType = ConnectionTypeEnum.VCenter;
+                Assert.True(client.PostAsJsonAsync("test/Connections/Sync", connection).Result.IsSuccessStatusCode);
+
+                var networks = client.GetAsync("test/Connections/GetConnectionNetworks?connectionId=" + connection.ConnectionId).Result;
+                Assert.True(networks.IsSuccessStatusCode, networks.Content.ReadAsStringAsync().Result);
+                Assert.Equal(new[] { "net-back", "net-front" }, networks.Content.ReadAsAsync<List<string>>().Result.OrderBy(n => n));
+            }
         }
     }
 }
