@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Web;
+using System.Web.Http;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api;
+using SelbeLix.WAP.VConnect.Api.Utility;
+using SelbeLix.WAP.VConnect.Api.Controllers;
+using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
+using SelbeLix.WAP.VConnect.Common;
+using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
+using SelbeLix.WAP.VConnect.DataContracts.Roles;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+    // Templates and parameter definitions of the vConnect web API (050), its controllers hosted
+    // in-process through Web API's pipeline on a plain {controller}/{action} route (the app's own
+    // routes are hidden behind ResourceStringDecoder), as VConnectApiTests does.
+    public class VConnectTemplatesApiTests
+    {
+        static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_templates", "selbelix", "selbelix");
+
+        // The controllers check the database through SqlConnection (the SQL Server stand-in): pooled
+        // sessions of the dropped database are let go.
+        static VConnectRepositoryFactory Factory()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
+            return factory;
+        }
+
+        static HttpClient Client()
+        {
+            var config = new HttpConfiguration { IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always };
+            config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new AppAssemblies());
+            config.Routes.MapHttpRoute("test", "test/{controller}/{action}");
+            return new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
+        }
+
+        class AppAssemblies : System.Web.Http.Dispatcher.IAssembliesResolver
+        {
+            public ICollection<System.Reflection.Assembly> GetAssemblies() => new[] { typeof(VMTemplateDefsController).Assembly };
+        }
+
+        // The request's database and signed-in user, as SelbeLixApi's Application_AuthenticateRequest puts them.
+        static IDisposable Request()
+        {
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            HttpContext.Current = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new System.IO.StringWriter()));
+            HttpContext.Current.Items[HttpContextItemKeyConstants.ConfigSetting] = new ConfigSetting { Name = "default", DbSetting = DbSetting };
+            HttpContext.Current.Items[HttpContextItemKeyConstants.ConnectedUserInfo] = new ConnectedUserInfo("admin@templates.test", new[] { "Admin" });
+            return new RequestEnd();
+        }
+
+        class RequestEnd : IDisposable
+        {
+            public void Dispose() => HttpContext.Current = null;
+        }
+
+        static T Read<T>(HttpResponseMessage response)
+        {
+            var body = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.IsSuccessStatusCode, body);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(body);
+        }
+
+        static ParamDef Form(string name)
+        {
+            var def = new ParamDef(name);
+            def.Sections.Add(new Section { Title = "Basic" });
+            def.Sections[0].Categories.Add(new Category { CategoryName = "Basic", Parameters = { new Parameter { Name = "AmiId", Type = Parameter.StringType, DefaultValue = "ami-7" } } });
+            return def;
+        }
+
+        // An enabled AWS VM template definition, its form stored encrypted as the controller stores it.
+        static int AddAwsTemplate(VConnectDataContext repo)
+        {
+            var template = new VMTemplateDefData { Name = "ami-7", DisplayName = "Linux 7", IsEnabled = true, Platform = OSPlatform.Linux, ConnectionType = ConnectionTypeEnum.Aws,
+                TemplateParamDefString = ParamDefHelper.EncryptParamDef(ParamDefHelper.GetJson(Form("AwsLinux"))), IsEncrypted = true,
+                Connection = new VSphereConnectionData { ConnectionName = "aws-templates", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow } };
+            repo.VMTemplateDefs.Add(template);
+            repo.SaveChanges();
+            return template.VMTemplateId;
+        }
+
+        [Fact]
+        public void ResourceTemplate_VmRoleIsStoredWithItsTemplateAndTheGroupsSizes()
+        {
+            var factory = Factory();
+            int templateId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                templateId = AddAwsTemplate(repo);
+                repo.AddComputeInstance(new ComputeInstanceInput { Name = "t3.large", Category = "General", CPUCores = 2, MemoryMB = 8192, IsEnabled = true, ComputeInstanceGroup = "AwsDefault" });
+            }
+            using (Request())
+            using (var client = Client())
+            {
+                var input = new CreateResourceTemplateInput { isAdd = true, Name = "web-tier" };
+                input.ResourceRoles.Add(new ResourceRoleInput { Name = "web", Type = "VM", TemplateId = templateId });
+                var created = client.PostAsJsonAsync("test/ResourceTemplates/CreateOrEditResourceTemplate", input).Result;
+                Assert.True(created.IsSuccessStatusCode, created.Content?.ReadAsStringAsync().Result);
+
+                long id;
+                using (var repo = (VConnectDataContext)factory.Create())
+                    id = repo.ResourceTemplates.Single(t => t.Name == "web-tier").Id;
+                var export = Read<ResourceTemplateExportData>(client.GetAsync("test/ResourceTemplates/ExportResourceTemplate?resourceTemplateId=" + id).Result);
+                var manifest = CustomJsonSerializer.DeserializeJson<ResourceTemplateManifestV1>(export.TemplateJson);
+
+                var settings = manifest.Resources.Single(r => r.Name == "web").Properties.Get<Settings>().Values;
+                Assert.Contains(settings, p => p.Name == "VirtualMachineTemplateId" && p.Value == templateId.ToString());
+                Assert.Equal(new[] { "t3.large;2 vCPU, 8192 MB" }, manifest.Parameters["web_VmSize"].AllowedValues);
+            }
+        }
+
+        [Fact]
+        public void VMTemplateDefs_StoredDefinitionIsListedAndAddIsRefusedWithoutALicence()
+        {
+            var factory = Factory();
+            using (var repo = (VConnectDataContext)factory.Create())
+                AddAwsTemplate(repo);
+            using (Request())
+            using (var client = Client())
+            {
+                var listed = Assert.Single(Read<List<VMTemplateDef>>(client.GetAsync("test/VMTemplateDefs/Get").Result));
+                Assert.Equal("Linux 7", listed.DisplayName);
+                Assert.Equal("ami-7", listed.TemplateParamDef.GetParam("AmiId", null).DefaultValue);
+
+                var add = client.PostAsJsonAsync("test/VMTemplateDefs/Add", new VMTemplateDefIn { Name = "ami-8", DisplayName = "Linux 8", ConnectionType = ConnectionTypeEnum.Aws, TemplateParamDef = Form("AwsLinux") }).Result;
+                Assert.False(add.IsSuccessStatusCode);
+                Assert.Contains("No valid product licence is activated.", add.Content.ReadAsStringAsync().Result);
+                Assert.Single(Read<List<VMTemplateDef>>(client.GetAsync("test/VMTemplateDefs/Get").Result));
+            }
+        }
+
+        [Fact]
+        public void ParamSpecs_StoredSpecIsListedWithItsDefinition()
+        {
+            var factory = Factory();
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.ParamSpecs.Add(new ParamSpecData { Name = "aws-network", ConnectionTypeHint = "Aws", OsTypeHint = "Linux", ParamDefJson = ParamDefHelper.EncryptParamDef(ParamDefHelper.GetJson(Form("AwsNetwork"))) });
+                repo.SaveChanges();
+            }
+            using (Request())
+            using (var client = Client())
+            {
+                var spec = Assert.Single(Read<List<ParamSpecInfo>>(client.GetAsync("test/ParamSpecs/Get").Result));
+                Assert.Equal("aws-network", spec.Name);
+                Assert.Equal("AwsNetwork", spec.ParamDef.Name);
+                Assert.Equal("ami-7", spec.ParamDef.GetParam("AmiId", null).DefaultValue);
+            }
+        }
+    }
+}
