@@ -98,7 +98,7 @@ namespace SelbeLix.Api.Controllers
         {
             // The licence check runs before any database access, so an unlicensed call never opens
             // a data context; the same check guards every storage tree action below.
-            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.Common.VConnect.Constants.Features.DataProtectionManager);
+            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.Operations.License.LicenseFeatures.VConnectFeatures.FT_763486355);
 
             using (VConnectDataContext vConnectDataContext = GetDataContext())
             {
@@ -124,7 +124,7 @@ namespace SelbeLix.Api.Controllers
         [HttpPost, ActionName("CreateMTree")]
         public void CreateMTree(string subscriptionId, int connectionId, MTree mtree)
         {
-            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.Common.VConnect.Constants.Features.DataProtectionManager);
+            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.Operations.License.LicenseFeatures.VConnectFeatures.FT_763486355);
 
             using (VConnectDataContext vConnectDataContext = GetDataContext())
             {
@@ -147,7 +147,7 @@ namespace SelbeLix.Api.Controllers
         [HttpPut, ActionName("UpdateMTree")]
         public void UpdateMTree(string subscriptionId, int connectionId, MTree mtree)
         {
-            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.Common.VConnect.Constants.Features.DataProtectionManager);
+            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.Operations.License.LicenseFeatures.VConnectFeatures.FT_763486355);
 
             using (VConnectDataContext vConnectDataContext = GetDataContext())
             {
@@ -169,7 +169,7 @@ namespace SelbeLix.Api.Controllers
         [HttpPost, ActionName("DeleteMTree")]
         public void DeleteMTree(string subscriptionId, int connectionId, MTree mtree)
         {
-            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.Common.VConnect.Constants.Features.DataProtectionManager);
+            SelbeLix.WAP.VConnect.Api.License.VConnectLicenseManager.CheckFeatureValidity(SelbeLix.Operations.License.LicenseFeatures.VConnectFeatures.FT_763486355);
 
             using (VConnectDataContext vConnectDataContext = GetDataContext())
             {
