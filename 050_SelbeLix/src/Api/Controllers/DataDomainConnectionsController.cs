@@ -10,6 +10,7 @@ using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.DataContracts.DataDomain;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Platforms.DataDomain;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SimpleClient;

@@ -31,9 +31,6 @@ using Microsoft.Rest.Azure.OData;
 using Newtonsoft.Json.Linq;
 using Trisul.Workflows.RequestManagement.Models;
 using Trisul.Workflows.RequestManagement.Services;
-using VConnect.PublicApi.Entities;
-using VConnect.PublicApi.Entities.RequestForm;
-using VConnect.PublicApi.Entities.Tenant;
 using ExpressionType = System.Linq.Expressions.ExpressionType;
 using System.Resources;
 using System.Web;
@@ -143,7 +140,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         forms = forms?.Skip(dtQuery.Start.Value).Take(dtQuery.Length.Value);
 
                     // The query runs here, inside the using block, before the context is disposed.
-                    forms.ToList().ForEach(row => result.Data.Add(new RequestFormOut(row)));
+                    forms.ToList().ForEach(row => result.Items.Add(new RequestFormOut { Id = row.Id, Title = row.Title, RequestDefinitionId = row.RequestDefinitionId, FormState = row.FormState, SubmittedByUserId = row.SubmittedByUserId, SubmittedDate = row.SubmittedDate }));
                 }
 
                 UpdateCallLogMessageStatus("Completing Request Management query");

@@ -1,6 +1,5 @@
 using SelbeLix.ApiClient.DataContracts;
 using SelbeLix.Operations.Common;
-using SelbeLix.WAP.ApiClient;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.License;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
@@ -28,12 +27,10 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Http.ModelBinding;
 using SelbeLix.Operations.Persistence.Sql;
-using SelbeLix.WAP.VConnect.Persistence.Sql.Models;
 using SelbeLix.WAP.VConnect.Platforms.SqlServer;
 using SelbeLix.WAP.VConnect.Platforms.Aws;
 using SelbeLix.WAP.VConnect.Platforms.VSphere;
 using SelbeLix.WAP.VConnect.Api.Service;
-using SelbeLix.WAP.VConnect.DataContracts.Common;
 using System.Collections.Concurrent;
 using WebApi.OutputCache.Core.Cache;
 using WebAPI.OutputCache;
@@ -54,6 +51,21 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 		    GetBackupSchedulesCacheKey = config.MakeBaseCachekey(typeof(TenantController).FullName, "GetBackupSchedules");
         }
         #endregion End of Constructor
+
+        /// <summary>The call log entry (CallLogAttribute) takes the subscription and the method name from the request's properties.</summary>
+        private void UpdateCallLogSubscriptionAndMethodProperties(string subscriptionId, string methodName)
+        {
+            if (Request == null) return;
+            Request.Properties["SubscriptionId"] = subscriptionId;
+            Request.Properties["CallingMethodName"] = methodName;
+        }
+
+        /// <summary>The call log entry (CallLogAttribute) takes its message from the request's properties.</summary>
+        private void UpdateCallLogMessageStatus(string message)
+        {
+            if (Request == null) return;
+            Request.Properties["Message"] = message;
+        }
         #region DataDomain 
         #region Helpers
 
@@ -87,7 +99,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.Common.VConnect.Constants.Features.DataProtectionManager);
             using (var context = GetDataContext())
-                await GetDataDomainService(connection.SubscriptionId, context.AddStorageTarget(connection.SubscriptionId, connection)).EnableBackupTarget(null);
+                await GetDataDomainService(connection.ScopeId, context.AddStorageTarget(connection.ScopeId, connection)).EnableBackupTarget(null);
         }
 
         [ActionName("UpdateBackupTarget")]
@@ -96,7 +108,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.Common.VConnect.Constants.Features.DataProtectionManager);
             using (var context = GetDataContext())
-                await GetDataDomainService(connection.SubscriptionId, context.UpdateStorageTarget(connection.ConnectionId, connection)).EnableBackupTarget(null);
+                await GetDataDomainService(connection.ScopeId, context.UpdateStorageTarget(connection.ConnectionId, connection)).EnableBackupTarget(null);
         }
 
         [ActionName("DeleteBackupTarget")]
@@ -393,7 +405,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         private int GetFirstQuotaValue(string subscriptionId, VConnectDataContext context)
         {
             var quotaIds = context.GetSubscriptionLinkedQuotaIds(subscriptionId).ToArray();
-            var quotaSetting = new QuotasService(RepositoryFactory, true).GetQuotaSettings(quotaIds).First(qs => qs.QuotaType == (int)QuotaType.Capacity);
+            var quotaSetting = new QuotasService(RepositoryFactory, true).GetQuotaSettings(quotaIds).First(qs => qs.Key == "Capacity");
             return quotaSetting.Value.TryParseInt(0);
         }
         #endregion

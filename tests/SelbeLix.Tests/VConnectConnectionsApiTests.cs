@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Web;
+using System.Web.Http;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api;
+using SelbeLix.WAP.VConnect.Api.Utility;
+using SelbeLix.WAP.VConnect.Api.Controllers;
+using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
+using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+    // Platform connections through the vConnect API's connection controllers, hosted in-process as VConnectApiTests
+    // does (the app's own routes are hidden: a plain {controller}/{action} route).
+    public class VConnectConnectionsApiTests
+    {
+        static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_conns", "selbelix", "selbelix");
+
+        static HttpClient Client()
+        {
+            var config = new HttpConfiguration { IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always };
+            config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new AppAssemblies());
+            config.Routes.MapHttpRoute("test", "test/{controller}/{action}");
+            return new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
+        }
+
+        class AppAssemblies : System.Web.Http.Dispatcher.IAssembliesResolver
+        {
+            public ICollection<System.Reflection.Assembly> GetAssemblies() => new[] { typeof(LongRunningJobsController).Assembly };
+        }
+
+        // The controllers read their database from the request's ConfigSetting, as SelbeLixApi's start puts it there.
+        static IDisposable UseDatabase()
+        {
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            HttpContext.Current = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new System.IO.StringWriter()));
+            HttpContext.Current.Items[HttpContextItemKeyConstants.ConfigSetting] = new ConfigSetting { Name = "default", DbSetting = DbSetting };
+            return new RequestEnd();
+        }
+
+        class RequestEnd : IDisposable
+        {
+            public void Dispose() => HttpContext.Current = null;
+        }
+
+        [Fact]
+        public void SqlServerConnection_WrongPasswordIsRefusedAndNothingStored()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                // The service opens a SqlConnection to the server with the given login (the SQL Server stand-in on 127.0.0.1).
+                var connection = new SqlServerConnection { ConnectionName = "sql-wrong", SqlServerName = "127.0.0.1", UserName = "selbelix", Password = "not-the-password" };
+                var response = client.PostAsJsonAsync("test/SqlServerConnections/Add", connection).Result;
+                Assert.False(response.IsSuccessStatusCode);
+                Assert.Contains("Unable to connect to Sql server 127.0.0.1", response.Content.ReadAsStringAsync().Result);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+                Assert.Empty(repo.PlatformConnections.Where(c => c.ConnectionType == ConnectionTypeEnum.SqlServer).ToList());
+        }
+        [Fact]
+        public void VCenterConnection_AddRefusedWithoutALicence_AStoredOneIsSyncedAndItsNetworksListed()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            const string url = "https://127.0.0.1:18471/sdk";
+            var inventory = global::VMware.Vim.VimInventory.For(url);
+            var dc = inventory.Add(new global::VMware.Vim.Datacenter { Name = "DC-conn" }, null);
+            inventory.Add(new global::VMware.Vim.Network { Name = "net-front" }, dc.MoRef);
+            inventory.Add(new global::VMware.Vim.Network { Name = "net-back" }, dc.MoRef);
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                // A new vCenter connection counts its hosts against the licence: there is none.
+                var connection = new VSphereConnectionInfo { ConnectionName = "vc-conn", HostServerUrl = url, UserName = "administrator@vsphere.local", Password = "secret", Datacenter = "DC-conn", IsEnabledForProvisioning = true };
+                var added = client.PostAsJsonAsync("test/Connections/Add", connection).Result;
+                Assert.False(added.IsSuccessStatusCode);
+                Assert.Contains("The feature 'Core' is not licensed", added.Content.ReadAsStringAsync().Result);
+
+                using (var repo = (VConnectDataContext)factory.Create())
+                {
+                    Assert.Empty(repo.PlatformConnections.ToList());
+                    var stored = new PlatformConnectionData { ConnectionName = "vc-conn", ConnectionType = ConnectionTypeEnum.VCenter, IsEnabledForProvisioning = true, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                    stored.SetCustomProperty("HostServerUrl", url);
+                    stored.SetCustomProperty("UserName", connection.UserName);
+                    stored.SetCustomProperty("Password", connection.Password);
+                    stored.SetCustomProperty("Datacenter", "DC-conn");
+                    repo.PlatformConnections.Add(stored);
+                    repo.SaveChanges();
+                    connection.ConnectionId = stored.ConnectionId;
+                }
+                connection.ConnectionType = ConnectionTypeEnum.VCenter;
+                Assert.True(client.PostAsJsonAsync("test/Connections/Sync", connection).Result.IsSuccessStatusCode);
+
+                var networks = client.GetAsync("test/Connections/GetConnectionNetworks?connectionId=" + connection.ConnectionId).Result;
+                Assert.True(networks.IsSuccessStatusCode, networks.Content.ReadAsStringAsync().Result);
+                Assert.Equal(new[] { "net-back", "net-front" }, networks.Content.ReadAsAsync<List<string>>().Result.OrderBy(n => n));
+            }
+        }
+    }
+}
