@@ -34,6 +34,12 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM
         public string SourceTemplateId { get; set; }
         public bool IsVMTemplatePublishedToGallery { get; set; }
         public string PublishedName { get; set; }
+
+        /// <summary>Parameter types of the template's definition.</summary>
+        public static class ParamType
+        {
+            public const string Defined_Password = Parameter.SecureStringType;
+        }
     }
 
     /// <summary>

@@ -85,7 +85,7 @@ namespace SelbeLix.WAP.VConnect.Api.Operations
 
                 // Only a connection flagged as default for the template's connection type is used;
                 // if several are flagged, the first returned wins.
-                var ConnectionData = repository.GetSubscriptionConnectionInfos(SubscriptionId, vmDefinition.ConnectionType).FirstOrDefault(data => data.IsDefault == true);
+                var ConnectionData = repository.GetSubscriptionConnectionInfos(SubscriptionId, vmDefinition.ConnectionType.Value).FirstOrDefault(data => data.ConnectionEnabled == true);
                 
                 if (ConnectionData == null)
                 {
@@ -151,7 +151,7 @@ namespace SelbeLix.WAP.VConnect.Api.Operations
         /// </summary>
         private bool NetworkIsPresent(IVConnectOpsProviderRepository repository, string subscriptionId, int connectionId, string networkName)
         {
-            var networks = repository.GetResourceConfigWithName(subscriptionId, connectionId, networkName, ResourceConfigType.Network);
+            var networks = repository.GetResourceConfigWithName(subscriptionId, connectionId, networkName, ResourceConfigType.VirtualNetwork);
             // A null result is treated the same as no matching network.
             if (networks == null)
             {
@@ -178,9 +178,9 @@ namespace SelbeLix.WAP.VConnect.Api.Operations
                     {
                         case ResourceConfigState.Deleted:
                             return OperationResult.GetCompletedWithError(string.Format("Network '{0}' with resource Id '{1}' has already been deleted", resourceConfig.ResourceName, resourceConfig.Id, resourceConfig.CurrentState), null, null);
-                        case ResourceConfigState.Failed:
+                        case ResourceConfigState.Error:
                             return OperationResult.GetCompletedWithError(string.Format("Network '{0}' with resource Id '{1}' is in state '{2}'. Failure message: '{3}'", resourceConfig.ResourceName, resourceConfig.Id, resourceConfig.CurrentState, resourceConfig.LastOperationMessage), null, null);
-                        case ResourceConfigState.Ready:
+                        case ResourceConfigState.Created:
                             // Do nothing in this case
                             break;
                         default:

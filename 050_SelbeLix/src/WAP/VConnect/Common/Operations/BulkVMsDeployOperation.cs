@@ -14,6 +14,8 @@ using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider.Pdu;
 using SelbeLix.WAP.VConnect.Public.Contracts.VSphere;
 using Newtonsoft.Json;
+using SelbeLix.WAP.VConnect.DataContracts.IRepository;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 
 namespace SelbeLix.WAP.VConnect.Common.Operations
 {
@@ -91,7 +93,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 
                 // Only the first active connection of the template's connection type is used.
                 // Inactive connections are ignored, even if they exist.
-                ISubscriptionConnectionsData subscriptionConnection = repository.GetSubscriptionConnectionInfos(SubscriptionId, vmTemplate.ConnectionType).FirstOrDefault(x => x.IsActive);
+                ISubscriptionConnectionsData subscriptionConnection = repository.GetSubscriptionConnectionInfos(SubscriptionId, vmTemplate.ConnectionType.Value).FirstOrDefault(x => x.ConnectionEnabled);
 
                 if (subscriptionConnection == null)
                 {
@@ -99,7 +101,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                     return OperationResult.GetCompletedWithError(string.Format(messageFormat, SubscriptionId, vmTemplate.Description, vmTemplate.VMTemplateId));
                 }
 
-                ITenantVirtualMachineManager tenantVmController = ConnectionManager.GetTenantVMController(RepositoryFactory, subscriptionConnection.ConnectionId);
+                ITenantVirtualMachineManager tenantVmController = ConnectionManager.GetTenantVMController((IVConnectRepositoryFactory)RepositoryFactory, subscriptionConnection.ConnectionId);
 
                 ComputeInstanceOut computeInstance = GetComputeInstance(vmTemplate, vmTemplateData, tenantVmController, subscriptionConnection, repository);
 
@@ -181,7 +183,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                             // given.
                             if (paramVal.Type == VMTemplateDef.ParamType.Defined_Password && !String.IsNullOrEmpty(paramVal.Value) && IsSecureParamsEncrypted)
                             {
-                                paramVal.Value = DataProtector.Unprotect(paramVal.Value, Constants.DataProtectionScope);
+                                paramVal.Value = DataProtector.Unprotect(paramVal.Value, VConnectConstants.VMDeploymentEncryptionDesc);
                             }
                         }
                     }
@@ -254,12 +256,12 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 
                     switch (vmConfigData.CurrentState)
                     {
-                        case ResourceConfigState.Configured:
+                        case ResourceConfigState.Created:
                             break;
-                        case ResourceConfigState.Failed:
+                        case ResourceConfigState.Error:
                             return OperationResult.GetCompletedWithError($"Vm '{vmConfigData.VMName}' (Id {vmConfigData.Id}) deployment is failed with state {vmConfigData.CurrentState}");
                         // Warning is treated as an error, just like Failed.
-                        case ResourceConfigState.Warning:
+                        case ResourceConfigState.Deleted:
                             return OperationResult.GetCompletedWithError($"Vm '{vmConfigData.VMName}' (Id {vmConfigData.Id}) deployment is is failed with state {vmConfigData.CurrentState}({vmConfigData.LastOperationMessage})");
                         default:
                             erroredDeploymentInfo.Add($"Vm '{vmConfigData.VMName}' (Id {vmConfigData.Id}) still doesn't have a valid state");
@@ -333,7 +335,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
             if (paramValues == null) return;
             foreach (ParamVal param in paramValues.Values)
             {
-                InputTextSanitizer.Validate(param.Value, param.Name, true);
+                InputTextSanitizer.Validate(param.Value, param.Name);
             }
         }
 

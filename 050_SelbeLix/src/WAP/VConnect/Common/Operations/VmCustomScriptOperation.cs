@@ -11,6 +11,7 @@ using SelbeLix.WAP.VConnect.DataContracts.IRepository;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Newtonsoft.Json;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 
 namespace SelbeLix.WAP.VConnect.Common.Operations
 {
@@ -113,7 +114,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                         // VMs.
                         if (vmSeq > 10000)
                         {
-                            return OperationResult.GetCompletedWithError(record: "No non-existent VM names found up to a limit of 10000");                            
+                            return OperationResult.GetCompletedWithError(message: "No non-existent VM names found up to a limit of 10000");                            
                         }
                         continue;
                     }
@@ -191,12 +192,12 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                     switch (vmConfig.CurrentState)
                     {
                         case (ResourceConfigState.Error):
-                            return OperationResult.GetCompletedWithError(record: String.Format(
+                            return OperationResult.GetCompletedWithError(message: String.Format(
                                 "The VM '{0}' '{1}' creation went to a an error state '{2}'.", vmConfig.VMName,
                                 vmConfig.Id, vmConfig.CurrentState));
 
-                        case (ResourceConfigState.CleanedUp):
-                            return OperationResult.GetCompletedWithError(record: String.Format(
+                        case (ResourceConfigState.Removed):
+                            return OperationResult.GetCompletedWithError(message: String.Format(
                                 "The VM '{0}' '{1}' creation was cleaned up '{2}' '{3}'.", vmConfig.VMName, vmConfig.Id,
                                 vmConfig.CurrentState, vmConfig.LastOperationMessage));
 
@@ -215,7 +216,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                         // Only the first unfinished instance is reported: the method returns while
                         // still in the loop, so the list never holds more than one name and later
                         // instances are not checked on this poll.
-                        return OperationResult.GetWaitForAsyc(record: String.Format("Waiting for VMs to complete: '{0}'", String.Join(", ", roleInstancesToWaitFor)), asyncState: asyncActionData);
+                        return OperationResult.GetWaitForAsyc(message: String.Format("Waiting for VMs to complete: '{0}'", String.Join(", ", roleInstancesToWaitFor)), asyncState: asyncActionData);
                     }
                 }
             }
@@ -309,7 +310,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 
             foreach (var paramValue in paramValues.Values)
             {
-                InputTextSanitizer.Validate(paramValue.Value, paramValue.Name, true);
+                InputTextSanitizer.Validate(paramValue.Value, paramValue.Name);
             }
         }
 
