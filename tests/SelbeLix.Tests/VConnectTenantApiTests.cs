@@ -11,6 +11,7 @@ using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.Utility;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
+using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
@@ -93,6 +94,48 @@ namespace SelbeLix.Tests
                 Assert.Equal(ResourceConfigOperationStatus.Succeeded, vm.OperationStatus);
                 Assert.Equal(ResourceConfigState.Created, vm.DesiredState);
             }
+        }
+
+        [Fact]
+        public void RenewVMExpiration_MovesTheExpiryDateOnAndResetsTheNotices()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            var vmId = SeedVm(factory, "sub-renew", "app02");
+            var expiry = new DateTime(2027, 1, 15, 10, 0, 0);
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var vm = repo.VMConfigDatas.Single(v => v.Id == vmId);
+                vm.SetCustomProperty("VMExpiryDate", expiry.ToString());
+                vm.SetCustomProperty("IsVMExpired", "True");
+                repo.SaveChanges();
+            }
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var response = client.PostAsJsonAsync("test/Tenant/RenewVMExpirationPeriod?subscriptionId=sub-renew", new RenewVMExpirationInput { SubscriptionId = "sub-renew", VmConfigDataId = vmId, ExtendExpirationMonths = 2 }).Result;
+                Assert.True(response.IsSuccessStatusCode, response.Content.ReadAsStringAsync().Result);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var vm = repo.VMConfigDatas.Single(v => v.Id == vmId);
+                Assert.Equal(expiry.AddMonths(2), Convert.ToDateTime(vm.GetCustomProperty("VMExpiryDate")));
+                Assert.Equal("False", vm.GetCustomProperty("IsVMExpired"));
+            }
+        }
+
+        [Fact]
+        public void VMDeploymentRequest_IsRefusedWithoutALicence_AndNothingIsQueued()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var response = client.PostAsJsonAsync("test/Tenant/CreateVmDeploymentRequest?subscriptionId=sub-request", new CreateDeploymentRequestInput { Name = "web-farm" }).Result;
+                Assert.False(response.IsSuccessStatusCode);
+                Assert.Contains("No valid product licence is activated.", response.Content.ReadAsStringAsync().Result);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+                Assert.Empty(repo.DeploymentRequests.ToList());
         }
     }
 }
