@@ -10,8 +10,11 @@ using SelbeLix.WAP.VConnect.Api;
 using SelbeLix.WAP.VConnect.Api.Data.Discovery;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Api.Utility;
+using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Extensions;
+using Trisul.Workflows.Contracts.Models.RequestManagement;
+using Trisul.Workflows.RequestManagementService;
 using Xunit;
 
 namespace SelbeLix.Tests
@@ -21,6 +24,15 @@ namespace SelbeLix.Tests
     public class VConnectCommonApiTests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_common", "selbelix", "selbelix");
+
+        // A new database; the app checks it through SqlConnection, whose pooled sessions still point
+        // at the database that was dropped.
+        static VConnectRepositoryFactory Database()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
+            return factory;
+        }
 
         static HttpClient Client()
         {
@@ -53,7 +65,7 @@ namespace SelbeLix.Tests
         [Fact]
         public void DiscoveredResources_WebsiteDataComesBackWithoutTheDatabasePassword()
         {
-            var factory = VConnectTestDatabase.Create(DbSetting);
+            var factory = Database();
             long id;
             using (var repo = (VConnectDataContext)factory.Create())
             {
@@ -73,6 +85,35 @@ namespace SelbeLix.Tests
                 var json = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(body);
                 Assert.Contains("shopuser", json);
                 Assert.DoesNotContain("s3cret", json);
+            }
+        }
+        [Fact]
+        public void Requests_OnlyTheSubmitterCancelsTheRequestsWorkflow()
+        {
+            const string rms = "Host=127.0.0.1;Database=selbelix_test_vconnect_common_rms";
+            var factory = Database();
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.AddOrUpdateAppSetting("RequestManagementSettings", "IsRequestManagementWorkflowsEnabled", "True", false, "Admin");
+                repo.AddOrUpdateAppSetting("RequestManagementSettings", "WorkflowStoreConnectionString", rms, false, "Admin");
+                repo.AddOrUpdateAppSetting("RequestManagementSettings", "WorkflowTrackingConnectionString", rms, false, "Admin");
+                repo.AddOrUpdateAppSetting("RequestManagementSettings", "RequestManagementConnectionString", rms, false, "Admin");
+            }
+            // The request management service's store behind that connection: alice files a request.
+            var service = RequestManagementServiceContext.CreateDefaultContext(rms, rms, rms, null, null, null);
+            var formId = service.ManagementService.CreateRequestWorkflow(1, "vm for alice", null, null, "alice", true).RequestFormId.Value;
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var refused = client.PostAsync("test/AdminAzure/CancelWorkflow?requestFormId=" + formId + "&userId=bob", null).Result;
+                var refusal = refused.Content.ReadAsStringAsync().Result;
+                Assert.False(refused.IsSuccessStatusCode, refusal);
+                Assert.Contains("Only the user who submitted the request", refusal);
+                Assert.Equal(RequestFormState.Submitted, service.ManagementDataService.GetRequestForm(formId).FormState);
+
+                var cancelled = client.PostAsync("test/AdminAzure/CancelWorkflow?requestFormId=" + formId + "&userId=ALICE", null).Result;
+                Assert.True(cancelled.IsSuccessStatusCode, cancelled.Content?.ReadAsStringAsync().Result);
+                Assert.Equal(RequestFormState.Canceled, service.ManagementDataService.GetRequestForm(formId).FormState);
             }
         }
     }
