@@ -70,7 +70,6 @@ namespace SelbeLix.Api
 
             HttpError err = new HttpError(string.Format(ResourceStringDecoder.GetString(690813992), errorMessage))
             {
-                { "Message", errorMessage },
                 { "StackTrace", _showErrors ? baseException.StackTrace : null },
                 { "ClassName", baseException.GetType().FullName },
                 { "IsCustom", isSelbeLixOpError },
