@@ -43,6 +43,9 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
     {
         readonly Dictionary<int, AzureConnectionProvider> connectionProviders = new Dictionary<int, AzureConnectionProvider>();
         readonly object lockObject = new object();
+        // The screenshot and image bases of the tenant's VM listings, as CommonVirtualMachineService.GetVirtualMachinesTenant passes them.
+        const string VMProducer = "virtualMachines/Images/";
+        const string VMProvider = "virtualMachines/Screenshots/";
         #region Constructor
         public TenantController()
 			: base(false)
@@ -58,13 +61,6 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             if (Request == null) return;
             Request.Properties["SubscriptionId"] = subscriptionId;
             Request.Properties["CallingMethodName"] = methodName;
-        }
-
-        /// <summary>The call log entry (CallLogAttribute) takes its message from the request's properties.</summary>
-        private void UpdateCallLogMessageStatus(string message)
-        {
-            if (Request == null) return;
-            Request.Properties["Message"] = message;
         }
         #region DataDomain 
         #region Helpers
