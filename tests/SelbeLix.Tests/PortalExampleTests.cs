@@ -22,6 +22,7 @@ namespace SelbeLix.Tests
         public sealed class Examples : IDisposable
         {
             private readonly AzureStackRpTests.BillingApiOnLocalhost api;
+            private readonly VConnectTenantApiOnLocalhost vconnect;
             internal static System.Collections.Generic.List<string> Certificates;
 
             public Examples()
@@ -30,6 +31,7 @@ namespace SelbeLix.Tests
                 // Where the billing API app lies (its invoice controller makes its folders' paths from it), as in BillingApiJobsTests.
                 AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
                 api = new AzureStackRpTests.BillingApiOnLocalhost(DbName);
+                vconnect = new VConnectTenantApiOnLocalhost();
                 Serve("wap-admin-portal");
                 Serve("wap-tenant-portal");
                 Serve("azurestack-portal");
@@ -43,6 +45,7 @@ namespace SelbeLix.Tests
                 Serve("wap-tenant-portal", "stop");
                 Serve("azurestack-portal", "stop");
                 api.Dispose();
+                vconnect.Dispose();
                 AppDomain.CurrentDomain.SetData(".appPath", null);
             }
 
@@ -52,12 +55,70 @@ namespace SelbeLix.Tests
                 var start = new ProcessStartInfo("bash", "examples/serve.sh " + example + " " + stop) { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true };
                 start.EnvironmentVariables["NO_BUILD"] = "1";
                 start.EnvironmentVariables["BILLING_API"] = BillingRpConfiguration.BillingMainRpEndpointBaseUri;
+                start.EnvironmentVariables["VCONNECT_API"] = VConnectTenantApiOnLocalhost.Address;
                 using (var process = Process.Start(start))
                 {
                     var output = process.StandardOutput.ReadToEnd();
                     Assert.True(process.WaitForExit(300000) && process.ExitCode == 0, output);
                 }
             }
+        }
+
+        // The vConnect API's TenantController (its own assembly, errors with their details as VConnectTenantApiTests has them) in-process
+        // behind a listener, where the WAP stand-in forwards subscriptions/<id>/services/selbelix-vconnect/<action>. The app's
+        // route templates are hidden numbers, so this host routes the tenant client's direct form subscriptions/{subscriptionId}/{action}
+        // (SelbeLixTenantClient.TenantControllerUrlFormat2), and puts in each request's context what SelbeLixApi's sign-in puts there.
+        internal sealed class VConnectTenantApiOnLocalhost : IDisposable
+        {
+            internal const string Address = "http://127.0.0.1:18092/";
+            internal static readonly SelbeLix.WAP.Common.DatabaseSetting Db = new SelbeLix.WAP.Common.DatabaseSetting("127.0.0.1", "selbelix_test_portal_vconnect", "selbelix", "selbelix");
+            private readonly HttpListener listener = new HttpListener();
+            private readonly HttpClient api;
+
+            public VConnectTenantApiOnLocalhost()
+            {
+                VConnectTestDatabase.Create(Db);
+                var config = new System.Web.Http.HttpConfiguration { IncludeErrorDetailPolicy = System.Web.Http.IncludeErrorDetailPolicy.Always };
+                config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new TenantAssembly());
+                System.Web.Http.HttpRouteCollectionExtensions.MapHttpRoute(config.Routes, "tenant", "subscriptions/{subscriptionId}/{action}", new { controller = "Tenant" });
+                api = new HttpClient(new System.Web.Http.HttpServer(config));
+                AppDomain.CurrentDomain.SetData(".appVPath", "/");
+                listener.Prefixes.Add(Address);
+                listener.Start();
+                new System.Threading.Thread(Serve) { IsBackground = true }.Start();
+            }
+
+            private sealed class TenantAssembly : System.Web.Http.Dispatcher.IAssembliesResolver
+            {
+                public System.Collections.Generic.ICollection<System.Reflection.Assembly> GetAssemblies() => new[] { typeof(SelbeLix.WAP.VConnect.Api.Controllers.TenantController).Assembly };
+            }
+
+            private void Serve()
+            {
+                while (true)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (Exception) { return; }
+                    System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new StringWriter()));
+                    System.Web.HttpContext.Current.Items[SelbeLix.WAP.VConnect.Api.Utility.HttpContextItemKeyConstants.ConfigSetting] = new SelbeLix.WAP.VConnect.Api.ConfigSetting { Name = "default", DbSetting = Db };
+                    System.Web.HttpContext.Current.Items[SelbeLix.WAP.VConnect.Api.Utility.HttpContextItemKeyConstants.CurrentUser] = context.Request.Headers["x-vconnect-username"];
+                    var request = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), context.Request.Url);
+                    if (context.Request.HasEntityBody)
+                    {
+                        request.Content = new StreamContent(context.Request.InputStream);
+                        request.Content.Headers.TryAddWithoutValidation("Content-Type", context.Request.ContentType);
+                    }
+                    var response = api.SendAsync(request).Result;
+                    var body = response.Content == null ? new byte[0] : response.Content.ReadAsByteArrayAsync().Result;
+                    context.Response.StatusCode = (int)response.StatusCode;
+                    context.Response.ContentType = response.Content?.Headers.ContentType?.ToString();
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                    System.Web.HttpContext.Current = null;
+                }
+            }
+
+            public void Dispose() => listener.Close();
         }
 
         private static (HttpStatusCode Status, string Body) Send(string url, HttpContent content = null, bool get = false)
@@ -197,6 +258,40 @@ namespace SelbeLix.Tests
         public void TenantPortal_CoAdminTab_ShownByTheSubscriptionsQuotaSetting()
         {
             Assert.Equal("True", Send("https://127.0.0.1:8092/SelbeLixBillingTenantSettings/IsUsageAndBillingEnabledForCoAdmins", get: true).Body.Trim());
+        }
+
+        private const string VConnectTenant = "https://127.0.0.1:8092/VConnectTenantExtension/";
+        private const string TenantSubscription = "5a1c0de0-0000-4000-8000-000000000021"; // the tenant's subscription in the WAP stand-in's store
+
+        // A VM of the tenant's subscription on a vCenter connection, stored in the vConnect API's database.
+        private static int SeedTenantVm(string vmName)
+        {
+            using (var repo = (SelbeLix.WAP.VConnect.Api.DataContext.VConnectDataContext)new SelbeLix.WAP.VConnect.Common.VConnectRepositoryFactory(VConnectTenantApiOnLocalhost.Db).Create())
+            {
+                var connection = new SelbeLix.WAP.VConnect.Api.Data.PlatformConnectionData { ConnectionName = "vc-" + vmName, ConnectionType = SelbeLix.WAP.VConnect.Public.Contracts.ConnectionTypeEnum.VCenter, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                repo.PlatformConnections.Add(connection);
+                if (!repo.Subscriptions.Any(s => s.SubscriptionId == TenantSubscription))
+                    repo.Subscriptions.Add(new SelbeLix.WAP.VConnect.Api.Data.SubscriptionData { SubscriptionId = TenantSubscription, SubscriptionName = "Tenant billing", AdminId = "owner@tenant.example", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                repo.SaveChanges();
+                var size = repo.AddComputeInstance(new SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM.ComputeInstanceInput { Name = "Small-" + vmName, Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
+                var vm = new SelbeLix.WAP.VConnect.Api.Data.VMConfigData
+                {
+                    SubscriptionId = TenantSubscription, VMName = vmName, ConnectionId = connection.ConnectionId, ConnectionType = SelbeLix.WAP.VConnect.Public.Contracts.ConnectionTypeEnum.VCenter, ComputeInstanceId = size.Id,
+                    CurrentState = SelbeLix.WAP.VConnect.Public.Contracts.Provider.ResourceConfigState.Created, DesiredState = SelbeLix.WAP.VConnect.Public.Contracts.Provider.ResourceConfigState.Created,
+                    CreateTime = DateTime.UtcNow, LastConfigUpdatedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow
+                };
+                repo.VMConfigDatas.Add(vm);
+                repo.SaveChanges();
+                return vm.Id;
+            }
+        }
+
+        [Fact]
+        public void TenantPortal_VMPowerOperation_ThroughTheTenantClient_RefusedByTheVConnectLicenceCheck()
+        {
+            var vmId = SeedTenantVm("app-power");
+            var (status, body) = Send(VConnectTenant + "VMPowerOperation", Json("{\"subscriptionId\":\"" + TenantSubscription + "\",\"vmOperationInput\":{\"SubscriptionId\":\"" + TenantSubscription + "\",\"VMConfigId\":" + vmId + ",\"Operation\":\"PowerOff\"}}"));
+            Assert.True(status == HttpStatusCode.InternalServerError && body.Contains("No valid product licence is activated."), body);
         }
 
         [Fact]
