@@ -14,7 +14,8 @@ app=$PWD/examples/$name
 run=${RUN_DIR:-/tmp/selbelix-$name}
 billing=${BILLING_API:-http://127.0.0.1:8081/}
 vconnect=${VCONNECT_API:-http://127.0.0.1:8050/}
-# WAP calls a registered resource provider with its registered Basic login (the vConnect API's Web.config one by default).
+# WAP calls a registered resource provider with its registered Basic login (the vConnect API's Web.config one by default)
+# and names the signed-in user (AuthenticatedUserName: here the name the extension sends on).
 vconnect_login=$(printf %s "${VCONNECT_API_LOGIN:-selbelix:selbelix}" | base64)
 case $name in
   wap-admin-portal) port=8091 fcgi=9091 api_port=30004 forward="
@@ -23,6 +24,7 @@ case $name in
   wap-tenant-portal) port=8092 fcgi=9092 api_port=30005 forward="
     location ~ ^/subscriptions/([^/]+)/services/selbelix-billing/(.*)\$ { proxy_pass ${billing}subscriptions/\$1/\$2\$is_args\$args; }
     location ~ ^/subscriptions/([^/]+)/services/selbelix-vconnect/(.*)\$ { proxy_set_header Authorization \"Basic $vconnect_login\";
+      proxy_set_header AuthenticatedUserName \$http_x_vconnect_username;
       proxy_pass ${vconnect}subscriptions/\$1/\$2\$is_args\$args; }
   }
   server {

@@ -101,7 +101,9 @@ namespace SelbeLix.Tests
                     try { context = listener.GetContext(); } catch (Exception) { return; }
                     System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new StringWriter()));
                     System.Web.HttpContext.Current.Items[SelbeLix.WAP.VConnect.Api.Utility.HttpContextItemKeyConstants.ConfigSetting] = new SelbeLix.WAP.VConnect.Api.ConfigSetting { Name = "default", DbSetting = Db };
-                    System.Web.HttpContext.Current.Items[SelbeLix.WAP.VConnect.Api.Utility.HttpContextItemKeyConstants.CurrentUser] = context.Request.Headers["x-vconnect-username"];
+                    var user = context.Request.Headers["AuthenticatedUserName"];
+                    System.Web.HttpContext.Current.Items[SelbeLix.WAP.VConnect.Api.Utility.HttpContextItemKeyConstants.CurrentUser] = user;
+                    System.Web.HttpContext.Current.Items[SelbeLix.WAP.VConnect.Api.Utility.HttpContextItemKeyConstants.ConnectedUserInfo] = new SelbeLix.WAP.VConnect.DataContracts.Roles.ConnectedUserInfo(user, new System.Collections.Generic.List<string>());
                     var request = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), context.Request.Url);
                     if (context.Request.HasEntityBody)
                     {
@@ -291,6 +293,13 @@ namespace SelbeLix.Tests
         {
             var vmId = SeedTenantVm("app-power");
             var (status, body) = Send(VConnectTenant + "VMPowerOperation", Json("{\"subscriptionId\":\"" + TenantSubscription + "\",\"vmOperationInput\":{\"SubscriptionId\":\"" + TenantSubscription + "\",\"VMConfigId\":" + vmId + ",\"Operation\":\"PowerOff\"}}"));
+            Assert.True(status == HttpStatusCode.InternalServerError && body.Contains("No valid product licence is activated."), body);
+        }
+
+        [Fact]
+        public void TenantPortal_CreateVirtualMachine_ThroughTheTenantClient_RefusedByTheVConnectLicenceCheck()
+        {
+            var (status, body) = Send(VConnectTenant + "CreateVirtualMachine", Json("{\"subscriptionId\":\"" + TenantSubscription + "\",\"input\":{\"VMName\":\"app-new\",\"ConnectionId\":1,\"ConnectionType\":\"VCenter\",\"ComputeInstanceId\":1}}"));
             Assert.True(status == HttpStatusCode.InternalServerError && body.Contains("No valid product licence is activated."), body);
         }
 
