@@ -636,7 +636,7 @@ namespace SelbeLix.Api.Controllers
 
             var requestFormData = GetRmsContext().ManagementDataService.GetRequestForm(requestFormId);
 
-            return GetRequestFormOut(requestFormData, requestFormData.Definition, requestFormData.CurrentFields);
+            return GetRequestFormOut(requestFormData);
         }
 
         [HttpGet]
