@@ -26,6 +26,7 @@ using SelbeLix.WAP.VConnect.Api.Service;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using Xunit;
 using Subscription = SelbeLix.ApiClient.DataContracts.Subscription;
+using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
@@ -36,27 +37,9 @@ namespace SelbeLix.Tests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_api", "selbelix", "selbelix");
 
-        static VConnectRepositoryFactory Factory()
-        {
-            var factory = VConnectTestDatabase.Create(DbSetting);
-            return factory;
-        }
+        static VConnectRepositoryFactory Factory() => VConnectTestDatabase.Create(DbSetting);
 
-        static HttpClient Client()
-        {
-            // Web API looks for controllers in the loaded assemblies: load the app's.
-            Assert.NotNull(typeof(LongRunningJobsController).Assembly);
-            var config = new HttpConfiguration { IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always };
-            // Other programs' controllers share names (AdminSettings): look only in the app's assembly.
-            config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new AppAssemblies());
-            config.Routes.MapHttpRoute("test", "test/{controller}/{action}");
-            return new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
-        }
-
-        class AppAssemblies : System.Web.Http.Dispatcher.IAssembliesResolver
-        {
-            public ICollection<System.Reflection.Assembly> GetAssemblies() => new[] { typeof(LongRunningJobsController).Assembly };
-        }
+        static IDisposable UseDatabase() => VConnectApiHost.UseDatabase(DbSetting);
 
         [Fact]
         public void LongRunningJob_StatusFollowsTheJob()
@@ -126,30 +109,6 @@ namespace SelbeLix.Tests
                 Assert.Equal(5000, gold.FreespaceBytes);
                 Assert.False(list.Find(d => d.Name == "ds-bronze").IsConfigured);
             }
-        }
-
-        // The controllers read their database from the request's ConfigSetting, as SelbeLixApi's
-        // Application_AuthenticateRequest puts it there.
-        static T Read<T>(HttpResponseMessage response)
-        {
-            var body = response.Content.ReadAsStringAsync().Result;
-            Assert.True(response.IsSuccessStatusCode, body);
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(body);
-        }
-
-        static IDisposable UseDatabase()
-        {
-            // Mono's web configuration maps the request's path under the application's virtual path.
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-            HttpContext.Current = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new System.IO.StringWriter()));
-            HttpContext.Current.Items[HttpContextItemKeyConstants.ConfigSetting] = new ConfigSetting { Name = "default", DbSetting = DbSetting };
-            return new RequestEnd();
-        }
-
-        class RequestEnd : IDisposable
-        {
-            public void Dispose() => HttpContext.Current = null;
         }
 
         [Fact]

@@ -16,6 +16,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts.Extensions;
 using Trisul.Workflows.Contracts.Models.RequestManagement;
 using Trisul.Workflows.RequestManagementService;
 using Xunit;
+using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
@@ -25,42 +26,9 @@ namespace SelbeLix.Tests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_common", "selbelix", "selbelix");
 
-        // A new database; the app checks it through SqlConnection, whose pooled sessions still point
-        // at the database that was dropped.
-        static VConnectRepositoryFactory Database()
-        {
-            var factory = VConnectTestDatabase.Create(DbSetting);
-            System.Data.SqlClient.SqlConnection.ClearAllPools();
-            return factory;
-        }
+        static VConnectRepositoryFactory Database() => VConnectTestDatabase.Create(DbSetting);
 
-        static HttpClient Client()
-        {
-            var config = new HttpConfiguration { IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always };
-            config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new AppAssemblies());
-            config.Routes.MapHttpRoute("test", "test/{controller}/{action}");
-            return new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
-        }
-
-        class AppAssemblies : System.Web.Http.Dispatcher.IAssembliesResolver
-        {
-            public ICollection<System.Reflection.Assembly> GetAssemblies() => new[] { typeof(DiscoveredResourcesController).Assembly };
-        }
-
-        // The controllers read their database from the request's ConfigSetting.
-        static IDisposable UseDatabase()
-        {
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-            HttpContext.Current = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new System.IO.StringWriter()));
-            HttpContext.Current.Items[HttpContextItemKeyConstants.ConfigSetting] = new ConfigSetting { Name = "default", DbSetting = DbSetting };
-            return new RequestEnd();
-        }
-
-        class RequestEnd : IDisposable
-        {
-            public void Dispose() => HttpContext.Current = null;
-        }
+        static IDisposable UseDatabase() => VConnectApiHost.UseDatabase(DbSetting);
 
         [Fact]
         public void DiscoveredResources_WebsiteDataComesBackWithoutTheDatabasePassword()

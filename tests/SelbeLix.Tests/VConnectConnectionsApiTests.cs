@@ -15,6 +15,7 @@ using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using Xunit;
+using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
@@ -24,33 +25,7 @@ namespace SelbeLix.Tests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_conns", "selbelix", "selbelix");
 
-        static HttpClient Client()
-        {
-            var config = new HttpConfiguration { IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always };
-            config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new AppAssemblies());
-            config.Routes.MapHttpRoute("test", "test/{controller}/{action}");
-            return new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
-        }
-
-        class AppAssemblies : System.Web.Http.Dispatcher.IAssembliesResolver
-        {
-            public ICollection<System.Reflection.Assembly> GetAssemblies() => new[] { typeof(LongRunningJobsController).Assembly };
-        }
-
-        // The controllers read their database from the request's ConfigSetting, as SelbeLixApi's start puts it there.
-        static IDisposable UseDatabase()
-        {
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-            HttpContext.Current = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new System.IO.StringWriter()));
-            HttpContext.Current.Items[HttpContextItemKeyConstants.ConfigSetting] = new ConfigSetting { Name = "default", DbSetting = DbSetting };
-            return new RequestEnd();
-        }
-
-        class RequestEnd : IDisposable
-        {
-            public void Dispose() => HttpContext.Current = null;
-        }
+        static IDisposable UseDatabase() => VConnectApiHost.UseDatabase(DbSetting);
 
         [Fact]
         public void SqlServerConnection_WrongPasswordIsRefusedAndNothingStored()

@@ -17,6 +17,7 @@ using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using Xunit;
+using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
@@ -27,50 +28,10 @@ namespace SelbeLix.Tests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_templates", "selbelix", "selbelix");
 
-        // The controllers check the database through SqlConnection (the SQL Server stand-in): pooled
-        // sessions of the dropped database are let go.
-        static VConnectRepositoryFactory Factory()
-        {
-            var factory = VConnectTestDatabase.Create(DbSetting);
-            System.Data.SqlClient.SqlConnection.ClearAllPools();
-            return factory;
-        }
+        static VConnectRepositoryFactory Factory() => VConnectTestDatabase.Create(DbSetting);
 
-        static HttpClient Client()
-        {
-            var config = new HttpConfiguration { IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always };
-            config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new AppAssemblies());
-            config.Routes.MapHttpRoute("test", "test/{controller}/{action}");
-            return new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
-        }
-
-        class AppAssemblies : System.Web.Http.Dispatcher.IAssembliesResolver
-        {
-            public ICollection<System.Reflection.Assembly> GetAssemblies() => new[] { typeof(VMTemplateDefsController).Assembly };
-        }
-
-        // The request's database and signed-in user, as SelbeLixApi's Application_AuthenticateRequest puts them.
-        static IDisposable Request()
-        {
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-            HttpContext.Current = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new System.IO.StringWriter()));
-            HttpContext.Current.Items[HttpContextItemKeyConstants.ConfigSetting] = new ConfigSetting { Name = "default", DbSetting = DbSetting };
-            HttpContext.Current.Items[HttpContextItemKeyConstants.ConnectedUserInfo] = new ConnectedUserInfo("admin@templates.test", new[] { "Admin" });
-            return new RequestEnd();
-        }
-
-        class RequestEnd : IDisposable
-        {
-            public void Dispose() => HttpContext.Current = null;
-        }
-
-        static T Read<T>(HttpResponseMessage response)
-        {
-            var body = response.Content.ReadAsStringAsync().Result;
-            Assert.True(response.IsSuccessStatusCode, body);
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(body);
-        }
+        // The request's database and signed-in admin.
+        static IDisposable Request() => VConnectApiHost.UseDatabase(DbSetting, new ConnectedUserInfo("admin@templates.test", new[] { "Admin" }));
 
         static ParamDef Form(string name)
         {

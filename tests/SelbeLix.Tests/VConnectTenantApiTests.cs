@@ -16,6 +16,7 @@ using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Xunit;
+using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
@@ -25,33 +26,7 @@ namespace SelbeLix.Tests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_tenant", "selbelix", "selbelix");
 
-        static HttpClient Client()
-        {
-            var config = new HttpConfiguration { IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always };
-            config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new AppAssemblies());
-            config.Routes.MapHttpRoute("test", "test/{controller}/{action}");
-            return new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
-        }
-
-        class AppAssemblies : System.Web.Http.Dispatcher.IAssembliesResolver
-        {
-            public ICollection<System.Reflection.Assembly> GetAssemblies() => new[] { typeof(TenantController).Assembly };
-        }
-
-        // The controllers read their database from the request's ConfigSetting (SelbeLixApi puts it there).
-        static IDisposable UseDatabase()
-        {
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-            HttpContext.Current = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, "", "", new System.IO.StringWriter()));
-            HttpContext.Current.Items[HttpContextItemKeyConstants.ConfigSetting] = new ConfigSetting { Name = "default", DbSetting = DbSetting };
-            return new RequestEnd();
-        }
-
-        class RequestEnd : IDisposable
-        {
-            public void Dispose() => HttpContext.Current = null;
-        }
+        static IDisposable UseDatabase() => VConnectApiHost.UseDatabase(DbSetting);
 
         // A tenant's VM on a vCenter connection (the stand-in's address), created and running.
         static int SeedVm(VConnectRepositoryFactory factory, string subscriptionId, string vmName)

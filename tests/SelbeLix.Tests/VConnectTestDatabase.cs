@@ -10,7 +10,7 @@ using SelbeLix.WAP.VConnect.Common;
 namespace SelbeLix.Tests
 {
     // A fresh vConnect database for one test class: dropped, then its schema made from the model by EF's
-    // automatic migration (as VConnectDataTests does); returns the factory on it.
+    // automatic migration (as VConnectDataTests does); returns the factory on it, with SqlClient's pools cleared.
     internal static class VConnectTestDatabase
     {
         public static VConnectRepositoryFactory Create(DatabaseSetting setting)
@@ -24,6 +24,8 @@ namespace SelbeLix.Tests
             var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(VConnectTestDatabase).Assembly };
             config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(setting), "System.Data.SqlClient");
             new DbMigrator(config).Update();
+            // The app checks the database through SqlConnection: pooled sessions of the dropped one are let go.
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
             return factory;
         }
     }
