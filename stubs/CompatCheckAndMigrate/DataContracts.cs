@@ -1,5 +1,6 @@
 // Stands in for CompatCheckAndMigrate.DataContracts: the discovered IIS website and database records that 050's
-// DiscoveredResourcesController reads back from stored discovery data and returns with their passwords removed.
+// DiscoveredResourcesController reads back from stored discovery data and returns with their passwords removed, as
+// IISWebsiteHelper.GetWebsites reads them from a server's IIS configuration.
 using System.Collections.Generic;
 using System.Data.Common;
 
@@ -7,11 +8,19 @@ namespace CompatCheckAndMigrate.DataContracts
 {
     public class IISWebsite
     {
+        public string Name { get; set; }
+        public long SiteId { get; set; }
+        public string PhysicalPath { get; set; }
+        public string AppPoolName { get; set; }
+        public string ManagedRuntimeVersion { get; set; }
+        /// <summary>protocol/bindingInformation, e.g. http/*:80:www.example.com</summary>
+        public List<string> Bindings { get; set; } = new List<string>();
         public List<Database> Databases { get; set; } = new List<Database>();
     }
 
     public class Database
     {
+        public string Name { get; set; }
         public string ConnectionString { get; set; }
 
         public string GetSanatizedConnString()

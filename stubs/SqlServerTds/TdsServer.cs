@@ -4,6 +4,7 @@
 // (PGPORT overrides the port), and runs SQL batches and sp_executesql calls there after the SQL Server ->
 // PostgreSQL translation of the EF provider stand-in. Results go back as COLMETADATA/ROW/DONE tokens, counts
 // as DONE counts, PostgreSQL errors as ERROR tokens. No encryption, MARS, transactions or stored procedures.
+// Catalog view: sys.databases (name) lists PostgreSQL's databases.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,6 +14,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Numerics;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using EntityFramework.PostgreSQL;
 using Npgsql;
@@ -234,7 +236,7 @@ namespace SqlServerTds
             var counts = new List<ulong>();
             try
             {
-                using (var command = new NpgsqlCommand(PgMigrationSqlGenerator.FromTSql(sql), _pg))
+                using (var command = new NpgsqlCommand(PgMigrationSqlGenerator.FromTSql(CatalogViews(sql)), _pg))
                 {
                     command.Parameters.AddRange(parameters.ToArray());
                     using (var reader = command.ExecuteReader())
@@ -285,6 +287,9 @@ namespace SqlServerTds
                 Done(w, rpc ? (byte)0xFE : (byte)0xFD, 0, 0);
             });
         }
+
+        private static string CatalogViews(string sql) =>
+            Regex.Replace(sql, @"\bsys\.databases\b", "(SELECT datname AS name FROM pg_database WHERE NOT datistemplate) AS databases", RegexOptions.IgnoreCase);
 
         private static string Message(Exception e) => e is PostgresException p ? p.MessageText : e.Message;
 

@@ -36,7 +36,7 @@ namespace SelbeLix.Api.Controllers
         private SqlOperationsRepository _sqlRepo;
         private DeploymentDataService _service;
 
-        protected DiscoveryController()
+        public DiscoveryController()
             : base(true)
         {
         }
@@ -118,7 +118,7 @@ namespace SelbeLix.Api.Controllers
                     string serviceName;
                     switch (connection.ConnectionType)
                     {
-                        case ConnectionTypeEnum.VMWare:
+                        case ConnectionTypeEnum.VCenter:
                             type = typeof(DiscoverVCenterVMsOp);
                             serviceName = typeof(VConnectOperationsProvider).Name;
                             break;
@@ -134,7 +134,7 @@ namespace SelbeLix.Api.Controllers
                             type = typeof(DiscoverWapWebsitesOp);
                             serviceName = typeof(WapWebsitesOperationsProvider).Name;
                             break;
-                        case ConnectionTypeEnum.IISWebsite:
+                        case ConnectionTypeEnum.WindowsServer:
                             type = typeof(DiscoverIISWebsitesOp);
                             serviceName = typeof(IISWebsiteOperationsProvider).Name;
                             break;
@@ -190,7 +190,7 @@ namespace SelbeLix.Api.Controllers
                 // The cast assumes RepositoryFactory.Create returns a VConnectDataContext; any
                 // other context type throws InvalidCastException here.
                 var requestId = InsertDeploymentRequest((VConnectDataContext)db, template.GetDeploymentData(),
-                    RequestType.Execute, true, true, null, null);
+                    RequestType.DiscoveryRequest, true, true, null, null);
 
                 // Save admin operation deployment id in the discovery job
                 var deploymentId = GetDeploymentByRequestId(requestId).DeploymentId;

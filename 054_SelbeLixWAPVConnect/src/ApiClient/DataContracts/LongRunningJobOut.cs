@@ -33,5 +33,8 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts
     public class LongRunningJobInfo
     {
         public string JobId { get; set; }
+
+        /// <summary>The deployment running the job, where a deployment runs it (AssessmentController).</summary>
+        public long DeploymentId { get; set; }
     }
 }

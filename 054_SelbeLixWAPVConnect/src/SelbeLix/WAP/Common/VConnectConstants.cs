@@ -505,5 +505,7 @@ namespace SelbeLix.WAP.Common
         public const string DefaultSystemAdmin = "System";
         public const string VMDeploymentEncryptionDesc = "VMDeployment";
 
+        // The folder, under the application's folder, that IIS website assessments write their reports to (AssessmentController).
+        public const string AssessmetStorage = "Assessments";
     }
 }

@@ -9,6 +9,7 @@ using SelbeLix.Operations.Common;
 using System.IO;
 using SelbeLix.WAP.VConnect.Platforms.WindowsServer.Operations;
 using SelbeLix.WAP.VConnect.Common;
+using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Platforms.WindowsServer;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
@@ -40,7 +41,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers.Admin
 
                 // Any resource type other than an IIS web site is rejected before a deployment
                 // request is inserted, so unsupported types leave no record behind.
-                if (discRes.ResourceType == ResourceConfigType.WindowsIISWebsite)
+                if (discRes.ResourceType == ResourceConfigType.IISWebsite)
                     {
                     deployData = CreateDeployDataForWebsite(discRes, repo);
                     }
@@ -51,7 +52,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers.Admin
 
                 // The repository is cast to VConnectDataContext here, so RepositoryFactory must
                 // hand back that concrete type or this cast throws.
-                long deploymentRefId = InsertDeploymentRequest((VConnectDataContext)repo, deployData, RequestType.Assessment, true, true, null, null);
+                long deploymentRefId = InsertDeploymentRequest((VConnectDataContext)repo, deployData, RequestType.AssessmentRequest, true, true, null, null);
 
                 // The job is started only after its deployment request has been stored, because
                 // ExecuteDeployment looks it up by the stored reference id.
