@@ -76,7 +76,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
             return type;
         }
 
-        private static Type[] GetLoadableTypes()
+        internal static Type[] GetLoadableTypes()
         {
             try
             {

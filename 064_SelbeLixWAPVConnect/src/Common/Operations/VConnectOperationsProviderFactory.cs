@@ -2,6 +2,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Reflection;
 
     using SelbeLix.Operations.Common;
@@ -194,7 +195,10 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
         private IOperationsProvider HandleSpecificProvider(string providerName)
         {
             // A null result means the name could not be resolved to a provider type.
-            var providerType = Utils.GetTypeFromName(providerName, typeof(IOperationsProvider), null);
+            // Templates name the platforms' providers by their short type name (typeof(SqlServerOperationsProvider).Name);
+            // here they all lie in one library with this factory.
+            var providerType = VConnectOperationsProvider.GetLoadableTypes().FirstOrDefault(t => !t.IsAbstract && typeof(IOperationsProvider).IsAssignableFrom(t) && AreEqual(t.Name, providerName))
+                               ?? Utils.GetTypeFromName(providerName, typeof(IOperationsProvider), null);
             if (providerType == null)
             {
                 throw new Exception($"Operations Provider '{providerName}' is not registered with vConnect. Please register this type and retry the operation.");
