@@ -378,6 +378,54 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
             return generator.GetMonthlyUsageCsvForSubscriptions(db, subscriptionId, requestedSubscriptionId, fromDate, toDate, isUserUsage, currencySymbol, subscriptionIds, showOnlyForSubscriptions);
         }
 
+        [HttpGet]
+        public IEnumerable<ResourceInstanceOut> GetResourceSummary(string subscriptionId, string requestedSubscriptionId, string from, string to, bool isUserUsage, string currencySymbol, string userId, bool showOnlyForSubscriptions = false)
+        {
+            using (var db = GetBillingDbContext())
+            {
+                return GetResourceInstances(subscriptionId, requestedSubscriptionId, from, to, isUserUsage, currencySymbol, userId, showOnlyForSubscriptions, db);
+            }
+        }
+
+        [HttpGet]
+        public CsvDataOut DownloadResourceUsageAsCsv(string subscriptionId, string requestedSubscriptionId, string from, string to, bool isUserUsage, string currencySymbol, string userId, bool showOnlyForSubscriptions = false)
+        {
+            using (var db = GetBillingDbContext())
+            {
+                var rows = GetResourceInstances(subscriptionId, requestedSubscriptionId, from, to, isUserUsage, currencySymbol, userId, showOnlyForSubscriptions, db);
+                var generator = new AdminOrTenantBillingHistoryGenerator(false);
+                return generator.GetResourceUsageCsvForSubscription(db, DateTime.ParseExact(from, "yyyy-MM-dd", CultureInfo.InvariantCulture), rows);
+            }
+        }
+
+        /// <summary>
+        /// The period's daily usage of the eligible subscriptions, one line per metered resource: its instances (distinct resources), units and costs.
+        /// </summary>
+        private List<ResourceInstanceOut> GetResourceInstances(string subscriptionId, string requestedSubscriptionId, string from, string to, bool isUserUsage, string currencySymbol, string userId, bool showOnlyForSubscriptions, SelbeLix.WAP.Billing.Persistence.Sql.BillingDbContext db)
+        {
+            DateTime fromDate = DateTime.ParseExact(from, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            DateTime toDate = DateTime.ParseExact(to, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            var subscriptionIds = GetEligibleSubscriptionIdsForSummaryDownload(requestedSubscriptionId, isUserUsage, currencySymbol, userId, new List<string>(), showOnlyForSubscriptions, fromDate, new List<string>());
+            if (!isUserUsage)
+            {
+                AssertSubscriptionHasPermission(subscriptionId, requestedSubscriptionId, db);
+            }
+            return subscriptionIds.SelectMany(subId => db.GetBillingResourceDailySummary(subId, fromDate, toDate).ToList())
+                .GroupBy(r => r.MeteredResourcePricingDataId)
+                .Select(g => new ResourceInstanceOut
+                {
+                    MeteredResourceId = g.Key,
+                    MeteredResourceDisplayName = g.First().MeteredResourceDisplayName,
+                    Count = g.Select(r => r.ResourceId).Distinct().Count().ToString(),
+                    Units = g.Sum(r => r.Units).ToString(CultureInfo.InvariantCulture),
+                    Cost = g.Sum(r => r.Cost),
+                    BillableUnits = g.Sum(r => r.BillableUnits),
+                    BillableCost = g.Sum(r => r.BillableCost),
+                    CurrencySymbol = g.First().CurrencySymbol,
+                    ISOCurrencySymbol = g.First().ISOCurrencySymbol
+                }).ToList();
+        }
+
         private List<string> GetEligibleSubscriptionIdsForSummaryDownload(string requestedSubscriptionId, bool isUserUsage, string currencySymbol, string userId, List<string> subscriptionIdList, bool showOnlyForSubscriptions, DateTime fromDate, List<string> subscriptionIds)
         {
             if (isUserUsage)
