@@ -187,6 +187,9 @@ namespace EntityFramework.PostgreSQL
                     for (var i = 0; i < group.Aggregates.Count; i++) q.Add(row.Properties[keys.Count + i].Name, Aggregate(group.Aggregates[i]));
                     var grouped = keys.Where((k, i) => !(group.Keys[i] is DbConstantExpression)).ToList();
                     if (grouped.Count > 0) q.GroupBy = string.Join(", ", grouped);
+                    // Constant keys only (GroupBy(x => 0)): one group, or none without rows, as SQL Server groups them
+                    // (PostgreSQL reads a bare number there as a column position).
+                    else if (keys.Count > 0) q.GroupBy = "CAST(0 AS integer)";
                     q.Stage = 6;
                     return q;
                 case DbJoinExpression join:
