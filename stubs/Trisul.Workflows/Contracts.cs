@@ -84,9 +84,25 @@ namespace Trisul.Workflows.Contracts.Models.RequestManagement
 
     public class User
     {
+        public User() { }
+
+        /// <summary>A copy of the user's stored record.</summary>
+        public User(User user)
+        {
+            Id = user.Id; UserId = user.UserId; Name = user.Name; EmailId = user.EmailId; Source = user.Source; ApiVersion = user.ApiVersion;
+            Company = user.Company; Department = user.Department; BusinessUnit = user.BusinessUnit; ManagerUserId = user.ManagerUserId; Type = user.Type;
+        }
+
+        public long Id { get; set; }
         public string UserId { get; set; }
         public string Name { get; set; }
         public string EmailId { get; set; }
+        /// <summary>The same values under the names the admin API uses.</summary>
+        [JsonIgnore] public string DisplayName { get => Name; set => Name = value; }
+        [JsonIgnore] public string EmailAddress { get => EmailId; set => EmailId = value; }
+        /// <summary>Where the user record came from (e.g. the directory it was read from).</summary>
+        public string Source { get; set; }
+        public string ApiVersion { get; set; }
         public string Company { get; set; }
         public string Department { get; set; }
         public string BusinessUnit { get; set; }
@@ -103,6 +119,7 @@ namespace Trisul.Workflows.Contracts.Models.RequestManagement
 
     public class Participant
     {
+        public long Id { get; set; }
         public string UserId { get; set; }
         public ParticipantRoles ParticipantRole { get; set; }
         public UserType Type { get; set; }
@@ -199,7 +216,8 @@ namespace Trisul.Workflows.Contracts.Models.Connections
 {
     public enum ConnectionType { Custom, Http, Smtp, Imap, FileShare, VConnectV1 }
 
-    /// <summary>A named connection kept by the request-management service; its settings are stored as JSON.</summary>
+    /// <summary>A named connection kept by the request-management service. A connection stored as one of the
+    /// typed kinds below keeps its settings itself; one added as a plain connection keeps them as JSON.</summary>
     public class Connection
     {
         public Guid Id { get; set; }
@@ -207,21 +225,28 @@ namespace Trisul.Workflows.Contracts.Models.Connections
         public ConnectionType Type { get; set; }
         public string ConnectionDataJson { get; set; }
 
-        public T GetConnection<T>() => ConnectionDataJson == null ? default(T) : JsonConvert.DeserializeObject<T>(ConnectionDataJson);
+        public T GetConnection<T>() => JsonConvert.DeserializeObject<T>(ConnectionDataJson ?? JsonConvert.SerializeObject(this));
     }
 
-    public class BasicHttpConnection
+    public class BasicHttpConnection : Connection
     {
-        public string Name { get; set; }
         public string Url { get; set; }
         public string UserName { get; set; }
         public string Password { get; set; }
         public bool IsSkipServerCertValidation { get; set; }
     }
 
-    public class SmtpConnection
+    public class SmtpConnection : Connection
     {
-        public string Name { get; set; }
+        public string Host { get; set; }
+        public int Port { get; set; }
+        public bool IsUseSsl { get; set; }
+        public string UserName { get; set; }
+        public string SmtpUserPassword { get; set; }
+    }
+
+    public class ImapConnection : Connection
+    {
         public string Host { get; set; }
         public int Port { get; set; }
         public bool IsUseSsl { get; set; }
@@ -229,11 +254,8 @@ namespace Trisul.Workflows.Contracts.Models.Connections
         public string Password { get; set; }
     }
 
-    public class ImapConnection : SmtpConnection { }
-
-    public class FileShareConnection
+    public class FileShareConnection : Connection
     {
-        public string Name { get; set; }
         public string Path { get; set; }
         public string UserName { get; set; }
         public string Password { get; set; }
@@ -290,6 +312,7 @@ namespace Trisul.Workflows.Contracts.Models.Tracking
 
     public class BookmarkResumptionEvent : TrackingEvent
     {
+        public Guid BookmarkScopeId { get; set; }
         public string Bookmark { get; set; }
         public string BookmarkType { get; set; }
         public string OwnerActivity { get; set; }

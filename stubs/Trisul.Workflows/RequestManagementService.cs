@@ -87,6 +87,15 @@ namespace Trisul.Workflows.RequestManagementService
         public Connection GetConnection(string name, ConnectionType type) => ManagementDataService.GetConnections(type).FirstOrDefault(c => c.Name == name);
 
         public ApprovalMatrix GetApprovalMatrix(string tierName) => ManagementDataService.GetApprovalMatrix(tierName);
+
+        public List<WorkflowInstanceData> GetAllInstances(int take, long? fromSurrogateInstanceId) => ManagementDataService.GetInstances(false, false, take, fromSurrogateInstanceId);
+        public int GetAllInstancesCount() => ManagementDataService.GetInstances(false, false, null, null).Count;
+        public List<WorkflowInstanceData> GetNotCompletedInstances(int take, long? fromSurrogateInstanceId) => ManagementDataService.GetInstances(true, false, take, fromSurrogateInstanceId);
+        public int GetNotCompletedInstancesCount() => ManagementDataService.GetInstances(true, false, null, null).Count;
+        public List<WorkflowInstanceData> GetRunnableInstances(int take, long? fromSurrogateInstanceId) => ManagementDataService.GetInstances(true, true, take, fromSurrogateInstanceId);
+        public int GetRunnableInstancesCount() => ManagementDataService.GetInstances(true, true, null, null).Count;
+        /// <summary>The instance's data; null when no stored request runs on it.</summary>
+        public WorkflowInstanceData GetInstanceData(Guid instanceId) => ManagementDataService.GetInstances(false, false, null, null).FirstOrDefault(i => i.InstanceId == instanceId);
     }
 
     /// <summary>Opens query views on the request-management store.</summary>
@@ -250,13 +259,18 @@ namespace Trisul.Workflows.RequestManagementService
             {
                 var tier = Tier(tierName);
                 tier.Participants.RemoveAll(p => p.UserId == userId);
-                tier.Participants.Add(new Participant { UserId = userId, ParticipantRole = role, Type = type });
+                tier.Participants.Add(new Participant { Id = store.NextId(), UserId = userId, ParticipantRole = role, Type = type });
             }
         }
 
         public void RemoveApprovalParticipant(string tierName, string userId)
         {
             lock (store) Tier(tierName).Participants.RemoveAll(p => p.UserId == userId);
+        }
+
+        public void RemoveApprovalParticipant(long participantId)
+        {
+            lock (store) foreach (var tier in store.Tiers) tier.Participants.RemoveAll(p => p.Id == participantId);
         }
 
         // ---- prompts ----
@@ -311,6 +325,7 @@ namespace Trisul.Workflows.RequestManagementService
             lock (store)
             {
                 if (GetUser(user.UserId) != null) throw new InvalidOperationException($"User '{user.UserId}' already exists.");
+                user.Id = store.NextId();
                 store.Users.Add(user);
                 return user;
             }
@@ -320,6 +335,7 @@ namespace Trisul.Workflows.RequestManagementService
         {
             lock (store)
             {
+                user.Id = GetUser(user.UserId)?.Id ?? store.NextId();
                 store.Users.RemoveAll(u => string.Equals(u.UserId, user.UserId, StringComparison.OrdinalIgnoreCase));
                 store.Users.Add(user);
                 return user;
@@ -351,11 +367,30 @@ namespace Trisul.Workflows.RequestManagementService
             }
         }
 
+        /// <summary>States in which a request is still open (its workflow not completed).</summary>
+        static readonly RequestFormState[] open = { RequestFormState.Pending, RequestFormState.Submitted, RequestFormState.Waiting, RequestFormState.SentToApprover, RequestFormState.ApprovedPendingExecution, RequestFormState.Accepted, RequestFormState.Forwarded };
+
+        /// <summary>The workflow instances of the stored requests (surrogate id: the request form's id), oldest first;
+        /// runnable: open and not waiting for an answer to a prompt.</summary>
+        internal List<WorkflowInstanceData> GetInstances(bool onlyNotCompleted, bool onlyRunnable, int? take, long? fromSurrogateInstanceId)
+        {
+            lock (store)
+            {
+                var instances = store.Forms.Where(f => f.RequestWorkflowInstanceId != null && (fromSurrogateInstanceId == null || f.Id >= fromSurrogateInstanceId)).OrderBy(f => f.Id)
+                    .Select(f => new WorkflowInstanceData
+                    {
+                        SurrogateInstanceId = f.Id, InstanceId = f.RequestWorkflowInstanceId.Value, CreationTime = f.SubmittedDate, ExecutionStatus = f.FormState.ToString(),
+                        WorkflowDefinitionName = store.RequestDefinitions.FirstOrDefault(d => d.Id == f.RequestDefinitionId)?.Name ?? f.Title, IsCompleted = !open.Contains(f.FormState),
+                    })
+                    .Where(i => (!onlyNotCompleted && !onlyRunnable) || (!i.IsCompleted && (!onlyRunnable || !store.Prompts.Any(p => p.InstanceId == i.InstanceId && p.PromptStatus == PromptState.Pending))));
+                return (take.HasValue ? instances.Take(take.Value) : instances).ToList();
+            }
+        }
+
         public UserRequestsSummary GetUserRequestsSummary(string userId)
         {
             lock (store)
             {
-                var open = new[] { RequestFormState.Pending, RequestFormState.Submitted, RequestFormState.Waiting, RequestFormState.SentToApprover, RequestFormState.ApprovedPendingExecution, RequestFormState.Accepted, RequestFormState.Forwarded };
                 var mine = store.Forms.Where(f => f.SubmittedByUserId == userId).ToList();
                 return new UserRequestsSummary
                 {
@@ -534,11 +569,10 @@ namespace Trisul.Workflows.RequestManagementService
         {
             lock (store)
             {
-                var existing = GetConnection(connection.Id) ?? throw new InvalidOperationException($"Connection {connection.Id} not found.");
-                existing.Name = connection.Name;
-                existing.Type = connection.Type;
-                existing.ConnectionDataJson = connection.ConnectionDataJson;
-                return existing;
+                var index = store.Connections.FindIndex(c => c.Id == connection.Id);
+                if (index < 0) throw new InvalidOperationException($"Connection {connection.Id} not found.");
+                store.Connections[index] = connection;
+                return connection;
             }
         }
 

@@ -7,3 +7,4 @@ namespace SelbeLix.WAP.VConnect.Common.Tenant { }
 namespace SelbeLix.WAP.VConnect.Public.Contracts.Tenant { }
 namespace SelbeLix.WAP.Common.Extensions { }
 namespace SelbeLix.Api.ParamsHelper { }
+namespace SelbeLix.WAP.VConnect.Persistence.Sql.Entities { }

@@ -82,6 +82,10 @@ namespace SelbeLix.WAP.VConnect.DataContracts.RequestManagement
         public string Version { get; set; }
 
         public WorkflowDefinitionPackageType PackageType { get; set; }
+
+        /// <summary>The stored workflow definition of the request-management service, without its package.</summary>
+        public static explicit operator WorkflowDefinitionBase(Trisul.Workflows.RequestManagement.Data.Definitions.WorkflowDefinition definition)
+            => definition == null ? null : new WorkflowDefinitionBase { Id = definition.Id, Name = definition.Name, Version = definition.Version, PackageType = definition.GetWorkflowPackage()?.PackageType ?? WorkflowDefinitionPackageType.Default };
     }
 
     public class AssemblyWorkflowDefinition : WorkflowDefinitionBase
