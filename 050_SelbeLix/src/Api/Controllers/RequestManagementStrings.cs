@@ -1,7 +1,7 @@
 namespace SelbeLix.Api.Controllers
 {
     /// <summary>Messages of the request-management actions (RequestManagementController).</summary>
-    internal static class Strings
+    internal static partial class Strings
     {
         internal const string DbSettingValidationError = "The database setting is not valid.";
         internal const string RmsServiceNotInitialized = "The request management service is not initialized.";

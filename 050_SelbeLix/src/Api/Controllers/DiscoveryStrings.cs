@@ -1,4 +1,4 @@
-namespace SelbeLix.Api
+namespace SelbeLix.Api.Controllers
 {
     /// <summary>
     /// Texts of the discovery jobs (DiscoveryController): its messages, the input name of the job id
