@@ -47,6 +47,7 @@ namespace SelbeLix.WAP.VConnect.Api.License
             {
                 public const string Screenshots = "Screenshots";
                 public const string UserGroup = "UserGroup";
+                public const string Snapshots = "Snapshots";
             }
         }
 

@@ -10,5 +10,6 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
         VmImages = 200,
         LocalShareArmTemplate = 300,
         AzureResourceManager = 400,
+        UserDefined = 500,
     }
 }

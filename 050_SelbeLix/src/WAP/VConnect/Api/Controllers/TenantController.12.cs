@@ -27,7 +27,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [CallLog]
         public ResourceTemplateInfo GetResourceTemplateById(long resourceTemplateId)
         {
-            UpdateCallLogMessageStatus("GetResourceTemplateById: [resourceTemplateId:{0}]".FormatWith(resourceTemplateId));
+            UpdateCallLogMessageStatus("GetResourceTemplateById: [resourceTemplateId:{0}]".FormatInvariantCulture(resourceTemplateId));
 
             try
             {
@@ -43,7 +43,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             }
             catch (System.Exception ex)
             {
-                UpdateCallLogMessageStatus("Invalid resource template id [message={0}]".FormatWith(ex.Message));
+                UpdateCallLogMessageStatus("Invalid resource template id [message={0}]".FormatInvariantCulture(ex.Message));
             }
 
             return null;
@@ -77,7 +77,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                 foreach (var item in allSubscriptionConnectionInfos)
                 {
-                    var sharedGlobalTemplatesData = item.GetCustomProperty(TFConstants.TenantSharedGlobalTemplatesKey);
+                    var sharedGlobalTemplatesData = item.GetCustomProperty(VConnectConstants.CustomProperties.ResourceTemplates);
                     if (!string.IsNullOrEmpty(sharedGlobalTemplatesData))
                     {
                         globalSharedTemplets.AddRange(JsonConvert.DeserializeObject<List<ResourceTemplateBasicInfo>>(sharedGlobalTemplatesData));
@@ -128,7 +128,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public async Task DeleteResourceTemplate(string subscriptionId,
                                                  ResourceTemplateRef resourceTemplateRef)
         {
-            await DeleteResourceTemplateInternal(subscriptionId, resourceTemplateRef);
+            await DeleteResourceTemplateAsync(subscriptionId, resourceTemplateRef);
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public async Task CloneResourceTemplate(string subscriptionId,
                                           ResourceTemplateCloneInput input)
         {
-            await CloneResourceTemplateInternal(subscriptionId, input);
+            await CloneResourceTemplateAsync(input, subscriptionId);
         }
 
         /// <summary>
@@ -289,7 +289,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [OutputCache.InvalidateCacheOutput("GetSnapshots")]
         public VMOperationResultOut CreateSnapshot(string subscriptionId, SnapshotInput input)
         {
-            VConnectLicenseManager.CheckFeatureLicenseViolations(MiscConstants.SnapshotsFeature);
+            VConnectLicenseManager.CheckFeatureLicenseViolations(VConnectLicenseManager.Features.Names.Snapshots);
             return this.SnapshotsService.CreateSnapshot(subscriptionId, input);
         }
 
@@ -297,7 +297,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [OutputCache.InvalidateCacheOutput("GetSnapshots")]
         public LongRunningJobInfo RevertToSnapshot(string subscriptionId, SnapshotInput input)
         {
-            VConnectLicenseManager.CheckFeatureLicenseViolations(MiscConstants.SnapshotsFeature);
+            VConnectLicenseManager.CheckFeatureLicenseViolations(VConnectLicenseManager.Features.Names.Snapshots);
             return this.SnapshotsService.RevertToSnapshot(subscriptionId, input);
         }
 
@@ -305,7 +305,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [OutputCache.InvalidateCacheOutput("GetSnapshots")]
         public LongRunningJobInfo RemoveSnapshot(string subscriptionId, SnapshotInput input)
         {
-            VConnectLicenseManager.CheckFeatureLicenseViolations(MiscConstants.SnapshotsFeature);
+            VConnectLicenseManager.CheckFeatureLicenseViolations(VConnectLicenseManager.Features.Names.Snapshots);
             return this.SnapshotsService.RemoveSnapshot(subscriptionId, input);
         }
 
@@ -313,7 +313,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [OutputCache.InvalidateCacheOutput("GetSnapshots")]
         public LongRunningJobInfo RemoveAllSnapshots(string subscriptionId, VMOperationInput input)
         {
-            VConnectLicenseManager.CheckFeatureLicenseViolations(MiscConstants.SnapshotsFeature);
+            VConnectLicenseManager.CheckFeatureLicenseViolations(VConnectLicenseManager.Features.Names.Snapshots);
             return this.SnapshotsService.RemoveAllSnapshots(subscriptionId, input);
         }
         #endregion
@@ -351,14 +351,14 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             VConnectLicenseManager.CheckLicenseViolations();
 
-            return await BackupSchedulesService.CreateAsync(subscriptionId, input, CurrentUserName);
+            return await BackupSchedulesService.Create(subscriptionId, input, CurrentUserName);
         }
 
         [HttpPost]
         [OutputCache.InvalidateCacheOutput("GetBackupSchedules")]
         public LongRunningJobInfo UpdateBackupSchedule(string subscriptionId, UpdateBackupScheduleIn input)
         {
-            this.CheckConnectionTypeFeature(input.BackupConnectionType);
+            CheckConnectionTypeFeature(input.BackupConnectionType);
             VConnectLicenseManager.CheckLicenseViolations();
 
             return BackupSchedulesService.Update(subscriptionId, input, CurrentUserName);
@@ -387,7 +387,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [HttpPost]
         public CreateBackupScheduleOptions GetCreateBackupScheduleOptions(string subscriptionId, GetBackupCreateOptionsInput input)
         {
-            this.CheckConnectionTypeFeature(input.BackupConnectionType);
+            CheckConnectionTypeFeature(input.BackupConnectionType);
             VConnectLicenseManager.CheckLicenseViolations();
 
             return BackupSchedulesService.GetCreateBackupScheduleOptions(subscriptionId, input);

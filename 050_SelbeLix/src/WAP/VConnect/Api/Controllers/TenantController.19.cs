@@ -39,7 +39,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     {
                         // Default templates are re-imported as a new template under the new name,
                         // while user-defined templates are copied as a new database row.
-                        if (templateDetail.TemplateType == ResourceTemplateType.Default)
+                        if (templateDetail.TemplateType == ResourceTemplateType.VConnectVmTemplate)
                         {
                             this.UpdateCallLogSubscriptionAndMethodProperties(id, "CloneResourceTemplateAsync:User");
                             // JSON supplied by the caller takes precedence over the stored
@@ -133,7 +133,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public async Task<List<AzureResourceGroup>> GetResourceGroupsAsync(ISubscriptionConnectionsData connection, VConnectDataContext dataContext, long id, string resourceGroupName = null)
         {
             var connectionData = dataContext.PlatformConnections.FirstOrDefault(platform => platform.ConnectionId == connection.ConnectionId);
-            var connectionProvider = GetOrCreateConnectionProvider(connectionData);
+            var connectionProvider = SelbeLix.WAP.VConnect.Common.Service.ConnectionManager.GetAzureConnectionProvider(RepositoryFactory, connectionData, false);
 
             // An id of zero lists every resource group only for admins; a tenant passing zero
             // still gets the tenant-scoped list.
