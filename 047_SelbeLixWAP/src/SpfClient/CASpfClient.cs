@@ -306,7 +306,8 @@ namespace SelbeLix.WAP.SpfClient
                 var cModel = new SpfSubnetModel()
                 {
                     SubnetName = vmSubnet.Name,
-                    SubnetId = vmSubnet.ID
+                    SubnetId = vmSubnet.ID,
+                    Address = vmSubnet.Subnet
                 };
                 subnetModels.Add(cModel);
             }

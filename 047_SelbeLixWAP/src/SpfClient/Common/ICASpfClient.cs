@@ -21,6 +21,7 @@ namespace SelbeLix.WAP.SpfClient.Common
         SpfVMNetworkOperationResponse DeleteSpfVMNetwork(Guid stampId, Guid subscriptionId, Guid spfNetworkId, string tenantUserName);
         List<SpfNetworkModel> GetNetworks(Guid stampId, Guid tenantSubscriptionId, string networkName = null);
         List<SpfNetworkModel> GetPlanNetworks(Guid stampId, Guid cloudId);
+        List<SpfSubnetModel> GetSpfVmCloudNetworkSubnets(Guid stampId, Guid cloudId, Guid networkId);
         SpfVmOperationResponse CreateVmFromTemplate(SpfCreateVmFromTemplateInput input);
         IEnumerable<SpfVirtualMachine> GetAllVirtualMachines();
         SpfVirtualMachine GetVirtualMachineById(string stampId, string subscriptionId, string vmId);

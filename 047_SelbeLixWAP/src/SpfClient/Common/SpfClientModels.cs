@@ -52,6 +52,8 @@ namespace SelbeLix.WAP.SpfClient.Common
         public string SubnetMask { get; set; }
         public string StartingIP { get; set; }
         public int NumIps { get; set; }
+        /// <summary>The subnet's address range (VMM's Subnet, e.g. 10.0.0.0/24).</summary>
+        public string Address { get; set; }
     }
 
     /// <summary>

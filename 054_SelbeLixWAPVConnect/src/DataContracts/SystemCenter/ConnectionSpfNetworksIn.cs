@@ -8,6 +8,9 @@ namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
     public class SpfNetworkInfo
     {
         public string Name { get; set; }
+
+        /// <summary>The VMM network's id, when the admin's choice carried it.</summary>
+        public System.Guid? id { get; set; }
     }
 
     /// <summary>

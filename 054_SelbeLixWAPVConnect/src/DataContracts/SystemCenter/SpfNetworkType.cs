@@ -6,6 +6,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
     public enum SpfNetworkType
     {
         LogicalNetwork = 0,
-        VmNetwork = 10
+        VmNetwork = 10,
+        STATIC_IP_POOL = 20
     }
 }

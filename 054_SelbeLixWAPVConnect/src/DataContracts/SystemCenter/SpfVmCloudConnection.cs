@@ -28,6 +28,9 @@ namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
         public bool IsSDNConfigured { get; set; }
         public SpfProviderVersionEnum SpfProviderVersion { get; set; }
 
+        /// <summary>The networks chosen for the connection (its "Networks" custom property).</summary>
+        public System.Collections.Generic.List<SpfNetworkInfo> Networks { get; set; }
+
         public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.SpfVmCloud; } set { } }
 
         /// <summary>
@@ -63,6 +66,12 @@ namespace SelbeLix.WAP.VConnect.DataContracts.SystemCenter
         public string GetUserRoleId(string userName)
         {
             return string.IsNullOrEmpty(userName) ? SpfUserName : userName;
+        }
+
+        /// <summary>The given networks, none when null.</summary>
+        public System.Collections.Generic.List<SpfNetworkInfo> GetConnectionNetworks(System.Collections.Generic.List<SpfNetworkInfo> networks)
+        {
+            return networks ?? new System.Collections.Generic.List<SpfNetworkInfo>();
         }
 
         /// <summary>The VMM cloud's id (VmmCloudId as a Guid).</summary>

@@ -45,7 +45,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
 				// Only VMware connections carry distributed switches; any other type, or no stored
 				// JSON, yields an empty list.
-				if (string.IsNullOrEmpty(dvSwitchesJson) || connectionType != ConnectionTypeEnum.VMWare)
+				if (string.IsNullOrEmpty(dvSwitchesJson) || connectionType != ConnectionTypeEnum.VCenter)
 				{
 					return new List<string>();
 				}
@@ -54,7 +54,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 				var dvSwitchesBasic = JsonConvert.DeserializeObject<List<VSphereDVSwitchInfo>>(dvSwitchesJson);
 				if (dvSwitchesBasic != null)
 				{
-					list.AddRange(dvSwitchesBasic.Select(x => x.Name));
+					list.AddRange(dvSwitchesBasic.Select(x => x.DVSwitchName));
 				}
 
 				return list;
@@ -86,10 +86,10 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 				// Prefer the network id stored on an available NETWORK resource config of this
 				// subscription; the name match here is exact, unlike the fallback below.
 				string networkId = context.ResourceConfigs.FirstOrDefault(
-					x => x.ResourceType == (int)DeploymentJobResourceTypeEnum.NETWORK &&
+					x => x.ResourceType == ResourceConfigType.VirtualNetwork &&
 						 x.ResourceName == input.NetworkName &&
 						 x.SubscriptionId == subscriptionId &&
-						 x.CurrentState == (int)DeploymentConfigStateEnum.AVAIABLE)?.GetCustomProperty(SpfClientResourcesDataKeys.NetworkIdOnConnection);
+						 x.CurrentState == Public.Contracts.Provider.ResourceConfigState.Created)?.GetCustomProperty(nameof(SpfNetworkModel.NetworkGuid));
 
 				// Fallback: search the connection's own network list by name, ignoring case under
 				// the current culture.
