@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Net;
 using SelbeLix.WAP.Common;
+using SelbeLix.WAP.SpfClient.SpfService;
+using SelbeLix.WAP.VConnect.DataContracts;
+using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
@@ -13,7 +17,7 @@ using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
-    // The tenant's resource templates through TenantController (its .12/.19 parts) on Web API's
+    // The tenant's resource templates and SPF networks through TenantController (its .12/.19/.14 parts) on Web API's
     // pipeline, as VConnectTenantApiTests hosts it; own database selbelix_test_vconnect_tenant_templates.
     public class VConnectTenantTemplatesApiTests
     {
@@ -70,6 +74,48 @@ namespace SelbeLix.Tests
                 var log = repo.CallLogs.Single(c => c.CallingMethodName == "DeleteResourceTemplateAsync");
                 Assert.Equal("Deleting the resource template failed: No valid product licence is activated.", log.Message);
                 Assert.Equal(sub, log.SubscriptionId);
+            }
+        }
+    
+        [Fact]
+        public void SpfNetworkSubnets_OfTheConnectionsNetwork_AreListedFromVmm()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            // VMM (the SPF stand-in's in-memory service at the connection's address) holds two subnets of the
+            // tenant network and one of another network.
+            string url = "http://127.0.0.1:8090/" + Guid.NewGuid().ToString("N") + "/vmm";
+            Guid stampId = Guid.NewGuid(), networkId = Guid.NewGuid(), front = Guid.NewGuid(), back = Guid.NewGuid();
+            var vmm = new VMM(new Uri(url)) { Credentials = new NetworkCredential("spfadmin", "secret") };
+            vmm.AddToVMSubnets(new VMSubnet { ID = front, StampId = stampId, VMNetworkId = networkId, Name = "front", Subnet = "10.1.0.0/24" });
+            vmm.AddToVMSubnets(new VMSubnet { ID = back, StampId = stampId, VMNetworkId = networkId, Name = "back", Subnet = "10.1.1.0/24" });
+            vmm.AddToVMSubnets(new VMSubnet { ID = Guid.NewGuid(), StampId = stampId, VMNetworkId = Guid.NewGuid(), Name = "other", Subnet = "10.9.0.0/24" });
+            vmm.SaveChanges();
+            int connectionId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                // The admin's network choice for the connection, with the VMM network's id.
+                var connection = new PlatformConnectionData { ConnectionName = "spf-networks", ConnectionType = ConnectionTypeEnum.SpfVmCloud, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                connection.SetCustomProperty("SpfServerUrl", url);
+                connection.SetCustomProperty("SpfUserName", "spfadmin");
+                connection.SetCustomProperty("SpfPassword", "secret");
+                connection.SetCustomProperty("VmmStampId", stampId.ToString());
+                connection.SetCustomProperty("VmmCloudId", Guid.NewGuid().ToString());
+                connection.SerializeAndSetCustomProperty("Networks", new List<SpfNetworkInfo> { new SpfNetworkInfo { Name = "Tenant-Net", id = networkId } });
+                repo.PlatformConnections.Add(connection);
+                repo.SaveChanges();
+                connectionId = connection.ConnectionId;
+            }
+
+            using (VConnectApiHost.UseDatabase(DbSetting, new ConnectedUserInfo("tenant@example.test", new[] { "Tenant" })))
+            using (var client = Client())
+            {
+                var subnets = Read<SpfNetworkSubnetOut>(client.PostAsJsonAsync("test/Tenant/SpfVmCloudNetworkSubnets?subscriptionId=sub-spf", new SpfSubnetRequestIn { ConnectionId = connectionId, NetworkName = "tenant-net" }).Result);
+                Assert.Equal(networkId.ToString(), subnets.NetworkId);
+                Assert.Equal(SpfNetworkType.STATIC_IP_POOL, subnets.NetworkType);
+                Assert.Equal(new Dictionary<string, string> { { front.ToString(), "10.1.0.0/24" }, { back.ToString(), "10.1.1.0/24" } }, subnets.Subnet);
+
+                var unknown = client.PostAsJsonAsync("test/Tenant/SpfVmCloudNetworkSubnets?subscriptionId=sub-spf", new SpfSubnetRequestIn { ConnectionId = connectionId, NetworkName = "dmz" }).Result;
+                Assert.Contains("Network with name dmz not found on connection", unknown.Content.ReadAsStringAsync().Result);
             }
         }
     }
