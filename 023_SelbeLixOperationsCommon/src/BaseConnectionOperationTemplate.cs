@@ -7,11 +7,55 @@ namespace SelbeLix.Operations.Common
     /// names the command and the connection in its parameters, and the values the user gave the
     /// command.
     /// </summary>
-    public class BaseConnectionOperationTemplate : OperationTemplate
+    public class BaseConnectionOperationTemplate : BaseOperationTemplate
     {
         public const string CommandId = "CommandId";
         public const string ConnectionId = "ConnectionId";
 
+        public BaseConnectionOperationTemplate()
+        {
+        }
+
+        /// <summary>
+        /// The stored request's steps, run for the user on the connection once the request is approved.
+        /// </summary>
+        public BaseConnectionOperationTemplate(string operationsTemplateJson, string userId, string subscriptionId, int platformConnectionId,
+            string connectionType, long deploymentRequestId, ParameterValues commandParams, bool isSecureParamsEncrypted)
+            : base(operationsTemplateJson)
+        {
+            UserId = userId;
+            SubscriptionId = subscriptionId;
+            PlatformConnectionId = platformConnectionId;
+            ConnectionType = connectionType;
+            DeploymentRequestId = deploymentRequestId;
+            CommandParams = commandParams;
+            IsSecureParamsEncrypted = isSecureParamsEncrypted;
+        }
+
         public ParameterValues CommandParams { get; set; }
+        public string UserId { get; set; }
+        public string SubscriptionId { get; set; }
+        public int PlatformConnectionId { get; set; }
+        public string ConnectionType { get; set; }
+        public long DeploymentRequestId { get; set; }
+        public bool IsSecureParamsEncrypted { get; set; }
+
+        public override IDeploymentData GetDeploymentData()
+        {
+            return new DeploymentInfo
+            {
+                DeploymentName = Name,
+                ResourceId = PlatformConnectionId.ToString(),
+                ResourceName = ConnectionType,
+                ResourceType = DeploymentInfo.ResourceType_Custom,
+                OwnerEmailId = UserId,
+                OwnerId = SubscriptionId,
+                Status = DeploymentStatus.Created,
+                IsSecureParamsEncrypted = IsSecureParamsEncrypted,
+                DeploymentRequestId = DeploymentRequestId,
+                InputParameters = GetInputProperties(),
+                OperationTemplateJson = ToString()
+            };
+        }
     }
 }

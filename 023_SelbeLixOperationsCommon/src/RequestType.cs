@@ -11,6 +11,10 @@ namespace SelbeLix.Operations.Common
 		WorkFlowOperationRequest = 300,
 		DiscoveryRequest = 400,
 		MigrationRequest = 500,
-		AssessmentRequest = 600
+		AssessmentRequest = 600,
+		// Blueprint requests carry a whole deployment (issue 19).
+		BlueprintDeploy = 700,
+		BlueprintAssemble = 800,
+		BlueprintPublish = 900
 	}
 }

@@ -13,5 +13,10 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
         /// Returns the property's values as parameter entries.
         /// </summary>
         IEnumerable<ParamVal> GetPropertyValues();
+
+        /// <summary>
+        /// The value a parameter of the template's schema takes when none is given.
+        /// </summary>
+        object DefaultValue { get; }
     }
 }

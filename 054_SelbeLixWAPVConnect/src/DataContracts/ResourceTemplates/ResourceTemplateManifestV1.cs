@@ -31,6 +31,9 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
         [DataMember]
         public List<ResourceDef> Resources { get; set; }
 
+        [DataMember]
+        public ResourceTemplatePlatformData ResourceTemplateData { get; set; }
+
         public ResourceTemplateManifestV1()
         {
             Resources = new List<ResourceDef>();

@@ -14,6 +14,8 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
 
         public List<ParamVal> Values { get; set; }
 
+        public object DefaultValue { get; set; }
+
         public Settings()
         {
             Values = new List<ParamVal>();

@@ -57,6 +57,13 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM
 
         public long? ResourceGroupId { get; set; }
 
+        // A workflow step that creates the VM config (issue 19).
+        public string Name { get; set; }
+        public CustomCommandOperationId OperationId { get; set; }
+        public CustomCommandParametersDataWithNameValue Parameters { get; set; }
+        public int StepId { get; set; }
+        public string StepName { get; set; }
+
         public VMConfigDataInfo()
         {
         }

@@ -60,7 +60,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 var resourceGroupName = context.ResourceGroups.FirstOrDefault(x => x.Id == deploymentRequest.ResourceGroupId)?.Name;
                 var resourceGroup = context.ResourceGroups.FirstOrDefault(x =>
                     x.SubscriptionId == deploymentRequest.SubscriptionId && x.Name == resourceGroupName &&
-                    (int)x.ProvisioningStatus == (int)ProvisioningStatus.Succeeded);
+                    (int)x.ProvisioningStatus == (int)ResourceGroupProvisioningStatus.Available);
 
                 // For admins a missing resource group is allowed, so resourceGroup can be null
                 // further down. The name prefix and ResourceGroupName then fall back to empty or
@@ -87,18 +87,18 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // Requests already started or finished return their existing deployment, so a
                 // repeated call does not create a second one. Note that Initializing counts as
                 // already started.
-                if (deploymentRequest.Status == DeploymentRequestStatus.Initializing ||
-                    deploymentRequest.Status == DeploymentRequestStatus.Completed ||
+                if (deploymentRequest.Status == DeploymentRequestStatus.Deploying ||
+                    deploymentRequest.Status == DeploymentRequestStatus.DeployedSuccessfully ||
                     deploymentRequest.Status == DeploymentRequestStatus.Rejected ||
-                    deploymentRequest.Status == DeploymentRequestStatus.Cancelled)
+                    deploymentRequest.Status == DeploymentRequestStatus.Closed)
                 {
                     return deploymentRequest.Deployment;
                 }
 
                 // Only manifest requests must be WaitingApproval. Other types may start from any
                 // status not excluded above.
-                if (deploymentRequest.Type == RequestType.ContentManifest &&
-                    deploymentRequest.Status != DeploymentRequestStatus.WaitingApproval)
+                if (deploymentRequest.Type == RequestType.DeploymentRequest &&
+                    deploymentRequest.Status != DeploymentRequestStatus.WaitingForApproval)
                 {
                     throw new InvalidOperationException($"Deployment Request {deploymentRequest.Name}({deploymentRequest.Id}) status {deploymentRequest.Status} must be WaitingApproval under subscription {subscriptionId}");
                 }
@@ -106,7 +106,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // This is set before the deployment is built. It is persisted only by the
                 // SaveChanges inside SaveDeploymentData, so if a branch throws first, nothing is
                 // saved.
-                deploymentRequest.Status = DeploymentRequestStatus.Initializing;
+                deploymentRequest.Status = DeploymentRequestStatus.Deploying;
                 // When no caller is given, the deployment is owned and attributed to the request's
                 // creator.
                 userId = String.IsNullOrEmpty(userId) ? deploymentRequest.CreatedBy : userId;
@@ -114,7 +114,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // Requests with no type are treated as content manifests and saved with that type.
                 if (deploymentRequest.Type == null)
                 {
-                    deploymentRequest.Type = RequestType.ContentManifest;
+                    deploymentRequest.Type = RequestType.DeploymentRequest;
                 }
 
                 DeploymentData deploymentdata = new DeploymentData();
@@ -123,7 +123,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // that case the status change is never committed.
                 switch (deploymentRequest.Type.Value)
                 {
-                    case RequestType.PlatformOperation:
+                    case RequestType.ServiceRequest:
                         var template = JsonConvert.DeserializeObject<BaseConnectionOperationTemplate>(deploymentRequest.DeploymentTemplateJson);
                         var commandParams = template.CommandParams;
 
@@ -138,7 +138,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                         deploymentdata = SaveDeploymentData(userId, context, deploymentRequest, deporovider.GetDeploymentData());
                         break;
-                    case RequestType.WorkFlowOperation:
+                    case RequestType.WorkFlowOperationRequest:
                         // The workflow name is taken as the second '_' segment of the request
                         // name, for example "req_CreateVm_01" gives "CreateVm". A name with no '_'
                         // throws IndexOutOfRangeException.
@@ -163,7 +163,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                         deploymentdata = SaveDeploymentData(userId, context, deploymentRequest,  wapworkflowDeployment.GetDeploymentData());
                         break;
-                    case RequestType.ContentManifest:
+                    case RequestType.DeploymentRequest:
                         var resourceTemplateManifestV1
                             = CustomJsonSerializer.DeserializeJson<ResourceTemplateManifestV1>(deploymentRequest.DeploymentTemplateJson);
                         var parameterValues = new JsonParameters();
@@ -236,7 +236,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     var defaultVariables = resourceTemplateManifestV1.ResourceTemplateData.ParametersSchema.DefaultVariables;
                     var customCommandParameters = new CustomCommandParameters
                     {
-                        Name = SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM.Constants.SelbeLixVmConfigName,
+                        Name = SelbeLix.WAP.Common.VConnect.Constants.SelbeLixVmConfigName,
                         PlatformType = platformType,
                         DefaultParameters = defaultVariables,
                         OperationalBoundaryId = resource.OperationalBoundaryId,
@@ -247,7 +247,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     // A configured VM config name is read here, but the assignment after this
                     // block always overwrites it with the default name.
                     if (resourceTemplateManifestV1.ResourceTemplateData.ParametersSchema.Parameters.
-                        TryGetValue(SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM.Constants.VmConfigName, out IResourceDefProperty resourceDefProperty))
+                        TryGetValue(SelbeLix.WAP.Common.VConnect.Constants.VmConfigName, out IResourceDefProperty resourceDefProperty))
                     {
                         if (resourceDefProperty != null)
                         {
@@ -256,13 +256,13 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                             customCommandParameters.Name = vmConfigName;
                         }
                     }
-                    customCommandParameters.Name = SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM.Constants.SelbeLixVmConfigName;
+                    customCommandParameters.Name = SelbeLix.WAP.Common.VConnect.Constants.SelbeLixVmConfigName;
 
                     var data = new CustomCommandParametersDataWithNameValue();
                     // The metadata key's default value becomes the description. The same lookup is
                     // repeated below with the same result.
                     if (resourceTemplateManifestV1.ResourceTemplateData.ParametersSchema.Parameters.TryGetValue(
-                            SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM.Constants
+                            SelbeLix.WAP.Common.VConnect.Constants
                                 .SelbeLixVmConfigMetadataKeyName,
                             out IResourceDefProperty idefProperty))
                     {
@@ -280,7 +280,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     data.Parameters = customCommandParameters.Parameters;
 
                     if (resourceTemplateManifestV1.ResourceTemplateData.ParametersSchema.Parameters.
-                        TryGetValue(SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM.Constants.SelbeLixVmConfigMetadataKeyName, out IResourceDefProperty resourceDefProperty1))
+                        TryGetValue(SelbeLix.WAP.Common.VConnect.Constants.SelbeLixVmConfigMetadataKeyName, out IResourceDefProperty resourceDefProperty1))
                     {
                         if (resourceDefProperty1 != null)
                         {
@@ -297,7 +297,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         StepId = 0,
                         StepName = "CreateVm"
                     };
-                    var customCommandOut = await PostAsJsonAsync<CustomCommandResultOut>(SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM.Constants.SelbeLixVmConfigName,
+                    var customCommandOut = await PostAsJsonAsync<CustomCommandResultOut>(SelbeLix.WAP.Common.VConnect.Constants.SelbeLixVmConfigName,
                         vmConfigDataInfo, $"{RestApiConstantPaths.PlatformVmConfigDefaultUrlPath}");
 
                     return customCommandOut;

@@ -52,5 +52,11 @@ namespace SelbeLix.WAP.Common.VConnect
             public const string AllocatedDiskMB = "AllocatedDiskMB";
             public const string DiskInfos = "DiskInfos";
         }
+
+        // The VM config a workflow's "create VM in resource group" makes, and the template
+        // parameters that name and describe it (issue 19).
+        public const string SelbeLixVmConfigName = "SelbeLixVmConfig";
+        public const string VmConfigName = "VmConfigName";
+        public const string SelbeLixVmConfigMetadataKeyName = "SelbeLixVmConfigMetadata";
     }
 }
