@@ -42,7 +42,7 @@ namespace SelbeLix.Api.Controllers
         private SqlOperationsRepository _sqlOperationsRepository;
         private DeploymentDataService _deploymentDataService;
 
-        protected DeploymentsController() : base(true)
+        public DeploymentsController() : base(true)
         {
         }
 

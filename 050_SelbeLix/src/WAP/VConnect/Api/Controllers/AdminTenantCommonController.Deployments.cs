@@ -32,9 +32,14 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 {
                     throw new ApplicationException(string.Format("Failed to approve Deployment Request. Deployment Request Id:{0} is not found", deploymentRequestId));
                 }
-                deploymentRequest.Status = DeploymentRequestStatus.Approved;
-                context.SaveChanges();
-                if (!deploymentRequest.IsAutoDeployOnApproval) return null;
+                // One deployed at once goes from waiting to deploying (DeployApprovedDeploymentRequest
+                // deploys a manifest request only while it waits for approval).
+                if (!deploymentRequest.IsAutoDeployOnApproval)
+                {
+                    deploymentRequest.Status = DeploymentRequestStatus.Approved;
+                    context.SaveChanges();
+                    return null;
+                }
             }
             var userId = SelbeLix.Api.SelbeLixApi.GetCurrentUserInfo(HttpContext.Current).UserId;
             return CreateDeploymentInfoOut(DeployApprovedDeploymentRequest(null, new DeployDeploymentRequestInput { DeploymentRequestId = deploymentRequestId }, userId));
