@@ -14,7 +14,11 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
 
         public List<ParamVal> Values { get; set; }
 
-        public object DefaultValue { get; set; }
+        /// <summary>
+        /// As a parameter of a template's schema, its first value (not stored: it repeats Values).
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public object DefaultValue => Values?.FirstOrDefault()?.Value;
 
         public Settings()
         {
