@@ -106,7 +106,7 @@ namespace SelbeLix.Tests
                 repo.ResourceGroups.Add(group);
                 repo.SaveChanges();
                 var template = "{\"Name\":\"web\",\"Resources\":[]}";
-                var approved = new DeploymentRequestData { Name = "web", DeploymentTemplateJson = template, SubscriptionId = "sub-dep", ResourceGroupId = group.Id, Type = RequestType.DeploymentRequest, IsAutoDeployOnApproval = true, CreatedBy = "tenant@deployments.test", CreatedDateTime = DateTime.UtcNow, Status = DeploymentRequestStatus.WaitingForApproval };
+                var approved = new DeploymentRequestData { Name = "web", DeploymentTemplateJson = template, SubscriptionId = "sub-dep", ResourceGroupId = group.Id, IsAutoDeployOnApproval = true, CreatedBy = "tenant@deployments.test", CreatedDateTime = DateTime.UtcNow, Status = DeploymentRequestStatus.WaitingForApproval };
                 var denied = new DeploymentRequestData { Name = "db", DeploymentTemplateJson = template, SubscriptionId = "sub-dep", ResourceGroupId = group.Id, Type = RequestType.DeploymentRequest, CreatedBy = "tenant@deployments.test", CreatedDateTime = DateTime.UtcNow, Status = DeploymentRequestStatus.WaitingForApproval };
                 repo.DeploymentRequests.Add(approved);
                 repo.DeploymentRequests.Add(denied);
@@ -126,6 +126,7 @@ namespace SelbeLix.Tests
             {
                 var approved = repo.DeploymentRequests.Single(r => r.Id == approvedId);
                 Assert.Equal(DeploymentRequestStatus.Deploying, approved.Status);
+                Assert.Equal(RequestType.DeploymentRequest, approved.Type);
                 var deployment = repo.Deployments.Single(d => d.DeploymentId == approved.DeploymentId);
                 Assert.Equal(DeploymentInfo.ResourceType_ResourceGroup, deployment.ResourceType);
                 Assert.Equal("admin@deployments.test", deployment.OwnerEmailId);

@@ -112,7 +112,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 userId = String.IsNullOrEmpty(userId) ? deploymentRequest.CreatedBy : userId;
 
                 // Requests with no type are treated as content manifests and saved with that type.
-                if (deploymentRequest.Type == null)
+                if (deploymentRequest.Type == RequestType.None)
                 {
                     deploymentRequest.Type = RequestType.DeploymentRequest;
                 }
