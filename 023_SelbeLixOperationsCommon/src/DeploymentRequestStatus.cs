@@ -19,6 +19,8 @@ namespace SelbeLix.Operations.Common
 		DeploymentFailedWithError = 70,
 		Closed = 700,
 		// The approval request of a deployment request could not be created.
-		RequestError = 80
+		RequestError = 80,
+		// Replaced by a newer request for the same deployment; such requests are no longer listed.
+		Superseded = 800
 	}
 }

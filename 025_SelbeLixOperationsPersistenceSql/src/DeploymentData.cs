@@ -223,6 +223,9 @@ namespace SelbeLix.Operations.Persistence.Sql
 			set;
 		}
 
+		[NotMapped]
+		public DeploymentTemplateInfo DeploymentTemplate { get; set; }
+
 		/// <summary>
 		/// Gets the list of operations associated with this deployment
 		/// </summary>

@@ -125,6 +125,9 @@ namespace SelbeLix.Operations.Persistence.Sql
 		public string MessageDetails { get; set; }
 		public long? DeploymentId { get; set; }
 
+		[NotMapped]
+		public DeploymentTemplateInfo DeploymentTemplate { get; set; }
+
 		/// <summary>
 		/// Gets or sets the binary data (or RowVersion) used as concurrency marker for the data.
 		/// </summary>

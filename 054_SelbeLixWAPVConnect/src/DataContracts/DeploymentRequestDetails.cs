@@ -88,5 +88,6 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         public long? RequestFormId { get; set; }                // Associated request form Id (of the above request workflow instance if any)
         public DeploymentRequestTemplate DeploymentTemplate { get; set; }
         public List<PromptInfoOut> Prompts { get; set; }
+        public string DeploymentName { get; set; }
     }
 }

@@ -8,5 +8,12 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         public string SubscriptionId { get; set; }
 
         public int DeploymentRequestId { get; set; }
+
+        public string UserId { get; set; }
+
+        // "deployment" lists deployment requests, anything else deployments.
+        public string OperationType { get; set; }
+
+        public string DeploymentStatus { get; set; }
     }
 }

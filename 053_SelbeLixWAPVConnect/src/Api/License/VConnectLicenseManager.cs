@@ -48,6 +48,9 @@ namespace SelbeLix.WAP.VConnect.Api.License
                 public const string Screenshots = "Screenshots";
                 public const string UserGroup = "UserGroup";
             }
+
+            // Governance v2: deployment requests are built with their prompts.
+            public const string IaasWhitelisting = "IaasWhitelisting";
         }
 
         private static string ActivationFilePath

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Security;
 using SelbeLix.Api;
+using SelbeLix.Operations.Common;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
@@ -128,7 +129,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                         // Publishers are de-duplicated per region, e.g. five images from two
                         // publishers give two entries.
-                        var publishers = imageList.Select(x => x.PublisherName).Distinct().ToList();
+                        var publishers = imageList.Select(x => x.Publisher).Distinct().ToList();
                         vmimagesList.PublisherList.Add(location, publishers);
                     }
                 }

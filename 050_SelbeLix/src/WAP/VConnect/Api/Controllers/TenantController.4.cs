@@ -11,6 +11,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
     using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
     using SelbeLix.WAP.VConnect.Common;
     using SelbeLix.WAP.VConnect.DataContracts;
+    using SelbeLix.WAP.VConnect.DataContracts.WorkFlowOperations;
     using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
     using System;
     using System.Collections.Generic;
@@ -271,16 +272,16 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                                 var vmcd = context.VMConfigDatas.Find(resourceId);
                                 // Resetting state and operation status lets the VM be provisioned
                                 // again.
-                                vmcd.CurrentState = ResourceConfigState.NotConfigured;
+                                vmcd.CurrentState = ResourceConfigState.Configuring;
                                 vmcd.OperationStatus = ResourceConfigOperationStatus.NeedToRetry;
-                                context.UpdateVMConfigLastOperation(vmcd, nameof(ResourceConfigOperation.Provision), null, null, "Tenant retried the deployment.", null);
+                                context.UpdateVMConfigLastOperation(vmcd, nameof(WorkFlowOperationsEnum.Provision), null, null, "Tenant retried the deployment.", null);
 
                                 // get rid of cache so that it is reloaded the next time
                                 SubscriptionConfigUpdater.InvalidateVMConfigCache(vmcd.SubscriptionId);
 
                                 // Email goes out only when self-service is licensed and
                                 // request-management workflows are enabled.
-                                if (VConnectLicenseManager.IsFeatureEnabled(VConnectLicenseFeature.Tenant_Self_Service) &&
+                                if (VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.RequestManagementServiceFeature) &&
                                     context.IsRequestManagementWorkflowsEnabled())
                                 {
                                     DeploymentRequestEmailNotificationHelper notifyHelper = new DeploymentRequestEmailNotificationHelper();
@@ -301,9 +302,9 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                                 var dr = context.DeploymentRequests.FirstOrDefault(x => x.Id == dep.DeploymentRequestId);
                                 // The status change is persisted only by the SaveChanges call
                                 // after the switch.
-                                dr.Status = DeploymentRequestStatus.PendingProvisionRetry;
+                                dr.Status = DeploymentRequestStatus.Retry;
 
-                                if (VConnectLicenseManager.IsFeatureEnabled(VConnectLicenseFeature.Tenant_Self_Service) && context.IsRequestManagementWorkflowsEnabled())
+                                if (VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.RequestManagementServiceFeature) && context.IsRequestManagementWorkflowsEnabled())
                                 {
                                     DeploymentRequestEmailNotificationHelper notifyHelper = new DeploymentRequestEmailNotificationHelper();
                                     notifyHelper.SendEmailTo(dep.OwnerEmailId, dr.Name, dr.Id, nameof(DeploymentResourceType.DeploymentRequest));

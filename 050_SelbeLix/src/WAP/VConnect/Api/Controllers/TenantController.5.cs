@@ -2,6 +2,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 {
     using SelbeLix.Api;
     using SelbeLix.Api.Controllers;
+    using SelbeLix.Operations.Common;
     using SelbeLix.Operations.Persistence.Sql;
     using SelbeLix.WAP.Common;
     using SelbeLix.WAP.VConnect.Api.Data;
@@ -27,6 +28,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
     using Trisul.Workflows.Contracts.Models.RequestForm;
     using Trisul.Workflows.WorkflowClient;
     using WebAPI.OutputCache;
+    using ParamVal = SelbeLix.WAP.Common.ParamVal;
 
     /// <summary>
     ///     Provisioning API controller
@@ -111,7 +113,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             UpdateCallLogSubscriptionAndMethodProperties(subscriptionId, "GetDeploymentRequests");
             try
             {
-                var isReRunNeeded = VConnectLicenseManager.IsFeatureEnabled(FeatureName.OpenStackProductionSupport);
+                var isReRunNeeded = VConnectLicenseManager.IsFeatureEnabled(VConnectConstants.RequestManagementServiceFeature);
                 if (!RepositoryFactory.ValidateDbSetting())
                 {
                     return new List<DeploymentRequestInfoOut>();
@@ -122,11 +124,11 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 using (var dataContext = this.GetDataContext())
                     {
                         var deploymentRequestsData = dataContext.DeploymentRequests.Where(row => row.SubscriptionId == subscriptionId
-                                                                                            && row.Status != (int)DeploymentRequestStatus.Deployed)
+                                                                                            && row.Status != DeploymentRequestStatus.DeployedSuccessfully)
                                                                                    .OrderByDescending(row => row.Id)
                                                                                    .ToList();
                         var isSubscriptionAdmin = PermissionManager.IsSubscriptionAdmin(dataContext, subscriptionId, connectedUserInfo.UserId);
-                        var customParameters = CommonVirtualMachineService.GetDeploymentRequestDefaultCustomParameters(repository: dataContext);
+                        var customParameters = CommonVirtualMachineService.GetDeploymentRequestDefaultCustomParameters(context: dataContext);
                         foreach (var deploymentRequestData in deploymentRequestsData)
                         {
                             var requestResult = this.BuildDeploymentRequestInfo(dataContext, deploymentRequestData, connectedUserInfo, customParameters, isReRunNeeded);
@@ -177,8 +179,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 templateGroupId = this.GetUserTemplateGroupsId();
                 using (VConnectDataContext dataContext = this.GetDataContext())
                 {
-                    deploymentsQuery = dataContext.Deployments.Where(row => row.SubscriptionId.Equals(requestSubscriptionId) && row.Status == (int)DeploymentStatus.Success && row.DeploymentTemplate.TemplateGroupId == templateGroupId);
-                    deployments = deploymentsQuery.OrderByDescending(row => row.CreatedDateTime).ToList();
+                    deploymentsQuery = dataContext.Deployments.Where(row => row.OwnerId.Equals(requestSubscriptionId) && row.Status == DeploymentStatus.Succeeded && row.DeploymentTemplate.TemplateGroupId == templateGroupId);
+                    deployments = deploymentsQuery.OrderByDescending(row => row.CreatedOn).ToList();
                     return (await this.GetApiClient().DeploymentRequests.GetDeploymentRequests(requestSubscriptionId, templateGroupId)).FindAll(row => deployments.Any(deploymentData => deploymentData.DeploymentName != null && deploymentData.DeploymentName.ToLower().Equals(row.DeploymentName.ToLower())));
                 }
             }
@@ -190,7 +192,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 templateGroupId = this.GetUserTemplateGroupsId();
                 using (VConnectDataContext dataContext = this.GetDataContext())
                 {
-                    deploymentRequestsQuery = dataContext.DeploymentRequests.Where(row => row.SubscriptionId.Equals(requestSubscriptionId) && row.Status == (int)DeploymentRequestStatus.Success && row.DeploymentTemplate.TemplateGroupId == templateGroupId);
+                    deploymentRequestsQuery = dataContext.DeploymentRequests.Where(row => row.SubscriptionId.Equals(requestSubscriptionId) && row.Status == DeploymentRequestStatus.DeployedSuccessfully && row.DeploymentTemplate.TemplateGroupId == templateGroupId);
                     deploymentRequests = deploymentRequestsQuery.OrderByDescending(row => row.CreatedDateTime).ToList();
                     return (await this.GetApiClient().DeploymentRequests.GetDeploymentRequests(requestSubscriptionId, templateGroupId)).FindAll(row => deploymentRequests.Any(deploymentRequestData => deploymentRequestData.Name != null && deploymentRequestData.Name.ToLower().Equals(row.Name.ToLower()) ||
                                                                                                                         (!string.IsNullOrEmpty(row.DeploymentName) && row.DeploymentName.ToLower().Equals(deploymentRequestData.Name.ToLower()))));
@@ -208,7 +210,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [HttpGet]
         public SubmittedRequestFormDetails GetRequestFormForDeploymentRequestId(string subscriptionId, long deploymentRequestId)
         {
-            VConnectLicenseManager.CheckFeatureValidity(FeatureName.OpenStackProductionSupport);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
             var connectedUserInfo = SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
             using (VConnectDataContext dataContext = this.GetDataContext())
                 {
@@ -225,7 +227,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [ActionName("GetDeploymentRequestApprovalData")]
         public List<PromptInfoOut> GetDeploymentRequestApprovalData(long deploymentRequestId)
         {
-            VConnectLicenseManager.CheckFeatureValidity(FeatureName.OpenStackProductionSupport);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
             var connectedUserInfo = SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
             return GetDeploymentRequestApprovalData(deploymentRequestId, connectedUserInfo.UserId);
         }
@@ -291,7 +293,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public DeploymentRequestCreateOptions GetDeploymentRequestCreateOptions(string subscriptionId)
         {
             VConnectLicenseManager.CheckLicenseViolations(null);
-            VConnectLicenseManager.CheckFeatureValidity(FeatureName.OpenStackProductionSupport);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
             return this.VMService.GetDeploymentRequestCreateOptions(subscriptionId);
         }
 
@@ -333,7 +335,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         [ActionName("DeploymentRequestPrompts")]
         public List<PromptInfoOut> GetDeploymentRequestPrompts(string subscriptionId, long id)
         {
-            VConnectLicenseManager.CheckFeatureValidity(FeatureName.OpenStackProductionSupport);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
             if (!RepositoryFactory.ValidateDbSetting())
             {
                 return null;
@@ -360,7 +362,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             this.UpdateCallLogSubscriptionAndMethodProperties(subscriptionId, "DeployApprovedDeploymentRequest");
 
             VConnectLicenseManager.CheckLicenseViolations(null);
-            VConnectLicenseManager.CheckFeatureValidity(FeatureName.OpenStackProductionSupport);
+            VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
 
             try
             {

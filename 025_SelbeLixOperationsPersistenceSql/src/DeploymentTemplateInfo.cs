@@ -1,0 +1,13 @@
+namespace SelbeLix.Operations.Persistence.Sql
+{
+	/// <summary>
+	/// The template a deployment or deployment request was made from, as far as the tenant's
+	/// template groups go. The Deployments and DeploymentRequests tables keep no template group in
+	/// this source, so the property holding it is not mapped: a query of the database can't filter
+	/// on it.
+	/// </summary>
+	public class DeploymentTemplateInfo
+	{
+		public int TemplateGroupId { get; set; }
+	}
+}
