@@ -17,7 +17,7 @@ namespace Trisul.Workflows.Contracts.Models.RequestForm
         public const RequestAttachmentCategory SingleFile = RequestAttachmentCategory.SingleFile;
     }
 
-    public enum RequestFormFieldDataType { String, BigInt, Boolean, ReferenceLink }
+    public enum RequestFormFieldDataType { String, BigInt, Boolean, ReferenceLink, Integer, Text, Other }
 
     /// <summary>One field of a submitted form: name, type and value as text.</summary>
     public class RequestFormFieldData
@@ -26,6 +26,8 @@ namespace Trisul.Workflows.Contracts.Models.RequestForm
         public string Name { get; set; }
         public RequestFormFieldDataType DataType { get; set; }
         public string Data { get; set; }
+        /// <summary>The caller's own type name of an Other field.</summary>
+        public string CustomType { get; set; }
 
         public int ReadAsNumber() { return int.Parse(Data, System.Globalization.CultureInfo.InvariantCulture); }
         public string ReadAsString() { return Data; }

@@ -561,8 +561,8 @@ namespace Trisul.Workflows.RequestManagementService
         internal ManagementService(RmsStore store) { this.store = store; }
 
         /// <summary>Stores the request form; with isStartWorkflow it also gets a workflow instance id (nothing runs on it here).</summary>
-        public CreateRequestWorkflowResult CreateRequestWorkflow(long requestDefinitionId, string title, List<RequestFormFieldData> fields,
-            List<RequestFormAttachmentData> attachments, string userId, bool isStartWorkflow)
+        public CreateRequestWorkflowResult CreateRequestWorkflow(long requestDefinitionId, string title, ICollection<RequestFormFieldData> fields,
+            ICollection<RequestFormAttachmentData> attachments, string userId, bool isStartWorkflow)
         {
             lock (store)
             {

@@ -193,7 +193,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             {
                 var results = new List<RequestFormOut>();
                 var ress = GetRmsContext().ManagementDataService.GetRequestForms(requestedUser, state, null, 100, true, false);
-                ress.ToList().ForEach(x => results.Add(RmsUtil.ConvertRequestFormTypeToOut(x)));
+                ress.ToList().ForEach(x => results.Add(GetRequestFormOut(x)));
                 return results;
             }
             catch (Exception e)
