@@ -9,6 +9,26 @@ namespace SelbeLix.WAP.VConnect.DataContracts
     /// </summary>
     public class DeploymentInfoOut
     {
+        public DeploymentInfoOut()
+        {
+        }
+
+        /// <summary>A stored deployment as the API returns it (as the deployment lists map it).</summary>
+        public DeploymentInfoOut(SelbeLix.Operations.Common.IDeploymentData data)
+        {
+            DeploymentId = data.DeploymentId;
+            Name = DisplayName = data.DeploymentName;
+            ResourceId = data.ResourceId;
+            ResourceName = data.ResourceName;
+            ResourceType = data.ResourceType;
+            OperationTemplateJson = data.OperationTemplateJson;
+            Status = data.Status.ToString();
+            StatusString = data.StatusString;
+            Message = data.Message;
+            Exception = data.Exception;
+            SubscriptionId = data.OwnerId;
+        }
+
         public string id
         {
             get

@@ -15,6 +15,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ServiceRequests
         public int ConnectionId { get; set; }
         public long WorkflowDefinitionId { get; set; }
         public string ResourceGroupName { get; set; }
+        public SelbeLix.WAP.Common.ParameterValues ParamValues { get; set; }
     }
 
     /// <summary>

@@ -206,8 +206,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                 // Both call log properties read deploymentData, so they can only be set once the
                 // deployment has been written successfully.
-                UpdateCallLogProperty(ResourceStringDecoder.GetString(690785333), deploymentData.ResourceTemplateName);
-                UpdateCallLogProperty(ResourceStringDecoder.GetString(690785326), deploymentData.Id);
+                UpdateCallLogProperty(ResourceStringDecoder.GetString(690785333), deploymentData.DeploymentName);
+                UpdateCallLogProperty(ResourceStringDecoder.GetString(690785326), deploymentData.DeploymentId);
                 UpdateCallLogMessageStatus(ResourceStringDecoder.GetString(690785232));
 
                 return new DeploymentInfoOut(deploymentData);
@@ -232,7 +232,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             // isAdmin and template are not consulted beyond template.Parameters, and an empty
             // string is passed as the last argument.
-            await this.VMService.UpdateParamsWithValueSetWith(subscriptionId, template.Parameters, context, string.Empty);
+            await this.VMService.UpdateParamsWithValueSetWith(subscriptionId, template.Params, context, string.Empty);
         }
 
         [CallLog]
@@ -244,7 +244,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 {
                     // FirstOrDefault returns null when no active group with this name exists in
                     // the subscription; ValidateTemplateDeployment turns that into an error.
-                    ResourceGroupData resourceGroup = context.ResourceGroups.Where(c => c.ResourceGroupName == input.ResourceGroupName && c.SubscriptionId == subscriptionId && c.IsActive).FirstOrDefault();
+                    ResourceGroupData resourceGroup = context.ResourceGroups.Where(c => c.Name == input.ResourceGroupName && c.SubscriptionId == subscriptionId && c.ProvisioningStatus != SelbeLix.WAP.VConnect.DataContracts.ResourceGroups.ResourceGroupProvisioningStatus.Deleted).FirstOrDefault();
 
                     // A template id that is not found gives null, which ValidateTemplateDeployment
                     // does not check.
@@ -288,8 +288,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             // blocks a new one; a deployment in any other status does not count, so adding a new
             // status value means deciding whether it belongs in this list.
             var existingDeployments = dbContext.Deployments.Where(d => d.ResourceType == ResourceStringDecoder.GetString(690809512) && d.ResourceId == input.ResourceGroupName
-                && (d.Status == 0
-                || d.Status == 30 || d.Status == 10 || d.Status == 20 || d.Status == 50 || d.Status == 100));
+                && ((int)d.Status == 0
+                || (int)d.Status == 30 || (int)d.Status == 10 || (int)d.Status == 20 || (int)d.Status == 50 || (int)d.Status == 100));
 
             if (existingDeployments.Any())
             {

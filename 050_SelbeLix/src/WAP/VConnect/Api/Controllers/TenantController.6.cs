@@ -269,7 +269,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             using (var ctx = GetDataContext())
             {
-                var currentOperation = ctx.Operations.FirstOrDefault(op => op.DeploymentId == topLevelDeploymentId && (int)op.ExecutionStatus == (int)OperationStateInfo.Failed);
+                var currentOperation = ctx.Operations.FirstOrDefault(op => op.DeploymentId == topLevelDeploymentId && (int)op.ExecutionStatus == (int)OperationExecutionStatus.Error);
                 if (currentOperation != null && currentOperation.AsyncState != null)
                 {
                     var vmDeploymentOpAsyncData = JsonConvert.DeserializeObject<BulkVMsDeployOperation.VmRoleDeploymentOpAsyncData>(currentOperation.AsyncState);
@@ -345,7 +345,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         fileName = fileName.Substring(1);
                     }
                     int fileSize = httpRequest.Files[file].ContentLength;
-                    CallLogData.UpdateCallLogResourceStatus(fileName);
+                    UpdateCallLogResourceStatus(fileName);
                     if (fileSize <= 0)
                     {
                         var messageStatus = string.Format("File Size Exception : Something went wrong. Please check the size of the file {0} to upload.", fileName);
@@ -394,7 +394,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                             DeploymentRequestEmailNotificationHelper deploymentNotificationHelper = new DeploymentRequestEmailNotificationHelper();
                             deploymentNotificationHelper.SendEmailToApprovers(vconnectContext, attachedResource, Properties.Resource.AddAttachmentSubject);
                         }
-                        content = "{\"AttachmentUri\":\"" + fileUri + "\" ," + "\"AttachmentId\":\"" + attachedResource.Id + "\"}";
+                        content = "{\"AttachmentUri\":\"" + fileUri + "\" ," + "\"AttachmentId\":\"" + attachedResource.AttachmentId + "\"}";
                     }
 
                 }
@@ -414,7 +414,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 AttachmentCategory = RequestFormAttachmentCategory.SingleFile,
                 AttachmentFileType = file,
             };
-            var requestFormAttachment = rmsContext.ManagementDataService.AddRequestFormAttachment(deploymentRequestAttachmentData.RequestFormId, attachment);
+            var requestFormAttachment = rmsContext.ManagementDataService.AddRequestFormAttachment(deploymentRequestAttachmentData.RequestFormId.Value, attachment);
             rmsContext.ManagementService.SaveAttachmentContentAsStream(requestFormAttachment.RequestFormId, requestFormAttachment.AttachedResource, deploymentRequestAttachmentData.StreamContent);
         }
 
@@ -428,7 +428,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 AttachmentFileType = file
             };
 
-            rmsContext.ManagementService.SaveAttachmentContentAsStream(deploymentRequestAttachmentData.RequestFormId, existingResource, deploymentRequestAttachmentData.StreamContent);
+            rmsContext.ManagementService.SaveAttachmentContentAsStream(deploymentRequestAttachmentData.RequestFormId.Value, existingResource, deploymentRequestAttachmentData.StreamContent);
 
         }
 

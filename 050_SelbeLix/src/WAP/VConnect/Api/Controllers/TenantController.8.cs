@@ -25,6 +25,7 @@ using System.Web;
 using System.Web.Http;
 using Trisul.Workflows.RequestManagementService;
 using SelbeLix.WAP.VConnect.DataContracts.CustomConnection;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
@@ -60,9 +61,9 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
 
 
-                    if (serviceResourceCommand.ConnectionType == SelbeLix.WAP.VConnect.Public.Contracts.ConnectionTypeEnum.CUSTOM_PROVIDER)
+                    if (serviceResourceCommand.ConnectionType == SelbeLix.WAP.VConnect.Public.Contracts.ConnectionTypeEnum.Custom)
                     {
-                        VConnectLicenseManager.CheckXaaSConnectionCommandCountQuota(db.GetEnabledCommandsCount(SelbeLix.WAP.VConnect.Public.Contracts.ConnectionTypeEnum.CUSTOM_PROVIDER));
+                        VConnectLicenseManager.CheckXaaSConnectionCommandCountQuota(db.GetEnabledCommandsCount(SelbeLix.WAP.VConnect.Public.Contracts.ConnectionTypeEnum.Custom));
                     }
                     if (db.IsRequestManagementWorkflowsEnabled() && serviceResourceCommand.IsApprovalRequired)
                     {
@@ -81,7 +82,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     }
 
                     var paramValues = VirtualMachineInfoMapper.GetFinalizedParamDefValues(new VMCustomCommandInput { CommandId = input.CommandId, ParamValues = input.ParamValues }, serviceResourceCommand.ParamDefJson, serviceResourceCommand.IsEncrypted);
-                    if (connectionType == ConnectionTypeEnum.CUSTOM_PROVIDER)
+                    if (connectionType == ConnectionTypeEnum.Custom)
                     {
                         var platfromConnectionData = db.GetPlatformConnectionData(input.ConnectionId);
                         var connectionInDetails = new CustomConnectionIn(platfromConnectionData);
@@ -98,9 +99,9 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     }
                     foreach (var param in paramValues.Values)
                     {
-                        if (param.Type == ParameterType.Password && !string.IsNullOrEmpty(param.Value))
+                        if (param.Type == Parameter.SecureStringType && !string.IsNullOrEmpty(param.Value))
                         {
-                            param.Value = DataProtector.Protect(param.Value);
+                            param.Value = DataProtector.Protect(param.Value, VConnectConstants.ProtectPurpose.ResourceCommandsProtectKey);
                         }
                     }
                     var templateItems = new List<OperationTemplateItem>();
@@ -140,7 +141,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         Name = input.Name,
                         DeploymentTemplateJson = baseTemplate.ToString(),
                         SubscriptionId = subscriptionId,
-                        Type = RequestType.NewVM,
+                        Type = RequestType.ServiceRequest,
                         CreatedBy = cInfo?.UserId,
                         CreatedDateTime = DateTime.UtcNow,
                         UpdatedDateTime = DateTime.UtcNow,
@@ -183,7 +184,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                                 new ParamVal
                                 {
                                     Name = RequestFormAttachmentPlaceHolders.Description,
-                                    Type = ParameterType.Text,
+                                    Type = Parameter.StringType,
                                     Value = serviceResourceCommand.Description
                                 }
                             }
@@ -222,7 +223,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     if (resourceCommand == null)
                         throw new SelbeLixOpError("Service does not exist");
 
-                    var paramValues = VirtualMachineInfoMapper.GetFinalizedParamDefValues(new VMCustomCommandInput { CommandId = input.CommandId, ParamValues = input.TenantParameters }, resourceCommand.ParamDefJson, resourceCommand.IsEncrypted);
+                    var paramValues = VirtualMachineInfoMapper.GetFinalizedParamDefValues(new VMCustomCommandInput { CommandId = input.CommandId, ParamValues = new ParameterValues { Values = input.TenantParameters } }, resourceCommand.ParamDefJson, resourceCommand.IsEncrypted);
 
                     var platfromConnectionData = db.GetPlatformConnectionData(input.ConnectionId);
                     var connectionInDetails = new CustomConnectionIn(platfromConnectionData);
@@ -238,9 +239,9 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                     foreach (var param in paramValues.Values)
                     {
-                        if (param.Type == ParameterType.Password && !string.IsNullOrEmpty(param.Value))
+                        if (param.Type == Parameter.SecureStringType && !string.IsNullOrEmpty(param.Value))
                         {
-                            param.Value = DataProtector.Protect(param.Value);
+                            param.Value = DataProtector.Protect(param.Value, VConnectConstants.ProtectPurpose.ResourceCommandsProtectKey);
                         }
                     }
                     baseTemplate.CommandParams = paramValues;

@@ -52,5 +52,10 @@ namespace SelbeLix.WAP.Common.VConnect
             public const string AllocatedDiskMB = "AllocatedDiskMB";
             public const string DiskInfos = "DiskInfos";
         }
+
+        /// <summary>The deployment requests' licensed feature, and the subjects of the mails their approvers get.</summary>
+        public const string RESOURCE_MANAGEMENT = VConnectConstants.RequestManagementServiceFeature;
+        public const string DEPLOYMENTREQUEST_UPDATE_NOTIFICATION_SUBJECT = "Deployment request updated";
+        public const string DEPLOYMENTREQUEST_CLOSED_NOTIFICATION_SUBJECT = "Deployment request closed";
     }
 }
