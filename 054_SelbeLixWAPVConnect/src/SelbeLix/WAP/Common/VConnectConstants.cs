@@ -250,6 +250,13 @@ namespace SelbeLix.WAP.Common
         public const string BillingApiEndpoint = "BillingApiEndpoint";
         public const string BillingApiKey = "BillingApiKey";
         public const string BillingApiSecret = "BillingApiSecret";
+        // Custom VM sizes are named "C-<cores>Cores-<memory>MB" (AddComputeInstance); a standard one is shown as its name, cores and memory.
+        public const string PrefixVMSize = "C-";
+        public const string ProvidersAzure = "cores";
+        public const string PatternToReplaceForMemoryMb = "mb";
+        public const string PrefixStandardSize = "{0}: CPU={1} Cores. Memory={2} MB.";
+        // The billing meter value of a false or unknown setting.
+        public const string InvalidValue = "0";
 
         public const string HybrSettingsGroup = "HybrSettings";
         public const string HybrApiEndpoint = "HybrApiEndpoint";

@@ -93,7 +93,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
             // Every VMTemplateId in the request must be present here, because the indexer below is
             // used without a check.
-            var templates = this._context.GetVMTemplateDefs().ToDictionary(g => g.Id, g => g);
+            var templates = this._context.GetVMTemplateDefs().ToDictionary(g => g.VMTemplateId, g => g);
 
             var estimateCost = new DeploymentRequestCostEstimateOut
             {
@@ -145,7 +145,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     HardDiskSize = item.TotalHardDiskSizeGB,
                     VmSize = sizeString,
                     Duration = deploymenDuration,
-                    Resources = result.ToDictionary(g => g.ResourceName, g => g.UnitEstimateCost),
+                    Resources = result.ToDictionary(g => g.MeteredResourceName, g => g.Cost),
                     CurrencySymbol = result?.FirstOrDefault()?.CurrencySymbol,
                     CurrencyText = result?.FirstOrDefault()?.CurrencyText
                 };
@@ -187,7 +187,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 {
                     var vmDefInfo = deploymentInfo.VMDefs[i];
                     var templateInfo =
-                        this._context.GetVMTemplateDefs().FirstOrDefault(p => p.Id == vmDefInfo.VMTemplateId);
+                        this._context.GetVMTemplateDefs().FirstOrDefault(p => p.VMTemplateId == vmDefInfo.VMTemplateId);
                     //Get the templates paramspecs for updated template we need to consider only first paramspec, others will2 be ignored.
                     var paramSpec = templateInfo?.ParamSpecs?.FirstOrDefault();
                     // With no ParamValues, an empty ParameterValues is passed so the template's

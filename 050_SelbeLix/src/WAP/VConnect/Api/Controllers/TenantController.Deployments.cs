@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Web;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
+using SelbeLix.WAP.VConnect.Common.Permissions;
+using SelbeLix.WAP.VConnect.DataContracts;
+
+namespace SelbeLix.WAP.VConnect.Api.Controllers
+{
+    // What the tenant's deployment-request and deployment files (TenantController.4, .5, .9, .18)
+    // call and no built file holds.
+    public sealed partial class TenantController
+    {
+        // Refuses a caller who is not an administrator of the subscription (as TenantController.10 does).
+        private void RequireSubscriptionAdmin(IVConnectRepository data, string subscriptionId)
+        {
+            var connectedUserInfo = SelbeLix.Api.SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
+            if (!PermissionManager.IsSubscriptionAdmin(data, subscriptionId, connectedUserInfo.UserId))
+            {
+                SelbeLixOpError.Throw("Cannot update user resource group.");
+            }
+        }
+
+        // This source keeps no template groups: every user and template is in group 0.
+        private int GetUserTemplateGroupsId()
+        {
+            return 0;
+        }
+
+        private TenantApiClient GetApiClient()
+        {
+            return new TenantApiClient(this);
+        }
+
+        // Updates the VM the route names, in the input's subscription.
+        private Task<VMConfigDataInfo> ForwardUpdateVMConfig(string vmId, UpdateVMConfigInput input)
+        {
+            input.VmConfigDataId = int.Parse(vmId);
+            return this.UpdateVMConfig(input.SubscriptionId, input);
+        }
+
+        // As TenantController.16 (left out) has it.
+        private async Task<DeploymentRequestCostEstimateOut> GetDeploymentRequestCostEstimateInternalAsync(string tenantId, CreateDeploymentRequestInput input)
+        {
+            using (var dataContext = GetDataContext())
+            {
+                var costCalculator = new DeploymentCostEstimationHelper(dataContext);
+                return await costCalculator.GetDeploymentRequestCostEstimate(tenantId, input);
+            }
+        }
+
+        // The tenant API as its own client: the deployment requests it lists are this controller's.
+        private sealed class TenantApiClient
+        {
+            private readonly TenantController controller;
+
+            public TenantApiClient(TenantController controller)
+            {
+                this.controller = controller;
+            }
+
+            public TenantApiClient DeploymentRequests => this;
+
+            public Task<List<DeploymentRequestInfoOut>> GetDeploymentRequests(string subscriptionId, int templateGroupId)
+            {
+                return Task.FromResult(this.controller.GetDeploymentRequests(subscriptionId, null));
+            }
+        }
+    }
+}
