@@ -224,7 +224,7 @@ namespace SelbeLix.Operations.Persistence.Sql
 		}
 
 		[NotMapped]
-		public DeploymentTemplateInfo DeploymentTemplate { get; set; }
+		public DeploymentTemplateInfo DeploymentTemplate { get; set; } = new DeploymentTemplateInfo();
 
 		/// <summary>
 		/// Gets the list of operations associated with this deployment

@@ -126,7 +126,7 @@ namespace SelbeLix.Operations.Persistence.Sql
 		public long? DeploymentId { get; set; }
 
 		[NotMapped]
-		public DeploymentTemplateInfo DeploymentTemplate { get; set; }
+		public DeploymentTemplateInfo DeploymentTemplate { get; set; } = new DeploymentTemplateInfo();
 
 		/// <summary>
 		/// Gets or sets the binary data (or RowVersion) used as concurrency marker for the data.
