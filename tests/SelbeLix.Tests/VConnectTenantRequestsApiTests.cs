@@ -8,6 +8,12 @@ using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.RequestManagement;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
+using SelbeLix.WAP.VConnect.DataContracts.ServiceRequests;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.Operations.Common;
+using SelbeLix.Operations.Persistence.Sql;
+using Newtonsoft.Json;
+using ParamVal = SelbeLix.WAP.Common.ParamVal;
 using Trisul.Workflows.Contracts.Models.RequestForm;
 using Trisul.Workflows.RequestManagementService;
 using Xunit;
@@ -55,6 +61,56 @@ namespace SelbeLix.Tests
             var budget = form.Fields.Single(f => f.Name == "Budget");
             Assert.Equal(RequestFormFieldDataType.Other, budget.DataType);
             Assert.Equal("currency", budget.CustomType);
+        }
+
+        [Fact]
+        public void UpdateServiceRequest_StoresTheTenantsNewValuesOnTheRequestAndItsDeployment()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            long requestId, deploymentId;
+            int commandId, connectionId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                // A custom (XaaS) connection's command with one value the tenant sets, and the service
+                // request made of it, deployed as the approval makes it (AdminTenantCommonController.9).
+                var connection = new PlatformConnectionData { ConnectionName = "xaas", ConnectionType = ConnectionTypeEnum.Custom, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                repo.PlatformConnections.Add(connection);
+                repo.SaveChanges();
+                var category = new Category();
+                category.Parameters.Add(new Parameter { Name = "Size", Type = Parameter.StringType, IsConfigurable = true, DefaultValue = "S" });
+                var section = new Section();
+                section.Categories.Add(category);
+                var paramDef = new ParamDef();
+                paramDef.Sections.Add(section);
+                var command = new ResourceCommandData { DisplayName = "Bucket", ScriptPath = "bucket.ps1", ParamDefJson = JsonConvert.SerializeObject(paramDef), ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.Custom };
+                repo.ResourceCommands.Add(command);
+                repo.SaveChanges();
+                var values = new ParameterValues();
+                values.Values.Add(new ParamVal("Size", "S", Parameter.StringType));
+                var template = new BaseConnectionOperationTemplate("sub-svc", "tenant@example.test", connection.ConnectionId, "Custom", "bucket", new List<OperationTemplateItem>(), values, true, null, null);
+                var deployment = repo.AddDeployment(new DeploymentData(template.GetDeploymentData()));
+                repo.SaveChanges();
+                deploymentId = deployment.DeploymentId;
+                var request = new DeploymentRequestData { Name = "bucket", DeploymentTemplateJson = template.ToString(), SubscriptionId = "sub-svc", Type = RequestType.ServiceRequest, CreatedBy = "tenant@example.test", CreatedDateTime = DateTime.UtcNow, DeploymentId = deploymentId };
+                repo.DeploymentRequests.Add(request);
+                repo.SaveChanges();
+                requestId = request.Id;
+                commandId = command.CommandId;
+                connectionId = connection.ConnectionId;
+            }
+            var input = new ServiceRequestTenantParamsInput { ServiceRequestId = requestId, CommandId = commandId, ConnectionId = connectionId, TenantParameters = new List<ParamVal> { new ParamVal("Size", "XL", Parameter.StringType) } };
+            using (UseDatabase(DbSetting, new ConnectedUserInfo("tenant@example.test", new List<string>())))
+            using (var client = Client())
+            {
+                var result = Read<CreateServiceRequestResult>(client.PostAsJsonAsync("test/Tenant/UpdateServiceRequest?subscriptionId=sub-svc", input).Result);
+                Assert.Equal(requestId, result.DeploymentRequestId);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var stored = JsonConvert.DeserializeObject<BaseConnectionOperationTemplate>(repo.DeploymentRequests.Single(r => r.Id == requestId).DeploymentTemplateJson);
+                Assert.Equal("XL", stored.CommandParams.Values.Single(v => v.Name == "Size").Value);
+                Assert.Contains("XL", repo.Deployments.Single(d => d.DeploymentId == deploymentId).InputParameters["CommandParams"]);
+            }
         }
     }
 }
