@@ -49,6 +49,9 @@ namespace SelbeLix.WAP.VConnect.Api.License
                 public const string UserGroup = "UserGroup";
                 public const string Snapshots = "Snapshots";
             }
+
+            // Governance v2: deployment requests are built with their prompts.
+            public const string IaasWhitelisting = "IaasWhitelisting";
         }
 
         private static string ActivationFilePath

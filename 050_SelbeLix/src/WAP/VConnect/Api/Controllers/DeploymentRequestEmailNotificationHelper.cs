@@ -8,7 +8,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
     /// resubmits it): the e-mail is queued through EmailHelper, which queues nothing while the
     /// mail settings are not valid.
     /// </summary>
-    public class DeploymentRequestEmailNotificationHelper
+    public partial class DeploymentRequestEmailNotificationHelper
     {
         public void SendEmailTo(string toEmail, string resourceName, long resourceId, string notification)
         {
