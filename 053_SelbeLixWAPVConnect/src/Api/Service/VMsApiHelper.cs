@@ -112,6 +112,9 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         /// For move vm between subscription ...
         /// </summary>
         CustomCommandResultOut MigrateVmBetweenSubscriptions(IVConnectRepository context, MigrateVmInput input, string userName);
+
+        /// <summary>Sets the parameters that have a data-source script to the value and options their script gives.</summary>
+        System.Threading.Tasks.Task UpdateParamsWithValueSetWith(string subscriptionId, ParamDef paramDef, IVConnectRepository context, string userName);
     }
 
     public interface ICommonVirtualMachinesService

@@ -1845,5 +1845,26 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             return appSetting?.Value;
         }
         #endregion
+
+        /// <summary>
+        /// Gives each parameter that has a data-source script the value and the options its script
+        /// sets (run for the subscription and the user); a script that is missing, fails or sets
+        /// nothing leaves its parameter as it was.
+        /// </summary>
+        public System.Threading.Tasks.Task UpdateParamsWithValueSetWith(string subscriptionId, ParamDef paramDef, IVConnectRepository context, string userName)
+        {
+            var scriptsFolder = context.GetAdditionalSettings().ScriptsFolder;
+            foreach (var parameter in paramDef.GetParamsDict().Values.Where(p => !string.IsNullOrEmpty(p.DataSourceOptions?.ScriptPath)))
+            {
+                var script = new SelbeLix.WAP.VConnect.Api.Extensions.InvokeParameterAdvancedOptionsScript(parameter.DataSourceOptions.ScriptPath, null, null, subscriptionId, userName, scriptsFolder);
+                if (!script.IsScriptFileExist) continue;
+                var result = ScriptExecutionHelper.ExecuteScriptOperation<SelbeLix.WAP.VConnect.Api.Extensions.ParameterDataSourceScriptResult>(_vConnectRepoFactory, script);
+                var details = result.IsSuccess ? result.GetResult<SelbeLix.WAP.VConnect.Api.Extensions.ParameterDataSourceScriptResult>().Details : null;
+                if (details == null) continue;
+                parameter.DefaultValue = details.DefaultValue ?? parameter.DefaultValue;
+                if (details.OptionValues != null) parameter.OptionValues = details.OptionValues;
+            }
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
     }
 }
