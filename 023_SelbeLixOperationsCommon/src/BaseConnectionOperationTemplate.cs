@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
 using SelbeLix.WAP.Common;
 
 namespace SelbeLix.Operations.Common
@@ -14,6 +16,21 @@ namespace SelbeLix.Operations.Common
 
         public BaseConnectionOperationTemplate()
         {
+        }
+
+        public BaseConnectionOperationTemplate(string subscriptionId, string userId, int platformConnectionId, string connectionType,
+            string deploymentName, IEnumerable<OperationTemplateItem> operations, ParameterValues commandParams, bool isSecureParamsEncrypted,
+            string templatesSubLookupPath, string operationTemplateFileName)
+        {
+            SubscriptionId = subscriptionId;
+            UserId = userId;
+            PlatformConnectionId = platformConnectionId;
+            ConnectionType = connectionType;
+            Name = deploymentName;
+            Operations.AddRange(operations);
+            CommandParams = commandParams;
+            IsSecureParamsEncrypted = isSecureParamsEncrypted;
+            OperationTemplateFileName = operationTemplateFileName;
         }
 
         /// <summary>
@@ -39,6 +56,8 @@ namespace SelbeLix.Operations.Common
         public string ConnectionType { get; set; }
         public long DeploymentRequestId { get; set; }
         public bool IsSecureParamsEncrypted { get; set; }
+        /// <summary>The container command's script file, when the command is one.</summary>
+        public string OperationTemplateFileName { get; set; }
 
         public override IDeploymentData GetDeploymentData()
         {
@@ -56,6 +75,12 @@ namespace SelbeLix.Operations.Common
                 InputParameters = GetInputProperties(),
                 OperationTemplateJson = ToString()
             };
+        }
+
+        /// <summary>The whole template with the command's values, as the request stores it.</summary>
+        public override string ToString()
+        {
+            return JsonConvert.SerializeObject(this);
         }
     }
 }
