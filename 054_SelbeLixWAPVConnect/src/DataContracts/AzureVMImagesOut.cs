@@ -14,6 +14,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts
         public Dictionary<string, List<string>> PublisherList { get; set; }
         public List<AzureLocation> LocationList { get; set; }
         public List<AzureVMImages> VMImages { get; set; }
+        public List<AzureImageSource> ImageSources { get; set; }
 
         public AzureVMImagesOut()
         {
@@ -21,6 +22,12 @@ namespace SelbeLix.WAP.VConnect.DataContracts
             this.LocationList = new List<AzureLocation>();
             this.VMImages = new List<AzureVMImages>();
         }
+    }
+
+    /// <summary>Where a VM image can be taken from (a file, a VM image), by name.</summary>
+    public class AzureImageSource
+    {
+        public string Name { get; set; }
     }
 
     public class AzureVMImages

@@ -116,6 +116,34 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
                 .Select(g => new AzureResourceGroup { Id = g.Id, Name = g.Name, Location = g.Location, Tags = g.Tags }).ToList();
         }
 
+        /// <summary>
+        /// Deletes the resource group through ARM. On an Azure subscription shared between tenants
+        /// only a group this product created for a tenant is deleted.
+        /// </summary>
+        public async Task<OperationResult> DeleteResourceGroup(string subscriptionId, string resourceGroupName, string userName, bool isExclusiveSubscription)
+        {
+            if (!isExclusiveSubscription && !(await GetTenantResourceGroups(resourceGroupName)).Any())
+                return OperationResult.GetCompletedWithError($"The resource group '{resourceGroupName}' of a shared subscription was not created for a tenant and is not deleted.");
+            return ToResult(await ArmHelper.DeleteResourceGroup(resourceGroupName), $"The resource group '{resourceGroupName}' was deleted by {userName}.");
+        }
+
+        /// <summary>Deletes one resource of the resource group through ARM, with the same rule for shared subscriptions.</summary>
+        public async Task<OperationResult> DeleteResource(string subscriptionId, string resourceGroupName, string resourceName, string resourceType,
+            string userName, bool isExclusiveSubscription, string sourceType)
+        {
+            if (!isExclusiveSubscription && !(await GetTenantResourceGroups(resourceGroupName)).Any())
+                return OperationResult.GetCompletedWithError($"The resource group '{resourceGroupName}' of a shared subscription was not created for a tenant: its resources are not deleted.");
+            return ToResult(await ArmHelper.DeleteResource(resourceGroupName, resourceName, resourceType),
+                $"{resourceType} '{resourceName}' was deleted by {userName} ({sourceType}).");
+        }
+
+        private static OperationResult ToResult(Microsoft.Azure.AzureOperationResponse response, string message)
+        {
+            int status = (int)response.StatusCode;
+            return status >= 200 && status < 300 ? OperationResult.GetSuccess(message)
+                : OperationResult.GetCompletedWithError($"Azure answered {response.StatusCode}.", message);
+        }
+
         /// <summary>Adds, expands or deletes a data disk of the VM through ARM; answers the disk's name and size.</summary>
         public async Task<VMDiskOperationResult> VMDiskOperation(string subscriptionId, AzureVMDiskOperationInput input, IConnectionData connection, IVMConfigData vmConfig)
         {

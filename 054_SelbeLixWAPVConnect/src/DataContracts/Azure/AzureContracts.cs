@@ -23,6 +23,14 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Azure
     }
 
     /// <summary>
+    /// ARM resource types (provider namespace and type) an AzureResource's ResourceType holds.
+    /// </summary>
+    public static class AzureServiceType
+    {
+        public const string VirtualMachine = "Microsoft.Compute/virtualMachines";
+    }
+
+    /// <summary>
     /// Who controls an Azure resource.
     /// </summary>
     public enum ControllingType

@@ -11,5 +11,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
         LocalShareArmTemplate = 300,
         AzureResourceManager = 400,
         UserDefined = 500,
+        // A template in this product's own second manifest format: only recorded as a deployment, not deployed through ARM (TenantController.17).
+        SelbeLixV2 = 600,
     }
 }

@@ -68,5 +68,11 @@ namespace SelbeLix.WAP.VConnect.DataContracts.DataContracts.Azure
         public string Location { get; set; }
         public string Properties { get; set; }
         public IDictionary<string, string> Tags { get; set; }
+
+        // What the group holds, and the Azure AD tenant of its subscription (TenantController.10).
+        public int TotalNumberOfResources { get; set; }
+        public int NumerOfVMs { get; set; }
+        public List<string> LocationsInResources { get; set; }
+        public string TenantId { get; set; }
     }
 }

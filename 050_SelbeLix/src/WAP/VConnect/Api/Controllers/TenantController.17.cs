@@ -26,6 +26,7 @@ using SelbeLix.WAP.VConnect.Api.Controllers;
 using SelbeLix.WAP.VConnect.Common.Service;
 using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups;
 using SelbeLix.WAP.VConnect.Api;
+using SelbeLix.WAP.Common;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
 {
@@ -108,7 +109,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             using (var dataContext = GetDataContext())
             {
                 var userInfo = SelbeLix.Api.SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
-                var resourceTemplate = dataContext.AddResourceTemplate(templateDetails.ItemDisplayName, templateDetails.TemplateJson, ResourceTemplateType.AzureResource,
+                var resourceTemplate = dataContext.AddResourceTemplate(templateDetails.ItemDisplayName, templateDetails.TemplateJson, ResourceTemplateType.LocalShareArmTemplate,
                     userInfo.UserId, null, subscriptionId, ResourceTemplateScopeType.Subscription);
                 // Changes are saved before the parameter definition is built, so the template
                 // already has its stored key when its parameters are updated.
@@ -133,7 +134,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     // Only resource groups whose provisioning is Complete qualify; a group still
                     // provisioning or failed yields null, and validation decides what follows.
                     var resourceGroup = dataContext.ResourceGroups.FirstOrDefault(rg => rg.SubscriptionId == tenantId && rg.Name == input.ResourceGroupName
-                        && (int)rg.ProvisioningStatus == (int)ProvisioningStatus.Complete);
+                        && (int)rg.ProvisioningStatus == (int)SelbeLix.WAP.VConnect.DataContracts.ResourceGroups.ResourceGroupProvisioningStatus.Available);
                     var template = dataContext.GetResourceTemplate(input.ResourceTemplateId);
                     ValidateTemplateDeployment(tenantId, input, dataContext, resourceGroup, template);
                     // Templates other than SelbeLixV2 and type 200 are deployed now; those two

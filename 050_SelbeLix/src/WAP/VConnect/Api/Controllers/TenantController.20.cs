@@ -58,7 +58,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     .GetJson(GetArmTemplateMergedParameters(null, armTemplate));
                 
                 // store fresh downloaded template details
-                var artr = dataContext.AddResourceTemplate(input.Name ?? four.TemplateName, json, ResourceTemplateType.Azure,
+                var artr = dataContext.AddResourceTemplate(input.Name ?? four.TemplateName, json, ResourceTemplateType.ArmTemplate,
                     userInfo.UserId, paramDef, subscriptionId, scopeType: ResourceTemplateScopeType.Group);
                 await dataContext.SaveChangesAsync();
 
@@ -235,7 +235,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 ResourceTemplateDeployOptions rtdo = this.VMService.GetResourceTemplateDeployOptions(connectionId, tenantId);
                 foreach (ResourceTemplateParamDef rtpds in rtdo.ResourceTemplates)
                 {
-                    if (rtpds.TemplateType == ResourceTemplateType.Azure)
+                    if (rtpds.TemplateType == ResourceTemplateType.ArmTemplate)
                     {
                         using (var db = this.GetDataContext())
                         {
