@@ -117,6 +117,7 @@ namespace SelbeLix.WAP.Common
         public const string ArmObjectType = "ArmObject";
         public const string ArmSecureObjectType = "ArmSecureObject";
         public const string ArmArrayType = "ArmArray";
+        public const string GroupType = "Group";
 
         #endregion
 

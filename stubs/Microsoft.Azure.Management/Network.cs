@@ -19,6 +19,7 @@ namespace Microsoft.Azure.Management.Network.Models
     {
         public string Name { get; set; }
         public string Location { get; set; }
+        public string Type { get; set; }
         public IDictionary<string, string> Tags { get; set; }
         public string ProvisioningState { get; set; }
     }

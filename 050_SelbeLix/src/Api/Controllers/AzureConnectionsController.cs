@@ -65,8 +65,8 @@ namespace SelbeLix.Api.Controllers
         [HttpPost]
         public async Task Add(AzureConnection connection)
         {
-            ParamDef p = ParamDef.Create(VConnectReqProcessingKeys.ProcessingType, RequestProcessType.Sync);
-            connection.ConnectionType = ConnectionTypeEnum.AzureSubscription;
+            ParamDef p = new ParamDef(VConnectReqProcessingKeys.ProcessingType, RequestProcessType.Sync);
+            connection.ConnectionType = ConnectionTypeEnum.Azure;
             await CreateVConnectConnectionService().AddOrUpdatePlatformConnection(connection, false, p);
 
         }
@@ -80,7 +80,7 @@ namespace SelbeLix.Api.Controllers
         [HttpPut]
         public async Task Update(AzureConnection c)
         {
-            ParamDef p = ParamDef.Create(VConnectReqProcessingKeys.ProcessingType, RequestProcessType.Sync);
+            ParamDef p = new ParamDef(VConnectReqProcessingKeys.ProcessingType, RequestProcessType.Sync);
             await CreateVConnectConnectionService().AddOrUpdatePlatformConnection(c, true, p);
         }
 
@@ -179,7 +179,7 @@ namespace SelbeLix.Api.Controllers
                     string customNetVal = string.Empty;
                     AzureConnection azConn = new AzureConnection(db.GetPlatformConnection(connectionId));
                     var armClient =   new ArmHelper(azConn.AADApplicationId, azConn.AADApplicationPassword, azConn.SubscriptionGuid,azConn.AADSubscriptionTenantId);
-                    var virtualNetList = Task.Run(() => armClient.GetAzureVirtualNetworkClient()).Result;
+                    var virtualNetList = Task.Run(() => armClient.GetNetworks()).Result;
                     
                     foreach (VirtualNetwork virtualNet in virtualNetList)
                     {

@@ -37,7 +37,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 {
                     Name = "appLogStorage",
                     Label = "Application Log Storage",
-                    Type = ParameterType.Select
+                    Type = Parameter.OptionType
                 };
                 // Only connections of type 200 contribute options. A subscription with none still
                 // gets the section, with an empty select list.
@@ -63,7 +63,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 {
                     Name = "appLogRetentionDays",
                     Label = "Retention Days for Application Log",
-                    Type = ParameterType.Group
+                    Type = Parameter.GroupType
                 };
                 category.Parameters.Add(param1);
                 
