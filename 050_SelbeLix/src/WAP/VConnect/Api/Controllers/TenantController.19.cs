@@ -133,7 +133,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public async Task<List<AzureResourceGroup>> GetResourceGroupsAsync(ISubscriptionConnectionsData connection, VConnectDataContext dataContext, long id, string resourceGroupName = null)
         {
             var connectionData = dataContext.PlatformConnections.FirstOrDefault(platform => platform.ConnectionId == connection.ConnectionId);
-            var connectionProvider = SelbeLix.WAP.VConnect.Common.Service.ConnectionManager.GetAzureConnectionProvider(RepositoryFactory, connectionData, false);
+            var connectionProvider = GetOrCreateConnectionProvider(connectionData);
 
             // An id of zero lists every resource group only for admins; a tenant passing zero
             // still gets the tenant-scoped list.

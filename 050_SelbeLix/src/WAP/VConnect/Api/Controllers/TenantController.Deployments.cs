@@ -12,16 +12,6 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
     // call and no built file holds.
     public sealed partial class TenantController
     {
-        // Refuses a caller who is not an administrator of the subscription (as TenantController.10 does).
-        private void RequireSubscriptionAdmin(IVConnectRepository data, string subscriptionId)
-        {
-            var connectedUserInfo = SelbeLix.Api.SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
-            if (!PermissionManager.IsSubscriptionAdmin(data, subscriptionId, connectedUserInfo.UserId))
-            {
-                SelbeLixOpError.Throw("Cannot update user resource group.");
-            }
-        }
-
         // This source keeps no template groups: every user and template is in group 0.
         private int GetUserTemplateGroupsId()
         {
