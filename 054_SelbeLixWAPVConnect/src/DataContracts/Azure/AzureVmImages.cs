@@ -56,5 +56,51 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Azure
         public string Id { get; set; }
         public IDictionary<string, string> Tags { get; set; }
         public AzureVirtualMachineImageSource ImageSource { get; set; }
+        public PurchasePlan Plan { get; set; }
+        public OsDiskImage OsDiskImage { get; set; }
+        public List<DataDiskImage> DataDiskImages { get; set; } = new List<DataDiskImage>();
+    }
+
+    /// <summary>
+    /// The marketplace purchase plan a VM image is sold under.
+    /// </summary>
+    public class PurchasePlan
+    {
+        public PurchasePlan(string publisher, string name, string product)
+        {
+            Publisher = publisher;
+            Name = name;
+            Product = product;
+        }
+
+        public string Publisher { get; set; }
+        public string Name { get; set; }
+        public string Product { get; set; }
+    }
+
+    /// <summary>
+    /// The OS disk of a VM image: its operating system (the platform's number).
+    /// </summary>
+    public class OsDiskImage
+    {
+        public OsDiskImage(int operatingSystem)
+        {
+            OperatingSystem = operatingSystem;
+        }
+
+        public int OperatingSystem { get; set; }
+    }
+
+    /// <summary>
+    /// A data disk of a VM image, by its LUN.
+    /// </summary>
+    public class DataDiskImage
+    {
+        public DataDiskImage(int? lun)
+        {
+            Lun = lun;
+        }
+
+        public int? Lun { get; set; }
     }
 }

@@ -41,6 +41,16 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
         public long ResourceTemplateId { get; set; }
         public string ResourceGroupName { get; set; }
         public ParameterValues TemplateParamValues { get; set; }
+        public string StorageAccountName { get; set; }
+    }
+
+    /// <summary>
+    /// How a parameter value carries more than one part: "resourceGroup|tenantId" for the resource
+    /// group of an ARM deployment.
+    /// </summary>
+    public static class ParamValue
+    {
+        public const string SplitokensWithIndex = "|";
     }
 
     /// <summary>

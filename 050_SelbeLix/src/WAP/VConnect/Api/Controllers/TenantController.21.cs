@@ -57,7 +57,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             // An existing group is returned as found, and its tags are neither checked nor
             // updated; tags are applied only when the group is created here.
-            var arm = AzureConnectionProvider.CreateArmHelper(connection);
+            var arm = DiscoverAzureVMsOp.CreateArmHelper(connection);
             ResourceGroupExtended resourceGroup = await arm.GetResourceGroup(resourceGroupName);
             
             if (resourceGroup == null)
