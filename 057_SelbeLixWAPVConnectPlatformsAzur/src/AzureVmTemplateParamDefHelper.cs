@@ -62,6 +62,21 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
         }
 
         /// <summary>
+        /// The parameter definition of an ARM template given as JSON: one section holding the template's
+        /// parameters. Reading it checks that the JSON is an ARM template.
+        /// </summary>
+        public static ParamDef GetArmTemplateParamDefFromJson(string templateJson)
+        {
+            var category = new Category { CategoryName = "Parameters" };
+            category.Parameters.AddRange(GetParametersList(Template.LoadFromJson(templateJson)));
+            var section = new Section { Title = "ARM Template" };
+            section.Categories.Add(category);
+            var paramDef = new ParamDef("ARM Template");
+            paramDef.Sections.Add(section);
+            return paramDef;
+        }
+
+        /// <summary>
         /// The form of an ARM template definition of the given resource type: the template JSON the
         /// ARM deployment operations take as ArmTemplateJson.
         /// </summary>

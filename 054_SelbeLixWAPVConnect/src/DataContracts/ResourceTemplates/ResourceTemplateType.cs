@@ -13,5 +13,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
         UserDefined = 500,
         // A template in this product's own second manifest format: only recorded as a deployment, not deployed through ARM (TenantController.17).
         SelbeLixV2 = 600,
+        // A core template: stored already pre-processed, so it is deployed without reading its JSON again (TenantController.15).
+        CoreTemplate = 700,
     }
 }

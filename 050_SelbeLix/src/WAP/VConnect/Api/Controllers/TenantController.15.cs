@@ -14,6 +14,7 @@ using SelbeLix.WAP.VConnect.DataContracts.Azure;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using SelbeLix.WAP.VConnect.Platforms.Azure;
+using CodedOperationTemplates = SelbeLix.WAP.VConnect.Platforms.Azure.CodedOperationTemplates;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
 {
@@ -78,7 +79,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                                 // inline-params branch leaves persistence to UpdateArmTemplate.
                                 ctx.SaveChanges();
                                 break;
-                            case ResourceTemplateType.ArmWithInlineParams:
+                            case ResourceTemplateType.AzureResourceManager:
                                 UpdateCallLogSubscriptionAndMethodProperties(subscriptionId, ResourceStringDecoder.GetString(690796857));
                                 // A null parameter definition makes paramDef null rather than
                                 // throwing, and that null is passed on to UpdateArmTemplate.
@@ -110,7 +111,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public async System.Threading.Tasks.Task<List<DeploymentInfoOut>> GetDeploymentsAsync(string subscriptionId, GetDeploymentInput filter)
         {
             UpdateCallLogSubscriptionAndMethodProperties(subscriptionId, ResourceStringDecoder.GetString(690796978));
-            return ForwardGetDeploymentData(filter);
+            return GetDeploymentData(filter);
         }
         public async Task<DeploymentData> DeployResourceTemplateAsync(string subscriptionId,
             DeployResourceTemplateInput deployInput, int connectionId, long resourceGroupId, string selectedLocation, ConnectedUserInfo connectedUserInfo, string deploymentName)
@@ -182,7 +183,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 //Sync with the AzureRG and save it in Database if it doesnt exist.
                 //VM deployment weill fail if resourcegroup is non-existing in AzurePlatform.
 
-                var rg = await CreateAzureResourceGroupIfNotExists(azureConnection, rgName,
+                var rg = await CreateAzureResourceGroup(azureConnection, rgName,
                     location, subscriptionId, connectedUserInfo.UserId, resourceGroupData.Id);
 
                 // The location reported for the resource group replaces the selected one, so an
@@ -192,7 +193,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // deployment is recorded against rgName and the group's location.
                 var armRtConsumer = new CodedOperationTemplates.DeployGeneralArmTemplate(connectionId, subscriptionId,
                     connectedUserInfo.UserId, rgName,
-                    resourceGroupId, location, false, deploymentName, resourceTemplate.ResourceTemplateJson, jparams);
+                    resourceGroupId, location, false, deploymentName, resourceTemplate.ResourceTemplateJson, jparams, null);
                 var deploymentData = armRtConsumer.GetDeploymentData();
 
                 //DeploymentName is normally generated during Deployment.Execute()

@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Platforms.Azure;
 
@@ -19,6 +22,17 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 merged.Add(templateParameters?.FirstOrDefault(p => p.Name == parameter.Name) ?? parameter);
             }
             return merged;
+        }
+
+        /// <summary>
+        /// The tenant's resource group of that id; a group of another subscription is refused.
+        /// </summary>
+        private static ResourceGroupData GetResourceGroup(string subscriptionId, long resourceGroupId, VConnectDataContext context)
+        {
+            var resourceGroup = context.ResourceGroups.SingleOrDefault(g => g.Id == resourceGroupId && g.SubscriptionId == subscriptionId);
+            if (resourceGroup == null)
+                throw new InvalidOperationException($"Resource group {resourceGroupId} does not belong to subscription {subscriptionId}.");
+            return resourceGroup;
         }
     }
 }
