@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
@@ -11,8 +12,8 @@ using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
-    // The tenant controller's Azure actions (TenantController.10/.15/.17/.20) through Web API's pipeline, where
-    // they act on given data before any Azure sign-in; own database selbelix_test_vconnect_tenant_azure.
+    // The tenant controller's Azure actions (TenantController.10/.15/.17/.20) and AzureConnectionsController through Web
+    // API's pipeline, where they act on given data before any Azure sign-in; own database selbelix_test_vconnect_tenant_azure.
     public class VConnectTenantAzureApiTests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_tenant_azure", "selbelix", "selbelix");
@@ -41,6 +42,41 @@ namespace SelbeLix.Tests
                 Assert.False(response.IsSuccessStatusCode);
                 // The connection lookup by tenant and id finds no row: nothing is sent to Azure.
                 Assert.Contains("Sequence contains no elements", response.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void AzureConnection_NetworksConfiguredAndListed()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            int connectionId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var stored = new PlatformConnectionData { ConnectionName = "az-conn", ConnectionType = ConnectionTypeEnum.Azure, IsEnabledForProvisioning = true, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                stored.SetCustomProperty("SubscriptionGuid", Guid.NewGuid().ToString());
+                stored.SetCustomProperty("DefaultLocation", "westeurope");
+                repo.PlatformConnections.Add(stored);
+                repo.SaveChanges();
+                connectionId = stored.ConnectionId;
+            }
+            using (VConnectApiHost.UseDatabase(DbSetting))
+            using (var client = Client())
+            {
+                var input = new AzureNetworksInfo
+                {
+                    ConnectionId = connectionId,
+                    ConnectionType = ConnectionTypeEnum.Azure,
+                    Networks = new List<AzureNetworkInfo> { new AzureNetworkInfo { Name = "vnet-front", AddressSpace = "10.1.0.0/16", Subnets = "10.1.0.0/24", SubnetName = "default", Location = "westeurope" } },
+                    AvailableNetworks = new List<string> { "vnet-front" }
+                };
+                var configured = client.PutAsJsonAsync("test/AzureConnections/ConfigureAzureConnectionNetworks", input).Result;
+                Assert.True(configured.IsSuccessStatusCode, configured.Content.ReadAsStringAsync().Result);
+
+                var listed = client.GetAsync("test/AzureConnections/GetConfiguredAzureConnectionsNetworks?connectionId=" + connectionId).Result;
+                Assert.True(listed.IsSuccessStatusCode, listed.Content.ReadAsStringAsync().Result);
+                var network = Assert.Single(listed.Content.ReadAsAsync<List<AzureNetworkInfo>>().Result);
+                Assert.Equal("vnet-front", network.Name);
+                Assert.Equal("10.1.0.0/16", network.AddressSpace);
             }
         }
     }
