@@ -293,6 +293,8 @@ namespace SelbeLix.WAP.Common
         {
             return this.Any(p => p.Name.Equals(paramName, StringComparison.InvariantCultureIgnoreCase));
         }
+
+        public ParametersList ParameterDefinitions { get { return this; } }
     }
 
     public class OptionValue

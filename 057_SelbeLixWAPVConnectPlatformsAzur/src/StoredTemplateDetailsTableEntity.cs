@@ -46,6 +46,12 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
             }
         }
         public string ScopeId { get; set; }
+        // Columns of the ARM template repository table (partition: Company, row: ResourceName).
+        public string Company { get; set; }
+        public string ResourceName { get; set; }
+        public string TemplateJson { get; set; }
+        public string Description { get; set; }
+        public string TemplateParametersDefinition { get; set; }
         public string SubCategory { get; set; }
 
         public DateTimeOffset LastSyncDateTime { get; set; }

@@ -42,6 +42,8 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
         public string ResourceGroupName { get; set; }
         public ParameterValues TemplateParamValues { get; set; }
         public string StorageAccountName { get; set; }
+        public ParametersList TemplateParameters { get; set; }
+        public bool RunAsynchronously { get; set; }
     }
 
     /// <summary>

@@ -17,5 +17,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
         public ResourceTemplateType TemplateType { get; set; }
 
         public ParamDef Params { get; set; }
+
+        public ParametersList TemplateParameters { get; set; }
     }
 }

@@ -15,5 +15,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
         SelbeLixV2 = 600,
         // A core template: stored already pre-processed, so it is deployed without reading its JSON again (TenantController.15).
         CoreTemplate = 700,
+        // A local share repository entry: a PowerShell script with the ARM template it deploys (TenantController.7).
+        PowershellScript = 800,
     }
 }

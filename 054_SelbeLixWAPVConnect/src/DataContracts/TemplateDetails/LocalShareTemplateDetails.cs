@@ -14,6 +14,9 @@ namespace SelbeLix.WAP.VConnect.DataContracts.TemplateDetails
         public string ScriptPath { get; set; }
         public string TemplateJson { get; set; }
         public ResourceTemplateType TemplateType { get; set; }
+        public string Company { get; set; }
+        public string ResourceName { get; set; }
+        public string TemplateParametersDefinition { get; set; }
 
     }
 }

@@ -93,7 +93,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 				Template template = Template.LoadFromJson(input.TemplateJson);
 				var templateParamDefJson = ParamDefHelper.GetJson(GetArmTemplateMergedParameters(input.TemplateParameters, template));
 
-				ResourceTemplateData templateReference = context.AddResourceTemplate(input.Name, input.TemplateJson, ResourceTemplateType.Template, user?.UserId, templateParamDefJson, subscriptionId, ResourceTemplateScopeType.Private);
+				ResourceTemplateData templateReference = context.AddResourceTemplate(input.Name, input.TemplateJson, ResourceTemplateType.AzureResourceManager, user?.UserId, templateParamDefJson, subscriptionId, ResourceTemplateScopeType.Private);
 				context.SaveChanges();
 
 				return templateReference.Id;
@@ -111,7 +111,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 				Template template = Template.LoadFromJson(input.TemplateJson);
 				var templateParamDefJson = ParamDefHelper.GetJson(GetArmTemplateMergedParameters(input.TemplateParameters, template));
 
-				ResourceTemplateData templateReference = context.UpdateResourceTemplate(templateId, input.Name, input.TemplateJson, ResourceTemplateType.Template, user?.UserId, templateParamDefJson, subscriptionId, ResourceTemplateScopeType.Private);
+				ResourceTemplateData templateReference = context.UpdateResourceTemplate(templateId, input.Name, input.TemplateJson, ResourceTemplateType.AzureResourceManager, user?.UserId, templateParamDefJson, subscriptionId, ResourceTemplateScopeType.Private);
 				context.SaveChanges();
 			}
 		}
@@ -159,7 +159,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
 				using (VConnectDataContext vConnectContext = GetDataContext(true))
 				{
-					var templateReference = vConnectContext.AddResourceTemplate($"Copy of {templateExists.Company} {templateExists.ResourceName}", templateExists.TemplateJson, ResourceTemplateType.Template, userId, ParamDefHelper.GetJson(templateParamDefJson), subscriptionId, ResourceTemplateScopeType.Private, templateExists.Description);
+					var templateReference = vConnectContext.AddResourceTemplate($"Copy of {templateExists.Company} {templateExists.ResourceName}", templateExists.TemplateJson, ResourceTemplateType.AzureResourceManager, userId, ParamDefHelper.GetJson(templateParamDefJson), subscriptionId, ResourceTemplateScopeType.Private, templateExists.Description);
 					vConnectContext.SaveChanges();
 
 					templateParamDefJson?.ParameterDefinitions.ForEach(x => x.DefaultValue = null);
@@ -186,7 +186,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
 				using (VConnectDataContext vConnectContext = GetDataContext(true))
 				{
-					var templateReference = vConnectContext.AddResourceTemplate($"Copy of {input.Company} {input.ResourceName}", input.TemplateJson, ResourceTemplateType.Template, userId, ParamDefHelper.GetJson(templateParamDefJson), subscriptionId, ResourceTemplateScopeType.Private, input.Description);
+					var templateReference = vConnectContext.AddResourceTemplate($"Copy of {input.Company} {input.ResourceName}", input.TemplateJson, ResourceTemplateType.AzureResourceManager, userId, ParamDefHelper.GetJson(templateParamDefJson), subscriptionId, ResourceTemplateScopeType.Private, input.Description);
 					vConnectContext.SaveChanges();
 
 					templateParamDefJson?.ParameterDefinitions.ForEach(x => x.DefaultValue = null);
@@ -307,7 +307,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 			{
 				List<ArmTemplateBasicInfo> armTemplates = new List<ArmTemplateBasicInfo>();
 
-				foreach (ResourceTemplateData t in context.GetTenantResourceTemplates(ResourceTemplateType.Template, subscriptionId).ToList())
+				foreach (ResourceTemplateData t in context.GetTenantResourceTemplates(ResourceTemplateType.AzureResourceManager, subscriptionId).ToList())
 				{
 					var par = t.TemplateParametersJson != null ? ParamDefHelper.GetParametersList(t.TemplateParametersJson) : null;
 
@@ -335,7 +335,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
 			using (VConnectDataContext context = GetDataContext())
 			{
-				ResourceTemplateData template = context.GetTenantResourceTemplate(ResourceTemplateType.Template, subscriptionId, templateId);
+				ResourceTemplateData template = context.GetTenantResourceTemplate(ResourceTemplateType.AzureResourceManager, subscriptionId, templateId);
 
 				var par = template.TemplateParametersJson != null ? ParamDefHelper.GetParametersList(template.TemplateParametersJson) : null;
 
@@ -359,7 +359,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 		{
 			using (var context = GetDataContext())
 			{
-				var template = context.GetTenantResourceTemplate(ResourceTemplateType.Template, subscriptionId, templateId);
+				var template = context.GetTenantResourceTemplate(ResourceTemplateType.AzureResourceManager, subscriptionId, templateId);
 
 				return CommonVirtualMachineService.GetArmTemplateParameters(template);
 			}
@@ -395,7 +395,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 		{
 			using (var context = GetDataContext())
 			{
-				var vmTemplate = context.GetTenantResourceTemplate(ResourceTemplateType.Template, subscriptionId, input.ResourceTemplateId);
+				var vmTemplate = context.GetTenantResourceTemplate(ResourceTemplateType.AzureResourceManager, subscriptionId, input.ResourceTemplateId);
 
 				var par = input.TemplateParameters;
 
@@ -420,7 +420,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
 				var vmCreationStateData = await ApiClient.ApiGateway.StartArmTemplateDeploymentInExistingResourceGroupAsync(vmInput);
 
-				if (!input.RunAsynchronously && vmCreationStateData.TaskStatus != TaskStatus.Failed)
+				if (!input.RunAsynchronously && vmCreationStateData.TaskStatus != TaskStatus.Faulted)
 				{
 					vmCreationStateData.Deployment = await context.GetDeploymentByDeploymentIdAsync(vmCreationStateData.DeploymentExecutionId.Value);
 				}
