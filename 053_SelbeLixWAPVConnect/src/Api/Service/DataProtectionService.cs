@@ -17,7 +17,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
     /// scoped to the subscription) and, through the appliance's tenant unit named after the subscription, its
     /// MTrees, CIFS shares, NFS exports and DD Boost storage units; DD Boost users are appliance-wide.
     /// </summary>
-    public class DataProtectionService
+    public partial class DataProtectionService
     {
         private readonly IVConnectRepositoryFactory _repositoryFactory;
         private readonly DataDomainManager _dataDomainManager;

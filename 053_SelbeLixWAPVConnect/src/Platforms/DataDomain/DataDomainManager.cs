@@ -18,6 +18,17 @@ namespace SelbeLix.WAP.VConnect.Platforms.DataDomain
     {
         public DataDomainConnection(IConnectionData data) : base(data) { }
 
+        private DataDomainConnection() { }
+
+        /// <summary>
+        /// The Data Domain connection a tenant subscription is connected to, scoped to that subscription
+        /// (its id and name only: read the stored connection for its address and login).
+        /// </summary>
+        public static explicit operator DataDomainConnection(SelbeLix.WAP.VConnect.DataContracts.SubscriptionConnectionInfo info)
+        {
+            return new DataDomainConnection { ConnectionId = info.ConnectionId, ConnectionName = info.ConnectionName, ScopeId = info.SubscriptionId };
+        }
+
         public bool IsTenantConnection { get { return Scope == ConnectionScope.TenantSubscription; } }
     }
 
@@ -43,6 +54,8 @@ namespace SelbeLix.WAP.VConnect.Platforms.DataDomain
         {
             this.connection = connection;
         }
+
+        public DataDomainConnection Connection { get { return connection; } }
 
         /// <summary>
         /// Reads the appliance's tenant units and returns the usage of those named after one of the given subscriptions.

@@ -14,6 +14,7 @@ using SelbeLix.WAP.VConnect.DataContracts.DataDomain;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using SelbeLix.WAP.VConnect.Platforms.Azure;
+using SelbeLix.WAP.VConnect.Platforms.DataDomain;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using Microsoft.Azure.Management.Compute;
 using Microsoft.WindowsAzure.Storage.Table;
@@ -59,7 +60,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 
                 // store fresh downloaded template details
                 var artr = dataContext.AddResourceTemplate(input.Name ?? four.TemplateName, json, ResourceTemplateType.ArmTemplate,
-                    userInfo.UserId, paramDef, subscriptionId, scopeType: ResourceTemplateScopeType.Group);
+                    userInfo.UserId, paramDef, subscriptionId, scope: ResourceTemplateScopeType.Group);
                 await dataContext.SaveChangesAsync();
 
                 ResourceTemplateParamDef ags = CommonVirtualMachineService.GetArmResourceTemplateParamDef(artr);

@@ -5,6 +5,10 @@ using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using SelbeLix.WAP.VConnect.Platforms.Azure.Operations;
+using SelbeLix.WAP.VConnect.Platforms.DataDomain;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Api.Service;
+using Microsoft.Azure.Management.Compute;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
 {
@@ -30,6 +34,28 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 var connection = new AzureConnection(context.PlatformConnections.Single(c => c.ConnectionId == connectionId));
                 return await DiscoverAzureVMsOp.CreateArmHelper(connection).GetResourceGroup(resourceGroup.Name);
             }
+        }
+
+        /// <summary>
+        /// The Azure compute client of the subscription connection's Azure connection.
+        /// </summary>
+        private async Task<ComputeManagementClient> GetComputeManagementClient(ISubscriptionConnectionsData subscriptionConnection)
+        {
+            using (var context = GetDataContext())
+            {
+                var platformConnection = context.PlatformConnections.Single(c => c.ConnectionId == subscriptionConnection.ConnectionId);
+                return await GetOrCreateConnectionProvider(platformConnection).ArmHelper.GetComputeManagementClient();
+            }
+        }
+
+        /// <summary>
+        /// The Data Domain service of a subscription's Data Domain connection, read from its stored
+        /// connection (address and login) and keeping the subscription scope.
+        /// </summary>
+        private DataProtectionService GetDataDomainService(VConnectDataContext context, DataDomainConnection connection)
+        {
+            var stored = new DataDomainConnection(context.GetPlatformConnection(connection.ConnectionId)) { ScopeId = connection.ScopeId };
+            return new DataProtectionService(RepositoryFactory, new DataDomainManager(stored));
         }
     }
 }
