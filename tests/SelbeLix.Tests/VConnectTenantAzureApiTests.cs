@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.DataContracts.Azure;
+using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Xunit;
@@ -77,6 +79,33 @@ namespace SelbeLix.Tests
                 var network = Assert.Single(listed.Content.ReadAsAsync<List<AzureNetworkInfo>>().Result);
                 Assert.Equal("vnet-front", network.Name);
                 Assert.Equal("10.1.0.0/16", network.AddressSpace);
+            }
+        }
+
+        [Fact]
+        public void UpdateArmTemplate_StoresTemplateWithItsParameterDefinition()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            long templateId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var template = repo.AddResourceTemplate("web", "{}", ResourceTemplateType.AzureResourceManager, "owner@example.test", null, "sub-arm", ResourceTemplateScopeType.Private);
+                repo.SaveChanges();
+                templateId = template.Id;
+            }
+            using (VConnectApiHost.UseDatabase(DbSetting))
+            using (var client = Client())
+            {
+                const string json = "{\"$schema\":\"https://schema.management.azure.com/schemas/2015-01-01/deploymentTemplate.json#\",\"contentVersion\":\"1.0.0.0\",\"parameters\":{\"vmName\":{\"type\":\"string\",\"defaultValue\":\"vm1\"}},\"resources\":[]}";
+                var input = new ArmTemplateInput { Name = "web-v2", TemplateJson = json };
+                var response = client.PostAsJsonAsync("test/Tenant/UpdateArmTemplate?subscriptionId=sub-arm&templateId=" + templateId, input).Result;
+                Assert.True(response.IsSuccessStatusCode, response.Content?.ReadAsStringAsync().Result);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var stored = repo.ResourceTemplates.Single(t => t.Id == templateId);
+                Assert.Equal("web-v2", stored.Name);
+                Assert.Contains("vmName", stored.TemplateParametersJson);
             }
         }
     }
