@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using SelbeLix;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
@@ -56,9 +57,9 @@ internal sealed class ExecuteScriptJob : LongRunningJobBase
             // The subscription comes from the VM record here, while CreateScript uses the input's
             // subscription id.
             ISubscriptionData subscriptionData = db.GetSubscriptionData(resource.SubscriptionId);
-            IEnumerable<IAutomationAssetData> generalAssets = db.GetAssets(AssetType.General);
-            IEnumerable<IAutomationAssetData> processAssets = db.GetAssets(AssetType.Process);
-            IEnumerable<IAutomationAssetData> adHocAssets = db.GetAssets(AssetType.AdHoc);
+            IEnumerable<IAutomationAssetData> generalAssets = db.GetAssets(AssetType.Variable, AssetScopeType.Global);
+            IEnumerable<IAutomationAssetData> processAssets = db.GetAssets(AssetType.PowerShellScript, AssetScopeType.Global);
+            IEnumerable<IAutomationAssetData> adHocAssets = db.GetAssets(AssetType.PowerShellCredential, AssetScopeType.Global);
             IAdditionalConfigSettings settings = db.GetAdditionalSettings();
 
             // Runs the script directly instead of queuing it, matching IsLongRunning = false in
@@ -94,11 +95,11 @@ internal sealed class ExecuteScriptJob : LongRunningJobBase
 
             var subscriptionData = db.GetSubscriptionData(this.m_Input.SubscriptionId);
 
-            var generalAssets = db.GetAssets(AssetType.General);
-            var processAssets = db.GetAssets(AssetType.Process);
-            var adHocAssets = db.GetAssets(AssetType.AdHoc);
+            var generalAssets = db.GetAssets(AssetType.Variable, AssetScopeType.Global);
+            var processAssets = db.GetAssets(AssetType.PowerShellScript, AssetScopeType.Global);
+            var adHocAssets = db.GetAssets(AssetType.PowerShellCredential, AssetScopeType.Global);
 
-            if (opData.Deployment.ResourceType == Constants.CloudType) //Connection Operations
+            if (opData.Deployment.ResourceType == SelbeLix.Operations.Common.DeploymentInfo.ResourceType_Custom) //Connection Operations
             {
                 var opScriptOp = CreateConnectionScriptOp(opData);
 

@@ -1,4 +1,5 @@
 using SelbeLix.Api;
+using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.DataContracts.Authoring;
@@ -65,7 +66,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers.Admin
             // scripts pass SubscriptionId on as it is, including null.
             if (input.IsSimpleScript)
             {
-                var executor = new ExecuteScriptJob2(this.RepositoryFactory, input.SubscriptionId ?? VConnectConstants.SystemName, input, userName);
+                var executor = new ExecuteScriptJob2(this.RepositoryFactory, input.SubscriptionId ?? VConnectConstants.DefaultSystemAdmin, input, userName);
                 return executor.GetScript().GetProcessedScript();
             }
             else
@@ -87,7 +88,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers.Admin
             string userName = SelbeLixApi.GetCurrentUserName(HttpContext.Current);
             if (input.IsSimpleScript)
             {
-                var executor = new ExecuteScriptJob2(this.RepositoryFactory, input.SubscriptionId ?? VConnectConstants.SystemName, input, userName);
+                var executor = new ExecuteScriptJob2(this.RepositoryFactory, input.SubscriptionId ?? VConnectConstants.DefaultSystemAdmin, input, userName);
                 return executor.Start();
             }
             else
