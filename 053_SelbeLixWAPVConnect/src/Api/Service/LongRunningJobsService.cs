@@ -144,7 +144,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             // is compared against the limit here, so their removal depends on that default value.
             // The keys are copied with ToList first because the dictionary cannot be changed while
             // it is being enumerated.
-            List<string> listToRemove = this._currentOperations.Where(s => s.Value.CompletedTime < limit).Select(s => s.Key).ToList();
+            List<string> listToRemove = this._currentOperations.Where(s => s.Value.IsComplete && s.Value.CompletedTime < limit).Select(s => s.Key).ToList();
             
             foreach (var opId in listToRemove)
                 _currentOperations.Remove(opId);

@@ -1,0 +1,85 @@
+using System;
+using System.Configuration;
+using System.Net.Http;
+using System.Threading;
+using SelbeLix.Operations.Common;
+using SelbeLix.Operations.Persistence.Sql;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
+using SelbeLix.WAP.VConnect.DataContracts.Authoring;
+using SelbeLix.WAP.VConnect.DataContracts.Roles;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+using Xunit;
+using static SelbeLix.Tests.VConnectApiHost;
+
+namespace SelbeLix.Tests
+{
+    // The admin's script authoring (AuthoringController, ExecuteScriptJob) through Web API's pipeline;
+    // own database selbelix_test_vconnect_authoring_api.
+    public class VConnectAuthoringApiTests
+    {
+        static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_authoring_api", "selbelix", "selbelix");
+
+        [Fact]
+        public void Authoring_EditedScriptOfAVMOperationRunsAsAJob()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            long operationId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-auth", SubscriptionName = "Tenant", AdminId = "tenant@authoring.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                var connection = new PlatformConnectionData { ConnectionName = "vc-auth", ConnectionType = ConnectionTypeEnum.VCenter, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                connection.SetCustomProperty("HostServerUrl", "https://127.0.0.1:18443/sdk");
+                connection.SetCustomProperty("UserName", "administrator@vsphere.local");
+                connection.SetCustomProperty("Password", "secret");
+                repo.PlatformConnections.Add(connection);
+                repo.SaveChanges();
+                var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
+                var vm = new VMConfigData
+                {
+                    SubscriptionId = "sub-auth", VMName = "app01", ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.VCenter, ComputeInstanceId = size.Id,
+                    CurrentState = ResourceConfigState.Created, DesiredState = ResourceConfigState.Created, OperationStatus = ResourceConfigOperationStatus.Completed,
+                    CreateTime = DateTime.UtcNow, LastConfigUpdatedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow
+                };
+                repo.VMConfigDatas.Add(vm);
+                repo.SaveChanges();
+                var deployment = repo.AddDeployment(new DeploymentData(new DeploymentInfo { DeploymentName = "app01-script", ResourceType = DeploymentInfo.ResourceType_VM, ResourceId = vm.Id.ToString(), ResourceName = "app01", OwnerId = "sub-auth", OwnerEmailId = "tenant@authoring.test", Status = DeploymentStatus.Completed, OperationTemplateJson = "{}" }));
+                repo.SaveChanges();
+                var op = new OperationData { DeploymentId = deployment.DeploymentId, OperationName = "Run script", Order = 1, ExecutionStatus = OperationExecutionStatus.Completed, CreatedOn = DateTime.UtcNow, StartTime = DateTime.UtcNow, CompletedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow, InputParametersJson = Newtonsoft.Json.JsonConvert.SerializeObject(new { ScriptFileName = "Hello.ps1", SubscriptionId = "sub-auth", VMConfigDataId = vm.Id.ToString(), ConnectionId = connection.ConnectionId.ToString() }) };
+                repo.Operations.Add(op);
+                repo.SaveChanges();
+                operationId = op.OperationId;
+            }
+
+            LongRunningJobInfo job;
+            using (VConnectApiHost.UseDatabase(DbSetting, new ConnectedUserInfo("admin@authoring.test", new[] { "Admin" })))
+            using (var client = Client())
+            {
+                // The authoring endpoints refuse unless the app setting turns them on (the test's App.config
+                // leaves it out: set in this process only, in the request's web configuration).
+                var appSettings = ConfigurationManager.AppSettings;
+                typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(appSettings, false);
+                appSettings["IsAdvancedPowerScript"] = "true";
+                job = Read<LongRunningJobInfo>(client.PostAsJsonAsync("test/Authoring/ExecuteScript", new ExecuteScriptInput { SubscriptionId = "sub-auth", OperationId = operationId, ScriptText = "Write-Output 'edited'" }).Result);
+            }
+
+            LongRunningJobStatus status = null;
+            using (var client = Client())
+                for (int i = 0; i < 100 && !(status = Read<LongRunningJobStatus>(client.GetAsync("test/LongRunningJobs/Status?subscriptionId=sub-auth&jobId=" + job.JobId).Result)).IsComplete; i++) Thread.Sleep(200);
+            Assert.True(status.IsComplete, Newtonsoft.Json.JsonConvert.SerializeObject(status));
+            Assert.True(status.ErrorMessage == null, status.ErrorMessage);
+            // The PowerShell stand-in runs nothing and returns no output: the job succeeds, recording the
+            // script's failed execution result (its message also the job's message), not run as long-running.
+            Assert.Equal("OKMessage", status.Result);
+            var result = Newtonsoft.Json.Linq.JObject.Parse(status.DataJson);
+            Assert.False((bool)result["IsLongRunning"]);
+            Assert.False((bool)result["Result"]["IsSuccess"]);
+            Assert.Equal(status.SuccessMessage, (string)result["Result"]["Message"]);
+            Assert.Contains("No output", status.SuccessMessage);
+        }
+    }
+}
