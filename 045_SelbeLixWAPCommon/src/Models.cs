@@ -31,6 +31,7 @@ namespace SelbeLix.WAP.Common
         public string Label { get; set; }
         public string Description { get; set; }
         public bool AllowNewSections { get; set; }
+        public bool IsHidden { get; set; }
         public List<Section> Sections { get; set; }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         public async Task UpdateResourceTemplate(long resourceTemplateId, string scopeId, ArmTemplateInput templateInput)
         {
             VConnectLicenseManager.CheckLicenseViolations();
-            VConnectLicenseManager.CheckFeatureValidity(ScriptFeatures.Script_ResourceTemplates);
+            VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.VConnectServices.Protection.LicenseFeatures.CreateResourceTemplate);
 
             SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
 
@@ -43,7 +43,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                 if (resouceTemplate == null)
                 {
-                    throw new Exception(string.Format(ResT.GetErrorValue("TemplateIdNotExistError"), resourceTemplateId));
+                    throw new Exception(string.Format(VConnect.Common.VConnectResources.ResourceTemplateIdNotExists, resourceTemplateId));
                 }
                 if (!IsAdmin)
                 {
@@ -56,7 +56,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         scopeId);
                     if (templateWithSameName != null && templateWithSameName.Id != resourceTemplateId)
                     {
-                        throw new Exception(ResT.GetErrorValue("TemplateNameExistsError"));
+                        throw new Exception(VConnect.Common.VConnectResources.ResourceTemplateExists);
                     }
                 }
 
@@ -85,16 +85,16 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             List<ParamVal> resourceTemplateParameters)
         {
             VConnectLicenseManager.CheckLicenseViolations();
-            VConnectLicenseManager.CheckFeatureValidity(ScriptFeatures.Script_ResourceTemplates);
+            VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.VConnectServices.Protection.LicenseFeatures.CreateResourceTemplate);
             var userInfo = SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
             using (var dataContext = GetDataContext())
             {
-	            var parametersListOut = new ParamDef(ParameterType.ObjectTemplateJson, "") {IsHidden = true};
+	            var parametersListOut = new ParamDef(Parameter.ArmObjectType, "") {IsHidden = true};
 	            var parametersInJson = JsonConvert.SerializeObject(parametersListOut);
                 var templateParametersJson = ParamDefHelper.GetJson(
                     ParamDefHelper.GetResourceTemplateParameters(parametersListOut, resourceTemplateParameters));
 
-                dataContext.AddResourceTemplate(templateName, parametersInJson, ResourceTemplateType.Tenant, userInfo?.UserId,
+                dataContext.AddResourceTemplate(templateName, parametersInJson, ResourceTemplateType.UserDefined, userInfo?.UserId,
                     templateParametersJson, scopeId, ResourceTemplateScopeType.Tenant);
                 dataContext.SaveChanges();
             }
@@ -109,7 +109,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             using (var dataContext = GetDataContext())
             {
                 var subscriptionConnections =
-                    dataContext.GetSubscriptionConnectionInfos(scopeId, ConnectionTypeEnum.Tenant);
+                    dataContext.GetSubscriptionConnectionInfos(scopeId, ConnectionTypeEnum.Azure);
                 var connectionData = new PlatformConnectionData();
                 foreach (var subscriptionConnection in subscriptionConnections)
                 {
@@ -127,7 +127,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             int subscriptionConnectionId, long connectionId)
         {
             VConnectLicenseManager.CheckLicenseViolations();
-            VConnectLicenseManager.CheckFeatureValidity(ScriptFeatures.Script_ResourceTemplates);
+            VConnectLicenseManager.CheckFeatureValidity(SelbeLix.WAP.VConnectServices.Protection.LicenseFeatures.CreateResourceTemplate);
 
             SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
 
@@ -141,7 +141,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 var connection = dataContext.GetSubscriptionConnectionInfo(scopeId, subscriptionConnectionId);
                 var dbConnection = dataContext.PlatformConnections.Single(x => x.ConnectionId == connection.ConnectionId);
 
-                bool isTenantScoped = (dbConnection.Scope == ConnectionScope.Tenant) &&
+                bool isTenantScoped = (dbConnection.Scope == ConnectionScope.TenantSubscription) &&
                                       scopeId.Equals(dbConnection.ScopeId, StringComparison.OrdinalIgnoreCase);
 
                 armTemplateModel.IsAllowNewResourceGroupCreation = isTenantScoped;
@@ -149,10 +149,9 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 var connectionProvider = GetOrCreateConnectionProvider(dbConnection);
 
                 armTemplateModel.Locations.AddRange(await connectionProvider.ArmHelper.ListLocations());
-                armTemplateModel.AzureResourceGroups.AddRange(await connectionProvider.GetResourceGroups(scopeId,
-                    connectionId));
+                armTemplateModel.AzureResourceGroups.AddRange(await connectionProvider.GetResourceGroups());
                 foreach (var template in
-                    dataContext.GetTenantResourceTemplates(ResourceTemplateType.TenantResource, scopeId).ToList())
+                    dataContext.GetTenantResourceTemplates(ResourceTemplateType.UserDefined, scopeId).ToList())
                 {
                     armTemplateModel.TemplateInfos.Add(new ArmTemplateBasicInfo
                     {

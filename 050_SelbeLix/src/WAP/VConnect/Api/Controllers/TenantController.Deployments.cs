@@ -30,16 +30,6 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             return this.UpdateVMConfig(input.SubscriptionId, input);
         }
 
-        // As TenantController.16 (left out) has it.
-        private async Task<DeploymentRequestCostEstimateOut> GetDeploymentRequestCostEstimateInternalAsync(string tenantId, CreateDeploymentRequestInput input)
-        {
-            using (var dataContext = GetDataContext())
-            {
-                var costCalculator = new DeploymentCostEstimationHelper(dataContext);
-                return await costCalculator.GetDeploymentRequestCostEstimate(tenantId, input);
-            }
-        }
-
         // The tenant API as its own client: the deployment requests it lists are this controller's.
         private sealed class TenantApiClient
         {
