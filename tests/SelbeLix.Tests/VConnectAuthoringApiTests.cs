@@ -9,6 +9,7 @@ using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
+using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Authoring;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
 using SelbeLix.WAP.VConnect.Public.Contracts;
@@ -80,6 +81,51 @@ namespace SelbeLix.Tests
             Assert.False((bool)result["Result"]["IsSuccess"]);
             Assert.Equal(status.SuccessMessage, (string)result["Result"]["Message"]);
             Assert.Contains("No output", status.SuccessMessage);
+        }
+
+        [Fact]
+        public void CostEstimate_TheBillingApisPricesMappedToTheRequestsVM()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            int templateId;
+            const string billingUrl = "http://127.0.0.1:18352/";
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var template = new VMTemplateDefData { Name = "win2019", DisplayName = "Windows 2019", IsEnabled = true, TemplateParamDefString = "{\"Sections\":[]}", Connection = new VSphereConnectionData { ConnectionName = "vc-cost", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow } };
+                repo.VMTemplateDefs.Add(template);
+                repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 2, MemoryMB = 4096, IsEnabled = true });
+                foreach (var kv in new[] { ("UsageAndBilling", "BillingApiEndpoint", billingUrl), ("UsageAndBilling", "BillingApiKey", "billing"), ("UsageAndBilling", "BillingApiSecret", "secret"), ("UsageAndBilling", "BillingMeterNames", "CPU_CPUAllocationCount-Average,MEMORY_MemoryAllocated-Average"), ("CurrencySettings", "CurrencySymbol", "$"), ("CurrencySettings", "CurrencyText", "USD") })
+                    repo.AppSettings.Add(new AppSettingData { Group = kv.Item1, Key = kv.Item2, Value = kv.Item3, LastUpdatedTime = DateTime.UtcNow });
+                repo.SaveChanges();
+                templateId = template.VMTemplateId;
+            }
+            // The billing API, played here: it receives the VM's usage record and prices its meters.
+            using (var listener = new System.Net.HttpListener())
+            {
+                listener.Prefixes.Add(billingUrl);
+                listener.Start();
+                var received = listener.GetContextAsync().ContinueWith(t =>
+                {
+                    string body;
+                    using (var reader = new System.IO.StreamReader(t.Result.Request.InputStream)) body = reader.ReadToEnd();
+                    var answer = System.Text.Encoding.UTF8.GetBytes("{\"0\":[{\"MeteredResourceName\":\"CPU_CPUAllocationCount-Average\",\"Cost\":12.5,\"CurrencySymbol\":\"$\",\"CurrencyText\":\"USD\"}]}");
+                    t.Result.Response.ContentType = "application/json";
+                    t.Result.Response.OutputStream.Write(answer, 0, answer.Length);
+                    t.Result.Response.Close();
+                    return body;
+                });
+                DeploymentRequestCostEstimateOut estimate;
+                using (VConnectApiHost.UseDatabase(DbSetting, new ConnectedUserInfo("tenant@authoring.test", new[] { "Tenant" })))
+                using (var client = Client())
+                    estimate = Read<DeploymentRequestCostEstimateOut>(client.PostAsJsonAsync("test/Tenant/GetDeploymentRequestCostEstimate?subscriptionId=sub-auth", new CreateDeploymentRequestInput { Name = "web", VMDefs = new System.Collections.Generic.List<VirtualMachineDefIn> { new VirtualMachineDefIn { VmName = "web01", VMTemplateId = templateId, ComputeInstanceSize = "Small", VmsCount = 1 } } }).Result);
+                var usage = Newtonsoft.Json.Linq.JArray.Parse(received.Result)[0];
+                Assert.Equal("2", (string)usage["Resources"]["CPU_CPUAllocationCount-Average"]);
+                Assert.Equal("4096", (string)usage["Resources"]["MEMORY_MemoryAllocated-Average"]);
+                var vm = Assert.Single(estimate.VMDefCostInfo);
+                Assert.Equal("Windows 2019", vm.TemaplateName);
+                Assert.Equal(12.5m, vm.Resources["CPU_CPUAllocationCount-Average"]);
+                Assert.Equal("USD", vm.CurrencyText);
+            }
         }
     }
 }
