@@ -1,12 +1,13 @@
 using System;
 using System.Linq;
 using System.Runtime.Caching;
+using SelbeLix.WAP.VConnect.Common.Cache;
 
 namespace SelbeLix.WAP.VConnect.Common
 {
     /// <summary>
-    /// The tenant API's caches of lists it reads from the platforms (TenantController.10), kept in
-    /// MemoryCache.Default under the item type's name.
+    /// The tenant API's caches of lists it reads from the platforms (TenantController.10): the
+    /// project's InMemoryCache under keys prefixed with the item type's name.
     /// </summary>
     public static class CacheFactory
     {
@@ -16,27 +17,29 @@ namespace SelbeLix.WAP.VConnect.Common
         }
     }
 
-    public class TenantCache<T> where T : class
+    public class TenantCache<T> : InMemoryCache<T> where T : class
     {
         private static readonly string Prefix = "TenantCache:" + typeof(T).FullName + ":";
-        private static ObjectCache Cache => MemoryCache.Default;
 
         /// <summary>The item stored under the key; else the value, stored for ten minutes.</summary>
         public T GetOrAdd(string key, T value)
         {
-            return (T)Cache.AddOrGetExisting(Prefix + key, value, DateTimeOffset.UtcNow.AddMinutes(10)) ?? value;
+            var item = GetItem(Prefix + key);
+            if (item != null) return item;
+            AddItem(Prefix + key, value);
+            return value;
         }
 
         public void Add(string key, T value, TimeSpan lifetime)
         {
-            Cache.Set(Prefix + key, value, DateTimeOffset.UtcNow.Add(lifetime));
+            new InMemoryCache<T>(lifetime).AddItem(Prefix + key, value);
         }
 
         /// <summary>Removes this cache's items only.</summary>
         public void Clear()
         {
-            foreach (var key in Cache.Select(x => x.Key).Where(k => k.StartsWith(Prefix)).ToList())
-                Cache.Remove(key);
+            foreach (var key in MemoryCache.Default.Select(x => x.Key).Where(k => k.StartsWith(Prefix)).ToList())
+                RemoveItem(key);
         }
     }
 }

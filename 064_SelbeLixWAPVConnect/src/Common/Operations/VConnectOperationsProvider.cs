@@ -67,7 +67,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
             {
                 // Templates name their operations by the short type name (typeof(DeleteVMOp).Name).
                 type = SelbeLix.Infra.Common.Utils.GetTypeFromName(operationName, typeof(IOperation))
-                    ?? GetLoadableTypes().FirstOrDefault(t => !t.IsAbstract && typeof(IOperation).IsAssignableFrom(t) && string.Equals(t.Name, operationName, StringComparison.OrdinalIgnoreCase));
+                    ?? FindLoadableType(typeof(IOperation), operationName);
                 if (type != null)
                 {
                     _opTypeCache[key] = type;
@@ -76,7 +76,16 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
             return type;
         }
 
-        internal static Type[] GetLoadableTypes()
+        /// <summary>
+        /// The concrete type of this library that is assignable to the given type and has the given
+        /// short name (ignoring case), or null.
+        /// </summary>
+        internal static Type FindLoadableType(Type assignableTo, string shortName)
+        {
+            return GetLoadableTypes().FirstOrDefault(t => !t.IsAbstract && assignableTo.IsAssignableFrom(t) && string.Equals(t.Name, shortName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static Type[] GetLoadableTypes()
         {
             try
             {

@@ -2,7 +2,6 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 {
     using System;
     using System.Collections.Generic;
-    using System.Linq;
     using System.Reflection;
 
     using SelbeLix.Operations.Common;
@@ -197,7 +196,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
             // A null result means the name could not be resolved to a provider type.
             // Templates name the platforms' providers by their short type name (typeof(SqlServerOperationsProvider).Name);
             // here they all lie in one library with this factory.
-            var providerType = VConnectOperationsProvider.GetLoadableTypes().FirstOrDefault(t => !t.IsAbstract && typeof(IOperationsProvider).IsAssignableFrom(t) && AreEqual(t.Name, providerName))
+            var providerType = VConnectOperationsProvider.FindLoadableType(typeof(IOperationsProvider), providerName)
                                ?? Utils.GetTypeFromName(providerName, typeof(IOperationsProvider), null);
             if (providerType == null)
             {
