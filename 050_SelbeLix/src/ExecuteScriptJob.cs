@@ -131,9 +131,9 @@ internal sealed class ExecuteScriptJob : LongRunningJobBase
 
         // The operation's own parameter collection is changed in place, not a copy.
         var inputParams = opData.InputParameters;
-        // The edited text reaches the op only as this file path under the "useProvidedScript" key,
-        // so each op built here writes its own file.
-        inputParams.AddOrUpdate("useProvidedScript", scriptFilePath);
+        // The edited text reaches the op only as this file path under its script key, so each op
+        // built here writes its own file.
+        inputParams.AddOrUpdate("ScriptFileName", scriptFilePath);
         inputParams.AddOrUpdate("overwriteExisting", bool.TrueString);
 
         return new VMScriptOp(this._repositoryFactory, inputParams);
@@ -145,7 +145,7 @@ internal sealed class ExecuteScriptJob : LongRunningJobBase
         var scriptFilePath = ScriptFileMaker(m_Input.ScriptText);
 
         var inputParams = opData.InputParameters;
-        inputParams.AddOrUpdate("useProvidedScript", scriptFilePath);
+        inputParams.AddOrUpdate("scriptName", scriptFilePath);
         inputParams.AddOrUpdate("overwriteExisting", bool.TrueString);
 
         return new ConnectionScriptOp(_repositoryFactory, inputParams);

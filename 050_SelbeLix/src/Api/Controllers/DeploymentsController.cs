@@ -765,11 +765,12 @@ namespace SelbeLix.Api.Controllers
 
         public void RetryFailedSubDeployment(VConnectDataContext context, long topLevelDeploymentId)
         {
-            // Only the first errored operation of the top-level deployment is used. If none
-            // exists, operationData is null and the next line throws.
+            // Only the first failed operation of the top-level deployment is used; the repository's
+            // RetryDeployment has already reset it to Retry. If none exists, operationData is null
+            // and the next line throws.
             var operationData = context.Operations.FirstOrDefault(r =>
                 r.DeploymentId == topLevelDeploymentId &&
-                ((int) r.ExecutionStatus) == ((int) OperationExecutionStatus.Error));
+                ((int) r.ExecutionStatus) == ((int) OperationExecutionStatus.Retry));
 
             if (operationData.AsyncState != null)
             {

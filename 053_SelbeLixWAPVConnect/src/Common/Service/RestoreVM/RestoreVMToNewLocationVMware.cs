@@ -151,7 +151,8 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
                         backupRestorePoint: restorePointIn,
                         connection: platformConnectionData,
                         vmConfigData: existingVm,
-                        dataplaneState: authInfo);
+                        dataplaneState: authInfo,
+                        VMSID: ownerUserId);
 
                     return;
                 }

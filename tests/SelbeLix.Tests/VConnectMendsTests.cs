@@ -1,0 +1,131 @@
+using System;
+using System.Configuration;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using SelbeLix.Operations.Common;
+using SelbeLix.Operations.Persistence.Sql;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
+using SelbeLix.WAP.VConnect.Common.Operations;
+using SelbeLix.WAP.VConnect.DataContracts;
+using SelbeLix.WAP.VConnect.DataContracts.Authoring;
+using SelbeLix.WAP.VConnect.DataContracts.Roles;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+using Xunit;
+using static SelbeLix.Tests.VConnectApiHost;
+using Ops = SelbeLix.Infra.Operations.Common;
+
+namespace SelbeLix.Tests
+{
+    // Faults that earlier sessions noticed, each shown through the job it broke; own database
+    // selbelix_test_vconnect_mends.
+    public class VConnectMendsTests
+    {
+        static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_mends", "selbelix", "selbelix");
+
+        [Fact]
+        public void TypeLookup_TheDefaultProviderRunsAnOperationTheTemplateNamesByItsShortName()
+        {
+            // vConnect's templates name their steps by the short type name (typeof(DeleteVMOp).Name).
+            var item = new Ops.OperationTemplateItem { Name = nameof(Ops.CommonOperations.ExecuteCommandLineOp), Label = "echo" };
+            item.Params.Add("FileName", "/bin/echo");
+            item.Params.Add("Arguments", "found");
+            item.Params.Add("WorkingDirectory", System.IO.Path.GetTempPath());
+            var template = new Ops.OperationTemplate { Name = "ShortNames" };
+            template.Operations.Add(item);
+            var repository = new Ops.Invoker.LocalAgentOperationsRepository();
+            repository.Add(new Ops.DeploymentInfo { DeploymentId = 1, AssignedAgentId = "agent1", Status = Ops.OperationExecutionStatus.Created, OperationTemplateJson = template.ToString(), InputParameters = new Ops.JsonParameters() });
+            var settings = new Ops.TemplateProcessorSettings { OperationAsyncCheckWaitTimeSeconds = 1, OperationRetryWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
+            new Ops.Invoker.LocalDeploymentQueue(1, new SelbeLix.Operations.DeploymentService.AgentDataService("agent1", repository), new DefaultOperationsProviderFactory(), settings).Add(repository.GetDeployment(1));
+            for (int i = 0; i < 300 && repository.Deployments[1].Status != Ops.OperationExecutionStatus.Completed && repository.Deployments[1].Status != Ops.OperationExecutionStatus.Error; i++) Thread.Sleep(100);
+            var deployment = repository.Deployments[1];
+            Assert.Equal(Ops.OperationExecutionStatus.Completed, deployment.Status);
+            Assert.Equal("found", deployment.InputParameters["output"].Trim());
+        }
+
+        [Fact]
+        public void AuthoringScript_TheEditedTextIsTheScriptGenerated()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            long operationId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-mend", SubscriptionName = "Tenant", AdminId = "tenant@mends.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                var connection = new PlatformConnectionData { ConnectionName = "vc-mend", ConnectionType = ConnectionTypeEnum.VCenter, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                connection.SetCustomProperty("HostServerUrl", "https://127.0.0.1:18443/sdk");
+                connection.SetCustomProperty("UserName", "administrator@vsphere.local");
+                connection.SetCustomProperty("Password", "secret");
+                repo.PlatformConnections.Add(connection);
+                repo.SaveChanges();
+                var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
+                var vm = new VMConfigData { SubscriptionId = "sub-mend", VMName = "app01", ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.VCenter, ComputeInstanceId = size.Id, CurrentState = ResourceConfigState.Created, DesiredState = ResourceConfigState.Created, OperationStatus = ResourceConfigOperationStatus.Completed, CreateTime = DateTime.UtcNow, LastConfigUpdatedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow };
+                repo.VMConfigDatas.Add(vm);
+                repo.SaveChanges();
+                var deployment = repo.AddDeployment(new DeploymentData(new DeploymentInfo { DeploymentName = "app01-script", ResourceType = DeploymentInfo.ResourceType_VM, ResourceId = vm.Id.ToString(), ResourceName = "app01", OwnerId = "sub-mend", OwnerEmailId = "tenant@mends.test", Status = DeploymentStatus.Completed, OperationTemplateJson = "{}" }));
+                repo.SaveChanges();
+                var op = new OperationData { DeploymentId = deployment.DeploymentId, OperationName = "Run script", Order = 1, ExecutionStatus = OperationExecutionStatus.Completed, CreatedOn = DateTime.UtcNow, StartTime = DateTime.UtcNow, CompletedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow, InputParametersJson = Newtonsoft.Json.JsonConvert.SerializeObject(new { ScriptFileName = "Saved.ps1", SubscriptionId = "sub-mend", VMConfigDataId = vm.Id.ToString(), ConnectionId = connection.ConnectionId.ToString() }) };
+                repo.Operations.Add(op);
+                repo.SaveChanges();
+                operationId = op.OperationId;
+            }
+
+            string script;
+            using (UseDatabase(DbSetting, new ConnectedUserInfo("admin@mends.test", new[] { "Admin" })))
+            using (var client = Client())
+            {
+                // Authoring is turned on by an app setting, set here in this process only.
+                var appSettings = ConfigurationManager.AppSettings;
+                typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(appSettings, false);
+                appSettings["IsAdvancedPowerScript"] = "true";
+                script = Read<string>(client.PostAsJsonAsync("test/Authoring/GenerateScript", new ExecuteScriptInput { SubscriptionId = "sub-mend", OperationId = operationId, ScriptText = "Write-Output 'edited'" }).Result);
+            }
+            Assert.Contains("Write-Output 'edited'", script);
+        }
+
+        [Fact]
+        public void Retry_OfAServiceRequestDeploymentRetriesItsFailedVMDeployment()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            long parentId, childId;
+            int vmId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
+                var vm = new VMConfigData { SubscriptionId = "sub-mend", VMName = "db01", ConnectionId = 1, ConnectionType = ConnectionTypeEnum.VCenter, ComputeInstanceId = size.Id, CurrentState = ResourceConfigState.Unknown, DesiredState = ResourceConfigState.Created, OperationStatus = ResourceConfigOperationStatus.Failed, CreateTime = DateTime.UtcNow, LastConfigUpdatedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow };
+                repo.VMConfigDatas.Add(vm);
+                repo.SaveChanges();
+                vmId = vm.Id;
+                childId = Seed(repo, "db01-deploy", DeploymentInfo.ResourceType_VM, vmId.ToString(), null);
+                // The service request's failed step names the VM deployment it started.
+                parentId = Seed(repo, "request-deploy", OperationConstants.ServiceRequestResourceType, "", "{\"RoleVmInstanceDeployments\":[{\"DeploymentId\":" + childId + ",\"VmConfigId\":" + vmId + ",\"VmName\":\"db01\"}]}");
+            }
+            using (UseDatabase(DbSetting, new ConnectedUserInfo("admin@mends.test", new[] { "Admin" })))
+            using (var client = Client())
+            {
+                var response = client.PostAsync("test/Deployments/RetryDeployment?id=" + parentId, null).Result;
+                Assert.True(response.IsSuccessStatusCode, response.Content?.ReadAsStringAsync().Result);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                Assert.Equal(DeploymentStatus.Retry, repo.Deployments.Single(d => d.DeploymentId == parentId).Status);
+                Assert.Equal(DeploymentStatus.Retry, repo.Deployments.Single(d => d.DeploymentId == childId).Status);
+                Assert.Equal(OperationExecutionStatus.Retry, repo.Operations.Single(o => o.DeploymentId == childId).ExecutionStatus);
+                Assert.Equal(ResourceConfigState.Configuring, repo.VMConfigDatas.Single(v => v.Id == vmId).CurrentState);
+            }
+        }
+
+        // A failed deployment with one failed step.
+        static long Seed(VConnectDataContext repo, string name, string resourceType, string resourceId, string asyncState)
+        {
+            var deployment = repo.AddDeployment(new DeploymentData(new DeploymentInfo { DeploymentName = name, ResourceType = resourceType, ResourceId = resourceId, ResourceName = name, OwnerId = "sub-mend", OwnerEmailId = "tenant@mends.test", Status = DeploymentStatus.Error, OperationTemplateJson = "{}" }));
+            repo.SaveChanges();
+            repo.Operations.Add(new OperationData { DeploymentId = deployment.DeploymentId, OperationName = "Step", Order = 1, ExecutionStatus = OperationExecutionStatus.Error, AsyncState = asyncState, CreatedOn = DateTime.UtcNow, StartTime = DateTime.UtcNow, CompletedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow });
+            repo.SaveChanges();
+            return deployment.DeploymentId;
+        }
+    }
+}
