@@ -129,14 +129,17 @@ namespace SelbeLix.Infra.Operations.DeploymentService
                 SetDeploymentStatus(deployment, DeploymentStatus.Running, null, null);
 
                 OperationInfo operation;
+                var results = new JsonParameters();   // the earlier operations' output, over the later ones' input
                 while (!_stopEvent.WaitOne(0) && (operation = _opsRepository.FetchNextOperationToExecute(_agentId, deployment.DeploymentId)) != null)
                 {
+                    foreach (var p in results) operation.InputParameters.AddOrUpdate(p.Key, p.Value);
                     var result = RunOperation(operation);
                     if (result.ResultStatus != OperationResultStatus.CompletedWithSuccess)
                     {
                         SetDeploymentStatus(deployment, DeploymentStatus.Failed, result.ResultMessage, result.ResultException);
                         return;
                     }
+                    foreach (var p in (IDictionary<string, string>)result.ResultData ?? new JsonParameters()) results.AddOrUpdate(p.Key, p.Value);
                 }
                 if (!_stopEvent.WaitOne(0))
                 {

@@ -1,0 +1,98 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Microsoft.Web.Hosting.Administration;
+using SelbeLix.Infra.Operations.DeploymentService;
+using SelbeLix.Operations.Common;
+using SelbeLix.Operations.Persistence.Sql;
+using SelbeLix.WAP.Common;
+using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.Common;
+using SelbeLix.WAP.VConnect.Common.Operations;
+using SelbeLix.WAP.VConnect.Public.Contracts;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+    // Platform operations run by DeploymentService through vConnect's operations provider factory, own database
+    // selbelix_test_platform_templates: WAP websites (068 over 034's clients) against the Websites stand-in
+    // (stubs/Microsoft.Web.Hosting.Administration, 127.0.0.1:18068) and the Web Deploy stand-in (a site is a folder
+    // under <temp>/webdeploy-sites).
+    public class PlatformTemplatesTests
+    {
+        static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_platform_templates", "selbelix", "selbelix");
+
+        static IDeploymentData RunDeployment(VConnectRepositoryFactory factory, long deploymentId)
+        {
+            var repository = new SqlOperationsRepository(factory);
+            var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
+            var service = new DeploymentService("agent-templates", repository, new VConnectOperationsProviderFactory(factory), settings, 1);
+            service.Initialize();
+            service.Start();
+            try
+            {
+                var watch = Stopwatch.StartNew();
+                while (watch.Elapsed < TimeSpan.FromSeconds(60) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error)
+                    Thread.Sleep(500);
+            }
+            finally
+            {
+                service.Stop();
+            }
+            return repository.GetDeployment(deploymentId);
+        }
+
+        static OperationTemplateItem WebsitesOp(string name, JsonParameters parameters) =>
+            new OperationTemplateItem { Name = name, Desc = name, Label = name, Type = OperationTemplateItemType.Code, MaxRetryAttempts = 1, Provider = VConnectCommonConstants.OperationsProviderWapWebsite, Params = parameters };
+
+        // A site of the WAP Websites cloud moved to another site: DownloadWapWebsiteOp reads the source site's publishing
+        // profile from the cloud and downloads its content with Web Deploy, UploadToWebsiteOp deploys that download to the
+        // target site by the target's publishing profile.
+        [Fact]
+        public void WapWebsites_DownloadAndUploadRunByTheDeploymentService_DeployTheSiteToTheTarget()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            string source = "shop-" + Guid.NewGuid().ToString("N"), target = "shop2-" + Guid.NewGuid().ToString("N");
+            string sites = Path.Combine(Path.GetTempPath(), "webdeploy-sites"), work = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(sites, source, "css"));
+            File.WriteAllText(Path.Combine(sites, source, "index.html"), "<h1>Shop</h1>");
+            File.WriteAllText(Path.Combine(sites, source, "css", "site.css"), "h1 { color: teal; }");
+            using (var cloud = new WebsitesStandIn(18068))
+            {
+                cloud.AddSite("cloud-1", "sub-web", "webspace-east", source);
+                long deploymentId;
+                using (var repo = (VConnectDataContext)factory.Create())
+                {
+                    var connection = new PlatformConnectionData { ConnectionName = "wap-websites", ConnectionType = ConnectionTypeEnum.WapWebsites, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                    foreach (var p in new[] { ("AdminEndpointUrl", "http://127.0.0.1:18068"), ("AdfsAuthEndpointUrl", "http://127.0.0.1:18068/adfs"), ("Domain", "corp"), ("UserName", "webadmin"), ("Password", "s3cret"), ("WebsitesCloudId", "cloud-1") })
+                        connection.SetCustomProperty(p.Item1, p.Item2);
+                    repo.PlatformConnections.Add(connection);
+                    repo.SaveChanges();
+                    var template = new OperationTemplate { Name = "MoveWapWebsite" };
+                    template.Operations.Add(WebsitesOp("DownloadWapWebsiteOp", new JsonParameters { { "PlatformConnectionId", connection.ConnectionId.ToString() }, { "CloudId", "cloud-1" },
+                        { "Subscription", "sub-web" }, { "WebSpace", "webspace-east" }, { "SiteName", source }, { "TargetDir", work } }));
+                    template.Operations.Add(WebsitesOp("UploadToWebsiteOp", new JsonParameters { { "SourceSiteName", source }, { "TargetSiteName", target },
+                        { target + "-PublishProfile", "<publishData><publishProfile publishMethod=\"MSDeploy\" msdeploySite=\"" + target + "\" /></publishData>" } }));
+                    deploymentId = new SqlOperationsRepository(factory).Add(new DeploymentInfo
+                    {
+                        DeploymentName = "move " + source, OperationTemplateJson = template.ToString(), Status = DeploymentStatus.Created, InputParameters = new JsonParameters(),
+                        CreatedOn = DateTime.UtcNow, StartTime = DateTime.UtcNow, CompletedTime = DateTime.UtcNow
+                    }).DeploymentId;
+                }
+
+                var deployment = RunDeployment(factory, deploymentId);
+
+                Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
+                Assert.Equal("h1 { color: teal; }", File.ReadAllText(Path.Combine(sites, target, "css", "site.css")));
+                Assert.Equal("<h1>Shop</h1>", File.ReadAllText(Path.Combine(sites, target, "index.html")));
+                var ops = new SqlOperationsRepository(factory).GetDeploymentOperations(deploymentId).OrderBy(o => o.Order).ToList();
+                Assert.Equal("Successfully downloaded site '" + source + "'. TotalChanges: 2. Bytes Copied: 32.", ops[0].ResultMessage);
+                Assert.Equal(work, ops[0].ResultData[source + "-DownloadDir"]);
+                Assert.Equal("Website content uploaded successfully. Total Changes: 2. Bytes Copied: 32.", ops[1].ResultMessage);
+            }
+        }
+    }
+}
