@@ -9,10 +9,12 @@ using SelbeLix.Operations.Common;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.Data.Discovery;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Common.Operations;
 using SelbeLix.WAP.VConnect.Public.Contracts;
+using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Xunit;
 
 namespace SelbeLix.Tests
@@ -48,6 +50,27 @@ namespace SelbeLix.Tests
         static OperationTemplateItem WebsitesOp(string name, JsonParameters parameters) =>
             new OperationTemplateItem { Name = name, Desc = name, Label = name, Type = OperationTemplateItemType.Code, MaxRetryAttempts = 1, Provider = VConnectCommonConstants.OperationsProviderWapWebsite, Params = parameters };
 
+        // A WAP Websites connection to cloud-1 of the stand-in.
+        static PlatformConnectionData AddWebsitesConnection(VConnectDataContext repo)
+        {
+            var connection = new PlatformConnectionData { ConnectionName = "wap-websites", ConnectionType = ConnectionTypeEnum.WapWebsites, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+            foreach (var p in new[] { ("AdminEndpointUrl", "http://127.0.0.1:18068"), ("AdfsAuthEndpointUrl", "http://127.0.0.1:18068/adfs"), ("Domain", "corp"), ("UserName", "webadmin"), ("Password", "s3cret"), ("WebsitesCloudId", "cloud-1") })
+                connection.SetCustomProperty(p.Item1, p.Item2);
+            repo.PlatformConnections.Add(connection);
+            repo.SaveChanges();
+            return connection;
+        }
+
+        static long QueueDeployment(VConnectRepositoryFactory factory, string name, params OperationTemplateItem[] operations)
+        {
+            var template = new OperationTemplate { Name = name, Operations = operations.ToList() };
+            return new SqlOperationsRepository(factory).Add(new DeploymentInfo
+            {
+                DeploymentName = name, OperationTemplateJson = template.ToString(), Status = DeploymentStatus.Created, InputParameters = new JsonParameters(),
+                CreatedOn = DateTime.UtcNow, StartTime = DateTime.UtcNow, CompletedTime = DateTime.UtcNow
+            }).DeploymentId;
+        }
+
         // A site of the WAP Websites cloud moved to another site: DownloadWapWebsiteOp reads the source site's publishing
         // profile from the cloud and downloads its content with Web Deploy, UploadToWebsiteOp deploys that download to the
         // target site by the target's publishing profile.
@@ -62,25 +85,16 @@ namespace SelbeLix.Tests
             File.WriteAllText(Path.Combine(sites, source, "css", "site.css"), "h1 { color: teal; }");
             using (var cloud = new WebsitesStandIn(18068))
             {
-                cloud.AddSite("cloud-1", "sub-web", "webspace-east", source);
+                cloud.AddSite("cloud-1", new WebSystem { Name = "web-east", Location = "east" }, new SiteWithDetails { Name = source, Subscription = "sub-web", WebSpace = "webspace-east" });
                 long deploymentId;
                 using (var repo = (VConnectDataContext)factory.Create())
                 {
-                    var connection = new PlatformConnectionData { ConnectionName = "wap-websites", ConnectionType = ConnectionTypeEnum.WapWebsites, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
-                    foreach (var p in new[] { ("AdminEndpointUrl", "http://127.0.0.1:18068"), ("AdfsAuthEndpointUrl", "http://127.0.0.1:18068/adfs"), ("Domain", "corp"), ("UserName", "webadmin"), ("Password", "s3cret"), ("WebsitesCloudId", "cloud-1") })
-                        connection.SetCustomProperty(p.Item1, p.Item2);
-                    repo.PlatformConnections.Add(connection);
-                    repo.SaveChanges();
-                    var template = new OperationTemplate { Name = "MoveWapWebsite" };
-                    template.Operations.Add(WebsitesOp("DownloadWapWebsiteOp", new JsonParameters { { "PlatformConnectionId", connection.ConnectionId.ToString() }, { "CloudId", "cloud-1" },
-                        { "Subscription", "sub-web" }, { "WebSpace", "webspace-east" }, { "SiteName", source }, { "TargetDir", work } }));
-                    template.Operations.Add(WebsitesOp("UploadToWebsiteOp", new JsonParameters { { "SourceSiteName", source }, { "TargetSiteName", target },
-                        { target + "-PublishProfile", "<publishData><publishProfile publishMethod=\"MSDeploy\" msdeploySite=\"" + target + "\" /></publishData>" } }));
-                    deploymentId = new SqlOperationsRepository(factory).Add(new DeploymentInfo
-                    {
-                        DeploymentName = "move " + source, OperationTemplateJson = template.ToString(), Status = DeploymentStatus.Created, InputParameters = new JsonParameters(),
-                        CreatedOn = DateTime.UtcNow, StartTime = DateTime.UtcNow, CompletedTime = DateTime.UtcNow
-                    }).DeploymentId;
+                    var connection = AddWebsitesConnection(repo);
+                    deploymentId = QueueDeployment(factory, "MoveWapWebsite",
+                        WebsitesOp("DownloadWapWebsiteOp", new JsonParameters { { "PlatformConnectionId", connection.ConnectionId.ToString() }, { "CloudId", "cloud-1" },
+                            { "Subscription", "sub-web" }, { "WebSpace", "webspace-east" }, { "SiteName", source }, { "TargetDir", work } }),
+                        WebsitesOp("UploadToWebsiteOp", new JsonParameters { { "SourceSiteName", source }, { "TargetSiteName", target },
+                            { target + "-PublishProfile", "<publishData><publishProfile publishMethod=\"MSDeploy\" msdeploySite=\"" + target + "\" /></publishData>" } }));
                 }
 
                 var deployment = RunDeployment(factory, deploymentId);
@@ -92,6 +106,50 @@ namespace SelbeLix.Tests
                 Assert.Equal("Successfully downloaded site '" + source + "'. TotalChanges: 2. Bytes Copied: 32.", ops[0].ResultMessage);
                 Assert.Equal(work, ops[0].ResultData[source + "-DownloadDir"]);
                 Assert.Equal("Website content uploaded successfully. Total Changes: 2. Bytes Copied: 32.", ops[1].ResultMessage);
+            }
+        }
+
+        // Discovery of the cloud's sites: DiscoverWapWebsitesOp stores each site of each web system as a discovered
+        // resource of the job, and each of its SQL connection strings as a SQL Server database linked to it.
+        [Fact]
+        public void WapWebsites_DiscoveryRunByTheDeploymentService_StoresTheSitesAndTheirDatabases()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            using (var cloud = new WebsitesStandIn(18068))
+            {
+                cloud.AddSite("cloud-1", new WebSystem { Name = "web-east", Location = "east" },
+                    new SiteWithDetails { Name = "orders", Subscription = "sub-web", WebSpace = "webspace-east", Owner = "tenant@example.test", State = "Running", SKU = "Standard", NumberOfWorkers = 2, ComputeMode = ComputeModeOptions.Dedicated, SiteMode = "Limited" },
+                    new ConnStringInfo { Name = "OrdersDb", Type = DatabaseServerType.SQLServer, ConnectionString = "Data Source=SQL01;Initial Catalog=Orders;User ID=orders_app;Password=x" });
+                long jobId, deploymentId;
+                int connectionId;
+                using (var repo = (VConnectDataContext)factory.Create())
+                {
+                    connectionId = AddWebsitesConnection(repo).ConnectionId;
+                    var job = new DiscoveryJobData { CreatedDate = DateTime.UtcNow, SubmittedByUser = "admin", Messages = "queued" };
+                    repo.DiscoveryJobs.Add(job);
+                    repo.SaveChanges();
+                    jobId = job.Id;
+                }
+                deploymentId = QueueDeployment(factory, "DiscoverWapWebsites",
+                    WebsitesOp("DiscoverWapWebsitesOp", new JsonParameters { { "PlatformConnectionId", connectionId.ToString() }, { "DiscoveryJobId", jobId.ToString() } }));
+
+                var deployment = RunDeployment(factory, deploymentId);
+
+                Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
+                Assert.Equal("Discovered: '1' Wap Websites.", new SqlOperationsRepository(factory).GetDeploymentOperations(deploymentId).Single().ResultMessage);
+                using (var repo = (VConnectDataContext)factory.Create())
+                {
+                    var found = repo.DiscoveredResources.Where(r => r.DiscoveryJobId == jobId).ToList();
+                    var site = found.Single(r => r.ResourceType == ResourceConfigType.WapWebsite);
+                    Assert.Equal("orders", site.ResourceName);
+                    Assert.Equal("cloud-1/web-east/tenant@example.test/sub-web/webspace-east", site.SourceContainer);
+                    Assert.Equal(ResourceRuntimeState.Running, site.RuntimeState);
+                    Assert.Equal(new[] { "2", "Dedicated", "Limited", "Standard" }, new[] { site.Config1, site.Config2, site.Config3, site.Config4 });
+                    var database = repo.DiscoveredResources.Single(r => r.DiscoveryRootResourceId == site.Id);
+                    Assert.Equal(ResourceConfigType.SqlServer, database.ResourceType);
+                    Assert.Equal("sql01/orders", database.SourceUniqueId);
+                    Assert.Equal(new[] { "SQL01", "Orders", "orders_app" }, new[] { database.Config1, database.Config2, database.Config3 });
+                }
             }
         }
     }
