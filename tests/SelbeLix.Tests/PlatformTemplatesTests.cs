@@ -106,6 +106,7 @@ namespace SelbeLix.Tests
                 Assert.Equal("Successfully downloaded site '" + source + "'. TotalChanges: 2. Bytes Copied: 32.", ops[0].ResultMessage);
                 Assert.Equal(work, ops[0].ResultData[source + "-DownloadDir"]);
                 Assert.Equal("Website content uploaded successfully. Total Changes: 2. Bytes Copied: 32.", ops[1].ResultMessage);
+                foreach (var dir in new[] { Path.Combine(sites, source), Path.Combine(sites, target), work }) Directory.Delete(dir, true);
             }
         }
 
