@@ -23,8 +23,9 @@ namespace SelbeLix.AzureStack.Billing.Gallery
 {
     public class CspOfferGalleryItemsPublisher
     {
-        private static string WebAppRootPath { get { return HostingEnvironment.MapPath("~"); } }
-        private static string AppDataPath { get { return HostingEnvironment.MapPath("~/App_Data"); } }
+        // Mono maps a virtual path only through the request's HttpContext, which the controller's awaits leave behind.
+        private static string WebAppRootPath { get { return HostingEnvironment.ApplicationPhysicalPath; } }
+        private static string AppDataPath { get { return Path.Combine(WebAppRootPath, "App_Data"); } }
         private static string PackageTemplateSourcePath { get { return Path.Combine(WebAppRootPath, @"Gallery\GalleryPackageTemplate\SelbeLix.CloudServiceOffer"); } } 
         private static string PackageTemplateDestPath { get { return Path.Combine(AppDataPath, @"Gallery\GalleryPackageGenTemp"); } }
         private static string PackageGenerationPath { get { return Path.Combine(WebAppRootPath, @"Gallery\Packages"); } }

@@ -1,6 +1,6 @@
 # Publishes the gallery packages (.azpkg) that CspOfferGalleryItemsPublisher wrote to galleryPackagesRootPath
 # (served by this web app under /Gallery/Packages) to the Azure Stack marketplace through the admin ARM endpoint.
-# Writes one line per published package: the caller counts a run without output as failed.
+# The caller reads the last output as JSON with IsSuccess, ErrorMessages and LogMessages; no output counts as failed.
 param(
     [string]$galleryPackagesRootPath,
     [string]$DeploymentId,
@@ -17,8 +17,10 @@ Add-AzureRmEnvironment -Name 'AzureStackAdmin' -ArmEndpoint $AdminArmEndpoint | 
 $credential = New-Object System.Management.Automation.PSCredential($azUserName, (ConvertTo-SecureString $azPassword -AsPlainText -Force))
 Login-AzureRmAccount -EnvironmentName 'AzureStackAdmin' -TenantId $AadTenantDirectoryName -Credential $credential | Out-Null
 
+$published = @()
 foreach ($package in Get-ChildItem -Path $galleryPackagesRootPath -Filter '*.azpkg') {
     $packageUri = $CABillingRpEndpoint.TrimEnd('/') + '/Gallery/Packages/' + $package.Name
     Add-AzsGalleryItem -GalleryItemUri $packageUri | Out-Null
-    Write-Output ('Published ' + $package.Name + ' (deployment ' + $DeploymentId + ')')
+    $published += 'Published ' + $package.Name + ' (deployment ' + $DeploymentId + ')'
 }
+@{ IsSuccess = $true; ErrorMessages = @(); LogMessages = $published } | ConvertTo-Json -Compress

@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Web.Http;
+using SelbeLix.AzureStack.Billing.RP.Web.ErrorHandling;
+using SelbeLix.WAP.Billing.Persistence.Sql;
+using Xunit;
+
+namespace SelbeLix.Tests
+{
+    // The Azure Stack billing resource provider's gallery publishing of CSP offers (006 AdminCspController, 004
+    // CspOfferGalleryItemsPublisher): with CSP set up in the billing API and an offer in the Partner Center stand-in,
+    // the admin's publish request packages the offer from the web app's template and runs its publishing script.
+    public class AzureStackGalleryTests
+    {
+        private const string DatabaseName = "selbelix_test_azurestack_gallery";
+        private const string AppId = "app-rp-gallery";
+        private const string PublishUrl = "http://127.0.0.1/subscriptions/7b2d0a3c-1e55-4e8a-9c1f-2f1a5e6d4b21/providers/SelbeLix.Billing.Admin/locations/local/csp/publishToGallery";
+
+        // The provider's web app folder, as .ci/serve-azurestack-rp serves it: its template, script and the packages written beside them.
+        private static readonly string AppRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "programs", "SelbeLix.AzureStack.Billing.RP.Web")) + "/";
+
+        private static readonly Lazy<string> Database = new Lazy<string>(() =>
+        {
+            string error;
+            if (!BillingTestDatabase.Create(DatabaseName, out error)) return error ?? "not initialized";
+            using (var db = new BillingDbContext("Data Source=127.0.0.1;Initial Catalog=" + DatabaseName + ";User ID=selbelix;Password=selbelix"))
+            {
+                foreach (var setting in new System.Collections.Generic.Dictionary<string, string> { { "AuthenticationAuthorityEndpoint", "http://127.0.0.1:30091/" }, { "AuthenticationApplicationId", AppId },
+                    { "ApplicationSecret", "secret" }, { "Domain", "partner.gallery.test" }, { "DefaultAuthenticationType", "App" }, { "Market", "US" } })
+                    db.AddOrUpdateAppSetting(new SelbeLix.WAP.Billing.Common.DataContracts.AppSettingInfo { Group = "Csp", Key = setting.Key, Value = setting.Value, LastUpdatedTime = DateTime.UtcNow });
+                db.SaveChanges();
+            }
+            Microsoft.Store.PartnerCenter.PartnerAccount.For(AppId).AddOffer("US", new Microsoft.Store.PartnerCenter.Models.Offers.Offer
+            {
+                Id = "offer-gal-1", Name = "Office Gallery", Description = "Mail and documents", Country = "US", IsAvailableForPurchase = true, MinimumQuantity = 1, MaximumQuantity = 10,
+                Uri = new Uri("http://127.0.0.1/offers/offer-gal-1"), Category = new Microsoft.Store.PartnerCenter.Models.Offers.OfferCategory { Id = "cat-office", Name = "Office" },
+                Product = new Microsoft.Store.PartnerCenter.Models.Offers.Product { Id = "prod-o365", Name = "Office" },
+                Links = new Microsoft.Store.PartnerCenter.Models.Offers.OfferLinks { LearnMore = new Microsoft.Store.PartnerCenter.Models.Link(new Uri("http://127.0.0.1/learn/offer-gal-1")) }
+            });
+            return null;
+        });
+
+        // The admin's publish request through the provider's own configuration, the billing API served in-process on its
+        // configured endpoint, in the web app's folder (what the web host sets as the application's path).
+        private static HttpResponseMessage Publish(string offerId)
+        {
+            Assert.Null(Database.Value);
+            var config = new HttpConfiguration();
+            SelbeLix.AzureStack.Billing.RP.Web.WebApiConfig.Register(config, new TraceLogger());
+            config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new ProviderAssembly());
+            config.EnsureInitialized();
+            using (new AzureStackRpTests.BillingApiOnLocalhost(DatabaseName))
+            {
+                AppDomain.CurrentDomain.SetData(".appPath", AppRoot);
+                try
+                {
+                    return new HttpClient(new HttpServer(config)).PostAsync(PublishUrl, new StringContent("{\"CspOfferIds\":[\"" + offerId + "\"]}", Encoding.UTF8, "application/json")).Result;
+                }
+                finally { AppDomain.CurrentDomain.SetData(".appPath", null); }
+            }
+        }
+
+        private sealed class ProviderAssembly : System.Web.Http.Dispatcher.IAssembliesResolver
+        {
+            public System.Collections.Generic.ICollection<System.Reflection.Assembly> GetAssemblies() => new[] { typeof(SelbeLix.AzureStack.Billing.RP.Web.WebApiConfig).Assembly };
+        }
+
+        private static string Entry(ZipArchive package, string name)
+        {
+            using (var reader = new StreamReader(package.GetEntry(name).Open())) return reader.ReadToEnd();
+        }
+
+        // The PowerShell stand-in runs no script and returns no output, which the publisher's runner counts as a failed
+        // run: the provider answers 500 with that result, after packaging the offer and handing the script its settings.
+        [Fact]
+        public void PublishingAnOfferPackagesItAndHandsTheScriptTheGallerySettings()
+        {
+            var logged = System.Management.Automation.ScriptLog.Entries.Count;
+
+            var response = Publish("offer-gal-1");
+
+            var body = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.StatusCode == HttpStatusCode.InternalServerError, body);
+            Assert.Contains("Powershell script returned null or empty result", body);
+            using (var package = ZipFile.OpenRead(Path.Combine(AppRoot, "Gallery", "Packages", "SelbeLix.CspOffer-offer-gal-1-OfficeGallery.1.0.0.azpkg")))
+            {
+                Assert.Contains("CspOffer-offer-gal-1-OfficeGallery", Entry(package, "Manifest.json"));
+                Assert.Equal("{\"displayName\":\"Office Gallery\",\"description\":\"Mail and documents\"}", Entry(package, "Strings/resources.resjson"));
+                Assert.Contains("\"initialData\": {\"tenantId\":\"offer-gal-1\",\"tenantName\":\"Office Gallery\",\"offerCategoryName\":\"Office\",\"offerCategoryId\":\"cat-office\",\"productId\":\"prod-o365\"}", Entry(package, "UIDefinition.json"));
+            }
+            var script = System.Management.Automation.ScriptLog.Entries.Skip(logged).ToList();
+            Assert.Equal("localhost: cd -Path " + AppRoot + "Powershell", script[0]);
+            Assert.StartsWith("localhost: " + AppRoot + "Powershell\\Publish-GalleryPackages.ps1 -galleryPackagesRootPath " + AppRoot + "Gallery\\Packages -DeploymentId ", script[1]);
+            Assert.EndsWith(" -AadTenantDirectoryName azs.selbelix.test -azUserName gallery-admin@azs.selbelix.test -azPassword  -AdminArmEndpoint http://127.0.0.1:30024/"
+                + " -PortalEndpointSuffix local.azurestack.external -CABillingRpEndpoint http://127.0.0.1:8083/", script[1]);
+        }
+
+        // An id that no listed offer has is dropped: nothing is packaged, and the script is still run on the empty package folder.
+        [Fact]
+        public void PublishingAnUnknownOfferPackagesNothing()
+        {
+            var logged = System.Management.Automation.ScriptLog.Entries.Count;
+
+            var response = Publish("offer-none");
+
+            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+            Assert.False(Directory.Exists(Path.Combine(AppRoot, "Gallery", "Packages")));
+            Assert.Contains(System.Management.Automation.ScriptLog.Entries.Skip(logged), e => e.Contains("Publish-GalleryPackages.ps1 -galleryPackagesRootPath " + AppRoot + "Gallery\\Packages"));
+        }
+    }
+}
