@@ -269,7 +269,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         {
             using (var ctx = GetDataContext())
             {
-                var currentOperation = ctx.Operations.FirstOrDefault(op => op.DeploymentId == topLevelDeploymentId && (int)op.ExecutionStatus == (int)OperationExecutionStatus.Error);
+                var currentOperation = ctx.Operations.FirstOrDefault(op => op.DeploymentId == topLevelDeploymentId && (int)op.ExecutionStatus == (int)OperationExecutionStatus.Retry);
                 if (currentOperation != null && currentOperation.AsyncState != null)
                 {
                     var vmDeploymentOpAsyncData = JsonConvert.DeserializeObject<BulkVMsDeployOperation.VmRoleDeploymentOpAsyncData>(currentOperation.AsyncState);
