@@ -25,11 +25,10 @@ namespace SelbeLix.Tests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_authoring_api", "selbelix", "selbelix");
 
-        [Fact]
-        public void Authoring_EditedScriptOfAVMOperationRunsAsAJob()
+        // A tenant's VM with a completed script operation (Hello.ps1) on a vCenter connection: what an edit starts from.
+        static long AddScriptOperation()
         {
             var factory = VConnectTestDatabase.Create(DbSetting);
-            long operationId;
             using (var repo = (VConnectDataContext)factory.Create())
             {
                 repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-auth", SubscriptionName = "Tenant", AdminId = "tenant@authoring.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
@@ -53,20 +52,34 @@ namespace SelbeLix.Tests
                 var op = new OperationData { DeploymentId = deployment.DeploymentId, OperationName = "Run script", Order = 1, ExecutionStatus = OperationExecutionStatus.Completed, CreatedOn = DateTime.UtcNow, StartTime = DateTime.UtcNow, CompletedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow, InputParametersJson = Newtonsoft.Json.JsonConvert.SerializeObject(new { ScriptFileName = "Hello.ps1", SubscriptionId = "sub-auth", VMConfigDataId = vm.Id.ToString(), ConnectionId = connection.ConnectionId.ToString() }) };
                 repo.Operations.Add(op);
                 repo.SaveChanges();
-                operationId = op.OperationId;
+                return op.OperationId;
             }
+        }
 
-            LongRunningJobInfo job;
+        // An authoring call as the admin, with the authoring endpoints turned on: they refuse unless the app setting
+        // turns them on (the test's App.config leaves it out: set in this process only, in the request's web configuration).
+        static T PostAsAdmin<T>(string action, long operationId)
+        {
             using (VConnectApiHost.UseDatabase(DbSetting, new ConnectedUserInfo("admin@authoring.test", new[] { "Admin" })))
             using (var client = Client())
             {
-                // The authoring endpoints refuse unless the app setting turns them on (the test's App.config
-                // leaves it out: set in this process only, in the request's web configuration).
                 var appSettings = ConfigurationManager.AppSettings;
                 typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(appSettings, false);
                 appSettings["IsAdvancedPowerScript"] = "true";
-                job = Read<LongRunningJobInfo>(client.PostAsJsonAsync("test/Authoring/ExecuteScript", new ExecuteScriptInput { SubscriptionId = "sub-auth", OperationId = operationId, ScriptText = "Write-Output 'edited'" }).Result);
+                return Read<T>(client.PostAsJsonAsync("test/Authoring/" + action, new ExecuteScriptInput { SubscriptionId = "sub-auth", OperationId = operationId, ScriptText = "Write-Output 'edited'" }).Result);
             }
+        }
+
+        [Fact]
+        public void Authoring_TheEditedTextIsTheScriptGenerated()
+        {
+            Assert.Contains("Write-Output 'edited'", PostAsAdmin<string>("GenerateScript", AddScriptOperation()));
+        }
+
+        [Fact]
+        public void Authoring_EditedScriptOfAVMOperationRunsAsAJob()
+        {
+            var job = PostAsAdmin<LongRunningJobInfo>("ExecuteScript", AddScriptOperation());
 
             LongRunningJobStatus status = null;
             using (var client = Client())

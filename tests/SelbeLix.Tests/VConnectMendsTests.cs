@@ -48,45 +48,6 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
-        public void AuthoringScript_TheEditedTextIsTheScriptGenerated()
-        {
-            var factory = VConnectTestDatabase.Create(DbSetting);
-            long operationId;
-            using (var repo = (VConnectDataContext)factory.Create())
-            {
-                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-mend", SubscriptionName = "Tenant", AdminId = "tenant@mends.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
-                var connection = new PlatformConnectionData { ConnectionName = "vc-mend", ConnectionType = ConnectionTypeEnum.VCenter, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
-                connection.SetCustomProperty("HostServerUrl", "https://127.0.0.1:18443/sdk");
-                connection.SetCustomProperty("UserName", "administrator@vsphere.local");
-                connection.SetCustomProperty("Password", "secret");
-                repo.PlatformConnections.Add(connection);
-                repo.SaveChanges();
-                var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
-                var vm = new VMConfigData { SubscriptionId = "sub-mend", VMName = "app01", ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.VCenter, ComputeInstanceId = size.Id, CurrentState = ResourceConfigState.Created, DesiredState = ResourceConfigState.Created, OperationStatus = ResourceConfigOperationStatus.Completed, CreateTime = DateTime.UtcNow, LastConfigUpdatedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow };
-                repo.VMConfigDatas.Add(vm);
-                repo.SaveChanges();
-                var deployment = repo.AddDeployment(new DeploymentData(new DeploymentInfo { DeploymentName = "app01-script", ResourceType = DeploymentInfo.ResourceType_VM, ResourceId = vm.Id.ToString(), ResourceName = "app01", OwnerId = "sub-mend", OwnerEmailId = "tenant@mends.test", Status = DeploymentStatus.Completed, OperationTemplateJson = "{}" }));
-                repo.SaveChanges();
-                var op = new OperationData { DeploymentId = deployment.DeploymentId, OperationName = "Run script", Order = 1, ExecutionStatus = OperationExecutionStatus.Completed, CreatedOn = DateTime.UtcNow, StartTime = DateTime.UtcNow, CompletedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow, InputParametersJson = Newtonsoft.Json.JsonConvert.SerializeObject(new { ScriptFileName = "Saved.ps1", SubscriptionId = "sub-mend", VMConfigDataId = vm.Id.ToString(), ConnectionId = connection.ConnectionId.ToString() }) };
-                repo.Operations.Add(op);
-                repo.SaveChanges();
-                operationId = op.OperationId;
-            }
-
-            string script;
-            using (UseDatabase(DbSetting, new ConnectedUserInfo("admin@mends.test", new[] { "Admin" })))
-            using (var client = Client())
-            {
-                // Authoring is turned on by an app setting, set here in this process only.
-                var appSettings = ConfigurationManager.AppSettings;
-                typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(appSettings, false);
-                appSettings["IsAdvancedPowerScript"] = "true";
-                script = Read<string>(client.PostAsJsonAsync("test/Authoring/GenerateScript", new ExecuteScriptInput { SubscriptionId = "sub-mend", OperationId = operationId, ScriptText = "Write-Output 'edited'" }).Result);
-            }
-            Assert.Contains("Write-Output 'edited'", script);
-        }
-
-        [Fact]
         public void Retry_OfAServiceRequestDeploymentRetriesItsFailedVMDeployment()
         {
             var factory = VConnectTestDatabase.Create(DbSetting);
