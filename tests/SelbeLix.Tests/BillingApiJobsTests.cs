@@ -616,6 +616,44 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
+        public async Task AccountProvisioning_NewCloudUser_MembershipUserWapUserAndSubscription()
+        {
+            var wap = InitWap();
+            await wap.CreatePlanAsync(new Plan { DisplayName = "Accounts plan", ServiceQuotas = { new ServiceQuota { ServiceName = SelbeLixBillingAdminClient.RegisteredServiceName } } });
+            // The web host points |DataDirectory| at the app's App_Data, where Mono's default membership provider keeps
+            // aspnetdb.sqlite; here a fresh one is made from the schema the app ships.
+            var store = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "selbelix-billingaccounts-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(store);
+            var schema = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "programs", "SelbeLix.WAP.Billing.Api", "App_Data", "aspnetdb.sql");
+            using (var conn = System.Data.Common.DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection())
+            {
+                conn.ConnectionString = "Data Source=" + System.IO.Path.Combine(store, "aspnetdb.sqlite");
+                conn.Open();
+                using (var cmd = conn.CreateCommand()) { cmd.CommandText = System.IO.File.ReadAllText(schema); cmd.ExecuteNonQuery(); }
+            }
+            AppDomain.CurrentDomain.SetData("DataDirectory", store);
+            try
+            {
+                using (var client = Client())
+                {
+                    var account = new NewAccountDetails { EmailId = "rita@billing.test", ProviderName = "WHMCS", PlanName = "Accounts plan",
+                        AdditionalInfoJson = "{\"UserId\":\"8\",\"ProductId\":\"3\",\"ProductInstanceId\":\"41\",\"IsJustAssociate\":\"false\"}" };
+                    var body = await Body(await client.PostAsJsonAsync("api/accounts/azurepack/createaccount", account));
+                    Assert.True(body.Contains("\"IsSuccess\":true"), body);
+                    Assert.Contains("\"SubscriptionId\":\"", body);
+                }
+                // The new cloud user: in the membership store and in WAP, with the plan's subscription.
+                Assert.Equal("rita@billing.test", System.Web.Security.Membership.GetUser("rita@billing.test").Email);
+                Assert.NotNull(await wap.GetUserAsync("rita@billing.test"));
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.SetData("DataDirectory", null);
+                System.IO.Directory.Delete(store, true);
+            }
+        }
+
+        [Fact]
         public async Task Subscriptions_UpdateRefusedWithoutLicence_DeleteRemovesIt()
         {
             const string id = "7f0c1e2a-0000-4000-8000-000000000004";
