@@ -27,26 +27,6 @@ namespace SelbeLix.Tests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_platform_templates", "selbelix", "selbelix");
 
-        static IDeploymentData RunDeployment(VConnectRepositoryFactory factory, long deploymentId)
-        {
-            var repository = new SqlOperationsRepository(factory);
-            var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
-            var service = new DeploymentService("agent-templates", repository, new VConnectOperationsProviderFactory(factory), settings, 1);
-            service.Initialize();
-            service.Start();
-            try
-            {
-                var watch = Stopwatch.StartNew();
-                while (watch.Elapsed < TimeSpan.FromSeconds(60) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error)
-                    Thread.Sleep(500);
-            }
-            finally
-            {
-                service.Stop();
-            }
-            return repository.GetDeployment(deploymentId);
-        }
-
         static OperationTemplateItem WebsitesOp(string name, JsonParameters parameters) =>
             new OperationTemplateItem { Name = name, Desc = name, Label = name, Type = OperationTemplateItemType.Code, MaxRetryAttempts = 1, Provider = VConnectCommonConstants.OperationsProviderWapWebsite, Params = parameters };
 
@@ -97,9 +77,8 @@ namespace SelbeLix.Tests
                             { target + "-PublishProfile", "<publishData><publishProfile publishMethod=\"MSDeploy\" msdeploySite=\"" + target + "\" /></publishData>" } }));
                 }
 
-                var deployment = RunDeployment(factory, deploymentId);
+                var deployment = VConnectTestDatabase.RunDeployment(factory, deploymentId);
 
-                Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
                 Assert.Equal("h1 { color: teal; }", File.ReadAllText(Path.Combine(sites, target, "css", "site.css")));
                 Assert.Equal("<h1>Shop</h1>", File.ReadAllText(Path.Combine(sites, target, "index.html")));
                 var ops = new SqlOperationsRepository(factory).GetDeploymentOperations(deploymentId).OrderBy(o => o.Order).ToList();
@@ -134,9 +113,8 @@ namespace SelbeLix.Tests
                 deploymentId = QueueDeployment(factory, "DiscoverWapWebsites",
                     WebsitesOp("DiscoverWapWebsitesOp", new JsonParameters { { "PlatformConnectionId", connectionId.ToString() }, { "DiscoveryJobId", jobId.ToString() } }));
 
-                var deployment = RunDeployment(factory, deploymentId);
+                var deployment = VConnectTestDatabase.RunDeployment(factory, deploymentId);
 
-                Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
                 Assert.Equal("Discovered: '1' Wap Websites.", new SqlOperationsRepository(factory).GetDeploymentOperations(deploymentId).Single().ResultMessage);
                 using (var repo = (VConnectDataContext)factory.Create())
                 {

@@ -59,28 +59,6 @@ namespace SelbeLix.Tests
             return AddConnection(factory, ConnectionTypeEnum.WindowsServer, "ComputerName", Server, "UserName", "administrator", "Password", "secret");
         }
 
-        // Runs the deployment with the service and provider factory the app's start uses, until it ends.
-        static IDeploymentData Run(VConnectRepositoryFactory factory, long deploymentId)
-        {
-            var repository = new SqlOperationsRepository(factory);
-            var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
-            var service = new DeploymentService("agent-disc", repository, new VConnectOperationsProviderFactory(factory), settings, 1);
-            service.Initialize();
-            service.Start();
-            try
-            {
-                var watch = Stopwatch.StartNew();
-                while (watch.Elapsed < TimeSpan.FromSeconds(60) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error) Thread.Sleep(500);
-            }
-            finally
-            {
-                service.Stop();
-            }
-            var deployment = repository.GetDeployment(deploymentId);
-            Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
-            return deployment;
-        }
-
         [Fact]
         public void DiscoveryJob_RecordsTheSqlServersDatabasesAndTheServersIISWebsites()
         {
@@ -116,7 +94,7 @@ namespace SelbeLix.Tests
                 return item;
             }).ToList();
             var deploymentId = new SqlOperationsRepository(factory).Add(new AdminOperationTemplate("admin", "Discovery job " + jobId, items).GetDeploymentData()).DeploymentId;
-            Run(factory, deploymentId);
+            VConnectTestDatabase.RunDeployment(factory, deploymentId);
 
             using (var repo = (VConnectDataContext)factory.Create())
             {
@@ -154,7 +132,7 @@ namespace SelbeLix.Tests
             {
                 deploymentId = Read<long>(client.PostAsync("test/Assessment/CreateAssessmentJob?discoveredResourceId=" + siteId, null).Result);
             }
-            Run(factory, deploymentId);
+            VConnectTestDatabase.RunDeployment(factory, deploymentId);
 
             var report = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, VConnectConstants.AssessmetStorage, siteId + ".json"));
             Assert.Contains("Binding 'net.tcp/808:*' uses the protocol 'net.tcp'", report);

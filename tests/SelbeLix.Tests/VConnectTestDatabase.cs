@@ -2,10 +2,17 @@ using System;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Migrations;
+using System.Diagnostics;
+using System.Threading;
+using SelbeLix.Infra.Operations.DeploymentService;
+using SelbeLix.Operations.Common;
+using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Common;
+using SelbeLix.WAP.VConnect.Common.Operations;
+using Xunit;
 
 namespace SelbeLix.Tests
 {
@@ -27,6 +34,28 @@ namespace SelbeLix.Tests
             // The app checks the database through SqlConnection: pooled sessions of the dropped one are let go.
             System.Data.SqlClient.SqlConnection.ClearAllPools();
             return factory;
+        }
+
+        // Runs the deployment with the service and provider factory the app's start uses, until it ends.
+        public static IDeploymentData RunDeployment(VConnectRepositoryFactory factory, long deploymentId)
+        {
+            var repository = new SqlOperationsRepository(factory);
+            var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
+            var service = new DeploymentService("agent-test", repository, new VConnectOperationsProviderFactory(factory), settings, 1);
+            service.Initialize();
+            service.Start();
+            try
+            {
+                var watch = Stopwatch.StartNew();
+                while (watch.Elapsed < TimeSpan.FromSeconds(60) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error) Thread.Sleep(500);
+            }
+            finally
+            {
+                service.Stop();
+            }
+            var deployment = repository.GetDeployment(deploymentId);
+            Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
+            return deployment;
         }
     }
 }
