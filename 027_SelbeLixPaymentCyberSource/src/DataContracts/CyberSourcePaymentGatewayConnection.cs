@@ -131,8 +131,8 @@ namespace SelbeLix.Payment.CyberSource.DataContracts
 
             // Each call protects whatever is in the property at that moment, so calling Map again
             // without new key values would protect the already protected keys a second time.
-            AccessKey = DataProtector.Protect(AccessKey, "DATA_PROTECTION_ENTROPY_PLACEHOLDER");
-            SecurityKey = DataProtector.Protect(SecurityKey, "DATA_PROTECTION_ENTROPY_PLACEHOLDER");
+            AccessKey = DataProtector.Protect(AccessKey, Impl.CyberSourcePaymentGatewayImplementorService.DecryptPurposeKey);
+            SecurityKey = DataProtector.Protect(SecurityKey, Impl.CyberSourcePaymentGatewayImplementorService.DecryptPurposeKey);
         }
     }
 }
