@@ -80,9 +80,11 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
             switch (fieldDef.FieldType)
             {
                 case Payment.Contracts.Definitions.FieldType.HTMLString:
+                case Payment.Contracts.Definitions.FieldType.Html:
                     field = new StringField { IsRawHtml = true };
                     break;
                 case Payment.Contracts.Definitions.FieldType.String:
+                case Payment.Contracts.Definitions.FieldType.Text:
                     // Sensitive string values are shown as password inputs.
                     field = new StringField { IsPassword = fieldDef.IsSensitiveData };
                     break;
@@ -110,6 +112,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
             switch (fieldDef.RenderType)
             {
                 case RenderType.Default:
+                case RenderType.Show: case RenderType.Text: case RenderType.Small: case RenderType.ReadOnly: case RenderType.NonEditable: case RenderType.MediumNonEditable:
                     break;
                 case RenderType.Hidden:
                     field.IsHidden = true;
