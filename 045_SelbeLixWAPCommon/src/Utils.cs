@@ -286,9 +286,9 @@ namespace SelbeLix.WAP.Common
         }
 
         /// <summary>
-        /// Tries Type.GetType first, then scans every file in the executing assembly's directory,
-        /// this library first. With assignableFromType set, the assignable type whose full or short
-        /// name is typeName is returned.
+        /// Tries Type.GetType first, then scans every file in the executing assembly's directory.
+        /// With assignableFromType set, typeName is used only in messages and the single assignable
+        /// type is returned.
         /// </summary>
         public static Type GetTypeFromName(string typeName, Type assignableFromType = null, string assemblyNameEndsWith = null)
             // Finds type by assignable from type (minus subset of MS types)
@@ -298,30 +298,29 @@ namespace SelbeLix.WAP.Common
 
             var excluded = new[] { "Microsoft.","System.Security.Cryptography.","System.Collections.","System.Globalization.", "System.Threading.", "System.IO.", "System.Resources.", "System.Reflection.", "System.Text.", "System.Security.", "System.Runtime.", "System.Net.", "System.Linq.", "System.Data.", "System.Configuration.", "System.Web."  };
             // CodeBase is a file URI, so it goes through Uri to get a local path.
-            var ownFile = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
-            // This library holds the parts' operations and providers: searched first, whatever its name.
-            var dddFiles = Directory.GetFiles(Path.GetDirectoryName(ownFile)).OrderBy(f => f != ownFile);
+            var binDirectory = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase)).LocalPath;
+            var dddFiles = Directory.GetFiles(binDirectory);
             foreach (var file in dddFiles)
             {
                 var fileNameWithoutExt = Path.GetFileNameWithoutExtension(file);
                 // Skips framework assemblies by file-name prefix to avoid loading them.
                 if (excluded.Any(el => fileNameWithoutExt.StartsWith(el))) continue;
                 IEnumerable<Type> t =null;
-                if (!string.IsNullOrEmpty(assemblyNameEndsWith) && file != ownFile && !Path.GetFileNameWithoutExtension(file).EndsWith(assemblyNameEndsWith,StringComparison.OrdinalIgnoreCase))
+                if (!string.IsNullOrEmpty(assemblyNameEndsWith) && !Path.GetFileNameWithoutExtension(file).EndsWith(assemblyNameEndsWith,StringComparison.OrdinalIgnoreCase))
                     continue;
                 Assembly assembly;
                 
                 try
                 {
                     // Non-assembly files in the folder fail to load and are skipped.
-                    assembly = file == ownFile ? Assembly.GetExecutingAssembly() : Assembly.LoadFrom(file);
+                    assembly = Assembly.LoadFrom(file);
                 }
                 catch (Exception )
                 {
                     continue;
                 }
                 if (assignableFromType != null)
-                    t = assembly.GetTypes().Where(el => assignableFromType.IsAssignableFrom(el) && (el.FullName == typeName || el.Name.Equals(typeName, StringComparison.OrdinalIgnoreCase)));
+                    t = assembly.GetTypes().Where(el => assignableFromType.IsAssignableFrom(el));
                 else
                     t = assembly.GetTypes().Where(el => el.FullName.Equals(typeName));
                 if (t != null)

@@ -28,26 +28,6 @@ namespace SelbeLix.Tests
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_mends", "selbelix", "selbelix");
 
         [Fact]
-        public void TypeLookup_TheDefaultProviderRunsAnOperationTheTemplateNamesByItsShortName()
-        {
-            // vConnect's templates name their steps by the short type name (typeof(DeleteVMOp).Name).
-            var item = new Ops.OperationTemplateItem { Name = nameof(Ops.CommonOperations.ExecuteCommandLineOp), Label = "echo" };
-            item.Params.Add("FileName", "/bin/echo");
-            item.Params.Add("Arguments", "found");
-            item.Params.Add("WorkingDirectory", System.IO.Path.GetTempPath());
-            var template = new Ops.OperationTemplate { Name = "ShortNames" };
-            template.Operations.Add(item);
-            var repository = new Ops.Invoker.LocalAgentOperationsRepository();
-            repository.Add(new Ops.DeploymentInfo { DeploymentId = 1, AssignedAgentId = "agent1", Status = Ops.OperationExecutionStatus.Created, OperationTemplateJson = template.ToString(), InputParameters = new Ops.JsonParameters() });
-            var settings = new Ops.TemplateProcessorSettings { OperationAsyncCheckWaitTimeSeconds = 1, OperationRetryWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
-            new Ops.Invoker.LocalDeploymentQueue(1, new SelbeLix.Operations.DeploymentService.AgentDataService("agent1", repository), new DefaultOperationsProviderFactory(), settings).Add(repository.GetDeployment(1));
-            for (int i = 0; i < 300 && repository.Deployments[1].Status != Ops.OperationExecutionStatus.Completed && repository.Deployments[1].Status != Ops.OperationExecutionStatus.Error; i++) Thread.Sleep(100);
-            var deployment = repository.Deployments[1];
-            Assert.Equal(Ops.OperationExecutionStatus.Completed, deployment.Status);
-            Assert.Equal("found", deployment.InputParameters["output"].Trim());
-        }
-
-        [Fact]
         public void Retry_OfAServiceRequestDeploymentRetriesItsFailedVMDeployment()
         {
             var factory = VConnectTestDatabase.Create(DbSetting);

@@ -66,13 +66,35 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
             if (!_opTypeCache.TryGetValue(key, out var type))
             {
                 // Templates name their operations by the short type name (typeof(DeleteVMOp).Name).
-                type = SelbeLix.Infra.Common.Utils.GetTypeFromName(operationName, typeof(IOperation));
+                type = SelbeLix.Infra.Common.Utils.GetTypeFromName(operationName, typeof(IOperation))
+                    ?? FindLoadableType(typeof(IOperation), operationName);
                 if (type != null)
                 {
                     _opTypeCache[key] = type;
                 }
             }
             return type;
+        }
+
+        /// <summary>
+        /// The concrete type of this library that is assignable to the given type and has the given
+        /// short name (ignoring case), or null.
+        /// </summary>
+        internal static Type FindLoadableType(Type assignableTo, string shortName)
+        {
+            return GetLoadableTypes().FirstOrDefault(t => !t.IsAbstract && assignableTo.IsAssignableFrom(t) && string.Equals(t.Name, shortName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static Type[] GetLoadableTypes()
+        {
+            try
+            {
+                return typeof(VConnectOperationsProvider).Assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null).ToArray();
+            }
         }
     }
 }

@@ -194,7 +194,10 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
         private IOperationsProvider HandleSpecificProvider(string providerName)
         {
             // A null result means the name could not be resolved to a provider type.
-            var providerType = Utils.GetTypeFromName(providerName, typeof(IOperationsProvider), null);
+            // Templates name the platforms' providers by their short type name (typeof(SqlServerOperationsProvider).Name);
+            // here they all lie in one library with this factory.
+            var providerType = VConnectOperationsProvider.FindLoadableType(typeof(IOperationsProvider), providerName)
+                               ?? Utils.GetTypeFromName(providerName, typeof(IOperationsProvider), null);
             if (providerType == null)
             {
                 throw new Exception($"Operations Provider '{providerName}' is not registered with vConnect. Please register this type and retry the operation.");
