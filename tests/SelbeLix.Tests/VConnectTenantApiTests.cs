@@ -29,12 +29,16 @@ namespace SelbeLix.Tests
         static IDisposable UseDatabase() => VConnectApiHost.UseDatabase(DbSetting);
 
         // A tenant's VM on a vCenter connection (the stand-in's address), created and running.
-        static int SeedVm(VConnectRepositoryFactory factory, string subscriptionId, string vmName)
+        // A tenant's subscription with one created VM on a vCenter connection (this class's own unless one is given).
+        internal static int SeedVm(VConnectRepositoryFactory factory, string subscriptionId, string vmName, PlatformConnectionData connection = null)
         {
             using (var repo = (VConnectDataContext)factory.Create())
             {
-                var connection = new PlatformConnectionData { ConnectionName = "vc-tenant", ConnectionType = ConnectionTypeEnum.VCenter, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
-                connection.SetCustomProperty("HostServerUrl", "https://127.0.0.1:18471/sdk");
+                if (connection == null)
+                {
+                    connection = new PlatformConnectionData { ConnectionName = "vc-tenant", ConnectionType = ConnectionTypeEnum.VCenter, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                    connection.SetCustomProperty("HostServerUrl", "https://127.0.0.1:18471/sdk");
+                }
                 repo.PlatformConnections.Add(connection);
                 repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = subscriptionId, SubscriptionName = "Tenant", AdminId = "tenant@example.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
                 repo.SaveChanges();

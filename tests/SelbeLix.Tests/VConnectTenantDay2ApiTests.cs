@@ -30,27 +30,11 @@ namespace SelbeLix.Tests
             var inventory = VimInventory.For(Url);
             var dc = inventory.Add(new Datacenter { Name = "DC-day2" }, null);
             inventory.Add(new VirtualMachine { Name = "app01" }, dc.VmFolder);
-            using (var repo = (VConnectDataContext)factory.Create())
-            {
-                var connection = new PlatformConnectionData { ConnectionName = "vc-day2", ConnectionType = ConnectionTypeEnum.VCenter, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
-                connection.SetCustomProperty("HostServerUrl", Url);
-                connection.SetCustomProperty("UserName", "administrator@vsphere.local");
-                connection.SetCustomProperty("Password", "secret");
-                connection.SetCustomProperty("Datacenter", "DC-day2");
-                repo.PlatformConnections.Add(connection);
-                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = subscriptionId, SubscriptionName = "Tenant", AdminId = "tenant@example.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
-                repo.SaveChanges();
-                var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true });
-                var vm = new VMConfigData
-                {
-                    SubscriptionId = subscriptionId, VMName = "app01", ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.VCenter, ComputeInstanceId = size.Id,
-                    CurrentState = ResourceConfigState.Created, DesiredState = ResourceConfigState.Created, OperationStatus = ResourceConfigOperationStatus.Succeeded,
-                    CreateTime = DateTime.UtcNow, LastConfigUpdatedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow
-                };
-                repo.VMConfigDatas.Add(vm);
-                repo.SaveChanges();
-                return vm.Id;
-            }
+            var connection = new PlatformConnectionData { ConnectionName = "vc-day2", ConnectionType = ConnectionTypeEnum.VCenter, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+            connection.SetCustomProperty("HostServerUrl", Url);
+            connection.SetCustomProperty("UserName", "administrator@vsphere.local");
+            connection.SetCustomProperty("Password", "secret");
+            return VConnectTenantApiTests.SeedVm(factory, subscriptionId, "app01", connection);
         }
 
         [Fact]
