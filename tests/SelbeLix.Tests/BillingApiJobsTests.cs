@@ -696,6 +696,8 @@ namespace SelbeLix.Tests
         // basic profile and (through the gateway's accepted profile postback) a payment profile, and an invoice.
         private static async Task<(HttpClient client, long invoiceId)> TenantWithInvoice(string userId, string token)
         {
+            // The payment services scan bin/PaymentGateways once per process: the scanned folder holds the test's plug-in too.
+            Assert.True(PaymentsTests.AcmePlugIn.Value);
             var factory = new CABillingRepoFactory(PersistenceFactoryForBillingAgent.GetDatabaseSettingFromConnectionString(ConnectionString));
             using (var db = Db())
                 if (!db.PaymentGatewayConnections.Any(c => c.Name == "CyberSource"))
