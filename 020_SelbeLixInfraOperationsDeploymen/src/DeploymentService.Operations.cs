@@ -200,6 +200,11 @@ namespace SelbeLix.Infra.Operations.DeploymentService
                     return OperationResult.GetSuccess("Skipped");
                 }
                 var executable = _opsFactory.GetOperationProvider(operation.OperationProviderName).Create(operation.OperationName, operation.InputParameters);
+                if (executable is AbstractOperation withIds)
+                {
+                    withIds.DeploymentId = operation.DeploymentId;
+                    withIds.OperationId = operation.OperationId;
+                }
                 return (poll ? executable.GetAsyncResult(operation.AsyncState) : executable.Execute()) ?? OperationResult.GetCompletedWithError("No result.");
             }
             catch (Exception ex)

@@ -53,13 +53,13 @@ namespace SelbeLix.Tests
 
         // A site of the WAP Websites cloud moved to another site: DownloadWapWebsiteOp reads the source site's publishing
         // profile from the cloud and downloads its content with Web Deploy, UploadToWebsiteOp deploys that download to the
-        // target site by the target's publishing profile.
+        // target site by the target's publishing profile. A relative TargetDir lies under the run's deployment and operation ids.
         [Fact]
         public void WapWebsites_DownloadAndUploadRunByTheDeploymentService_DeployTheSiteToTheTarget()
         {
             var factory = VConnectTestDatabase.Create(DbSetting);
             string source = "shop-" + Guid.NewGuid().ToString("N"), target = "shop2-" + Guid.NewGuid().ToString("N");
-            string sites = Path.Combine(Path.GetTempPath(), "webdeploy-sites"), work = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            string sites = Path.Combine(Path.GetTempPath(), "webdeploy-sites"), work = Guid.NewGuid().ToString("N");
             Directory.CreateDirectory(Path.Combine(sites, source, "css"));
             File.WriteAllText(Path.Combine(sites, source, "index.html"), "<h1>Shop</h1>");
             File.WriteAllText(Path.Combine(sites, source, "css", "site.css"), "h1 { color: teal; }");
@@ -83,9 +83,10 @@ namespace SelbeLix.Tests
                 Assert.Equal("<h1>Shop</h1>", File.ReadAllText(Path.Combine(sites, target, "index.html")));
                 var ops = new SqlOperationsRepository(factory).GetDeploymentOperations(deploymentId).OrderBy(o => o.Order).ToList();
                 Assert.Equal("Successfully downloaded site '" + source + "'. TotalChanges: 2. Bytes Copied: 32.", ops[0].ResultMessage);
-                Assert.Equal(work, ops[0].ResultData[source + "-DownloadDir"]);
+                var downloads = Path.Combine(Environment.CurrentDirectory, deploymentId.ToString());
+                Assert.Equal(Path.Combine(downloads, ops[0].OperationId.ToString(), work), ops[0].ResultData[source + "-DownloadDir"]);
                 Assert.Equal("Website content uploaded successfully. Total Changes: 2. Bytes Copied: 32.", ops[1].ResultMessage);
-                foreach (var dir in new[] { Path.Combine(sites, source), Path.Combine(sites, target), work }) Directory.Delete(dir, true);
+                foreach (var dir in new[] { Path.Combine(sites, source), Path.Combine(sites, target), downloads }) Directory.Delete(dir, true);
             }
         }
 
