@@ -212,7 +212,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
                                 {"rootFolderPath", vmLocation.RootFolderPath}
                             }
                             , Newtonsoft.Json.Formatting.Indented);
-                        RestoreVMHelper.SyncRestoredNewVm(repository, resultVmInfo, subscriptionId, _restoreInfo, sourceConnectionOtherDetails, vmConfigData, otherDetailsJson);
+                        RestoreVMHelper.SyncRestoredNewVm(repository, resultVmInfo, subscriptionId, _restoreInfo, sourceConnectionOtherDetails, vmConfigData, otherDetailsJson, ownerUserId);
                     }
                 }
             }
