@@ -29,8 +29,6 @@ using System.Security.Cryptography;
 using System.Text;
 using SelbeLix.Payment.CyberSource.DataContracts;
 using SelbeLix.Payment.Services;
-using SelbeLix.WAP.Billing.Api.Controllers;
-using SelbeLix.WAP.Billing.Persistence.Sql.Repositories;
 using Xunit;
 
 namespace SelbeLix.Tests
@@ -659,9 +657,12 @@ namespace SelbeLix.Tests
             }
         }
 
-        // The CyberSource payment form of an invoice, and the gateway's postback for it; the connection is stored by the
-        // admin's gateway connection service (074).
+        // The CyberSource payment form of an invoice, and the gateway's postback for it, through the billing API served as the
+        // README says (.ci/serve-billing-api: fastcgi-mono-server4 behind nginx, where the form's Razor template renders), on its
+        // own database (DefaultConnection in its Web.config).
         private const string SecretKey = "cybersource-secret-key";
+        private const string ServedApi = "http://127.0.0.1:18621/";
+        private const string ServedDb = "Data Source=127.0.0.1;Initial Catalog=SelbeLixBilling;User ID=selbelix;Password=selbelix";
 
         // The signature CyberSource computes: HMAC-SHA256 under the secret key of "name=value" of each signed field, Base64.
         private static string Sign(IDictionary<string, string> fields)
@@ -671,9 +672,10 @@ namespace SelbeLix.Tests
                 return Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(data)));
         }
 
-        // A form's fields as the API hands them on: its wizard's one step (DynamicUIHelper.ConvertToGenericWizard).
-        private static Dictionary<string, string> Fields(Payment.Contracts.Definitions.FormDefinition form) =>
-            form.ConvertToGenericWizard().Steps.Single().Fields.ToDictionary(f => f.Name, f => (string)f.Value);
+        // What the browser posts to the gateway: the inputs of the form that the API rendered into its wizard's one step.
+        private static Dictionary<string, string> Fields(string wizardJson) =>
+            System.Text.RegularExpressions.Regex.Matches((string)Newtonsoft.Json.Linq.JObject.Parse(wizardJson)["Steps"][0]["HtmlTemplate"], "<input [^>]*name=\"([^\"]*)\" value=\"([^\"]*)\"")
+                .Cast<System.Text.RegularExpressions.Match>().ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
 
         // What the gateway posts back after the form: the request's fields echoed as req_*, its own answer, all signed.
         private static Dictionary<string, string> Postback(Dictionary<string, string> form, Dictionary<string, string> answer)
@@ -692,122 +694,96 @@ namespace SelbeLix.Tests
             { "req_card_number", "xxxxxxxxxxxx1111" }, { "req_card_type", "001" }, { "req_card_expiry_date", "12-2030" }, { "req_payment_method", "card" }
         };
 
-        // Given (the gateway plug-in is put in bin/PaymentGateways by the tests' build): the admin's CyberSource connection, a tenant with a
-        // basic profile and (through the gateway's accepted profile postback) a payment profile, and an invoice.
-        private static async Task<(HttpClient client, long invoiceId)> TenantWithInvoice(string userId, string token)
+        // The admin's CyberSource connection, stored through 074's service with its keys protected as the served API protects and
+        // reads them: with the machine key of its Web.config. The test runner's app domain has none (there Mono reads no machineKey
+        // from a config, and makes new keys per process), so this runs in an app domain given that key.
+        private static void StoreCyberSourceConnection()
         {
-            // The payment services scan bin/PaymentGateways once per process: the scanned folder holds the test's plug-in too.
-            Assert.True(PaymentsTests.AcmePlugIn.Value);
-            var factory = new CABillingRepoFactory(PersistenceFactoryForBillingAgent.GetDatabaseSettingFromConnectionString(ConnectionString));
-            using (var db = Db())
-                if (!db.PaymentGatewayConnections.Any(c => c.Name == "CyberSource"))
-                    new AdminPaymentGatewayConnectionService(factory).CreatePaymentGatewayConnection(typeof(CyberSourcePaymentGatewayConnection).FullName, new Dictionary<string, string>
-                    {
-                        { "Name", "CyberSource" }, { "PaymentGatewayImplTypeName", typeof(CyberSourcePaymentGatewayConnection).FullName },
-                        { "PaymentGatewayAssemblyPath", typeof(CyberSourcePaymentGatewayConnection).Assembly.Location }, { "CreatedBy", "admin" }, { "LastUpdatedBy", "admin" },
-                        { "OrganizationId", "org-selbelix" }, { "MerchantId", "merchant-selbelix" }, { "MerchantProfileId", "PROFILE-1" },
-                        { "AccessKey", "cybersource-access-key" }, { "SecurityKey", SecretKey }, { "OneClickPayEndpointUrl", "http://127.0.0.1/pay" },
-                        { "CreateProfileEndpointUrl", "http://127.0.0.1/token/create" }, { "UpdateProfileEndpointUrl", "http://127.0.0.1/token/update" }
-                    });
-
-            long countryId, invoiceId;
-            using (var db = Db())
+            var key = System.Xml.Linq.XDocument.Load(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..",
+                "programs", "SelbeLix.WAP.Billing.Api", "Web.config")).Descendants("machineKey").Single();
+            var section = (System.Web.Configuration.MachineKeySection)System.Web.Configuration.WebConfigurationManager.GetWebApplicationSection("system.web/machineKey");
+            section.Validation = (System.Web.Configuration.MachineKeyValidation)Enum.Parse(typeof(System.Web.Configuration.MachineKeyValidation), (string)key.Attribute("validation"));
+            section.Decryption = (string)key.Attribute("decryption");
+            section.ValidationKey = (string)key.Attribute("validationKey");
+            section.DecryptionKey = (string)key.Attribute("decryptionKey");
+            // EF on the PostgreSQL replacement, as the tests set it (BillingTestDatabase).
+            System.Data.Entity.DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration());
+            var factory = new CABillingRepoFactory(PersistenceFactoryForBillingAgent.GetDatabaseSettingFromConnectionString(ServedDb));
+            new AdminPaymentGatewayConnectionService(factory).CreatePaymentGatewayConnection(typeof(CyberSourcePaymentGatewayConnection).FullName, new Dictionary<string, string>
             {
-                // The country of the billing address (this database has none).
-                if (!db.Countries.Any(c => c.Code == "US")) { db.AddCountry(new CountryData { Code = "US", Name = "United States" }); db.SaveChanges(); }
-                countryId = db.Countries.Single(c => c.Code == "US").Id;
-                var invoice = new BillingInvoiceData
+                { "Name", "CyberSource" }, { "PaymentGatewayImplTypeName", typeof(CyberSourcePaymentGatewayConnection).FullName },
+                { "PaymentGatewayAssemblyPath", typeof(CyberSourcePaymentGatewayConnection).Assembly.Location }, { "CreatedBy", "admin" }, { "LastUpdatedBy", "admin" },
+                { "OrganizationId", "org-selbelix" }, { "MerchantId", "merchant-selbelix" }, { "MerchantProfileId", "PROFILE-1" },
+                { "AccessKey", "cybersource-access-key" }, { "SecurityKey", SecretKey }, { "OneClickPayEndpointUrl", "http://127.0.0.1/pay" },
+                { "CreateProfileEndpointUrl", "http://127.0.0.1/token/create" }, { "UpdateProfileEndpointUrl", "http://127.0.0.1/token/update" }
+            });
+        }
+
+        // Given the admin's CyberSource connection, a tenant (new on each run: the database is shared with the README's API) with
+        // a basic profile and an invoice, and (through the gateway's accepted profile postback) a payment profile: the tenant's
+        // payment form is signed with the stored secret for the invoice's amount, and the gateway's postback settles the invoice.
+        [Fact]
+        public async Task ServedPaymentForm_SignedWithTheStoredSecret_AndItsPostbackSettlesTheInvoice()
+        {
+            PaymentsTests.ServeBillingApi("", 18621, 19621, "/tmp/selbelix-billing-api-cybersource");
+            try
+            {
+                using (var client = new HttpClient { BaseAddress = new Uri(ServedApi), Timeout = TimeSpan.FromMinutes(5) })
                 {
-                    SubscriptionId = "sub-" + userId, AccountUserId = userId, InvoiceStartTime = new DateTime(2026, 9, 1), InvoiceEndTime = new DateTime(2026, 10, 1),
-                    InvoiceCreatedTime = new DateTime(2026, 10, 1), ISOCurrencySymbol = "USD", CurrencySymbol = "$",
-                    LineItems = new List<BillingInvoiceLineItemData> { new BillingInvoiceLineItemData { Description = "Disk GB", Quantity = 10, UnitPrice = 0.5m, Amount = 5m } }
-                };
-                db.AddInvoiceLineItems(invoice);
-                db.SaveChanges();
-                invoiceId = db.BillingInvoices.Single(i => i.AccountUserId == userId).Id;
+                    Assert.Contains("\"IsSuccess\":true", await Body(await client.GetAsync("admin/settings/UpgradeRPDB")));
+                    var userId = "pay-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@cybersource.test";
+                    long countryId, invoiceId;
+                    using (var db = new BillingDbContext(ServedDb))
+                    {
+                        if (!db.PaymentGatewayConnections.Any(c => c.Name == "CyberSource"))
+                        {
+                            var domain = AppDomain.CreateDomain("served-api-machine-key", null, AppDomain.CurrentDomain.SetupInformation);
+                            try { domain.DoCallBack(StoreCyberSourceConnection); } finally { AppDomain.Unload(domain); }
+                        }
+                        // The country of the billing address.
+                        if (!db.Countries.Any(c => c.Code == "US")) { db.AddCountry(new CountryData { Code = "US", Name = "United States" }); db.SaveChanges(); }
+                        countryId = db.Countries.First(c => c.Code == "US").Id;
+                        var invoice = new BillingInvoiceData
+                        {
+                            SubscriptionId = "sub-" + userId, AccountUserId = userId, InvoiceStartTime = new DateTime(2026, 9, 1), InvoiceEndTime = new DateTime(2026, 10, 1),
+                            InvoiceCreatedTime = new DateTime(2026, 10, 1), ISOCurrencySymbol = "USD", CurrencySymbol = "$",
+                            LineItems = new List<BillingInvoiceLineItemData> { new BillingInvoiceLineItemData { Description = "Disk GB", Quantity = 10, UnitPrice = 0.5m, Amount = 5m } }
+                        };
+                        db.AddInvoiceLineItems(invoice);
+                        db.SaveChanges();
+                        invoiceId = db.BillingInvoices.Single(i => i.AccountUserId == userId).Id;
+                    }
+
+                    var tenant = "subscriptions/sub-" + userId + "/";
+                    await Body(await client.PostAsJsonAsync(tenant + "UserProfile/CreateUserProfile?userId=" + userId, new TenantBasicProfileIn
+                    {
+                        BillingFirstName = "Robin", BillingLastName = "Payer", BillingAddress1 = "1 Main St", BillingCity = "Springfield", BillingState = "IL",
+                        BillingPostalCode = "62701", BillingCountryId = countryId, BillingPhoneNumber = "5550100", BillingFaxNumber = "5550101", BillingEmailAddress = userId, CurrencyCode = "USD"
+                    }));
+                    var profileDefinition = await Body(await client.GetAsync(tenant + "Payments/GetPaymentProfileCreateDefinition?userId=" + userId + "&ipAddress=127.0.0.1"));
+                    var profileForm = Fields(Newtonsoft.Json.JsonConvert.DeserializeObject<TenantPaymentProfileCreateDefn>(profileDefinition).WizardJson);
+                    var created = await Body(await client.PostAsJsonAsync(tenant + "Payments/OnCreateTenantPaymentProfile",
+                        new TenantPaymentProfileCreatePostBack { UserId = userId, Params = Postback(profileForm, Accepted("7000000000000000000001")) }));
+                    Assert.True(created.Contains("\"IsSuccess\":true"), created);
+
+                    var definition = await Body(await client.GetAsync(tenant + "Payments/GetTenantPaymentDefinition?userId=" + userId + "&invoiceId=" + invoiceId + "&ipAddress=127.0.0.1"));
+                    var form = Fields(Newtonsoft.Json.JsonConvert.DeserializeObject<TenantPaymentCreateDefn>(definition).WizardJson);
+                    Assert.Equal("sale", form["transaction_type"]);
+                    Assert.Equal(invoiceId.ToString(), form["reference_number"]);
+                    Assert.Equal("5", decimal.Parse(form["amount"], System.Globalization.CultureInfo.InvariantCulture).ToString("0.##"));
+                    Assert.Equal("USD", form["currency"]);
+                    Assert.Equal("7000000000000000000001", form["payment_token"]);
+                    Assert.Equal("cybersource-access-key", form["access_key"]);
+                    Assert.Equal(Sign(form), form["signature"]);
+
+                    var answer = Accepted(form["payment_token"]);
+                    answer["auth_amount"] = form["amount"];
+                    var paid = await Body(await client.PostAsJsonAsync(tenant + "Payments/PostPayment", new TenantPaymentProfileCreatePostBack { UserId = userId, Params = Postback(form, answer) }));
+                    Assert.True(paid.Contains("\"IsSuccess\":true"), paid);
+                    using (var db = new BillingDbContext(ServedDb)) Assert.Equal(InvoicePaymentStatusEnum.Settled, db.BillingInvoices.Single(i => i.Id == invoiceId).PaymentStatus);
+                }
             }
-
-            var client = Client();
-            var tenant = "subscriptions/sub-" + userId + "/";
-            await Body(await client.PostAsJsonAsync(tenant + "UserProfile/CreateUserProfile?userId=" + userId, new TenantBasicProfileIn
-            {
-                BillingFirstName = "Robin", BillingLastName = "Payer", BillingAddress1 = "1 Main St", BillingCity = "Springfield", BillingState = "IL",
-                BillingPostalCode = "62701", BillingCountryId = countryId, BillingPhoneNumber = "5550100", BillingFaxNumber = "5550101", BillingEmailAddress = userId, CurrencyCode = "USD"
-            }));
-            // What Payments/GetPaymentProfileCreateDefinition computes before it renders the form's Razor template (which
-            // needs the ASP.NET host: in-process MVC finds no view): the gateway's profile form, its request logged.
-            var profileForm = Fields(new TenantPaymentProfileService(factory).GetTenantPaymentProfileCreateDefinition(Customer(userId), "CyberSource", ConnectionId(), "USD", "127.0.0.1"));
-            var created = await Body(await client.PostAsJsonAsync(tenant + "Payments/OnCreateTenantPaymentProfile",
-                new TenantPaymentProfileCreatePostBack { UserId = userId, Params = Postback(profileForm, Accepted(token)) }));
-            Assert.True(created.Contains("\"IsSuccess\":true"), created);
-            return (client, invoiceId);
-        }
-
-        private static long ConnectionId()
-        {
-            using (var db = Db()) return db.PaymentGatewayConnections.Single(c => c.Name == "CyberSource").Id;
-        }
-
-        private static Payment.Contracts.DataContracts.CustomerProfile Customer(string userId)
-        {
-            using (var db = Db()) return PaymentsControllerHelper.MapToCustomerProfile(db.GetTenantProfileByUserId(userId));
-        }
-
-        // What Payments/GetTenantPaymentDefinition computes before it renders the form (PaymentsControllerHelper): the
-        // CyberSource sale form of the invoice for the tenant's payment profile, its request logged.
-        private static Dictionary<string, string> PaymentForm(string userId, long invoiceId)
-        {
-            var factory = new CABillingRepoFactory(PersistenceFactoryForBillingAgent.GetDatabaseSettingFromConnectionString(ConnectionString));
-            using (var db = Db())
-            {
-                var invoice = InvoiceMapper.MapToCustomerInvoice(new BillingInvoicesRepository(db).GetBillingInvoice(invoiceId));
-                var profileId = db.GetTenantPaymentProfileByBasicProfileId(db.GetTenantProfileByUserId(userId).Id).Id;
-                return Fields(new TenantPaymentService(factory, factory).GetTenantPaymentDefinition(invoice, Customer(userId), "CyberSource", ConnectionId(), profileId,
-                    "<PAYMENT_TOKEN_PLACEHOLDER>", "127.0.0.1", userId, "Tenant"));
-            }
-        }
-
-        [Fact]
-        public async Task PaymentForm_SignedWithTheStoredSecret_ForTheInvoicesAmount()
-        {
-            // The forms' locale is the server culture's language, which CyberSource requires (the test host runs invariant).
-            var culture = System.Globalization.CultureInfo.CurrentCulture;
-            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
-            var (client, invoiceId) = await TenantWithInvoice("form@cybersource.test", "7000000000000000000001");
-            using (client)
-            try
-            {
-                var form = PaymentForm("form@cybersource.test", invoiceId);
-                Assert.Equal("sale", form["transaction_type"]);
-                Assert.Equal(invoiceId.ToString(), form["reference_number"]);
-                Assert.Equal("5", decimal.Parse(form["amount"], System.Globalization.CultureInfo.InvariantCulture).ToString("0.##"));
-                Assert.Equal("USD", form["currency"]);
-                Assert.Equal("7000000000000000000001", form["payment_token"]);
-                Assert.Equal("cybersource-access-key", form["access_key"]);
-                Assert.Equal(Sign(form), form["signature"]);
-            }
-            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
-        }
-
-        [Fact]
-        public async Task Postback_AcceptedSaleWithAValidSignature_SettlesTheInvoice()
-        {
-            // The forms' locale is the server culture's language, which CyberSource requires (the test host runs invariant).
-            var culture = System.Globalization.CultureInfo.CurrentCulture;
-            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
-            var (client, invoiceId) = await TenantWithInvoice("paid@cybersource.test", "7000000000000000000002");
-            using (client)
-            try
-            {
-                var form = PaymentForm("paid@cybersource.test", invoiceId);
-                var answer = Accepted(form["payment_token"]);
-                answer["auth_amount"] = form["amount"];
-                var paid = await Body(await client.PostAsJsonAsync("subscriptions/sub-paid@cybersource.test/Payments/PostPayment",
-                    new TenantPaymentProfileCreatePostBack { UserId = "paid@cybersource.test", Params = Postback(form, answer) }));
-                Assert.True(paid.Contains("\"IsSuccess\":true"), paid);
-                using (var db = Db()) Assert.Equal(InvoicePaymentStatusEnum.Settled, db.BillingInvoices.Single(i => i.Id == invoiceId).PaymentStatus);
-            }
-            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+            finally { PaymentsTests.ServeBillingApi("stop", 18621, 19621, "/tmp/selbelix-billing-api-cybersource"); }
         }
         [Fact]
         public async Task Subscriptions_UpdateRefusedWithoutLicence_DeleteRemovesIt()

@@ -79,28 +79,30 @@ namespace SelbeLix.Tests
         [Fact]
         public void ServedBillingApi_OffersTheCyberSourceGatewayFromItsPlugInFolder()
         {
-            var root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
-            Action<string> serve = stop =>
-            {
-                var start = new System.Diagnostics.ProcessStartInfo("bash", ".ci/serve-billing-api " + stop) { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true };
-                start.EnvironmentVariables["NO_BUILD"] = "1";
-                start.EnvironmentVariables["PORT"] = "18481";
-                start.EnvironmentVariables["FCGI_PORT"] = "19481";
-                start.EnvironmentVariables["RUN_DIR"] = "/tmp/selbelix-billing-api-payments";
-                using (var process = System.Diagnostics.Process.Start(start))
-                {
-                    var output = process.StandardOutput.ReadToEnd();
-                    Assert.True(process.WaitForExit(300000) && process.ExitCode == 0, output);
-                }
-            };
-            serve("");
+            ServeBillingApi("", 18481, 19481, "/tmp/selbelix-billing-api-payments");
             try
             {
                 using (var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromMinutes(2) })
                     Assert.Contains("{\"DisplayName\":\"CyberSource\",\"Value\":\"SelbeLix.Payment.CyberSource.DataContracts.CyberSourceTenantPaymentProfile\"}",
                         client.GetStringAsync("http://127.0.0.1:18481/subscriptions/sub-pay/Payments/GetSupportedGateways?userId=tess@example.test").Result);
             }
-            finally { serve("stop"); }
+            finally { ServeBillingApi("stop", 18481, 19481, "/tmp/selbelix-billing-api-payments"); }
+        }
+
+        // Starts (or with "stop" stops) the served billing API on the given ports, from this worktree's built app.
+        internal static void ServeBillingApi(string stop, int port, int fcgiPort, string runDir)
+        {
+            var root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
+            var start = new System.Diagnostics.ProcessStartInfo("bash", ".ci/serve-billing-api " + stop) { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true };
+            start.EnvironmentVariables["NO_BUILD"] = "1";
+            start.EnvironmentVariables["PORT"] = port.ToString();
+            start.EnvironmentVariables["FCGI_PORT"] = fcgiPort.ToString();
+            start.EnvironmentVariables["RUN_DIR"] = runDir;
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(300000) && process.ExitCode == 0, output);
+            }
         }
     }
 }

@@ -25,10 +25,11 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
             {
                 var routeData = new RouteData();
                 routeData.Values.Add("controller", controllerName);
-                // MVC view lookup needs a controller context, so a stub HTTP context for localhost
-                // with no output stream is built around a do-nothing controller.
+                // MVC view lookup needs a controller context: the request's own HTTP context (Mono's
+                // HttpRequest without one fails when Razor asks IsLocal), else a stub one for localhost
+                // with no output stream, around a do-nothing controller.
                 var fakeControllerContext = new ControllerContext(
-                    new HttpContextWrapper(
+                    new HttpContextWrapper(HttpContext.Current ??
                         new HttpContext(
                             new HttpRequest(null, "http://localhost", null),
                             new HttpResponse(null))), routeData, new FakeController());
