@@ -120,8 +120,8 @@ namespace SelbeLix.WAP.VConnect.Operations
         {
             ISubscriptionData sub = context.GetSubscriptionData(SubscriptionId);
             var allVariableAssets = context.GetAssets(AssetType.Variable, AssetScopeType.Connection);
-            var scriptAssets = context.GetAssets(AssetType.Script, AssetScopeType.Connection);
-            var credentialAssets = context.GetAssets(AssetType.PsCredential, AssetScopeType.Connection);
+            var scriptAssets = context.GetAssets(AssetType.PowerShellScript, AssetScopeType.Connection);
+            var credentialAssets = context.GetAssets(AssetType.PowerShellCredential, AssetScopeType.Connection);
             IAdditionalConfigSettings settings = context.GetAdditionalSettings();
             IConnectionData connectionData = context.GetPlatformConnection(PlatformConnectionId);
             var res = ExecuteTask(settings, isCallbackExecution, asyncState, sub, allVariableAssets, scriptAssets, credentialAssets, connectionData);
@@ -155,7 +155,7 @@ namespace SelbeLix.WAP.VConnect.Operations
                 if (psHostContext.PsDataStreams == null) psHostContext.PsDataStreams = new List<PSDataStreams>();
                 // Any error record written to the host throws, ending the run through the catch in
                 // ExecuteInternal.
-                psHostContext.OnErrorDataAddedEvent += (record) => {throw new Exception("Error on host trace:" + record.Message);};
+                psHostContext.OnErrorDataAddedEvent += (sender, e) => {throw new Exception("Error on host trace:" + e.NewRecords[0]);};
                 psHostContext.OutputCollection = new PSDataCollection<PSObject>();
                 psHostContext.OutputCollection.DataAdded += (sender, eventArgs) => 
                     {
@@ -170,7 +170,7 @@ namespace SelbeLix.WAP.VConnect.Operations
                 {
                     res.HostOutput = lhui.Output;
                     //attach sorted records
-                    res.HostOutputRecords = lhui.Records.OrderBy(x=>x.TimeStamp).ToList();
+                    res.HostOutputRecords = lhui.Records.OrderBy(x=>x.Timestamp).ToList();
                     var scriptResult = res.Result as ScriptResult;
                     if (scriptResult != null)
                     {
@@ -199,7 +199,7 @@ namespace SelbeLix.WAP.VConnect.Operations
             {
                 if (!allParams.Values.Exists(pv => pv.Name == varAssetData.Name))
                 {
-                    string rawValue = varAssetData.IsSettingsEncrypted ? DataProtector.Unprotect(varAssetData.SettingsJson, ConfigSettingsConstants.PROTECTION_PURPOSE_FOR_CONFIG) : varAssetData.SettingsJson;
+                    string rawValue = varAssetData.IsSettingsEncrypted ? DataProtector.Unprotect(varAssetData.SettingsJson, DataProtector.MachineKeyDataProtectionPurpose) : varAssetData.SettingsJson;
                     // Encrypted variables and those whose names contain the marker strings go into
                     // the object dictionary. Int32 and Boolean are parsed and throw on bad text,
                     // and a subtype outside Int32, Boolean and String is dropped.
@@ -223,7 +223,7 @@ namespace SelbeLix.WAP.VConnect.Operations
                     }
                     else
                     {
-                        allParams.Values.Add(new ParamVal { Name = varAssetData.Name, Type = varAssetData.SubType, Value = rawValue });
+                        allParams.Values.Add(new WAP.Common.ParamVal { Name = varAssetData.Name, Type = varAssetData.SubType, Value = rawValue });
                     }
                 }
 
@@ -259,7 +259,7 @@ namespace SelbeLix.WAP.VConnect.Operations
                 {
                     string script = containedScriptAsset.IsSettingsEncrypted
                         ? DataProtector.Unprotect(containedScriptAsset.SettingsJson,
-                            ConfigSettingsConstants.PROTECTION_PURPOSE_FOR_CONFIG)
+                            DataProtector.MachineKeyDataProtectionPurpose)
                         : containedScriptAsset.SettingsJson;
                     scriptFileAssets.Add(containedScriptAsset.Name, script);
                 }
@@ -273,7 +273,7 @@ namespace SelbeLix.WAP.VConnect.Operations
                 {
                     var c = JsonConvert.DeserializeObject<PsCredentialSettings>(credentialAssetData.IsSettingsEncrypted
                         ? DataProtector.Unprotect(credentialAssetData.SettingsJson,
-                            ConfigSettingsConstants.PROTECTION_PURPOSE_FOR_CONFIG)
+                            DataProtector.MachineKeyDataProtectionPurpose)
                         : credentialAssetData.SettingsJson);
                     SecureString pwSecureString = new SecureString();
                     if (!string.IsNullOrEmpty(c.Password))

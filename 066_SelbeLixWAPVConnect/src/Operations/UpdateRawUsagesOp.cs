@@ -90,7 +90,7 @@ namespace SelbeLix.WAP.VConnect.Operations
                 using (var repository = this.RepositoryFactory.Create())
                 {
                     IVMConfigData data = repository.GetVMConfig(SubscriptionId, VMConfigDataId);
-                    RawUsageHelper.UpdateRawUsageForDiskOperations(repository, data, CustomCommandId, CommandParams);
+                    RawUsageHelper.UpdateRawUsageForDiskOperations((DataContracts.IVConnectRepository)repository, data, CustomCommandId, CommandParams);
                 }
                 return OperationResult.GetSuccess("UpdateRawUsage success", null);
             }

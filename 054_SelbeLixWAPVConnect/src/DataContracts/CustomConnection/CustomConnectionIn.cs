@@ -18,8 +18,8 @@ namespace SelbeLix.WAP.VConnect.DataContracts.CustomConnection
         }
         public CustomConnectionIn(Public.Contracts.Provider.IConnectionData data) : this()
         {
-            Operations.Common.DataMapper.Map(data, this);
-            Operations.Common.DataMapper.FillProperties(this, data.GetCustomProperties(data.IsEncrypted, "PlatformConnectionsProtectKey"));
+            SelbeLix.Operations.Common.DataMapper.Map(data, this);
+            SelbeLix.Operations.Common.DataMapper.FillProperties(this, data.GetCustomProperties(data.IsEncrypted, "PlatformConnectionsProtectKey"));
 
         }
     }
@@ -42,9 +42,9 @@ namespace SelbeLix.WAP.VConnect.DataContracts.CustomConnection
         }
         public CustomConnectionOut(Public.Contracts.Provider.IConnectionData data) : this()
         {
-            Operations.Common.DataMapper.Map(data, this);
+            SelbeLix.Operations.Common.DataMapper.Map(data, this);
             var customProperties = data.GetCustomProperties(data.IsEncrypted, "PlatformConnectionsProtectKey");
-            Operations.Common.DataMapper.FillProperties(this, customProperties);
+            SelbeLix.Operations.Common.DataMapper.FillProperties(this, customProperties);
             List<WAP.Common.ParamVal> paramList = new List<WAP.Common.ParamVal>();
 
             foreach(var param in this.Parameters)

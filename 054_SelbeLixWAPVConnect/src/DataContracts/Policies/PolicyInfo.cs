@@ -19,7 +19,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Policies
         }
         public PolicyInfo(IConnectionPolicyData data) : this()
         {
-            Operations.Common.DataMapper.Map(data, this);
+            SelbeLix.Operations.Common.DataMapper.Map(data, this);
             ScheduleInfo = JsonConvert.DeserializeObject<PolicyScheduleInfo>(data.ScheduleJson);
         }
     }

@@ -77,12 +77,12 @@ namespace SelbeLix.WAP.VConnect.DataContracts.TemplateDetails
         }
         public StoredTemplateDetails(TemplateDetails details)
         {
-            Operations.Common.DataMapper.Map(details, this);
+            SelbeLix.Operations.Common.DataMapper.Map(details, this);
             this.LastSyncDateTime = DateTimeOffset.UtcNow;
         }
         public StoredTemplateDetails(IStoredTemplateDetails details)
         {
-            Operations.Common.DataMapper.Map(details, this);
+            SelbeLix.Operations.Common.DataMapper.Map(details, this);
         }
     }
     public class TemplateDetails : ITemplateDetails
