@@ -22,7 +22,7 @@ namespace SelbeLix.Operations.Common
             VMName = vmName;
             VMConfigId = vmConfigId;
             CustomCommandId = customCommandId;
-            ParamsValues = paramsValues;
+            CommandParams = paramsValues;
             IsSecureParamsEncrypted = isSecureParamsEncrypted;
             Name = GetType().FullName;
             Operations.AddRange(operations);
@@ -36,7 +36,7 @@ namespace SelbeLix.Operations.Common
         public string VMName { get; set; }
         public int VMConfigId { get; set; }
         public int CustomCommandId { get; set; }
-        public ParameterValues ParamsValues { get; set; }
+        public ParameterValues CommandParams { get; set; }
         public bool IsSecureParamsEncrypted { get; set; }
 
         public override IDeploymentData GetDeploymentData()

@@ -237,7 +237,7 @@ namespace SelbeLix.WAP.VConnect.Operations
                 {
                     if (p.Type == "SecureString")
                     {
-                        if (!string.IsNullOrEmpty(p.Value) && IsSecureParamsEncrypted) p.Value = DataProtector.Unprotect(p.Value, "ViazureAutomation.CustomScriptAsset");
+                        if (!string.IsNullOrEmpty(p.Value) && IsSecureParamsEncrypted) p.Value = DataProtector.Unprotect(p.Value, VConnectConstants.ProtectPurpose.ResourceCommandsProtectKey);
                         // A duplicate name already added from a variable asset makes this Add
                         // throw.
                         scrappingAttrParams.Add(p.Name, p.Value);

@@ -8,7 +8,7 @@ using System;
 namespace SelbeLix.WAP.VConnect.Operations
 {
     /// <summary>
-    /// Runs after a VM's disk snapshots are created. Execute uses SubscriptionId, VMConfigDataId,
+    /// Runs after a VM's disk snapshots are created. Execute uses SubscriptionId, VMConfigId,
     /// CustomCommandId and CommandParams.
     /// </summary>
     public class UpdateRawUsagesOp : VConnectOperation
@@ -55,7 +55,7 @@ namespace SelbeLix.WAP.VConnect.Operations
 
         private int vmConfigDataId;
 
-        public int VMConfigDataId
+        public int VMConfigId
         {
             get { return vmConfigDataId; }
             set { vmConfigDataId = value; }
@@ -89,7 +89,7 @@ namespace SelbeLix.WAP.VConnect.Operations
                 // when this block ends, even if either call throws.
                 using (var repository = this.RepositoryFactory.Create())
                 {
-                    IVMConfigData data = repository.GetVMConfig(SubscriptionId, VMConfigDataId);
+                    IVMConfigData data = repository.GetVMConfig(SubscriptionId, VMConfigId);
                     RawUsageHelper.UpdateRawUsageForDiskOperations((DataContracts.IVConnectRepository)repository, data, CustomCommandId, CommandParams);
                 }
                 return OperationResult.GetSuccess("UpdateRawUsage success", null);
