@@ -36,8 +36,8 @@ namespace SelbeLix.Tests
             return factory;
         }
 
-        // Runs the deployment with the service and provider factory the app's start uses, until it ends.
-        public static IDeploymentData RunDeployment(VConnectRepositoryFactory factory, long deploymentId)
+        // Runs the deployment with the service and provider factory the app's start uses, until it ends (as expected).
+        public static IDeploymentData RunDeployment(VConnectRepositoryFactory factory, long deploymentId, DeploymentStatus expected = DeploymentStatus.Completed)
         {
             var repository = new SqlOperationsRepository(factory);
             var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
@@ -54,7 +54,7 @@ namespace SelbeLix.Tests
                 service.Stop();
             }
             var deployment = repository.GetDeployment(deploymentId);
-            Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
+            Assert.True(deployment.Status == expected, deployment.Message + deployment.Exception);
             return deployment;
         }
     }
