@@ -133,7 +133,14 @@ namespace Microsoft.Azure.Management.Compute
 
         public Task<VirtualMachine> GetAsync(string resourceGroupName, string vmName, InstanceViewTypes? expand = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            lock (S) return Task.FromResult(Read(ArmStore.Find(S, resourceGroupName, Type, vmName), expand == InstanceViewTypes.InstanceView));
+            lock (S)
+            {
+                try { return Task.FromResult(Read(ArmStore.Find(S, resourceGroupName, Type, vmName), expand == InstanceViewTypes.InstanceView)); }
+                catch (Hyak.Common.CloudException e) // this client's error is the AutoRest one
+                {
+                    throw new CloudException(e.Message) { Response = new HttpResponseMessageWrapper(new HttpResponseMessage(e.Response.StatusCode), null) };
+                }
+            }
         }
 
         public Task<IPage<VirtualMachine>> ListAsync(string resourceGroupName, CancellationToken cancellationToken = default(CancellationToken)) => List(resourceGroupName);

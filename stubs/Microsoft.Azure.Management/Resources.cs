@@ -362,7 +362,7 @@ namespace Microsoft.Azure.Management.Resources
             });
     }
 
-    /// <summary>Reads an ARM template: its resources (names and types with parameter and variable references resolved) and outputs.</summary>
+    /// <summary>Reads an ARM template: its resources (parameter, variable and resourceId references resolved) and outputs.</summary>
     internal static class TemplateDeployer
     {
         public static ResourceManagementErrorWithDetails Check(DeploymentProperties properties)
@@ -378,6 +378,14 @@ namespace Microsoft.Azure.Management.Resources
             {
                 return new ResourceManagementErrorWithDetails { Code = "InvalidTemplate", Message = "The template or its parameters are not valid JSON: " + ex.Message };
             }
+        }
+
+        /// <summary>Replaces every string value of the token that is an expression the resolver knows.</summary>
+        private static JToken ResolveAll(JToken token, Func<JToken, JToken> resolve)
+        {
+            foreach (var value in token.SelectTokens("..*").OfType<JValue>().Where(v => v.Type == JTokenType.String).ToList())
+                value.Replace(resolve(value).DeepClone());
+            return token;
         }
 
         public static DeploymentExtended Deploy(ArmSubscription subscription, ResourceGroupExtended group, string name, DeploymentProperties properties, out List<DeploymentOperation> operations)
@@ -398,6 +406,8 @@ namespace Microsoft.Azure.Management.Resources
             {
                 var text = token?.Type == JTokenType.String ? (string)token : null;
                 if (text == null || !text.StartsWith("[") || !text.EndsWith("]")) return token;
+                var id = System.Text.RegularExpressions.Regex.Match(text, @"^\[resourceId\('([^']+)',\s*'([^']+)'\)\]$");
+                if (id.Success) return group.Id + "/providers/" + id.Groups[1].Value + "/" + id.Groups[2].Value;
                 var m = System.Text.RegularExpressions.Regex.Match(text, @"^\[(parameters|variables)\('([^']+)'\)\]$");
                 if (!m.Success) return token;
                 return m.Groups[1].Value == "parameters"
@@ -419,7 +429,7 @@ namespace Microsoft.Azure.Management.Resources
                     Type = type,
                     Location = (string)resolve(resource["location"]) ?? group.Location,
                     Tags = tags,
-                    Properties = resource["properties"]?.ToString(Newtonsoft.Json.Formatting.None),
+                    Properties = resource["properties"] == null ? null : ResolveAll(resource["properties"].DeepClone(), resolve).ToString(Newtonsoft.Json.Formatting.None),
                     ProvisioningState = "Succeeded",
                 };
                 subscription.Resources.RemoveAll(r => r.Resource.Id == created.Id);
