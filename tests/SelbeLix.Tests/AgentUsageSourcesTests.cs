@@ -181,6 +181,68 @@ namespace SelbeLix.Tests
             }
         }
 
+        // A customer of the partner application in the Partner Center stand-in, its Azure subscription (ordered)
+        // and an hour of the subscription's Azure usage, starting at start; returns the customer's and subscription's ids.
+        internal static string[] CspSubscriptionWithUsage(string appId, string domain, DateTime start)
+        {
+            var partner = Microsoft.Store.PartnerCenter.PartnerService.Instance.CreatePartnerOperations(
+                Microsoft.Store.PartnerCenter.Extensions.PartnerCredentials.Instance.GenerateByApplicationCredentials(appId, "secret", "partner." + domain));
+            var customer = partner.Customers.CreateAsync(new Microsoft.Store.PartnerCenter.Models.Customers.Customer
+            {
+                CompanyProfile = new Microsoft.Store.PartnerCenter.Models.Customers.CustomerCompanyProfile { Domain = domain }
+            }).Result;
+            var order = partner.Customers[customer.Id].Orders.CreateAsync(new Microsoft.Store.PartnerCenter.Models.Orders.Order
+            {
+                LineItems = new[] { new Microsoft.Store.PartnerCenter.Models.Orders.OrderLineItem { OfferId = "azure-plan", FriendlyName = "Azure", Quantity = 1 } }
+            }).Result;
+            var subscriptionId = order.LineItems.Single().SubscriptionId;
+            Microsoft.Store.PartnerCenter.PartnerAccount.For(appId).AddUtilization(customer.Id, subscriptionId, new Microsoft.Store.PartnerCenter.Models.Utilizations.AzureUtilizationRecord
+            {
+                UsageStartTime = start, UsageEndTime = start.AddHours(1), Quantity = 1.5m, Unit = "Hours",
+                Resource = new Microsoft.Store.PartnerCenter.Models.Utilizations.AzureResource { Id = "meter-vm-a1", Name = "A1 VM", Category = "Virtual Machines", Region = "US West" },
+                InstanceData = new Microsoft.Store.PartnerCenter.Models.Utilizations.AzureInstanceData
+                {
+                    ResourceUri = new Uri("http://127.0.0.1/subscriptions/" + subscriptionId + "/vm-a1"), Location = "westus", Tags = new Dictionary<string, string> { { "Env", "test" } }
+                }
+            });
+            return new[] { customer.Id, subscriptionId };
+        }
+
+        // The CSP usage job as the agent builds it from the database's settings (its CspUsageRecordProcessor
+        // group naming the customer and subscription), reading the subscription's Azure utilization from the
+        // Partner Center stand-in after signing in through the ADAL stand-in.
+        [Fact]
+        public void CspUsage_AzureUtilizationOfTheCustomersSubscriptionBecomesRawUsage()
+        {
+            var appId = Guid.NewGuid().ToString();
+            // The job's first window is the first hour of the day NumberOfDaysOfUsage days back.
+            var start = DateTime.UtcNow.Date.AddDays(-1);
+            var ids = CspSubscriptionWithUsage(appId, "cspusage.agent.test", start);
+            var subscriptionId = ids[1];
+            using (var db = new BillingDbContext(ConnectionString))
+                foreach (var setting in new Dictionary<string, string> { { "Enabled", "true" }, { "CustomerId", ids[0] }, { "AzureSubscriptionId", subscriptionId },
+                    { "AadAppId", appId }, { "AadUsername", "agent@partner.agent.test" }, { "AadPassword", "secret" }, { "NumberOfDaysOfUsage", "1" } })
+                    db.AddOrUpdateAppSetting(new AppSettingInfo { Group = "CspUsageRecordProcessor", Key = setting.Key, Value = setting.Value, LastUpdatedTime = DateTime.UtcNow });
+
+            CspUsageRecordProcessorSettings settings;
+            using (var repo = repoFactory.Create()) settings = new CspUsageRecordProcessorSettings(new SettingsReader(repo.GetAppSettings()));
+            // The timings, as the agent's exe config gives them.
+            settings.ReadBatchSize = "100"; settings.PollingIntervalSeconds = "60"; settings.ErrorBackoffIntervalSeconds = "1"; settings.IsMasterExpirationInSeconds = "60";
+            var processor = new UsageAggregatorInitHelpers("test|1", new StateManager(repoFactory), null, repoFactory).CreateCspUsageProcessor(settings, new CoreSettings(reader), dontStart: true);
+
+            Assert.True(processor.DoProcessing().Result);
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var raw = db.RawUsageRecords.Single(r => r.SubscriptionId == subscriptionId);
+                Assert.Equal("selbelix-csp", raw.ProviderName);
+                Assert.Equal("CSPUsage", raw.UsageSourceString);
+                Assert.Equal(start, raw.StartTime);
+                Assert.Equal("1.5", raw.Resources["METER-VM-A1"]);
+                Assert.Equal("test", raw.Properties["tag_env"]);
+            }
+        }
+
         // Serves one JSON answer per request on 127.0.0.1 (chosen by the request), until disposed.
         private sealed class Answers : IDisposable
         {

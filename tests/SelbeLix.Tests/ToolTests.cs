@@ -349,5 +349,24 @@ namespace SelbeLix.Tests
 			Assert.Contains("tool-test-key", lines[1]);
 			Assert.Contains("selbelix-Aws", lines[1]);
 		}
+
+		// The Partner Center stand-in's accounts live in this process: through ToolUtil.Main, as for Athena.
+		[Fact]
+		public void GetCspAzureUsageData_WritesCsvOfTheSubscriptionsAzureUtilization()
+		{
+			var appId = Guid.NewGuid().ToString();
+			var ids = AgentUsageSourcesTests.CspSubscriptionWithUsage(appId, "cspusage.tool.test", DateTime.UtcNow.Date.AddDays(-1).AddHours(3));
+
+			var output = Run(new CspAzureUsageCommands(), "", "GetCspAzureUsageData", "/CustomerId:" + ids[0], "/AzureSubscriptionId:" + ids[1], "/AadAppId:" + appId,
+				"/AadUsername:tool@partner.tool.test", "/AadPassword:secret", "/ResourceUrl:https://api.partnercenter.microsoft.com", "/TenantAuthority:https://login.windows.net",
+				"/CommonDomain:common", "/NumberOfDaysOfUsage:1", "/NumberOfHoursOfNoUsage:24");
+
+			Assert.Contains("Actual Usage Records: 1", output);
+			Assert.Contains("1 records written for Customer id " + ids[0], output);
+			var lines = File.ReadAllLines(Path.Combine(directory, "RawUsageRecords.csv"));
+			Assert.Equal(2, lines.Length);
+			Assert.Contains(ids[1], lines[1]);
+			Assert.Contains("selbelix-csp", lines[1]);
+		}
 	}
 }
