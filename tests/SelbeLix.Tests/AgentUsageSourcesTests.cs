@@ -33,7 +33,7 @@ namespace SelbeLix.Tests
     // The agent's usage jobs (043) that read other hosts, each run once against its stand-in: WAP's
     // usage service, Commvault answers served on 127.0.0.1, AWS Athena, the WAP admin API (subscription
     // expiry, low credit), WHMCS answers served on 127.0.0.1, the vConnect API's usage route on 127.0.0.1,
-    // an FTP server on 127.0.0.1 (the invoice push).
+    // an FTP server on 127.0.0.1 (the invoice push), Partner Center (CSP usage).
     public class AgentUsageSourcesTests : IClassFixture<AgentUsageSourcesTests.MigratedBillingDatabase>
     {
         private const string DbName = "selbelix_test_agentsources";

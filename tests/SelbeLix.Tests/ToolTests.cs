@@ -14,9 +14,9 @@ namespace SelbeLix.Tests
 {
 	/// <summary>
 	/// The billing tool's jobs that run here (database, local files, Commvault usage from answers
-	/// served on 127.0.0.1, AWS usage through the Athena stand-in), run from the built exe with mono
-	/// (the Athena stand-in's rows live in this process: through ToolUtil.Main) in a scratch
-	/// directory with their console input given.
+	/// served on 127.0.0.1, AWS usage through the Athena stand-in, CSP usage through the Partner Center
+	/// stand-in), run from the built exe with mono (the Athena and Partner Center stand-ins' data live in
+	/// this process: through ToolUtil.Main) in a scratch directory with their console input given.
 	/// </summary>
 	public class ToolTests : IDisposable
 	{
@@ -350,7 +350,6 @@ namespace SelbeLix.Tests
 			Assert.Contains("selbelix-Aws", lines[1]);
 		}
 
-		// The Partner Center stand-in's accounts live in this process: through ToolUtil.Main, as for Athena.
 		[Fact]
 		public void GetCspAzureUsageData_WritesCsvOfTheSubscriptionsAzureUtilization()
 		{
