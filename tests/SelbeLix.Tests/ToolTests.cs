@@ -14,9 +14,9 @@ namespace SelbeLix.Tests
 {
 	/// <summary>
 	/// The billing tool's jobs that run here (database, local files, Commvault usage from answers
-	/// served on 127.0.0.1, AWS usage through the Athena stand-in), run from the built exe with mono
-	/// (the Athena stand-in's rows live in this process: through ToolUtil.Main) in a scratch
-	/// directory with their console input given.
+	/// served on 127.0.0.1, AWS usage through the Athena stand-in, CSP usage through the Partner Center
+	/// stand-in), run from the built exe with mono (the Athena and Partner Center stand-ins' data live in
+	/// this process: through ToolUtil.Main) in a scratch directory with their console input given.
 	/// </summary>
 	public class ToolTests : IDisposable
 	{
@@ -348,6 +348,24 @@ namespace SelbeLix.Tests
 			Assert.Equal(2, lines.Length);
 			Assert.Contains("tool-test-key", lines[1]);
 			Assert.Contains("selbelix-Aws", lines[1]);
+		}
+
+		[Fact]
+		public void GetCspAzureUsageData_WritesCsvOfTheSubscriptionsAzureUtilization()
+		{
+			var appId = Guid.NewGuid().ToString();
+			var ids = AgentUsageSourcesTests.CspSubscriptionWithUsage(appId, "cspusage.tool.test", DateTime.UtcNow.Date.AddDays(-1).AddHours(3));
+
+			var output = Run(new CspAzureUsageCommands(), "", "GetCspAzureUsageData", "/CustomerId:" + ids[0], "/AzureSubscriptionId:" + ids[1], "/AadAppId:" + appId,
+				"/AadUsername:tool@partner.tool.test", "/AadPassword:secret", "/ResourceUrl:https://api.partnercenter.microsoft.com", "/TenantAuthority:https://login.windows.net",
+				"/CommonDomain:common", "/NumberOfDaysOfUsage:1", "/NumberOfHoursOfNoUsage:24");
+
+			Assert.Contains("Actual Usage Records: 1", output);
+			Assert.Contains("1 records written for Customer id " + ids[0], output);
+			var lines = File.ReadAllLines(Path.Combine(directory, "RawUsageRecords.csv"));
+			Assert.Equal(2, lines.Length);
+			Assert.Contains(ids[1], lines[1]);
+			Assert.Contains("selbelix-csp", lines[1]);
 		}
 	}
 }
