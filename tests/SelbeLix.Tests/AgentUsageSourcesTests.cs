@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.WindowsAzure.Server.AdminManagement;
 using Microsoft.WindowsAzure.Server.Management;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using AzureResourceManager;
 using SelbeLix.AzureStack.Billing.RP.Web.Common;
 using SelbeLix.Billing.Contracts;
 using SelbeLix.Billing.WAP.Services;
@@ -20,6 +24,8 @@ using SelbeLix.WAP.Billing.Persistence.Sql.Data;
 using SelbeLix.WAP.Billing.UsageAggregator;
 using SelbeLix.WAP.Billing.UsageAggregator.Processors;
 using SelbeLix.WAP.Billing.UsageAggregator.Processors.AWS;
+using SelbeLix.WAP.Billing.UsageAggregator.Processors.Azure;
+using SelbeLix.WAP.Billing.UsageAggregator.Processors.AzureStack;
 using SelbeLix.WAP.Billing.UsageAggregator.Processors.Commvault;
 using SelbeLix.WAP.Billing.UsageAggregator.RawUsage;
 using SelbeLix.WAP.Billing.UsageAggregator.Settings;
@@ -31,7 +37,8 @@ using Xunit;
 namespace SelbeLix.Tests
 {
     // The agent's usage jobs (043) that read other hosts, each run once against its stand-in: WAP's
-    // usage service, Commvault answers served on 127.0.0.1, AWS Athena, the WAP admin API (subscription
+    // usage service, Commvault answers served on 127.0.0.1, AWS Athena, Azure and Azure Stack usage from the
+    // ARM usage stand-in on 127.0.0.1 (signed in through the ADAL stand-in), the WAP admin API (subscription
     // expiry, low credit), WHMCS answers served on 127.0.0.1, the vConnect API's usage route on 127.0.0.1,
     // an FTP server on 127.0.0.1 (the invoice push).
     public class AgentUsageSourcesTests : IClassFixture<AgentUsageSourcesTests.MigratedBillingDatabase>
@@ -178,6 +185,92 @@ namespace SelbeLix.Tests
                 var raw = db.RawUsageRecords.Single(r => r.SubscriptionId == "agent-aws-key");
                 Assert.Equal("selbelix-Aws", raw.ProviderName);
                 Assert.Equal(day.AddHours(3), raw.StartTime);
+            }
+        }
+
+        // The agent's settings group as the admin stores it over the seeded one, read back as the agent reads its settings.
+        private SettingsReader StoredSettings(string group, Dictionary<string, string> values)
+        {
+            using (var db = new BillingDbContext(ConnectionString))
+                foreach (var value in values)
+                    db.AddOrUpdateAppSetting(new AppSettingInfo { Group = group, Key = value.Key, Value = value.Value, LastUpdatedTime = DateTime.UtcNow });
+            using (var repo = repoFactory.Create())
+                return new SettingsReader(repo.GetAppSettings().ToList());
+        }
+
+        [Fact]
+        public void Azure_UsageAggregatesPagedByNextLinkBecomeRawUsage()
+        {
+            // A day within the window the reader asks for (whole days ending NumberOfHoursOfNoUsage hours ago).
+            var day = DateTime.UtcNow.AddHours(-24).Date.AddDays(-1);
+            using (var arm = new UsageApiStandIn("http://127.0.0.1:18651/") { PageSize = 1 })
+            {
+                arm.AddUsage("azure-sub-1", "/subscriptions/azure-sub-1/resourceGroups/rg/providers/Microsoft.Compute/virtualMachines/vm-1", "meter-vm", 1.5, day);
+                arm.AddUsage("azure-sub-1", "/subscriptions/azure-sub-1/resourceGroups/rg/providers/Microsoft.Storage/storageAccounts/st1", "meter-st", 2, day,
+                    new Dictionary<string, string> { { "SelbeLixBillingSubscriptionId", "sub-azure-tagged" } });
+                arm.AddUsage("azure-sub-2", "/subscriptions/azure-sub-2/resourceGroups/rg/providers/Microsoft.Compute/virtualMachines/vm-2", "meter-vm", 9, day);
+                var sr = StoredSettings("AzureUsageRecordProcessor", new Dictionary<string, string>
+                {
+                    { "AzureSubscriptionIdCsv", "azure-sub-1" }, { "AzureTenantId", Guid.NewGuid().ToString() }, { "AadAppId", Guid.NewGuid().ToString() },
+                    { "AadAppPassword", "secret" }, { "ARMBillingServiceURL", "http://127.0.0.1:18651" }
+                });
+
+                new AzureUsageRecordProcessor(Timings(new AzureUsageRecordProcessorSettings(sr)), new CoreSettings(sr), "test|1", new StateManager(repoFactory), null, repoFactory).DoProcessing().Wait();
+            }
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var raw = db.RawUsageRecords.Where(r => r.ProviderName == "selbelix-azure").ToList().OrderBy(r => r.SubscriptionId).ToList();
+                Assert.Equal(new[] { "azure-sub-1", "sub-azure-tagged" }, raw.Select(r => r.SubscriptionId));
+                Assert.Equal("1.5", raw[0].Resources["METER-VM"]);
+                Assert.Equal(day, raw[0].StartTime);
+                Assert.Equal("AzureMandateUsage", raw[1].UsageSourceString);
+            }
+        }
+
+        [Fact]
+        public void AzureStack_SubscriberUsageAggregatesBecomeRawUsage()
+        {
+            var day = DateTime.UtcNow.AddHours(-24).Date.AddDays(-1);
+            // The application's sign-in certificate, self-signed, in the local machine's personal store while the job runs.
+            var directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "azs-" + Guid.NewGuid().ToString("N"))).FullName;
+            var openssl = Process.Start(new ProcessStartInfo("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -subj /CN=azs-usage -days 1")
+                { WorkingDirectory = directory, UseShellExecute = false, RedirectStandardError = true });
+            openssl.StandardError.ReadToEnd();
+            openssl.WaitForExit();
+            var certificate = new X509Certificate2(Path.Combine(directory, "cert.pem"));
+            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(certificate);
+            try
+            {
+                using (var arm = new UsageApiStandIn("http://127.0.0.1:18653/") { PageSize = 1 })
+                {
+                    arm.AddUsage("azs-tenant-1", "/subscriptions/azs-tenant-1/resourceGroups/rg/providers/Microsoft.Compute/virtualMachines/vm-1", "meter-vm", 4, day);
+                    arm.AddUsage("azs-tenant-2", "/subscriptions/azs-tenant-2/resourceGroups/rg/providers/Microsoft.Storage/storageAccounts/st1", "meter-st", 2, day);
+                    var sr = StoredSettings("AzureStackUsageRecordProcessor", new Dictionary<string, string>
+                    {
+                        { "AdminSubscriptionId", "azs-admin-sub" }, { "TenantId", Guid.NewGuid().ToString() }, { "ApplicationId", Guid.NewGuid().ToString() },
+                        { "CertificateThumbprint", certificate.Thumbprint }, { "AzureStackAdminArmEndpointUrl", "http://127.0.0.1:18653" },
+                        { "AzureStackTokenRequestResourceUrl", "https://adminmanagement.local.azurestack.external/" }
+                    });
+
+                    new AzureStackUsageRecordProcessor(Timings(new AzureStackUsageRecordProcessorSettings(sr)), new CoreSettings(sr), "test|1", new StateManager(repoFactory), null, repoFactory).DoProcessing().Wait();
+                }
+            }
+            finally
+            {
+                store.Remove(certificate);
+                store.Close();
+                Directory.Delete(directory, true);
+            }
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var raw = db.RawUsageRecords.Where(r => r.ProviderName == "Microsoft.AzureStack").ToList().OrderBy(r => r.SubscriptionId).ToList();
+                Assert.Equal(new[] { "azs-tenant-1", "azs-tenant-2" }, raw.Select(r => r.SubscriptionId));
+                Assert.Equal(new[] { "Microsoft.Compute", "Microsoft.Storage" }, raw.Select(r => r.ServiceType));
+                Assert.Equal("4", raw[0].Resources["METER-VM"]);
             }
         }
 

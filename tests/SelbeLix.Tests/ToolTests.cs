@@ -14,7 +14,8 @@ namespace SelbeLix.Tests
 {
 	/// <summary>
 	/// The billing tool's jobs that run here (database, local files, Commvault usage from answers
-	/// served on 127.0.0.1, AWS usage through the Athena stand-in), run from the built exe with mono
+	/// served on 127.0.0.1, AWS usage through the Athena stand-in, Azure usage from the ARM usage
+	/// stand-in on 127.0.0.1), run from the built exe with mono
 	/// (the Athena stand-in's rows live in this process: through ToolUtil.Main) in a scratch
 	/// directory with their console input given.
 	/// </summary>
@@ -348,6 +349,26 @@ namespace SelbeLix.Tests
 			Assert.Equal(2, lines.Length);
 			Assert.Contains("tool-test-key", lines[1]);
 			Assert.Contains("selbelix-Aws", lines[1]);
+		}
+
+		[Fact]
+		public void GetAzureUsageData_WritesCsvOfTheUsageAggregates()
+		{
+			// A day within the window the reader asks for by default (the day before the last 24 hours).
+			var day = DateTime.UtcNow.AddHours(-24).Date.AddDays(-1);
+			using (var arm = new AzureResourceManager.UsageApiStandIn("http://127.0.0.1:18652/") { PageSize = 1 })
+			{
+				arm.AddUsage("tool-azure-sub", "/subscriptions/tool-azure-sub/resourceGroups/rg/providers/Microsoft.Compute/virtualMachines/vm-1", "meter-vm", 1.5, day);
+				arm.AddUsage("tool-azure-sub", "/subscriptions/tool-azure-sub/resourceGroups/rg/providers/Microsoft.Compute/virtualMachines/vm-2", "meter-vm", 3, day);
+
+				var output = RunExe(null, "", "GetAzureUsageData", "tool-azure-sub", Guid.NewGuid().ToString(), Guid.NewGuid().ToString(), "secret", "http://127.0.0.1:18652");
+
+				Assert.Contains("2 records written for Tenant id", output);
+				var lines = File.ReadAllLines(Path.Combine(directory, "RawUsageRecords.csv"));
+				Assert.Equal(3, lines.Length);
+				Assert.Contains("selbelix-azure", lines[1]);
+				Assert.Contains("tool-azure-sub", lines[2]);
+			}
 		}
 	}
 }
