@@ -79,7 +79,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors.AzureStack
             var resources = properties?.InstanceData?.MicrosoftResources;
             var meter = AzureStackMeterInfo.Get(properties?.meterId);
             var resourceUri = resources?.resourceUri ?? string.Empty;
-            var uriParts = resourceUri.Split('/');
+            var uriParts = resourceUri.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
             return new UsageRecordData
             {
                 SubscriptionId = properties?.subscriptionId,
