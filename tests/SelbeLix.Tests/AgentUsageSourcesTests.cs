@@ -232,37 +232,19 @@ namespace SelbeLix.Tests
         public void AzureStack_SubscriberUsageAggregatesBecomeRawUsage()
         {
             var day = DateTime.UtcNow.AddHours(-24).Date.AddDays(-1);
-            // The application's sign-in certificate, self-signed, in the local machine's personal store while the job runs.
-            var directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "azs-" + Guid.NewGuid().ToString("N"))).FullName;
-            var openssl = Process.Start(new ProcessStartInfo("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -subj /CN=azs-usage -days 1")
-                { WorkingDirectory = directory, UseShellExecute = false, RedirectStandardError = true });
-            openssl.StandardError.ReadToEnd();
-            openssl.WaitForExit();
-            var certificate = new X509Certificate2(Path.Combine(directory, "cert.pem"));
-            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-            store.Open(OpenFlags.ReadWrite);
-            store.Add(certificate);
-            try
+            using (var certificate = new StoredCertificate("azs-usage"))
+            using (var arm = new UsageApiStandIn("http://127.0.0.1:18653/") { PageSize = 1 })
             {
-                using (var arm = new UsageApiStandIn("http://127.0.0.1:18653/") { PageSize = 1 })
+                arm.AddUsage("azs-tenant-1", "/subscriptions/azs-tenant-1/resourceGroups/rg/providers/Microsoft.Compute/virtualMachines/vm-1", "meter-vm", 4, day);
+                arm.AddUsage("azs-tenant-2", "/subscriptions/azs-tenant-2/resourceGroups/rg/providers/Microsoft.Storage/storageAccounts/st1", "meter-st", 2, day);
+                var sr = StoredSettings("AzureStackUsageRecordProcessor", new Dictionary<string, string>
                 {
-                    arm.AddUsage("azs-tenant-1", "/subscriptions/azs-tenant-1/resourceGroups/rg/providers/Microsoft.Compute/virtualMachines/vm-1", "meter-vm", 4, day);
-                    arm.AddUsage("azs-tenant-2", "/subscriptions/azs-tenant-2/resourceGroups/rg/providers/Microsoft.Storage/storageAccounts/st1", "meter-st", 2, day);
-                    var sr = StoredSettings("AzureStackUsageRecordProcessor", new Dictionary<string, string>
-                    {
-                        { "AdminSubscriptionId", "azs-admin-sub" }, { "TenantId", Guid.NewGuid().ToString() }, { "ApplicationId", Guid.NewGuid().ToString() },
-                        { "CertificateThumbprint", certificate.Thumbprint }, { "AzureStackAdminArmEndpointUrl", "http://127.0.0.1:18653" },
-                        { "AzureStackTokenRequestResourceUrl", "https://adminmanagement.local.azurestack.external/" }
-                    });
+                    { "AdminSubscriptionId", "azs-admin-sub" }, { "TenantId", Guid.NewGuid().ToString() }, { "ApplicationId", Guid.NewGuid().ToString() },
+                    { "CertificateThumbprint", certificate.Certificate.Thumbprint }, { "AzureStackAdminArmEndpointUrl", "http://127.0.0.1:18653" },
+                    { "AzureStackTokenRequestResourceUrl", "https://adminmanagement.local.azurestack.external/" }
+                });
 
-                    new AzureStackUsageRecordProcessor(Timings(new AzureStackUsageRecordProcessorSettings(sr)), new CoreSettings(sr), "test|1", new StateManager(repoFactory), null, repoFactory).DoProcessing().Wait();
-                }
-            }
-            finally
-            {
-                store.Remove(certificate);
-                store.Close();
-                Directory.Delete(directory, true);
+                new AzureStackUsageRecordProcessor(Timings(new AzureStackUsageRecordProcessorSettings(sr)), new CoreSettings(sr), "test|1", new StateManager(repoFactory), null, repoFactory).DoProcessing().Wait();
             }
 
             using (var db = new BillingDbContext(ConnectionString))
@@ -271,6 +253,38 @@ namespace SelbeLix.Tests
                 Assert.Equal(new[] { "azs-tenant-1", "azs-tenant-2" }, raw.Select(r => r.SubscriptionId));
                 Assert.Equal(new[] { "Microsoft.Compute", "Microsoft.Storage" }, raw.Select(r => r.ServiceType));
                 Assert.Equal("4", raw[0].Resources["METER-VM"]);
+            }
+        }
+
+        // An application's sign-in certificate, self-signed (made with openssl), in the local machine's personal store
+        // until disposed (Mono keeps the store under /usr/share/.mono/certs, so a mono child process finds it too).
+        internal sealed class StoredCertificate : IDisposable
+        {
+            public readonly X509Certificate2 Certificate;
+
+            public StoredCertificate(string name)
+            {
+                var directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cert-" + Guid.NewGuid().ToString("N"))).FullName;
+                var openssl = Process.Start(new ProcessStartInfo("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -subj /CN=" + name + " -days 1")
+                    { WorkingDirectory = directory, UseShellExecute = false, RedirectStandardError = true });
+                openssl.StandardError.ReadToEnd();
+                openssl.WaitForExit();
+                Certificate = new X509Certificate2(Path.Combine(directory, "cert.pem"));
+                Directory.Delete(directory, true);
+                using (var store = new X509Store(StoreName.My, StoreLocation.LocalMachine))
+                {
+                    store.Open(OpenFlags.ReadWrite);
+                    store.Add(Certificate);
+                }
+            }
+
+            public void Dispose()
+            {
+                using (var store = new X509Store(StoreName.My, StoreLocation.LocalMachine))
+                {
+                    store.Open(OpenFlags.ReadWrite);
+                    store.Remove(Certificate);
+                }
             }
         }
 

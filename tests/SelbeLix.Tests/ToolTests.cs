@@ -15,7 +15,8 @@ namespace SelbeLix.Tests
 	/// <summary>
 	/// The billing tool's jobs that run here (database, local files, Commvault usage from answers
 	/// served on 127.0.0.1, AWS usage through the Athena stand-in, Azure usage from the ARM usage
-	/// stand-in on 127.0.0.1), run from the built exe with mono
+	/// stand-in on 127.0.0.1, Azure Stack's token from the ADAL stand-in and its usage from the same ARM
+	/// stand-in, signed in with a certificate the test puts in the machine's store), run from the built exe with mono
 	/// (the Athena stand-in's rows live in this process: through ToolUtil.Main) in a scratch
 	/// directory with their console input given.
 	/// </summary>
@@ -368,6 +369,45 @@ namespace SelbeLix.Tests
 				Assert.Equal(3, lines.Length);
 				Assert.Contains("selbelix-azure", lines[1]);
 				Assert.Contains("tool-azure-sub", lines[2]);
+			}
+		}
+
+		[Fact]
+		public void GetAzureStackAccessToken_PrintsTheTokenForTheTenantAndResource()
+		{
+			var tenant = Guid.NewGuid().ToString();
+			using (var certificate = new AgentUsageSourcesTests.StoredCertificate("tool-azs-token"))
+			{
+				var output = RunExe(null, "", "GetAzureStackAccessToken", "azs-admin-sub", tenant, Guid.NewGuid().ToString(), certificate.Certificate.Thumbprint,
+					"http://127.0.0.1:18671", "https://adminmanagement.local.azurestack.external/");
+
+				var token = System.Text.RegularExpressions.Regex.Match(output, @"Token: [^.\s]+\.([^.\s]+)\.").Groups[1].Value.Replace('-', '+').Replace('_', '/');
+				var claims = Newtonsoft.Json.Linq.JObject.Parse(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(token.PadRight(token.Length + (4 - token.Length % 4) % 4, '='))));
+				Assert.Equal(tenant, (string)claims["tid"]);
+				Assert.Equal("https://adminmanagement.local.azurestack.external/", (string)claims["aud"]);
+			}
+		}
+
+		[Fact]
+		public void GetAzureStackUsageData_WritesCsvOfTheSubscribersUsage()
+		{
+			var day = DateTime.UtcNow.AddHours(-24).Date.AddDays(-1);
+			using (var certificate = new AgentUsageSourcesTests.StoredCertificate("tool-azs-usage"))
+			using (var arm = new AzureResourceManager.UsageApiStandIn("http://127.0.0.1:18672/") { PageSize = 1 })
+			{
+				arm.AddUsage("tool-azs-1", "/subscriptions/tool-azs-1/resourceGroups/rg/providers/Microsoft.Compute/virtualMachines/vm-1", "meter-vm", 4, day);
+				arm.AddUsage("tool-azs-2", "/subscriptions/tool-azs-2/resourceGroups/rg/providers/Microsoft.Storage/storageAccounts/st1", "meter-st", 2, day);
+
+				var output = RunExe(null, "", "GetAzureStackUsageData", "azs-admin-sub", Guid.NewGuid().ToString(), Guid.NewGuid().ToString(), certificate.Certificate.Thumbprint,
+					"http://127.0.0.1:18672", "https://adminmanagement.local.azurestack.external/");
+
+				Assert.Contains("2 records written for Tenant id", output);
+				var lines = File.ReadAllLines(Path.Combine(directory, "RawUsageRecords.csv")).Select(l => l.Split(new[] { ", " }, StringSplitOptions.None)).ToList();
+				var columns = lines[0].ToList();
+				var rows = lines.Skip(1).OrderBy(r => r[columns.IndexOf("SubscriptionId")]).ToList();
+				Assert.Equal(new[] { "tool-azs-1", "tool-azs-2" }, rows.Select(r => r[columns.IndexOf("SubscriptionId")]));
+				Assert.Equal(new[] { "Microsoft.Compute", "Microsoft.Storage" }, rows.Select(r => r[columns.IndexOf("ServiceType")]));
+				Assert.Equal("{\"METER-VM\":\"4\"}", rows[0][columns.IndexOf("ResourcesJson")]);
 			}
 		}
 	}
