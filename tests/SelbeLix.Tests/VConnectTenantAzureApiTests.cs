@@ -5,8 +5,13 @@ using System.Net.Http;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Azure;
 using SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates;
+using SelbeLix.WAP.VConnect.DataContracts.Roles;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
+using Microsoft.Azure.Management.Resources.Models;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Xunit;
@@ -14,8 +19,9 @@ using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
-    // The tenant controller's Azure actions (TenantController.10/.15/.17/.20) and AzureConnectionsController through Web
-    // API's pipeline, where they act on given data before any Azure sign-in; own database selbelix_test_vconnect_tenant_azure.
+    // The tenant controller's Azure actions (TenantController.7/.10/.15/.17/.20/.21) and AzureConnectionsController through
+    // Web API's pipeline, signed in through the ADAL stand-in to the in-memory Resource Manager stand-in; own database
+    // selbelix_test_vconnect_tenant_azure.
     public class VConnectTenantAzureApiTests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_tenant_azure", "selbelix", "selbelix");
@@ -106,6 +112,102 @@ namespace SelbeLix.Tests
                 var stored = repo.ResourceTemplates.Single(t => t.Id == templateId);
                 Assert.Equal("web-v2", stored.Name);
                 Assert.Contains("vmName", stored.TemplateParametersJson);
+            }
+        }
+
+        static readonly ConnectedUserInfo Owner = new ConnectedUserInfo("owner@example.test", new[] { "Tenant" });
+
+        // A tenant subscription with its own Azure connection (a fresh Azure subscription in the ARM stand-in).
+        static AzureConnection StoreAzureConnection(SelbeLix.WAP.VConnect.Common.VConnectRepositoryFactory factory, string subscriptionId)
+        {
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = subscriptionId, SubscriptionName = subscriptionId, AdminId = Owner.UserId, CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow });
+                var stored = new PlatformConnectionData { ConnectionName = "az-" + subscriptionId, ConnectionType = ConnectionTypeEnum.Azure, Scope = ConnectionScope.TenantSubscription, ScopeId = subscriptionId, IsEnabledForProvisioning = true, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                stored.SetCustomProperty("SubscriptionGuid", Guid.NewGuid().ToString());
+                stored.SetCustomProperty("AADApplicationId", "app-" + subscriptionId);
+                stored.SetCustomProperty("AADApplicationPassword", "secret");
+                stored.SetCustomProperty("AADSubscriptionTenantId", "tenant.example.test");
+                stored.SetCustomProperty("DefaultLocation", "westeurope");
+                repo.PlatformConnections.Add(stored);
+                repo.SaveChanges();
+                return new AzureConnection(stored);
+            }
+        }
+
+        static string CreateGroupUri(string name, string subscriptionId, long resourceGroupId) =>
+            $"test/Tenant/CreateAzureResourceGroup?resourceGroupName={name}&location=westeurope&tenantStates={subscriptionId}&tenantType={Owner.UserId}&userId={resourceGroupId}";
+
+        [Fact]
+        public void AzureResourceGroup_CreatedWithTheTenantsTags_ListingStopsAtTheLicence()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            var azure = StoreAzureConnection(factory, "sub-rg");
+            using (VConnectApiHost.UseDatabase(DbSetting, Owner))
+            using (var client = Client())
+            {
+                var created = Read<ResourceGroupExtended>(client.PostAsJsonAsync(CreateGroupUri("rg-web", "sub-rg", 7), azure).Result);
+                Assert.Equal("westeurope", created.Location);
+                // Asked again, the group is found in Azure and handed back as it stands.
+                var found = Read<ResourceGroupExtended>(client.PostAsJsonAsync(CreateGroupUri("rg-web", "sub-rg", 8), azure).Result);
+                Assert.Equal(created.Id, found.Id);
+                Assert.Equal("sub-rg", found.Tags["WAPSubscriptionId"]);
+                Assert.Equal("7", found.Tags["WAPResourceGroupId"]);
+
+                var listed = client.PostAsync("test/Tenant/GetAzureResourceGroups?connectionId=sub-rg&subscriptionId=1&platformSpecifier=0", null).Result;
+                Assert.False(listed.IsSuccessStatusCode);
+                Assert.Contains("No valid product licence is activated.", listed.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void ArmTemplate_DeployedIntoTheTenantsResourceGroup_ByTheDeploymentService()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            var azure = StoreAzureConnection(factory, "sub-deploy");
+            long resourceGroupId, templateId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var group = new ResourceGroupData { SubscriptionId = "sub-deploy", Name = "rg-deploy", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                repo.ResourceGroups.Add(group);
+                const string json = "{\"$schema\":\"https://schema.management.azure.com/schemas/2015-01-01/deploymentTemplate.json#\",\"contentVersion\":\"1.0.0.0\","
+                    + "\"parameters\":{\"vnetName\":{\"type\":\"string\",\"defaultValue\":\"vnet-default\"}},\"resources\":[{\"type\":\"Microsoft.Network/virtualNetworks\",\"name\":\"[parameters('vnetName')]\",\"apiVersion\":\"2016-09-01\","
+                    + "\"location\":\"westeurope\",\"properties\":{\"addressSpace\":{\"addressPrefixes\":[\"10.2.0.0/16\"]},\"subnets\":[{\"name\":\"front\",\"properties\":{\"addressPrefix\":\"10.2.1.0/24\"}}]}}]}";
+                var template = repo.AddResourceTemplate("vnet", json, ResourceTemplateType.AzureResourceManager, Owner.UserId, null, "sub-deploy", ResourceTemplateScopeType.Tenant);
+                repo.SaveChanges();
+                resourceGroupId = group.Id;
+                templateId = template.Id;
+            }
+            using (VConnectApiHost.UseDatabase(DbSetting, Owner))
+            using (var client = Client())
+            {
+                Read<ResourceGroupExtended>(client.PostAsJsonAsync(CreateGroupUri("rg-deploy", "sub-deploy", resourceGroupId), azure).Result);
+                // The tenant's values for the template's parameters, as the deploy dialog sends them.
+                var input = new DeployResourceTemplateInput { ResourceTemplateId = templateId, TemplateParameters = new ParametersList { new Parameter { Name = "vnetName", Type = "String", DefaultValue = "vnet-app" } } };
+                var started = Read<DeploymentInfoOut>(client.PostAsJsonAsync($"test/Tenant/DeployArmTemplate?subscriptionId=sub-deploy&connectionId={azure.ConnectionId}&resourceGroupId={resourceGroupId}&azureResourceGroupLocation=&deploymentName=web-deploy", input).Result);
+
+                var deployment = VConnectTestDatabase.RunDeployment(factory, started.DeploymentId);
+                Assert.Equal("rg-deploy", deployment.InputParameters["ResourceGroupName"]);
+
+                var networks = Read<List<AzureNetworkInfo>>(client.GetAsync("test/AzureConnections/AzureConnectionNetworks?connectionId=" + azure.ConnectionId).Result);
+                var network = Assert.Single(networks);
+                Assert.Equal("vnet-app", network.Name);
+                Assert.Equal("10.2.1.0/24", network.Subnets);
+            }
+        }
+
+        [Fact]
+        public void AzureResourceGroup_DeleteStopsAtTheLicence()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            var azure = StoreAzureConnection(factory, "sub-delete");
+            using (VConnectApiHost.UseDatabase(DbSetting, Owner))
+            using (var client = Client())
+            {
+                Read<ResourceGroupExtended>(client.PostAsJsonAsync(CreateGroupUri("rg-old", "sub-delete", 3), azure).Result);
+                var deleted = client.DeleteAsync("test/Tenant/DeleteAzureResourceGroup?connectionId=sub-delete&tenantId=1&platformSpecifier=" + azure.ConnectionId + "&resourceGroupName=rg-old").Result;
+                Assert.False(deleted.IsSuccessStatusCode);
+                Assert.Contains("No valid product licence is activated.", deleted.Content.ReadAsStringAsync().Result);
             }
         }
     }

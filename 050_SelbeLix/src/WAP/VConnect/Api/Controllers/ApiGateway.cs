@@ -57,9 +57,14 @@ namespace SelbeLix.WAP.VConnect.ApiClient
                 {
                     armParameters.Add(parameter.Name, parameter.DefaultValue);
                 }
-                var deploymentData = new DeployGeneralArmTemplate(input.SubscriptionId, input.SubscriptionIdUniqueReference, input.UserInfo?.UserId, input.ResourceGroupName,
+                // TenantController.InternalDeployArmTemplate hands the deployment's name over as ResourceGroupName; the
+                // template goes into the tenant's resource group of ResourceGroupId, whose Azure group it has looked up.
+                var resourceGroupName = context.ResourceGroups.Single(g => g.Id == input.ResourceGroupId).Name;
+                var deploymentData = new DeployGeneralArmTemplate(input.SubscriptionId, input.SubscriptionIdUniqueReference, input.UserInfo?.UserId, resourceGroupName,
                     input.ResourceGroupId, input.ResourceGroupLocation, false, input.ResourceGroupName, template.ResourceTemplateJson, armParameters, null).GetDeploymentData();
                 deploymentData.OwnerEmailId = input.UserInfo?.UserId;
+                // The template reports its deployment as running; the deployment service takes up only created ones.
+                deploymentData.Status = DeploymentStatus.Created;
                 var deployment = context.Deployments.Add(new DeploymentData(deploymentData));
                 await context.SaveChangesAsync();
                 return new ArmTemplateDeploymentStateData(deployment) { TaskStatus = TaskStatus.WaitingToRun, DeploymentExecutionId = deployment.DeploymentId };
