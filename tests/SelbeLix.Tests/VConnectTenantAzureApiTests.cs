@@ -118,7 +118,10 @@ namespace SelbeLix.Tests
         static readonly ConnectedUserInfo Owner = new ConnectedUserInfo("owner@example.test", new[] { "Tenant" });
 
         // A tenant subscription with its own Azure connection (a fresh Azure subscription in the ARM stand-in).
-        static AzureConnection StoreAzureConnection(SelbeLix.WAP.VConnect.Common.VConnectRepositoryFactory factory, string subscriptionId)
+        static AzureConnection StoreAzureConnection(SelbeLix.WAP.VConnect.Common.VConnectRepositoryFactory factory, string subscriptionId) => StoreAzureConnection(factory, subscriptionId, out _);
+
+        // ... and the tenant's subscription connection to it.
+        static AzureConnection StoreAzureConnection(SelbeLix.WAP.VConnect.Common.VConnectRepositoryFactory factory, string subscriptionId, out int subscriptionConnectionId)
         {
             using (var repo = (VConnectDataContext)factory.Create())
             {
@@ -131,6 +134,10 @@ namespace SelbeLix.Tests
                 stored.SetCustomProperty("DefaultLocation", "westeurope");
                 repo.PlatformConnections.Add(stored);
                 repo.SaveChanges();
+                var subscriptionConnection = new SubscriptionConnectionsData { SubscriptionId = subscriptionId, ConnectionId = stored.ConnectionId, ConnectionName = stored.ConnectionName, ConnectionType = ConnectionTypeEnum.Azure, CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow };
+                repo.SubscriptionConnections.Add(subscriptionConnection);
+                repo.SaveChanges();
+                subscriptionConnectionId = subscriptionConnection.Id;
                 return new AzureConnection(stored);
             }
         }
@@ -208,6 +215,56 @@ namespace SelbeLix.Tests
                 var deleted = client.DeleteAsync("test/Tenant/DeleteAzureResourceGroup?connectionId=sub-delete&tenantId=1&platformSpecifier=" + azure.ConnectionId + "&resourceGroupName=rg-old").Result;
                 Assert.False(deleted.IsSuccessStatusCode);
                 Assert.Contains("No valid product licence is activated.", deleted.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void AzureResource_CreatedAndDeletedThroughTheTenantsSubscriptionConnection()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            var azure = StoreAzureConnection(factory, "sub-res", out var subscriptionConnectionId);
+            using (VConnectApiHost.UseDatabase(DbSetting, Owner))
+            using (var client = Client())
+            {
+                // The resource's location is read from the group's name (…-westeurope).
+                Read<ResourceGroupExtended>(client.PostAsJsonAsync(CreateGroupUri("rg-res-westeurope", "sub-res", 4), azure).Result);
+                var resource = new AzureResourceIn { Name = "ip-front", ResourceType = "Microsoft.Network/publicIPAddresses", ResourceGroup = "rg-res-westeurope" };
+                var created = Read<OperationResultOut>(client.PostAsJsonAsync($"test/Tenant/CreateOrUpdateResources?subscriptionConnectionId={subscriptionConnectionId}&scopeId=sub-res", resource).Result);
+                Assert.True(created.IsSuccess, created.ErrorMessage);
+
+                var toDelete = new AzureResourceOut { SubscriptionConnectionId = subscriptionConnectionId, ResourceGroup = "rg-res-westeurope", ResourceName = "ip-front", ResourceType = "Microsoft.Network/publicIPAddresses" };
+                var deleted = Read<OperationResultOut>(client.PostAsJsonAsync("test/Tenant/DeleteAzureResourceAsync?subscriptionConnectionId=sub-res", toDelete).Result);
+                Assert.True(deleted.IsSuccess, deleted.ErrorMessage);
+                Assert.Contains("'ip-front' was deleted", deleted.ErrorMessage);
+
+                // Gone from Azure: a second delete is answered "not found".
+                var again = client.PostAsJsonAsync("test/Tenant/DeleteAzureResourceAsync?subscriptionConnectionId=sub-res", toDelete).Result;
+                Assert.False(again.IsSuccessStatusCode);
+                Assert.Contains("was not found", again.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void AzureVirtualMachineImage_ReadThroughTheTenantsSubscriptionConnection()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            StoreAzureConnection(factory, "sub-img", out var subscriptionConnectionId);
+            // Azure's image catalogue: one Ubuntu version in West Europe.
+            Microsoft.Azure.Management.Compute.ComputeCatalogue.AddImage("westeurope", "Canonical", "UbuntuServer", "18.04-LTS",
+                new Microsoft.Azure.Management.Compute.Models.VirtualMachineImage { Name = "18.04.202012", OsDiskImage = new Microsoft.Azure.Management.Compute.Models.OSDiskImage { OperatingSystem = Microsoft.Azure.Management.Compute.Models.OperatingSystemTypes.Linux } });
+            using (VConnectApiHost.UseDatabase(DbSetting, Owner))
+            using (var client = Client())
+            {
+                const string query = "&imageType=Linux&publisher=Canonical&offer=UbuntuServer&sku=18.04-LTS&version=18.04.202012";
+                // No location given: the connection's default location is asked.
+                var image = Read<AzureVirtualMachineImage>(client.GetAsync($"test/Tenant/GetAzureVirtualMachineImage?subscriptionId=sub-img&projectId={subscriptionConnectionId}&location=" + query).Result);
+                Assert.Equal("18.04.202012", image.Name);
+                Assert.Equal("westeurope", image.Location);
+                Assert.NotNull(image.OsDiskImage);
+
+                var elsewhere = client.GetAsync($"test/Tenant/GetAzureVirtualMachineImage?subscriptionId=sub-img&projectId={subscriptionConnectionId}&location=eastus" + query).Result;
+                Assert.False(elsewhere.IsSuccessStatusCode);
+                Assert.Contains("was not found", elsewhere.Content.ReadAsStringAsync().Result);
             }
         }
     }
