@@ -267,5 +267,24 @@ namespace SelbeLix.Tests
                 Assert.Contains("was not found", elsewhere.Content.ReadAsStringAsync().Result);
             }
         }
+
+        [Fact]
+        public void AdminAzure_ArmTemplatesListedFromTheAppsArmTemplatesFolder()
+        {
+            var folder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ARMTemplates");
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "web-app.json"), "{}");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "readme.txt"), "");
+            try
+            {
+                using (VConnectApiHost.UseDatabase(DbSetting))
+                using (var client = Client())
+                    Assert.Equal(new[] { "web-app" }, Read<List<string>>(client.GetAsync("test/AdminAzure/GetArmTemplates?connectionId=1").Result));
+            }
+            finally
+            {
+                System.IO.Directory.Delete(folder, true);
+            }
+        }
     }
 }
