@@ -19,9 +19,9 @@ using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
-    // The tenant controller's Azure actions (TenantController.7/.10/.15/.17/.20/.21) and AzureConnectionsController through
-    // Web API's pipeline, signed in through the ADAL stand-in to the in-memory Resource Manager stand-in; own database
-    // selbelix_test_vconnect_tenant_azure.
+    // The tenant controller's Azure actions (TenantController.7/.15/.16/.17/.20/.21), AzureConnectionsController and
+    // AdminAzureController through Web API's pipeline, signed in through the ADAL stand-in to the in-memory Resource Manager
+    // stand-in; own database selbelix_test_vconnect_tenant_azure.
     public class VConnectTenantAzureApiTests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_tenant_azure", "selbelix", "selbelix");
@@ -207,12 +207,12 @@ namespace SelbeLix.Tests
         public void AzureResourceGroup_DeleteStopsAtTheLicence()
         {
             var factory = VConnectTestDatabase.Create(DbSetting);
-            var azure = StoreAzureConnection(factory, "sub-delete");
+            var azure = StoreAzureConnection(factory, "sub-delete", out var subscriptionConnectionId);
             using (VConnectApiHost.UseDatabase(DbSetting, Owner))
             using (var client = Client())
             {
                 Read<ResourceGroupExtended>(client.PostAsJsonAsync(CreateGroupUri("rg-old", "sub-delete", 3), azure).Result);
-                var deleted = client.DeleteAsync("test/Tenant/DeleteAzureResourceGroup?connectionId=sub-delete&tenantId=1&platformSpecifier=" + azure.ConnectionId + "&resourceGroupName=rg-old").Result;
+                var deleted = client.DeleteAsync("test/Tenant/DeleteAzureResourceGroup?connectionId=sub-delete&tenantId=1&platformSpecifier=" + subscriptionConnectionId + "&resourceGroupName=rg-old").Result;
                 Assert.False(deleted.IsSuccessStatusCode);
                 Assert.Contains("No valid product licence is activated.", deleted.Content.ReadAsStringAsync().Result);
             }
