@@ -25,9 +25,17 @@ namespace SelbeLix.Tests
 	/// selbelix_test_azure_platform. Each test signs in with its own application (the sign-in stand-in keeps the
 	/// first secret per tenant and application) and its own Azure subscription.
 	/// </summary>
-	public class AzurePlatformTests
+	public class AzurePlatformTests : IDisposable
 	{
 		static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_azure_platform", "selbelix", "selbelix");
+
+		// The VM template's ARM template goes again with each test: the admin's template list (VConnectTenantAzureApiTests) reads
+		// the same folder under Windows' spelling, ARMTemplates, which Mono's MONO_IOMAP maps onto this one.
+		public void Dispose()
+		{
+			var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ArmTemplates");
+			if (Directory.Exists(folder)) Directory.Delete(folder, true);
+		}
 
 		[Fact]
 		public void VmTemplateBuildsTheArmStepsForItsResourceGroup()

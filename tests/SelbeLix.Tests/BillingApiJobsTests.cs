@@ -755,6 +755,8 @@ namespace SelbeLix.Tests
                     }
 
                     var tenant = "subscriptions/sub-" + userId + "/";
+                    // The gateway's token for the profile, new on each run (the database is the served API's own).
+                    var paymentToken = "70" + DateTime.UtcNow.Ticks;
                     await Body(await client.PostAsJsonAsync(tenant + "UserProfile/CreateUserProfile?userId=" + userId, new TenantBasicProfileIn
                     {
                         BillingFirstName = "Robin", BillingLastName = "Payer", BillingAddress1 = "1 Main St", BillingCity = "Springfield", BillingState = "IL",
@@ -763,7 +765,7 @@ namespace SelbeLix.Tests
                     var profileDefinition = await Body(await client.GetAsync(tenant + "Payments/GetPaymentProfileCreateDefinition?userId=" + userId + "&ipAddress=127.0.0.1"));
                     var profileForm = Fields(Newtonsoft.Json.JsonConvert.DeserializeObject<TenantPaymentProfileCreateDefn>(profileDefinition).WizardJson);
                     var created = await Body(await client.PostAsJsonAsync(tenant + "Payments/OnCreateTenantPaymentProfile",
-                        new TenantPaymentProfileCreatePostBack { UserId = userId, Params = Postback(profileForm, Accepted("7000000000000000000001")) }));
+                        new TenantPaymentProfileCreatePostBack { UserId = userId, Params = Postback(profileForm, Accepted(paymentToken)) }));
                     Assert.True(created.Contains("\"IsSuccess\":true"), created);
 
                     var definition = await Body(await client.GetAsync(tenant + "Payments/GetTenantPaymentDefinition?userId=" + userId + "&invoiceId=" + invoiceId + "&ipAddress=127.0.0.1"));
@@ -772,7 +774,7 @@ namespace SelbeLix.Tests
                     Assert.Equal(invoiceId.ToString(), form["reference_number"]);
                     Assert.Equal("5", decimal.Parse(form["amount"], System.Globalization.CultureInfo.InvariantCulture).ToString("0.##"));
                     Assert.Equal("USD", form["currency"]);
-                    Assert.Equal("7000000000000000000001", form["payment_token"]);
+                    Assert.Equal(paymentToken, form["payment_token"]);
                     Assert.Equal("cybersource-access-key", form["access_key"]);
                     Assert.Equal(Sign(form), form["signature"]);
 
