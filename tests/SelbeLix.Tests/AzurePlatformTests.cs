@@ -169,26 +169,33 @@ namespace SelbeLix.Tests
 		}
 
 		[Fact]
-		public void ConnectionUpdateWithAnotherSecretIsRefusedAndNothingStored()
+		public void ConnectionAddedThroughTheApi_UpdateWithAnotherSecretIsRefusedAndNothingStored()
 		{
-			var factory = VConnectTestDatabase.Create(DbSetting);
-			PlatformConnectionData stored;
-			using (var repo = (VConnectDataContext)factory.Create())
-				AddAzureSubscription(repo, "c0ffee00-0000-4000-8000-0000000000d3", "az-app02", out stored);
-			// The application's first sign-in, with its secret: the tenant's resource groups listed (none yet).
-			Assert.Empty(new AzureConnectionProvider(stored, factory, factory, false).GetResourceGroups().Result);
-
-			var connection = new AzureConnection(stored) { AADApplicationPassword = "not-the-secret" };
+			// The program's schema: the add also stores the connection's network template, which holds its connection id.
+			var factory = VConnectTestDatabase.Create(DbSetting, true);
+			var connection = new AzureConnection { ConnectionName = "az-added", SubscriptionGuid = Guid.NewGuid().ToString(), AADApplicationId = "c0ffee00-0000-4000-8000-0000000000d3",
+				AADApplicationPassword = "s3cret", AADSubscriptionTenantId = "7d2b6a2e-0000-4000-8000-00000000a2ea", DefaultLocation = "westeurope" };
 			using (VConnectApiHost.UseDatabase(DbSetting))
 			using (var client = VConnectApiHost.Client())
 			{
-				// The connection's check signs in and lists the location's VM sizes before anything is written.
+				// The add signs in (the application's first sign-in, with its secret), lists the location's VM sizes and
+				// finds the Azure operation template files beside the program before it stores the connection.
+				var added = client.PostAsJsonAsync("test/AzureConnections/Add", connection).Result;
+				Assert.True(added.IsSuccessStatusCode, added.Content?.ReadAsStringAsync().Result);
+				using (var repo = (VConnectDataContext)factory.Create())
+				{
+					connection.ConnectionId = repo.PlatformConnections.Single(c => c.ConnectionName == "az-added").ConnectionId;
+					Assert.Equal(UITemplateType.NetworkTemplate, repo.VMTemplateDefs.Single(t => t.ConnectionId == connection.ConnectionId).TemplateType);
+				}
+
+				// The update's check signs in again before anything is written.
+				connection.AADApplicationPassword = "not-the-secret";
 				var refused = client.PutAsJsonAsync("test/AzureConnections/Update", connection).Result;
 				Assert.False(refused.IsSuccessStatusCode);
 				Assert.Contains("AdalServiceException", refused.Content.ReadAsStringAsync().Result);
 			}
 			using (var repo = (VConnectDataContext)factory.Create())
-				Assert.Equal("s3cret", new AzureConnection(repo.GetPlatformConnection(stored.ConnectionId)).AADApplicationPassword);
+				Assert.Equal("s3cret", new AzureConnection(repo.GetPlatformConnection(connection.ConnectionId)).AADApplicationPassword);
 		}
 	}
 }

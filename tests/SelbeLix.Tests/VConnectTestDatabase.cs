@@ -17,10 +17,12 @@ using Xunit;
 namespace SelbeLix.Tests
 {
     // A fresh vConnect database for one test class: dropped, then its schema made from the model by EF's
-    // automatic migration (as VConnectDataTests does); returns the factory on it, with SqlClient's pools cleared.
+    // automatic migration, or (throughDbConfigurer) made empty and taken to the program's schema (Model/ModelSchema) by the
+    // factory's InitializeDatabase as the program's start does (as VConnectDataTests does); returns the factory on it, with
+    // SqlClient's pools cleared.
     internal static class VConnectTestDatabase
     {
-        public static VConnectRepositoryFactory Create(DatabaseSetting setting)
+        public static VConnectRepositoryFactory Create(DatabaseSetting setting, bool throughDbConfigurer = false)
         {
 #pragma warning disable 618
             Database.DefaultConnectionFactory = new EntityFramework.PostgreSQL.PgConnectionFactory();
@@ -28,6 +30,14 @@ namespace SelbeLix.Tests
             try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
             var factory = new VConnectRepositoryFactory(setting);
             using (var repo = (VConnectDataContext)factory.Create()) repo.Database.Delete();
+            if (throughDbConfigurer)
+            {
+                using (var conn = new Npgsql.NpgsqlConnection($"Host={setting.ServerName};Database=postgres;Username={setting.UserName};Password={setting.Password}"))
+                using (var cmd = new Npgsql.NpgsqlCommand($"CREATE DATABASE {setting.DatabaseName}", conn)) { conn.Open(); cmd.ExecuteNonQuery(); }
+                factory.InitializeDatabase(true);
+                System.Data.SqlClient.SqlConnection.ClearAllPools();
+                return factory;
+            }
             var config = new DbMigrationsConfiguration<VConnectDataContext> { AutomaticMigrationsEnabled = true, MigrationsNamespace = "SelbeLix.Tests.NoMigrations", MigrationsAssembly = typeof(VConnectTestDatabase).Assembly };
             config.TargetDatabase = new DbConnectionInfo(VConnectRepositoryFactory.CreateConnectionString(setting), "System.Data.SqlClient");
             new DbMigrator(config).Update();

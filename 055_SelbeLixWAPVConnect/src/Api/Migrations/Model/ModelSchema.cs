@@ -1167,9 +1167,9 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations.Model
                         TemplateTypeString = c.String(),
                         CustomPropertiesString = c.String(),
                     })
-                .PrimaryKey(t => t.VMTemplateId)
-                .ForeignKey("dbo.VSphereConnections", t => t.ConnectionId, cascadeDelete: true)
-                .Index(t => t.ConnectionId);
+                .PrimaryKey(t => t.VMTemplateId);
+            // No foreign key (nor index) to VSphereConnections: the given chain's VMTemplateDefRemoveFKConnection dropped them, so a
+            // definition holds any platform's connection id (an Azure connection's network template, for one).
             
             CreateTable(
                 "dbo.VMTemplateParamSpec",
@@ -1209,7 +1209,6 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations.Model
         {
             DropForeignKey("dbo.VMTemplateParamSpec", "VMTemplateId", "dbo.UITemplateDefs");
             DropForeignKey("dbo.VMTemplateParamSpec", "ParamSpecId", "dbo.ParamSpec");
-            DropForeignKey("dbo.UITemplateDefs", "ConnectionId", "dbo.VSphereConnections");
             DropForeignKey("dbo.UserGroups", "SubscriptionId", "dbo.Subscriptions");
             DropForeignKey("dbo.UserGroupUsers", "GroupId", "dbo.UserGroups");
             DropForeignKey("dbo.UsageRecordResources", "UsageRecordId", "dbo.UsageRecords");
@@ -1261,7 +1260,6 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations.Model
             DropForeignKey("dbo.SubscriptionConnections", "ConnectionId", "dbo.PlatformConnections");
             DropIndex("dbo.VMTemplateParamSpec", new[] { "ParamSpecId" });
             DropIndex("dbo.VMTemplateParamSpec", new[] { "VMTemplateId" });
-            DropIndex("dbo.UITemplateDefs", new[] { "ConnectionId" });
             DropIndex("dbo.UserGroupUsers", new[] { "GroupId" });
             DropIndex("dbo.UserGroups", new[] { "SubscriptionId" });
             DropIndex("dbo.UsageReportingAuditLog", new[] { "SubscriptionId" });
