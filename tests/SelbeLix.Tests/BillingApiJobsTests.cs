@@ -536,10 +536,15 @@ namespace SelbeLix.Tests
         [Fact]
         public async Task Licence_ActivationAndTrialRefused_FeaturesStayUnlicensed()
         {
+            using (new LicensingServer.LicensingServerStandIn("http://127.0.0.1:18691/"))
             using (var client = Client())
             {
+                // The online activation posts to the LMPUrl app setting: the stand-in's, in the request's web configuration of this process.
+                var appSettings = System.Configuration.ConfigurationManager.AppSettings;
+                typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(appSettings, false);
+                appSettings["LMPUrl"] = "http://127.0.0.1:18691/api/Activation/Activate";
                 var activation = await client.PostAsJsonAsync("admin/License/ActivateOnline", new SelbeLix.WAP.VConnect.ApiClient.DataContracts.License.ActivationInfoIn { LicenseKey = "KEY-API-1", EmailId = "owner@billing.test" });
-                await Body(activation, false);
+                Assert.Contains("Activation Error: " + LicensingServer.LicensingServerStandIn.Refusal, await Body(activation, false));
                 var trial = await client.PostAsJsonAsync("admin/License/RequestTrialLicense?userName=owner@billing.test", new SelbeLix.WAP.Billing.Common.License.TrialLicenseRequestIn { CompanyName = "Billing Test", EmailId = "owner@billing.test", FirstName = "Owen" });
                 await Body(trial, false);
                 Assert.Contains("\"EnabledFeatures\"", await Body(await client.GetAsync("admin/License/GetEnabledFeatures")));
