@@ -32,21 +32,10 @@ namespace SelbeLix.Tests
 #pragma warning disable 618
             Database.DefaultConnectionFactory = new EntityFramework.PostgreSQL.PgConnectionFactory();
 #pragma warning restore 618
-            var factory = new VConnectRepositoryFactory(DbSetting);
-            if (!_created)
-            {
-                try { DbConfiguration.SetConfiguration(new EntityFramework.PostgreSQL.PgDbConfiguration()); } catch (InvalidOperationException) { }
-                // An empty database, taken to the current schema and seeded as the program does: DbConfigurer's
-                // migration (Configuration) through the factory's forced InitializeDatabase.
-                using (var conn = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Database=postgres;Username=selbelix;Password=selbelix"))
-                {
-                    conn.Open();
-                    Npgsql.NpgsqlConnection.ClearAllPools();
-                    using (var cmd = new Npgsql.NpgsqlCommand("DROP DATABASE IF EXISTS selbelix_test_vconnect_data; CREATE DATABASE selbelix_test_vconnect_data", conn)) cmd.ExecuteNonQuery();
-                }
-                factory.InitializeDatabase(true);
-                _created = true;
-            }
+            // An empty database, taken to the current schema and seeded as the program does: DbConfigurer's
+            // migration (Configuration) through the factory's forced InitializeDatabase.
+            var factory = _created ? new VConnectRepositoryFactory(DbSetting) : VConnectTestDatabase.Create(DbSetting, throughDbConfigurer: true);
+            _created = true;
             return (VConnectDataContext)factory.Create();
         }
 

@@ -18,7 +18,7 @@ namespace SelbeLix.Tests
 {
     // A fresh vConnect database for one test class: dropped, then its schema made from the model by EF's
     // automatic migration, or (throughDbConfigurer) made empty and taken to the program's schema (Model/ModelSchema) by the
-    // factory's InitializeDatabase as the program's start does (as VConnectDataTests does); returns the factory on it, with
+    // factory's InitializeDatabase as the program's start does; returns the factory on it, with
     // SqlClient's pools cleared.
     internal static class VConnectTestDatabase
     {
