@@ -30,18 +30,7 @@ namespace SelbeLix.Tests
         public void DeleteAzureResource_IsRefusedThroughAnotherTenantsSubscriptionConnection()
         {
             var factory = VConnectTestDatabase.Create(DbSetting);
-            int subscriptionConnectionId;
-            using (var repo = (VConnectDataContext)factory.Create())
-            {
-                var connection = new PlatformConnectionData { ConnectionName = "azure-owner", ConnectionType = ConnectionTypeEnum.Azure, Scope = ConnectionScope.TenantSubscription, ScopeId = "sub-owner", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
-                repo.PlatformConnections.Add(connection);
-                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-owner", SubscriptionName = "Owner", AdminId = "owner@example.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
-                repo.SaveChanges();
-                var subConnection = new SubscriptionConnectionsData { SubscriptionId = "sub-owner", ConnectionId = connection.ConnectionId, ConnectionName = connection.ConnectionName, ConnectionType = ConnectionTypeEnum.Azure, CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow };
-                repo.SubscriptionConnections.Add(subConnection);
-                repo.SaveChanges();
-                subscriptionConnectionId = subConnection.Id;
-            }
+            StoreAzureConnection(factory, "sub-owner", out var subscriptionConnectionId);
             using (VConnectApiHost.UseDatabase(DbSetting))
             using (var client = Client())
             {
