@@ -462,21 +462,7 @@ namespace SelbeLix.Tests
         [Fact]
         public void TenantStripePaymentIsDeclinedAndTheInvoiceStaysUnpaid()
         {
-            var root = System.IO.Path.GetFullPath(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
-            Action<string> serve = stop =>
-            {
-                var start = new System.Diagnostics.ProcessStartInfo("bash", ".ci/serve-billing-api " + stop) { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-                start.EnvironmentVariables["NO_BUILD"] = "1";
-                start.EnvironmentVariables["PORT"] = new Uri(BillingRpConfiguration.BillingMainRpEndpointBaseUri).Port.ToString();
-                start.EnvironmentVariables["FCGI_PORT"] = "19281";
-                start.EnvironmentVariables["RUN_DIR"] = "/tmp/selbelix-billing-api-rp-stripe";
-                using (var process = System.Diagnostics.Process.Start(start))
-                {
-                    var errors = process.StandardError.ReadToEndAsync();
-                    var output = process.StandardOutput.ReadToEnd();
-                    Assert.True(process.WaitForExit(300000) && process.ExitCode == 0, output + errors.Result);
-                }
-            };
+            Action<string> serve = stop => PaymentsTests.ServeBillingApi(stop, new Uri(BillingRpConfiguration.BillingMainRpEndpointBaseUri).Port, 19281, "/tmp/selbelix-billing-api-rp-stripe");
             serve("");
             try
             {

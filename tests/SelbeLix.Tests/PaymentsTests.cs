@@ -93,15 +93,16 @@ namespace SelbeLix.Tests
         internal static void ServeBillingApi(string stop, int port, int fcgiPort, string runDir)
         {
             var root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
-            var start = new System.Diagnostics.ProcessStartInfo("bash", ".ci/serve-billing-api " + stop) { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true };
+            var start = new System.Diagnostics.ProcessStartInfo("bash", ".ci/serve-billing-api " + stop) { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             start.EnvironmentVariables["NO_BUILD"] = "1";
             start.EnvironmentVariables["PORT"] = port.ToString();
             start.EnvironmentVariables["FCGI_PORT"] = fcgiPort.ToString();
             start.EnvironmentVariables["RUN_DIR"] = runDir;
             using (var process = System.Diagnostics.Process.Start(start))
             {
+                var errors = process.StandardError.ReadToEndAsync();
                 var output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(300000) && process.ExitCode == 0, output);
+                Assert.True(process.WaitForExit(300000) && process.ExitCode == 0, output + errors.Result);
             }
         }
     }
