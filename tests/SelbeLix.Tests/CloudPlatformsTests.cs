@@ -34,20 +34,6 @@ namespace SelbeLix.Tests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_cloud_platforms", "selbelix", "selbelix");
 
-        class OpenStackProviders : IOperationsProviderFactory
-        {
-            readonly VConnectRepositoryFactory _factory;
-            public OpenStackProviders(VConnectRepositoryFactory factory) { _factory = factory; }
-            public IOperationsProvider GetOperationProvider(string providerName) { return new OpenStackVmOperationsProvider(_factory); }
-        }
-
-        class AwsProviders : IOperationsProviderFactory
-        {
-            readonly VConnectRepositoryFactory _factory;
-            public AwsProviders(VConnectRepositoryFactory factory) { _factory = factory; }
-            public IOperationsProvider GetOperationProvider(string providerName) { return new AwsEc2VmOperationsProvider(_factory); }
-        }
-
         static VConnectRepositoryFactory Factory()
         {
             var factory = VConnectTestDatabase.Create(DbSetting);
@@ -75,27 +61,6 @@ namespace SelbeLix.Tests
             repo.PlatformConnections.Add(connection);
             repo.SaveChanges();
             return connection;
-        }
-
-        // Runs the queued deployment with DeploymentService and the OpenStack operations provider; answers it when done.
-        static IDeploymentData RunDeployment(VConnectRepositoryFactory factory, long deploymentId, IOperationsProviderFactory providers = null)
-        {
-            var repository = new SqlOperationsRepository(factory);
-            var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
-            var service = new DeploymentService("agent-os", repository, providers ?? new OpenStackProviders(factory), settings, 1);
-            service.Initialize();
-            service.Start();
-            try
-            {
-                var watch = Stopwatch.StartNew();
-                while (watch.Elapsed < TimeSpan.FromSeconds(90) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error)
-                    Thread.Sleep(500);
-            }
-            finally
-            {
-                service.Stop();
-            }
-            return repository.GetDeployment(deploymentId);
         }
 
         [Fact]
@@ -132,9 +97,8 @@ namespace SelbeLix.Tests
                     deploymentId = queued.DeploymentId;
                 }
 
-                var deployment = RunDeployment(factory, deploymentId);
+                VConnectTestDatabase.RunDeployment(factory, deploymentId);
 
-                Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
                 var server = Assert.Single(cloud.Servers);
                 Assert.Equal("os-app01", (string)server["name"]);
                 Assert.Equal("ACTIVE", (string)server["status"]);
@@ -179,8 +143,7 @@ namespace SelbeLix.Tests
 
                 long deploymentId;
                 using (var repo = (VConnectDataContext)factory.Create()) deploymentId = repo.Deployments.Single().DeploymentId;
-                var deployment = RunDeployment(factory, deploymentId);
-                Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
+                VConnectTestDatabase.RunDeployment(factory, deploymentId);
                 Assert.Empty(cloud.Servers);
                 using (var repo = (VConnectDataContext)factory.Create())
                     Assert.Equal(ResourceConfigState.Deleted, repo.GetVMConfig("sub-os", vmId).CurrentState);
@@ -214,7 +177,7 @@ namespace SelbeLix.Tests
         }
 
         // Queues DeployAwsEc2VmTemplate for a new VM config aws-app01 and runs it; answers the deployment and the VM config.
-        static Tuple<IDeploymentData, IVMConfigData> DeployAwsVm(string accessKey, string secretKey)
+        static Tuple<IDeploymentData, IVMConfigData> DeployAwsVm(string accessKey, string secretKey, DeploymentStatus expected = DeploymentStatus.Completed)
         {
             var factory = Factory();
             int vmId;
@@ -229,7 +192,7 @@ namespace SelbeLix.Tests
                 repo.SaveChanges();
                 deploymentId = queued.DeploymentId;
             }
-            var deployment = RunDeployment(factory, deploymentId, new AwsProviders(factory));
+            var deployment = VConnectTestDatabase.RunDeployment(factory, deploymentId, expected);
             using (var repo = (VConnectDataContext)factory.Create())
                 return Tuple.Create(deployment, repo.GetVMConfig("sub-aws", vmId));
         }
@@ -239,7 +202,7 @@ namespace SelbeLix.Tests
         {
             // The account was opened with another secret key: the deploy step's AWS calls are refused and the VM is marked failed.
             Assert.Empty(Aws("AKIA-WRONG", "s3cret").GetVirtualMachines());
-            var vm = DeployAwsVm("AKIA-WRONG", "not-the-secret").Item2;
+            var vm = DeployAwsVm("AKIA-WRONG", "not-the-secret", DeploymentStatus.Failed).Item2;
             Assert.Equal(ResourceConfigState.Error, vm.CurrentState);
             Assert.Contains("not able to validate the provided access credentials", vm.LastOperationMessage);
             Assert.Empty(Aws("AKIA-WRONG", "s3cret").GetVirtualMachines());
@@ -249,7 +212,6 @@ namespace SelbeLix.Tests
         public void Aws_DeployThroughTheCodedTemplateRunsTheInstance()
         {
             var result = DeployAwsVm("AKIA-DEPLOY", "s3cret");
-            Assert.True(result.Item1.Status == DeploymentStatus.Completed, result.Item1.Message + result.Item1.Exception);
             Assert.Equal(ResourceConfigState.Created, result.Item2.CurrentState);
             var instance = Aws("AKIA-DEPLOY", "s3cret").GetVirtualMachineById(result.Item2.UniqueId);
             Assert.Equal("running", instance.State.Name.Value);
@@ -280,8 +242,7 @@ namespace SelbeLix.Tests
 
             long deploymentId;
             using (var repo = (VConnectDataContext)factory.Create()) deploymentId = repo.Deployments.Single().DeploymentId;
-            var deployment = RunDeployment(factory, deploymentId, new AwsProviders(factory));
-            Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
+            VConnectTestDatabase.RunDeployment(factory, deploymentId);
             Assert.Equal("terminated", client.GetVirtualMachineById(instance.InstanceId).State.Name.Value);
             using (var repo = (VConnectDataContext)factory.Create())
                 Assert.Equal(ResourceConfigState.Deleted, repo.GetVMConfig("sub-aws", vmId).CurrentState);

@@ -52,32 +52,6 @@ namespace SelbeLix.Tests
 			return factory;
 		}
 
-		class SpfProviders : IOperationsProviderFactory
-		{
-			readonly VConnectRepositoryFactory _factory;
-			public SpfProviders(VConnectRepositoryFactory factory) { _factory = factory; }
-			public IOperationsProvider GetOperationProvider(string providerName) { return new SpfVmCloudOperationsProvider(_factory, ServerInfoFactory.GetInstance(_factory)); }
-		}
-
-		// Runs the queued deployments on a DeploymentService over the SPF provider until this one ends or the time is up.
-		static void RunDeployments(SqlOperationsRepository repository, VConnectRepositoryFactory factory, long deploymentId, int seconds)
-		{
-			var settings = new DeploymentOperationsSettings { NewDeploymentsCheckIntervalSeconds = 1, OperationAsyncCheckWaitTimeSeconds = 1, OperationExectionTimeoutHours = 1 };
-			var service = new DeploymentService("agent-spf", repository, new SpfProviders(factory), settings, 2);
-			service.Initialize();
-			service.Start();
-			try
-			{
-				var watch = Stopwatch.StartNew();
-				while (watch.Elapsed < TimeSpan.FromSeconds(seconds) && repository.GetDeployment(deploymentId).Status < DeploymentStatus.Error)
-					Thread.Sleep(500);
-			}
-			finally
-			{
-				service.Stop();
-			}
-		}
-
 		static PlatformConnectionData AddConnection(VConnectDataContext repo, string url, Guid stampId)
 		{
 			var connection = new PlatformConnectionData { ConnectionName = "spf-" + Guid.NewGuid().ToString("N"), ConnectionType = ConnectionTypeEnum.SpfVmCloud };
@@ -123,10 +97,8 @@ namespace SelbeLix.Tests
 				deploymentId = repository.Add(template.GetDeploymentData()).DeploymentId;
 			}
 
-			RunDeployments(repository, factory, deploymentId, 60);
+			VConnectTestDatabase.RunDeployment(factory, deploymentId);
 
-			var deployment = repository.GetDeployment(deploymentId);
-			Assert.True(deployment.Status == DeploymentStatus.Completed, deployment.Message + deployment.Exception);
 			Assert.Empty(vmm.VirtualMachines.Where(v => v.ID == vmId).ToList());
 			using (var repo = (VConnectDataContext)factory.Create())
 			{
@@ -170,9 +142,7 @@ namespace SelbeLix.Tests
 				deploymentId = repository.Add(template.GetDeploymentData()).DeploymentId;
 			}
 
-			RunDeployments(repository, factory, deploymentId, 90);
-
-			var deployment = repository.GetDeployment(deploymentId);
+			var deployment = VConnectTestDatabase.RunDeployment(factory, deploymentId, DeploymentStatus.Failed);
 			var created = vmm.VirtualMachines.Where(v => v.StampId == stampId).ToList().Single();
 			using (var repo = (VConnectDataContext)factory.Create())
 			{
