@@ -19,6 +19,18 @@ namespace System.Management.Automation
             for (var t = obj.GetType(); t != null; t = t.BaseType) TypeNames.Add(t.FullName);
         }
 
+        /// <summary>An object that PowerShell gave back (HostProcess): its type names, properties and text as PowerShell gave them.</summary>
+        internal PSObject(object obj, IEnumerable<string> typeNames, List<PSPropertyInfo> properties, string text) : this(obj)
+        {
+            TypeNames.Clear();
+            foreach (var t in typeNames) TypeNames.Add(t);
+            this.properties = properties;
+            this.text = text;
+        }
+
+        private readonly List<PSPropertyInfo> properties;
+        private readonly string text;
+
         public object BaseObject { get; }
         public object ImmediateBaseObject => BaseObject;
         public Collection<string> TypeNames { get; } = new Collection<string>();
@@ -28,6 +40,7 @@ namespace System.Management.Automation
         {
             get
             {
+                if (properties != null) return properties;
                 if (BaseObject is IDictionary d)
                     return d.Keys.Cast<object>().Select(k => new PSPropertyInfo(k.ToString(), d[k]?.GetType().FullName ?? "System.Object", () => d[k])).ToList();
                 return BaseObject.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0)
@@ -37,7 +50,7 @@ namespace System.Management.Automation
 
         public static PSObject AsPSObject(object obj) => obj as PSObject ?? new PSObject(obj);
 
-        public override string ToString() => BaseObject.ToString();
+        public override string ToString() => text ?? BaseObject.ToString();
     }
 
     public class PSPropertyInfo
@@ -177,6 +190,8 @@ namespace System.Management.Automation
     public sealed class SessionStateProxy
     {
         private readonly Dictionary<string, object> variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+        internal IDictionary<string, object> Variables { get { lock (variables) return new Dictionary<string, object>(variables); } }
 
         public void SetVariable(string name, object value) { lock (variables) variables[name] = value; }
 

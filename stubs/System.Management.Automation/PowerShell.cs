@@ -1,5 +1,6 @@
 // Stand-in for System.Management.Automation.PowerShell: there is no PowerShell engine on Mono.
-// Invoke records the commands and scripts that were built (ScriptLog) and returns no output.
+// Invoke records the commands and scripts that were built (ScriptLog), then runs them in real PowerShell, a host
+// process (HostProcess.cs); a script meant for another machine (WSManConnectionInfo) runs on this one.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Management.Automation.Runspaces;
@@ -36,21 +37,38 @@ namespace System.Management.Automation
             return this;
         }
 
-        public Collection<PSObject> Invoke()
+        private Diagnostics.Process running;
+
+        public Collection<PSObject> Invoke() => Invoke(null);
+
+        public Collection<PSObject> Invoke(IEnumerable<object> input)
         {
-            ScriptLog.Record(Runspace?.ConnectionInfo ?? RunspacePool?.ConnectionInfo, Commands.Commands);
-            return new Collection<PSObject>();
+            var target = Runspace?.ConnectionInfo ?? RunspacePool?.ConnectionInfo;
+            ScriptLog.Record(target, Commands.Commands);
+            try
+            {
+                return HostProcess.Invoke(Commands.Commands, input, Runspace, target != null, Streams, p => { lock (this) running = p; });
+            }
+            finally { lock (this) running = null; }
         }
 
-        public Collection<PSObject> Invoke(IEnumerable<object> input) => Invoke();
+        public void Invoke<T>(IEnumerable<object> input, PSDataCollection<T> output)
+        {
+            foreach (var o in Invoke(input)) output.Add(o is T t ? t : (T)o.BaseObject);
+        }
 
-        public void Invoke<T>(IEnumerable<object> input, PSDataCollection<T> output) => Invoke();
+        /// <summary>Ends the host process of a running Invoke, which then throws PipelineStoppedException.</summary>
+        public void Stop()
+        {
+            lock (this)
+            {
+                try { running?.Kill(); } catch (InvalidOperationException) { }
+            }
+        }
 
-        public void Stop() { }
-
-        /// <summary>Nothing runs, so there is nothing to stop: completes at once.</summary>
         public IAsyncResult BeginStop(AsyncCallback callback, object state)
         {
+            Stop();
             var done = System.Threading.Tasks.Task.FromResult(state);
             callback?.Invoke(done);
             return done;

@@ -1,6 +1,6 @@
 // Stand-in for System.Management.Automation.Runspaces (runspaces, runspace pools, pipelines, WSMan
 // connection info) of Windows PowerShell, which has no runtime on Mono. A runspace only keeps its
-// state and variables; a pipeline records its commands (ScriptLog) and returns no output.
+// state and variables; a pipeline records its commands (ScriptLog) and runs them in real PowerShell (HostProcess.cs).
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -264,7 +264,9 @@ namespace System.Management.Automation.Runspaces
             if (Runspace.RunspaceStateInfo.State != RunspaceState.Opened)
                 throw new InvalidRunspaceStateException("The runspace is not open.");
             ScriptLog.Record(Runspace.ConnectionInfo, Commands);
-            return new Collection<PSObject>();
+            var streams = new PSDataStreams();
+            try { return HostProcess.Invoke(Commands, null, Runspace, Runspace.ConnectionInfo != null, streams, null); }
+            finally { foreach (var e in streams.Error) Error.Write(e); }
         }
 
         public void Dispose() { }

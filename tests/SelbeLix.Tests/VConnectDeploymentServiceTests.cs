@@ -112,14 +112,14 @@ namespace SelbeLix.Tests
         // A tenant's service request on a custom connection, its step as TenantController.8's CreateServiceRequest builds
         // it and its deployment as the approval (AdminTenantCommonController.9) makes it: ResourceCommandScriptOp, found by
         // its type name, hands the command's script file with the command's values to PowerShell, the secure value
-        // unprotected; the PowerShell stand-in runs nothing and returns no output, so the step ends in error.
+        // unprotected; the script's result object becomes the step's result.
         [Fact]
         public void ServiceRequestDeployment_HandsTheCommandsScriptWithItsValuesToPowerShell()
         {
             var factory = Factory();
             var scripts = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(scripts);
-            File.WriteAllText(Path.Combine(scripts, "bucket.ps1"), "New-Bucket -Size $Size");
+            File.WriteAllText(Path.Combine(scripts, "bucket.ps1"), "[pscustomobject]@{ IsSuccess = $true; Message = 'Bucket ' + @(Size) + ' for ' + @(Token); MessageDetails = 'made'; DetailsJson = '{}' }");
             long deploymentId;
             using (var repo = (VConnectDataContext)factory.Create())
             {
@@ -141,14 +141,12 @@ namespace SelbeLix.Tests
             }
             var logged = System.Management.Automation.ScriptLog.Entries.Count;
 
-            var failed = VConnectTestDatabase.RunDeployment(factory, deploymentId, DeploymentStatus.Failed);
+            VConnectTestDatabase.RunDeployment(factory, deploymentId);
 
-            Assert.StartsWith("Running bucket.ps1 script failed: ", failed.Message);
-            Assert.Contains("No output from execution of script", failed.Message);
+            Assert.Equal("Bucket XL for t0ken", new SqlOperationsRepository(factory).GetDeploymentOperations(deploymentId).Single().ResultMessage);
             var script = string.Join("\n", System.Management.Automation.ScriptLog.Entries.Skip(logged));
-            Assert.Contains("$param[\"Size\"]=\"'XL'", script);
+            Assert.Contains("$param[\"Size\"]='XL'", script);
             Assert.Contains("set-variable -Name Token -Value t0ken", script);
-            Assert.Contains("New-Bucket -Size $Size", script);
             Directory.Delete(scripts, true);
         }
 
