@@ -75,8 +75,9 @@ namespace SelbeLix.Tests
             using (var reader = new StreamReader(package.GetEntry(name).Open())) return reader.ReadToEnd();
         }
 
-        // The PowerShell stand-in runs no script and returns no output, which the publisher's runner counts as a failed
-        // run: the provider answers 500 with that result, after packaging the offer and handing the script its settings.
+        // The publishing script runs in PowerShell and fails at its first Azure Stack cmdlet (AzureRM is not installed), which
+        // the publisher's runner counts as a failed run: the provider answers 500 with that result, after packaging the offer
+        // and handing the script its settings.
         [Fact]
         public void PublishingAnOfferPackagesItAndHandsTheScriptTheGallerySettings()
         {
@@ -86,7 +87,7 @@ namespace SelbeLix.Tests
 
             var body = response.Content.ReadAsStringAsync().Result;
             Assert.True(response.StatusCode == HttpStatusCode.InternalServerError, body);
-            Assert.Contains("Powershell script returned null or empty result", body);
+            Assert.Contains("Exception occurred while invoking the Powershell script", body);
             using (var package = ZipFile.OpenRead(Path.Combine(AppRoot, "Gallery", "Packages", "SelbeLix.CspOffer-offer-gal-1-OfficeGallery.1.0.0.azpkg")))
             {
                 Assert.Contains("CspOffer-offer-gal-1-OfficeGallery", Entry(package, "Manifest.json"));

@@ -183,7 +183,7 @@ namespace SelbeLix.Tests
 				Assert.Equal(created.ID.ToString(), vm.UniqueId);
 				Assert.Equal(ResourceConfigState.Created, vm.CurrentState);
 				Assert.StartsWith("Success. Job 'Add VirtualMachine' Status: Completed.", vm.LastOperationMessage);
-				// The next step attaches the subnet by a PowerShell script on the SPF host; the PowerShell stand-in runs none.
+				// The next step attaches the subnet by a PowerShell scriptlet on the SPF host, which the source doesn't hold: no script runs.
 				Assert.Contains("No output from execution of script OnAttachVmSubnet", deployment.Message);
 			}
 		}

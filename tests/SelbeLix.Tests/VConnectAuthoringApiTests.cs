@@ -86,8 +86,8 @@ namespace SelbeLix.Tests
                 for (int i = 0; i < 100 && !(status = Read<LongRunningJobStatus>(client.GetAsync("test/LongRunningJobs/Status?subscriptionId=sub-auth&jobId=" + job.JobId).Result)).IsComplete; i++) Thread.Sleep(200);
             Assert.True(status.IsComplete, Newtonsoft.Json.JsonConvert.SerializeObject(status));
             Assert.True(status.ErrorMessage == null, status.ErrorMessage);
-            // The PowerShell stand-in runs nothing and returns no output: the job succeeds, recording the
-            // script's failed execution result (its message also the job's message), not run as long-running.
+            // The edited script runs and writes 'edited', which is no result object (it has no MessageDetails): the job
+            // succeeds, recording the script's failed execution result (its message also the job's message), not run as long-running.
             Assert.Equal("OKMessage", status.Result);
             var result = Newtonsoft.Json.Linq.JObject.Parse(status.DataJson);
             Assert.False((bool)result["IsLongRunning"]);

@@ -152,8 +152,8 @@ namespace SelbeLix.Tests
 
         // A vCenter VM's "Add Disk" command run as an operation template (VSphereConnectionProvider's
         // ExecuteVMCustomCommandAsOperationTemplate): its raw-usage step, UpdateRawUsagesOp, closes the VM's open usage row
-        // and opens one with the added disk. The script step before it needs PowerShell output, which the stand-in doesn't
-        // give, so the step is queued alone.
+        // and opens one with the added disk. The script step before it runs the command's own script (AddDisk.ps1, which an
+        // admin adds, on PowerCLI), so the step is queued alone.
         [Fact]
         public void DiskCommandDeployment_RawUsageStepAddsTheNewDiskToTheVMsUsage()
         {
