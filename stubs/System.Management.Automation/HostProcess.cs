@@ -52,14 +52,16 @@ namespace System.Management.Automation
             };
             var start = new ProcessStartInfo("dotnet", "\"" + Find() + "\"")
             {
-                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+                StandardOutputEncoding = System.Text.Encoding.UTF8
             };
             string reply, failure;
             using (var process = Process.Start(start))
             {
                 started?.Invoke(process);
                 var stderr = process.StandardError.ReadToEndAsync();
-                process.StandardInput.Write(request.ToString(Formatting.None));
+                var bytes = System.Text.Encoding.UTF8.GetBytes(request.ToString(Formatting.None));
+                process.StandardInput.BaseStream.Write(bytes, 0, bytes.Length);
                 process.StandardInput.Close();
                 reply = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();

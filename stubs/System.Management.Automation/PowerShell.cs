@@ -54,7 +54,7 @@ namespace System.Management.Automation
 
         public void Invoke<T>(IEnumerable<object> input, PSDataCollection<T> output)
         {
-            foreach (var o in Invoke(input)) output.Add(o is T t ? t : (T)o.BaseObject);
+            foreach (var o in Invoke(input)) output.Add(o == null || o is T ? (T)(object)o : (T)o.BaseObject);
         }
 
         /// <summary>Ends the host process of a running Invoke, which then throws PipelineStoppedException.</summary>
