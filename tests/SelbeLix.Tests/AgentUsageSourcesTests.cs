@@ -37,7 +37,7 @@ using Xunit;
 namespace SelbeLix.Tests
 {
     // The agent's usage jobs (043) that read other hosts, each run once against its stand-in: WAP's
-    // usage service, Commvault answers served on 127.0.0.1, AWS Athena, Azure and Azure Stack usage from the
+    // usage service, the Commvault web console stand-in on 127.0.0.1, AWS Athena, Azure and Azure Stack usage from the
     // ARM usage stand-in on 127.0.0.1 (signed in through the ADAL stand-in), the WAP admin API (subscription
     // expiry, low credit), WHMCS answers served on 127.0.0.1, the vConnect API's usage route on 127.0.0.1,
     // an FTP server on 127.0.0.1 (the invoice push), Partner Center (CSP usage).
@@ -116,41 +116,22 @@ namespace SelbeLix.Tests
         [Fact]
         public void Commvault_BackupJobsServedOnLocalhostBecomeRawUsage()
         {
-            // The Commvault web console's REST answers: a login, then one page of backup jobs.
-            var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/webconsole/api/";
-            port.Stop();
-            using (var listener = new HttpListener())
+            // The Commvault web console stand-in holds one finished backup job of a VM's subclient.
+            const string url = "http://127.0.0.1:18752/webconsole/api";
+            int jobId;
+            using (var console = new CommvaultApi.CommvaultStandIn(url))
             {
-                listener.Prefixes.Add(url);
-                listener.Start();
-                var serving = Task.Run(() =>
-                {
-                    for (int i = 0; i < 2; i++)
-                    {
-                        var context = listener.GetContext();
-                        var body = context.Request.Url.AbsolutePath.EndsWith("/Login")
-                            ? "{\"token\":\"QSDK tok-1\",\"userGUID\":\"guid-1\"}"
-                            : "{\"totalRecordsWithoutPaging\":1,\"jobs\":[{\"jobSummary\":{\"jobId\":78,\"sizeOfMediaOnDisk\":4096,\"status\":\"Completed\",\"jobStartTime\":1796083200,"
-                                + "\"lastUpdateTime\":1796086800,\"backupLevelName\":\"Full\",\"subclientName\":\"vm-2\",\"subclient\":{\"subclientId\":5,\"clientId\":3}}}]}";
-                        var bytes = Encoding.UTF8.GetBytes(body);
-                        context.Response.ContentType = "application/json";
-                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                        context.Response.Close();
-                    }
-                });
-                var settings = Timings(new CommvaultUsageRecordProcessorSettings(reader) { CommvaultEndpointUrl = url.TrimEnd('/'), CommvaultUser = "agent-backup", CommvaultPassword = "secret" });
+                console.AddClient("vcenter-1", "VMWAREPSEUDOCLIENT");
+                jobId = console.AddJob("vcenter-1", "vm-2", 4096, new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc), new DateTime(2026, 12, 1, 1, 0, 0, DateTimeKind.Utc));
+                var settings = Timings(new CommvaultUsageRecordProcessorSettings(reader) { CommvaultEndpointUrl = url, CommvaultUser = "agent-backup", CommvaultPassword = "secret" });
 
                 new CommvaultUsageRecordProcessor(settings, new CoreSettings(reader), "test|1", new StateManager(repoFactory), null, repoFactory).DoProcessing().Wait();
-
-                Assert.True(serving.Wait(10000));
             }
 
             using (var db = new BillingDbContext(ConnectionString))
             {
                 var raw = db.RawUsageRecords.Single(r => r.SubscriptionId == "agent-backup");
-                Assert.Equal("78", raw.ExternalRecordId);
+                Assert.Equal(jobId.ToString(), raw.ExternalRecordId);
                 Assert.Equal("selbelix-Commvault", raw.ProviderName);
                 Assert.False(raw.IsProcessed);
             }

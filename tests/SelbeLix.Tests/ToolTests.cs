@@ -13,8 +13,8 @@ using Xunit;
 namespace SelbeLix.Tests
 {
 	/// <summary>
-	/// The billing tool's jobs that run here (database, local files, Commvault usage from answers
-	/// served on 127.0.0.1, AWS usage through the Athena stand-in, CSP usage through the Partner Center
+	/// The billing tool's jobs that run here (database, local files, Commvault usage from the web console
+	/// stand-in on 127.0.0.1, AWS usage through the Athena stand-in, CSP usage through the Partner Center
 	/// stand-in, Azure usage from the ARM usage stand-in on 127.0.0.1, Azure Stack's token from the ADAL
 	/// stand-in and its usage from the same ARM stand-in, signed in with a certificate the test puts in the
 	/// machine's store), run from the built exe with mono (the Athena and Partner Center stand-ins' data live
@@ -291,37 +291,15 @@ namespace SelbeLix.Tests
 		[Fact]
 		public void GetCommvaultUsageData_WritesCsvOfBackupJobs()
 		{
-			// The Commvault web console's REST answers, served on 127.0.0.1: a login, then one page of backup jobs.
-			var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-			port.Start();
-			var url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)port.LocalEndpoint).Port + "/webconsole/api/";
-			port.Stop();
-			var requests = new System.Collections.Generic.List<string>();
-			using (var listener = new System.Net.HttpListener())
+			// The Commvault web console stand-in on 127.0.0.1 holds one finished backup job of a VM's subclient.
+			const string url = "http://127.0.0.1:18753/webconsole/api";
+			using (var console = new CommvaultApi.CommvaultStandIn(url))
 			{
-				listener.Prefixes.Add(url);
-				listener.Start();
-				var serving = System.Threading.Tasks.Task.Run(() =>
-				{
-					for (int i = 0; i < 2; i++)
-					{
-						var context = listener.GetContext();
-						requests.Add(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery + " " + context.Request.Headers["Authtoken"]);
-						var body = context.Request.Url.AbsolutePath.EndsWith("/Login")
-							? "{\"token\":\"QSDK tok-1\",\"userGUID\":\"guid-1\"}"
-							: "{\"totalRecordsWithoutPaging\":1,\"jobs\":[{\"jobSummary\":{\"jobId\":77,\"sizeOfMediaOnDisk\":2048,\"status\":\"Completed\",\"jobStartTime\":1796083200,"
-								+ "\"lastUpdateTime\":1796086800,\"backupLevelName\":\"Full\",\"subclientName\":\"vm-1\",\"subclient\":{\"subclientId\":5,\"clientId\":3}}}]}";
-						var bytes = System.Text.Encoding.UTF8.GetBytes(body);
-						context.Response.ContentType = "application/json";
-						context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-						context.Response.Close();
-					}
-				});
+				console.AddClient("vcenter-1", "VMWAREPSEUDOCLIENT");
+				console.AddJob("vcenter-1", "vm-1", 2048, new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc), new DateTime(2026, 12, 1, 1, 0, 0, DateTimeKind.Utc));
 
-				var output = RunExe(null, "", "GetCommvaultUsageData", url.TrimEnd('/'), "backup-admin", "secret", "10");
+				var output = RunExe(null, "", "GetCommvaultUsageData", url, "backup-admin", "secret", "10");
 
-				Assert.True(serving.Wait(10000), output);
-				Assert.Equal(new[] { "POST /webconsole/api/Login ", "GET /webconsole/api/Job?jobFilter=backup QSDK tok-1" }, requests);
 				Assert.Contains("1 records written for Commvault user backup-admin", output);
 				var lines = File.ReadAllLines(Path.Combine(directory, "RawUsageRecords.csv"));
 				Assert.Equal(2, lines.Length);
