@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
-using System.Xml.Linq;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api;
 using SelbeLix.WAP.VConnect.Api.Utility;
@@ -55,37 +50,19 @@ namespace SelbeLix.Tests
         public void CommvaultConnection_WrongPasswordIsRefusedAndNothingStored()
         {
             var factory = VConnectTestDatabase.Create(DbSetting);
-            using (var console = new HttpListener())
+            // The web console stand-in: backup-admin's first login keeps its password "secret".
+            using (new CommvaultApi.CommvaultStandIn("http://127.0.0.1:18754/webconsole/api"))
+            using (UseDatabase())
+            using (var client = Client())
             {
-                console.Prefixes.Add("http://127.0.0.1:18731/webconsole/api/");
-                console.Start();
-                // The web console's login: a token for backup-admin with the password "secret", else its list of errors.
-                var serving = Task.Run(() =>
-                {
-                    for (int i = 0; i < 2; i++)
-                    {
-                        var context = console.GetContext();
-                        var login = XElement.Parse(new StreamReader(context.Request.InputStream).ReadToEnd());
-                        var signedIn = (string)login.Attribute("username") == "backup-admin" && Encoding.UTF8.GetString(Convert.FromBase64String((string)login.Attribute("password"))) == "secret";
-                        var body = Encoding.UTF8.GetBytes(signedIn ? "{\"token\":\"QSDK 1f2e\",\"userGUID\":\"guid-1\"}" : "{\"errList\":[{\"errLogMessage\":\"Invalid Username or Password\",\"errorCode\":5}]}");
-                        context.Response.ContentType = "application/json";
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                });
-                using (UseDatabase())
-                using (var client = Client())
-                {
-                    var connection = new CommvaultConnectionIn { ConnectionName = "cv-lab", WebConsoleUrl = "http://127.0.0.1:18731/webconsole/api", UserName = "backup-admin", Password = "secret" };
-                    var added = client.PostAsJsonAsync("test/CommvaultConnections/Add", connection).Result;
-                    Assert.True(added.IsSuccessStatusCode, added.Content?.ReadAsStringAsync().Result);
-                    connection.ConnectionName = "cv-wrong";
-                    connection.Password = "not-the-secret";
-                    var refused = client.PostAsJsonAsync("test/CommvaultConnections/Add", connection).Result;
-                    Assert.False(refused.IsSuccessStatusCode);
-                    Assert.Contains("Unable to retrieve token from CommVault rest api.", refused.Content.ReadAsStringAsync().Result);
-                }
-                Assert.True(serving.Wait(10000));
+                var connection = new CommvaultConnectionIn { ConnectionName = "cv-lab", WebConsoleUrl = "http://127.0.0.1:18754/webconsole/api", UserName = "backup-admin", Password = "secret" };
+                var added = client.PostAsJsonAsync("test/CommvaultConnections/Add", connection).Result;
+                Assert.True(added.IsSuccessStatusCode, added.Content?.ReadAsStringAsync().Result);
+                connection.ConnectionName = "cv-wrong";
+                connection.Password = "not-the-secret";
+                var refused = client.PostAsJsonAsync("test/CommvaultConnections/Add", connection).Result;
+                Assert.False(refused.IsSuccessStatusCode);
+                Assert.Contains("Unable to retrieve token from CommVault rest api.", refused.Content.ReadAsStringAsync().Result);
             }
             using (var repo = (VConnectDataContext)factory.Create())
                 Assert.Equal(new[] { "cv-lab" }, repo.PlatformConnections.Where(c => c.ConnectionType == ConnectionTypeEnum.Commvault).Select(c => c.ConnectionName).ToArray());
