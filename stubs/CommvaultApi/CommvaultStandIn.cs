@@ -47,8 +47,7 @@ namespace CommvaultApi
         {
             lock (this)
             {
-                var client = new JObject { ["clientId"] = _nextId++, ["clientName"] = name, ["hostName"] = name, ["displayName"] = name,
-                    ["clientGUID"] = Guid.NewGuid().ToString(), ["clientEntity"] = new JObject { ["clientType"] = clientType } };
+                var client = new JObject { ["clientId"] = _nextId++, ["clientName"] = name, ["clientEntity"] = new JObject { ["clientType"] = clientType } };
                 _clients.Add(client);
                 return (int)client["clientId"];
             }
@@ -115,10 +114,10 @@ namespace CommvaultApi
                 }
                 string token = "QSDK " + Guid.NewGuid().ToString("N");
                 _tokens[token] = name;
-                Reply(ctx, 200, new JObject { ["token"] = token, ["userName"] = name, ["userGUID"] = _users[name][1] });
+                Reply(ctx, 200, new JObject { ["token"] = token, ["userGUID"] = _users[name][1] });
                 return;
             }
-            if (req.Headers["Authtoken"] == null || !_tokens.TryGetValue(req.Headers["Authtoken"], out var user))
+            if (!_tokens.TryGetValue(req.Headers["Authtoken"] ?? "", out var user))
             {
                 Reply(ctx, 401, new JObject { ["errorMessage"] = "Access denied" });
                 return;
@@ -229,7 +228,7 @@ namespace CommvaultApi
                 else Reply(ctx, 200, new JObject
                 {
                     ["storagePolicy"] = new JObject { ["storagePolicyName"] = policy["storagePolicyName"], ["storagePolicyId"] = policy["storagePolicyId"] },
-                    ["copy"] = new JArray(new JObject { ["isDefault"] = 1, ["active"] = 1, ["retentionRules"] = new JObject { ["retainBackupDataForDays"] = policy["days"], ["retainBackupDataForCycles"] = policy["cycles"] } })
+                    ["copy"] = new JArray(new JObject { ["retentionRules"] = new JObject { ["retainBackupDataForDays"] = policy["days"], ["retainBackupDataForCycles"] = policy["cycles"] } })
                 });
             }
             else
@@ -276,14 +275,13 @@ namespace CommvaultApi
             var codes = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase) { { "OneTime", 1 }, { "Daily", 4 }, { "Weekly", 8 }, { "Monthly", 16 } };
             var schedule = new JObject
             {
-                ["task"] = new JObject { ["taskId"] = _nextId++, ["taskName"] = (string)info.Element("task")?.Element("taskName") },
+                ["task"] = new JObject { ["taskId"] = _nextId++ },
                 ["associations"] = new JArray(associations),
                 ["subTasks"] = new JArray(new JObject
                 {
                     ["subTask"] = new JObject { ["subTaskName"] = (string)sub.Element("subTask")?.Attribute("subTaskName") },
                     ["pattern"] = new JObject
                     {
-                        ["active_start_date"] = (string)pattern.Attribute("active_start_date"),
                         ["active_start_time"] = TimeSpan.TryParse((string)pattern.Attribute("active_start_time"), out var time) ? (int)time.TotalSeconds : 0,
                         ["freq_type"] = int.TryParse(freq, out var code) || codes.TryGetValue(freq ?? "", out code) ? code : 0,
                         ["freq_interval"] = (int?)pattern.Attribute("freq_interval") ?? 0,
