@@ -17,13 +17,19 @@ using MoRef = VMware.Vim.ManagedObjectReference;
 
 namespace SimpleClient
 {
-    /// <summary>A VM's power state and snapshot tree, kept beside its inventory entry.</summary>
+    /// <summary>A VM's power state (on its inventory entry) and snapshot tree, kept beside the entry.</summary>
     internal class VmState
     {
         static readonly ConditionalWeakTable<VirtualMachine, VmState> states = new ConditionalWeakTable<VirtualMachine, VmState>();
-        public static VmState Of(VirtualMachine vm) => states.GetOrCreateValue(vm);
+        public static VmState Of(VirtualMachine vm) => states.GetValue(vm, v => new VmState { vm = v });
 
-        public VirtualMachinePowerState PowerState;
+        VirtualMachine vm;
+        /// <summary>Kept on the inventory entry, which the server's HTTP face also reads and changes.</summary>
+        public VirtualMachinePowerState PowerState
+        {
+            get => (VirtualMachinePowerState)Enum.Parse(typeof(VirtualMachinePowerState), vm.Runtime.PowerState);
+            set => vm.Runtime.PowerState = value.ToString();
+        }
         public List<VirtualMachineSnapshotTree> Snapshots = new List<VirtualMachineSnapshotTree>();
         public int NextSnapshotId = 1;
     }

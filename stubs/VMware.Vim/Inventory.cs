@@ -1,6 +1,7 @@
 // Stands in for a vCenter server's inventory as seen through VMware PowerCLI's .NET API (VMware.Vim.dll).
-// No network: each server URL has one in-memory inventory that starts empty (a root folder only);
-// entities are added by the calls that create them (or by a test / the README example through Add).
+// Each server URL has one in-memory inventory that starts empty (a root folder only); entities are added by the
+// calls that create them (or by a test / the README example through Add). A server on 127.0.0.1 also answers
+// HTTP on its port (InventoryHttp.cs) for the PowerCLI stand-in module.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +11,7 @@ using System.Reflection;
 
 namespace VMware.Vim
 {
-    public class VimInventory
+    public partial class VimInventory
     {
         static readonly Dictionary<string, VimInventory> servers = new Dictionary<string, VimInventory>(StringComparer.OrdinalIgnoreCase);
         readonly List<EntityViewBase> entities = new List<EntityViewBase>();
@@ -28,7 +29,11 @@ namespace VMware.Vim
             lock (servers)
             {
                 var key = uri.Host + ":" + uri.Port;
-                if (!servers.TryGetValue(key, out var inv)) servers[key] = inv = new VimInventory();
+                if (!servers.TryGetValue(key, out var inv))
+                {
+                    servers[key] = inv = new VimInventory();
+                    inv.Listen(uri);
+                }
                 return inv;
             }
         }

@@ -89,8 +89,16 @@ namespace VMware.Vim
     public class VirtualMachine : EntityViewBase
     {
         public ManagedObjectReference ResourcePool { get; set; }
+        public ManagedObjectReference[] Datastore { get; set; } = new ManagedObjectReference[0];
         public VirtualMachineConfigInfo Config { get; set; } = new VirtualMachineConfigInfo();
         public VirtualMachineSummary Summary { get; set; } = new VirtualMachineSummary();
+        public VirtualMachineRuntimeInfo Runtime { get; set; } = new VirtualMachineRuntimeInfo();
+    }
+
+    /// <summary>PowerState: poweredOff, poweredOn or suspended (the vim25 names).</summary>
+    public class VirtualMachineRuntimeInfo
+    {
+        public string PowerState { get; set; } = "poweredOff";
     }
 
     public class VirtualMachineConfigInfo

@@ -4,14 +4,18 @@ using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Migrations;
 using System.Linq;
 using SelbeLix.Operations.Common;
+using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.Data.Discovery;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.Common;
 using SelbeLix.WAP.VConnect.Common.Operations;
+using SelbeLix.WAP.VConnect.DataContracts;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
+using SelbeLix.WAP.VConnect.VMWare.Operations.CodedOperationTemplates;
 using VMware.Vim;
 using Xunit;
 
@@ -70,6 +74,108 @@ namespace SelbeLix.Tests
                 Assert.Equal("2", found.Config1);
                 Assert.Equal("4096", found.Config2);
                 Assert.Equal(ResourceRuntimeState.Stopped, found.RuntimeState);
+            }
+        }
+
+        // The connection of a vCenter whose HTTP face the scriptlets reach, with the tenant of sub-vc (its pool and folder).
+        static int AddTenantOfVCenter(VConnectDataContext repo, string url, string datacenter, string cluster)
+        {
+            var connection = new PlatformConnectionData { ConnectionName = "vc-" + datacenter, ConnectionType = ConnectionTypeEnum.VCenter, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+            connection.SetCustomProperty("HostServerUrl", url);
+            connection.SetCustomProperty("UserName", "administrator@vsphere.local");
+            connection.SetCustomProperty("Password", "secret");
+            connection.SetCustomProperty("Datacenter", datacenter);
+            connection.SetCustomProperty("Cluster", cluster);
+            repo.PlatformConnections.Add(connection);
+            repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-vc", SubscriptionName = "Vc", AdminId = "tenant@example.test", ResourcePoolName = "rp-tenant", FolderName = "tenant", CoresQuota = 8, MemoryMBQuota = 16384, CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+            repo.SaveChanges();
+            return connection.ConnectionId;
+        }
+
+        // A VM config placed in the tenant's pool and folder.
+        static VMConfigData AddVM(VConnectDataContext repo, string name, int connectionId, int? templateId)
+        {
+            var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Medium-" + name, Category = "General", CPUCores = 2, MemoryMB = 4096, IsEnabled = true });
+            var vm = (VMConfigData)repo.AddVMConfig("sub-vc", new CreateVMConfigInput { VMName = name, VMTemplateId = templateId, ComputeInstanceId = size.Id, ConnectionId = connectionId, ConnectionType = ConnectionTypeEnum.VCenter, TemplateParamValues = new ParameterValues() }, null, "tenant@example.test");
+            vm.SetCustomProperty("ResourcePoolName", "rp-tenant");
+            vm.SetCustomProperty("FolderName", "tenant");
+            repo.SaveChanges();
+            return vm;
+        }
+
+        // DeployVMTemplate run by the deployment service: its steps' scriptlets, through the PowerCLI stand-in module and
+        // the vCenter's HTTP face, make the tenant's resource pool, the VM from its template in the tenant's folder, give
+        // it its size and power it on; the config ends Created.
+        [Fact]
+        public void DeployVMTemplate_RunByTheDeploymentService_MakesThePoweredOnVMFromItsTemplate()
+        {
+            var factory = Factory();
+            const string url = "https://127.0.0.1:18701/sdk";
+            var inventory = VimInventory.For(url);
+            var dc = inventory.Add(new Datacenter { Name = "DC-deploy" }, null);
+            inventory.Add(new ClusterComputeResource { Name = "CL-deploy" }, dc.HostFolder);
+            inventory.Add(new VirtualMachine { Name = "ubuntu-tmpl" }, dc.VmFolder).Summary.Config.Template = true;
+            int vmId;
+            long deploymentId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.AddOrUpdateAppSetting(VConnectDataContext.MiscSettingsGroupName, VConnectDataContext.IsCreateResourcePoolPerTenantSetting, "true", false);
+                var connectionId = AddTenantOfVCenter(repo, url, "DC-deploy", "CL-deploy");
+                var template = new VMTemplateDefData { Name = "ubuntu-tmpl", DisplayName = "Ubuntu", IsEnabled = true, Platform = OSPlatform.Linux,
+                    Connection = new VSphereConnectionData { ConnectionName = "vc-deploy", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow } };
+                repo.VMTemplateDefs.Add(template);
+                repo.SaveChanges();
+                var vm = AddVM(repo, "vc-web01", connectionId, template.VMTemplateId);
+                vmId = vm.Id;
+                var deploy = new DeployVMTemplate(vm.VMName, template.VMTemplateId, connectionId, vm.Id, "sub-vc", "tenant@example.test", true, null, true);
+                deploymentId = new SqlOperationsRepository(factory).Add(deploy.GetDeploymentData()).DeploymentId;
+            }
+
+            VConnectTestDatabase.RunDeployment(factory, deploymentId);
+
+            var made = inventory.All().OfType<VirtualMachine>().Single(v => v.Name == "vc-web01");
+            Assert.False(made.Summary.Config.Template);
+            Assert.Equal("poweredOn", made.Runtime.PowerState);
+            Assert.Equal(2, made.Config.Hardware.NumCPU);
+            Assert.Equal(4096, made.Config.Hardware.MemoryMB);
+            Assert.Equal("tenant", inventory.Get(made.Parent).Name);
+            Assert.Equal("rp-tenant", inventory.Get(made.ResourcePool).Name);
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                Assert.Equal(ResourceConfigState.Created, repo.VMConfigDatas.Single(v => v.Id == vmId).CurrentState);
+            }
+        }
+
+        // DeleteVMTemplate run by the deployment service: OnDeleteVM powers the VM off and removes it from the vCenter
+        // (found by the id in its unique id); the config ends Deleted.
+        [Fact]
+        public void DeleteVMTemplate_RunByTheDeploymentService_RemovesTheVMAndMarksItDeleted()
+        {
+            var factory = Factory();
+            const string url = "https://127.0.0.1:18702/sdk";
+            var inventory = VimInventory.For(url);
+            var dc = inventory.Add(new Datacenter { Name = "DC-delete" }, null);
+            var made = inventory.Add(new VirtualMachine { Name = "vc-db01" }, inventory.Add(new Folder { Name = "tenant" }, dc.VmFolder).MoRef);
+            made.Runtime.PowerState = "poweredOn";
+            int vmId;
+            long deploymentId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var connectionId = AddTenantOfVCenter(repo, url, "DC-delete", null);
+                var vm = AddVM(repo, "vc-db01", connectionId, null);
+                vm.UniqueId = "127.0.0.1:VirtualMachine:" + made.MoRef.Value;
+                repo.SaveChanges();
+                vmId = vm.Id;
+                var delete = new DeleteVMTemplate(vm.VMName, connectionId, vm.Id, "sub-vc", "tenant@example.test", null, true);
+                deploymentId = new SqlOperationsRepository(factory).Add(delete.GetDeploymentData()).DeploymentId;
+            }
+
+            VConnectTestDatabase.RunDeployment(factory, deploymentId);
+
+            Assert.Null(inventory.Get(made.MoRef));
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                Assert.Equal(ResourceConfigState.Deleted, repo.VMConfigDatas.Single(v => v.Id == vmId).CurrentState);
             }
         }
     }

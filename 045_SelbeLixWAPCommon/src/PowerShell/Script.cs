@@ -164,7 +164,7 @@ namespace SelbeLix.WAP.Common.PowerShell
                     else
                     {
                         var paramLine = CommonStrings.NewLine + "$param[\"" +
-                                        item.Key + "\"]=\"" + item.Value;
+                                        item.Key + "\"]=" + item.Value;
                         processedScripts.Add(paramLine);
                     }
                 }
