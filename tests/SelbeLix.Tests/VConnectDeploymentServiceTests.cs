@@ -146,7 +146,7 @@ namespace SelbeLix.Tests
             Assert.StartsWith("Running bucket.ps1 script failed: ", failed.Message);
             Assert.Contains("No output from execution of script", failed.Message);
             var script = string.Join("\n", System.Management.Automation.ScriptLog.Entries.Skip(logged));
-            Assert.Contains("$param[\"Size\"]='XL'", script);
+            Assert.Contains("$param[\"Size\"]=\"'XL'", script);
             Assert.Contains("set-variable -Name Token -Value t0ken", script);
             Assert.Contains("New-Bucket -Size $Size", script);
             Directory.Delete(scripts, true);
