@@ -92,10 +92,10 @@ namespace SelbeLix.Tests
             return connection.ConnectionId;
         }
 
-        // A VM config placed in the tenant's pool and folder.
+        // A VM config of a real-time size (the unit its usage counts cores in), placed in the tenant's pool and folder.
         static VMConfigData AddVM(VConnectDataContext repo, string name, int connectionId, int? templateId)
         {
-            var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Medium-" + name, Category = "General", CPUCores = 2, MemoryMB = 4096, IsEnabled = true });
+            var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Medium-" + name, Category = SelbeLix.WAP.VConnect.Api.Service.ObjectCategoryNames.RealTimeCI, CPUCores = 2, MemoryMB = 4096, IsEnabled = true });
             var vm = (VMConfigData)repo.AddVMConfig("sub-vc", new CreateVMConfigInput { VMName = name, VMTemplateId = templateId, ComputeInstanceId = size.Id, ConnectionId = connectionId, ConnectionType = ConnectionTypeEnum.VCenter, TemplateParamValues = new ParameterValues() }, null, "tenant@example.test");
             vm.SetCustomProperty("ResourcePoolName", "rp-tenant");
             vm.SetCustomProperty("FolderName", "tenant");
@@ -142,7 +142,9 @@ namespace SelbeLix.Tests
             Assert.Equal("rp-tenant", inventory.Get(made.ResourcePool).Name);
             using (var repo = (VConnectDataContext)factory.Create())
             {
-                Assert.Equal(ResourceConfigState.Created, repo.VMConfigDatas.Single(v => v.Id == vmId).CurrentState);
+                var config = repo.VMConfigDatas.Single(v => v.Id == vmId);
+                Assert.Equal(ResourceConfigState.Created, config.CurrentState);
+                Assert.Equal("127.0.0.1:VirtualMachine:" + made.MoRef.Value, config.UniqueId);
             }
         }
 

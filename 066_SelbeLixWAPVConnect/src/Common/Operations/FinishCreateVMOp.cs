@@ -83,7 +83,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 				});
 			}
 
-			var vSphereData = VSphereConnectionData;
+			var vSphereData = context.GetVSphereConnection(vmConfigData.ConnectionId);
 			var subscriptionData = context.GetSubscriptionData(SubscriptionId);
 			var vmLocation = new VMwareVMLocation(vmConfigData, subscriptionData);
 
