@@ -105,7 +105,7 @@ namespace SelbeLix.Tests
 
         // DeployVMTemplate run by the deployment service: its steps' scriptlets, through the PowerCLI stand-in module and
         // the vCenter's HTTP face, make the tenant's resource pool, the VM from its template in the tenant's folder, give
-        // it its size and power it on; the config ends Created.
+        // it its size and power it on; the config ends Created, with the VM's unique id read back from the vCenter.
         [Fact]
         public void DeployVMTemplate_RunByTheDeploymentService_MakesThePoweredOnVMFromItsTemplate()
         {
