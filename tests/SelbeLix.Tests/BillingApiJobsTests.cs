@@ -792,6 +792,46 @@ namespace SelbeLix.Tests
             }
             finally { PaymentsTests.ServeBillingApi("stop", 18621, 19621, "/tmp/selbelix-billing-api-cybersource"); }
         }
+
+        // WAP's add-on deletion hook on the billing API served as the README says, where WAP's plans, add-ons and subscriptions
+        // come from the WAP stand-in's store file (WAP_STANDIN_STORE) and WAP's admin API settings are the ones the admin saves.
+        [Fact]
+        public async Task ServedWapHooks_AddOnDeletionRefusedByItsBillingQuotaInWap()
+        {
+            var store = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "selbelix-billing-api-wap-store.json");
+            var blocking = new ServiceQuota { ServiceName = SelbeLixBillingAdminClient.RegisteredServiceName, Settings = { new ServiceQuotaSetting { Key = "IsAllowedToDeleteAddOn", Value = "false" } } };
+            System.IO.File.WriteAllText(store, Newtonsoft.Json.JsonConvert.SerializeObject(new
+            {
+                AddOns = new Dictionary<string, PlanAddOn>
+                {
+                    { "addon-blocked", new PlanAddOn { Id = "addon-blocked", DisplayName = "Blocked add-on", ServiceQuotas = { blocking } } },
+                    { "addon-legacy", new PlanAddOn { Id = "addon-legacy", DisplayName = "Legacy add-on", ServiceQuotas = { new ServiceQuota { ServiceName = "systemcenter" } } } }
+                },
+                Subscriptions = new Dictionary<string, AdminSubscription> { { "sub-served-wap", new AdminSubscription { SubscriptionID = "sub-served-wap",
+                    AddOnReferences = { new PlanAddOnReference { AddOnId = "addon-blocked" }, new PlanAddOnReference { AddOnId = "addon-legacy" } } } } }
+            }));
+            PaymentsTests.ServeBillingApi("", 18721, 18722, "/tmp/selbelix-billing-api-wap", store);
+            try
+            {
+                using (var client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:18721/"), Timeout = TimeSpan.FromMinutes(5) })
+                {
+                    Assert.Contains("\"IsSuccess\":true", await Body(await client.GetAsync("admin/settings/UpgradeRPDB")));
+                    // The admin's WAP admin API settings, checked by listing WAP's plans.
+                    var wap = new { WAPAdminEndpointUrl = "http://127.0.0.1:30004/", WAPAdminUserDomain = "WAP", WAPAdminUserName = "admin", WAPAdminUserPassword = "admin",
+                        WAPAdminAuthType = "WINDOWS", AuthSiteEndPoint = "http://127.0.0.1:30072/", WAPAdminImpersonationLogOnType = "LOGON32_LOGON_NETWORK" };
+                    await Body(await client.PutAsJsonAsync("admin/settings/SaveSettingsGroup", new SettingsGroupIn { GroupName = "WapAdminApiEndpointSettings", EntityJson = Newtonsoft.Json.JsonConvert.SerializeObject(wap) }));
+
+                    var blocked = new UsageEvent<PlanAddOnReference> { Method = "DELETE", EntityParentId = "sub-served-wap", Entity = new PlanAddOnReference { AddOnId = "addon-blocked" } };
+                    var refused = await client.PostAsJsonAsync("BillingAdapter/subscriptionAddons", blocked);
+                    Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
+                    Assert.Contains("Quota\u00A0validation\u00A0failed", await Body(refused, false));
+                    // An add-on without a billing quota may go.
+                    var legacy = new UsageEvent<PlanAddOnReference> { Method = "DELETE", EntityParentId = "sub-served-wap", Entity = new PlanAddOnReference { AddOnId = "addon-legacy" } };
+                    Assert.Contains("OK", await Body(await client.PostAsJsonAsync("BillingAdapter/subscriptionAddons", legacy)));
+                }
+            }
+            finally { PaymentsTests.ServeBillingApi("stop", 18721, 18722, "/tmp/selbelix-billing-api-wap"); }
+        }
         [Fact]
         public async Task Subscriptions_UpdateRefusedWithoutLicence_DeleteRemovesIt()
         {

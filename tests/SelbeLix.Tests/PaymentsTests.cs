@@ -89,8 +89,9 @@ namespace SelbeLix.Tests
             finally { ServeBillingApi("stop", 18481, 19481, "/tmp/selbelix-billing-api-payments"); }
         }
 
-        // Starts (or with "stop" stops) the served billing API on the given ports, from this worktree's built app.
-        internal static void ServeBillingApi(string stop, int port, int fcgiPort, string runDir)
+        // Starts (or with "stop" stops) the served billing API on the given ports, from this worktree's built app
+        // (with the WAP stand-in's store file, when one is given).
+        internal static void ServeBillingApi(string stop, int port, int fcgiPort, string runDir, string wapStore = null)
         {
             var root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
             var start = new System.Diagnostics.ProcessStartInfo("bash", ".ci/serve-billing-api " + stop) { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true };
@@ -98,6 +99,7 @@ namespace SelbeLix.Tests
             start.EnvironmentVariables["PORT"] = port.ToString();
             start.EnvironmentVariables["FCGI_PORT"] = fcgiPort.ToString();
             start.EnvironmentVariables["RUN_DIR"] = runDir;
+            if (wapStore != null) start.EnvironmentVariables["WAP_STANDIN_STORE"] = wapStore;
             using (var process = System.Diagnostics.Process.Start(start))
             {
                 var output = process.StandardOutput.ReadToEnd();
