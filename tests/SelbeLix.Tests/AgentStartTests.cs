@@ -20,7 +20,7 @@ namespace SelbeLix.Tests
 {
     // The billing agent exe (035) with no argument: the usage aggregator (043) starts the jobs that the
     // database's settings enable, against the WAP stand-in (admin API through its store file, usage
-    // service on 127.0.0.1), the SMTP stand-in and the billing API served on 127.0.0.1; Enter stops it.
+    // service and its add-on events on 127.0.0.1), the SMTP stand-in and the billing API served on 127.0.0.1; Enter stops it.
     public class AgentStartTests : IClassFixture<AgentStartTests.MigratedBillingDatabase>
     {
         private const string DbName = "selbelix_test_agentstart";
@@ -171,10 +171,13 @@ namespace SelbeLix.Tests
                 db.SaveChanges();
             }
             Directory.CreateDirectory(Folder);
-            File.WriteAllText(WapStoreFile, JsonConvert.SerializeObject(new
-            {
-                Subscriptions = new[] { "sub-start-usage", "sub-start-expiry" }.ToDictionary(id => id, id => new AdminSubscription { SubscriptionID = id, AccountAdminLiveEmailId = "start@example.test", State = SubscriptionState.Enabled })
-            }));
+            // The usage subscription holds an add-on priced by profile 1, subscribed in WAP (the add-on event below).
+            var addOn = new PlanAddOn { Id = "addon-start", DisplayName = "Start add-on", ServiceQuotas = { new ServiceQuota { ServiceName = SelbeLix.WAP.Billing.Common.Settings.Constants.RegisteredServiceName,
+                Settings = { new ServiceQuotaSetting { Key = "PricingProfileId", Value = "1" } } } } };
+            var subscriptions = new[] { "sub-start-usage", "sub-start-expiry" }.ToDictionary(id => id, id => new AdminSubscription { SubscriptionID = id, AccountAdminLiveEmailId = "start@example.test", State = SubscriptionState.Enabled });
+            subscriptions["sub-start-usage"].AddOnReferences.Add(new PlanAddOnReference { AddOnId = addOn.Id, AddOnInstanceId = "addon-start-1" });
+            File.WriteAllText(WapStoreFile, JsonConvert.SerializeObject(new { Subscriptions = subscriptions, AddOns = new Dictionary<string, PlanAddOn> { { addOn.Id, addOn } } }));
+            var addOnEvent = JObject.FromObject(new { Method = "POST", EntityParentId = "sub-start-usage", EventId = 1, Entity = new { AddOnId = addOn.Id, AddOnInstanceId = "addon-start-1" } });
             var usage = JObject.FromObject(new UsageRecord
             {
                 EventId = 1, SubscriptionId = "sub-start-usage", ProviderName = "systemcenter", ServiceType = "VirtualMachine", ResourceId = "vm-2",
@@ -185,19 +188,19 @@ namespace SelbeLix.Tests
             {
                 using (var db = new BillingDbContext(ConnectionString))
                     return db.BillingDailyRecords.Any(r => r.SubscriptionId == "sub-start-daily") && db.BillingHourlyRecords.Any(r => r.SubscriptionId == "sub-start-usage")
-                        && Dispatched("Started") && WapState("sub-start-expiry") == SubscriptionState.Suspended;
+                        && Dispatched("Started") && WapState("sub-start-expiry") == SubscriptionState.Suspended && db.SubscriptionAddOns.Any(a => a.SubscriptionId == "sub-start-usage");
             }
 
             List<ReceivedMail> mails;
-            lock (WapStore.Sync) WapStore.UsageRecords.Add(usage);
+            lock (WapStore.Sync) { WapStore.UsageRecords.Add(usage); WapStore.AddOnEvents.Add(addOnEvent); }
             try
             {
                 mails = Run(Done, new[] { "BillingDailyAggregator", "Enabled", "true" }, new[] { "UsageProcessor", "Enabled", "true" },
-                    new[] { "SubscriptionStateProcessor", "Enabled", "true" }, new[] { "EmailDispatchQueueProcessor", "Enabled", "true" });
+                    new[] { "SubscriptionStateProcessor", "Enabled", "true" }, new[] { "EmailDispatchQueueProcessor", "Enabled", "true" }, new[] { "UsageEventsProcessor", "Enabled", "true" });
             }
             finally
             {
-                lock (WapStore.Sync) WapStore.UsageRecords.Remove(usage);
+                lock (WapStore.Sync) { WapStore.UsageRecords.Remove(usage); WapStore.AddOnEvents.Remove(addOnEvent); }
             }
 
             using (var db = new BillingDbContext(ConnectionString))
@@ -209,6 +212,9 @@ namespace SelbeLix.Tests
             Assert.Contains(mails, m => m.Data.Contains("Subject: Started"));
             Assert.Equal(SubscriptionState.Suspended, WapState("sub-start-expiry"));
             Assert.Equal(SubscriptionState.Enabled, WapState("sub-start-usage"));
+            // The add-on event synced the subscription's add-on from WAP into billing.
+            using (var db = new BillingDbContext(ConnectionString))
+                Assert.Equal("Start add-on", db.SubscriptionAddOns.Single(a => a.SubscriptionId == "sub-start-usage").AddOnName);
         }
 
         [Fact]
