@@ -176,6 +176,7 @@ namespace SelbeLix.Tests
                 Settings = { new ServiceQuotaSetting { Key = "PricingProfileId", Value = "1" } } } } };
             var subscriptions = new[] { "sub-start-usage", "sub-start-expiry" }.ToDictionary(id => id, id => new AdminSubscription { SubscriptionID = id, AccountAdminLiveEmailId = "start@example.test", State = SubscriptionState.Enabled });
             subscriptions["sub-start-usage"].AddOnReferences.Add(new PlanAddOnReference { AddOnId = addOn.Id, AddOnInstanceId = "addon-start-1" });
+            subscriptions["sub-start-usage"].CoAdminNames.Add("co@example.test");
             File.WriteAllText(WapStoreFile, JsonConvert.SerializeObject(new { Subscriptions = subscriptions, AddOns = new Dictionary<string, PlanAddOn> { { addOn.Id, addOn } } }));
             var addOnEvent = JObject.FromObject(new { Method = "POST", EntityParentId = "sub-start-usage", EventId = 1, Entity = new { AddOnId = addOn.Id, AddOnInstanceId = "addon-start-1" } });
             var usage = JObject.FromObject(new UsageRecord
@@ -188,7 +189,8 @@ namespace SelbeLix.Tests
             {
                 using (var db = new BillingDbContext(ConnectionString))
                     return db.BillingDailyRecords.Any(r => r.SubscriptionId == "sub-start-daily") && db.BillingHourlyRecords.Any(r => r.SubscriptionId == "sub-start-usage")
-                        && Dispatched("Started") && WapState("sub-start-expiry") == SubscriptionState.Suspended && db.SubscriptionAddOns.Any(a => a.SubscriptionId == "sub-start-usage");
+                        && Dispatched("Started") && WapState("sub-start-expiry") == SubscriptionState.Suspended && db.SubscriptionAddOns.Any(a => a.SubscriptionId == "sub-start-usage")
+                        && db.Subscriptions.Any(sub => sub.SubscriptionId == "sub-start-usage" && sub.CoAdminIds != null);
             }
 
             List<ReceivedMail> mails;
@@ -212,9 +214,12 @@ namespace SelbeLix.Tests
             Assert.Contains(mails, m => m.Data.Contains("Subject: Started"));
             Assert.Equal(SubscriptionState.Suspended, WapState("sub-start-expiry"));
             Assert.Equal(SubscriptionState.Enabled, WapState("sub-start-usage"));
-            // The add-on event synced the subscription's add-on from WAP into billing.
+            // The add-on event synced the subscription's add-on from WAP into billing, and the general tasks (always started) its co-admins.
             using (var db = new BillingDbContext(ConnectionString))
+            {
                 Assert.Equal("Start add-on", db.SubscriptionAddOns.Single(a => a.SubscriptionId == "sub-start-usage").AddOnName);
+                Assert.Equal("[\"co@example.test\"]", db.Subscriptions.Single(sub => sub.SubscriptionId == "sub-start-usage").CoAdminIds);
+            }
         }
 
         [Fact]
