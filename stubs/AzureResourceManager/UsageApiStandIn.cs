@@ -3,11 +3,17 @@
 // as Azure Stack's admin endpoint answers them, all subscribers' ones (.../Microsoft.Commerce.Admin/subscriberUsageAggregates).
 // The usage rows are those a test adds (AddUsage), kept in memory; a request takes the rows that lie within its
 // reportedStartTime..reportedEndTime, in pages of PageSize rows, each but the last with a nextLink (continuationToken).
+// As Azure Stack's admin endpoint, it also lists the subscriptions a test adds (AddSubscription; GET subscriptions, what a
+// sign-in reads) and keeps a marketplace gallery: adding an item (POST subscriptions/{id}/providers/Microsoft.Gallery.Admin/
+// galleryItems, body {"galleryItemUri": ...}) fetches the package (.azpkg) from that URI and keeps it under the identity
+// its Manifest.json gives (publisher.name.version); an unreachable or unreadable package is refused (400). GET lists the items.
 // Every request needs a bearer token (any non-empty one: the token's issuer is the sign-in stand-in); without one it is
 // refused (401), as ARM does.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -22,6 +28,11 @@ namespace AzureResourceManager
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly List<JObject> _usage = new List<JObject>();
+        private readonly List<JObject> _subscriptions = new List<JObject>();
+        private readonly List<JObject> _galleryItems = new List<JObject>();
+
+        /// <summary>The gallery's packages by item identity (publisher.name.version), as fetched from their URIs.</summary>
+        public Dictionary<string, byte[]> GalleryPackages { get; } = new Dictionary<string, byte[]>();
 
         /// <summary>Rows per page.</summary>
         public int PageSize { get; set; } = 1000;
@@ -55,6 +66,13 @@ namespace AzureResourceManager
             }
         }
 
+        /// <summary>A subscription (enabled) that the endpoint lists.</summary>
+        public void AddSubscription(string subscriptionId, string displayName)
+        {
+            lock (_subscriptions)
+                _subscriptions.Add(new JObject { ["id"] = "/subscriptions/" + subscriptionId, ["subscriptionId"] = subscriptionId, ["displayName"] = displayName, ["state"] = "Enabled" });
+        }
+
         private async Task Loop()
         {
             while (_listener.IsListening)
@@ -74,6 +92,22 @@ namespace AzureResourceManager
             if (auth == null || !auth.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) || auth.Substring(7).Trim().Length == 0)
             {
                 Reply(ctx, 401, Error("AuthenticationFailed", "Authentication failed. The 'Authorization' header is missing."));
+                return;
+            }
+            if (req.HttpMethod == "GET" && Regex.IsMatch(req.Url.AbsolutePath, "^/subscriptions/?$"))
+            {
+                lock (_subscriptions) Reply(ctx, 200, new JObject { ["value"] = new JArray(_subscriptions) });
+                return;
+            }
+            var gallery = Regex.Match(req.Url.AbsolutePath, @"^/subscriptions/([^/]+)/providers/Microsoft\.Gallery\.Admin/galleryItems/?$", RegexOptions.IgnoreCase);
+            if (gallery.Success && req.HttpMethod == "GET")
+            {
+                lock (_galleryItems) Reply(ctx, 200, new JObject { ["value"] = new JArray(_galleryItems) });
+                return;
+            }
+            if (gallery.Success && req.HttpMethod == "POST")
+            {
+                AddGalleryItem(ctx, gallery.Groups[1].Value);
                 return;
             }
             var route = Regex.Match(req.Url.AbsolutePath, @"^/subscriptions/([^/]+)/providers/(Microsoft\.Commerce/UsageAggregates|Microsoft\.Commerce\.Admin/subscriberUsageAggregates)/?$", RegexOptions.IgnoreCase);
@@ -103,6 +137,42 @@ namespace AzureResourceManager
                 page["nextLink"] = $"{req.Url.GetLeftPart(UriPartial.Path)}?{(query.Length > 0 ? query + "&" : "")}continuationToken={first + PageSize}";
             }
             Reply(ctx, 200, page);
+        }
+
+        private void AddGalleryItem(HttpListenerContext ctx, string subscriptionId)
+        {
+            string uri;
+            using (var reader = new StreamReader(ctx.Request.InputStream))
+                uri = (string)JObject.Parse(reader.ReadToEnd())["galleryItemUri"];
+            byte[] package;
+            JObject manifest;
+            try
+            {
+                using (var client = new WebClient()) package = client.DownloadData(uri);
+                using (var zip = new ZipArchive(new MemoryStream(package)))
+                using (var reader = new StreamReader(zip.GetEntry("Manifest.json").Open()))
+                    manifest = JObject.Parse(reader.ReadToEnd());
+            }
+            catch (Exception ex)
+            {
+                Reply(ctx, 400, Error("InvalidGalleryItemUri", $"The gallery item package at '{uri}' could not be read: {ex.Message}"));
+                return;
+            }
+            // The manifest's property names are read regardless of case, as the gallery reads them.
+            Func<string, JToken> value = name => manifest.GetValue(name, StringComparison.OrdinalIgnoreCase);
+            var identity = $"{value("publisher")}.{value("name")}.{value("version")}";
+            var item = new JObject
+            {
+                ["id"] = $"/subscriptions/{subscriptionId}/providers/Microsoft.Gallery.Admin/galleryItems/{identity}", ["name"] = identity, ["type"] = "Microsoft.Gallery.Admin/galleryItems",
+                ["properties"] = new JObject { ["identity"] = identity, ["publisher"] = value("publisher"), ["itemName"] = value("name"), ["version"] = value("version"), ["galleryItemUri"] = uri }
+            };
+            lock (_galleryItems)
+            {
+                _galleryItems.RemoveAll(i => (string)i["name"] == identity);
+                _galleryItems.Add(item);
+                GalleryPackages[identity] = package;
+            }
+            Reply(ctx, 200, item);
         }
 
         private static string Midnight(DateTime day) => day.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "T00:00:00+00:00";

@@ -14,7 +14,8 @@ namespace SelbeLix.Tests
 {
     // The Azure Stack billing resource provider's gallery publishing of CSP offers (006 AdminCspController, 004
     // CspOfferGalleryItemsPublisher): with CSP set up in the billing API and an offer in the Partner Center stand-in,
-    // the admin's publish request packages the offer from the web app's template and runs its publishing script.
+    // the admin's publish request packages the offer from the web app's template and runs its publishing script, which
+    // adds each package, served from the web app's folder, to the gallery of the admin ARM endpoint (the ARM stand-in).
     public class AzureStackGalleryTests
     {
         private const string DatabaseName = "selbelix_test_azurestack_gallery";
@@ -55,6 +56,7 @@ namespace SelbeLix.Tests
             config.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new ProviderAssembly());
             config.EnsureInitialized();
             using (new AzureStackRpTests.BillingApiOnLocalhost(DatabaseName))
+            using (new AppFolderOnRpEndpoint())
             {
                 AppDomain.CurrentDomain.SetData(".appPath", AppRoot);
                 try
@@ -63,6 +65,40 @@ namespace SelbeLix.Tests
                 }
                 finally { AppDomain.CurrentDomain.SetData(".appPath", null); }
             }
+        }
+
+        // The admin ARM endpoint the provider's settings name, listing the admin's subscription (the one the publish request comes through).
+        private static AzureResourceManager.UsageApiStandIn AdminArm()
+        {
+            var arm = new AzureResourceManager.UsageApiStandIn(SelbeLix.AzureStack.Billing.RP.Web.Common.BillingRpConfiguration.AdminArmEndpoint);
+            arm.AddSubscription("7b2d0a3c-1e55-4e8a-9c1f-2f1a5e6d4b21", "Default Provider Subscription");
+            return arm;
+        }
+
+        // What the web host does beside the provider's routes: serves the web app's files (its gallery packages) on the provider's endpoint.
+        private sealed class AppFolderOnRpEndpoint : IDisposable
+        {
+            private readonly HttpListener listener = new HttpListener();
+
+            public AppFolderOnRpEndpoint()
+            {
+                listener.Prefixes.Add(SelbeLix.AzureStack.Billing.RP.Web.Common.BillingRpConfiguration.BillingMasRpEndpointUri);
+                listener.Start();
+                new System.Threading.Thread(() =>
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context;
+                        try { context = listener.GetContext(); } catch (Exception) { return; }
+                        var file = Path.Combine(AppRoot, Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/'));
+                        if (File.Exists(file)) using (var content = File.OpenRead(file)) content.CopyTo(context.Response.OutputStream);
+                        else context.Response.StatusCode = 404;
+                        context.Response.Close();
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public void Dispose() => listener.Close();
         }
 
         private sealed class ProviderAssembly : System.Web.Http.Dispatcher.IAssembliesResolver
@@ -75,40 +111,46 @@ namespace SelbeLix.Tests
             using (var reader = new StreamReader(package.GetEntry(name).Open())) return reader.ReadToEnd();
         }
 
-        // The PowerShell stand-in runs no script and returns no output, which the publisher's runner counts as a failed
-        // run: the provider answers 500 with that result, after packaging the offer and handing the script its settings.
+        // The script signs in to the admin ARM endpoint and adds the offer's package, fetched by the gallery from the provider's
+        // endpoint, to its gallery: the provider answers the script's success.
         [Fact]
-        public void PublishingAnOfferPackagesItAndHandsTheScriptTheGallerySettings()
+        public void PublishingAnOfferAddsItsPackageToTheGallery()
         {
             var logged = System.Management.Automation.ScriptLog.Entries.Count;
-
-            var response = Publish("offer-gal-1");
-
-            var body = response.Content.ReadAsStringAsync().Result;
-            Assert.True(response.StatusCode == HttpStatusCode.InternalServerError, body);
-            Assert.Contains("Powershell script returned null or empty result", body);
-            using (var package = ZipFile.OpenRead(Path.Combine(AppRoot, "Gallery", "Packages", "SelbeLix.CspOffer-offer-gal-1-OfficeGallery.1.0.0.azpkg")))
+            using (var arm = AdminArm())
             {
-                Assert.Contains("CspOffer-offer-gal-1-OfficeGallery", Entry(package, "Manifest.json"));
-                Assert.Equal("{\"displayName\":\"Office Gallery\",\"description\":\"Mail and documents\"}", Entry(package, "Strings/resources.resjson"));
-                Assert.Contains("\"initialData\": {\"tenantId\":\"offer-gal-1\",\"tenantName\":\"Office Gallery\",\"offerCategoryName\":\"Office\",\"offerCategoryId\":\"cat-office\",\"productId\":\"prod-o365\"}", Entry(package, "UIDefinition.json"));
+                var response = Publish("offer-gal-1");
+
+                var body = response.Content.ReadAsStringAsync().Result;
+                Assert.True(response.StatusCode == HttpStatusCode.OK, body);
+                Assert.Contains("\"IsSuccess\":true", body);
+                Assert.Contains("Published SelbeLix.CspOffer-offer-gal-1-OfficeGallery.1.0.0.azpkg", body);
+                using (var package = new ZipArchive(new MemoryStream(arm.GalleryPackages["SelbeLix.CspOffer-offer-gal-1-OfficeGallery.1.0.0"])))
+                {
+                    Assert.Contains("CspOffer-offer-gal-1-OfficeGallery", Entry(package, "Manifest.json"));
+                    Assert.Equal("{\"displayName\":\"Office Gallery\",\"description\":\"Mail and documents\"}", Entry(package, "Strings/resources.resjson"));
+                    Assert.Contains("\"initialData\": {\"tenantId\":\"offer-gal-1\",\"tenantName\":\"Office Gallery\",\"offerCategoryName\":\"Office\",\"offerCategoryId\":\"cat-office\",\"productId\":\"prod-o365\"}", Entry(package, "UIDefinition.json"));
+                }
             }
             var script = System.Management.Automation.ScriptLog.Entries.Skip(logged).ToList();
             Assert.Equal("localhost: cd -Path " + AppRoot + "Powershell", script[0]);
             Assert.StartsWith("localhost: " + AppRoot + "Powershell\\Publish-GalleryPackages.ps1 -galleryPackagesRootPath " + AppRoot + "Gallery\\Packages -DeploymentId ", script[1]);
-            Assert.EndsWith(" -AadTenantDirectoryName azs.selbelix.test -azUserName gallery-admin@azs.selbelix.test -azPassword  -AdminArmEndpoint http://127.0.0.1:30024/"
-                + " -PortalEndpointSuffix local.azurestack.external -CABillingRpEndpoint http://127.0.0.1:8083/", script[1]);
+            Assert.EndsWith(" -AadTenantDirectoryName azs.selbelix.test -azUserName gallery-admin@azs.selbelix.test -azPassword gallery-secret -AdminArmEndpoint http://127.0.0.1:18711/"
+                + " -PortalEndpointSuffix local.azurestack.external -CABillingRpEndpoint http://127.0.0.1:18712/", script[1]);
         }
 
-        // An id that no listed offer has is dropped: nothing is packaged, and the script is still run on the empty package folder.
+        // An id that no listed offer has is dropped: nothing is packaged, and the script, run on the missing package folder, publishes nothing.
         [Fact]
         public void PublishingAnUnknownOfferPackagesNothing()
         {
             var logged = System.Management.Automation.ScriptLog.Entries.Count;
+            using (var arm = AdminArm())
+            {
+                var response = Publish("offer-none");
 
-            var response = Publish("offer-none");
-
-            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                Assert.True(response.StatusCode == HttpStatusCode.OK, response.Content.ReadAsStringAsync().Result);
+                Assert.Empty(arm.GalleryPackages);
+            }
             Assert.False(Directory.Exists(Path.Combine(AppRoot, "Gallery", "Packages")));
             Assert.Contains(System.Management.Automation.ScriptLog.Entries.Skip(logged), e => e.Contains("Publish-GalleryPackages.ps1 -galleryPackagesRootPath " + AppRoot + "Gallery\\Packages"));
         }

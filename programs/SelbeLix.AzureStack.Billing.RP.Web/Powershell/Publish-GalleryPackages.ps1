@@ -18,7 +18,9 @@ $credential = New-Object System.Management.Automation.PSCredential($azUserName, 
 Login-AzureRmAccount -EnvironmentName 'AzureStackAdmin' -TenantId $AadTenantDirectoryName -Credential $credential | Out-Null
 
 $published = @()
-foreach ($package in Get-ChildItem -Path $galleryPackagesRootPath -Filter '*.azpkg') {
+# The publisher leaves no package folder when it packaged no offer: nothing to publish (Get-ChildItem refuses a missing path).
+$packages = if (Test-Path -Path $galleryPackagesRootPath) { Get-ChildItem -Path $galleryPackagesRootPath -Filter '*.azpkg' }
+foreach ($package in $packages) {
     $packageUri = $CABillingRpEndpoint.TrimEnd('/') + '/Gallery/Packages/' + $package.Name
     Add-AzsGalleryItem -GalleryItemUri $packageUri | Out-Null
     $published += 'Published ' + $package.Name + ' (deployment ' + $DeploymentId + ')'
