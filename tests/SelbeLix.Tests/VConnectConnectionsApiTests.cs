@@ -12,6 +12,7 @@ using SelbeLix.WAP.VConnect.Api.Controllers;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
+using SelbeLix.WAP.VConnect.DataContracts.Commvault;
 using SelbeLix.WAP.VConnect.DataContracts.SystemCenter;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using Xunit;
@@ -43,6 +44,30 @@ namespace SelbeLix.Tests
             using (var repo = (VConnectDataContext)factory.Create())
                 Assert.Empty(repo.PlatformConnections.Where(c => c.ConnectionType == ConnectionTypeEnum.SqlServer).ToList());
         }
+        // A Commvault connection is added once its web console signs its user in. The console's login answer to a wrong
+        // password carries no token: the add is refused and nothing is stored.
+        [Fact]
+        public void CommvaultConnection_WrongPasswordIsRefusedAndNothingStored()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            // The web console stand-in: backup-admin's first login keeps its password "secret".
+            using (new CommvaultApi.CommvaultStandIn("http://127.0.0.1:18754/webconsole/api"))
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var connection = new CommvaultConnectionIn { ConnectionName = "cv-lab", WebConsoleUrl = "http://127.0.0.1:18754/webconsole/api", UserName = "backup-admin", Password = "secret" };
+                var added = client.PostAsJsonAsync("test/CommvaultConnections/Add", connection).Result;
+                Assert.True(added.IsSuccessStatusCode, added.Content?.ReadAsStringAsync().Result);
+                connection.ConnectionName = "cv-wrong";
+                connection.Password = "not-the-secret";
+                var refused = client.PostAsJsonAsync("test/CommvaultConnections/Add", connection).Result;
+                Assert.False(refused.IsSuccessStatusCode);
+                Assert.Contains("Unable to retrieve token from CommVault rest api.", refused.Content.ReadAsStringAsync().Result);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+                Assert.Equal(new[] { "cv-lab" }, repo.PlatformConnections.Where(c => c.ConnectionType == ConnectionTypeEnum.Commvault).Select(c => c.ConnectionName).ToArray());
+        }
+
         [Fact]
         public void VCenterConnection_AddRefusedWithoutALicence_AStoredOneIsSyncedAndItsNetworksListed()
         {
