@@ -1,12 +1,13 @@
 // Stands in for WCF Data Services 5 (Microsoft.Data.Services.Client), System.Data.Services.Client:
 // the OData client context the generated SPF/VMM proxies derive from. System Center SPF (the server
-// that commands VMM) can't be had, so nothing goes over the wire: every context with the same service
+// that commands VMM) can't be had, so the .NET callers send nothing over the wire: every context with the same service
 // root shares one in-memory store of entity sets. AddObject/AddRelatedObject/UpdateObject/DeleteObject/
 // AddLink queue changes, SaveChanges applies them to the store, CreateQuery<T> queries what it holds.
 // The store's service takes the account (credentials) that first saved to it; a request with other
 // credentials is refused with 401, as the server would refuse a wrong login. Playing the server's part,
 // SaveChanges gives a new entity with an empty Guid ID a new one and, on a service with a Jobs set
 // (VMM), records each change as a completed job under the response's x-ms-request-id.
+// A service root on 127.0.0.1 also answers plain HTTP over its store, for scripts (DataServiceContext.Http.cs).
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Services.Common;
@@ -18,7 +19,7 @@ using Microsoft.Data.Edm;
 
 namespace System.Data.Services.Client
 {
-    public class DataServiceContext
+    public partial class DataServiceContext
     {
         private static readonly Dictionary<string, Dictionary<string, List<object>>> Stores = new Dictionary<string, Dictionary<string, List<object>>>();
         private static readonly Dictionary<object, NetworkCredential> Accounts = new Dictionary<object, NetworkCredential>();
@@ -41,7 +42,11 @@ namespace System.Data.Services.Client
             lock (Stores)
             {
                 if (!Stores.TryGetValue(key, out _sets))
+                {
                     Stores[key] = _sets = new Dictionary<string, List<object>>(StringComparer.OrdinalIgnoreCase);
+                    ContextTypes[key] = GetType();
+                    Listen(serviceRoot);
+                }
             }
         }
 

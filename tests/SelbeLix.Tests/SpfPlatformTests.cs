@@ -109,14 +109,20 @@ namespace SelbeLix.Tests
 		public void DeployTemplate_RunByTheDeploymentService_CreatesTheVmInVmm()
 		{
 			var factory = Factory();
-			string url = "http://127.0.0.1:8090/" + Guid.NewGuid().ToString("N") + "/vmm";
+			// On 127.0.0.1 the stand-in also answers HTTP on the URL's port, for the subnet scriptlet's VMM cmdlets.
+			string url = "http://127.0.0.1:18771/" + Guid.NewGuid().ToString("N") + "/vmm";
 			string subscriptionId = Guid.NewGuid().ToString();
 			Guid stampId = Guid.NewGuid(), vmmTemplateId = Guid.NewGuid();
-			// VMM holds a public Windows template on the stamp and the tenant's user role; the new VM gets its
-			// id from the stand-in, and its job, completed at once, is found by the request id.
+			// VMM holds a public Windows template on the stamp, a VM network with its subnet and the tenant's user
+			// role; the new VM gets its id from the stand-in, and its job, completed at once, is found by the request id.
 			var vmm = new VMM(new Uri(url)) { Credentials = new NetworkCredential("spfadmin", "secret") };
 			vmm.AddToVMTemplates(new VMTemplate { ID = vmmTemplateId, StampId = stampId, Name = "win2019", Accessibility = "Public", Enabled = true, IsCustomizable = true, OSType = "Windows" });
+			var network = new VMNetwork { StampId = stampId, Name = "web", Enabled = true };
+			vmm.AddToVMNetworks(network);
 			vmm.AddObject("UserRoles", new UserRole { ID = Guid.Parse(subscriptionId), Name = "tenant" });
+			vmm.SaveChanges();
+			var subnet = new VMSubnet { StampId = stampId, Name = "web-front", VMNetworkId = network.ID, VMNetworkName = "web" };
+			vmm.AddToVMSubnets(subnet);
 			vmm.SaveChanges();
 
 			int vmConfigId;
@@ -125,6 +131,8 @@ namespace SelbeLix.Tests
 			using (var repo = (VConnectDataContext)factory.Create())
 			{
 				var connection = AddConnection(repo, url, stampId);
+				// The stamp's VMM server, which the scriptlet connects to, is the stand-in's address.
+				connection.SetCustomProperty("VmmStampName", new Uri(url).Authority + new Uri(url).AbsolutePath);
 				repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = subscriptionId, SubscriptionName = "Spf", AdminId = "tenant@example.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
 				repo.SaveChanges();
 				var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small-" + Guid.NewGuid().ToString("N"), Category = "General", CPUCores = 2, MemoryMB = 2048, IsEnabled = true });
@@ -132,6 +140,8 @@ namespace SelbeLix.Tests
 				values.Values.Add(new SelbeLix.WAP.Common.ParamVal { Name = "VmName", Value = "spf-app01" });
 				values.Values.Add(new SelbeLix.WAP.Common.ParamVal { Name = "SourceTemplateId", Value = vmmTemplateId.ToString() });
 				values.Values.Add(new SelbeLix.WAP.Common.ParamVal { Name = "Password", Value = "P@ssw0rd" });
+				values.Values.Add(new SelbeLix.WAP.Common.ParamVal { Name = "NetworkName1", Value = "web" });
+				values.Values.Add(new SelbeLix.WAP.Common.ParamVal { Name = "SubnetName1", Value = "web-front" });
 				var vm = (VMConfigData)repo.AddVMConfig(subscriptionId, new CreateVMConfigInput { VMName = "spf-app01", ComputeInstanceId = size.Id, ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.SpfVmCloud, TemplateParamValues = values }, null, "tenant@example.test");
 				repo.SaveChanges();
 				vmConfigId = vm.Id;
@@ -139,8 +149,9 @@ namespace SelbeLix.Tests
 				deploymentId = repository.Add(template.GetDeploymentData()).DeploymentId;
 			}
 
-			var deployment = VConnectTestDatabase.RunDeployment(factory, deploymentId, DeploymentStatus.Failed);
+			VConnectTestDatabase.RunDeployment(factory, deploymentId);
 			var created = vmm.VirtualMachines.Where(v => v.StampId == stampId).ToList().Single();
+			var adapter = vmm.VirtualNetworkAdapters.Where(a => a.VMId == created.ID).ToList().Single();
 			using (var repo = (VConnectDataContext)factory.Create())
 			{
 				var vm = repo.VMConfigDatas.Single(v => v.Id == vmConfigId);
@@ -150,8 +161,9 @@ namespace SelbeLix.Tests
 				Assert.Equal(created.ID.ToString(), vm.UniqueId);
 				Assert.Equal(ResourceConfigState.Created, vm.CurrentState);
 				Assert.StartsWith("Success. Job 'Add VirtualMachine' Status: Completed.", vm.LastOperationMessage);
-				// The next step attaches the subnet by a PowerShell scriptlet on the SPF host, which the source doesn't hold: no script runs.
-				Assert.Contains("No output from execution of script OnAttachVmSubnet", deployment.Message);
+				// The next step's scriptlet put the VM's network adapter on the subnet through the VMM cmdlets.
+				Assert.Equal(network.ID, adapter.VMNetworkId);
+				Assert.Equal(subnet.ID, adapter.VMSubnetId);
 			}
 		}
 

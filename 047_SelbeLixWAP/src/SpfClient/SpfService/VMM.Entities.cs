@@ -395,6 +395,8 @@ namespace SelbeLix.WAP.SpfClient.SpfService
         public string MACAddress { get; set; }
         public string VMNetworkName { get; set; }
         public Guid? VMNetworkId { get; set; }
+        public Guid? VMSubnetId { get; set; }
+        public Guid? VMId { get; set; }
         public Guid ID { get; set; }
         public string VirtualNetworkAdapterType { get; set; }
     }
