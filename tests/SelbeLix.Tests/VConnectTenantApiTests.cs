@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Web;
@@ -115,6 +116,39 @@ namespace SelbeLix.Tests
             }
             using (var repo = (VConnectDataContext)factory.Create())
                 Assert.Empty(repo.DeploymentRequests.ToList());
+        }
+
+        // ValidateVMName (TenantController.13) on an AWS connection, whose in-use check reads only the database: the
+        // name goes to the pre-validate script that the additional settings name (a file in the scripts folder), which
+        // refuses it and offers another.
+        [Fact]
+        public void ValidateVMName_TheConfiguredPreValidateScriptRefusesTheName()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            var scripts = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(scripts);
+            File.WriteAllText(Path.Combine(scripts, "name.ps1"), "[pscustomobject]@{ IsSuccess = $true; Message = 'Names start with web-'; MessageDetails = 'checked'; Details = [pscustomobject]@{ IsValid = @(VMName).StartsWith('web-'); AlternateVmNamesCsv = 'web-' + @(VMName) } }");
+            int connectionId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.AddOrUpdateAppSetting("AdditionalSettings", "ScriptsFolder", scripts, false);
+                repo.AddOrUpdateAppSetting("AdditionalSettings", "PreValidateVmNameScript", "name.ps1", false);
+                var connection = new PlatformConnectionData { ConnectionName = "aws-name", ConnectionType = ConnectionTypeEnum.Aws, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                connection.SetCustomProperty("RegionName", "USEast1");
+                repo.PlatformConnections.Add(connection);
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-name", SubscriptionName = "Tenant", AdminId = "tenant@example.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                repo.SaveChanges();
+                connectionId = connection.ConnectionId;
+            }
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var result = Read<VMNameValidationOut>(client.PostAsJsonAsync("test/Tenant/ValidateVMName?subscriptionId=sub-name", new ValidateVMNameInput { VMName = "db1", SubscriptionId = "sub-name", ConnectionId = connectionId }).Result);
+                Assert.False(result.IsValid);
+                Assert.Equal("web-db1", result.AlternateVmNamesCsv);
+                Assert.Equal("Names start with web-", result.Message);
+            }
+            Directory.Delete(scripts, true);
         }
     }
 }

@@ -37,9 +37,7 @@ namespace SelbeLix.WAP.VConnect.Api.Extensions
         {
             string scriptFilePath = _scriptPath;
 
-            // As in the pre-validation command, the read uses the inherited ScriptsBaseDir while
-            // the existence check uses _scriptsBaseDir.
-            IEnumerable<string> contents = Utils.GetScriptFileByFullPath(ScriptsBaseDir, scriptFilePath);
+            IEnumerable<string> contents = Utils.GetScriptFileByFullPath(_scriptsBaseDir, scriptFilePath);
 
             var scriptTextLines = new List<string>();
             if (contents != null)

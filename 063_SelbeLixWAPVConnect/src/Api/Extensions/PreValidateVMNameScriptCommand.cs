@@ -39,9 +39,7 @@ namespace SelbeLix.WAP.VConnect.Api.Extensions
         {
             string scriptFilePath = _scriptPath;
 
-            // Reads from the inherited ScriptsBaseDir, not _scriptsBaseDir, so a caller-supplied
-            // directory affects only IsScriptFileExist.
-            IEnumerable<string> contents = SelbeLix.WAP.Common.Utils.GetScriptFileByFullPath(ScriptsBaseDir, scriptFilePath);
+            IEnumerable<string> contents = SelbeLix.WAP.Common.Utils.GetScriptFileByFullPath(_scriptsBaseDir, scriptFilePath);
 
             var scriptTextLines = new List<string>();
             // A null read yields an empty list instead of a header-only script.
