@@ -92,14 +92,11 @@ namespace SelbeLix.Tests
             return connection.ConnectionId;
         }
 
-        // A VM config of a real-time size (the unit its usage counts cores in), placed in the tenant's pool and folder.
+        // A VM config of a real-time size (the unit its usage counts cores in).
         static VMConfigData AddVM(VConnectDataContext repo, string name, int connectionId, int? templateId)
         {
             var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Medium-" + name, Category = SelbeLix.WAP.VConnect.Api.Service.ObjectCategoryNames.RealTimeCI, CPUCores = 2, MemoryMB = 4096, IsEnabled = true });
             var vm = (VMConfigData)repo.AddVMConfig("sub-vc", new CreateVMConfigInput { VMName = name, VMTemplateId = templateId, ComputeInstanceId = size.Id, ConnectionId = connectionId, ConnectionType = ConnectionTypeEnum.VCenter, TemplateParamValues = new ParameterValues() }, null, "tenant@example.test");
-            vm.SetCustomProperty("ResourcePoolName", "rp-tenant");
-            vm.SetCustomProperty("FolderName", "tenant");
-            repo.SaveChanges();
             return vm;
         }
 
@@ -166,6 +163,9 @@ namespace SelbeLix.Tests
                 var connectionId = AddTenantOfVCenter(repo, url, "DC-delete", null);
                 var vm = AddVM(repo, "vc-db01", connectionId, null);
                 vm.UniqueId = "127.0.0.1:VirtualMachine:" + made.MoRef.Value;
+                // Where its deploy put it.
+                vm.ResourcePoolName = "rp-tenant";
+                vm.FolderName = "tenant";
                 repo.SaveChanges();
                 vmId = vm.Id;
                 var delete = new DeleteVMTemplate(vm.VMName, connectionId, vm.Id, "sub-vc", "tenant@example.test", null, true);

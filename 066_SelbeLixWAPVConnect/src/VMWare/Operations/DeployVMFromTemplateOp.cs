@@ -35,6 +35,9 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations
                     vmConfig = context.GetVMConfig(SubscriptionId, VMConfigDataId);
                     var connection = context.GetVSphereConnection(vmConfig.ConnectionId);
                     var subscription = context.GetSubscriptionData(SubscriptionId);
+                    // The VM goes into the tenant's pool and folder; its config keeps them for the steps that follow.
+                    if (string.IsNullOrEmpty(vmConfig.GetCustomProperty("ResourcePoolName"))) vmConfig.SetCustomProperty("ResourcePoolName", subscription.ResourcePoolName);
+                    if (string.IsNullOrEmpty(vmConfig.GetCustomProperty("FolderName"))) vmConfig.SetCustomProperty("FolderName", subscription.FolderName);
                     var script = new OnCreateVM_DeployNewVMFromTemplate(VSphereConnInfo.CreateFrom(connection), new VMwareVMLocation(vmConfig, subscription),
                         SubscriptionId, context.IsCreateResourcePoolPerTenant(), vmConfig.VMName, GetParamValues(vmConfig))
                     {
