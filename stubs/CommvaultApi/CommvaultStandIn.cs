@@ -1,7 +1,7 @@
 // Stands in for the Commvault web console REST API (no CommServe can be had here): answers the calls of 058's
 // CommvaultClient and 043's CommvaultHelper (the agent's and the billing tool's usage reader) on 127.0.0.1, at the
 // address its creator gives (e.g. http://127.0.0.1:18751/webconsole/api/), from what calls create, kept in memory:
-// backup sets, subclients and their VM content, backup jobs started on a subclient (paused, killed, aged), and backup
+// backup sets, subclients and their VM content, backup jobs started on a subclient, and backup
 // schedules (CreateTask) with their deletion by the qoperation commands. The CommServe's own inventory is what its
 // operator adds: clients (the VM pseudo-clients and virtual server agents), storage policies and finished backup jobs.
 // The first login of a user name keeps its password; a login with another password gets an answer without a token.
@@ -186,7 +186,7 @@ namespace CommvaultApi
             }
             else if (seg[0] == "Subclient" && path.EndsWith("/action/backup") && method == "POST")
             {
-                var started = NewJob(subclient, "Running", (q["backupLevel"] ?? "Full").Replace('_', ' '), 0, DateTime.UtcNow, DateTime.UtcNow);
+                var started = NewJob(subclient, "Running", "Full", 0, DateTime.UtcNow, DateTime.UtcNow);
                 subclient["commonProperties"]["lastBackupTime"] = started["jobStartTime"];
                 Reply(ctx, 200, new JObject { ["taskId"] = _nextId++, ["jobIds"] = new JArray(started["jobId"].ToString()) });
             }
@@ -203,12 +203,6 @@ namespace CommvaultApi
                 Reply(ctx, 404, new JObject { ["errorMessage"] = "Job not found: " + seg[1] });
             else if (seg[0] == "Job" && seg.Length == 2 && method == "GET")
                 Reply(ctx, 200, new JObject { ["totalRecordsWithoutPaging"] = 1, ["jobs"] = new JArray(new JObject { ["jobSummary"] = job }) });
-            else if (seg[0] == "Job" && seg.Length == 4 && seg[2] == "Action" && (seg[3] == "pause" || seg[3] == "kill") && method == "POST")
-            {
-                bool active = (string)job["status"] == "Running" || (string)job["status"] == "Suspended";
-                if (active) { job["status"] = seg[3] == "pause" ? "Suspended" : "Killed"; job["lastUpdateTime"] = Unix(DateTime.UtcNow); }
-                Reply(ctx, 200, active ? new JObject { ["jobIds"] = new JArray(seg[1]) } : new JObject { ["errorMessage"] = "Job " + seg[1] + " is " + job["status"] });
-            }
             else if (seg[0] == "QCommand" && method == "POST")
                 Command(ctx, path.Substring("QCommand/".Length));
             else if (path == "CreateTask" && method == "POST")
@@ -235,22 +229,13 @@ namespace CommvaultApi
                 Reply(ctx, 404, new JObject { ["errorMessage"] = "Not found: " + method + " " + path });
         }
 
-        // qoperation agedata -delbyjobid … -j "id": the job's data is aged (the job goes);
         // qoperation execute -optype delete -subtaskName "name" and execscript -sn DeleteScheduleTemplate.sql -si "name": the schedule goes.
         private void Command(HttpListenerContext ctx, string command)
         {
             var args = new Dictionary<string, string>();
             foreach (Match m in Regex.Matches(command, "-(\\w+)(?:\\s+(\"[^\"]*\"|[^-\\s]\\S*))?"))
                 args[m.Groups[1].Value] = m.Groups[2].Value.Trim('"');
-            if (command.StartsWith("qoperation agedata") && args.ContainsKey("delbyjobid") && args.TryGetValue("j", out var jobId))
-            {
-                bool aged = _jobs.RemoveAll(j => j["jobId"].ToString() == jobId) > 0;
-                ctx.Response.StatusCode = aged ? 200 : 404;
-                var bytes = Encoding.UTF8.GetBytes(aged ? "Operation Successful." : "Job " + jobId + " not found.");
-                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                ctx.Response.Close();
-            }
-            else if ((command.StartsWith("qoperation execute") && args.TryGetValue("optype", out var op) && op == "delete" && args.TryGetValue("subtaskName", out var name))
+            if ((command.StartsWith("qoperation execute") && args.TryGetValue("optype", out var op) && op == "delete" && args.TryGetValue("subtaskName", out var name))
                 || (command.StartsWith("qoperation execscript") && args.TryGetValue("sn", out var script) && script == "DeleteScheduleTemplate.sql" && args.TryGetValue("si", out name)))
             {
                 bool deleted = _schedules.RemoveAll(s => s["subTasks"].Any(t => (string)t["subTask"]["subTaskName"] == name)) > 0;
