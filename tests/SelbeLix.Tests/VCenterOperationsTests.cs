@@ -49,12 +49,7 @@ namespace SelbeLix.Tests
             long jobId;
             using (var repo = (VConnectDataContext)factory.Create())
             {
-                var connection = new PlatformConnectionData { ConnectionName = "vc-ops", ConnectionType = ConnectionTypeEnum.VCenter, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
-                connection.SetCustomProperty("HostServerUrl", url);
-                connection.SetCustomProperty("UserName", "administrator@vsphere.local");
-                connection.SetCustomProperty("Password", "secret");
-                connection.SetCustomProperty("Datacenter", "DC-ops");
-                repo.PlatformConnections.Add(connection);
+                var connection = AddVCenterConnection(repo, url, "DC-ops", null);
                 var job = new DiscoveryJobData { CreatedDate = DateTime.UtcNow, SubmittedByUser = "admin" };
                 repo.DiscoveryJobs.Add(job);
                 repo.SaveChanges();
@@ -77,8 +72,8 @@ namespace SelbeLix.Tests
             }
         }
 
-        // The connection of a vCenter whose HTTP face the scriptlets reach, with the tenant of sub-vc (its pool and folder).
-        static int AddTenantOfVCenter(VConnectDataContext repo, string url, string datacenter, string cluster)
+        // The connection of the vCenter at url (its datacenter and cluster), added to the context.
+        static PlatformConnectionData AddVCenterConnection(VConnectDataContext repo, string url, string datacenter, string cluster)
         {
             var connection = new PlatformConnectionData { ConnectionName = "vc-" + datacenter, ConnectionType = ConnectionTypeEnum.VCenter, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
             connection.SetCustomProperty("HostServerUrl", url);
@@ -86,7 +81,13 @@ namespace SelbeLix.Tests
             connection.SetCustomProperty("Password", "secret");
             connection.SetCustomProperty("Datacenter", datacenter);
             connection.SetCustomProperty("Cluster", cluster);
-            repo.PlatformConnections.Add(connection);
+            return repo.PlatformConnections.Add(connection);
+        }
+
+        // The connection of a vCenter whose HTTP face the scriptlets reach, with the tenant of sub-vc (its pool and folder).
+        static int AddTenantOfVCenter(VConnectDataContext repo, string url, string datacenter, string cluster)
+        {
+            var connection = AddVCenterConnection(repo, url, datacenter, cluster);
             repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-vc", SubscriptionName = "Vc", AdminId = "tenant@example.test", ResourcePoolName = "rp-tenant", FolderName = "tenant", CoresQuota = 8, MemoryMBQuota = 16384, CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
             repo.SaveChanges();
             return connection.ConnectionId;
