@@ -77,7 +77,7 @@ namespace SelbeLix.Tests
 				var copy = Directory.CreateDirectory(Path.Combine(directory, "bin")).FullName;
 				File.Copy(exe, Path.Combine(copy, "SelbeLix.Billing.Tool.exe"), true);
 				File.WriteAllText(Path.Combine(copy, "SelbeLix.Billing.Tool.exe.config"),
-					File.ReadAllText(exe + ".config").Replace("Initial Catalog=selbelix_billing", "Initial Catalog=" + dbName));
+					File.ReadAllText(exe + ".config").Replace("Initial Catalog=SelbeLixBilling", "Initial Catalog=" + dbName));
 				exe = Path.Combine(copy, "SelbeLix.Billing.Tool.exe");
 			}
 			var start = new ProcessStartInfo("mono", string.Join(" ", new[] { exe }.Concat(args).Select(a => "\"" + a + "\"")))
