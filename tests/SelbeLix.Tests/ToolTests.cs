@@ -331,6 +331,24 @@ namespace SelbeLix.Tests
 		}
 
 		[Fact]
+		public void GetAwsUsageData_MapsARowWithoutAResourceId()
+		{
+			var rows = new[] { "i-0abc", null }.Select(id => new System.Collections.Generic.Dictionary<string, string>
+			{
+				{ "line_item_resource_id", id },
+				{ "line_item_usage_amount", "2.5" },
+				{ "line_item_usage_start_date", "2026-12-12 00:00:00" },
+				{ "line_item_usage_end_date", "2026-12-12 01:00:00" }
+			});
+			Amazon.Athena.AthenaCatalog.For("tool-test-noid", Amazon.RegionEndpoint.USEast1).AddRows("usage_db", "usage_db", rows);
+
+			var output = Run(new AwsUsageCommands(), "", "GetAwsUsageData", "tool-test-noid", "secret", "us-east-1", "s3://results/", "usage_db", "1", "24", "10");
+
+			Assert.Contains("Transformed Usage Records: 2", output);
+			Assert.Equal(3, File.ReadAllLines(Path.Combine(directory, "RawUsageRecords.csv")).Length);
+		}
+
+		[Fact]
 		public void GetCspAzureUsageData_WritesCsvOfTheSubscriptionsAzureUtilization()
 		{
 			var appId = Guid.NewGuid().ToString();

@@ -231,7 +231,7 @@ namespace SelbeLix.Billing.Tool
 
             var quantity = new Dictionary<string, string>
             {
-                { GetValueFromDictionary(awsUtilization, "line_item_resource_id").ToUpper(), GetValueFromDictionary(awsUtilization, "line_item_usage_amount").ToString(CultureInfo.InvariantCulture) }
+                { (GetValueFromDictionary(awsUtilization, "line_item_resource_id") ?? string.Empty).ToUpper(), GetValueFromDictionary(awsUtilization, "line_item_usage_amount").ToString(CultureInfo.InvariantCulture) }
             };
 
             return quantity;
