@@ -171,6 +171,7 @@ namespace SelbeLix.Tests
                 Assert.Equal("Base VM Size Hours", db.MeteredResourcePricing.Single(m => m.PricingProfileId == 1 && m.MeteredResourceName == "meter-tool-1").MeteredResourceDisplayName);
                 var sku = db.MeteredResourcePricing.Single(m => m.PricingProfileId == 1 && m.MeteredResourceName == "sku-tool-1");
                 Assert.Equal("A1 VM", sku.MeteredResourceDisplayName);
+                Assert.Equal(7.5m, sku.MonthlyUnitPrice);
                 Assert.True(sku.IsCollectionEnabled);
             }
         }

@@ -395,8 +395,8 @@ namespace SelbeLix.Billing.Tool
                 resource.EffectiveEndDate = SqlDateTime.MaxValue.Value;
                 resource.UnitMultiplier = 1;
                 resource.UnitMultiplierFormula = "1";
-                // The monthly price read from the sheet is not copied into the resource, so VM
-                // size resources leave here without a price.
+                // The monthly price read from the sheet is copied into the resource.
+                resource.MonthlyUnitPrice = meter.MonthlyUnitPrice;
                 resource.CustomFormula = "1";
                 // Only VM size rows carry their own enable flag. Meters built from the meter sheet
                 // are always imported with collection disabled.
