@@ -135,8 +135,7 @@ namespace SelbeLix.Tests
 			var found = RunExe(DbName + "_wap", "", "GetCoAdminsForSubscription", "sub-wap");
 			var missing = RunExe(DbName + "_wap", "", "GetCoAdminsForSubscription", "sub-none");
 
-			// The command prints the co-admin list's ToString(), as written.
-			Assert.Contains("Co-Admin(s): ", found);
+			Assert.Contains("Co-Admin(s): [\"bob@example.test\"]", found);
 			Assert.DoesNotContain("ERROR", found);
 			Assert.Contains("Subscription 'sub-none' not found.", missing);
 		}

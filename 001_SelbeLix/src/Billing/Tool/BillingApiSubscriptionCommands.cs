@@ -171,9 +171,9 @@ namespace SelbeLix.Billing.Tool
                         var subscription = subscriptionFetch.Result;
                         if(subscription != null)
                         {
-                            // CoAdminNames is converted to a string first, so the JSON output is
-                            // that string in quotes.
-                            Console.WriteLine("Co-Admin(s): " + JsonConvert.SerializeObject(subscription.CoAdminNames.ToString()));
+                            // CoAdminNames is serialised as a collection, so the JSON output lists
+                            // each name.
+                            Console.WriteLine("Co-Admin(s): " + JsonConvert.SerializeObject(subscription.CoAdminNames));
                         }
                         else
                         {
