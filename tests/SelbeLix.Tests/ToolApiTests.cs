@@ -194,6 +194,19 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
+        public void UpdateCSPLicenseCost_SkipsAProfileIdNotListedAndUpdatesTheNext()
+        {
+            Workbook("pricelist.xlsx", "Extras", new[] { "Offer Display Name", "Offer ID", "List Price", "ERP Price" },
+                new object[] { "Visio Plan 2", "offer-tool-2", 15, 12 });
+
+            var output = RunExeIn("Extras.xlsx\n1\n999 1\n", "UpdateCSPLicenseCostInPrincingProfileAsync");
+
+            Assert.Contains("Meters Updated", output);
+            using (var db = Db())
+                Assert.Equal(15m, db.MeteredResourcePricing.Single(m => m.PricingProfileId == 1 && m.MeteredResourceName == "OFFER-TOOL-2").MonthlyUnitPrice);
+        }
+
+        [Fact]
         public void CustomUsage_CollectedAndUploadedThenListed()
         {
             File.WriteAllText(Path.Combine(directory, "usage.csv"), "SubscriptionId,ExternalRecordId,ProviderName,ServiceType,ResourceId,PropertiesJson,ResourcesJson,StartTime,EndTime,CreatedTime,ProcessedTime,IsProcessed,RowVersion,Id,UsageSource,EventId\n"

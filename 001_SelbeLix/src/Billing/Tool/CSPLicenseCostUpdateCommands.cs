@@ -75,9 +75,17 @@ namespace SelbeLix.Billing.Tool
         {         
             foreach (var id in ppIDs)
             {
-                // An ID that is not in the listed profiles leaves this null, so the next line
-                // throws and the IDs after it are never processed.
+                // An ID that is not in the listed profiles leaves this null; it is reported and
+                // skipped, and the IDs after it are still processed.
                 var pricingProfile = PricingProfileList.FirstOrDefault(p => p.Id == id);
+
+                if (pricingProfile == null)
+                {
+                    Console.ForegroundColor = ConsoleColor.Red;
+                    Console.WriteLine($"\nPricing profile {id} was not found\n");
+                    Console.ResetColor();
+                    continue;
+                }
 
                 var mrpList = pricingProfile.GetMeteredResourcePricing();
 
