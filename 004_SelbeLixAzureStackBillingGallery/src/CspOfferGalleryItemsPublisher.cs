@@ -108,7 +108,7 @@ namespace SelbeLix.AzureStack.Billing.Gallery
                 var manifestFilePath = Path.Combine(packageTemplateDestPath, "Manifest.json");
                 // For example, a name of "My.Offer 1" becomes "My-Offer1" and the item name
                 // becomes "CspOffer-42-My-Offer1" for Id 42.
-                var offerName = cspOffer.Name.Replace(".", "-").Replace(" ","");
+                var offerName = (cspOffer.Name ?? "").Replace(".", "-").Replace(" ","");
                 var galleryItemName = "CspOffer-" + cspOffer.Id + "-" + offerName;
                 var manifest = ProcessTemplateFiles(galleryItemName, cspOffer, manifestFilePath, packageTemplateDestPath,out errors);//Replace the manifest with updated name
                 
@@ -493,9 +493,9 @@ namespace SelbeLix.AzureStack.Billing.Gallery
         public Task<PowershellResult> RunUsingPipeline(object input)
         {
 
-            using (Pipeline pipeline = Runspace.CreatePipeline())
+            using (Pipeline pipeline = GetOrCreateRunspace().CreatePipeline())
             {
-                Command myCommand = new Command("$host");
+                Command myCommand = new Command("$host", true);
                 pipeline.Commands.Add(myCommand);
 
                 // Add a second command to the pipeline that specifies a script parameter.
