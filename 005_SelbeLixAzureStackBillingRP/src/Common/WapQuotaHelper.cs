@@ -17,10 +17,10 @@ namespace SelbeLix.AzureStack.Billing.RP.Common
         {
             var subscriptionList = quotaResources.Any();
             // The admin default quota is skipped. The first remaining quota decides the plan's
-            // quota ID, and any later ones are ignored. When only the default is present, or the
-            // list is empty, quota ID 1 is used.
+            // quota ID, and any later ones are ignored. When only the default is present, the
+            // list is empty, or that quota has no properties, quota ID 1 is used.
             var wapQuota = quotaResources.FirstOrDefault(p => p.QuotaName != "Default_AdminQuota");
-            int quotaId = wapQuota == null ? 1 : wapQuota.Properties.QuotaId;
+            int quotaId = wapQuota == null || wapQuota.Properties == null ? 1 : wapQuota.Properties.QuotaId;
             BillingQuotaSettings settings = await adminClient.GetBillingQuotaSettingsById(quotaId);
             // Both settings are sent as strings. For example, quota 7 with profile 3 gives
             // PricingProfileId="3" and QuotaId="7".
