@@ -102,7 +102,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Common
                 isValidInput = false;
             }
 
-            var regex = new Regex(@"^[a-zA-Z0-9_-\u007F-\uFFFF]+$");
+            var regex = new Regex(@"^[a-zA-Z0-9_\-\u007F-\uFFFF]+$");
             if (!regex.IsMatch(resourceGroupName))
             {
                 isValidInput = false;
