@@ -87,11 +87,11 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Common
             {
                 // If the authorization fails, the reason will be logged by the handler.
                 var requestUrl = request.RequestUri.AbsoluteUri;
-                // The slashes on both sides limit matches to a whole path segment. Contains is
-                // case-sensitive here.
+                // The slashes on both sides limit matches to a whole path segment. The admin match
+                // ignores case; the tenant Contains is case-sensitive.
                 var adminPattern = $"/{"SelbeLix.Billing.Admin"}/";
                 var tenantPattern = $"/{"SelbeLix.Billing"}/";
-                bool isAdmin = requestUrl.Contains(adminPattern);
+                bool isAdmin = requestUrl.IndexOf(adminPattern, StringComparison.OrdinalIgnoreCase) >= 0;
 
                 // A URL that matches neither pattern is treated as a subscription notification,
                 // and its body's Namespace decides the role.
@@ -103,8 +103,8 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Common
                         var requestProperties = subscriptionNotificationDefinition.Properties.FromJToken<SubscriptionNotificationPropertiesDefinition>();
                         if(requestProperties is not null)
                         {
-                            // The namespace is compared without regard to case, unlike the URL
-                            // match above. Any other namespace keeps the tenant check.
+                            // The namespace is compared without regard to case, unlike the tenant
+                            // URL match above. Any other namespace keeps the tenant check.
                             isAdmin = requestProperties.Namespace.EqualsInsensitively("SelbeLix.Billing.Admin");
                         }
                     }
