@@ -184,7 +184,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Common
             public const string AlphaNumericAndUnderscore = @"^[a-zA-Z0-9_]+$";
 
             // Alphanumeric, Unicode characters (International), Underscore, Hyphen
-            public const string AlphaNumericInternationalAndUnderscore = @"^[a-zA-Z0-9_-\u007F-\uFFFF]+$";
+            public const string AlphaNumericInternationalAndUnderscore = @"^[a-zA-Z0-9_\-\u007F-\uFFFF]+$";
 
             // Contains at least one UpperCharacter
             public const string ContainsUppercase = @"^(?=.*[A-Z]).*$";
