@@ -67,14 +67,15 @@ namespace SelbeLix.AzureStack.Billing.RP.Web
                 catch (ConfigurationException ex)
                 {
                     // Only configuration and resource provider exceptions are caught and logged
-                    // here; start-up then ends without rethrowing, so the site keeps running with
-                    // whatever was registered before the failure.
+                    // here; they are then rethrown so start-up fails.
                     tracingContext.Error(new TraceMessage("Service '{0}', with version '{1}', failed to start due to an unhandled configuration exception.", GetType().Name, CurrentVersion), ex);
+                    throw;
                 }
                 catch (ResourceProviderException ex)
                 {
                     // Any other exception type is not caught here and leaves Application_Start.
                     tracingContext.Error(new TraceMessage("Service '{0}', with version '{1}', failed to start due an unhandled exception.", GetType().Name, CurrentVersion), ex);
+                    throw;
                 }
             }
         }
