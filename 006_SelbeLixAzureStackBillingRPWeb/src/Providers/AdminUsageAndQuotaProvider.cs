@@ -58,10 +58,9 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
             // subscriptions, so the cost grows with the number of users the billing service
             // returns.
             var adminAzureStackQuotaFilterOut = await adminClient.GetFiltersForAzureStackQuota();
-            // FirstOrDefault yields null when no entry matches the user, so reading
-            // EligibleSubscriptions then throws NullReferenceException rather than returning an
-            // empty dictionary; with duplicate entries for one user only the first is used.
-            return adminAzureStackQuotaFilterOut.EligibleSubscriptionsForUser.FirstOrDefault((azs => azs.UserId == userId)).EligibleSubscriptions;
+            // FirstOrDefault yields null when no entry matches the user, in which case an
+            // empty dictionary is returned; with duplicate entries for one user only the first is used.
+            return adminAzureStackQuotaFilterOut.EligibleSubscriptionsForUser.FirstOrDefault((azs => azs.UserId == userId))?.EligibleSubscriptions ?? new System.Collections.Generic.Dictionary<string, string>();
         }
 
         /// <summary>
