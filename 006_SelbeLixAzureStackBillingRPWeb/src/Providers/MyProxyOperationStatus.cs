@@ -44,6 +44,14 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
         public ResourceDefinition<GroupWideResourceIdentifier> ResourceEntity { get; private set; }
 
         /// <summary>
+        /// Gets the operation result entity.
+        /// </summary>
+        /// <value>
+        /// The operation result entity.
+        /// </value>
+        public IOperationResultEntity OperationResultEntity { get; private set; }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="MyProxyOperationStatus"/> class.
         /// </summary>
         /// <param name="successStatusCode">The HTTP success status code (it HTTP success code means successful operation).</param>
@@ -55,7 +63,11 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
         private MyProxyOperationStatus(HttpStatusCode? successStatusCode, object content, MediaTypeFormatter mediaTypeFormatter, ResourceDefinition<GroupWideResourceIdentifier> resourceEntity, IOperationResultEntity operationResultEntity)
         {
             if (operationResultEntity != null)
+            {
+                this.ResourceEntity = resourceEntity;
+                this.OperationResultEntity = operationResultEntity;
                 return;
+            }
 
             // This line is reached only when no operation result entity is given. Both factories
             // that take this path pass a non-nullable status code.
@@ -94,8 +106,8 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
         /// <returns>The proxy operation status that tells that provider-proxy api operation completed asynchronously.</returns>
         public static MyProxyOperationStatus CompleteAsynchronously(ResourceDefinition<GroupWideResourceIdentifier> resourceEntity, IOperationResultEntity operationResultEntity)
         {
-            // A non-null operation result entity makes the constructor return before any property
-            // is assigned.
+            // A non-null operation result entity makes the constructor assign only ResourceEntity
+            // and OperationResultEntity.
             return new MyProxyOperationStatus(null, null, null, resourceEntity, operationResultEntity);
         }
 
