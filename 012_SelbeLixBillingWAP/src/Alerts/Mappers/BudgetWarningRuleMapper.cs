@@ -99,12 +99,12 @@ namespace SelbeLix.Billing.WAP.Alerts.Mappers
                 {"BudgetThreshold", monthlyBudgetThreshold}
             };
 
-            // UserId is not copied to the output here, unlike in the low-credit mapper.
             NotificationRuleOut notificationRuleOut = new NotificationRuleOut
             {
                 Id = input.Id,
                 DisplayName = input.DisplayName,
                 Applicability = input.Applicability.ToString(),
+                UserId = input.UserId,
                 SubscriptionId = input.SubscriptionID,
                 RuleProviderId = input.RuleProviderId,
                 NotificationEmails = input.NotificationEmails,

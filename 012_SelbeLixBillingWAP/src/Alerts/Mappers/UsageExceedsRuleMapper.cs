@@ -77,6 +77,7 @@ namespace SelbeLix.Billing.WAP.Alerts.Mappers
                 Id = input.Id,
                 DisplayName = input.DisplayName,
                 Applicability = input.Applicability.ToString(),
+                UserId = input.UserId,
                 SubscriptionId = input.SubscriptionID,
                 RuleProviderId = input.RuleProviderId,
                 NotificationEmails = input.NotificationEmails,
