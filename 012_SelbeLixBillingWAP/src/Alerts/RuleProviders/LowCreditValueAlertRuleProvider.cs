@@ -71,9 +71,9 @@ namespace SelbeLix.Billing.WAP.Alerts.RuleProviders
                     {
                         Log.WriteError(this.GetType().Name, "AlertRulesProcessor - Exception while processing rule.\nException:\n" + e.ToString());
                         transaction.Rollback();
-                        // The first failure ends the loop, so the remaining users wait for the
-                        // next run instead of being skipped individually.
-                        break;
+                        // A failure for one user is logged and processing moves on to the
+                        // remaining users.
+                        continue;
                     }
                 }
             }
