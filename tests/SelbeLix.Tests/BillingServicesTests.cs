@@ -68,6 +68,13 @@ namespace SelbeLix.Tests
                 file.Read(head, 0, 4);
             }
             Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(head));
+
+            // With the previous balance and late fee shown, the month's charges are in the summary and the total due.
+            var withLateFee = new CAMigraInvoiceDocument(lineItems, "tenant@example.test", "sub-1", new DateTime(2026, 11, 1),
+                new DateTime(2026, 11, 30), "$", true, 0m, 5m, 42, "Production", new DateTime(2026, 12, 1), false, settings);
+            string ddl = MigraDocCore.DocumentObjectModel.IO.DdlWriter.WriteToString(withLateFee.CreateDocument(null));
+            Assert.Contains("CurrentMonthCostDisplayName: $ 46", ddl);
+            Assert.Contains("TotalDueDisplayName: $ 51", ddl);
         }
     }
 }

@@ -497,6 +497,7 @@ namespace SelbeLix.Billing.WAP.Services
 			summary.LatePaymentFeeText = string.Format("{0}: {1}",
 				settings.LatePaymentFeeDisplayName, latePaymentFee);
 
+			summary.CurrentMonthTotal = InvoiceLineItems.Sum(x => x.Amount);
 			string currentMonthCost = summary.CurrentMonthTotal == 0 ? "-"
 						: CurrencySymbol + " " + Math.Round(summary.CurrentMonthTotal, 2);
 			summary.CurrentMonthTotalText = string.Format("{0}: {1}",
