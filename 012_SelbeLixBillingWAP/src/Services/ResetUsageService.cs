@@ -30,7 +30,7 @@ namespace SelbeLix.Billing.WAP.Services
                     WapServer=wapServerInfoOut.WapServer,
                     WapServerUserName=wapServerInfoOut.WapServerUserName,
                     WapServerPassword=wapServerInfoOut.WapServerPassword,
-                    IsIntegratedSecurity=wapServerInfoOut.WapServerPassword
+                    IsIntegratedSecurity=wapServerInfoOut.IsIntegratedSecurity
                 };                
             }
         }
