@@ -142,8 +142,8 @@ namespace SelbeLix.Billing.WAP.Services
         {
             var serviceQuotas = GetSubQuotaSettings(subscriptionId).ToList();
             // When no quota entry carries the registered service name, FirstOrDefault yields null
-            // and reading Settings throws; the null-conditional only guards the list itself.
-            var serviceQuotaSettings = serviceQuotas?.FirstOrDefault(c => c.ServiceName == Constants.RegisteredServiceName).Settings.ToList() ?? null;
+            // and an empty settings list is passed on.
+            var serviceQuotaSettings = serviceQuotas?.FirstOrDefault(c => c.ServiceName == Constants.RegisteredServiceName)?.Settings?.ToList() ?? new List<Microsoft.WindowsAzure.Server.Management.ServiceQuotaSetting>();
 
             using (var repo = CreateRepo())
             {
