@@ -102,7 +102,7 @@ namespace SelbeLix.Billing.WAP.Settings
         {
             string value = Get(category, settingName);
 
-            if (string.IsNullOrWhiteSpace(settingName))
+            if (string.IsNullOrWhiteSpace(value))
             {
                 throw new ConfigurationErrorsException("SettingMissingOrEmpty: " + settingName);
             }
@@ -114,7 +114,7 @@ namespace SelbeLix.Billing.WAP.Settings
         {
             string value = Get(category, settingName);
 
-            if (string.IsNullOrEmpty(settingName))
+            if (string.IsNullOrEmpty(value))
             {
                 throw new ConfigurationErrorsException("SettingMissingOrEmpty: " + settingName);
             }
