@@ -160,7 +160,7 @@ namespace SelbeLix.Billing.Tool
 
         /// <summary>
         /// SubscriptionId comes from the record itself, not the admin subscription. ServiceType
-        /// stays "SelbeLix.AzureStack" only when the split resource URI is empty; otherwise it is
+        /// stays "SelbeLix.AzureStack" when the split resource URI has fewer than six segments; otherwise it is
         /// the sixth segment. Only this mapper sets UsageSourceString, so public-cloud rows leave
         /// that column empty.
         /// </summary>
@@ -176,7 +176,7 @@ namespace SelbeLix.Billing.Tool
             List<string> resourceUriArr = resourceUri.SplitX('/');
             string subscriptionId = azureStackRecord.properties.subscriptionId;
             string serviceType = "SelbeLix.AzureStack";
-            if (!resourceUriArr.IsNullOrEmpty())
+            if (!resourceUriArr.IsNullOrEmpty() && resourceUriArr.Count > 5)
             {
                 serviceType = resourceUriArr[5];
             }
