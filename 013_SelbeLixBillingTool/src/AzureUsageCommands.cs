@@ -136,8 +136,7 @@ namespace SelbeLix.Billing.Tool
             var rawUsageRecords = new SourceDataCollection<UsageAggregate>();
             try
             {
-                // Read failures are reported and swallowed here, and the collection created above
-                // is returned in their place.
+                // Read failures are reported here and then rethrown.
                 rawUsageRecords = reader.Read(lastUsageIdData, readBatchSize);
             }
             catch (Exception ex)
@@ -145,6 +144,7 @@ namespace SelbeLix.Billing.Tool
                 Console.ForegroundColor = ConsoleColor.Red;
                 Console.WriteLine($"Error reading usage data \n {ex}");
                 Console.ResetColor();
+                throw;
             }
             // A missing or empty batch has nothing to map. It is still returned so the caller can
             // check Data and IsSuspendProcessing.

@@ -79,8 +79,6 @@ namespace SelbeLix.Billing.Tool
                 // Counts raw aggregates read, before mapping; the final message reports this
                 // count, not the number of rows written to the file.
                 actualUsageRecordsCount += usageAggregate.Data.Count;
-                // If a read throws, ReadAndPersist returns an empty collection whose Data is
-                // expected to be null, so the loop stops through the break above.
                 lastUsageId = usageAggregate.LastId;
             } while (!usageAggregate.IsSuspendProcessing);
 
@@ -161,8 +159,7 @@ namespace SelbeLix.Billing.Tool
             string adminSubscriptionId
             )
         {
-            // Starts empty so that a failed read still returns a collection that the caller can
-            // check.
+            // A failed read is reported and rethrown.
             SourceDataCollection<UsageAggregate> usageAggregate = new SourceDataCollection<UsageAggregate>();
             try
             {
@@ -173,6 +170,7 @@ namespace SelbeLix.Billing.Tool
                 Console.ForegroundColor = ConsoleColor.Red;
                 Console.WriteLine($"Error reading usage data \n {e}");
                 Console.ResetColor();
+                throw;
             }
 
             ICollection<UsageAggregate> azureUsageRecords = usageAggregate.Data;
