@@ -76,10 +76,13 @@ namespace SelbeLix.Csp.Provider.PartnerCenter
 
         private async static Task<AuthenticationResponse> ReadResponse(HttpResponseMessage response)
         {
-            // The body is parsed whatever the status code. ConfigureAwait(false) keeps the
+            // The body is parsed only for a success status code. ConfigureAwait(false) keeps the
             // continuation off the caller's context, so the blocking .Result caller does not wait
             // on itself.
-            return JsonConvert.DeserializeObject<AuthenticationResponse>(await response.Content.ReadAsStringAsync().ConfigureAwait(false), serializerSettings);
+            string body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            if (!response.IsSuccessStatusCode)
+                throw new SelbeLixOpError("Token endpoint returned status " + (int)response.StatusCode + ".\n" + body);
+            return JsonConvert.DeserializeObject<AuthenticationResponse>(body, serializerSettings);
         }
 
         private async static Task<HttpResponseMessage> SendRequest(Dictionary<string, string> content, HttpRequestMessage request)
