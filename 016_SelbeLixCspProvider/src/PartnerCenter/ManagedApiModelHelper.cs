@@ -68,9 +68,9 @@ namespace SelbeLix.Csp.Provider.PartnerCenter
         /// <returns></returns>
         internal static CspUserCredentials GetUserCredentialsOutFromCustomer(Customer customer)
         {
-            // Returns null when the customer or its company profile is missing. UserCredentials
-            // itself is not checked and is dereferenced below.
-            if (customer?.CompanyProfile == null)
+            // Returns null when the customer, its company profile or its user credentials are
+            // missing.
+            if (customer?.CompanyProfile == null || customer.UserCredentials == null)
             {
                 return null;
             }
