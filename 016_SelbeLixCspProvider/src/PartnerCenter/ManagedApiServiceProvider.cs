@@ -1184,9 +1184,8 @@ namespace SelbeLix.Csp.Provider.PartnerCenter
                 CspSubscriptionOut cspSubscriptionOut = null;
                 var customerTenantId = subscriptionIn.CustomerTenantId;
                 var existingQuantity = 0;
-                // Failure while reading or patching the subscription is logged and saved but not
-                // rethrown, so execution continues past the catch with cspSubscriptionOut still
-                // null.
+                // Failure while reading or patching the subscription is logged and saved, then
+                // rethrown as SelbeLixOpError.
                 try
                 {
                     var subscriptionOperations = _partnerOperations.Customers.ById(customerTenantId).Subscriptions.ById(subscriptionIn.Id);
@@ -1221,6 +1220,7 @@ namespace SelbeLix.Csp.Provider.PartnerCenter
                                         true,
                                         "System");
                     repo.SaveChanges();
+                    throw new SelbeLixOpError(error);
                 }
 
                 var cspSubscriptionArray = new List<CspSubscriptionOut>();
@@ -1330,7 +1330,7 @@ namespace SelbeLix.Csp.Provider.PartnerCenter
 
                 try
                 {
-                    // A failed parent lookup is logged without rethrowing. The order patch below
+                    // A failed parent lookup is logged and rethrown. The order patch below
                     // then reads OrderId from the parent, so the parent must exist.
                     parentSubscription = await _partnerOperations.Customers.ById(customerTenantId).Subscriptions.ById(cspOrderIn.ParentSubscriptionId).GetAsync();
                 }
@@ -1344,6 +1344,7 @@ namespace SelbeLix.Csp.Provider.PartnerCenter
                                         ". \nAdd-On Details:" + addonOrderLineItemsString + ". \nError:" + error, true, "System");
 
                     repo.SaveChanges();
+                    throw new SelbeLixOpError(error);
                 }
 
                 try
@@ -1363,6 +1364,7 @@ namespace SelbeLix.Csp.Provider.PartnerCenter
                                         ". \nAdd-On Details:" + addonOrderLineItemsString + ". \nError:" + error, true, "System");
 
                     repo.SaveChanges();
+                    throw new SelbeLixOpError(error);
                 }
 
                 cspAddOnOrderOut = ManagedApiModelHelper.GetCspOrderOutFromOrder(addOnOrderResponse);
@@ -1421,6 +1423,7 @@ namespace SelbeLix.Csp.Provider.PartnerCenter
                                          "Add - On Details: Friendly name " + subscriptionIn.FriendlyName + "." + string.Format("\n Quantinty: From {0} to {1}", existingSubscription.Quantity, subscriptionIn.Quantity) + "\nError:" + error, true, "System");
 
                     repo.SaveChanges();
+                    throw new SelbeLixOpError(error);
                 }
 
                 var cspAddonSubscriptionOutList = ManagedApiModelHelper.GetCspAddonSubscription(wapSubscriptionId, updatedAddOn);
