@@ -56,14 +56,13 @@ namespace SelbeLix.Csp.Tools.LicensePricingImporter
                 var existingOfferIDs = new List<string>();
                 foreach (MeteredResourcePricingData mrp in metredResources)
                 {
-                    // The match is a case-insensitive substring test, but the price lookup below
-                    // needs the upper-cased, trimmed offer ID to equal the stored name exactly; a
-                    // name that only passes the substring test makes FirstOrDefault return null
-                    // and the price read throws.
-                    if (priceList.Where(i => i.OfferID.ToLowerInvariant().Contains(mrp.MeteredResourceName.ToLowerInvariant().Trim())).Select(o => o.OfferID).ToList().Count > 0)
+                    // The match compares the upper-cased, trimmed offer ID with the upper-cased,
+                    // trimmed stored name, and the price is read from that same row.
+                    var match = priceList.FirstOrDefault(i => i.OfferID.ToUpperInvariant().Trim() == mrp.MeteredResourceName.ToUpperInvariant().Trim());
+                    if (match != null)
                     {
-                        existingOfferIDs.Add(mrp.MeteredResourceName);
-                        mrp.MonthlyUnitPrice = (costType == 1) ? priceList.FirstOrDefault(pr => pr.OfferID.ToUpperInvariant().Trim() == mrp.MeteredResourceName).MonthlyListPrice : priceList.FirstOrDefault(pr => pr.OfferID.ToUpperInvariant().Trim() == mrp.MeteredResourceName).MonthlyErpPrice;
+                        existingOfferIDs.Add(mrp.MeteredResourceName.ToUpperInvariant().Trim());
+                        mrp.MonthlyUnitPrice = (costType == 1) ? match.MonthlyListPrice : match.MonthlyErpPrice;
                         // A matched entry is re-enabled for collection even if it had been turned
                         // off.
                         mrp.IsCollectionEnabled = true;

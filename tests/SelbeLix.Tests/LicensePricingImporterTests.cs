@@ -101,6 +101,30 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
+        public void AnOfferStoredInLowerCase_GetsTheNewPrice()
+        {
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                db.MeteredResourcePricing.Add(new MeteredResourcePricingData
+                {
+                    PricingProfileId = _profileId, ProviderName = "selbelix-csp", ServiceType = "CSPLicense", MeteredResourceName = "offer-b",
+                    MeteredResourceDisplayName = "Offer B", MonthlyUnitPrice = 1, UnitMultiplier = 1, UnitMultiplierFormula = "1",
+                    EffectiveStartDate = new DateTime(2026, 1, 1), EffectiveEndDate = new DateTime(9999, 12, 31)
+                });
+                db.SaveChanges();
+            }
+
+            Run("Licenses.xlsx");
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var rows = db.MeteredResourcePricing.Where(m => m.PricingProfileId == _profileId).ToList();
+                Assert.Equal(new[] { "OFFER-A", "offer-b" }, rows.Select(m => m.MeteredResourceName).OrderBy(n => n, StringComparer.Ordinal));
+                Assert.Equal(20m, rows.Single(m => m.MeteredResourceName == "offer-b").MonthlyUnitPrice);
+            }
+        }
+
+        [Fact]
         public void AFileNotInTheFolder_IsReportedAndNothingIsWritten()
         {
             var output = Run("missing.xlsx");
