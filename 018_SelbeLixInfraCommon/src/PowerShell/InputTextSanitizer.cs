@@ -69,9 +69,10 @@ namespace SelbeLix.Infra.Common.PowerShell
                     if (value != null && value.StartsWith("@("))
                     {
                         value = paramEntry.Value.Remove(0, 2);
-                        // Assumes the value ends with the closing parenthesis. "@(" alone leaves
-                        // an empty string with nothing to remove and throws.
-                        value = value.Remove(value.Length - 1, 1);
+                        // The closing parenthesis is removed only when present; any other last
+                        // character stays in the value and is validated.
+                        if (value.EndsWith(")"))
+                            value = value.Remove(value.Length - 1, 1);
                     }
                     if (value == null) continue;
                     var values = value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
