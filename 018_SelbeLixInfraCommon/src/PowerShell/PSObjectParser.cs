@@ -173,7 +173,7 @@ namespace SelbeLix.Infra.Common.PowerShell
                 else
                 {
                     hashtable.Add(key, Convert.ChangeType(
-                        propValue,
+                        ((PSObject) propValue)?.BaseObject,
                         ((PSObject) propValue)?.BaseObject.GetType()));
                 }
             }
