@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
@@ -25,8 +26,8 @@ namespace SelbeLix.Infra.Common.PowerShell
             bool isAsyncCallback = false,
             string asyncStateJson = null)
         {
-            // The constructor's baseDir argument is never assigned to BaseDir, so BaseDir is still
-            // null inside Init and no lookup paths are added here.
+            // BaseDir is assigned before Init so that Init can add the lookup paths.
+            this.BaseDir = baseDir;
             this.Init(
                 templateParams,
                 scriptFileName,
@@ -110,12 +111,12 @@ namespace SelbeLix.Infra.Common.PowerShell
 
         public string GetNumberValue(int v) { return v.ToString(); }
         /// <summary>
-        /// Uses the current culture's ToString, so a decimal like 1.5 may render as "1,5" under
-        /// some cultures. A null value throws here.
+        /// Uses the invariant culture, so a decimal like 1.5 always renders as "1.5". A null
+        /// value throws here.
         /// </summary>
-        public string GetNumberValue(object v) { return v.ToString(); }
+        public string GetNumberValue(object v) { return ((IFormattable)v).ToString(null, CultureInfo.InvariantCulture); }
         public string GetNumberValue(long v) { return v.ToString(); }
-        public string GetNumberValue(decimal v) { return v.ToString(); }
+        public string GetNumberValue(decimal v) { return v.ToString(CultureInfo.InvariantCulture); }
 
         /// <summary>
         /// Returns false for types it does not handle so the caller can choose another way to pass
