@@ -70,6 +70,21 @@ namespace SelbeLix.Tests
 		}
 
 		[Fact]
+		public void StartedCommandWritingMoreThanAPipeHoldsRunsToItsEnd()
+		{
+			var dir = Path.Combine(Path.GetTempPath(), "ops-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			// The first step starts, without waiting, a command that writes 200 kB before it puts the
+			// second step's program in place.
+			var repository = Run(
+				CommandLine("/bin/sh", "-c \"yes | head -c 200000; cp /bin/echo tool\"", dir, notWait: true),
+				CommandLine(Path.Combine(dir, "tool"), "done", dir));
+
+			Assert.Equal(OperationExecutionStatus.Completed, repository.Deployments[1].Status);
+			Assert.Equal("done", repository.Deployments[1].InputParameters["output"].Trim());
+		}
+
+		[Fact]
 		public void FailingStepEndsTheDeploymentInError()
 		{
 			var dir = Path.GetTempPath();

@@ -103,6 +103,8 @@ namespace SelbeLix.Infra.Operations.Common.CommonOperations
                 // checked.
                 if (NotWaitForCompletion)
                 {
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
                     return OperationResult.GetSuccess($"Successfully started. {currentOpTrackingId}", null);
                 }
 
