@@ -194,7 +194,7 @@ namespace SelbeLix.Infra.Operations.Common.Invoker
 
         /// <summary>
         /// Waits at most sleepTime, checking every second or every sleepTime if shorter; returns
-        /// early once _isRunning is true. With 30 seconds, that is up to 30 checks.
+        /// early once _isRunning is false. With 30 seconds, that is up to 30 checks.
         /// </summary>
         private void SleepUntilIsRunning(TimeSpan sleepTime)
         {
@@ -202,7 +202,7 @@ namespace SelbeLix.Infra.Operations.Common.Invoker
 
             TimeSpan checkInterval = sleepTime > TimeSpan.FromSeconds(1) ? TimeSpan.FromSeconds(1) : sleepTime;
 
-            while (startTime + sleepTime > DateTime.UtcNow && !_isRunning)
+            while (startTime + sleepTime > DateTime.UtcNow && _isRunning)
             {
                 Thread.Sleep(checkInterval);
             }
