@@ -219,9 +219,10 @@ namespace SelbeLix.Infra.Operations.DeploymentService
         /// <returns>integer with count</returns>
         public int GetQueuedOperationsCount(int deploymentId)
         {
-            // The deployment id is passed to the repository; the predicate itself filters only by
-            // agent, not by queued status.
-            return this._repository.GetOperationsCount(deploymentId, (o) => o.AssignedAgentId == _agentId);
+            // The deployment id is passed to the repository; the predicate filters by agent and
+            // queued status.
+            return this._repository.GetOperationsCount(deploymentId, (o) => o.AssignedAgentId == _agentId
+                && o.ExecutionStatus == OperationExecutionStatus.Queued);
         }
 
         /// <summary>
