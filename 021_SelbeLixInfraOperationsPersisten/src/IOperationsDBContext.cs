@@ -1,5 +1,6 @@
 using System;
 using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
 
 namespace SelbeLix.Infra.Operations.Persistence.Sql
 {
@@ -13,6 +14,8 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
 		int SaveChanges();
 
         DeploymentData AddDeployment(DeploymentData data);
+
+        DbEntityEntry<TEntity> Entry<TEntity>(TEntity entity) where TEntity : class;
 	}
 	
 	public interface IOperationsDBContextFactory

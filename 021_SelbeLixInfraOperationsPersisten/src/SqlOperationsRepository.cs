@@ -8,6 +8,7 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
     using System.Collections.Generic;
     using System.Data.Entity;
     using System.Data.Entity.Core;
+    using System.Data.Entity.Infrastructure;
     using System.Linq;
     using System.Linq.Expressions;
 
@@ -96,6 +97,7 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
                 if (operationData.RowVersion != null)
                 {
                     od.RowVersion = operationData.RowVersion;
+                    context.Entry(od).Property("RowVersion").OriginalValue = operationData.RowVersion;
                 }
                 od.AssignedAgentId = operationData.AssignedAgentId;
                 od.AsyncState = operationData.AsyncState;
@@ -113,6 +115,7 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
                 od.MaxRetryAttempts = operationData.MaxRetryAttempts;
 
                 context.SaveChanges();
+                operationData.RowVersion = od.RowVersion;
             }
         }
 
@@ -161,9 +164,11 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
                 if (deploymentData.RowVersion != null)
                 {
                     invoc.RowVersion = deploymentData.RowVersion;
+                    context.Entry(invoc).Property("RowVersion").OriginalValue = deploymentData.RowVersion;
                 }
 
                 context.SaveChanges();
+                deploymentData.RowVersion = invoc.RowVersion;
             }
         }
 
@@ -196,7 +201,7 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
         {
             using (var context = _factory.Create())
             {
-                var op = context.Operations.Single(d => d.DeploymentId == operationId);
+                var op = context.Operations.Single(d => d.OperationId == operationId);
                 return op.ToOperationInfo();
             }
         }
@@ -224,6 +229,7 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
             {
                 IQueryable<IDeploymentData> deployments = context.Deployments;
                 deployments = deployments.Where(filter);
+                deployments = ApplySort(deployments, sortProperty);
 
                 // With no paging given, the first 25 matches are returned.
                 deployments = deployments.Skip(skip ?? 0).Take(take ?? 25);
@@ -232,6 +238,15 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
 
                 return res;
             }
+        }
+
+        private static IQueryable<IDeploymentData> ApplySort(IQueryable<IDeploymentData> query, string sortProperty)
+        {
+            if (string.IsNullOrEmpty(sortProperty))
+            {
+                return query.OrderByDescending(d => d.DeploymentId);
+            }
+            return System.Linq.Dynamic.Core.DynamicQueryableExtensions.OrderBy(query, sortProperty);
         }
 
         public void PurgeDeployments(long retentionPeriod)
@@ -302,7 +317,7 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
                 {
 
                     // A claim that loses to another agent is expected to surface here as
-                    // UpdateException, through the RowVersion concurrency check. The loop then
+                    // DbUpdateConcurrencyException, through the RowVersion concurrency check. The loop then
                     // tries the next deployment, and null is returned only when every candidate
                     // was taken or none existed.
                     try
@@ -313,9 +328,10 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
 
                         return deployment.ToDeploymentInfo();
                     }
-                    catch (UpdateException)
+                    catch (DbUpdateConcurrencyException)
                     {
                         // Ignore Exception. Another instance claimed the operation while we were trying to update our local instance
+                        context.Entry(deployment).State = EntityState.Detached;
                     }
                 }
                 return null;

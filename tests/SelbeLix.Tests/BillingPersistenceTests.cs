@@ -238,5 +238,33 @@ namespace SelbeLix.Tests
                 Assert.Equal(23m, Assert.Single(db.GetPaymentTransactions().Where(t => t.TenantPaymentProfileId == profileId)).Amount);
             }
         }
+
+        // 021's operations repository on the billing database: an operation read back by its own id, the holder of a
+        // deployment updating it twice, and an update from a copy read before those refused with the stored row kept.
+        [Fact]
+        public void OperationsRepository_ReadsAnOperationByItsId_AndRefusesAnUpdateFromAStaleCopy()
+        {
+            Assert.True(_database.Initialized, _database.Error);
+            var repository = new SelbeLix.Infra.Operations.Persistence.Sql.SqlOperationsRepository(new CABillingRepoFactory(PersistenceFactoryForBillingAgent.GetDatabaseSettingFromConnectionString(ConnectionString)));
+            var deploymentId = repository.Add(new SelbeLix.Infra.Operations.Common.DeploymentInfo
+            {
+                DeploymentName = "ops", OperationTemplateJson = "{}", InputParameters = new SelbeLix.Infra.Operations.Common.JsonParameters(),
+                CreatedOn = DateTime.UtcNow, StartTime = DateTime.UtcNow, CompletedTime = DateTime.UtcNow
+            }).DeploymentId;
+            repository.Add(new SelbeLix.Infra.Operations.Common.DomainModel.OperationInfo { DeploymentId = deploymentId, OperationName = "first", Order = 1 });
+            var second = repository.Add(new SelbeLix.Infra.Operations.Common.DomainModel.OperationInfo { DeploymentId = deploymentId, OperationName = "second", Order = 2 });
+
+            Assert.Equal("second", repository.GetOperation(second.OperationId).OperationName);
+
+            var held = repository.GetDeployment(deploymentId);
+            var stale = repository.GetDeployment(deploymentId);
+            held.Message = "one";
+            repository.Update(held);
+            held.Message = "two";
+            repository.Update(held);
+            stale.Message = "stale";
+            Assert.Throws<System.Data.Entity.Infrastructure.DbUpdateConcurrencyException>(() => repository.Update(stale));
+            Assert.Equal("two", repository.GetDeployment(deploymentId).Message);
+        }
     }
 }
