@@ -40,16 +40,19 @@ namespace SelbeLix.Infra.Operations.SqlOperations
             }
             sqlConnStrBuilder.IntegratedSecurity = integratedSecurity;
 
-            SqlConnection sqlConn = new SqlConnection(sqlConnStrBuilder.ConnectionString);
-            SqlCommand command = new SqlCommand();
-            command.CommandText = query;
-            command.CommandType = CommandType.Text;
-            command.Connection = sqlConn;
-            sqlConn.Open();
+            int rowCount;
+            using (SqlConnection sqlConn = new SqlConnection(sqlConnStrBuilder.ConnectionString))
+            using (SqlCommand command = new SqlCommand())
+            {
+                command.CommandText = query;
+                command.CommandType = CommandType.Text;
+                command.Connection = sqlConn;
+                sqlConn.Open();
 
-            // The query must return a single int as its first column, e.g. SELECT COUNT(*); a null
-            // or bigint result throws here.
-            int rowCount = (int)command.ExecuteScalar();
+                // The query must return a single int as its first column, e.g. SELECT COUNT(*); a null
+                // or bigint result throws here.
+                rowCount = (int)command.ExecuteScalar();
+            }
 
             // -1 marks a bound as unset; an unparsable or missing bound is treated the same way.
             int minValue = -1, maxValue = -1;
