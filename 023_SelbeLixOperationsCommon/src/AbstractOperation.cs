@@ -95,12 +95,12 @@ namespace SelbeLix.Operations.Common
             {
                 // Only values that both start and end with '@' are treated as references. All
                 // other values stay unchanged.
-                if (string.IsNullOrEmpty(kvp.Value) || !kvp.Value.StartsWith("@") || !kvp.Value.EndsWith("@"))
+                if (string.IsNullOrEmpty(kvp.Value) || kvp.Value.Length < 2 || !kvp.Value.StartsWith("@") || !kvp.Value.EndsWith("@"))
                 {
                     continue;
                 }
 
-                paramRef = kvp.Value.Remove(0, 2);
+                paramRef = kvp.Value.Remove(0, 1);
                 paramRef = paramRef.Remove(paramRef.Length - 1, 1);
 
                 // The value is looked up in the unmodified inputs, because results are written
