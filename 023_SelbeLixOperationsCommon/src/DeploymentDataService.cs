@@ -30,8 +30,8 @@ namespace SelbeLix.Operations.Common
             DateTime timestamp;
             if (timestampValue == "8 hrs")
             {
-                // The "8 hrs" label reaches back only six hours.
-                timestamp = DateTime.UtcNow.AddHours(-6);
+                // The "8 hrs" label reaches back eight hours.
+                timestamp = DateTime.UtcNow.AddHours(-8);
             }
             else if (timestampValue == "24 hrs")
             {
