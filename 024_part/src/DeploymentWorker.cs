@@ -194,8 +194,8 @@ internal sealed class DeploymentWorker : IDisposable {
 		DateTime start = DateTime.UtcNow;
 		// Polls at most once per second; a timeout under one second polls once at that interval.
 		TimeSpan delay = timeout > TimeSpan.FromSeconds(1) ? TimeSpan.FromSeconds(1) : timeout;
-		// Returns on timeout or as soon as the running flag is true.
-		while(start + timeout > DateTime.UtcNow && !IsStopRequested()) {
+		// Returns on timeout or as soon as the running flag is false.
+		while(start + timeout > DateTime.UtcNow && IsStopRequested()) {
 			Thread.Sleep(delay);
 		}
 	}
