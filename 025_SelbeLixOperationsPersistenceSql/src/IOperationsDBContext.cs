@@ -1,6 +1,7 @@
 using SelbeLix.Operations.Persistence.Sql.DataModel;
 using System;
 using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
 
 namespace SelbeLix.Operations.Persistence.Sql
 {
@@ -29,6 +30,8 @@ namespace SelbeLix.Operations.Persistence.Sql
         /// Returns the number of affected rows.
         /// </summary>
         int SaveChanges();
+
+        DbEntityEntry<TEntity> Entry<TEntity>(TEntity entity) where TEntity : class;
     }
 
     public interface IOperationsDBContextFactory

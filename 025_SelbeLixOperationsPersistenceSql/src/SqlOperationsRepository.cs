@@ -6,6 +6,7 @@ namespace SelbeLix.Operations.Persistence.Sql
     using System.Linq.Dynamic.Core;
     using System.Linq.Expressions;
     using System.Data.Entity.Core;
+    using System.Data.Entity.Infrastructure;
     using Microsoft.WindowsAzure.Management.Models;
     using Operations.Common;
 
@@ -110,6 +111,7 @@ namespace SelbeLix.Operations.Persistence.Sql
                 if (operationData.RowVersion != null)
                 {
                     opData.RowVersion = operationData.RowVersion;
+                    context.Entry(opData).Property("RowVersion").OriginalValue = operationData.RowVersion;
                 }
                 opData.AssignedAgentId = operationData.AssignedAgentId;
                 opData.AsyncState = operationData.AsyncState;
@@ -128,6 +130,7 @@ namespace SelbeLix.Operations.Persistence.Sql
                 opData.HostOutput = operationData.HostOutput;
 
                 context.SaveChanges();
+                operationData.RowVersion = opData.RowVersion;
             }
         }
 
@@ -207,8 +210,10 @@ namespace SelbeLix.Operations.Persistence.Sql
                 if(deploymentData.RowVersion != null)
                 {
                     dbDeploymentData.RowVersion = deploymentData.RowVersion;
+                    context.Entry(dbDeploymentData).Property("RowVersion").OriginalValue = deploymentData.RowVersion;
                 }
                 context.SaveChanges();
+                deploymentData.RowVersion = dbDeploymentData.RowVersion;
             }
         }
 
@@ -521,7 +526,7 @@ namespace SelbeLix.Operations.Persistence.Sql
                 foreach (var deployment in needs)
                 {
                     // Each claim sets the agent and moves the status to Assigned, then saves at
-                    // once. If the save raises UpdateException, the loop moves on to the next
+                    // once. If the save raises UpdateException or a concurrency conflict, the loop moves on to the next
                     // candidate. It does not give up after that one failure.
                     try
                     {
@@ -530,14 +535,21 @@ namespace SelbeLix.Operations.Persistence.Sql
                         context.SaveChanges();
                         return deployment.ToDeploymentInfo();
                     }
+                    catch (DbUpdateConcurrencyException ex)
+                    {
+                        // Another agent has been faster in updating this deployment, so pass it.
+                        foreach (var entry in ex.Entries)
+                        {
+                            entry.State = System.Data.Entity.EntityState.Detached;
+                        }
+                    }
                     catch (UpdateException)
                     {
                         // Another agent has been faster in updating this deployment, so pass it.
                     }
                 }
 
-                // Reached when no deployment was NotStarted, or when every claim attempt raised
-                // UpdateException.
+                // Reached when no deployment was NotStarted, or when every claim attempt failed.
                 return null;
             }
         }
