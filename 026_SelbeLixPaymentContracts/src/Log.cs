@@ -34,9 +34,10 @@ namespace SelbeLix.Payment.Contracts
             logs = new Dictionary<string, EventLog>();
 
             string initialLogLevel = ConfigurationManager.AppSettings["LogLevel"];
-            // The threshold starts at Warning, so Debug and Information entries are dropped until
-            // LogLevel is raised.
-            LogLevel = LogLevel.Warning;
+            // The configured threshold is used when it names a level; otherwise it starts at
+            // Warning, so Debug and Information entries are dropped until LogLevel is lowered.
+            LogLevel parsedLevel;
+            LogLevel = Enum.TryParse(initialLogLevel, true, out parsedLevel) ? parsedLevel : LogLevel.Warning;
         }
 
         /// <summary>
