@@ -228,8 +228,7 @@ namespace SelbeLix.Payment.CyberSource.Impl
 
             var paymentResponse = new CyberSourcePaymentResponse(paramValues);
             // The reply is written to the log before validation, so replies that are rejected are
-            // still recorded. Guid.Parse there throws if the transaction id is missing or
-            // malformed.
+            // still recorded. A missing or malformed transaction id is stored as an empty GUID.
             IPaymentTransaction paymentTransaction = LogTransaction(PaymentCommunicationType.ReponseSuccess, SaleResponseString, connectionData.Id, initiatedBy, initiatedBySource, tenantPaymentProfileId, paymentResponse);
 
             //Validate all fields of payment response
@@ -452,9 +451,10 @@ namespace SelbeLix.Payment.CyberSource.Impl
             using (IPaymentRepository paymentRepository = _factory.Create())
             {
                 decimal authorizedAmount;
-                decimal.TryParse(profileResponse.AuthAmount, out authorizedAmount);
+                decimal.TryParse(profileResponse.AuthAmount, NumberStyles.Number, CultureInfo.InvariantCulture, out authorizedAmount);
 
-                var guid = Guid.Parse(profileResponse.TransactionUniqueId);
+                Guid guid;
+                Guid.TryParse(profileResponse.TransactionUniqueId, out guid);
                 var payload = JsonConvert.SerializeObject(profileResponse);
 
                 var created = DateTime.UtcNow;
