@@ -383,6 +383,8 @@ namespace SelbeLix.Payment.CyberSource.Impl
             CyberSourceProfileCreateResponse profileResponse)
         {
             IPaymentTransaction result;
+            Guid transactionUniqueId;
+            Guid.TryParse(profileResponse.TransactionUniqueId, out transactionUniqueId);
             using (var paymentRepository = _factory.Create())
             {
                 var transactionInfoSave = new PaymentTransaction
@@ -391,7 +393,7 @@ namespace SelbeLix.Payment.CyberSource.Impl
                     CommunicationType = communicationType,
                     GatewayTransactionType = profileResponse.TransactionType,
                     ReferenceNumber = profileResponse.ReferenceNumber,
-                    TransactionUniqueId = Guid.Parse(profileResponse.TransactionUniqueId),
+                    TransactionUniqueId = transactionUniqueId,
                     TransactionType = transactionType,
                     ResponseCode = profileResponse.ReasonCode,
                     ResponseDecision = profileResponse.Decision,

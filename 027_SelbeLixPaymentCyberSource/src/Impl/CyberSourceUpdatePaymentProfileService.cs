@@ -325,6 +325,8 @@ namespace SelbeLix.Payment.CyberSource.Impl
         private IPaymentTransaction LogTransaction(PaymentCommunicationType communicationType, string transactionType, long paymentGatewayConnectionId, string userId, CyberSourceProfileUpdateResponse profileResponse)
         {
             IPaymentTransaction responseTransaction;
+            Guid transactionUniqueId;
+            Guid.TryParse(profileResponse.TransactionUniqueId, out transactionUniqueId);
             using (var repository = _factory.Create())
             {
 
@@ -334,7 +336,7 @@ namespace SelbeLix.Payment.CyberSource.Impl
                     CommunicationType = communicationType,
                     GatewayTransactionType = profileResponse.TransactionType,
                     ReferenceNumber = profileResponse.ReferenceNumber,
-                    TransactionUniqueId = Guid.Parse(profileResponse.TransactionUniqueId),
+                    TransactionUniqueId = transactionUniqueId,
                     TransactionType = transactionType,
                     ResponseCode = profileResponse.ReasonCode,
                     ResponseDecision = profileResponse.Decision,
