@@ -53,7 +53,7 @@ namespace SelbeLix.VMware.VimClient {
                 case "6.0":
                     return VMwareVimClient60.Create(hc, isNotDisableSSO, isNotIgnoreCert, hostName, resourcePoolName, folderName, rootFolderPath, isUseConnectionCache);
                 case "6.7":
-                    return VMwareVimClient67.Create(hc, isNotDisableSSO, isNotIgnoreCert, hostName, resourcePoolName, folderName, null, true);
+                    return VMwareVimClient67.Create(hc, isNotDisableSSO, isNotIgnoreCert, hostName, resourcePoolName, folderName, rootFolderPath, isUseConnectionCache);
             }
 
             // Any other version, such as "6.5", ends here rather than falling back to the nearest
