@@ -9,8 +9,8 @@ namespace SelbeLix.WAP.Billing.Api
         // For more information on Bundling, visit http://go.microsoft.com/fwlink/?LinkId=254725
         public static void RegisterBundles(BundleCollection bundles)
         {
-            // A script bundle pointing at a stylesheet applies script minification to CSS.
-            bundles.Add(new ScriptBundle("~/Content/Styles/InvoicePdf").Include
+            // A style bundle, so the stylesheet gets CSS minification.
+            bundles.Add(new StyleBundle("~/Content/Styles/InvoicePdf").Include
                        (
                        string.Concat("~/Content/Styles/InvoicePdf.css")
                        ));
