@@ -155,7 +155,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
             // 0, 2.5 and 0 give one row.
             var rows = subqutoaOverviewList.SelectMany(azs => azs.AzureStackQuotaResources).Where(azs => azs.ConsumedQuota > decimal.Zero).ToList();
             // The file name uses the name of the first subscription in the overview list.
-            return GetCsvDataOutForAzSQuota(db, props, rows, subqutoaOverviewList.FirstOrDefault().SubscriptionName, start, colOrder);
+            return GetCsvDataOutForAzSQuota(db, props, rows, subqutoaOverviewList.Select(s => s.SubscriptionName).FirstOrDefault(), start, colOrder);
         }
 
         public CsvDataOut GetSubscriptionMonthlySummaryCsv(BillingDbContext db, BillingCyclePeriodInput billingCycle)
