@@ -9,16 +9,16 @@ using System.Web.Http;
 namespace SelbeLix.WAP.Billing.Api.Controllers
 {
     /// <summary>
-    /// Thin Web API layer over one QuotaService shared by every instance; each action returns the
+    /// Thin Web API layer over one QuotaService per controller instance; each action returns the
     /// service's status or data unchanged.
     /// </summary>
     public class BillingQuotaController : BillingCommonApiController
     {
         /// <summary>
-        /// Static, so it is built once per process and reused across requests; only a successful
-        /// construction is kept.
+        /// Per instance, so it is built for each request with that request's repository factory;
+        /// only a successful construction is kept.
         /// </summary>
-        private static QuotaService _quotaService;
+        private QuotaService _quotaService;
 
         public BillingQuotaController() :base()
         {
@@ -28,7 +28,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
         private void Init()
         {
             // Web API creates a controller per request, so this early return keeps each request
-            // from constructing another QuotaService.
+            // from constructing more than one QuotaService.
             if (_quotaService != null)
             {
                 return;

@@ -15,7 +15,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
     {
         public static readonly string LogSourceName = "SelbeLix.WAP.Billing.Core";
 
-        private static SubscriptionsService _subscriptionService = null;
+        private SubscriptionsService _subscriptionService = null;
 
         public QuotaController()
         {
