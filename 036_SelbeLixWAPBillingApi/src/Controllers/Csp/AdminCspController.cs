@@ -282,9 +282,8 @@ namespace SelbeLix.WAP.Billing.Api.Controllers.Csp
         [CacheOutput(ServerTimeSpan = 86400)]
         public async Task<List<CspOfferOut>> GetCspOfferById(string offerId)
         {
-            // This passes null and returns the same list as ListCspOffers, so offerId does not
-            // narrow the result.
-            List<CspOfferOut> offer = await CspServiceProvider.GetOffersOut(null);
+            // The full offer list is fetched and narrowed to the offers whose Id equals offerId.
+            List<CspOfferOut> offer = (await CspServiceProvider.GetOffersOut(null)).Where(o => o.Id == offerId).ToList();
             return offer;
         }
 
