@@ -131,7 +131,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
             // The braces are doubled to escape them; for name "Key" this gives
             // "{:data.Entity.Key:}".
             field.DataLink = string.Format("{{:data.{0}:}}", field.EntityPropertyPath);
-            field.IsRequired = field.IsRequired;
+            field.IsRequired = fieldDef.IsRequired;
             field.HelpText = fieldDef.HelpText;
 
             return field;
