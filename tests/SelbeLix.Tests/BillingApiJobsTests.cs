@@ -281,6 +281,35 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
+        public async Task Payments_WithoutTheInvoiceGenerationSetting_TheFormReachesTheBasicProfileCheck()
+        {
+            var id = AddInvoice("sub-api-nogen", "lou@billing.test");
+            // The payment services scan the web app's bin/PaymentGateways for gateway plug-ins.
+            Assert.True(PaymentsTests.AcmePlugIn.Value);
+            using (var db = Db())
+            {
+                db.AppSettings.Remove(db.AppSettings.Single(s => s.Group == "InvoiceMonthlyDataGenerator" && s.Key == "InvoiceGeneration"));
+                db.SaveChanges();
+            }
+            try
+            {
+                using (var client = Client())
+                {
+                    var form = await client.GetAsync("admin/Payments/GetTenantPaymentDefinition?userId=lou@billing.test&invoiceId=" + id + "&ipAddress=127.0.0.1");
+                    Assert.Contains("Basic Profile", await Body(form, false));
+                }
+            }
+            finally
+            {
+                using (var db = Db())
+                {
+                    db.AddOrUpdateAppSetting(new AppSettingInfo { Group = "InvoiceMonthlyDataGenerator", Key = "InvoiceGeneration", Value = "Subscription", LastUpdatedTime = DateTime.UtcNow });
+                    db.SaveChanges();
+                }
+            }
+        }
+
+        [Fact]
         public async Task TenantUsage_OverviewAndHistoryFromTheMonthsBillingHistory()
         {
             var month = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1);

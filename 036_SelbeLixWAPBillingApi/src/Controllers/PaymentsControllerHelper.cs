@@ -21,7 +21,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
         {
             using (ISelbeLixBillingRepository db = factory.Create())
             {
-                bool monthlyDailyUsagePerUser = (db.GetAppSetting("InvoiceMonthlyDataGenerator", "InvoiceGeneration")?.Value).ToUpper() == "USER";
+                bool monthlyDailyUsagePerUser = (db.GetAppSetting("InvoiceMonthlyDataGenerator", "InvoiceGeneration")?.Value)?.ToUpper() == "USER";
                 Payment.Contracts.DataContracts.CustomerInvoice customerInvoice = new Payment.Contracts.DataContracts.CustomerInvoice();
 
                 if (!monthlyDailyUsagePerUser)
@@ -164,7 +164,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
 
                 //invoice reference to pay
                 var reqReferenceNumber = input.Params.First(pd => pd.Key == "req_reference_number");
-                bool monthlyDailyUsagePerUser = (db.GetAppSetting("InvoiceMonthlyDataGenerator", "InvoiceGeneration")?.Value).ToUpper() == "USER";
+                bool monthlyDailyUsagePerUser = (db.GetAppSetting("InvoiceMonthlyDataGenerator", "InvoiceGeneration")?.Value)?.ToUpper() == "USER";
 
                 if (monthlyDailyUsagePerUser)
                 {
