@@ -348,7 +348,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
                 LifeCycleState = added.LifeCycleState,
                 PricingProfileId = pricingProfileId,
                 State = added.State,
-                QuotaSettings = wapSubscription?.QuotaSettings.ToDictionary(k => k.Key, v => v.Value)
+                QuotaSettings = wapSubscription?.QuotaSettings?.ToDictionary(k => k.Key, v => v.Value)
             };
 
             var notificationsSettings = GetNotificationsSettings();
