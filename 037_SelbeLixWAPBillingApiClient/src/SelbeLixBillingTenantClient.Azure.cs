@@ -20,12 +20,12 @@ namespace SelbeLix.WAP.Billing.ApiClient
     {
         #region CSP
         /// <summary>
-        /// wapUserId is inserted into the query without encoding.
+        /// wapUserId is URL-encoded into the query.
         /// </summary>
         public async Task<List<CspCustomerProfileOut>> GetCspCustomerProfilesOfUser(string wapUserId, string subscriptionId)
         {
             string uriString = CreateTenantUri(subscriptionId, Urls.TenantCspPath, "GetCspCustomerProfilesOfUser");
-            var uri = CreateRequestUri(uriString, $"wapUserId={wapUserId}");
+            var uri = CreateRequestUri(uriString, $"wapUserId={System.Web.HttpUtility.UrlEncode(wapUserId)}");
 
             var response = await httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead);
             EnsureSucessStatusCode(response);
@@ -39,7 +39,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
         public async Task<CspCustomerProfileOut> GetCspCustomerProfileForSubscription(string wapUserId, string subscriptionId)
         {
             string uriString = CreateTenantUri(subscriptionId, Urls.TenantCspPath, "GetCspCustomerProfileForSubscription");
-            var uri = CreateRequestUri(uriString, $"wapUserId={wapUserId}");
+            var uri = CreateRequestUri(uriString, $"wapUserId={System.Web.HttpUtility.UrlEncode(wapUserId)}");
 
             var response = await httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead);
             EnsureSucessStatusCode(response);
@@ -365,7 +365,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
         {
             string uriString = CreateTenantUri(subscriptionId, Urls.TenantCspPath, "CspUserLicenseUpdate");
             // The customer and user ids go in the query. The licence changes go in the JSON body.
-            var uri = CreateRequestUri(uriString, $"customerId={customerId}&userId={userId}");
+            var uri = CreateRequestUri(uriString, $"customerId={customerId}&userId={System.Web.HttpUtility.UrlEncode(userId)}");
 
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, input);
             EnsureSucessStatusCode(response);
