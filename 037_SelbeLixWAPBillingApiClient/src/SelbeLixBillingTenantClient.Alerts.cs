@@ -26,8 +26,8 @@ namespace SelbeLix.WAP.Billing.ApiClient
         public async Task<IEnumerable<NotificationRuleOut>> ListNotificationRulesAsync(string subscriptionId, string userId)
         {
             string uriString = CreateNotificationsUri(subscriptionId, "ListRules");
-            // userId is formatted into the query as given.
-            string queryString = string.Format("userId={0}", userId);
+            // userId is URL-encoded into the query.
+            string queryString = string.Format("userId={0}", System.Web.HttpUtility.UrlEncode(userId));
             var uri = CreateRequestUri(uriString, queryString);
 
             var response = await httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead);
@@ -51,7 +51,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
         {
             string uriString = CreateNotificationsUri(subscriptionId, "ListRulesForSubscriptions");
             // userId goes in the query and the subscription ids go in the body.
-            var uri = CreateRequestUri(uriString, $"userId={userId}");
+            var uri = CreateRequestUri(uriString, $"userId={System.Web.HttpUtility.UrlEncode(userId)}");
 
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, subscriptionIdList);
 
@@ -137,7 +137,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
         public async Task<IEnumerable<NotificationEvent>> ListNotificationsOutboxAsync(string subscriptionId, string userId = null)
         {
             string uriString = CreateNotificationsUri(subscriptionId, "ListOutbox");
-            string queryString = string.Format("userId={0}", userId);
+            string queryString = string.Format("userId={0}", System.Web.HttpUtility.UrlEncode(userId));
             var uri = CreateRequestUri(uriString, queryString);
 
             var response = await httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead);
@@ -149,7 +149,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
         public async Task<IEnumerable<NotificationEvent>> ListNotificationsForSubscriptionsAsync(string subscriptionId, string userId, List<string> subscriptionIdList)
         {
             string uriString = CreateNotificationsUri(subscriptionId, "ListNotificationsForSubscriptions");
-            var uri = CreateRequestUri(uriString, $"userId={userId}");
+            var uri = CreateRequestUri(uriString, $"userId={System.Web.HttpUtility.UrlEncode(userId)}");
 
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, subscriptionIdList);
             EnsureSucessStatusCode(response);
@@ -183,7 +183,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
             // The controller segment is the literal "Main", not a value taken from Urls.
             string uriString = CreateTenantUri(subscriptionId, "Main", "GetEnabledFeatures");
-            var uri = CreateRequestUri(uriString, "userId=" + userId);
+            var uri = CreateRequestUri(uriString, "userId=" + System.Web.HttpUtility.UrlEncode(userId));
 
             // Waits synchronously for both the request and the body read. Failures surface as
             // AggregateException from Wait.

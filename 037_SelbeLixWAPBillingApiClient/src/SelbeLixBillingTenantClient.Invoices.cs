@@ -22,8 +22,8 @@ namespace SelbeLix.WAP.Billing.ApiClient
         public async Task<List<BillingInvoiceOut>> ListInvoices(string subscriptionId, string userId)
         {
             string uriString = CreateTenantUri(subscriptionId, Urls.TenantInvoicesPath, "ListInvoices");
-            // userId is inserted into the query without encoding.
-            var uri = CreateRequestUri(uriString, $"userId={userId}");
+            // userId is URL-encoded before it is inserted into the query.
+            var uri = CreateRequestUri(uriString, $"userId={HttpUtility.UrlEncode(userId)}");
 
             var response = await httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead);
             EnsureSucessStatusCode(response);
@@ -35,7 +35,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             string uriString = CreateTenantUri(subscriptionId, Urls.TenantInvoicesPath, "ListInvoicesForSubscriptions");
             // The subscription id filter goes in the body. showOnlyForSubscriptions is formatted
             // as "True" or "False".
-            var uri = CreateRequestUri(uriString, $"userId={userId}&showOnlyForSubscriptions={showOnlyForSubscriptions}");
+            var uri = CreateRequestUri(uriString, $"userId={HttpUtility.UrlEncode(userId)}&showOnlyForSubscriptions={showOnlyForSubscriptions}");
 
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, subscriptionIdList);
             EnsureSucessStatusCode(response);
@@ -46,7 +46,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
         public async Task<List<BillingUserInvoiceOut>> ListUserInvoices(string subscriptionId, string userId)
         {
             string uriString = CreateTenantUri(subscriptionId, Urls.TenantInvoicesPath, "ListUserInvoices");
-            var uri = CreateRequestUri(uriString, $"userId={userId}");
+            var uri = CreateRequestUri(uriString, $"userId={HttpUtility.UrlEncode(userId)}");
 
             var response = await httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead);
             EnsureSucessStatusCode(response);

@@ -23,12 +23,12 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
 
         /// <summary>
-        /// userId is inserted into the query without encoding.
+        /// userId is URL-encoded into the query.
         /// </summary>
         public async Task<BillingUsageSummaryListOut> ListOverviewAsync(string subscriptionId, string userId)
         {
             string uriString = CreateTenantOverviewUri(subscriptionId, "ListOverview");
-            var uri = CreateRequestUri(uriString, $"userId={userId}");
+            var uri = CreateRequestUri(uriString, $"userId={HttpUtility.UrlEncode(userId)}");
 
             var response = await httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead);
             EnsureSucessStatusCode(response);
@@ -40,7 +40,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             string uriString = CreateTenantOverviewUri(subscriptionId, "ListOverviewForSubscriptions");
             // showOnlyForSubscriptions is formatted as "True" or "False"; the id list goes in the
             // body.
-            var uri = CreateRequestUri(uriString, $"userId={userId}&showOnlyForSubscriptions={showOnlyForSubscriptions}");
+            var uri = CreateRequestUri(uriString, $"userId={HttpUtility.UrlEncode(userId)}&showOnlyForSubscriptions={showOnlyForSubscriptions}");
 
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, subscriptionIdList);
             EnsureSucessStatusCode(response);
@@ -51,8 +51,8 @@ namespace SelbeLix.WAP.Billing.ApiClient
         public async Task<CostBurnData.CostBurnReportOut> GenerateCostBurnRateForSubscriptionAsync(string subscriptionId, string userId)
         {
             string uriString = CreateTenantOverviewUri(subscriptionId, "GenerateCostBurnRateForSubscription");
-            // The query is built by concatenation; userId is not encoded.
-            var uri = CreateRequestUri(uriString, "userId=" + userId);
+            // The query is built by concatenation; userId is URL-encoded.
+            var uri = CreateRequestUri(uriString, "userId=" + HttpUtility.UrlEncode(userId));
 
             var response = await httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead);
             EnsureSucessStatusCode(response);
@@ -293,7 +293,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             string uriQueryString = CreateTenantOverviewUri(subscriptionId, "GetVMSummary");
             // isAdmin is always false from this tenant client. The subscription id is also
             // repeated in the query.
-            string queryString = $"subscriptionId={subscriptionId}&userId={userId}&month={month.ToString("yyyy-MM-dd")}&isAdmin=false";
+            string queryString = $"subscriptionId={subscriptionId}&userId={HttpUtility.UrlEncode(userId)}&month={month.ToString("yyyy-MM-dd")}&isAdmin=false";
             var uri = CreateRequestUri(uriQueryString, queryString);
 
             // A non-empty JSON string takes priority and replaces any list passed in. When it is
@@ -377,7 +377,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             var queryString = billingCycle.AsQueryString();
 
             string uriString = CreateTenantOverviewUri(subscriptionId, "ListBillingHistory");
-            var uri = CreateRequestUri(uriString, $"userId={userId}&{queryString}");
+            var uri = CreateRequestUri(uriString, $"userId={HttpUtility.UrlEncode(userId)}&{queryString}");
 
             var response = await httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead);
             EnsureSucessStatusCode(response);
@@ -394,7 +394,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
 
             string uriString = CreateTenantOverviewUri(subscriptionId, "ListBillingHistoryForSubscriptions");
             // The cycle parameters come last, after showOnlyForSubscriptions.
-            var uri = CreateRequestUri(uriString, $"userId={userId}&showOnlyForSubscriptions={showOnlyForSubscriptions}&{queryString}");
+            var uri = CreateRequestUri(uriString, $"userId={HttpUtility.UrlEncode(userId)}&showOnlyForSubscriptions={showOnlyForSubscriptions}&{queryString}");
 
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, subscriptionIdList);
             EnsureSucessStatusCode(response);
@@ -405,7 +405,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
         public async Task<IEnumerable<BillingCyclePeriod>> GetBillingCyclesAsync(string subscriptionId, string userId)
         {
             string uriString = CreateTenantOverviewUri(subscriptionId, "GetBillingCycles");
-            var uri = CreateRequestUri(uriString, $"userId={userId}");
+            var uri = CreateRequestUri(uriString, $"userId={HttpUtility.UrlEncode(userId)}");
 
             var response = await httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead);
             EnsureSucessStatusCode(response);
@@ -418,7 +418,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
         public async Task<IEnumerable<BillingCyclePeriod>> GetBillingCyclesForSubscriptionsAsync(string subscriptionId, string userId, List<string> subscriptionIdList, bool showOnlyForSubscriptions = false)
         {
             string uriString = CreateTenantOverviewUri(subscriptionId, "GetBillingCyclesForSubscriptions");
-            var uri = CreateRequestUri(uriString, $"userId={userId}&showOnlyForSubscriptions={showOnlyForSubscriptions}");
+            var uri = CreateRequestUri(uriString, $"userId={HttpUtility.UrlEncode(userId)}&showOnlyForSubscriptions={showOnlyForSubscriptions}");
 
             var response = await httpClient.PostAsJsonAsync(uri.AbsoluteUri, subscriptionIdList);
 

@@ -25,7 +25,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
             string uriString = CreateTenantUri(subscriptionId, Urls.TenantPaymentsPath, "GetPaymentProfileCreateDefinition");
             // Unlike GetTenantPaymentDefinition, the IP address goes into the query as given. Any
             // '&' or '=' it contains would split it into extra parameters.
-            string queryString = string.Format("userId={0}&ipAddress={1}", userId, ipAddressStr);
+            string queryString = string.Format("userId={0}&ipAddress={1}", WebUtility.UrlEncode(userId), ipAddressStr);
             var uri = CreateRequestUri(uriString, queryString);
 
             // The full body is buffered before returning so the 404 check and the error parsing in
@@ -71,9 +71,8 @@ namespace SelbeLix.WAP.Billing.ApiClient
         public async Task<TenantPaymentCreateDefn> GetTenantPaymentDefinition(string subscriptionId, string userId, long invoiceId, string ipAddressStr)
         {
             string uriString = CreateTenantUri(subscriptionId, Urls.TenantPaymentsPath, "GetTenantPaymentDefinition");
-            // Only ipAddress is URL-encoded. invoiceId is a long and needs no encoding, and userId
-            // is inserted as given.
-            string queryString = string.Format("userId={0}&invoiceId={1}&ipAddress={2}", userId, invoiceId, WebUtility.UrlEncode(ipAddressStr));
+            // userId and ipAddress are URL-encoded. invoiceId is a long and needs no encoding.
+            string queryString = string.Format("userId={0}&invoiceId={1}&ipAddress={2}", WebUtility.UrlEncode(userId), invoiceId, WebUtility.UrlEncode(ipAddressStr));
             var uri = CreateRequestUri(uriString, queryString);
 
             var response = await httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead);
