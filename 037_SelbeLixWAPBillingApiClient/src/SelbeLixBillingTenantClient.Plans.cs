@@ -73,7 +73,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
         public IEnumerable<string> ListTenantSubscriptionIds(string subscriptionId, string adminId)
         {
             string uriString = CreateTenantUri(subscriptionId, Urls.TenantPricingCatalogPath, "ListTenantSubscriptionIds");
-            var uri = CreateRequestUri(uriString, $"adminId={adminId}");
+            var uri = CreateRequestUri(uriString, $"adminId={HttpUtility.UrlEncode(adminId)}");
 
             var response = httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead).Result;
 
