@@ -23,8 +23,8 @@ namespace SelbeLix.WAP.Billing.ApiClient
         {
             string uriString = CreateTenantUri(subscriptionId, Urls.TenantUserProfilePath, "GetTenantProfileByUserId");
 
-            // userId is inserted into the query without encoding.
-            string queryString = string.Format("userId={0}", userId);
+            // userId is URL-encoded before it is inserted into the query.
+            string queryString = string.Format("userId={0}", HttpUtility.UrlEncode(userId));
             var uri = CreateRequestUri(uriString, queryString);
 
 
@@ -47,7 +47,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
         public async Task<TenantBasicProfile> CreateUserProfile(string subscriptionId, string userId, TenantBasicProfileIn tenantBasicProfile)
         {
             string uriString = CreateTenantUri(subscriptionId, Urls.TenantUserProfilePath, "CreateUserProfile");
-            string queryString = string.Format("userId={0}", userId);
+            string queryString = string.Format("userId={0}", HttpUtility.UrlEncode(userId));
             var uri = CreateRequestUri(uriString, queryString);
 
             // The query carries userId and the profile fields go in the JSON body.
@@ -64,7 +64,7 @@ namespace SelbeLix.WAP.Billing.ApiClient
         public async Task<TenantBasicProfile> UpdateTenantProfile(string subscriptionId, string userId, TenantBasicProfileUpdateIn tenantBasicProfile)
         {
             string uriString = CreateTenantUri(subscriptionId, Urls.TenantUserProfilePath, "UpdateTenantProfile");
-            string queryString = "userId=" + userId;
+            string queryString = "userId=" + HttpUtility.UrlEncode(userId);
             var uri = CreateRequestUri(uriString, queryString);
 
             // The update uses PUT, while create uses POST.

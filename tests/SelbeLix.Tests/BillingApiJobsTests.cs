@@ -177,6 +177,18 @@ namespace SelbeLix.Tests
 
         private static SelbeLixBillingAdminClient AdminClient() => new SelbeLixBillingAdminClient(new Uri("http://localhost/"), new WapForwarder(ServerOf()));
 
+        // What WAP does with the tenant client's requests: "{subscription}/services/selbelix-billing/..." reaches the API as "subscriptions/{subscription}/...".
+        private class TenantForwarder : MessageProcessingHandler
+        {
+            public TenantForwarder(HttpMessageHandler inner) : base(inner) { }
+            protected override HttpRequestMessage ProcessRequest(HttpRequestMessage request, System.Threading.CancellationToken token)
+            {
+                request.RequestUri = new Uri(request.RequestUri.AbsoluteUri.Replace("http://localhost/", "http://localhost/subscriptions/").Replace("/services/" + SelbeLixBillingAdminClient.RegisteredServiceName + "/", "/"));
+                return request;
+            }
+            protected override HttpResponseMessage ProcessResponse(HttpResponseMessage response, System.Threading.CancellationToken token) => response;
+        }
+
         [Fact]
         public async Task MeteredPricing_ImportedThenReadThroughTheAdminClient()
         {
@@ -522,6 +534,24 @@ namespace SelbeLix.Tests
                 var features = await Body(await client.GetAsync("subscriptions/sub-api-profile/Main/GetEnabledFeatures?userId=mia@billing.test"));
                 Assert.Contains("Settings", features);
             }
+        }
+
+        [Fact]
+        public async Task UserProfiles_OfAUserIdWithAPlusSign_CreatedThroughTheTenantClient()
+        {
+            long countryId;
+            using (var db = Db())
+            {
+                var country = db.Countries.Add(new CountryData { Code = "SE", Name = "Sweden" });
+                db.SaveChanges();
+                countryId = country.Id;
+            }
+            var tenant = new SelbeLixBillingTenantClient(new Uri("http://localhost/"), new TenantForwarder(ServerOf()));
+            var profile = new TenantBasicProfileIn { BillingFirstName = "Nils", BillingLastName = "Berg", BillingEmailAddress = "nils+billing@billing.test", BillingAddress1 = "Gata 1",
+                BillingCity = "Malmo", BillingState = "Skane", BillingPostalCode = "21120", BillingPhoneNumber = "4640000000", BillingFaxNumber = "4640000001", BillingCountryId = countryId, CurrencyCode = "USD" };
+            await tenant.CreateUserProfile("sub-api-plus", "nils+billing@billing.test", profile);
+            Assert.Equal("Malmo", (await tenant.GetTenantProfile("sub-api-plus", "nils+billing@billing.test")).BasicProfile.BillingCity);
+            using (var db = Db()) Assert.Equal("Malmo", db.GetTenantProfileByUserId("nils+billing@billing.test").BillingCity);
         }
 
         [Fact]
