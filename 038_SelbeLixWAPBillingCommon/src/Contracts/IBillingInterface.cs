@@ -73,7 +73,7 @@ namespace SelbeLix.WAP.Billing.Common.Contracts
         Suspend = 300,
         Delete = 500,
         ResourceLowCredit = 700,
-        Custom = 700,
+        Custom = 900,
         // A resource decommissioned for low credit (the billing events job).
         ResourceLowCreditDecommission = 800
     }
