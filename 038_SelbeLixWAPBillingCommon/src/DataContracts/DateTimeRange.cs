@@ -44,7 +44,7 @@ namespace SelbeLix.WAP.Billing.Common.DataContracts
         /// <returns></returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return unchecked(this.Start.GetHashCode() * 397 ^ this.End.GetHashCode());
         }
 
         /// <summary>
