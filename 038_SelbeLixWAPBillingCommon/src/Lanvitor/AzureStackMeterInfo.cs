@@ -65,7 +65,7 @@ namespace SelbeLix.WAP.Billing.Common.Lanvitor
                     if (string.IsNullOrWhiteSpace(line))
                         continue;
 
-                    var lineParts = line.Split(new char[] { ',' }, options: StringSplitOptions.RemoveEmptyEntries);
+                    var lineParts = line.Split(new char[] { ',' }, options: StringSplitOptions.None);
 
                     if (lineParts.Length < 5)
                     {
