@@ -3,8 +3,8 @@ using SelbeLix.WAP.Common;
 namespace SelbeLix.WAP.Billing.Common.Settings
 {
     /// <summary>
-    /// Partner access settings, all tagged with the "Csp" category. Password is the only one
-    /// flagged as sensitive.
+    /// Partner access settings, all tagged with the "Csp" category. Password and ApplicationSecret
+    /// are flagged as sensitive.
     /// </summary>
     public class CspSettings : BillingSettings
     {
@@ -41,7 +41,7 @@ namespace SelbeLix.WAP.Billing.Common.Settings
         [AppSettingKey(Category = "Csp", IsSensitiveData = true)]
         public string Password { get; set; }
 
-        [AppSettingKey(Category = "Csp")]
+        [AppSettingKey(Category = "Csp", IsSensitiveData = true)]
         public string ApplicationSecret { get; set; }
 
         [AppSettingKey(Category = "Csp")]
