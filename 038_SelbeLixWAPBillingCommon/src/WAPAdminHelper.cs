@@ -356,7 +356,8 @@ namespace SelbeLix.WAP.Billing.Common
                 azureProvisioningInfo.SubscriptionId = Guid.NewGuid();
                 // vac changes
                 var plan = await adminClient.GetPlanAsync(planId);
-                var vacSetting = plan.ServiceQuotas.FirstOrDefault(s => s.ServiceName.Equals(Constants.RegisteredServiceName)).Settings.FirstOrDefault(s => s.Key.Equals("EnableVac"));
+                var vacQuota = plan.ServiceQuotas.FirstOrDefault(s => s.ServiceName.Equals(Constants.RegisteredServiceName));
+                var vacSetting = vacQuota == null ? null : vacQuota.Settings.FirstOrDefault(s => s.Key.Equals("EnableVac"));
                 var isVacEnabled = vacSetting != null && vacSetting.Value.TryParseBool();
                 if (isVacEnabled && hasVacSubscription)
                 {
