@@ -116,9 +116,9 @@ namespace SelbeLix.WAP.Billing.TenantExtension
             IList<string> groups = null;
             
             // Only the base type is searched, so the private field is found on a subclass's
-            // parent; an identity whose base type is null takes the ClaimsPrincipal path.
+            // parent; an identity whose base type is null or object takes the ClaimsPrincipal path.
             Type userIdentityType = HttpContext.Current.User.Identity.GetType().BaseType;
-            if (userIdentityType != null)
+            if (userIdentityType != null && userIdentityType != typeof(object))
             {
                 // User's who sign in using username/password login flow will generate a ClaimsIdentity of type:System.Security.Principal.GenericIdentity
                 // This type was derived from the abstract class ClaimsIdentity and exposes NameClaimType and RoleClaimType.
