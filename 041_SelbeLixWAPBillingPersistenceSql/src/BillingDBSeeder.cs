@@ -1027,7 +1027,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
 
         /// <summary>
         /// Splits the membership connection string on ';' and keeps the value after '=' of each
-        /// pair. The first three values found are stored as server, user name and password. An
+        /// pair. The server, user name and password are stored from the pairs with those keys. An
         /// empty or missing setting adds nothing.
         /// </summary>
         private void AddWapServerSettings()
@@ -1044,6 +1044,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
                 {
                     var wapMembershipDbConnectoinStringKeyValuePairList = setting.Value.SplitX(';').Select(s => s.Trim()).ToList();
                     var wapServerKeyValuePairList = new List<string>();
+                    var wapServerKeyValuePairs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                     for(int i =0; i < wapMembershipDbConnectoinStringKeyValuePairList.Count();i++)
                     {
                         if(wapMembershipDbConnectoinStringKeyValuePairList[i].Contains("="))
@@ -1052,17 +1053,37 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
                             // that itself contains '=' is cut short.
                             var splitStringByEqual = wapMembershipDbConnectoinStringKeyValuePairList[i].Split('=');
                             wapServerKeyValuePairList.Add(splitStringByEqual[1]);
+                            wapServerKeyValuePairs[splitStringByEqual[0].Trim()] = splitStringByEqual[1];
                         }
                     }
 
-                    // This relies on the connection string listing server, user and password as
-                    // its first three pairs, in that order.
-                    AddOrUpdateIfNotExists(AppSettingGroups.Core, "WapServer", wapServerKeyValuePairList[0], isEncrypted: false);
-                    AddOrUpdateIfNotExists(AppSettingGroups.Core, "WapServerUserName", wapServerKeyValuePairList[1], isEncrypted: false);
-                    AddOrUpdateIfNotExists(AppSettingGroups.Core, "WapServerPassword", wapServerKeyValuePairList[2], isEncrypted: false);
+                    // Each value is looked up by its key name, so the order of the pairs does not
+                    // matter, and a key that is absent adds nothing.
+                    var wapServer = FindConnectionStringValue(wapServerKeyValuePairs, "Server", "Data Source", "Address", "Addr", "Network Address");
+                    var wapServerUserName = FindConnectionStringValue(wapServerKeyValuePairs, "User ID", "UID", "User");
+                    var wapServerPassword = FindConnectionStringValue(wapServerKeyValuePairs, "Password", "PWD");
+                    if (wapServer != null)
+                        AddOrUpdateIfNotExists(AppSettingGroups.Core, "WapServer", wapServer, isEncrypted: false);
+                    if (wapServerUserName != null)
+                        AddOrUpdateIfNotExists(AppSettingGroups.Core, "WapServerUserName", wapServerUserName, isEncrypted: false);
+                    if (wapServerPassword != null)
+                        AddOrUpdateIfNotExists(AppSettingGroups.Core, "WapServerPassword", wapServerPassword, isEncrypted: false);
                     AddOrUpdateIfNotExists(AppSettingGroups.Core, "IsIntegratedSecurity", false.ToString(), isEncrypted: false);
                 }
             }
+        }
+
+        private static string FindConnectionStringValue(Dictionary<string, string> pairs, params string[] names)
+        {
+            foreach (var name in names)
+            {
+                string value;
+                if (pairs.TryGetValue(name, out value))
+                {
+                    return value;
+                }
+            }
+            return null;
         }
 
         /// <summary>
@@ -1132,7 +1153,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             AddOrUpdateIfNotExists("UsageProcessor", AppSettingKeys.CatchupHoursForRawUsage, "1", isEncrypted: false);
             AddOrUpdateIfNotExists("UsageProcessor", "IncludeExtendedResourcePropeties", false.ToString(), isEncrypted: false);
             AddOrUpdateIfNotExists("WHMCS", "NextDueDayOnProductActivation", "20", isEncrypted: false);
-            AddOrUpdateIfNotExists("Core", Constants.IsSkipSSLCertificateValidation, true.ToString(), isEncrypted: false);
+            AddOrUpdateIfNotExists("Core", Constants.IsSkipSSLCertificateValidation, false.ToString(), isEncrypted: false);
             AddOrUpdateIfNotExists(AppSettingGroups.Notifications, Constants.SMTPIsAuthenticate, true.ToString(), isEncrypted: false);
             AddOrUpdateIfNotExists("BillingMonthlyAggregator", AppSettingKeys.DailyUsageCatchupDays, "2", isEncrypted: false);
             AddOrUpdateIfNotExists("WHMCS", AppSettingKeys.AutoAuthKey, "changeme", isEncrypted: false);
