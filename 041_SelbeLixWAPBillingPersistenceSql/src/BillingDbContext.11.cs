@@ -298,9 +298,9 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
 
         public MFAParams GetMFASettings()
         {
-            // Encrypted values are decrypted in place on the tracked entities. A later SaveChanges
-            // on this context would store the plain text.
-            var MFAAppSettings = GetAppSettings("Csp").ToList();
+            // The settings are read without tracking, so decrypting them in place does not change
+            // what a later SaveChanges on this context stores.
+            var MFAAppSettings = AppSettings.AsNoTracking().Where(s => s.Group == "Csp").ToList();
             foreach (var setting in MFAAppSettings)
             {
                 if (setting.IsEncrypted)
