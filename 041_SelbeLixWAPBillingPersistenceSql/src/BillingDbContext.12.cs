@@ -41,7 +41,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             var timestampDefinition = GetAppSetting("UsageTracker", "UsageTrackerLastUploadAttemptedTime");
 
             DateTime timestamp;
-            if (timestampDefinition != null && DateTime.TryParse(timestampDefinition.Value, out timestamp))
+            if (timestampDefinition != null && DateTime.TryParse(timestampDefinition.Value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out timestamp))
             {
                 return timestamp;
             }
@@ -72,7 +72,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             }
 
             // Written with the invariant culture so the value parses back the same way on any
-            // machine; the parse above uses the current culture.
+            // machine; the parse above uses the invariant culture too.
             appSetting.Value = timestamp.ToString(System.Globalization.CultureInfo.InvariantCulture);
             // Saves at once, unlike the add-on methods below, which leave saving to the caller.
             SaveChanges();
@@ -120,10 +120,10 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         /// <returns>The updated or newly added subscription/addon reference object.</returns>
         public IPlanAddOnReference UpdatePlanAddOnReference(string subscriptionId, Microsoft.WindowsAzure.Server.Management.PlanAddOnReference planAndAddOnReference, DateTime NotificationEventTimeCreated)
         {
-            // SingleOrDefault throws if more than one row exists for the subscription, so at most
-            // one add-on reference per subscription is assumed here, although delete matches on
-            // add-on and instance too.
-            var existingPlanAddOnObject = this.SubscriptionAddOnReferences.SingleOrDefault(i => i.SubscriptionID == subscriptionId);
+            // Soft-deleted rows are skipped, and if more than one live row exists for the
+            // subscription the first one found is updated, although delete matches on add-on and
+            // instance too.
+            var existingPlanAddOnObject = this.SubscriptionAddOnReferences.FirstOrDefault(i => i.SubscriptionID == subscriptionId && i.IsDeleted != true);
 
             if (existingPlanAddOnObject == null)
             {
