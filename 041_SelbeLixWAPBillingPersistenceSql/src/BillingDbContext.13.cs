@@ -134,7 +134,12 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
 
                 // The retry has no depth limit and ends only when a save succeeds or the lease is
                 // seen held by someone else.
-                return isConflict ? IsMaster(type, identifier, expirationDelta) : true;
+                if (isConflict)
+                {
+                    Entry(master).State = EntityState.Detached;
+                    return IsMaster(type, identifier, expirationDelta);
+                }
+                return true;
             }
             return false;
         }
