@@ -87,7 +87,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
 			var addOnIdList = AddOnRequestStatus.Where(i => i.SubscriptionId == subscriptionId && !i.IsDeleted)
 				.ToList().Select(i => i.AddOnId).Distinct();
 
-			var maxRetryCount = GetAppSetting("AddOnRequestSyncProcessor", "MaxAutoRetry").Value.TryParseInt(0);
+			var maxRetryCount = GetAppSetting("AddOnRequestSyncProcessor", "MaxAutoRetry")?.Value.TryParseInt(0) ?? 0;
 
 			var addOnSummary = new Dictionary<string, Dictionary<string, int>>();
 			foreach (var addOnId in addOnIdList)
@@ -141,7 +141,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
 
         public string GetAddOnName(string subscriptionId, string addOnId)
         {
-			return AddOnRequestStatus.FirstOrDefault(i => i.SubscriptionId == subscriptionId && i.AddOnId == addOnId).AddOnName;
+			return AddOnRequestStatus.FirstOrDefault(i => i.SubscriptionId == subscriptionId && i.AddOnId == addOnId)?.AddOnName;
         }
 
 		public void DeleteAddOnRequestsOfSubscription(string subscriptionId)
