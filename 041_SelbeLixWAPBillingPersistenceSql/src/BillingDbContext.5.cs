@@ -236,8 +236,9 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         {
             var promoWrapper = this.ExclusiveSubscriptionCredits.
                                 FirstOrDefault(i => i.Id == id);
-            // If no row has this id, a null is passed to Remove.
-            this.ExclusiveSubscriptionCredits.Remove(promoWrapper);
+            // If no row has this id, nothing is removed.
+            if (promoWrapper != null)
+                this.ExclusiveSubscriptionCredits.Remove(promoWrapper);
         }
 
         /// <summary>
