@@ -43,13 +43,16 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             // To avoid duplicated entry check if an entity exists in the log
             var subscriptionMonthlyFeeDataExists = GetMinimumMonthlyFeeForSubscription(i => i.SubscriptionId == subscriptionId && i.EndTime == lastDayOfTheMonth);
 
-            // An existing row for this month is re-priced and the method returns even when the
+            // An existing unprocessed row for this month is re-priced, and the method returns even when the
             // profile no longer applies a minimum fee, so an existing row is never removed here.
             if (subscriptionMonthlyFeeDataExists != null)
             {
                 // If an entity already exists just update pricing profile
                 // This is a plain update, we don't need to call route to update StateManager as this is just minimum monthly fee associated with this  particular subscription.
-                UpdateMinimumMonthlyFeeForSubscription(subscriptionId, pricingProfileData.Id);
+                if (!subscriptionMonthlyFeeDataExists.IsProcessed)
+                {
+                    UpdateMinimumMonthlyFeeForSubscription(subscriptionId, pricingProfileData.Id);
+                }
                 return;
             }
 
@@ -198,9 +201,10 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         {
             var subscription = GetSubscriptionById(subscriptionId);
 
-            // Only the first unprocessed row found is marked deleted and re-prorated; any other
+            // Only the unprocessed row for the month of deletion is marked deleted and re-prorated; any other
             // unprocessed rows for the subscription keep their values.
-            var minimumMonthlyFee = SubscriptionMinimumMonthlyFeeData.FirstOrDefault(i => i.SubscriptionId == subscriptionId && !i.IsProcessed);
+            var deletedMonthEnd = new DateTime(deletedTime.Year, deletedTime.Month, DateTime.DaysInMonth(deletedTime.Year, deletedTime.Month));
+            var minimumMonthlyFee = SubscriptionMinimumMonthlyFeeData.FirstOrDefault(i => i.SubscriptionId == subscriptionId && i.EndTime == deletedMonthEnd && !i.IsProcessed);
             if (minimumMonthlyFee == null)
             {
                 return;

@@ -239,6 +239,48 @@ namespace SelbeLix.Tests
             }
         }
 
+        private static SubscriptionMinimumMonthlyFeeData MonthlyFee(string subscriptionId, int profileId, DateTime month, bool processed) =>
+            new SubscriptionMinimumMonthlyFeeData
+            {
+                SubscriptionId = subscriptionId, AdminId = "erin@example.test", PricingProfileId = profileId, MinimumMonthlyFee = 30m, BillableMinimumMonthlyFee = 30m,
+                IsProcessed = processed, StartTime = month, EndTime = month.AddMonths(1).AddDays(-1), CreatedTime = month, UpdatedTime = month,
+                SubscriptionUpdatedTime = month, SubscriptionDeletedTime = month
+            };
+
+        [Fact]
+        public void MinimumMonthlyFee_DeletionMarksTheMonthOfDeletion_AndABilledMonthStaysAsBilled()
+        {
+            var thisMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1);
+            using (var db = Db())
+            {
+                var fee = Profile("minimum-fee");
+                fee.MonthlyFee = 30m;
+                fee.IsMinimumMonthlyFeeApplicable = true;
+                var profile = (PricingProfileData)db.Add(fee);
+                db.SaveChanges();
+                var profileId = profile.Id;
+                db.Add(new SubscriptionData { SubscriptionId = "sub-mmf", PlanName = "Fee plan", AdminId = "erin@example.test", PricingProfileId = profileId, CreatedTime = new DateTime(2026, 9, 1) });
+                db.Add(new SubscriptionData { SubscriptionId = "sub-mmf-billed", PlanName = "Fee plan", AdminId = "erin@example.test", PricingProfileId = profileId, CreatedTime = new DateTime(2026, 9, 1) });
+                db.SubscriptionMinimumMonthlyFeeData.Add(MonthlyFee("sub-mmf", profileId, new DateTime(2026, 10, 1), false));
+                db.SubscriptionMinimumMonthlyFeeData.Add(MonthlyFee("sub-mmf", profileId, new DateTime(2026, 11, 1), false));
+                db.SubscriptionMinimumMonthlyFeeData.Add(MonthlyFee("sub-mmf-billed", profileId, thisMonth, true));
+                db.SaveChanges();
+
+                db.MarkSubscriptionDeletedInMinimumMonthlyFee("sub-mmf", new DateTime(2026, 11, 15));
+                // This month's row is already invoiced: adding the fee again leaves it alone.
+                db.AddMinimumMonthlyFeeForSubscription("sub-mmf-billed");
+                db.SaveChanges();
+            }
+            using (var db = Db())
+            {
+                var rows = db.SubscriptionMinimumMonthlyFeeData.Where(f => f.SubscriptionId == "sub-mmf").OrderBy(f => f.StartTime).ToList();
+                Assert.False(rows[0].IsSubscriptionDeleted);
+                Assert.True(rows[1].IsSubscriptionDeleted);
+                var billed = Assert.Single(db.SubscriptionMinimumMonthlyFeeData.Where(f => f.SubscriptionId == "sub-mmf-billed").ToList());
+                Assert.True(billed.IsProcessed);
+            }
+        }
+
         // 021's operations repository on the billing database: an operation read back by its own id, the holder of a
         // deployment updating it twice, and an update from a copy read before those refused with the stored row kept.
         [Fact]
