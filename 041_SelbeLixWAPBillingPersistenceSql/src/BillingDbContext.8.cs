@@ -271,8 +271,8 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         }
 
         /// <summary>
-        /// Results are ordered by Id before Take, so the cap keeps the 100 lowest ids for the
-        /// subscription, dismissed ones included.
+        /// Results are ordered by Id descending before Take, so the cap keeps the 100 highest ids for the
+        /// subscription, dismissed ones included; they are returned in ascending Id order.
         /// </summary>
         public IEnumerable<INotificationEventData> GetNotifications(string subscriptionId)
         {
@@ -280,7 +280,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             // We check for dismissed notifications when we return the user the notifications list.
 
             // At most 100 items are returned.
-            return Notifications.Where(n => n.SubscriptionID == subscriptionId).OrderBy(n => n.Id).Take<NotificationEventData>(100).ToList();
+            return Notifications.Where(n => n.SubscriptionID == subscriptionId).OrderByDescending(n => n.Id).Take<NotificationEventData>(100).OrderBy(n => n.Id).ToList();
         }
 
         public INotificationEventData GetNotification(long id)
