@@ -99,11 +99,12 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Logic
             // Only the part of the charge not already covered by offer credits can be met by
             // exclusive credits.
             var exclusiveCreditRequired = charge - effectiveOfferCredits;
-            // Only an exact zero stops here; a negative remainder still goes through the loop.
-            if(exclusiveCreditRequired == decimal.Zero)
+            // Nothing is left to cover when offer credits meet or exceed the charge.
+            if(exclusiveCreditRequired <= decimal.Zero)
             {
                 return decimal.Zero;
             }
+            var remainingCreditRequired = exclusiveCreditRequired;
             foreach (var exclusiveCredit in exclusiveCredits)
             {
                 // This call overwrites the subscription's CreatedTime and DeletedTime with the
@@ -128,8 +129,9 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Logic
                 {
                     // An absolute credit covers at most the remaining charge; e.g. 50 required
                     // against a balance of 80 compensates 50.
-                    var compensatedCharge = Math.Min(exclusiveCreditRequired, promoCreditParams.Credit);
+                    var compensatedCharge = Math.Min(remainingCreditRequired, promoCreditParams.Credit);
                     effectiveExclusiveCredits = effectiveExclusiveCredits + compensatedCharge;
+                    remainingCreditRequired -= compensatedCharge;
                     if (isInvoiceGeneration)
                     {
                         // Drawdown happens only at invoice generation, so previews never change
@@ -141,10 +143,11 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Logic
                 //Note: exclusive credit with percentage of hours
                 else if (new[] { PromotionTypeEnum.PercentageExclusiveHours, PromotionTypeEnum.PercentageOnPlan }.Contains(creditTypeId))
                 {
-                    // Each percentage credit is taken from the whole required amount, not from
-                    // what earlier credits left, so several credits can add past the charge.
-                    var compensatedCharge = exclusiveCreditRequired.GetPercentage(promoCreditParams.Credit);
+                    // Each percentage credit is taken from the whole required amount, limited to
+                    // what earlier credits left.
+                    var compensatedCharge = Math.Min(remainingCreditRequired, exclusiveCreditRequired.GetPercentage(promoCreditParams.Credit));
                     effectiveExclusiveCredits = effectiveExclusiveCredits + compensatedCharge;
+                    remainingCreditRequired -= compensatedCharge;
                     if (isInvoiceGeneration)
                     {
                         db.UpdateExclusiveSubscriptionCreditAmount(exclusiveCredit.Id, creditTypeId, -compensatedCharge);
@@ -155,13 +158,14 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Logic
                 {
                     // Only this type uses the prorated credit, and its balance is never drawn
                     // down.
-                    var compensatedCharge = Math.Min(exclusiveCreditRequired, proratedPromoCredit);
+                    var compensatedCharge = Math.Min(remainingCreditRequired, proratedPromoCredit);
                     effectiveExclusiveCredits = effectiveExclusiveCredits + compensatedCharge;
+                    remainingCreditRequired -= compensatedCharge;
                 }
             }
 
-            // The total is capped at the required amount, but balances drawn down above are the
-            // per-credit amounts, which may sum to more than this cap.
+            // The total is capped at the required amount; balances drawn down above never sum
+            // to more than this cap.
             return Math.Min(exclusiveCreditRequired, effectiveExclusiveCredits);
         }
 
