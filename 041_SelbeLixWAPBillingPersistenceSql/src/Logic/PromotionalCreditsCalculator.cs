@@ -156,9 +156,17 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Logic
         {
             var promoParams = GetPromoCreditParams(billingCycle, subProps, pricingProfile, subscription);
             var effectiveCost = GetNetEffectiveCredits(db, billableCostAfterMrpOffer, pricingProfile, promoParams, subscription, billingCycle, false);
-            // A null window here would throw on StartDate, so callers must pass a promotion that
-            // overlaps the cycle.
+            // A null window means the promotion does not overlap the cycle, so no credit is
+            // reported.
             var eligiblePeriod = PromotionsProrateCalculator.GetEligiblePeriod(promoParams);
+            if (eligiblePeriod == null)
+            {
+                return new PromotionDetails
+                {
+                    PromoCredit = 0,
+                    PromoType = pricingProfile.PromotionType
+                };
+            }
 
             var promoCredit = new PromotionDetails
             {
