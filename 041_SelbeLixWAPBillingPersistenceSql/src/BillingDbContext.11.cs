@@ -330,9 +330,8 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
 
         public virtual bool GetGlobalTaxSetting()
         {
-            // The setting row must exist, or reading Value throws. An unparsable value counts as
-            // false.
-            return this.GetAppSetting("TaxRate", "ApplyTax").Value.TryParseBool(false);
+            // A missing setting row or an unparsable value counts as false.
+            return (this.GetAppSetting("TaxRate", "ApplyTax")?.Value).TryParseBool(false);
         }
 
         public bool GetInvoiceLineItemSettingForTaxNotApplicable()

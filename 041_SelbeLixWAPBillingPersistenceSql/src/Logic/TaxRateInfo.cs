@@ -13,7 +13,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Logic
             var taxSettings = db.GetAppSettings("TaxRate");
             var standardTaxRateSetting = taxSettings.FirstOrDefault(x => x.Key == "StandardTaxRate");
             // A missing or unparsable ApplyTax value is treated as false.
-            var applyTax = taxSettings.FirstOrDefault(x => x.Key == "ApplyTax").Value.TryParseBool(false);
+            var applyTax = taxSettings.FirstOrDefault(x => x.Key == "ApplyTax")?.Value.TryParseBool(false) ?? false;
             decimal setTaxRate = 0m;
             decimal taxAmount = 0m;
             // Tax applies only when enabled in settings, applicable to the caller and the cost is
