@@ -19,7 +19,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
                         ProviderName = c.String(maxLength: 128),
                         ProviderVersion = c.String(maxLength: 128),
                         ProviderEvent = c.Int(nullable: false),
-                        ResourceType = c.String(),
+                        ResourceType = c.String(maxLength: 128),
                         ResourceOrder = c.Int(nullable: false),
                         ResourceName = c.String(),
                         ResourceDescription = c.String(maxLength: 4000),
