@@ -27,10 +27,9 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
         
         public override void Up()
         {
-            AddColumn("dbo.ResourceUtilization", "CurrentValue", c => c.Long(nullable: false));
+            RenameColumn("dbo.ResourceUtilization", "CurrenctValue", "CurrentValue");
             AddColumn("dbo.ResourceUtilization", "MaxValue", c => c.Long(nullable: false));
             AddColumn("dbo.ResourceUtilization", "MinValue", c => c.Long(nullable: false));
-            DropColumn("dbo.ResourceUtilization", "CurrenctValue");
         }
         
         public override void Down()
