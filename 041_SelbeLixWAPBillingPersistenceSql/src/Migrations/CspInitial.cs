@@ -89,7 +89,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
                     {
                         PartnerId = c.Int(nullable: false, identity: true),
                         Guid = c.String(maxLength: 128),
-                        TenantId = c.String(maxLength: 20),
+                        TenantId = c.String(maxLength: 128),
                     })
                 .PrimaryKey(t => t.PartnerId);
             
