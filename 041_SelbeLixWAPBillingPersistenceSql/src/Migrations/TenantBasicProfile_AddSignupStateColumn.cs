@@ -12,6 +12,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Migrations
             AddColumn("dbo.TenantBasicProfiles", "UserId", c => c.String(nullable: false, maxLength: 255));
             AddColumn("dbo.TenantBasicProfiles", "SignupState", c => c.Int(nullable: false));
             AddColumn("dbo.TenantBasicProfiles", "SignupStateString", c => c.String(maxLength: 128));
+            Sql("UPDATE dbo.TenantBasicProfiles SET UserId = CONVERT(nvarchar(255), NEWID()) WHERE UserId = ''");
             CreateIndex("dbo.TenantBasicProfiles", "UserId", unique: true);
         }
         
