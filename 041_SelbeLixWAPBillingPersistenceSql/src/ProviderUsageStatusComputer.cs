@@ -92,10 +92,9 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
                             details += "\n" + string.Join("\n", messageEnumerable);
                         }
 
-                        // Can still be green when every resource has data at the same hour but
-                        // that hour is older than the cut-off; only missing or uneven resources
-                        // make it orange.
-                        status = (allMRPsHaveData && notLatest.Count == 0) ? "green" : "orange";
+                        // Missing or uneven resources, or data older than the cut-off, make it
+                        // orange.
+                        status = (allMRPsHaveData && notLatest.Count == 0 && minLastSeenTime.Value >= leastRecentDate) ? "green" : "orange";
                     }
                 }
                 else
