@@ -259,7 +259,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
             var invoiceSubscriptionSummary = new List<InvoiceSubscriptionSummary>();
             // A missing or unparseable setting value is read as false, so unit prices are not
             // prorated by default.
-            bool isProrateMrpUnitPrice = this.db.GetAppSetting("TierDiscount", "IsProrateMrpUnitPriceForValidDays").Value.TryParseBool(false);
+            bool isProrateMrpUnitPrice = (this.db.GetAppSetting("TierDiscount", "IsProrateMrpUnitPriceForValidDays")?.Value).TryParseBool(false);
 
             foreach (var invoice in subscriptionInvoicesOfUser)
             {

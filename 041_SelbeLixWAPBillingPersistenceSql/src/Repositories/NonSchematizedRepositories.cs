@@ -267,7 +267,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
             var daysInMonth = startDate.GetDaysInMonth();
             // These settings are read from the store on every call, which means once per group.
             var IsComputeValidDaysForTierDiscount = db.GetAppSetting("TierDiscount", "IsComputeValidDaysForTierDiscount").Value.TryParseBool();
-            var IsProrateMrpUnitPriceForValidDays = db.GetAppSetting("TierDiscount", "IsProrateMrpUnitPriceForValidDays").Value.TryParseBool();
+            var IsProrateMrpUnitPriceForValidDays = (db.GetAppSetting("TierDiscount", "IsProrateMrpUnitPriceForValidDays")?.Value).TryParseBool();
             var IsProrateFixedFeeAddOns = db.GetAppSetting("MonthlyFixedFee", "ProrateFixedFeeAddOns").Value.TryParseBool();
 
             var unitprice = 0m;
