@@ -41,8 +41,8 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
         public void AddOrUpdate(ServiceCatalogTransactionLogIn serviceCatalogTransactionLogIn)
         {
             var existing = db.ServiceCatalogTransactionLog.FirstOrDefault(s => s.Id == serviceCatalogTransactionLogIn.Id);
-            // A missing subscription is tolerated on update, where the row is marked deleted, but
-            // not on add, because Add reads AdminId from it.
+            // A missing subscription is tolerated on add and update, where the row is marked
+            // deleted.
             var subscription = db.Subscriptions.FirstOrDefault(s => s.SubscriptionId == serviceCatalogTransactionLogIn.SubscriptionId);
 
             // One timestamp feeds CreatedTime and both period bounds, so they agree even across
@@ -82,7 +82,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
             var newData = new ServiceCatalogTransactionLogData()
             {
                 SubscriptionId = serviceCatalogTransactionLogIn.SubscriptionId,
-                AdminId = subscription.AdminId,
+                AdminId = subscription != null ? subscription.AdminId : null,
                 OfferId = serviceCatalogTransactionLogIn.OfferId,
                 OfferName = serviceCatalogTransactionLogIn.OfferName,
                 Description = serviceCatalogTransactionLogIn.Description,
