@@ -101,8 +101,8 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.SummaryGenerators
         {
             var daysSoFar = daysInMonth - remainingDays;
             // Divides by days elapsed; when remainingDays equals daysInMonth this is zero and
-            // decimal division throws DivideByZeroException.
-            var burnRatePerDay = currentCost / daysSoFar;
+            // the rate is taken as zero instead.
+            var burnRatePerDay = daysSoFar == 0 ? 0m : currentCost / daysSoFar;
 
             var list = new List<DailyCostBurnout>();
 
@@ -123,6 +123,10 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.SummaryGenerators
         private decimal GetForecastCost(decimal currentCost, int daysInMonth, int remainingDays)
         {
             var daysSoFar = daysInMonth - remainingDays;
+            if (daysSoFar == 0)
+            {
+                return currentCost;
+            }
             var burnRatePerDay = currentCost / daysSoFar;
             var forecastCost = burnRatePerDay * daysInMonth;
 
