@@ -63,13 +63,13 @@ namespace SelbeLix.WAP.Billing.Common.WHMCS
             this.connectionString = connectionString;
         }
 
-        public Task<string> GetVersionAsync()
+        public async Task<string> GetVersionAsync()
         {
             using (var sqlClient = new MySqlClient(this.connectionString))
             {
-                // The returned task can outlive this using block, so the reader callback may run
-                // after the client is disposed.
-                return sqlClient.ExecuteReaderAsync(reader =>
+                // The task is awaited inside this using block, so the client stays open until the
+                // reader callback has run.
+                return await sqlClient.ExecuteReaderAsync(reader =>
                 {
                     // Null means the setting row is missing.
                     if (reader.Read() == false)
@@ -82,11 +82,11 @@ namespace SelbeLix.WAP.Billing.Common.WHMCS
             }
         }
 
-        public Task<string> GetProductGroupIdAsync(string productGroupName)
+        public async Task<string> GetProductGroupIdAsync(string productGroupName)
         {
             using (var sqlClient = new MySqlClient(this.connectionString))
             {
-                return sqlClient.ExecuteReaderAsync(reader =>
+                return await sqlClient.ExecuteReaderAsync(reader =>
                 {
                     if (reader.Read() == false)
                     {
@@ -221,22 +221,22 @@ namespace SelbeLix.WAP.Billing.Common.WHMCS
             return this.SendAsync(new KeyValuePair<string, string>("action", "acceptorder"), new KeyValuePair<string, string>("orderid", orderId), new KeyValuePair<string, string>("sendemail", sendEmail.ToString().ToLowerInvariant()));
         }
 
-        public Task LinkPlanAddOnAsync(string planOrderId, string addOnOrderId)
+        public async Task LinkPlanAddOnAsync(string planOrderId, string addOnOrderId)
         {
             using (var sqlClient = new MySqlClient(this.connectionString))
             {
                 // Attaches the add-on to the plan's hosting row. The user id check keeps the link
                 // to hosting owned by the plan order's customer; if no row matches, hostingid
                 // becomes null.
-                return sqlClient.ExecuteNonQueryAsync("UPDATE tblhostingaddons SET hostingid=(SELECT id FROM tblhosting WHERE orderid=@planorderid AND userid=(SELECT userid FROM tblorders WHERE id=@planorderid)) WHERE orderid=@addonorderid;", new MySqlParameter("planorderid", planOrderId), new MySqlParameter("addonorderid", addOnOrderId));
+                await sqlClient.ExecuteNonQueryAsync("UPDATE tblhostingaddons SET hostingid=(SELECT id FROM tblhosting WHERE orderid=@planorderid AND userid=(SELECT userid FROM tblorders WHERE id=@planorderid)) WHERE orderid=@addonorderid;", new MySqlParameter("planorderid", planOrderId), new MySqlParameter("addonorderid", addOnOrderId));
             }
         }
 
-        public Task<IEnumerable<string>> GetAddOnOrdersForProductOrder(string productOrderId)
+        public async Task<IEnumerable<string>> GetAddOnOrdersForProductOrder(string productOrderId)
         {
             using (var sqlClient = new MySqlClient(this.connectionString))
             {
-                return sqlClient.ExecuteReaderAsync(reader =>
+                return await sqlClient.ExecuteReaderAsync(reader =>
                                                     {
                                                         var list = new List<string>();
 
@@ -295,11 +295,11 @@ namespace SelbeLix.WAP.Billing.Common.WHMCS
             }
         }
 
-        public Task<string> GetAddOnIdAsync(string addOnName)
+        public async Task<string> GetAddOnIdAsync(string addOnName)
         {
             using (var sqlClient = new MySqlClient(this.connectionString))
             {
-                return sqlClient.ExecuteReaderAsync(reader =>
+                return await sqlClient.ExecuteReaderAsync(reader =>
                                                     {
                                                         if (reader.Read() == false)
                                                         {
