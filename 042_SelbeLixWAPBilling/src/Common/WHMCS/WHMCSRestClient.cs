@@ -341,8 +341,7 @@ namespace SelbeLix.WAP.Billing.Common.WHMCS
 
         public async Task<ClientCreditsResult> GetClientCreditsAsync(string clientId)
         {
-            // These calls pass true, so an API error result throws after the retries instead of
-            // being returned.
+            // These calls pass true, so an API error result throws instead of being returned.
             var jcl = await SendAsyncWithRetry(true,
                         new KeyValuePair<string, string>("action", "getcredits"),
                         new KeyValuePair<string, string>("clientid", clientId));
@@ -384,13 +383,13 @@ namespace SelbeLix.WAP.Billing.Common.WHMCS
         public async Task<WHMCSInvoice> GetInvoiceAsync(string invoiceId)
         {
             // These calls pass false: on an API error the raw result object is returned, and after
-            // repeated transport failures null is returned.
+            // repeated transport failures null is returned, which the caller reports.
             var jcl = await SendAsyncWithRetry(false,
                                                 new KeyValuePair<string, string>("action", "getinvoice"),
                                                 new KeyValuePair<string, string>("invoiceid", invoiceId));
 
             var result = jcl.ToObjectSafe<WHMCSInvoice>();
-            Log.WriteDebug(GetType().Name, "GetInvoice Result - InvoiceId: " + result.invoiceid + " IsSuccess: " + result.IsSuccess);
+            Log.WriteDebug(GetType().Name, "GetInvoice Result - InvoiceId: " + result?.invoiceid + " IsSuccess: " + result?.IsSuccess);
             return result;
         }
 
@@ -476,7 +475,7 @@ namespace SelbeLix.WAP.Billing.Common.WHMCS
             var jcl = await SendAsyncWithRetry(false,
                                                 colloc.ToArray());
 
-            var result = jcl.ToObjectSafe<CreateInvoiceResult>();
+            var result = jcl.ToObjectSafe<CreateInvoiceResult>() ?? new CreateInvoiceResult { Result = "error", Message = "No response received when updating invoice id: '" + whmcsInvoiceId + "'" };
             Log.WriteDebug(GetType().Name, "UpdateInvoice Result - InvoiceId: " + result.InvoiceId + " IsSuccess: " + result.IsSuccess);
             return result;
         }
@@ -517,7 +516,7 @@ namespace SelbeLix.WAP.Billing.Common.WHMCS
             var jcl = await SendAsyncWithRetry(false,
                                                 colloc.ToArray());
 
-            var result = jcl.ToObjectSafe<CreateInvoiceResult>();
+            var result = jcl.ToObjectSafe<CreateInvoiceResult>() ?? new CreateInvoiceResult { Result = "error", Message = "No response received when creating invoice for email id: '" + email + "'" };
             result.ClientId = clientUser.Id;
             return result;
         }
@@ -528,7 +527,7 @@ namespace SelbeLix.WAP.Billing.Common.WHMCS
                                     new KeyValuePair<string, string>("messagename", messageName),
                                     new KeyValuePair<string, string>("id", entityId));
 
-            var result = jcl.ToObjectSafe<GenericResult>();
+            var result = jcl.ToObjectSafe<GenericResult>() ?? new GenericResult { Result = "error", Message = "No response received when sending email for id: '" + entityId + "'" };
             Log.WriteDebug(GetType().Name, "SendEmail Result: " + result.Result);
             return result;
         }
@@ -635,7 +634,8 @@ namespace SelbeLix.WAP.Billing.Common.WHMCS
 
         /// <summary>
         /// Runs SendAsync at most four times, the first try plus three retries, and logs every
-        /// exception. After the fourth failure it rethrows only when isThrowOnErrorResult is true;
+        /// exception. An API error result, or a failed addorder or createinvoice call, is not
+        /// retried. After the last failure it rethrows only when isThrowOnErrorResult is true;
         /// otherwise it returns null. The do/while posts the increment, so retryCount is 3 on the
         /// last catch.
         /// </summary>
@@ -651,20 +651,27 @@ namespace SelbeLix.WAP.Billing.Common.WHMCS
                 catch (Exception ex)
                 {
                     Log.WriteWarning(GetType().Name, "WHMCSRestClient: SendAsync threw exception.\nRetry Count: " + retryCount + "\nException:\n" + ex);
-                    // Any exception is retried, including the InvalidOperationException thrown for
-                    // an "error" result. So an API error reply is sent again three more times
-                    // before it surfaces, and non-idempotent actions such as addorder or
-                    // createinvoice can run more than once.
-                    if (retryCount >= 3 && isThrowOnErrorResult)
+                    // The InvalidOperationException thrown for an "error" result is not retried,
+                    // and non-idempotent actions such as addorder or createinvoice are sent once.
+                    var isLastAttempt = retryCount >= 3 || ex is InvalidOperationException || !IsRetrySafe(pairs);
+                    if (isLastAttempt && isThrowOnErrorResult)
                     {
                         throw;
+                    }
+                    if (isLastAttempt)
+                    {
+                        return null;
                     }
                 }
             } while (retryCount++ < 3);
 
-            // Only reached when all four attempts failed and isThrowOnErrorResult is false.
-            // Callers that pass false then call ToObjectSafe on a null JObject.
+            // Not reached: the last attempt returns null or rethrows in the catch above.
             return null;
+        }
+
+        private static bool IsRetrySafe(KeyValuePair<string, string>[] pairs)
+        {
+            return !pairs.Any(p => p.Key == "action" && (p.Value == "addorder" || p.Value == "createinvoice"));
         }
 
         /// <summary>
@@ -686,8 +693,8 @@ namespace SelbeLix.WAP.Billing.Common.WHMCS
                                                                  Encoding.ASCII, "application/x-www-form-urlencoded"));
 
             Log.WriteDebug(GetType().Name, "WHMCSRestClient Response Status Code: " + response.StatusCode);
-            // A non-success HTTP status throws here, and SendAsyncWithRetry retries it like any
-            // other exception.
+            // A non-success HTTP status throws here, and SendAsyncWithRetry retries it unless the
+            // action must not be sent twice.
             response.EnsureSuccessStatusCode();
 
             string content = null;
