@@ -14,8 +14,8 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
         public static void UploadSftpFile(string ftpServerName, string ftpUserName, string ftpPassword, string sourcefile, 
             string destinationPath, string fileContent, int port = 22)
         {
-            // The destination directory is entered before writing, and destFilename is built from
-            // destinationPath again, so a relative destinationPath is resolved twice.
+            // The destination directory is entered before writing, and destFilename is only the
+            // file name of sourcefile, so it is resolved against that directory.
             using (var client = new SftpClient(ftpServerName, port, ftpUserName, ftpPassword))
             {
                 client.Connect();
@@ -24,7 +24,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
                     client.ChangeDirectory(destinationPath);
                 }
                 client.BufferSize = 4 * 1024; // bypass Payload error large files
-                var destFilename = Path.Combine(destinationPath ?? string.Empty, Path.GetFileName(sourcefile));
+                var destFilename = Path.GetFileName(sourcefile);
                 client.WriteAllText(destFilename, fileContent);
             }
         }
