@@ -198,10 +198,13 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
         public int GetSubscriptionPricingProfileId(string subscriptionId)
         {
 
-            // The cache is read outside the lock while other threads may be adding to it.
-            if (IsWapDeployment && _subscriptionCache.ContainsKey(subscriptionId))
+            // The cache is read under the same lock that guards additions to it.
+            lock (_initSubscriptionsLock)
             {
-                return _subscriptionCache[subscriptionId];
+                if (IsWapDeployment && _subscriptionCache.ContainsKey(subscriptionId))
+                {
+                    return _subscriptionCache[subscriptionId];
+                }
             }
             // else query the DB
             int pricingProfileId = -1;
@@ -241,7 +244,10 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
             int cachedPricingProfileId;
             // Returns the cached value when another thread added one first, so concurrent callers
             // agree on a single id.
-            return _subscriptionCache.TryGetValue(subscriptionId, out cachedPricingProfileId) ? cachedPricingProfileId : pricingProfileId;
+            lock (_initSubscriptionsLock)
+            {
+                return _subscriptionCache.TryGetValue(subscriptionId, out cachedPricingProfileId) ? cachedPricingProfileId : pricingProfileId;
+            }
         }
 
         /// <summary>
