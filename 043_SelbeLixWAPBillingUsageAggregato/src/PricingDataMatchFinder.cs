@@ -115,13 +115,17 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
                 var recordPropertyValue = recordProperties[meteredResourceProperty.Key];
                 var mrpPropertyValue = meteredResourceProperty.Value;
 
-                // A wildcard value returns the regex result at once, so filter properties after it
-                // are never checked. The pattern has no anchors, so "vm*" also matches "bigvm1".
+                // A wildcard value must match the whole record value; filter properties after it
+                // are still checked.
                 if (mrpPropertyValue.Contains("*"))
                 {
                     // Just handle prefix, suffix, {smt}*{smt}
-                    Regex rx = new Regex(Regex.Escape(mrpPropertyValue).Replace(@"\*", ".*"));
-                    return rx.IsMatch(recordPropertyValue);
+                    Regex rx = new Regex("^" + Regex.Escape(mrpPropertyValue).Replace(@"\*", ".*") + "$");
+                    if (!rx.IsMatch(recordPropertyValue))
+                    {
+                        return false;
+                    }
+                    continue;
                 }
 
 
@@ -206,9 +210,10 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
                         throw new ApplicationException("This should not have happened");
                     }
 
-                    // A partial wildcard like "vm*" fails this equality even though matching
-                    // accepted it, and then throws.
-                    if (incomingProperties[meteredResourceProperty.Key] == meteredResourceProperty.Value)
+                    // A partial wildcard like "vm*" was already accepted by matching, so it
+                    // takes the record's value.
+                    if (incomingProperties[meteredResourceProperty.Key] == meteredResourceProperty.Value ||
+                        meteredResourceProperty.Value.Contains("*"))
                     {
                         // IncomingProperties has * match propert as well as MRP matching property
                         // Let's resolve into matchedMrpProperties
@@ -235,9 +240,9 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
                     {
                         if (incomingProperty.Key.StartsWith("tag_", StringComparison.OrdinalIgnoreCase))
                         {
-                            // Add throws on a duplicate key, for instance when a filter property
-                            // is itself named with "tag_".
-                            matchedMrpProperties.Add(incomingProperty.Key, incomingProperty.Value);
+                            // A filter property named with "tag_" is already present with the
+                            // same value.
+                            matchedMrpProperties[incomingProperty.Key] = incomingProperty.Value;
                         }
                     }
                 }
