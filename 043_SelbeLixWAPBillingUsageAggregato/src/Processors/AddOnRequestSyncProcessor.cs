@@ -118,7 +118,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
         /// </summary>
         /// <param name="unProcessedRequests"></param>
         /// <param name="retryCount"></param>
-        private async void ProcessRequests(IEnumerable<IAddOnRequestStatusData> unProcessedRequests, int retryCount = 0)
+        private void ProcessRequests(IEnumerable<IAddOnRequestStatusData> unProcessedRequests, int retryCount = 0)
         {
             // A separate context is used, so each row is reloaded by Id and its changes are saved
             // through this context.
@@ -152,7 +152,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                         // Creates or upgrades the add-on for the subscription. The result's
                         // payload is read as a PlanAddOnReference, and if it is another type
                         // addOnResponse stays null.
-                        createOrUpgradeResult = await WAPAdminHelper.AddSubscriptionAddOnAsync(request.SubscriptionId, request.AddOnId);
+                        createOrUpgradeResult = WAPAdminHelper.AddSubscriptionAddOnAsync(request.SubscriptionId, request.AddOnId).GetAwaiter().GetResult();
                         addOnResponse = createOrUpgradeResult.Result as PlanAddOnReference;
                     }
                     catch (Exception e)
@@ -165,6 +165,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                         // maxAutoRetry.
                         dataToUpdate.RequestStatus = AddOnStatusEnum.Failed;
                         dataToUpdate.ErrorMessage = message;
+                        dataToUpdate.RetryCount = retryCount;
                         dataToUpdate.UpdatedTime = updatedTime;
                         db.SaveChanges();
                         // Returning here stops the loop, so later requests in the batch are not
@@ -172,7 +173,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                         return;
                     }
 
-                    // When IsSuccess is false, nothing is saved for this row here and no sync
+                    // When IsSuccess is false, the row is marked Failed and no sync
                     // check runs for it.
                     if (createOrUpgradeResult.IsSuccess)
                     {
@@ -186,7 +187,18 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                         db.SaveChanges();
 
                         //check the status of add-on using sync api and update the status in db
-                        CheckAndSyncRequestStatus(request, false, retryCount);
+                        CheckAndSyncRequestStatus(request, false, retryCount).GetAwaiter().GetResult();
+                    }
+                    else
+                    {
+                        message =
+                             $"Add-on request_Id: {request.Id} from [dbo].[AddOnRequestStatusData] table was not completed.";
+                        Log.WriteError(LogSourceName, message);
+                        dataToUpdate.RequestStatus = AddOnStatusEnum.Failed;
+                        dataToUpdate.ErrorMessage = message;
+                        dataToUpdate.RetryCount = retryCount;
+                        dataToUpdate.UpdatedTime = updatedTime;
+                        db.SaveChanges();
                     }
                 }
             }
@@ -204,7 +216,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
         /// <param name="request"></param>
         /// <param name="isSubscription"></param>
         /// <param name="retryCount"></param>
-        private async void CheckAndSyncRequestStatus(IAddOnRequestStatusData request, bool isSubscription, int retryCount)
+        private async Task CheckAndSyncRequestStatus(IAddOnRequestStatusData request, bool isSubscription, int retryCount)
         {
             using (var db = RepoFactory.Create())
             {
@@ -249,7 +261,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                     Log.WriteError(LogSourceName, errorMessage);
                 }
 
-                // Mapping: InSync becomes the InSync name and Syncing becomes the Synching name.
+                // Mapping: InSync becomes the InSync name and Syncing becomes the Syncing name.
                 // Anything else becomes Error, including OutOfSync and a null sub after an
                 // exception.
                 string addOnStatus = string.Empty;
@@ -261,7 +273,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 }
                 else if (sub != null && sub.QuotaSyncState == QuotaSyncState.Syncing)
                 {
-                    addOnStatus = AddOnStatusEnum.Synching.ToString();
+                    addOnStatus = QuotaSyncState.Syncing.ToString();
                 }
                 else
                 {
@@ -283,7 +295,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 // did not reach InSync.
                 if (retryCount == maxAutoRetry)
                 {
-                    if (addOnStatus == AddOnStatusEnum.Synching.ToString() || addOnStatus == AddOnStatusEnum.Error.ToString())
+                    if (addOnStatus == QuotaSyncState.Syncing.ToString() || addOnStatus == AddOnStatusEnum.Error.ToString())
                     {
                         SendEmailNotification(request, false, retryCount);
                     }
@@ -474,7 +486,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 foreach (var request in unsyncedList)
                 {
                     //check and sync the status using wap api and update the status in db
-                    CheckAndSyncRequestStatus(request, true, attemptCount);
+                    CheckAndSyncRequestStatus(request, true, attemptCount).GetAwaiter().GetResult();
                 }
             }
         }
@@ -569,7 +581,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 }
 
                 //check and sync the status using wap api and update the status in db
-                CheckAndSyncRequestStatus(request, true, attemptCount);
+                CheckAndSyncRequestStatus(request, true, attemptCount).GetAwaiter().GetResult();
             }
         }
 
@@ -589,10 +601,10 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                         //Check if the add-on has been assigned in the customer database
                         var toUpdate = db.GetAddOnRequestStatus(ad => ad.Id == request.Id).FirstOrDefault();
                         // A match needs the instance id, subscription id and add-on id together.
-                        // Only a non-null result marks the row Provisioned, and no email is sent
+                        // Only a non-empty result marks the row Provisioned, and no email is sent
                         // from this path.
                         if (db.GetAddOnList(s => s.AddOnInstanceId == toUpdate.AddOnInstanceId
-                              && s.SubscriptionId == toUpdate.SubscriptionId && s.AddOnId == toUpdate.AddOnId) != null)
+                              && s.SubscriptionId == toUpdate.SubscriptionId && s.AddOnId == toUpdate.AddOnId).Any())
                         {
                             //Add-on has been successfully provisioned, update the status
                             toUpdate.RequestStatus = AddOnStatusEnum.Provisioned;
