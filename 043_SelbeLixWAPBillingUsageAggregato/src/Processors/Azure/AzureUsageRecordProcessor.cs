@@ -126,9 +126,9 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors.Azure
 
                 var records = MapToUsageRecords(usageRecords.Data);
                 repo.AddUsageRecords(records);
-                // The returned task is not awaited, so the log line below can run before the state
+                // Blocks on the returned task, so the log line below runs only after the state
                 // write finishes.
-                stateManager.SetLastUsageIdDataAsync(AzureUsageStateName, usageRecords.LastId, DateTime.Now);
+                stateManager.SetLastUsageIdDataAsync(AzureUsageStateName, usageRecords.LastId, DateTime.Now).Wait();
                 Log.WriteInfo(LogSourceName, "AzureUsageProcessor: AzureUsageStateName - {0} saved for tenant id {1} and azure subscription id {2}",
                                   usageRecords.LastId, _settings.AzureTenantId, _settings.AzureSubscriptionIdCsv);
             }
