@@ -351,6 +351,43 @@ namespace SelbeLix.Tests
             }
         }
 
+        [Fact]
+        public void AzureStackQuotaMonthlyAggregator_HoldsBackADayNewerThanTheCatchupCutoff()
+        {
+            var today = DateTime.UtcNow.Date;
+            var state = new StateManager(_repoFactory);
+            state.UpdateState(AzureStackQuotaDailyAggregator.StateName, DateTime.UtcNow);
+            var monthly = Settings(sr => new AzureStackQuotaMonthlyAggregatorSettings(sr));
+            monthly.DailyQuotaCatchupDays = "1";
+            var record = Add(new AzureStackQuotaDailyData("sub-quota-today", "qt@example.test", "Microsoft.Compute.Admin", "cores", "Cores", today, today.AddDays(1).AddSeconds(-1))
+            {
+                MaxQuota = 10, ConsumedQuota = 4, UnitDisplayName = "Count", CreatedTime = DateTime.UtcNow
+            });
+            Add(new AzureStackQuotaDailyData("sub-quota-older", "qt@example.test", "Microsoft.Compute.Admin", "cores", "Cores", today.AddDays(-3), today.AddDays(-2).AddSeconds(-1))
+            {
+                MaxQuota = 10, ConsumedQuota = 2, UnitDisplayName = "Count", CreatedTime = DateTime.UtcNow
+            });
+            try
+            {
+                new AzureStackQuotaMonthlyAggregator(monthly, new CoreSettings(new SettingsReader(new List<IAppSettingData>())), "test|1", state, null, _repoFactory).DoProcessing().Wait();
+
+                using (var db = new BillingDbContext(ConnectionString))
+                {
+                    Assert.Empty(db.AzureStackQuotaMonthlyRecords.Where(r => r.SubscriptionId == "sub-quota-today").ToList());
+                    Assert.True(state.GetState(AzureStackQuotaMonthlyAggregator.StateName).LastUsageId < record.Id);
+                }
+            }
+            finally
+            {
+                // Removed, so the held-back day does not hold back the other tests' records.
+                using (var db = new BillingDbContext(ConnectionString))
+                {
+                    db.AzureStackQuotaDailyRecords.Remove(db.AzureStackQuotaDailyRecords.Single(r => r.Id == record.Id));
+                    db.SaveChanges();
+                }
+            }
+        }
+
         // Sets a seeded app setting and returns its old value.
         private static string SetAppSetting(string group, string key, string value)
         {

@@ -81,7 +81,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors.AzureStack
                 {
                     // The aggregation re-reads its own range from lastProcessedId using
                     // ReadBatchSize, not the filtered window above.
-                    var quotaDailyRecordId = AggregateAzureStackQuotaForMonth(lastProcessedId);
+                    var quotaDailyRecordId = AggregateAzureStackQuotaForMonth(lastProcessedId, dailyMax);
                     // Saves the highest id rolled up, so the next run starts after it.
                     stateManager.UpdateUsageState(StateName, quotaDailyRecordId, currentTimeUtc.GetDateTimeAtThisHour());
                     return await Task.FromResult(false);
@@ -106,13 +106,13 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors.AzureStack
 
         /// <summary>
         /// Used when the id window held no eligible records: skips ahead to just before the next
-        /// eligible record past the window, or keeps the old id if none exists.
+        /// record past the last processed id, or keeps the old id if none exists.
         /// </summary>
         private long FetchNextUnprocessedRecordId(ISelbeLixBillingRepository repo, long lastProcessedId, long maxIdToProcess, DateTime dailyMax)
         {
             var nextRecords = new AzureStackQuotaRepository(repo).
-                GetAzureStackQuotaDailyRecords(record => record.Id > maxIdToProcess && record.StartTime < dailyMax,
-                    null, 1).ToList();
+                GetAzureStackQuotaDailyRecords(record => record.Id > lastProcessedId,
+                    records => records.OrderBy(r => r.Id), 1).ToList();
 
             if (nextRecords.Count > 0)
             {
@@ -127,15 +127,24 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors.AzureStack
         /// Turns each daily record into a monthly record starting at its month's beginning and
         /// upserts it, all within one transaction.
         /// </summary>
-        private long AggregateAzureStackQuotaForMonth(long lastProcessedId)
+        private long AggregateAzureStackQuotaForMonth(long lastProcessedId, DateTime dailyMax)
         {
             using (var repo = RepoFactory.Create())
             {
-                // Stays 0 when the read returns no rows, which would store 0 as the last processed
-                // id.
-                long maxId = 0;
+                // Stays at lastProcessedId when no row is rolled up, which leaves the state where it
+                // was.
+                long maxId = lastProcessedId;
                 var azureStackQuotaRepository = new AzureStackQuotaRepository(repo);
-                var dailyDatas = azureStackQuotaRepository.GetAzureStackDailyDataForMonthlyAggregator(lastProcessedId, _settings.ReadBatchSize.TryParseLong(0));
+                // The read ends before the first record not older than the cutoff, so neither it nor
+                // the state passes a record that is held back.
+                var batchSize = _settings.ReadBatchSize.TryParseLong(0);
+                var heldBack = azureStackQuotaRepository.GetAzureStackQuotaDailyRecords(record => record.Id > lastProcessedId && record.StartTime >= dailyMax,
+                    records => records.OrderBy(r => r.Id), 1).ToList();
+                if (heldBack.Count > 0)
+                {
+                    batchSize = Math.Min(batchSize, heldBack.First().Id - 1 - lastProcessedId);
+                }
+                var dailyDatas = azureStackQuotaRepository.GetAzureStackDailyDataForMonthlyAggregator(lastProcessedId, batchSize);
 
                 using (var tran = repo.BeginTransaction())
                 {
