@@ -108,6 +108,39 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
+        public void MonthlyAggregator_AddsADayToTheUsageCostNotToTheMinimumFee()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-3);
+            var month = new DateTime(day.Year, day.Month, 1);
+            var pricing = Add(new MeteredResourcePricingData
+            {
+                PricingProfileId = _database.ProfileId, ProviderName = "vm", ServiceType = "compute", MeteredResourceName = "min-fee-hours", MonthlyUnitPrice = 730m, MinimumMonthlyFee = 10m,
+                UnitMultiplier = 1, UnitMultiplierFormula = "1", EffectiveStartDate = new DateTime(2000, 1, 1), EffectiveEndDate = new DateTime(2100, 1, 1), IsCollectionEnabled = true
+            });
+            Add(new BillingMonthlyData("sub-minfee", "vm", "compute", "vm-1", "min-fee-hours", month, day)
+            {
+                MeteredResourcePricingDataId = pricing.Id, Count = 1, Units = 3, BillableUnits = 3, Cost = 10m, UsageCost = 3m, BillableCost = 10m, CreatedTime = DateTime.UtcNow
+            });
+            Add(new BillingDailyData("sub-minfee", "vm", "compute", "vm-1", "min-fee-hours", day, day.AddDays(1))
+            {
+                MeteredResourcePricingDataId = pricing.Id, Count = 1, Units = 2, BillableUnits = 2, Cost = 2m, BillableCost = 2m, CreatedTime = DateTime.UtcNow
+            });
+            var state = new StateManager(_repoFactory);
+            state.UpdateUsageState(BillingDailyAggregator.StateName, 0, DateTime.UtcNow);
+            var settings = Settings(sr => new BillingMonthlyAggregatorSettings(sr));
+            settings.DailyUsageCatchupDays = "1";
+
+            Assert.True(new BillingMonthlyAggregator(settings, "test|1", state, null, _repoFactory).DoProcessing().Result);
+
+            using (var db = new BillingDbContext(ConnectionString))
+            {
+                var monthly = db.BillingMonthlyRecords.Single(r => r.SubscriptionId == "sub-minfee");
+                Assert.Equal(5m, monthly.UsageCost);
+                Assert.Equal(10m, monthly.BillableCost);
+            }
+        }
+
+        [Fact]
         public void MonthlySummaryAggregator_SummarisesAMonthlyRecordPerResource()
         {
             var month = DateTime.UtcNow.Date.AddDays(1 - DateTime.UtcNow.Day);

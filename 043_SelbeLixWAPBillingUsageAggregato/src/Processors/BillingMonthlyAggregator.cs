@@ -86,6 +86,12 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                     // The highest id actually read is stored, not maxIdToProcess, so ids above it
                     // in the window are looked at again next run.
                     long maxIdProcessed = dailyUsageToProcess.Max(dl => dl.Id);
+                    // The stored id stays before an unprocessed record that is held back, so it is
+                    // read again once it is old enough.
+                    var heldBack = db.GetBillingDailyRecords(record => record.Id > lastProcessedId && record.Id < maxIdProcessed
+                        && record.IsProcessed == false && record.StartTime >= dailyMax, records => records.OrderBy(r => r.Id), 1).ToList();
+                    if (heldBack.Count > 0)
+                        maxIdProcessed = heldBack.First().Id - 1;
 
                     foreach (IBillingDailyRecord recordIn in dailyUsageToProcess)
                         ProcessRecord(recordIn, localData, db, ref maxLastProcessed);
@@ -106,9 +112,10 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                         lastProcessedIdData.LastProcessedTime = SqlDateTime.MinValue.Value;
 
                     // When the id window holds nothing eligible, the stored id moves to just
-                    // before the next unprocessed eligible record past the window. This way a gap
-                    // in ids wider than the batch size does not stall the job. If there is no such
-                    // record, the id stays as it is and the same window is tried again next run.
+                    // before the next unprocessed record, so a gap in ids wider than the batch
+                    // size does not stall the job and a held-back record is not passed. If there
+                    // is no such record, the id stays as it is and the same window is tried again
+                    // next run.
                     lastProcessedId = FetchNextUnprocessedRecordId(
                         db, lastProcessedId, maxIdToProcess, dailyMax);
 
@@ -128,9 +135,8 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
             List<IBillingDailyRecord> firstUnprocessedRecord =
                 db.GetBillingDailyRecords(
                     usageData =>
-                    usageData.Id > maxIdToProcess
-                    && usageData.IsProcessed == false
-                    && usageData.StartTime < dailyMax, null, 1).ToList();
+                    usageData.Id > lastProcessedId
+                    && usageData.IsProcessed == false, records => records.OrderBy(r => r.Id), 1).ToList();
 
             if (firstUnprocessedRecord.Count > 0)
                 lastProcessedId = firstUnprocessedRecord.First().Id - 1;
@@ -167,8 +173,8 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
 
                 if (monthlyRecord != null)
                 {
-                    decimal usageCost = monthlyRecord.BillableCost;
-                    monthlyRecord.UsageCost = usageCost;    // store billable cost i.e. after min monthly fee
+                    decimal usageCost = monthlyRecord.UsageCost;
+                    monthlyRecord.UsageCost = usageCost;    // keep usage cost i.e. before min monthly fee
                     monthlyRecord.BillableCost = Math.Max(usageCost, minMonthlyFee);
                     monthlyRecord.IsMinimumMonthlyFeeApplied = usageCost.IsApproximatelyEquals(minMonthlyFee);
 
