@@ -211,9 +211,9 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors.CSP
                 // The records are written before the new position is saved. If the save fails or
                 // is lost, the same batch is read and stored again next time.
                 db.AddUsageRecords(usageRecords);
-                // This position save is not awaited, and it is stamped with local time rather than
-                // UTC.
-                stateManager.SetLastUsageIdDataAsync(CspUsageStateName + "-" + subscriptionId, sourceDataCollection.LastId, DateTime.Now);
+                // This position save is waited on so a failure surfaces here, and it is stamped with
+                // local time rather than UTC.
+                stateManager.SetLastUsageIdDataAsync(CspUsageStateName + "-" + subscriptionId, sourceDataCollection.LastId, DateTime.Now).GetAwaiter().GetResult();
                 Common.Log.WriteInfo(LogSourceName, $"CspUsageProcessor: CspUsageStateName - {sourceDataCollection.LastId} saved for customer id {customerId} and azure subscription id {subscriptionId}");
             }
 
