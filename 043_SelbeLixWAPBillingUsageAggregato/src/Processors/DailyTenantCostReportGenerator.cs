@@ -56,6 +56,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 var lastProcessedTimeUtc = currentDateTimeAtMidNight.GetDateTimeAtThisMonth().AddDays(-1);
 
                 AddDailyTenantCostReport(lastProcessedTimeUtc, days, true);
+                if (scheduler.IsStopping) return;
                 _stateManager.UpdateUsageState(StateName, 0,
                     currentDateTimeAtMidNight.AddDays(-1), currentDate.AddDays(-1));
                 WriteLogComplete("Processed records for current month");
@@ -66,9 +67,9 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 {
                     //Current day, refresh cost
                     WriteLogStart("Processing records for current day");
-                    // Today's row runs from midnight to midnight and is overwritten on each
-                    // refresh.
-                    AddOrUpdateDailyTenantCost(currentDateTimeAtMidNight, currentDateTimeAtMidNight.GetDateTimeAtMidNight());
+                    // Today's row runs from midnight to the end of the day and is overwritten on
+                    // each refresh.
+                    AddOrUpdateDailyTenantCost(currentDateTimeAtMidNight, currentDateTimeAtMidNight.GetDateTimeAtEndOfDay());
                     _stateManager.UpdateUsageState(StateName, 0, currentDateTimeAtMidNight, currentDate);
                     WriteLogComplete("Processed records for current day");
                 }
@@ -79,6 +80,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                     // days is 4 and the rows cover the 11th to the 14th.
                     var days = (currentDateTimeAtMidNight - lastProcessedTime).TotalDays.DoubleToInt();
                     AddDailyTenantCostReport(lastProcessedTime, days);
+                    if (scheduler.IsStopping) return;
                     _stateManager.UpdateUsageState(StateName, 0, currentDateTimeAtMidNight, currentDate);
                     WriteLogComplete("Processing records for previous day(s)");
                 }
