@@ -126,7 +126,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
         {
             foreach (var invoice in new BillingInvoicesRepository(db).GetBillingInvoices(i => i.PaymentStatus != InvoicePaymentStatusEnum.Paid &&
                                                                                             (int)i.NotificationStatus < (int)InvoiceNotificationStatusEnum.DueDateApproaching &&
-                                                                                            dayToday > DbFunctions.AddDays(DbFunctions.AddDays(DbFunctions.AddMonths(i.InvoiceStartTime, 1), settings.InvoiceDueDate), -settings.NotificationEmailDate)).ToList())
+                                                                                            dayToday > DbFunctions.AddDays(DbFunctions.AddDays(DbFunctions.AddMonths(i.InvoiceStartTime, 1), settings.InvoiceDueDate - 1), -settings.NotificationEmailDate)).ToList())
             {
                 string userId = invoice.AccountUserId;
                 // The amount is formatted with the current culture here but with the invariant
@@ -149,7 +149,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
         {
             foreach (var invoice in new BillingInvoicesRepository(db).GetBillingInvoices(i => i.PaymentStatus != InvoicePaymentStatusEnum.Paid &&
                                                                                              (int)i.NotificationStatus < (int)InvoiceNotificationStatusEnum.Overdue &&
-                                                                                             dayToday > DbFunctions.AddDays(DbFunctions.AddMonths(i.InvoiceStartTime, 1), settings.InvoiceDueDate)).ToList())
+                                                                                             dayToday > DbFunctions.AddDays(DbFunctions.AddMonths(i.InvoiceStartTime, 1), settings.InvoiceDueDate - 1)).ToList())
             {
                 string userId = invoice.AccountUserId;
                 string lastMonthUsageAmount = invoice.GetCurrentInvoiceTotal().ToString(System.Globalization.CultureInfo.InvariantCulture);
