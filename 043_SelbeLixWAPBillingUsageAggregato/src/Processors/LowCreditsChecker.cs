@@ -104,9 +104,9 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
 
 			var task = this.EnableOrDisableSubscriptionsOfUser(userId, userSubscriptions, isZeroCredit, db);
 
-			// After ten minutes the wait returns false and the task keeps running. The error below
-			// is then logged while the task may still use the shared db context.
-			task.Wait(TimeSpan.FromMinutes(10));
+			// The wait lasts until the task has ended, so the shared db context is not used by the
+			// task once this method returns.
+			task.Wait();
 
 			if (!task.IsCompleted) Log.WriteError(LogSourceName, "Error suspending/activating subscriptions of user: {0}\nTask Status: {1}\nException:\n{2}", userId, task.Status, task.Exception);
         }
