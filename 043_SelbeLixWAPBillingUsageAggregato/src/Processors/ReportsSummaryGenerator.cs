@@ -165,10 +165,10 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                         if (Math.Round(currlatestCost, 2) != Math.Round(costPerPreviousDay, 2))
                         {
                             decimal additionalCost = currlatestCost - costPerPreviousDay;
-                            // Spreads the stored figure plus the change across the days still left
-                            // in the range, the current one included: with 3 days and a change
-                            // from 90 to 120, day 1 stores 120 / 3 = 40.
-                            newCost = (costPerPreviousDay + additionalCost) / (days - (day - 1));
+                            // Adds a share of the change, split across the days still left in the
+                            // range, the current one included: with 3 days and a change from 90
+                            // to 120, day 1 stores 90 + 30 / 3 = 100.
+                            newCost = costPerPreviousDay + additionalCost / (days - (day - 1));
                         }
                         else
                         {
