@@ -63,8 +63,8 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 try
                 {
                     // This is an async void call, so it returns at its first await and is not
-                    // awaited. Exceptions thrown after that point never reach this catch. The
-                    // state time below is therefore updated before the refresh has finished.
+                    // awaited; it logs its own exceptions. The state time below is therefore
+                    // updated before the refresh has finished.
                     UpdateVConnectResourceUtilization();
 
                 }
@@ -90,6 +90,8 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
 
         private async void UpdateVConnectResourceUtilization()
         {
+            try
+            {
             using (var db = RepoFactory.Create())
             {
                 var resourceUtilizationRepository = new ResourceUtilizationRepository(db);
@@ -148,6 +150,12 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
 
             }
               
+            }
+            catch (Exception ex)
+            {
+                var message = string.Format("Error Updating VConnect resource Utilization Data.\nException:\n{0}", ex);
+                Log.WriteError(LogSourceName, message);
+            }
         }
         private List<ResourceUsageIn> GetVConnectUsageIn(UsageSummaryOut vmUsageSummary)
         {
