@@ -24,6 +24,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
         private readonly SubscriptionStateProcessorSettings settings;
         private readonly NotificationsSettings _notificationSettings;
         private readonly CoreSettings _coreSettings;
+        private DateTime runLastProcessedDate;
 
         public static readonly string LogSourceName = "SubscriptionStateProcessor";
         public static string StateName { get { return typeof(SubscriptionStateProcessor).Name; } }
@@ -47,11 +48,19 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 {
                     var subProb = db.GetSubscriptionPropertiesByKey("ExpiryInDays,WarningDate1,WarningDate2,WarningDaysBeforeDeletion,DeleteAfterDays,IsAutoRenewable")
                                                       .GroupBy(s => s.SubscriptionId).ToList();
+                    this.runLastProcessedDate = lastUpdatedTime.Value.Date;
                     foreach (var subscriptions in subProb)
                     {      
-                        // ProcessSubscription is async void, so this loop does not wait for it and
-                        // its failures do not reach this method.
-                        this.ProcessSubscription(subscriptions?.ToList());
+                        // Each subscription is processed in turn and awaited before the next, and
+                        // a failure of one is logged without stopping the rest.
+                        try
+                        {
+                            await this.ProcessSubscription(subscriptions?.ToList());
+                        }
+                        catch (Exception e)
+                        {
+                            Log.WriteError(LogSourceName, "Error processing subscription properties.\nException:\n{0}", e.ToString());
+                        }
                     }
                     db.SaveChanges();
                 }
@@ -59,7 +68,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
             return await Task.FromResult<bool>(false);
         }
 
-        private async void ProcessSubscription(List<ISubscriptionPropertiesData> subProb)
+        private async Task ProcessSubscription(List<ISubscriptionPropertiesData> subProb)
         {
             AdminManagementClient adminClient = WAPAdminHelper.GetWAPHelper()?.GetAdminClient();
             Dictionary<string, KeyValuePair<DateTime, bool>> subPropertiesDict = new Dictionary<string, KeyValuePair<DateTime, bool>>();
@@ -117,7 +126,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                             }
                             else if (currentDate > settingValue && isprocessed == false)
                             {
-                                DateTime lastprocessedTime = stateManager.GetState(StateName).LastProcessedTime.Date;
+                                DateTime lastprocessedTime = this.runLastProcessedDate;
                                 // Example: last run on the 3rd and today the 5th gives 2 days.
                                 int totalDays = (currentDate - lastprocessedTime).Days;
                                 this.UpdatePlanSettingsToSubscriptionProperty(subscriptionId, totalDays);
