@@ -131,7 +131,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 // succeeded. One failure stops the batch, so the whole batch is fetched and
                 // handled again on the next run.
                 UpdateLastIdInState(StateName, addOnEventsList);
-
+                return true;
             }
             catch (Exception e)
             {
