@@ -133,9 +133,10 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                     {
                         var invoicePDF = generator.GenerateUserInvoicePDF(invoice.Id);
                         emailHelper.SendInvoiceNotification(invoice.AccountUserId, invoice.InvoiceStartTime, invoicePDF?.Data);
-                        // Flags are written by the one SaveChanges after the loop, so an exception
-                        // mid-loop loses all flags and earlier users are emailed again.
+                        // Each flag is saved right after its email, so an exception mid-loop keeps
+                        // the flags of users already emailed.
                         invoice.IsNotifiedToUser = true;
+                        db.SaveChanges();
                     }
                 }
                 db.SaveChanges();
