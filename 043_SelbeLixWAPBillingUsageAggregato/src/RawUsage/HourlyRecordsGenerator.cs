@@ -56,8 +56,8 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.RawUsage
         private static List<BillingHourlyData> ProcessTimeRange(string registeredSubscriptionId, string resourceName, string usageSource, IMeteredResourcePricingData pricing, string pricingHierarchy, UsageRecord record, Dictionary<string, string> collectedProperties, DateTime recordStartHour, DateTime recordEndHour, double resourceValue, Stopwatches watches, ISelbeLixBillingRepositoryFactory _repoFactory)
         {
             var result = new List<BillingHourlyData>();
-            // A record whose start equals its end gives zero here, which the LeftOver split
-            // divides by.
+            // A record whose start equals its end gives zero here; the LeftOver split then puts
+            // the whole value in its single hour.
             var totalMinsInRecord = (record.EndTime - record.StartTime).TotalMinutes;
             for (var hour = recordStartHour; hour < recordEndHour; hour = hour.GetDateTimeAtNextHour())
             {
@@ -92,7 +92,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.RawUsage
                         if (resourceValue <= 0) continue;
                         // The total is spread in proportion to minutes: 90 over a 90 minute record
                         // gives 40 to a 40 minute slice and 50 to a 50 minute slice.
-                        hourlyResourceValue = resourceValue / totalMinsInRecord * minsInThisHourRange;
+                        hourlyResourceValue = totalMinsInRecord > 0 ? resourceValue / totalMinsInRecord * minsInThisHourRange : resourceValue;
 
                         var newHourlyLeftOverData = GetNewHourlyData(registeredSubscriptionId, resourceName, usageSource,
                             pricing, pricingHierarchy, record, collectedProperties, hour, nextHour,
