@@ -105,7 +105,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.RawUsage
                 Log.WriteError(LogSourceName, msg, settingsPath, ex);
                 return;
             }
-            if (ExtSettings.Extensions.IsNullOrEmpty())
+            if (ExtSettings == null || ExtSettings.Extensions.IsNullOrEmpty())
             {
                 Log.WriteInfo(LogSourceName, "No Usage Extensions were defined in settings file: '{0}'", settingsPath);
                 return;
@@ -243,7 +243,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.RawUsage
                     var task = Process(collector);
                     // After ten minutes the wait ends but the task is not cancelled; the collector
                     // is left and its task may still be running.
-                    task.Wait(TimeSpan.FromMinutes(10));
+                    Task.WhenAny(task, Task.Delay(TimeSpan.FromMinutes(10))).Wait();
                     if (!task.IsCompleted || task.IsFaulted || task.IsCanceled)
                     {
                         var msg = "Error Processing Usage Extension with Id '{0}'. Task status: {1}\nException: {2}";
