@@ -44,9 +44,8 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.RawUsage
             {
                 BillingHourlyRecordsPersistor dataPersistor = new BillingHourlyRecordsPersistor(_repoFactory);
                 await dataPersistor.MergeAndSave(aggregationResult.HourlyRecords, usageRecordsFetched.RawUsageIds);
-                // Relies on there being usage records whenever the block runs; Max throws on an
-                // empty list.
-                var lastProcessedHour = usageRecords.Max(s => s.StartTime);
+                // Null when the batch holds only raw usage ids and no usage records.
+                var lastProcessedHour = usageRecords.Select(s => (DateTime?)s.StartTime).DefaultIfEmpty().Max();
                 var statusMessage = $"{LogSourceName}: Processed: {usageRecords.Count} records in {stopWatch.Elapsed}. Last Processed Hour: {lastProcessedHour}";
                 agentManager.SafeLogInfo(LogSourceName, statusMessage);
             }
