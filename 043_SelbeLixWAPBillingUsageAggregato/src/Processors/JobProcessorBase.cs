@@ -135,8 +135,8 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 }
                 if (isError)
                 {
-                    // With 5 retries there are four delays; the fifth error in one pass stops the
-                    // scheduler.
+                    // With 5 retries there are four delays; the fifth error in one pass delays the
+                    // next run.
                     if (--errRetryCount > 0)
                     {
                         await Task.Delay(errorBackoffInterval);
@@ -144,9 +144,8 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                     else
                     {
                         Log.WriteError(TypeName, "Delaying Processing");
-                        // This call is not awaited. The returned interval is the backoff plus
-                        // three polling intervals, for example 30 s plus 3 × 60 s gives 210 s.
-                        scheduler.StopAsync(TimeSpan.MaxValue);
+                        // The returned interval is the backoff plus three polling intervals, for
+                        // example 30 s plus 3 × 60 s gives 210 s.
                         return TimeSpan.FromSeconds(errorBackoffInterval.TotalSeconds + (pollingInterval.TotalSeconds * 3));
                     }
                 }

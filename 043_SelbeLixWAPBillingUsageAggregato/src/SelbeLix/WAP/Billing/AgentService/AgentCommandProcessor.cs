@@ -92,7 +92,6 @@ namespace SelbeLix.WAP.Billing.AgentService
 					else
 					{
 						Log.WriteError(TypeName, "Delaying Processing");
-						Scheduler.StopAsync(TimeSpan.MaxValue);
 						// After repeated errors the next run waits longer: 40 + 10 × 3 = 70
 						// seconds.
 						return TimeSpan.FromSeconds(_errorBackoffInterval.TotalSeconds + (_pollingInterval.TotalSeconds * 3));
