@@ -115,11 +115,11 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
                     else if (existingAgent != null && existingAgent.Status != AgentStatusEnum.Stopped)
                     {
                         // Any state other than Started or Stopped (Initializing, Stopping, Error)
-                        // is treated as a half-finished start. Stop clears it before a fresh
-                        // attempt, and a failure while stopping must not block the restart.
+                        // is treated as a half-finished start. Closing the jobs clears it before a
+                        // fresh attempt, and a failure while closing must not block the restart.
                         try
                         {
-                            this.Stop();
+                            await CloseAsync();
                         }
                         catch (Exception)
                         {
