@@ -120,8 +120,8 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.WHMCS
             try
             {
                 var subs = await WAPAdminHelper.GetWAPHelper().GetSubscriptions(clientEmail);
-                // New subscriptions are created only when the user has none at all. A user whose
-                // subscriptions are all on other plans falls through and gets nothing on this run.
+                // A new subscription is created when the user has none at all, or when none of the
+                // user's subscriptions is on the product's plan.
                 if (subs.filteredTotalCount > 0)
                 {
                     AdminSubscription sub = subs.items.FirstOrDefault(s => s.PlanId == planId);
@@ -131,6 +131,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.WHMCS
                         await ProcessExistingSubscription(cp, clientDetails1, planId, sub);
                         return;     // Nothing else to do.
                     }
+                    await CreateNewSubscription(cp, clientDetails1, plan);
                 }
                 else
                 {
