@@ -46,8 +46,12 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.WHMCS
                 if (clientCredits.IsSuccess && clientCredits.Credits.Items != null)
                 {
                     var newCredits = clientCredits.Credits.Items.Sum(c1 => c1.amount);
-                    // Indexing throws if the email has no entry in the user id map, which ends the
-                    // whole run for the remaining clients.
+                    // A client whose email has no entry in the user id map is skipped so the
+                    // remaining clients are still processed.
+                    if (!userIsoCurrenciesDict.ContainsKey(wapUserId))
+                    {
+                        continue;
+                    }
                     var iso = userIsoCurrenciesDict[wapUserId].FirstOrDefault();
 
                     var oldCredits = userCreditsDict.ContainsKey(wapUserId) ? userCreditsDict[wapUserId] : decimal.Zero;
