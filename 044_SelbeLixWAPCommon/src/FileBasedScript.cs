@@ -18,8 +18,8 @@ namespace SelbeLix.WAP.Common
         {
             get
             {
-                // Subclasses that rely on embedded resources must override this; reaching the
-                // resource fallback without it throws here.
+                // Subclasses that rely on embedded resources must override this; without it the
+                // resource fallback is given no namespace.
                 throw new InvalidOperationException("No script namespace is defined for " + this.GetType().Name);
             }
         }
@@ -29,6 +29,18 @@ namespace SelbeLix.WAP.Common
         /// back to the embedded resource.
         /// </summary>
         public virtual bool IsSkipIfFileNotExist { get; set; }
+
+        private string GetScriptNamespaceOrNull()
+        {
+            try
+            {
+                return ScriptNamespace;
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
+            }
+        }
         protected FileBasedScript()
         {
             ParamsToSplitValidation = new List<string>();
@@ -38,7 +50,7 @@ namespace SelbeLix.WAP.Common
             string currentScriptFileName = ScriptFile;
             string scriptFileFullPath = string.Empty;
             var assembly = this.GetType().Assembly;
-            var lines = Utils.GetScriptFile(currentScriptFileName, ScriptsBaseDir, ScriptLookupPaths, ScriptNamespace, assembly, out scriptFileFullPath, IsSkipIfFileNotExist);
+            var lines = Utils.GetScriptFile(currentScriptFileName, ScriptsBaseDir, ScriptLookupPaths, GetScriptNamespaceOrNull(), assembly, out scriptFileFullPath, IsSkipIfFileNotExist);
             if (lines != null)
             {
                 var result = new List<string>();
@@ -68,7 +80,7 @@ namespace SelbeLix.WAP.Common
             string scriptFileFullPath = string.Empty;
             // Includes are never skipped, so a missing include falls back to the resource; if that
             // fails too, lines is null and AddRange throws.
-            var lines = Utils.GetScriptFile(currentScriptFileName, ScriptsBaseDir, ScriptLookupPaths, ScriptNamespace, assembly, out scriptFileFullPath, false);
+            var lines = Utils.GetScriptFile(currentScriptFileName, ScriptsBaseDir, ScriptLookupPaths, GetScriptNamespaceOrNull(), assembly, out scriptFileFullPath, false);
             var processedScript = new List<string>();
             processedScript.Add("# Included from: " + scriptFileFullPath);
             processedScript.AddRange(lines);
