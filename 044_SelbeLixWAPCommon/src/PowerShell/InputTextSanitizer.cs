@@ -68,7 +68,7 @@ namespace SelbeLix.WAP.Common.PowerShell
                     if (expresionValue != null && expresionValue.StartsWith( "@(" ))
                     {
                         expresionValue = pair.Value.Remove( 0, 2 ); // Strip Leading Expression Denotation "@("
-                        expresionValue = expresionValue.Remove( expresionValue.Length - 1, 1); // Strip Trailing Expression Denotation ")"
+                        expresionValue = expresionValue.EndsWith( ")" ) ? expresionValue.Remove( expresionValue.Length - 1, 1) : expresionValue; // Strip Trailing Expression Denotation ")"
                     }
                     string[] strValues = expresionValue.Split( new char[] { ',' } , StringSplitOptions.RemoveEmptyEntries );
                     foreach ( var s in strValues )
