@@ -34,8 +34,16 @@ namespace SelbeLix.WAP.Common.PowerShell
                     if ( p.PropertyType == typeof( List<string> ) )
                     {
                         // Deserializing string array sets the value to string like: one two three four
-                        var errors = propWrapper.Value.ToString().Split( new char[] { ',', ' ' } , StringSplitOptions.RemoveEmptyEntries );//convert ' ' separated string to a string array
-                        p.SetValue( obj_, new List<string>( errors ) );
+                        var listBase = propWrapper.Value is PSObject ? ( (PSObject)propWrapper.Value ).BaseObject as IList : propWrapper.Value as IList;
+                        if ( listBase != null )
+                        {
+                            p.SetValue( obj_, new List<string>( listBase.Cast<object>().Where( i => i != null ).Select( i => i.ToString() ) ) );
+                        }
+                        else
+                        {
+                            var errors = propWrapper.Value.ToString().Split( new char[] { ',', ' ' } , StringSplitOptions.RemoveEmptyEntries );//convert ' ' separated string to a string array
+                            p.SetValue( obj_, new List<string>( errors ) );
+                        }
                     }
                     else if ( propertyType.IsGenericType &&
                           propertyType.FullName.StartsWith("System.Collections.Generic.List") )
@@ -104,14 +112,14 @@ namespace SelbeLix.WAP.Common.PowerShell
             foreach ( var key in propPsObj.Keys )
             {
                 var value = propPsObj[key];
-                if ( ( (PSObject)value ).BaseObject.GetType() == typeof( Hashtable ) )
+                var baseValue = value is PSObject ? ( (PSObject)value ).BaseObject : value;
+                if ( baseValue is Hashtable )
                 {
-                    hashtable.Add( key, GetHashtable( ( (PSObject)value ).BaseObject as Hashtable ) );
+                    hashtable.Add( key, GetHashtable( baseValue as Hashtable ) );
                 }
                 else
                 {
-                    var value1 = Convert.ChangeType( value, ( (PSObject)value ).BaseObject.GetType() );
-                    hashtable.Add( key, value1 );
+                    hashtable.Add( key, baseValue );
                 }
 
             }
