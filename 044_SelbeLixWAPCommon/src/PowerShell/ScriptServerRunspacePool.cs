@@ -116,9 +116,8 @@ namespace SelbeLix.WAP.Common.PowerShell
                 catch(Exception)
                 {
                     // Clearing the field lets the next Get retry through Init; the exception is
-                    // rethrown on the event's thread.
+                    // not rethrown on the event's thread.
                     runspacePool = null;
-                    throw;
                 }
                 finally
                 {
@@ -156,6 +155,7 @@ namespace SelbeLix.WAP.Common.PowerShell
                         {
                             try
                             {
+                                runspacePool.StateChanged -= runspacePool_StateChanged;
                                 runspacePool.Close();
                                 runspacePool.Dispose();
                             }

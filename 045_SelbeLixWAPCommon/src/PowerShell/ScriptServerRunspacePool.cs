@@ -171,9 +171,8 @@ namespace SelbeLix.WAP.Common.PowerShell
                 catch (Exception)
                 {
                     // If the rebuild fails the field is cleared so the next Get calls Init and
-                    // tries again; the exception is rethrown on the thread that raised the event.
+                    // tries again; the exception is not rethrown on the thread that raised the event.
                     this.m_runspacePool = null;
-                    throw;
                 }
                 finally
                 {
