@@ -110,6 +110,23 @@ namespace SelbeLix.WAP.Common
                 }
             }
 
+            // A worker left over from a run that timed out is waited for, and aborted after the timeout.
+            var leftover = this.processThread;
+            while (leftover != null && leftover.IsAlive)
+            {
+                await Task.Delay(TimeSpan.FromMilliseconds(10));
+                if (stopwatch.ElapsedMilliseconds > timeout.TotalMilliseconds)
+                {
+                    try
+                    {
+                        leftover.Abort();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+
             // Releases the flag, so Start can run the task again afterwards.
             Thread.VolatileWrite(ref running, 0);
         }
