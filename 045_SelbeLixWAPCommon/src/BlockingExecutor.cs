@@ -207,7 +207,7 @@ namespace SelbeLix.WAP.Common
                             {
                                 var message = string.Format("Error executing task. Timeout: {0}, Error: {1}", queuedTask.Op.OperationTimeout, "Task cancelled or faulted.");
                                 queuedTask.Result = ExecutionTaskResult.GetError(message);
-                                queuedTask.TaskSource.SetCanceled();
+                                queuedTask.TaskSource.TrySetCanceled();
                             }
                         }
                         else
@@ -222,9 +222,9 @@ namespace SelbeLix.WAP.Common
                 {
                     queuedTask.Result = ExecutionTaskResult.GetError("Task cancelled");
                     if (queuedTask.CancelSource != null)
-                        queuedTask.TaskSource.SetCanceled();
+                        queuedTask.TaskSource.TrySetCanceled();
                     else
-                        queuedTask.TaskSource.SetException(ex);
+                        queuedTask.TaskSource.TrySetException(ex);
                 }
                 catch (OperationCanceledException ex)
                 {

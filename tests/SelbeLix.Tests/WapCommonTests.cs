@@ -30,6 +30,34 @@ namespace SelbeLix.Tests
             Assert.Null(new KeyValueDataStore().Get().FirstOrDefault(s => s.Key == key));
         }
 
+        private class SleepingOp : ExecutionTask
+        {
+            public int SleepMs;
+
+            public override ExecutionTaskResult DoOperation(ExecutionInfo executionInfo, CancellationTokenSource cancellationTokenSource = null)
+            {
+                Thread.Sleep(SleepMs);
+                return ExecutionTaskResult.GetSuccess("done");
+            }
+
+            protected override void OnDispose()
+            {
+            }
+        }
+
+        [Fact]
+        public void BlockingExecutor_RunsTheNextOperationAfterOneTimesOut()
+        {
+            var executor = new BlockingExecutor(1, 5);
+            var slow = executor.Enqueue(new SleepingOp { SleepMs = 1000, OperationTimeout = TimeSpan.FromMilliseconds(100) });
+            var next = executor.Enqueue(new SleepingOp { SleepMs = 0, OperationTimeout = TimeSpan.FromSeconds(5) });
+
+            Assert.True(next.Wait(TimeSpan.FromSeconds(5)));
+            Assert.True(next.Result.IsSuccess);
+            Assert.True(slow.TaskSource.Task.IsCanceled);
+            executor.CompleteAndWait(TimeSpan.FromMilliseconds(100));
+        }
+
         private class CountingTask : ScheduledTaskBase
         {
             public int Runs;
