@@ -349,8 +349,8 @@ namespace SelbeLix.WAP.Common
         }
         public override KeyValueSetting Find(List<KeyValueSetting> entities, KeyValueSetting t)
         {
-            // Identical to the base class: still reference equality, not a comparison by Key.
-            return entities.FirstOrDefault(c => c == t);
+            // Matches by Key, so a new instance carrying an existing key is found.
+            return entities.FirstOrDefault(c => c.Key == t.Key);
         }
 
         public override KeyValueSetting FindWithId(List<KeyValueSetting> entities, string key)

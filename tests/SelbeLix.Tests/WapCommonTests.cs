@@ -30,6 +30,28 @@ namespace SelbeLix.Tests
             Assert.Null(new KeyValueDataStore().Get().FirstOrDefault(s => s.Key == key));
         }
 
+        [Fact]
+        public void KeyValueDataStore_UpdatesASettingGivenAsANewInstanceWithItsKey()
+        {
+            Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "app_data", "products", "selbelix", "wap", "admin"));
+            var key = "test-" + Guid.NewGuid();
+            var store = new KeyValueDataStore();
+            store.Add(new KeyValueSetting(key, "first"));
+            try
+            {
+                // RPSettingsService saves a changed setting this way: a new instance with the key.
+                store.Update(new KeyValueSetting(key, "second"));
+                store.AddOrUpdate(new KeyValueSetting(key, "third"));
+
+                var reread = new KeyValueDataStore();
+                Assert.Equal("third", reread.Get().Single(s => s.Key == key).Value);
+            }
+            finally
+            {
+                store.Delete(key);
+            }
+        }
+
         private class SleepingOp : ExecutionTask
         {
             public int SleepMs;
