@@ -64,7 +64,7 @@ namespace SelbeLix.WAP.Common
         }
         public override int GetHashCode()
         {
-            return (this.ServerName + this.DatabaseName + this.UserName + this.Password + this.UseIntegratedSecurity.ToString()).GetHashCode();
+            return System.StringComparer.OrdinalIgnoreCase.GetHashCode(this.ServerName + this.DatabaseName + this.UserName) * 31 + (this.Password + this.UseIntegratedSecurity.ToString()).GetHashCode();
         }
         public string CreateConnectionString()
         {
