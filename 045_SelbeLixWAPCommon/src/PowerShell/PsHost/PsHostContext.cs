@@ -156,11 +156,17 @@ namespace SelbeLix.WAP.Common.PowerShell.PsHost
 		/// <param name="dataAddedEventArgs">The <see cref="System.Management.Automation.DataAddedEventArgs"/> instance containing the event data.</param>
 		public void ErrorDataAdded(object sender, System.Management.Automation.DataAddedEventArgs dataAddedEventArgs)
 		{
-			// BeginInvoke queues the handlers on the thread pool and returns at once, so the
+			// Each handler is queued on the thread pool and the call returns at once, so the
 			// pipeline writing the error is not held up; handler exceptions are not observed here
-			// and arrive in no fixed order. BeginInvoke on a multicast delegate with more than one
-			// subscriber throws, so at most one handler may be attached.
-			OnErrorDataAddedEvent?.BeginInvoke(sender, dataAddedEventArgs, null, null);
+			// and arrive in no fixed order. Every attached handler is notified.
+			var handlers = OnErrorDataAddedEvent;
+			if (handlers != null)
+			{
+				foreach (ErrorDataAddedDelegate handler in handlers.GetInvocationList())
+				{
+					System.Threading.Tasks.Task.Run(() => handler(sender, dataAddedEventArgs));
+				}
+			}
 		}
 	}
 }
