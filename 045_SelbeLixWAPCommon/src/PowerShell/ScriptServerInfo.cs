@@ -207,8 +207,8 @@ namespace SelbeLix.WAP.Common.PowerShell
         }
         /// <summary>
         /// The thread id comes from the executing task's thread, not the calling one. A null host
-        /// context leaves the instance part of the key empty. Entries are created under the lock
-        /// and read outside it.
+        /// context leaves the instance part of the key empty. Entries are created and read under
+        /// the lock.
         /// </summary>
         public Runspace GetRunspace(ExecutionInfo executionInfo, PsHost.PsHostContext psHostContext)
         {
@@ -218,17 +218,16 @@ namespace SelbeLix.WAP.Common.PowerShell
             }
             var threadId = executionInfo.RunningThread.ManagedThreadId;
             var key = threadId + CommonStrings.TripleUnderscore + psHostContext?.InstanceId;
-            if (!this.runspaceCache.ContainsKey(key))
+            RunspaceCacheItem cacheItem;
+            lock (syncRoot)
             {
-                lock (syncRoot)
+                if (!this.runspaceCache.TryGetValue(key, out cacheItem))
                 {
-                    if (!this.runspaceCache.ContainsKey(key))
-                    {
-                        this.runspaceCache[key] = new RunspaceCacheItem(threadId);
-                    }
+                    cacheItem = new RunspaceCacheItem(threadId);
+                    this.runspaceCache[key] = cacheItem;
                 }
             }
-            return this.runspaceCache[key].CheckAndGetRunspace(GetConnectionInfo(), psHostContext);
+            return cacheItem.CheckAndGetRunspace(GetConnectionInfo(), psHostContext);
         }
         /// <summary>
         /// Does nothing after disposal. The entry is removed in the finally block, so it is dropped
@@ -241,27 +240,24 @@ namespace SelbeLix.WAP.Common.PowerShell
                 return;
             }
             var key = executionInfo.RunningThread.ManagedThreadId + CommonStrings.TripleUnderscore + psHostContext?.InstanceId;
-            if (this.runspaceCache.ContainsKey(key))
+            lock (syncRoot)
             {
-                lock (syncRoot)
+                if (this.runspaceCache.ContainsKey(key))
                 {
-                    if (this.runspaceCache.ContainsKey(key))
+                    try
                     {
-                        try
+                        this.runspaceCache[key].Dispose();
+                    }
+                    catch (Exception e)
+                    {
+                        if (e.IsFatal())
                         {
-                            this.runspaceCache[key].Dispose();
+                            throw;
                         }
-                        catch (Exception e)
-                        {
-                            if (e.IsFatal())
-                            {
-                                throw;
-                            }
-                        }
-                        finally
-                        {
-                            this.runspaceCache.Remove(key);
-                        }
+                    }
+                    finally
+                    {
+                        this.runspaceCache.Remove(key);
                     }
                 }
             }
