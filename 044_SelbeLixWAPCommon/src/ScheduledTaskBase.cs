@@ -98,7 +98,7 @@ namespace SelbeLix.WAP.Common
                 await Task.Delay(TimeSpan.FromMilliseconds(10));
                 // After the timeout a still-running worker thread is aborted on each pass until it
                 // ends.
-                if (stopwatch.ElapsedMilliseconds > timeout.TotalMilliseconds && this.processThread != null && this.processThread.ThreadState == System.Threading.ThreadState.Running)
+                if (stopwatch.ElapsedMilliseconds > timeout.TotalMilliseconds && this.processThread != null && this.processThread.IsAlive)
                 {
                     try
                     {
@@ -154,7 +154,7 @@ namespace SelbeLix.WAP.Common
                     // started.
                     if (this.processThread != null)
                     {
-                        if (this.processThread.ThreadState == System.Threading.ThreadState.Running)
+                        if (this.processThread.IsAlive)
                         {
                             this.processThread.Abort();
                         }

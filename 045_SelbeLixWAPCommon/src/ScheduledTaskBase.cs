@@ -108,7 +108,7 @@ namespace SelbeLix.WAP.Common
                 // until the running flag is released.
                 if (stopWatch.ElapsedMilliseconds > timeout.TotalMilliseconds)
                 {
-                    if (this.thread != null && this.thread.ThreadState == System.Threading.ThreadState.Running)
+                    if (this.thread != null && this.thread.IsAlive)
                     {
                         try
                         {
@@ -116,6 +116,20 @@ namespace SelbeLix.WAP.Common
                         }
                         catch (Exception) { }
                     }
+                }
+            }
+            // A worker left over from a run that outlived its join timeout is waited for, and
+            // aborted once the timeout has passed.
+            while (this.thread != null && this.thread.IsAlive)
+            {
+                await Task.Delay(TimeSpan.FromMilliseconds(10)).ConfigureAwait(false);
+                if (stopWatch.ElapsedMilliseconds > timeout.TotalMilliseconds)
+                {
+                    try
+                    {
+                        this.thread.Abort();
+                    }
+                    catch (Exception) { }
                 }
             }
             Thread.VolatileWrite(ref this.isExecutingProcess, 0);
@@ -144,7 +158,7 @@ namespace SelbeLix.WAP.Common
                 {
                     // A worker thread left over from an earlier run that outlived its join timeout
                     // is aborted before a new one starts.
-                    if (this.thread != null && this.thread.ThreadState == System.Threading.ThreadState.Running)
+                    if (this.thread != null && this.thread.IsAlive)
                     {
                         this.thread.Abort();
                     }
