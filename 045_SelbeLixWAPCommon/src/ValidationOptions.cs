@@ -55,9 +55,9 @@ namespace SelbeLix.WAP.Common
 
         public override int GetHashCode()
         {
-            // This hashes the list by reference while Equals compares its contents, so equal
-            // options can give different hash codes.
-            return ((IsValidateInput.GetHashCode()*397) ^ (ScriptPath!=null? ScriptPath.GetHashCode():0)) * 397 ^ (RefreshedByParameters!=null? RefreshedByParameters.GetHashCode():0);
+            // The list is hashed by its distinct contents, ignoring order, so that options
+            // that Equals treats as equal give the same hash code.
+            return ((IsValidateInput.GetHashCode()*397) ^ (ScriptPath!=null? ScriptPath.GetHashCode():0)) * 397 ^ (RefreshedByParameters!=null? RefreshedByParameters.Distinct().Aggregate(0, (h, p) => h ^ (p!=null? p.GetHashCode():0)):0);
         }
     }
 }
