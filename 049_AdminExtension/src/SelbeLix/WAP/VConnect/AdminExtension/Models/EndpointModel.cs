@@ -73,11 +73,22 @@ namespace SelbeLix.WAP.VConnect.AdminExtension.Models
             // marks the model as registered.
             return new EndpointModel
             {
-                EndpointAddress = resourceProviderEndpoint.ForwardingAddress.AbsoluteUri,
+                EndpointAddress = TrimAdminSuffix(resourceProviderEndpoint.ForwardingAddress.AbsoluteUri),
                 Username = resourceProviderEndpoint.AuthenticationUsername,
                 Password = resourceProviderEndpoint.AuthenticationPassword,
                 IsResourceProviderRegistered = true
             };
+        }
+
+        private static string TrimAdminSuffix(string address)
+        {
+            var trimmed = address.TrimEnd('/');
+            if (trimmed.EndsWith("/admin", System.StringComparison.OrdinalIgnoreCase))
+            {
+                trimmed = trimmed.Substring(0, trimmed.Length - "/admin".Length).TrimEnd('/');
+            }
+
+            return trimmed;
         }
     }
 }
