@@ -185,6 +185,8 @@ namespace SelbeLix.Api.Controllers
                     {
                         if (virtualNet.Tags != null && virtualNet.Tags.TryGetValue("isStatic", out customNetVal) && customNetVal == "true")
                             continue;
+                        if (virtualNet.Subnets == null || virtualNet.Subnets.Count == 0)
+                            continue;
                         AzureNetworkInfo netWorkInfo = new AzureNetworkInfo()
                         {
                             Name = virtualNet.Name ,
