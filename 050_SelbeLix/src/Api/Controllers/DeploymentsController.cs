@@ -578,7 +578,11 @@ namespace SelbeLix.Api.Controllers
         {
             VConnectLicenseManager.CheckFeatureValidity(VConnectConstants.RequestManagementServiceFeature);
 
-            return GetAllUserPrompts(userId, fromDateTime);
+            IEnumerable<PromptInfoOut> prompts = GetAllUserPrompts(userId, fromDateTime);
+            if (prompts == null) return null;
+            if (startIndex.HasValue) prompts = prompts.Skip((int)startIndex.Value);
+            if (top.HasValue) prompts = prompts.Take(top.Value);
+            return prompts.ToList();
         }
         [HttpPost]
         [ActionName("UserPrompts")]

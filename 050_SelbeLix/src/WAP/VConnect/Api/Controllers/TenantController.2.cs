@@ -282,7 +282,10 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
             var userInfo = SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
 
-            return (GetAllUserPrompts(userInfo.UserId, fromDateTime)).ToList();
+            IEnumerable<PromptInfoOut> prompts = GetAllUserPrompts(userInfo.UserId, fromDateTime);
+            if (startIndex.HasValue) prompts = prompts.Skip((int)startIndex.Value);
+            if (top.HasValue) prompts = prompts.Take(top.Value);
+            return prompts.ToList();
         }
 
         [CallLog]
