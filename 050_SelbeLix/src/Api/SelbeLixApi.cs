@@ -194,7 +194,7 @@ namespace SelbeLix.Api
             username = authData[0];
             string password = authData[1];
 
-            if (!string.Equals(username2, username, StringComparison.OrdinalIgnoreCase))
+            if (!isAdminRequest && !string.Equals(username2, username, StringComparison.OrdinalIgnoreCase))
             {
                 var password3 = ConfigurationManager.AppSettings[$"Password.{username}"];
                 if (!string.IsNullOrEmpty(password3))
@@ -205,7 +205,7 @@ namespace SelbeLix.Api
             }
 
             ConfigSetting config = null;
-            if (string.IsNullOrEmpty(username2) || !string.Equals(username2, username, StringComparison.OrdinalIgnoreCase))
+            if (!isAdminRequest && (string.IsNullOrEmpty(username2) || !string.Equals(username2, username, StringComparison.OrdinalIgnoreCase)))
             {
                 config = ConfigSettingDataStore.Data.FindWithId(ConfigSettingDataStore.Data.Get(), username);
                 if (config != null && !string.IsNullOrEmpty(config.ApiSecret))
@@ -218,7 +218,7 @@ namespace SelbeLix.Api
             if (!string.Equals(username2, username, StringComparison.OrdinalIgnoreCase)
                             || !SecurityHelper.ValidateHash(password, password2))
             {
-                if (config == null || (config.DbConfigUpdatedTime.AddMinutes(5) < DateTime.UtcNow))
+                if (!isAdminRequest && (config == null || (config.DbConfigUpdatedTime.AddMinutes(5) < DateTime.UtcNow)))
                 {
                     var orgSetting = OrgApiSettingsManager.Get(username);
                     if (orgSetting != null)
