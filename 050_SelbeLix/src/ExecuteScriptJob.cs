@@ -153,9 +153,9 @@ internal sealed class ExecuteScriptJob : LongRunningJobBase
 
     private static string ScriptFileMaker(string modifiedScript)
     {
-        // The file name depends on the local time down to 100 ns; two calls in the same tick write
-        // to the same path and the later text wins.
-        var fileId = DateTime.Now.ToString("yyyyMMdd_HHmmss_FFFFFFF");
+        // The file name combines the local time down to 100 ns with a new GUID, so each call
+        // writes to its own path.
+        var fileId = DateTime.Now.ToString("yyyyMMdd_HHmmss_FFFFFFF") + "_" + Guid.NewGuid().ToString("N");
         var fileName = $"script_{fileId}.ps1";
         var filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UploadedProcess",
             TempFiles.TempUploadedProcessFilesFolder);
