@@ -277,6 +277,13 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             if (!IsAdmin && IsWorkFlowOperationEnabled(WorkFlowOperationsEnum.ExecuteQuickCommand.ToString()))
             {
 
+                using (var context = GetDataContext())
+                {
+                    var vmConfig = context.GetVMConfig(subscriptionId, input.VMConfigId);
+                    SubscriptionPermissionsHelper.CheckOperationPermission(context, subscriptionId, "execute quick command");
+                    CheckIfUserHasAccess(context, subscriptionId, vmConfig.ResourceGroupId);
+                }
+
                 // Zero quota values with only the VM config id are passed here because a quick
                 // command creates no new resources.
                 CheckFeatureLicenseAndSubscriptionQuota(subscriptionId, null, 0, 0, input.VMConfigId);
