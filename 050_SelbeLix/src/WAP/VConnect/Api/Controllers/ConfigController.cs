@@ -334,9 +334,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 }
 
                 // Blank passwords in the request mean "keep the stored one". The carry-over
-                // happens only when a vSphere machine name and user name were saved before, which
-                // is how the code tells a prior configuration apart from a first-time save.
-                if (existingAdditionalSettings != null && !string.IsNullOrEmpty(existingAdditionalSettings.VSpherePowerShellMachineName) && !string.IsNullOrEmpty(existingAdditionalSettings.VSpherePowerShellUserName))
+                // happens whenever additional settings were saved before.
+                if (existingAdditionalSettings != null)
                 {
                     var backupPassword = existingAdditionalSettings.BackupPassword;
                     var powerShellPassword = existingAdditionalSettings.VSpherePowerShellPassword;
@@ -364,9 +363,9 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         additionalSettings.VMMServerPassword = vmmServerPassword;
                     }
                 }
-                else if (additionalSettings.IsConfigureVSphereSettings)
+                if (additionalSettings.IsConfigureVSphereSettings && string.IsNullOrEmpty(additionalSettings.VSpherePowerShellPassword))
                 {
-                    // Throwing this exception means that the VSphere settings have not configured before
+                    // Throwing this exception means that no VSphere password was submitted or stored
                     // So the passwords must not be encrypted and hence if the more passwords are empty
                     // the error messages need to reflect empty password.
                     if (string.IsNullOrEmpty(additionalSettings.VSpherePowerShellMachineName))
