@@ -122,8 +122,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         .Trim();
                     string hardDiskInGB = vmSizeValues[2].ToLower().Replace(VConnectConstants.PatternToReplaceForMemoryMb, string.Empty)
                         .Trim();
-                    var hardDisk = ConvertMemoryBasedOnprovider(hardDiskInGB.TryParseInt(), currencyText);
-                    sizeString = string.Format(AzureConstants.CustomSizes, provider, currencySymbol, hardDisk, currencyText);
+                    var hardDisk = ConvertMemoryBasedOnprovider(hardDiskInGB.TryParseInt(), AzureConstants.Azure);
+                    sizeString = string.Format(AzureConstants.CustomSizes, provider, currencySymbol, hardDisk, AzureConstants.Azure);
                 }
                 else
                 {
