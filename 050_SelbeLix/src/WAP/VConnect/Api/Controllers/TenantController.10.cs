@@ -48,6 +48,11 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         SelbeLixOpError.Throw($"Trying to delete record that doesn't exist. Id {input.Id}");
                     }
 
+                    if (!string.Equals(entity.SubscriptionId, input.SubscriptionId, StringComparison.OrdinalIgnoreCase))
+                    {
+                        SelbeLixOpError.Throw($"Trying to delete record that doesn't exist. Id {input.Id}");
+                    }
+
                     if (data.ResourceGroupRoles.Any(bgr => bgr.Identity.Identity == entity.GroupName))
                     {
                         NotifyUserGroupCacheUpdate(entity);
