@@ -266,12 +266,14 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     DeploymentStatus.Failed
                 };
 
-                // Counts resource-group deployments with the same group name whose status is in
-                // the list above. A count of 2 means two such deployments exist.
+                // Counts resource-group deployments with the same group name in the group's
+                // subscription whose status is in the list above. A count of 2 means two such
+                // deployments exist.
                 return vContext.Deployments.Count(
                  x =>
                    (x.ResourceType == DeploymentInfo.ResourceType_ResourceGroup
-                     && x.ResourceName == resourceGroup.Name)
+                     && x.ResourceName == resourceGroup.Name
+                     && x.OwnerId == resourceGroup.SubscriptionId)
                       && deploymentStatuses.Contains((DeploymentStatus)x.Status)
                  );
 
