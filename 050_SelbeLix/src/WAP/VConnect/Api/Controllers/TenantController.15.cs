@@ -102,10 +102,10 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             }
             catch (Exception ex)
             {
-                // Every failure, including the duplicate-name and not-found cases, is caught and
-                // only written to the call log, so the caller never sees an exception from this
-                // method.
+                // Every failure, including the duplicate-name and not-found cases, is written to
+                // the call log and then passed on to the caller.
                 UpdateCallLogMessageStatus(string.Format(ResourceStringDecoder.GetString(690797049), ex.Message));
+                throw;
             }
         }
         public async System.Threading.Tasks.Task<List<DeploymentInfoOut>> GetDeploymentsAsync(string subscriptionId, GetDeploymentInput filter)
