@@ -49,10 +49,10 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     // in one response use the same governance mode.
                     bool isGovernanceV2 = VConnectLicenseManager.IsFeatureEnabled(VConnectLicenseManager.Features.IaasWhitelisting);
 
-                    // Superseded requests are excluded, and the filter also matches a single
-                    // request id, so at most the requested deployment comes back; an unknown id
-                    // gives an empty list, not null.
-                    var deploymentList = dataContext.DeploymentRequests.Where(t => t.SubscriptionId == input.SubscriptionId && (t.Status != DeploymentRequestStatus.Superseded && t.Id == input.DeploymentRequestId)).ToList();
+                    // Superseded requests are excluded unless they match the requested id, so all
+                    // other deployments of the subscription come back; no match gives an empty
+                    // list, not null.
+                    var deploymentList = dataContext.DeploymentRequests.Where(t => t.SubscriptionId == input.SubscriptionId && (t.Status != DeploymentRequestStatus.Superseded || t.Id == input.DeploymentRequestId)).ToList();
                     ConnectedUserInfo userInfo = SelbeLixApi.GetCurrentUserInfo(System.Web.HttpContext.Current);
                     // Default custom parameters are loaded once and shared by every request built
                     // in the loop, rather than queried per request.
