@@ -81,10 +81,9 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                             var loggedInUser = SelbeLixApi.GetCurrentUserInfo(System.Web.HttpContext.Current);
 
-                            // The copy's name always comes from the source name with " - Cloned"
-                            // appended; input.Name is not used on this path, and the JSON comes
-                            // from the input even when it is empty.
-                            ctx.AddResourceTemplate($"{templateDetail.Name} - Cloned", input.ResourceTemplateJson, ResourceTemplateType.UserDefined, loggedInUser.UserId, templateDetail.TemplateParametersJson, id, ResourceTemplateScopeType.Tenant);
+                            // The copy takes the requested name; the JSON comes from the input,
+                            // falling back to the stored JSON when the input is empty.
+                            ctx.AddResourceTemplate(input.Name, string.IsNullOrEmpty(input.ResourceTemplateJson) ? templateDetail.ResourceTemplateJson : input.ResourceTemplateJson, ResourceTemplateType.UserDefined, loggedInUser.UserId, templateDetail.TemplateParametersJson, id, ResourceTemplateScopeType.Tenant);
                             await ctx.SaveChangesAsync();
                         }
                         else
@@ -99,9 +98,10 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             }
             catch (Exception ex)
             {
-                // Every failure, including a missing or unsupported template, is caught here and
-                // only recorded in the call log; the task still completes normally.
+                // Every failure, including a missing or unsupported template, is recorded in the
+                // call log and then passed on to the caller.
                 UpdateCallLogMessageStatus(string.Format("Cloning the resource template failed: {0}", ex.Message));
+                throw;
             }
         }
         public async Task DeleteResourceTemplateAsync(string id, ResourceTemplateRef input)
