@@ -343,6 +343,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             catch (Exception e)
             {
                 UpdateCallLogMessageStatus($"UpdateRequestForm failed: {e.Message}");
+                throw;
             }
         }
 
