@@ -250,8 +250,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             catch (Exception ex)
             {
                 this.UpdateCallLogMessageStatus($"Error: {ex.Message}");
+                throw;
             }
-            return null;
         }
         #endregion
 
