@@ -100,7 +100,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         var direction = order?.Dir?.ToUpper() ?? "DESC";
                         var columnName = columnToSortString[column];
 
-                        forms = direction == "DESC" ? forms.OrderBy(columnName) : OrderRequestForms(forms, column);
+                        forms = direction == "DESC" ? OrderRequestForms(forms, column) : forms.OrderBy(columnName);
                     }
                     else
                     {
