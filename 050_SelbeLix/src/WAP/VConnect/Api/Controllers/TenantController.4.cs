@@ -236,8 +236,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             {
                 using (var context = this.GetDataContext())
                 {
-                    // Tenant retry is a provider setting; when it is off the thrown error is only
-                    // written to the call log and the request still ends normally.
+                    // Tenant retry is a provider setting; when it is off the thrown error is
+                    // written to the call log and the request ends with that error.
                     bool allowTenantToRetryDeployment = context.IsAllowTenantToRetryDeployment();
                     if (!allowTenantToRetryDeployment)
                     {
@@ -323,6 +323,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             catch (Exception ex)
             {
                 UpdateCallLogMessageStatus(string.Format("RetryDeployment: EXCEPTION - {0}", ex.Message));
+                throw;
             }
         }
 
