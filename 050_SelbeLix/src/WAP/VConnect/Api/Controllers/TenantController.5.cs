@@ -407,7 +407,11 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     {
                         DeploymentRequestData existingDeploymentRequest = dataContext.DeploymentRequests.FirstOrDefault(row => row.Id == deploymentRequestId
                                                                                                                             && row.SubscriptionId == subscriptionId);
-                        if (existingDeploymentRequest != null)
+                        var connectedUserInfo = SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
+                        if (existingDeploymentRequest != null
+                            && (PermissionManager.IsSubscriptionAdmin(dataContext, subscriptionId, connectedUserInfo.UserId)
+                                || existingDeploymentRequest.CreatedBy == connectedUserInfo.UserId
+                                || (PermissionManager.GetPermittedEntities(dataContext, connectedUserInfo)?.HasResourceGroupContributorAccess(existingDeploymentRequest.ResourceGroupId) ?? false)))
                         {
                             dataContext.DeploymentRequests.Remove(existingDeploymentRequest);
                             dataContext.SaveChanges();
