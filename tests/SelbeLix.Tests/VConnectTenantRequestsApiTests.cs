@@ -112,5 +112,18 @@ namespace SelbeLix.Tests
                 Assert.Contains("XL", repo.Deployments.Single(d => d.DeploymentId == deploymentId).InputParameters["CommandParams"]);
             }
         }
+
+        [Fact]
+        public void ApproveDeploymentRequest_OfAnUnknownRequest_AnswersTheError()
+        {
+            VConnectTestDatabase.Create(DbSetting);
+            using (UseDatabase(DbSetting, new ConnectedUserInfo("tenant@example.test", new List<string>())))
+            using (var client = Client())
+            {
+                var approved = client.PostAsJsonAsync("test/Tenant/ApproveDeploymentRequest?subscriptionId=sub-svc", 4711L).Result;
+                Assert.False(approved.IsSuccessStatusCode);
+                Assert.Contains("DeploymentRequest (4711) not found", approved.Content.ReadAsStringAsync().Result);
+            }
+        }
     }
 }

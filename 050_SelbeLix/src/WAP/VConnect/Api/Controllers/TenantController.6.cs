@@ -98,6 +98,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             catch (Exception ex)
             {
                 UpdateCallLogMessageStatus(string.Format(Properties.Resource.ApproveDeploymentError, ex.Message));
+                throw;
             }
         }
 
@@ -143,6 +144,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             {
 
                 UpdateCallLogMessageStatus(string.Format(Properties.Resource.DenyDeploymentError, ex.Message));
+                throw;
 
             }
         }
@@ -167,9 +169,17 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         throw new Exception("Deployment Request with same name exists");
                     }
 
-                    var deploymentReqData = vconnectContext.DeploymentRequests.FirstOrDefault(s => s.Id == deploymentRequestId);
+                    var deploymentReqData = vconnectContext.DeploymentRequests.FirstOrDefault(s => s.Id == deploymentRequestId && s.SubscriptionId == subscriptionId);
                     if (deploymentReqData != null)
                     {
+                        var connectedUser = SelbeLixApi.GetCurrentUserInfo(HttpContext.Current);
+                        var resourceGroupLocator = PermissionManager.GetPermittedEntities(vconnectContext, connectedUser);
+                        if (!(resourceGroupLocator.HasResourceGroupContributorAccess(deploymentReqData.ResourceGroupId)))
+                        {
+                            var err = "User does is not a contributor or owner.";
+                            UpdateCallLogMessageStatus(err);
+                            throw new ApplicationException(err);
+                        }
                         var resourceDefsFromInput = GetResourceTemplateManifestFromInput(input);
                         resourceDefsFromInput.BuildReferencedParameters();
                         var updateDeploymentTemplateJson = CustomJsonSerializer.SerializeJson(resourceDefsFromInput);
@@ -224,6 +234,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             catch (Exception ex)
             {
                 UpdateCallLogMessageStatus(string.Format(Properties.Resource.DenyDeploymentError, ex.Message));
+                throw;
 
             }
         }
@@ -337,7 +348,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 var httpRequest = HttpContext.Current.Request;
                 foreach (string file in httpRequest.Files)
                 {
-                    var fileData = await Request.Content.ReadAsStreamAsync();
+                    var fileData = httpRequest.Files[file].InputStream;
                     fileName = file.Split('_').LastOrDefault();
                     fileName = TrimDelimiterCharacters(fileName);
                     if (Path.GetFileNameWithoutExtension(fileName) == "")
