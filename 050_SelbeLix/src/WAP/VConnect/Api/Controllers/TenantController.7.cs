@@ -230,7 +230,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 				};
 
 				TableQuery<StoredTemplateDetailsTableEntity> query = new TableQuery<StoredTemplateDetailsTableEntity>().Where(filterString);
-				return tableClient.ExecuteQuery(query).Take(top).ToList().Where(x => templateNameContains == null || x.ResourceName.ToLower().Contains(templateNameContains.ToLower()));
+				return tableClient.ExecuteQuery(query).Where(x => templateNameContains == null || x.ResourceName.ToLower().Contains(templateNameContains.ToLower())).Take(top).ToList();
 			}
 		}
 
