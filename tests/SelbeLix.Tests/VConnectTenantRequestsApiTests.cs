@@ -67,7 +67,7 @@ namespace SelbeLix.Tests
         public void UpdateServiceRequest_StoresTheTenantsNewValuesOnTheRequestAndItsDeployment()
         {
             var factory = VConnectTestDatabase.Create(DbSetting);
-            long requestId, deploymentId;
+            long requestId, deploymentId, waitingId;
             int commandId, connectionId;
             using (var repo = (VConnectDataContext)factory.Create())
             {
@@ -95,6 +95,11 @@ namespace SelbeLix.Tests
                 repo.DeploymentRequests.Add(request);
                 repo.SaveChanges();
                 requestId = request.Id;
+                // A second request still awaiting approval: no deployment is made yet.
+                var waiting = new DeploymentRequestData { Name = "bucket-2", DeploymentTemplateJson = template.ToString(), SubscriptionId = "sub-svc", Type = RequestType.ServiceRequest, CreatedBy = "tenant@example.test", CreatedDateTime = DateTime.UtcNow };
+                repo.DeploymentRequests.Add(waiting);
+                repo.SaveChanges();
+                waitingId = waiting.Id;
                 commandId = command.CommandId;
                 connectionId = connection.ConnectionId;
             }
@@ -104,12 +109,16 @@ namespace SelbeLix.Tests
             {
                 var result = Read<CreateServiceRequestResult>(client.PostAsJsonAsync("test/Tenant/UpdateServiceRequest?subscriptionId=sub-svc", input).Result);
                 Assert.Equal(requestId, result.DeploymentRequestId);
+                input.ServiceRequestId = waitingId;
+                Assert.Equal(waitingId, Read<CreateServiceRequestResult>(client.PostAsJsonAsync("test/Tenant/UpdateServiceRequest?subscriptionId=sub-svc", input).Result).DeploymentRequestId);
             }
             using (var repo = (VConnectDataContext)factory.Create())
             {
                 var stored = JsonConvert.DeserializeObject<BaseConnectionOperationTemplate>(repo.DeploymentRequests.Single(r => r.Id == requestId).DeploymentTemplateJson);
                 Assert.Equal("XL", stored.CommandParams.Values.Single(v => v.Name == "Size").Value);
                 Assert.Contains("XL", repo.Deployments.Single(d => d.DeploymentId == deploymentId).InputParameters["CommandParams"]);
+                var waiting = JsonConvert.DeserializeObject<BaseConnectionOperationTemplate>(repo.DeploymentRequests.Single(r => r.Id == waitingId).DeploymentTemplateJson);
+                Assert.Equal("XL", waiting.CommandParams.Values.Single(v => v.Name == "Size").Value);
             }
         }
 

@@ -84,7 +84,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     var paramValues = VirtualMachineInfoMapper.GetFinalizedParamDefValues(new VMCustomCommandInput { CommandId = input.CommandId, ParamValues = input.ParamValues }, serviceResourceCommand.ParamDefJson, serviceResourceCommand.IsEncrypted);
                     if (connectionType == ConnectionTypeEnum.Custom)
                     {
-                        var platfromConnectionData = db.GetPlatformConnectionData(input.ConnectionId);
+                        var platfromConnectionData = db.GetPlatformConnectionData(serviceResourceCommand.ConnectionId);
                         var connectionInDetails = new CustomConnectionIn(platfromConnectionData);
 
                         //adding all the parms of connection to additional parms of createVM
@@ -116,7 +116,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         Provider = PersistenceConstants.RESOURCE_COMMAND_PROVIDER_NAME
                     };
                     templateItem.Params.AddOrUpdate(PersistenceConstants.SUBSCRIPTION_ID_PARAM_NAME, subscriptionId);
-                    templateItem.Params.AddOrUpdate(PersistenceConstants.CONNECTION_ID_PARAM_NAME, input.ConnectionId.ToString());
+                    templateItem.Params.AddOrUpdate(PersistenceConstants.CONNECTION_ID_PARAM_NAME, serviceResourceCommand.ConnectionId.ToString());
                     templateItem.Params.AddOrUpdate(PersistenceConstants.CONNECTION_TYPE_PARAM_NAME, connectionType.ToString());
                     templateItem.Params.AddOrUpdate(PersistenceConstants.COMMAND_ID_PARAM_NAME, serviceResourceCommand.CommandId.ToString());
                     templateItem.Params.AddOrUpdate(PersistenceConstants.COMMAND_SCRIPT_PATH_PARAM_NAME, serviceResourceCommand.ScriptPath);
@@ -130,7 +130,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
 
                     var baseTemplate =
-                        new BaseConnectionOperationTemplate(subscriptionId, cInfo?.UserId, input.ConnectionId,
+                        new BaseConnectionOperationTemplate(subscriptionId, cInfo?.UserId, serviceResourceCommand.ConnectionId,
                             connectionType.ToString(), input.Name, templateItems, paramValues, true, null,
                             rcFilePath);
 
@@ -225,7 +225,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                     var paramValues = VirtualMachineInfoMapper.GetFinalizedParamDefValues(new VMCustomCommandInput { CommandId = input.CommandId, ParamValues = new ParameterValues { Values = input.TenantParameters } }, resourceCommand.ParamDefJson, resourceCommand.IsEncrypted);
 
-                    var platfromConnectionData = db.GetPlatformConnectionData(input.ConnectionId);
+                    var platfromConnectionData = db.GetPlatformConnectionData(baseTemplate.PlatformConnectionId);
                     var connectionInDetails = new CustomConnectionIn(platfromConnectionData);
 
                     var lstParams = connectionInDetails.Parameters;
@@ -249,16 +249,19 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     deploymentRequest.DeploymentTemplateJson = JsonConvert.SerializeObject(baseTemplate).ToString();
 
                     var deployment = db.Deployments.FirstOrDefault(x => x.DeploymentId == deploymentRequest.DeploymentId);
-                    var inputParameters = deployment.InputParameters;
-                    foreach (var item in inputParameters.ToList())
+                    if (deployment != null)
                     {
-                        if (string.Equals(item.Key, PersistenceConstants.COMMAND_PARAM_VALS, StringComparison.OrdinalIgnoreCase))
+                        var inputParameters = deployment.InputParameters;
+                        foreach (var item in inputParameters.ToList())
                         {
-                            inputParameters[item.Key] = JsonConvert.SerializeObject(paramValues).ToString();
-                            break;
+                            if (string.Equals(item.Key, PersistenceConstants.COMMAND_PARAM_VALS, StringComparison.OrdinalIgnoreCase))
+                            {
+                                inputParameters[item.Key] = JsonConvert.SerializeObject(paramValues).ToString();
+                                break;
+                            }
                         }
+                        deployment.InputParameters = inputParameters;
                     }
-                    deployment.InputParameters = inputParameters;
 
                     db.SaveChanges();
                 }
