@@ -97,7 +97,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
 
         [HttpGet]
-        [CacheOutput(ServerTimeSpan = 300)]
+        [CacheOutput(ServerTimeSpan = 0)]
         public List<UserGroupInfo> GetUserGroups(string subscriptionId, string userId)
         {
             VConnectLicenseManager.CheckLicenseViolations(null);
