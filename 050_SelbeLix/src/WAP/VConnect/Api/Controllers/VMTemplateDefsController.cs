@@ -189,7 +189,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     oldTemplateDef.IsEnabled = template.IsEnabled;
                     oldTemplateDef.Name = template.Name;
                     oldTemplateDef.DisplayName = template.DisplayName;
-                    oldTemplateDef.Platform = ParsePlatformString(template.Platform);
+                    oldTemplateDef.Platform = template.Platform == null ? oldTemplateDef.Platform : ParsePlatformString(template.Platform);
                     oldTemplateDef.ConnectionId = template.ConnectionId;
                     oldTemplateDef.ConnectionType = template.ConnectionType.Value;
 
