@@ -67,10 +67,10 @@ namespace SelbeLix.WAP.VConnect.Api.Operations
 
             foreach (var ldi in linkedDeploymentInfo.LinkedDeploymentInfos)
             {
-                int pendingdeployments = linkedDeploymentInfo.LinkedDeploymentInfos.Count(c => c.Status == DeploymentStatus.New || c.Status == DeploymentStatus.DataCollecting || c.Status == DeploymentStatus.InProgress || c.Status == DeploymentStatus.DataCollected || c.Status == DeploymentStatus.Completed || c.Status == DeploymentStatus.InProgress_Accepted || c.Status == DeploymentStatus.Completed_Accepted);
+                int pendingdeployments = linkedDeploymentInfo.LinkedDeploymentInfos.Count(c => c.Status == DeploymentStatus.New || c.Status == DeploymentStatus.DataCollecting || c.Status == DeploymentStatus.InProgress || c.Status == DeploymentStatus.DataCollected || c.Status == DeploymentStatus.InProgress_Accepted || c.Status == DeploymentStatus.Completed_Accepted);
                 // Returns on the first entry in any of these statuses. Success is reported only
                 // when no entry has one.
-                if (ldi.Status == DeploymentStatus.New || ldi.Status == DeploymentStatus.DataCollecting || ldi.Status == DeploymentStatus.InProgress || ldi.Status == DeploymentStatus.DataCollected || ldi.Status == DeploymentStatus.Completed || ldi.Status == DeploymentStatus.InProgress_Accepted || ldi.Status == DeploymentStatus.Completed_Accepted)
+                if (ldi.Status == DeploymentStatus.New || ldi.Status == DeploymentStatus.DataCollecting || ldi.Status == DeploymentStatus.InProgress || ldi.Status == DeploymentStatus.DataCollected || ldi.Status == DeploymentStatus.InProgress_Accepted || ldi.Status == DeploymentStatus.Completed_Accepted)
                     return OperationResult.GetWaitForAsyc(String.Format("Waiting for {0} deployments for the Linkedoperations {1} to complete", pendingdeployments, linkedDeploymentInfo.LinkedDeploymentInfos), new JsonObject(linkedDeploymentInfo).ToString(), PercentComplete(linkedDeploymentInfo));
             }
 
