@@ -207,11 +207,10 @@ namespace SelbeLix.WAP.VConnect.ApiClient
         private async Task<List<UserPromptRequest>> GetRmsUserPromptRequests(string userId, DateTime? fromDateTime,
            long? startIndex, int? top, string userPromptsApi)
         {
-            // fromDateTime is formatted with the current thread culture's default DateTime format
-            // and is not URL-encoded. The text the server receives therefore depends on the
-            // caller's culture, and its spaces and slashes go out raw. A null value is sent as an
-            // empty parameter.
-            string queryString = string.Format("userId={0}&fromDateTime={1}&startIndex={2}&top={3}",
+            // fromDateTime is formatted with the invariant culture's default DateTime format, like
+            // the other calls, whatever the caller's culture. A null value is sent as an empty
+            // parameter.
+            string queryString = string.Format(System.Globalization.CultureInfo.InvariantCulture, "userId={0}&fromDateTime={1}&startIndex={2}&top={3}",
                 userId, fromDateTime, startIndex, top);
             Uri requestUri = CreateRequestUri(ApiUrlConstants.UrlRequestManagement + userPromptsApi, queryString);
             HttpResponseMessage response = await httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseContentRead);

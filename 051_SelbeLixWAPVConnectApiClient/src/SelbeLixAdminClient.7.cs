@@ -437,10 +437,9 @@ namespace SelbeLix.WAP.VConnect.ApiClient
             long? startIndex, int? top, string userPromptsApi)
         {
             // Any null argument interpolates as an empty value, so every parameter is always
-            // present in the query. Dates use the current thread culture here, not invariant
-            // culture.
+            // present in the query. Dates use invariant culture, like the other calls.
             var queryString =
-                $"userId={userId}&fromDateTime={fromDateTime}&startIndex={startIndex}&top={top}";
+                $"userId={userId}&fromDateTime={fromDateTime?.ToString(System.Globalization.CultureInfo.InvariantCulture)}&startIndex={startIndex}&top={top}";
             var requestUri = CreateRequestUri(ApiUrlConstants.UrlDeploymentsBase + userPromptsApi, queryString);
             var response = await httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseContentRead);
             EnsureSucessStatusCode(response);
