@@ -224,7 +224,7 @@ namespace SelbeLix.WAP.VConnect.ApiClient
         }
 
         public SelbeLixAdminClient(Uri baseEndpoint, string userName, string password, TimeSpan? timeout = null)
-            :this(baseEndpoint, userName, password, null, null)
+            :this(baseEndpoint, userName, password, null, timeout)
         {
         }
 
