@@ -6,6 +6,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts.Discovery;
 using Microsoft.WindowsAzure.Management.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Web;
 
 using System.Net.Http;
@@ -63,15 +64,14 @@ namespace SelbeLix.WAP.VConnect.ApiClient
 
             if (fromDateTime != null)
             {
-                // The date is inserted through string.Format, so its text follows the current
-                // culture's date format and is not URL-escaped here. For example, a culture may
-                // give "fromDateTime=01/02/2024 13:00:00", which contains spaces and slashes.
-                parameterString = string.Format("{0}&fromDateTime={1}", parameterString, fromDateTime);
+                // The date is written in the invariant culture, like the other calls, and is
+                // URL-escaped here, so it reads the same whatever the client culture.
+                parameterString = string.Format("{0}&fromDateTime={1}", parameterString, Uri.EscapeDataString(fromDateTime.Value.ToString(CultureInfo.InvariantCulture)));
             }
 
             if (toDateTime != null)
             {
-                parameterString = string.Format("{0}&toDateTime={1}", parameterString, toDateTime);
+                parameterString = string.Format("{0}&toDateTime={1}", parameterString, Uri.EscapeDataString(toDateTime.Value.ToString(CultureInfo.InvariantCulture)));
             }
 
             // Empty strings are treated the same as null, so a blank filter is left out of the
