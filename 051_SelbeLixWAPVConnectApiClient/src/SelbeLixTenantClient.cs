@@ -1037,10 +1037,9 @@ namespace SelbeLix.WAP.VConnect.ApiClient
         /// </summary>
         private async Task<List<PromptInfoOut>> GetUserPrompts(string subscriptionId, DateTime? fromDateTime, long? startIndex,int? top, string userPromptsApi)
         {
-            // string.Format is given no culture here, so fromDateTime is written in the current
-            // thread culture's date format. This differs from the request form queries, which use
-            // the invariant culture.
-            var queryString = string.Format("{0}={1}&{2}={3}&{4}={5}", "fromDateTime", fromDateTime, "startIndex", startIndex, "top", top);
+            // string.Format is given the invariant culture, so fromDateTime is written in the same
+            // date format as the request form queries, whatever the thread culture is.
+            var queryString = string.Format(CultureInfo.InvariantCulture, "{0}={1}&{2}={3}&{4}={5}", "fromDateTime", fromDateTime, "startIndex", startIndex, "top", top);
             var fullUri = CreateRequestUri(CreateUri(subscriptionId, userPromptsApi), queryString);
 
             HttpResponseMessage response = await httpClient.GetAsync(fullUri, HttpCompletionOption.ResponseContentRead);
