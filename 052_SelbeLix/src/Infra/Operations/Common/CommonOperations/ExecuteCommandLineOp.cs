@@ -93,13 +93,18 @@ namespace SelbeLix.Infra.Operations.Common.CommonOperations
                 // Returns right after start, so there is no exit-code check, timeout or output
                 // capture.
                 if (NotWaitForCompletion)
+                {
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
                     return
                         OperationResult.GetSuccess("Successfully started. " + opMeta);
+                }
                 // Both streams are read to the end before WaitForExit, so the timeout only counts
                 // the time left after the output closes. A process that keeps its streams open
                 // blocks here, however large the timeout.
+                var errorTask = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
-                string error = process.StandardError.ReadToEnd();
+                string error = errorTask.Result;
 
                 // 240 seconds gives 240000 milliseconds.
                 bool result = process.WaitForExit((int)TimeSpan.FromSeconds(timeout).TotalMilliseconds);
