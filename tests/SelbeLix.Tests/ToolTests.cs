@@ -351,7 +351,7 @@ namespace SelbeLix.Tests
 		public void GetCspAzureUsageData_WritesCsvOfTheSubscriptionsAzureUtilization()
 		{
 			var appId = Guid.NewGuid().ToString();
-			var ids = AgentUsageSourcesTests.CspSubscriptionWithUsage(appId, "cspusage.tool.test", DateTime.UtcNow.Date.AddDays(-1).AddHours(3));
+			var ids = AgentUsageSourcesTests.CspSubscriptionWithUsage(appId, "cspusage.tool.test", DateTime.UtcNow.Date.AddDays(-1));
 
 			var output = Run(new CspAzureUsageCommands(), "", "GetCspAzureUsageData", "/CustomerId:" + ids[0], "/AzureSubscriptionId:" + ids[1], "/AadAppId:" + appId,
 				"/AadUsername:tool@partner.tool.test", "/AadPassword:secret", "/ResourceUrl:https://api.partnercenter.microsoft.com", "/TenantAuthority:https://login.windows.net",
