@@ -1043,7 +1043,6 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
                 else 
                 {
                     var wapMembershipDbConnectoinStringKeyValuePairList = setting.Value.SplitX(';').Select(s => s.Trim()).ToList();
-                    var wapServerKeyValuePairList = new List<string>();
                     var wapServerKeyValuePairs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                     for(int i =0; i < wapMembershipDbConnectoinStringKeyValuePairList.Count();i++)
                     {
@@ -1052,7 +1051,6 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
                             // Only the text between the first and second '=' is kept, so a value
                             // that itself contains '=' is cut short.
                             var splitStringByEqual = wapMembershipDbConnectoinStringKeyValuePairList[i].Split('=');
-                            wapServerKeyValuePairList.Add(splitStringByEqual[1]);
                             wapServerKeyValuePairs[splitStringByEqual[0].Trim()] = splitStringByEqual[1];
                         }
                     }
