@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Migrations;
+using System.IO;
 using System.Linq;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
@@ -72,6 +73,46 @@ namespace SelbeLix.Tests
             {
                 // Dispatched items leave the queue the dispatcher reads.
                 Assert.Empty(new EmailDispatcherRepository(repo).GetItemsToDispatchFromEmailQueue());
+            }
+        }
+
+        // The folder migration of a vSphere connection's VMs, a page of 100 at a time, through its scriptlet (here one that
+        // moves every VM it is given): the VMs that got their folder leave the selection, so none is skipped.
+        [Fact]
+        public void MigrateVMsToFolders_MigratesEveryVMPastTheFirstPage()
+        {
+            var factory = VConnectTestDatabase.Create(new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_migrate", "selbelix", "selbelix"));
+            var script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scriptlets", "MigrateVMsToFolders.ps1");
+            File.WriteAllText(script, string.Join("\n", "$text = @'", "@(VMsToMigrate)", "'@",
+                "$json = $text.Substring($text.IndexOf(\"('\") + 2); $list = $json.Substring(0, $json.LastIndexOf(\"')\")).Replace(\"''\", \"'\") | ConvertFrom-Json",
+                "$vms = @(); $rps = @(); foreach ($d in $list.VMDetailsList) { foreach ($vm in $d.VMList) { $vms += $vm; $rps += $d.ResourcePoolName } }",
+                "[pscustomobject]@{ IsSuccess = $true; Message = 'moved'; MessageDetails = ''; Details = [pscustomobject]@{ PassedVMs = $vms; PassedVMsRP = $rps } }"));
+            try
+            {
+                using (var repo = (VConnectDataContext)factory.Create())
+                {
+                    var connection = new PlatformConnectionData { ConnectionName = "vc-mig", ConnectionType = ConnectionTypeEnum.VSphere, IsEnabledForProvisioning = true, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                    connection.SetCustomProperty("HostServerUrl", "https://127.0.0.1:18445/sdk");
+                    connection.SetCustomProperty("UserName", "administrator@vsphere.local");
+                    connection.SetCustomProperty("Password", "secret");
+                    repo.PlatformConnections.Add(connection);
+                    repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-mig", SubscriptionName = "Mig", ResourcePoolName = "rp-mig", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                    repo.SaveChanges();
+                    var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 1, MemoryMB = 1024, IsEnabled = true });
+                    for (var i = 0; i < 105; i++)
+                        repo.VMConfigDatas.Add(new VMConfigData { SubscriptionId = "sub-mig", VMName = "vm-" + i, ResourcePoolName = "rp-mig", ConnectionId = connection.ConnectionId, ConnectionType = ConnectionTypeEnum.VSphere, ComputeInstanceId = size.Id,
+                            CurrentState = ResourceConfigState.Error, DesiredState = ResourceConfigState.Created, CreateTime = DateTime.UtcNow, LastConfigUpdatedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow });
+                    repo.SaveChanges();
+                }
+
+                new MigrateVMsToFoldersScheduledTask(factory).DoProcess();
+
+                using (var repo = (VConnectDataContext)factory.Create())
+                    Assert.Equal(105, repo.VMConfigDatas.Count(v => v.FolderName == "rp-mig"));
+            }
+            finally
+            {
+                File.Delete(script);
             }
         }
 

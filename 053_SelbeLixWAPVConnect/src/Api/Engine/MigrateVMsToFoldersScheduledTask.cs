@@ -58,8 +58,8 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
                 //Get the vm that are in Partial Success states
 
                 int maxCount = 100;
-                // The offset advances by maxCount after every non-empty page. Example: with
-                // maxCount 100 the pages start at 0, 100 and 200.
+                // The offset advances by maxCount after every non-empty page, less the VMs that
+                // received a folder name and so dropped out of the selection.
                 int previousExecutionOffset = 0;
                 VMListToMigrate vmListToMigrate = null;
                 do
@@ -85,6 +85,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
                         repository.GetAdditionalSettings(),
                         null);
 
+                    int migratedCount = 0;
                     if (!result.IsSuccess)
                     {
                         string errorMessage = result.Message;
@@ -97,7 +98,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
                         {
                             if (details.PassedVMs.Count != 0)
                             {
-                                FlipStateOfVM(repository, details.PassedVMs, details.PassedVMsRP);
+                                migratedCount = FlipStateOfVM(repository, details.PassedVMs, details.PassedVMsRP);
                             }
 
                             for (int i = 0; i < details.FailedVMs.Count; i++)
@@ -110,8 +111,9 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
                     {
                         // On success only PassedVMs are recorded.
                         var migrateResult = result.GetResult<MigrateVMsToFoldersResult>().Details;
-                        FlipStateOfVM(repository, migrateResult.PassedVMs, migrateResult.PassedVMsRP);
+                        migratedCount = FlipStateOfVM(repository, migrateResult.PassedVMs, migrateResult.PassedVMsRP);
                     }
+                    previousExecutionOffset = previousExecutionOffset - migratedCount;
                     // Changes are saved once per page, so earlier pages stay committed even if a
                     // later page throws.
                     repository.SaveChanges();
@@ -187,10 +189,12 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
 
         /// <summary>
         /// VMNamesToFlip and ResourcePoolNames are parallel lists, so entry i of each describes the
-        /// same VM. The folder name recorded is the resource pool name.
+        /// same VM. The folder name recorded is the resource pool name. Returns how many VMs got
+        /// their first folder name.
         /// </summary>
-        private static void FlipStateOfVM(IVConnectRepository repository, List<string> VMNamesToFlip, List<string> ResourcePoolNames)
+        private static int FlipStateOfVM(IVConnectRepository repository, List<string> VMNamesToFlip, List<string> ResourcePoolNames)
         {
+            int migratedCount = 0;
             for (int i = 0; i < VMNamesToFlip.Count; i++)
             {
                 string resourcePoolName = ResourcePoolNames[i];
@@ -200,8 +204,16 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
                 var migratedDetails = vmConfigSet.FirstOrDefault(model => model.ResourcePoolName == resourcePoolName && model.VMName == vmName);
                 // Setting FolderName removes the VM from the selection filter on later queries,
                 // because only rows with an empty FolderName are picked.
-                migratedDetails.FolderName = resourcePoolName;
+                if (migratedDetails != null)
+                {
+                    if (string.IsNullOrEmpty(migratedDetails.FolderName) && !string.IsNullOrEmpty(resourcePoolName))
+                    {
+                        migratedCount++;
+                    }
+                    migratedDetails.FolderName = resourcePoolName;
+                }
             }
+            return migratedCount;
         }
 
         /// <summary>
@@ -218,7 +230,10 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
                 var vmConfigSet = repository.VMConfigDatas;
                 //Set the failure reason as the OperationMessage
                 var migratedDetails = vmConfigSet.FirstOrDefault(model => model.ResourcePoolName == resourcePoolName && model.VMName == vmName);
-                migratedDetails.LastOperationMessage = failedReason;
+                if (migratedDetails != null)
+                {
+                    migratedDetails.LastOperationMessage = failedReason;
+                }
             }
         }
     }
