@@ -34,15 +34,19 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
         public static void InvalidateVMConfigCache(string subscriptionId)
         {
             // Unknown subscriptions are ignored, so invalidating twice is harmless.
-            if (s_subscriptionIdVMConfigCache.ContainsKey(subscriptionId))
+            lock (s_SubscriptionIdVMConfigCacheSync)
             {
-                lock (s_subscriptionIdVMConfigCache[subscriptionId])
+                List<IVMConfigData> configs;
+                if (s_subscriptionIdVMConfigCache.TryGetValue(subscriptionId, out configs))
                 {
-                    // Removing the key drops the whole list; the next reader must rebuild it
-                    // rather than see a partial list.
-                    s_subscriptionIdVMConfigCache.Remove(subscriptionId);
+                    lock (configs)
+                    {
+                        // Removing the key drops the whole list; the next reader must rebuild it
+                        // rather than see a partial list.
+                        s_subscriptionIdVMConfigCache.Remove(subscriptionId);
+                    }
+                    s_cacheLastCheckedTime.Remove(subscriptionId);
                 }
-                s_cacheLastCheckedTime.Remove(subscriptionId);
             }
         }
 
@@ -53,15 +57,17 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
         /// <param name="vmConfigId"></param>
         public static void RemoveVMConfigFromCache(string subscriptionId, int vmConfigId)
         {
-            if (s_subscriptionIdVMConfigCache.ContainsKey(subscriptionId))
+            List<IVMConfigData> configs;
+            lock (s_SubscriptionIdVMConfigCacheSync)
             {
-                lock (s_subscriptionIdVMConfigCache[subscriptionId])
-                {
-                    // If no config has this id, FirstOrDefault yields null and the Remove below
-                    // changes nothing.
-                    var vmConfig = s_subscriptionIdVMConfigCache[subscriptionId].FirstOrDefault(x => x.Id == vmConfigId);
-                    s_subscriptionIdVMConfigCache[subscriptionId].Remove(vmConfig);
-                }
+                if (!s_subscriptionIdVMConfigCache.TryGetValue(subscriptionId, out configs)) return;
+            }
+            lock (configs)
+            {
+                // If no config has this id, FirstOrDefault yields null and the Remove below
+                // changes nothing.
+                var vmConfig = configs.FirstOrDefault(x => x.Id == vmConfigId);
+                configs.Remove(vmConfig);
             }
         }
 
@@ -73,19 +79,21 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
         {
             // Only subscriptions already cached are updated; an uncached subscription gets no new
             // list here.
-            if (s_subscriptionIdVMConfigCache.ContainsKey(vmConfig.SubscriptionId))
+            List<IVMConfigData> configs;
+            lock (s_SubscriptionIdVMConfigCacheSync)
             {
-                lock (s_subscriptionIdVMConfigCache[vmConfig.SubscriptionId])
+                if (!s_subscriptionIdVMConfigCache.TryGetValue(vmConfig.SubscriptionId, out configs)) return;
+            }
+            lock (configs)
+            {
+                var existingVMConfig = configs.FirstOrDefault(x => x.Id == vmConfig.Id);
+                // The old entry is always removed first so a config appears at most once per
+                // subscription.
+                configs.Remove(existingVMConfig);
+                // A config marked Removed is dropped from the cache and not re-added.
+                if (vmConfig.CurrentState != ResourceConfigState.Removed)
                 {
-                    var existingVMConfig = s_subscriptionIdVMConfigCache[vmConfig.SubscriptionId].FirstOrDefault(x => x.Id == vmConfig.Id);
-                    // The old entry is always removed first so a config appears at most once per
-                    // subscription.
-                    s_subscriptionIdVMConfigCache[vmConfig.SubscriptionId].Remove(existingVMConfig);
-                    // A config marked Removed is dropped from the cache and not re-added.
-                    if (vmConfig.CurrentState != ResourceConfigState.Removed)
-                    {
-                        s_subscriptionIdVMConfigCache[vmConfig.SubscriptionId].Add(vmConfig);
-                    }
+                    configs.Add(vmConfig);
                 }
             }
         }
