@@ -119,10 +119,10 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
                     int vmConfigId = vm.VMConfigId;
                     Hashtable cpHashTable = vm.CustomProperties;
                     Dictionary<string, string> cpDictionary = new Dictionary<string, string>();
-                    // Values are stored as strings; a null value in the hashtable throws here.
+                    // Values are stored as strings; a null value in the hashtable is stored as an empty string.
                     foreach (string key in cpHashTable.Keys)
                     {
-                        cpDictionary.Add(key, cpHashTable[key].ToString());
+                        cpDictionary.Add(key, Convert.ToString(cpHashTable[key]));
                     }
 
                     lock (dictionarySync)
