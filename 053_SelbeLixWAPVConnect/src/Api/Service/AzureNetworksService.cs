@@ -175,11 +175,16 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
                 return networks;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure while listing returns the networks gathered so far, possibly none,
-                // rather than throwing.
-                return networks;
+                // A resource group not made yet holds no networks. Any other failure while listing
+                // is reported to the caller, with the Azure message unwrapped from the AggregateException.
+                var cloudException = (ex.InnerException ?? ex) as CloudException;
+                if (cloudException != null && cloudException.Error != null && cloudException.Error.Code == "ResourceGroupNotFound")
+                {
+                    return networks;
+                }
+                throw new SelbeLixOpError((ex.InnerException ?? ex).Message);
             }
         }
 
