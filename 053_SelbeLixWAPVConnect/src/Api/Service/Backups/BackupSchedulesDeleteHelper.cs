@@ -106,11 +106,20 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
                             // the schedule delete.
                             if (subClintIds.Count == 1)
                                 LastSubClient = true;
-                            CommvaultDeleteScheduleResponse deleteScheduleResponse = DeleteBackupSchedule(commvaultClient, sechduleName, LastSubClient);
+                            CommvaultDeleteScheduleResponse deleteScheduleResponse;
+                            try
+                            {
+                                deleteScheduleResponse = DeleteBackupSchedule(commvaultClient, sechduleName, LastSubClient);
+                            }
+                            catch (Exception ex)
+                            {
+                                CreateBackupJobBase.UpdateCallLogData(vconnectRepository, errors, true, ex.Message);
+                                throw;
+                            }
 
-                            // DeleteBackupSchedule already throws on a non-zero ErrorCode, so this
-                            // check is reached only with ErrorCode 0; as written, the call-log
-                            // failure update here is never made.
+                            // DeleteBackupSchedule already throws on a non-zero ErrorCode, and the
+                            // catch above records that failure in the call log, so this check is
+                            // reached only with ErrorCode 0.
                             if (deleteScheduleResponse.ErrorCode != 0)
                             {
                                 CreateBackupJobBase.UpdateCallLogData(vconnectRepository, errors, true, deleteScheduleResponse.ErrorMessage);
