@@ -190,8 +190,16 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
                 // Activity state code sent to the appliance: "2" when enabling, "1" when
                 // disabling.
                 CommonProperties commonProp = new CommonProperties(isEnabled ? "2" : "1");
-                // Runs even when the read above returned errors; the update still needs the entity
-                // taken from the first sub-client property.
+                if (subClientResponse.SubClientProperties == null || !subClientResponse.SubClientProperties.Any())
+                {
+                    if (!subClientIdListFailed.Contains(subClientId))
+                        subClientIdListFailed.Add(subClientId);
+                    isThrowException = true;
+                    continue;
+                }
+
+                // Runs even when the read above returned errors, as long as properties came back;
+                // the update still needs the entity taken from the first sub-client property.
                 SubClientEntity subClientEntity = new SubClientEntity(subClientResponse.SubClientProperties[0].SubClientEntity);
 
                 AppUpdateSubClientRequest appRequest = new AppUpdateSubClientRequest(new UpdateSubClientProperties(commonProp, subClientEntity));
