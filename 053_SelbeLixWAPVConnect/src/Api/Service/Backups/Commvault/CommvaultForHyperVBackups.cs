@@ -162,7 +162,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
         }
 
         /// <summary>
-        /// Sends one subclient update with every child in ChildList, using operation type "ADD". It
+        /// Sends one subclient update with every child in ChildList, using operation type "OVERWRITE". It
         /// throws if the first response entry reports a nonzero error code.
         /// </summary>
         private static void UpdateCvSubClientArgs(CommvaultClient commvaultClient, KeyValuePair<string, SubClientPropertiesInfo> subClientProperties)
@@ -196,7 +196,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             };
             var subClientProperty = new XmlRequests.SubSubClientProperties
             {
-                SubVmContentOperationType = @"ADD",
+                SubVmContentOperationType = @"OVERWRITE",
                 SubVmContent = new XmlRequests.SubVmContent
                 {
                     SubChildren = listChildren

@@ -17,8 +17,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
     class CommvaultForVMwareBackups
     {
         /// <summary>
-        /// Updates a VMware backup schedule by adding the selected VMs to the first subclient of
-        /// the schedule and then saving it. Only subClientIds[0] is read and updated. The call
+        /// Updates a VMware backup schedule by making the selected VMs the content of the first
+        /// subclient of the schedule and then saving it. Only subClientIds[0] is read and updated. The call
         /// throws if the schedule has no subclients.
         /// </summary>
         public void UpdateScheduleForCommvault(IVConnectRepositoryFactory repositoryFactory, IConnectionData connectionData, string subscriptionId, int maxRVToolsAgeAllowedMillis, ConnectionTypeEnum connectionType, UpdateBackupScheduleIn updateSchedule, string callingProvider, IVConnectRepository vConnectRepository)
@@ -64,7 +64,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
                 },
                 SubSubClientProperties = new SubSubClientProperties
                 {
-                    SubVmContentOperationType = @"ADD",
+                    SubVmContentOperationType = @"OVERWRITE",
                     SubVmContent = new SubVmContent
                     {
                         SubChildren = childList
