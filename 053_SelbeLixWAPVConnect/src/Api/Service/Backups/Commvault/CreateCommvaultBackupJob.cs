@@ -35,7 +35,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
 {
     public class CreateCommvaultBackupJob : CreateBackupJobBase
     {
-        static string backupVmHostServerUrl;
+        string backupVmHostServerUrl;
         private readonly CommvaultConnection _commvaultConnection;
         private readonly BackupJobDetailsMapper _backupJobMapper;
         /// <summary>
@@ -244,17 +244,16 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             return createSubClientResponse;
         }
 
-        public async void CreateBackupSetIfNotExists(CommvaultClient commvaultClient, string backupSetName, string clientName, string platform)
+        public void CreateBackupSetIfNotExists(CommvaultClient commvaultClient, string backupSetName, string clientName, string platform)
         {
             var requestBackupSet = new AppCreateBackupset(new RequestAssociation(new RequestEntity(applicationId: "3",
                    backupsetName: backupSetName, clientName: clientName, platform: platform)));
 
-            // The existence check runs synchronously before the creation call. The method is async
-            // void, so callers are not awaiting it: the create request may still be in flight when
-            // the subclient is created.
+            // The existence check runs synchronously before the creation call. The creation call is
+            // waited on, so the backup set exists before the subclient is created.
             if (this.IsBackupSetAlreadyExist(commvaultClient, clientName, backupSetName)) return;
             {
-                await commvaultClient.CreateBackupsetAsync(requestBackupSet);
+                commvaultClient.CreateBackupsetAsync(requestBackupSet).GetAwaiter().GetResult();
             }
         }
 
@@ -292,8 +291,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             VSphereConnectionData connectionData = null;
             connectionData = new VSphereConnectionData(vSphereConnection);
 
-            // This is stored in a static field, so it is shared by all instances and overwritten
-            // by each VMware job.
+            // This is stored in an instance field, so each job keeps its own host server name.
             backupVmHostServerUrl = new BackupRestorePointHostInfo(connectionData.HostServerUrl, connectionData.UserName).ServerName;
 
             var commvaultClient = new CommvaultClient(_commvaultConnection.WebConsoleUrl, _commvaultConnection.UserName, _commvaultConnection.Password);
@@ -382,10 +380,11 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
         public bool IsBackupSetAlreadyExist(CommvaultClient commvaultClient, string hostName, string backupSetName)
         {
             // This waits synchronously on the async calls. FirstOrDefault returns null when no
-            // pseudo client has this exact, case-sensitive name, and the next line then
-            // dereferences that result.
+            // pseudo client has this exact, case-sensitive name, and then no backup set exists.
             var vsClientsList = commvaultClient.GetPseudoClientsAsync().Result.VSPseudoClientsList
                             .FirstOrDefault(p => p.Client.ClientName == hostName);
+
+            if (vsClientsList == null) return false;
 
             var backupsetResponse = commvaultClient.ListBackupsetAsync(vsClientsList.Client.ClientId.ToString()).Result;
 
