@@ -124,6 +124,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
         /// </summary>
         public static async void RemoveVmFromCommvaultBackup(CommvaultClient commvaultClient, string subscriptionId, string vmName, string hostName)
         {
+            try
+            {
             var resp = await commvaultClient.GetCommvaultClientsAsync();
 
 
@@ -185,7 +187,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
                                         // code of "0".
                                         if (updateResponse.ErrorCode != "0")
                                         {
-                                            LogError(vmName, updateResponse.ErrorMesage);
+                                            throw new SelbeLixOpError(updateResponse.ErrorMesage);
                                         }
 
 
@@ -198,7 +200,11 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
                         }
                     }
                 }
-
+            }
+            catch (Exception ex)
+            {
+                EventLogLogger.LogError($"Unable to remove {vmName} from Selbelix backups: {ex.Message}");
+            }
         }
 
         /// <summary>
