@@ -237,7 +237,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         private void MarkIpAddressesReserved(List<string> ipAddressesToBeReserved, IpAddressRangeData ipAddressRange, IVConnectRepository context)
         {
             var linkedIpAllocations = ipAddressRange.IpAddressAllocations.ToList();
-            var reservedIpAllocations = linkedIpAllocations.Where(x => x.IsAllocated && x.IsReserved).ToList();
+            var reservedIpAllocations = linkedIpAllocations.Where(x => x.IsReserved).ToList();
             var processedIps = new List<string>();
             var allocatedAndReservedIps = reservedIpAllocations.Select(x => x.IpAddress).ToList();
             var reservedIpsToBeReleased = allocatedAndReservedIps.Except(ipAddressesToBeReserved).ToList();
