@@ -44,17 +44,20 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
         public LongRunningJobInfo CreateNewJob(string subscriptionId)
         {
-            // Cleanup runs here and on completion, never on a timer, so finished jobs stay in
-            // memory until a later job is created or completed.
-            CleanupOldOperations(); // remove some old ones
-            // A fresh Guid makes each key unique, so Add never meets a duplicate. Example:
-            // "subs-42-job-<guid>".
-            string key = "subs-" +subscriptionId+ "-job-"+Guid.NewGuid() ;
+            lock (this._currentOperations)
+            {
+                // Cleanup runs here and on completion, never on a timer, so finished jobs stay in
+                // memory until a later job is created or completed.
+                CleanupOldOperations(); // remove some old ones
+                // A fresh Guid makes each key unique, so Add never meets a duplicate. Example:
+                // "subs-42-job-<guid>".
+                string key = "subs-" +subscriptionId+ "-job-"+Guid.NewGuid() ;
 
-            this._currentOperations.Add(key, new LongRunningJobStatus()
-                                                {IsComplete = false, ProgressPercentage = 0} );
+                this._currentOperations.Add(key, new LongRunningJobStatus()
+                                                    {IsComplete = false, ProgressPercentage = 0} );
 
-            return new LongRunningJobInfo() { JobId = key};
+                return new LongRunningJobInfo() { JobId = key};
+            }
         }
 
         /// <summary>
@@ -63,54 +66,66 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         /// </summary>
         public LongRunningJobStatus GetJobStatus(string jobId)
         {
-            if (!this._currentOperations.ContainsKey(jobId))
-                throw new ArgumentException("Job Id not found: " + jobId);
+            lock (this._currentOperations)
+            {
+                if (!this._currentOperations.ContainsKey(jobId))
+                    throw new ArgumentException("Job Id not found: " + jobId);
 
-            return this._currentOperations[jobId];
+                return this._currentOperations[jobId];
+            }
         }
 
         public void UpdateProgress(string jobId, int percent, object data = null)
         {
-            if (!this._currentOperations.ContainsKey(jobId))
-                throw new ApplicationException("Job Id not found: " + jobId);
+            lock (this._currentOperations)
+            {
+                if (!this._currentOperations.ContainsKey(jobId))
+                    throw new ApplicationException("Job Id not found: " + jobId);
 
-            // Values over 100 are clamped to 100. Negative values pass through unchanged.
-            this._currentOperations[jobId].ProgressPercentage = (percent < 100) ? percent : 100;
-            // Null data leaves the previously stored DataJson in place.
-            UpdateData(this._currentOperations[jobId], data);
+                // Values over 100 are clamped to 100. Negative values pass through unchanged.
+                this._currentOperations[jobId].ProgressPercentage = (percent < 100) ? percent : 100;
+                // Null data leaves the previously stored DataJson in place.
+                UpdateData(this._currentOperations[jobId], data);
+            }
         }
 
         public void JobSucceeded(string jobId, string message, object data = null)
         {
-            if (!this._currentOperations.ContainsKey(jobId))
-                throw new ApplicationException("Job Id not found: " + jobId);
-
-            UpdateData(this._currentOperations[jobId], data);
-            // Completion is stamped before Result is set, so the entry already counts toward the
-            // 15-minute cleanup window.
-            SetOperationCompleted(jobId);
-            this._currentOperations[jobId].ProgressPercentage = 100;
-
-            // Result is "OK" when there is no message and "OKMessage" when one is stored in
-            // SuccessMessage.
-            if (string.IsNullOrEmpty(message))
-                this._currentOperations[jobId].Result = "OK";
-            else
+            lock (this._currentOperations)
             {
-                this._currentOperations[jobId].Result = "OKMessage";
-                this._currentOperations[jobId].SuccessMessage = message;
+                if (!this._currentOperations.ContainsKey(jobId))
+                    throw new ApplicationException("Job Id not found: " + jobId);
+
+                UpdateData(this._currentOperations[jobId], data);
+                // Completion is stamped before Result is set, so the entry already counts toward the
+                // 15-minute cleanup window.
+                SetOperationCompleted(jobId);
+                this._currentOperations[jobId].ProgressPercentage = 100;
+
+                // Result is "OK" when there is no message and "OKMessage" when one is stored in
+                // SuccessMessage.
+                if (string.IsNullOrEmpty(message))
+                    this._currentOperations[jobId].Result = "OK";
+                else
+                {
+                    this._currentOperations[jobId].Result = "OKMessage";
+                    this._currentOperations[jobId].SuccessMessage = message;
+                }
             }
         }
 
         public void JobFailed(string jobId, string message, object data = null)
         {
-            if (!this._currentOperations.ContainsKey(jobId))
-                throw new ApplicationException("Job Id not found: " + jobId);
+            lock (this._currentOperations)
+            {
+                if (!this._currentOperations.ContainsKey(jobId))
+                    throw new ApplicationException("Job Id not found: " + jobId);
 
-            UpdateData(this._currentOperations[jobId], data);
-            SetOperationCompleted(jobId);
-            this._currentOperations[jobId].Result = "Failed";
-            this._currentOperations[jobId].ErrorMessage = message;
+                UpdateData(this._currentOperations[jobId], data);
+                SetOperationCompleted(jobId);
+                this._currentOperations[jobId].Result = "Failed";
+                this._currentOperations[jobId].ErrorMessage = message;
+            }
             EventLogLogger.LogError(message);
         }
 
