@@ -152,11 +152,10 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
 
         public static Job GetLastJob(CommvaultClient commvaultClient, CommvaultSubClientProperties subClientProp)
         {
-            // The query covers the last five years up to a fixed end date, so jobs after that date
-            // are not included. Task.Run keeps the .Result wait off the caller's synchronization
-            // context.
+            // The query covers the last five years up to and including the current day. Task.Run
+            // keeps the .Result wait off the caller's synchronization context.
             string startDate = DateTime.UtcNow.AddYears(-5).ToString("dd-M-yyyy");
-            const string endDate = "01-1-2020";
+            string endDate = DateTime.UtcNow.AddDays(1).ToString("dd-M-yyyy");
             string userState = subClientProp.OwnerUserState;
             string subClientId = subClientProp.SubClientEntity.SubClientId.ToString();
             
