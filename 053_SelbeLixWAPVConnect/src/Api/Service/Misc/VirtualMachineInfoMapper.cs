@@ -124,7 +124,10 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
                         var backupVCCon = context.PlatformConnections.FirstOrDefault(
                         t => (int)t.ConnectionType == 600
                         && t.CreatedByUser == "System Configured");
-                        backupConnections.Add(backupVCCon.ConnectionId);
+                        if (backupVCCon != null)
+                        {
+                            backupConnections.Add(backupVCCon.ConnectionId);
+                        }
                     }
                 }
                 else
