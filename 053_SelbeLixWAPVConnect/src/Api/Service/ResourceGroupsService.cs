@@ -389,10 +389,14 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 UserIdentity userIdentity = context.GetUserIdentity(input.UserIdentity, input.IdentityType);
                 UserIdentityResourceGroupRole userIdentityResourceGroupRoleData = context.GetResourceGroupRole(input.ResourceGroupId, userIdentity, input.RoleName);
 
-                OnResourceGroupRoleUpdated(context, input.UserIdentity, input.IdentityType, userIdentityResourceGroupRoleData.ResourceGroup.SubscriptionId);
+                string subscriptionId = userIdentityResourceGroupRoleData.ResourceGroup.SubscriptionId;
 
                 context.ResourceGroupRoles.Remove(userIdentityResourceGroupRoleData);
                 context.SaveChanges();
+
+                // The removed role is no longer among the identity's roles, so its holder is evicted here.
+                TenantUserPermissionsCacheManager.OnUpdateResourceGroup(new List<UserIdentityResourceGroupRoleInfo> { new UserIdentityResourceGroupRoleInfo { Identity = input.UserIdentity, IdentityType = input.IdentityType } });
+                OnResourceGroupRoleUpdated(context, input.UserIdentity, input.IdentityType, subscriptionId);
             }
         }
 
