@@ -136,12 +136,15 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                                 allowedValues.Add(i.ToString());
                             }
 
-                            rType.Add(diskName, new ResourceTemplateParameterDef
+                            if (rType.ContainsKey(diskName) == false)
                             {
-                                Type = StringConstants.StringTyoe,
-                                AllowedValues = allowedValues,
-                                IsConfigurable = true
-                            });
+                                rType.Add(diskName, new ResourceTemplateParameterDef
+                                {
+                                    Type = StringConstants.StringTyoe,
+                                    AllowedValues = allowedValues,
+                                    IsConfigurable = true
+                                });
+                            }
 
                             // The VM template id is stored as a setting so the role can be
                             // resolved when the template is used.
