@@ -85,6 +85,11 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             var connection = new SpfVmCloudConnection(context.GetPlatformConnection(connectionId));
 
             var networks = GetSpfClient(connection).GetNetworks(connection.StampId(), Guid.Parse(subscriptionId), networkName);
+
+            if (networks == null)
+            {
+                return new List<SpfVirtualNetworkOut>();
+            }
             var netList = new List<SpfVirtualNetworkOut>();
             foreach (var net in networks)
             {
