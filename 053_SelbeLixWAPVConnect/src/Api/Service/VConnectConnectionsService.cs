@@ -1129,7 +1129,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 			// is the same whether or not any tenant was inspected.
 			if (String.IsNullOrEmpty(connectionErrors))
 			{
-				return "Networks need to be created.";
+				return String.Empty;
 			}
 			return String.Format("{0}{0}Some subscriptions are using INVALID selected network. Please provision them manually{0}{1}", Environment.NewLine, connectionErrors);
 		}
