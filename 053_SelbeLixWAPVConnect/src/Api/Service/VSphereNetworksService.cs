@@ -126,14 +126,17 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                     throw new SelbeLixOpError(errorMessage);
                 }
                 var networks = result.GetResult<List<VCenterVirtualNetworkOut>>();
-                if (networks == null || networks.Count == 0)
+                // Several networks can share the suffix, so only a name equal to networkName, or
+                // ending in "__" or "/" (the path CheckAndGetVConnectNetworkName gives) followed
+                // by networkName, is taken.
+                var network = networks == null ? null : networks.FirstOrDefault(n => n != null && n.NetworkName != null &&
+                    (string.Equals(n.NetworkName, networkName, StringComparison.OrdinalIgnoreCase) ||
+                     n.NetworkName.EndsWith("__" + networkName, StringComparison.OrdinalIgnoreCase) ||
+                     n.NetworkName.EndsWith("/" + networkName, StringComparison.OrdinalIgnoreCase)));
+                if (network == null)
                 {
                     throw new SelbeLixOpError(string.Format("Network '{0}' associated with virtual switch was not found.", networkName));
                 }
-
-                // Several networks can share the suffix, and the first one returned wins. The list
-                // is non-empty here, so network is never null.
-                var network = networks.FirstOrDefault();
                 network.ConnectionId = connectionId;
                 network.ConnectionType = ConnectionTypeEnum.VSphere;
                 network.NetworkName = networkName;
