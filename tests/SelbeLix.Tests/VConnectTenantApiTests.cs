@@ -103,6 +103,38 @@ namespace SelbeLix.Tests
             }
         }
 
+        // A VM without a duplicate stays; of two with one name, the one vCenter's sync did not find goes.
+        [Fact]
+        public void RemoveDuplicateVcenterVms_KeepsAVMWithoutADuplicate()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            var loneId = SeedVm(factory, "sub-dup", "app03");
+            int staleId, foundId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var lone = repo.VMConfigDatas.Single(v => v.Id == loneId);
+                VMConfigData Copy(string uniqueId) => repo.VMConfigDatas.Add(new VMConfigData { SubscriptionId = "sub-dup", VMName = "app04", UniqueId = uniqueId, ConnectionId = lone.ConnectionId, ConnectionType = lone.ConnectionType, ComputeInstanceId = lone.ComputeInstanceId,
+                    CurrentState = ResourceConfigState.Created, DesiredState = ResourceConfigState.Created, OperationStatus = ResourceConfigOperationStatus.Succeeded, CreateTime = DateTime.UtcNow, LastConfigUpdatedTime = DateTime.UtcNow, LastOperationTime = DateTime.UtcNow });
+                var stale = Copy(null);
+                var found = Copy("vm-104");
+                repo.SaveChanges();
+                staleId = stale.Id;
+                foundId = found.Id;
+            }
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var response = client.DeleteAsync("test/Tenant/RemoveDuplicateVcenterVmsForSubscription?subscriptionId=sub-dup").Result;
+                Assert.True(response.IsSuccessStatusCode, response.Content?.ReadAsStringAsync().Result);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                Assert.Equal(ResourceConfigState.Created, repo.VMConfigDatas.Single(v => v.Id == loneId).CurrentState);
+                Assert.Equal(ResourceConfigState.Deleted, repo.VMConfigDatas.Single(v => v.Id == staleId).CurrentState);
+                Assert.Equal(ResourceConfigState.Created, repo.VMConfigDatas.Single(v => v.Id == foundId).CurrentState);
+            }
+        }
+
         [Fact]
         public void VMDeploymentRequest_IsRefusedWithoutALicence_AndNothingIsQueued()
         {

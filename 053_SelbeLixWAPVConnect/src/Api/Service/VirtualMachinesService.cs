@@ -304,7 +304,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             foreach(var vm in devicesInDB)
             {
                 // Stored and reported devices match on DeviceName plus DeviceType.
-                if (!listFromPS.Any(d => d.DeviceName == vm.DeviceName && d.DeviceType == vm.DeviceType))
+                if (listFromPS != null && !listFromPS.Any(d => d.DeviceName == vm.DeviceName && d.DeviceType == vm.DeviceType))
                 {
                     context.RemoveVMRuntimeDevices(vm);
                 }
@@ -334,7 +334,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             {
                 // Matching is on Name against DeviceName and Type against DeviceType. A stored
                 // device without a match is removed.
-                if (!listFromPS.Any(deviceFromPs => deviceFromPs.Name == storedDevice.DeviceName && deviceFromPs.Type == storedDevice.DeviceType))
+                if (listFromPS != null && !listFromPS.Any(deviceFromPs => deviceFromPs.Name == storedDevice.DeviceName && deviceFromPs.Type == storedDevice.DeviceType))
                 {
                     context.RemoveVMRuntimeDevices(storedDevice);
                 }
@@ -1025,6 +1025,10 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         public string GetVMConsoleConnectUrl(IVConnectRepository context, string subscriptionId, GuacamoleProperties properties, string currentUsername)
         {
             var vmConfig = context.GetVMRuntimeData(properties.VMConfigId);
+            if (!IsAdmin && vmConfig.VMConfig.SubscriptionId != subscriptionId)
+            {
+                throw new UnauthorizedAccessException();
+            }
             var appSettings = context.GetAppSettings(AppSettingKeys.GuacamoleSettings).ToList();
 
             string guacamoleSecretKey = GetAppSettingValue(appSettings, GuacamoleSettingsKeys.GuacamoleSecretKey);
@@ -1730,11 +1734,11 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                         var vmToUpdate = vmConfigs.ElementAt(i);
                         try
                         {
-                            // Picks the first entry with the same name and a null UniqueId, which
-                            // may be vmToUpdate itself. Entries that carry a UniqueId are never
-                            // marked here.
+                            // Picks the first other entry with the same name and a null UniqueId.
+                            // Entries that carry a UniqueId are never marked here.
                             VMConfigData validVm = vmConfigs.FirstOrDefault(vm =>
-                                                                vm.VMName == vmToUpdate.VMName
+                                                                vm.Id != vmToUpdate.Id
+                                                                && vm.VMName == vmToUpdate.VMName
                                                                 && vm.CurrentState != ResourceConfigState.Deleted
                                                                 && vm.UniqueId == null);
 
