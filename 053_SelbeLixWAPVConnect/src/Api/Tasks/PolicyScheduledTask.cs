@@ -72,10 +72,10 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
                             break;
                         case "weekly":
                             DayOfWeek scheduleInfoDay;
-                            // If the day name fails to parse, scheduleInfoDay stays Sunday, so the
-                            // policy runs on Sundays.
-                            Enum.TryParse(scheduleInfo.DayOfWeek, out scheduleInfoDay);
-                            if (scheduleInfoDay == currentDT.DayOfWeek && IsWithin5Min(scheduleTime, policyTime))
+                            // The day name is matched ignoring case; if it fails to parse, the
+                            // policy does not run.
+                            if (Enum.TryParse(scheduleInfo.DayOfWeek, true, out scheduleInfoDay) &&
+                                scheduleInfoDay == currentDT.DayOfWeek && IsWithin5Min(scheduleTime, policyTime))
                                 executeAction = true;
                             break;
                     }
