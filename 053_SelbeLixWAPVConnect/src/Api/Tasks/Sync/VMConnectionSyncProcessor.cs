@@ -132,6 +132,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
                 }
             }
 
+            int syncedCount = newConfigsSinceLastSync.Count;
             if (newConfigsSinceLastSync.Count > 0)
             {
                 // Usage records are added once for the whole batch, after every new config in it
@@ -145,7 +146,7 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
                 newConfigsSinceLastSync.Clear();
             }
 
-            return newConfigsSinceLastSync.Count;
+            return syncedCount;
         }
 
         private VMConfigData ToVMConfigData(VMInfo vmInfo, ConnectionTypeEnum connectionType)
@@ -297,6 +298,11 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks.Sync
         private static bool StringContains(string first, string second)
         {
             if (String.IsNullOrEmpty(first))
+            {
+                return false;
+            }
+            // An empty or null subscription folder name matches no machine, as in StringMatches.
+            if (String.IsNullOrEmpty(second))
             {
                 return false;
             }
