@@ -71,14 +71,25 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
                     }
 
                     //Get locations
-                    ICollection<string> locations = GetAzureLocation(subscriptionConnections).Result;
+                    Dictionary<string, SubscriptionConnectionsData> locationConnections = new Dictionary<string, SubscriptionConnectionsData>();
+                    foreach (var subscriptionConnection in subscriptionConnections)
+                    {
+                        foreach (var connectionLocation in GetAzureLocation(new List<SubscriptionConnectionsData> { subscriptionConnection }).Result)
+                        {
+                            if (!locationConnections.ContainsKey(connectionLocation))
+                            {
+                                locationConnections.Add(connectionLocation, subscriptionConnection);
+                            }
+                        }
+                    }
+                    ICollection<string> locations = locationConnections.Keys;
 
                     foreach (var location in locations)
                     {
-                        // Every region is fetched through the first Azure connection, whichever
-                        // subscription it belongs to. If no Azure connections exist, the region
+                        // Every region is fetched through the first Azure connection that lists
+                        // it. If no Azure connections exist, the region
                         // list is empty and this loop never runs.
-                        var connection = subscriptionConnections.First();
+                        var connection = locationConnections[location];
                         var platformconnection = connection.Connection;
                         string armScriptsFolderPath = string.Format(_e2eScriptsFolderPath, _defaultExecuteInterval);
                         // Builds the per-run id as subscription and region, for example
