@@ -91,8 +91,17 @@ namespace SelbeLix.WAP.VConnect.CafeTasks
             }
 
             // The template is looked up by DeploymentTemplateName and cast with "as", so a missing
-            // template or one of another type leaves this null and the role loop below fails.
+            // template or one of another type leaves this null and ends the task as a failure.
             var deploymentTemplate = context.GetTemplate(DeploymentTemplateName) as CloudTemplate;
+            if (deploymentTemplate == null)
+            {
+                return new Cafe.Common.CloudTaskFlow.TaskResult
+                {
+                    TaskName = TaskFlowTask.Name,
+                    Status = ExecutionStatus.CompletedWithFailure,
+                    Error = "Template " + DeploymentTemplateName + " not found or not a " + typeof(CloudTemplate).Name
+                };
+            }
 
             var vms = new List<IVMConfigData>();
             foreach (var role in deploymentTemplate.Roles)
