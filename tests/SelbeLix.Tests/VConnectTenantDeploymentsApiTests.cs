@@ -105,5 +105,16 @@ namespace SelbeLix.Tests
                 Assert.Equal(1, count.FailedDeploymentsCount);
             }
         }
+
+        // A role of the default group (the group of every user) set on a resource group drops every cached
+        // user's permissions, also of users who held no role there yet, so their next request reads them again.
+        [Fact]
+        public void DefaultGroupRoleOnAResourceGroup_DropsEveryCachedUsersPermissions()
+        {
+            var user = new ConnectedUserInfo("bob@cache.test", new[] { "Tenant" });
+            TenantUserPermissionsCacheManager.Update(user, new List<UserIdentityInfo>());
+            TenantUserPermissionsCacheManager.OnUpdateResourceGroup(new List<UserIdentityResourceGroupRoleInfo> { new UserIdentityResourceGroupRoleInfo { Identity = SelbeLix.WAP.VConnect.Api.Consts.DefaultGroupName, IdentityType = IdentityType.Role, ResourceGroupId = 7 } });
+            Assert.Null(TenantUserPermissionsCacheManager.Get(user));
+        }
     }
 }

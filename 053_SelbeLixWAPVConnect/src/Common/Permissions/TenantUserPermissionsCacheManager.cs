@@ -56,11 +56,11 @@ namespace SelbeLix.WAP.VConnect.Common.Permissions
                         }
                         else
                         {
-                            // For the default group, only users whose cached contributor groups
-                            // include the changed resource group are evicted.
-                            foreach (var kv in TenantUserPermissionsCache)
+                            // For the default group, every cached user is evicted, since its roles
+                            // apply to all users, including for resource groups not yet cached.
+                            foreach (var u in TenantUserPermissionsCache.Keys)
                             {
-                                if (kv.Value.ContributorResourceGroups.Any(r => r.Id == cep.ResourceGroupId) && !usersToUpdate.Contains(kv.Key)) usersToUpdate.Add(kv.Key);
+                                if (!usersToUpdate.Contains(u)) usersToUpdate.Add(u);
                             }
                         }
                     }
