@@ -37,7 +37,7 @@ namespace SelbeLix.WAP.VConnect.Common.ResourceCommands
                         {
                             // Relative script paths in a manifest are taken as relative to that
                             // manifest's directory.
-                            if (!Path.IsPathRooted(m.ScriptPath)) m.ScriptPath = Path.Combine(manifestFile.DirectoryName, m.ScriptPath);
+                            if (m.ScriptPath != null && !Path.IsPathRooted(m.ScriptPath)) m.ScriptPath = Path.Combine(manifestFile.DirectoryName, m.ScriptPath);
                             retVal.Add(m);
                         }
                     }
