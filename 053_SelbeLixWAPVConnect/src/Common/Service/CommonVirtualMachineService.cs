@@ -485,7 +485,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service
 
            // The screenshot path is passed in the screenshotBase position and the image path in
            // imageBase, in that order.
-           return GetVirtualMachinesTenant(subscriptionId, "virtualMachines/Images/", "virtualMachines/Screenshots/", connectedUser);
+           return GetVirtualMachinesTenant(subscriptionId, "virtualMachines/Screenshots/", "virtualMachines/Images/", connectedUser);
 
         }
 

@@ -44,8 +44,8 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         readonly Dictionary<int, AzureConnectionProvider> connectionProviders = new Dictionary<int, AzureConnectionProvider>();
         readonly object lockObject = new object();
         // The screenshot and image bases of the tenant's VM listings, as CommonVirtualMachineService.GetVirtualMachinesTenant passes them.
-        const string VMProducer = "virtualMachines/Images/";
-        const string VMProvider = "virtualMachines/Screenshots/";
+        const string VMProducer = "virtualMachines/Screenshots/";
+        const string VMProvider = "virtualMachines/Images/";
         #region Constructor
         public TenantController()
 			: base(false)
