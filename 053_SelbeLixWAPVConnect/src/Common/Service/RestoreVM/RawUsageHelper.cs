@@ -100,7 +100,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
             {
                 VMConfigId = vmConfig.Id,
                 ComputeInstanceName = vmConfig.ComputeInstance.Name,
-                ComputeCores = vmConfig.ComputeInstance.CPUCores,
+                ComputeCores = lastRawUsage.ComputeCores,
                 AllocatedCPUCores = vmConfig.ComputeInstance.CPUCores,
                 AllocatedMemoryMB = vmConfig.ComputeInstance.MemoryMB,
                 DiskSizeMB = currentDiskSizeMB,
