@@ -45,10 +45,14 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
                 }
 
                 // The backed-up VM must be recorded for this subscription; the datastore lookup
-                // just below dereferences it without a null check.
+                // just below dereferences it.
                 var existingVm = repository.VMConfigDatas.FirstOrDefault(e =>
                     e.SubscriptionId == subscriptionId &&
                     e.VMName == restorePointIn.VirtualMachineName);
+                if (existingVm == null)
+                {
+                    throw new SelbeLixOpError($"Restore Virtual Machine failed because {restorePointIn.VirtualMachineName} was not found");
+                }
 
                 // FirstOrDefault followed by a direct call means a missing runtime record throws
                 // instead of giving a null datastore.
