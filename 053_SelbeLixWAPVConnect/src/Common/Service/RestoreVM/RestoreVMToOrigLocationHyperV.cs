@@ -58,13 +58,12 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
             {
                 //Restore should results in new VM with correct configurations instead of preponed one.
                 var restoredVm = vconnectRepository.VMConfigDatas.FirstOrDefault(x => x.SubscriptionId == subscriptionId && x.VMName == restorePointIn.VirtualMachineName);
-                PlatformConnectionData connectionData = null;
-                if (restoredVm != null)
+                // Without a config row there is no stored size to follow the restored VM.
+                if (restoredVm == null)
                 {
-                    // Left null when no config row exists, and then the cloud provider is built
-                    // without a connection.
-                    connectionData = vconnectRepository.PlatformConnections.FirstOrDefault(x => x.ConnectionId == restoredVm.ConnectionId && x.ConnectionType == (ConnectionTypeEnum.SpfVmCloud));
+                    return;
                 }
+                var connectionData = vconnectRepository.PlatformConnections.FirstOrDefault(x => x.ConnectionId == restoredVm.ConnectionId && x.ConnectionType == (ConnectionTypeEnum.SpfVmCloud));
                 
                 // Reads the restored VM's live CPU and memory from the cloud so the stored config
                 // can follow what was restored rather than what was recorded before.
