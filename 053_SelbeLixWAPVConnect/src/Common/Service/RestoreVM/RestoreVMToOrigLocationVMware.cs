@@ -38,7 +38,7 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
                 }
 
                 var vmwareVMRuntimeData = vconnectRepository.VMRuntimeDatas.FirstOrDefault(x => x.VMConfigDataId == vmConfigData.Id);
-                var custPropTargetNetworkFolder = vmwareVMRuntimeData.GetCustomProperty(VMCustomPropertyKey.TargetNetworkFolder.ToString());
+                var custPropTargetNetworkFolder = vmwareVMRuntimeData?.GetCustomProperty(VMCustomPropertyKey.TargetNetworkFolder.ToString());
                 // The target datastore is taken from the VM path stored in the config, so the
                 // restore goes back to the same datastore.
                 var targetDataStoreName = vmConfigData.GetVMPathDataStoreName();
