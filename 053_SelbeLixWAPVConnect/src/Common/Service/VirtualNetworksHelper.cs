@@ -22,9 +22,8 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                 //user already gave complete name. Validate it. 
                 // getting subscription of the name given by the user
                 string[] dataFromName = userGivenName.Split(':');
-                // The second part is compared with the whole given name, which includes the
-                // subscription id and colon, so a name with a colon never equals it.
-                if(dataFromName.Length == 2 && subscriptionId.Equals(dataFromName[0]) && userGivenName.Equals(dataFromName[1]))
+                // The second part must be the resource path, which contains "/subscriptions/".
+                if(dataFromName.Length == 2 && subscriptionId.Equals(dataFromName[0]) && dataFromName[1].Contains("/subscriptions/"))
                 {
                     return userGivenName;
                 }
