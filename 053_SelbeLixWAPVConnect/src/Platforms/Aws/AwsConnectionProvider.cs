@@ -665,7 +665,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
             Amazon.EC2.Model.Instance awsVm, Image ami)
         {
             ResourceRuntimeState runtimeState = GetAwsVmRuntimeState(awsVm.State);
-            var vmName = awsVm.Tags.FirstOrDefault(obj => obj.Key == "Name").Value;
+            var vmName = awsVm.Tags.FirstOrDefault(obj => obj.Key == "Name")?.Value;
             List<string> ips = new List<string>() { awsVm.PrivateIpAddress, awsVm.PublicIpAddress };
             string ipAddress = string.Join(", ", ips);
             VMInfoOut vmInfo = new VMInfoOut()
@@ -926,7 +926,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
 
                 return new VMOperationResultOut()
                 {
-                    IsSuccess = true,
+                    IsSuccess = false,
                     Message = string.Format("{0} could not be executed on VM '{1}' !", vmOperationInput.Operation, vmOperationInput.VMName),
                     Operation = vmOperationInput.Operation,
                     VMName = vmOperationInput.VMName
