@@ -585,8 +585,8 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts
             var resource = resourceTemplateDocument?.Resources.FirstOrDefault(rt => rt.Name == networkName);
 
             // If the resource or the template is missing, properties is null, and
-            // GetParameterValues then iterates over it.
-            var properties = resource?.Properties.FirstOrDefault(s => s.Key == "settings").Value.GetPropertyValues().ToList() ?? null;
+            // GetParameterValues then returns no values.
+            var properties = resource?.Properties.FirstOrDefault(s => s.Key == "settings").Value?.GetPropertyValues().ToList() ?? null;
             var result = GetParameterValues(properties);
 
             return GetSanitizedParamValues(templateDef, result, null);
@@ -595,7 +595,7 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts
         private static ParameterValues GetParameterValues(List<SelbeLix.Operations.Common.ParamVal> properties)
         {
             var responseParams = new ParameterValues();
-            foreach (var parameter in properties)
+            foreach (var parameter in properties ?? new List<SelbeLix.Operations.Common.ParamVal>())
             {
                 responseParams.Values.Add(new ParamVal() { Name = parameter.Name, Value = parameter.Value, Type = parameter.Type });
             }
