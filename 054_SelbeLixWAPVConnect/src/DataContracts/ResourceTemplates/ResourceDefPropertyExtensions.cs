@@ -106,7 +106,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
                         Value = value
                     });
                 }
-                else if (propInfo.PropertyType.IsAssignableFrom(typeof (IEnumerable<string>)))
+                else if (typeof (IEnumerable<string>).IsAssignableFrom(propInfo.PropertyType))
                 {
                     // A list is flattened to one comma-joined string, so ["a","b"] becomes "a,b"
                     // and items that contain commas cannot be split back.
@@ -119,7 +119,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
                         Value = stringVal
                     });
                 }
-                else if (propInfo.PropertyType.IsAssignableFrom(typeof (IResourceDefProperty)))
+                else if (typeof (IResourceDefProperty).IsAssignableFrom(propInfo.PropertyType))
                 {
                     // A nested property is expanded in place into its own parameters; a null
                     // nested value throws here.
