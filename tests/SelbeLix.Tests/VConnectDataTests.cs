@@ -82,6 +82,17 @@ namespace SelbeLix.Tests
             }
         }
         [Fact]
+        public void VMConfigsWithName_MatchTheNameInAnyCase()
+        {
+            using (var repo = Repository())
+            {
+                repo.AddVMConfig("sub-name", new CreateVMConfigInput { VMName = "Web-01", ComputeInstanceId = repo.ComputeInstances.First().Id, ConnectionId = 11, ConnectionType = ConnectionTypeEnum.VCenter, TemplateParamValues = new ParameterValues() }, null, "admin");
+                Assert.True(repo.IsVmNameExists("sub-name", "web-01"));
+                Assert.Equal("Web-01", repo.GetVMConfigsWithName("WEB-01", "sub-name", 11).Single().VMName);
+            }
+        }
+
+        [Fact]
         public void VirtualMachines_StateAndUsage()
         {
             using (var repo = Repository())

@@ -357,7 +357,8 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
         {
             // Deleted VMs are counted too, unlike the duplicate check in AddVMConfig. A null
             // vmName throws.
-            return VMConfigDatas.Any(v => v.SubscriptionId == subscriptionId && v.VMName.ToLowerInvariant() == vmName.ToLowerInvariant());
+            var vmNameLower = vmName.ToLower();
+            return VMConfigDatas.Any(v => v.SubscriptionId == subscriptionId && v.VMName.ToLower() == vmNameLower);
         }
 
         public IVMConfigData GetVMConfig(string subscriptionId, string resourceGroup, string vmName)
@@ -403,7 +404,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
         {
             return VMConfigDatas
                 .Where(v => v.CurrentState != ResourceConfigState.Deleted && v.ConnectionId == connectionId &&
-                            (v.VMName.Equals(vmName,StringComparison.OrdinalIgnoreCase)));
+                            (v.VMName.ToLower() == vmName.ToLower()));
         }
     }
 }
