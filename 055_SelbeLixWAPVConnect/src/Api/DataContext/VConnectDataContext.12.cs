@@ -210,10 +210,11 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
                         diskSizeParam.OptionValues = new List<OptionValue>();
 
                         string newParamDefJsonResult = Newtonsoft.Json.JsonConvert.SerializeObject(actualParamdef, Newtonsoft.Json.Formatting.Indented);
-                        // The rewritten definition is always stored encrypted, though IsEncrypted
-                        // is not set here. Nothing in this method saves the change; it reaches the
+                        // The rewritten definition is always stored encrypted, and IsEncrypted
+                        // is set to match. Nothing in this method saves the change; it reaches the
                         // database only when SaveChanges is later called on this context.
                         command.ParamDefJson = ParamDefHelper.EncryptParamDef(newParamDefJsonResult);
+                        command.IsEncrypted = true;
                     }
                     catch (Exception ex)
                     {
