@@ -56,7 +56,6 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
             toModify.ConnectionName = connection.ConnectionName;
             var currentDateTime = DateTime.UtcNow;
             toModify.LastUpdatedTime = currentDateTime;
-            toModify.CreatedTime = currentDateTime;
             toModify.ConnectionName = connection.ConnectionName;
             toModify.IsAllowManagement = connection.IsAllowManagement;
             toModify.IsEnabledForProvisioning = connection.IsEnabledForProvisioning;
@@ -257,8 +256,8 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
                 var osConnection = (OpenStackConnectionIn)connection;
 
                 var opTemplatesSubDir = null as String;
-                // Only the Spf template names are checked here.
-                ValidateOperationTemplatesLookupPath(ConnectionTypeEnum.Spf, opTemplatesSubDir);
+                // OpenStack has no required template files, so this call never throws.
+                ValidateOperationTemplatesLookupPath(ConnectionTypeEnum.OpenStack, opTemplatesSubDir);
 
                 if (string.IsNullOrEmpty(osConnection.Url))
                 {
