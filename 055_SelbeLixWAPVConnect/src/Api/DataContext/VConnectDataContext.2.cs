@@ -108,7 +108,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
 
         public IEnumerable<DiscoveredResourceOut> GetPlatformDiscoveredResources(int platformConnectionId, long jobId, long greaterThanOrEqualId = 0, int take = 100)
         {
-            var discovered = this.DiscoveredResources.Where(r => r.PlatformConnectionId == platformConnectionId && r.DiscoveryJobId == jobId && r.Id >= greaterThanOrEqualId).Take(take).OrderByDescending(r => r.Id);
+            var discovered = this.DiscoveredResources.Where(r => r.PlatformConnectionId == platformConnectionId && r.DiscoveryJobId == jobId && r.Id >= greaterThanOrEqualId).OrderBy(r => r.Id).Take(take).OrderByDescending(r => r.Id);
             return Project(discovered).ToList();
         }
 
@@ -146,11 +146,11 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
             if (lessThanOrEqualId.HasValue)
             {
                 // The cursor limits the source rows to Id at or below the given value.
-                uniqueIds = this.DiscoveredResources.Where(r => r.Id <= lessThanOrEqualId).OrderByDescending(r => r.Id).Select(r => r.SourceUniqueId).Distinct().Take(take).ToList();
+                uniqueIds = this.DiscoveredResources.Where(r => r.Id <= lessThanOrEqualId).GroupBy(r => r.SourceUniqueId).OrderByDescending(g => g.Max(r => r.Id)).Select(g => g.Key).Take(take).ToList();
             }
             else
             {
-                uniqueIds = this.DiscoveredResources.Select(r => r.SourceUniqueId).Distinct().Take(take).ToList();
+                uniqueIds = this.DiscoveredResources.GroupBy(r => r.SourceUniqueId).OrderByDescending(g => g.Max(r => r.Id)).Select(g => g.Key).Take(take).ToList();
             }
 
             List<DiscoveredResourceOut> discoveredResourceTypes = new List<DiscoveredResourceOut>();
