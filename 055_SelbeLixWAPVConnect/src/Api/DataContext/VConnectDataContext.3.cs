@@ -16,9 +16,9 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
     {
         public IEnumerable<DiscoveredResourceOut> GetDiscoveredResources(long jobId, long greaterThanOrEqualId = 0, int take = 100)
         {
-            // Ids are inclusive from greaterThanOrEqualId, and no order is applied. Paging forward
-            // relies on the store's natural order.
-            var res = DiscoveredResources.Where(r => r.DiscoveryJobId == jobId && r.Id >= greaterThanOrEqualId).Take(take);
+            // Ids are inclusive from greaterThanOrEqualId, in ascending order, so the caller can
+            // pass the largest id seen plus one to get the next page.
+            var res = DiscoveredResources.Where(r => r.DiscoveryJobId == jobId && r.Id >= greaterThanOrEqualId).OrderBy(r => r.Id).Take(take);
             return Project(res).ToList();
         }
 
@@ -40,11 +40,11 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
 
         public IEnumerable<DiscoveredResourceOut> GetAllDiscoveredResources(long? lessThanOrEqualId = null, int take = 100)
         {
-            // Without a bound the rows come back in no stated order. With a bound they are newest
+            // Without a bound the rows also come back newest first. With a bound they are newest
             // first, so the caller can pass the smallest id seen to get the next page.
             var res = lessThanOrEqualId.HasValue
                     ? DiscoveredResources.OrderByDescending(r => r.Id).Where(r => r.Id <= lessThanOrEqualId).Take(take)
-                    : DiscoveredResources.Take(take);
+                    : DiscoveredResources.OrderByDescending(r => r.Id).Take(take);
             return Project(res).ToList();
         }
 
