@@ -146,9 +146,9 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
 
         public IDiscoveredResourceData GetDiscoveredResourceBySourceId(long jobId, string sourceUniqueId)
         {
-            // The match is on SourceUniqueId across all discovered resources. If several rows
+            // The match is on SourceUniqueId within the given discovery job. If several rows
             // share the value, SingleOrDefault throws.
-            return DiscoveredResources.SingleOrDefault(r => r.SourceUniqueId == sourceUniqueId);
+            return DiscoveredResources.SingleOrDefault(r => r.DiscoveryJobId == jobId && r.SourceUniqueId == sourceUniqueId);
         }
 
         public IDiscoveredResourceData AddDiscoveredLinkedResource(long parentId, IDiscoveredResourceData data)
@@ -195,7 +195,10 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
             // Include loads each LinkedResource in the same query. ToList brings the link rows
             // into memory before Select reads the navigation property, so the result is a fully
             // loaded list. A parent with no links gives an empty list.
-            foreach (var resource in DiscoveredLinkedResources.Include("LinkedResource").Where(r => r.ParentId == parentId).ToList().Select(l => l.LinkedResource))
+            var links = DiscoveredLinkedResources.Include("LinkedResource").Where(r => r.ParentId == parentId);
+            if (lessThanOrEqualId.HasValue)
+                links = links.Where(r => r.LinkedResourceId <= lessThanOrEqualId.Value);
+            foreach (var resource in links.OrderByDescending(r => r.LinkedResourceId).Take(take).ToList().Select(l => l.LinkedResource))
                 resourceList.Add(resource as IDiscoveredResourceData);
 
             return resourceList;
