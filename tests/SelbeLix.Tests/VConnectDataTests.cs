@@ -82,6 +82,27 @@ namespace SelbeLix.Tests
             }
         }
         [Fact]
+        public void AppSettings_ReadThenSaved_KeepsProtectedValuesAndSavesTheChange()
+        {
+            using (var repo = Repository())
+            {
+                repo.UpdateLicenseInvalidatedDate(new DateTime(2026, 1, 2));
+                repo.SaveSmtpSettings(new SelbeLix.WAP.VConnect.DataContracts.Email.SmtpSettings { SMTPHost = "smtp-a.test", SMTPPort = 25, SMTPUserId = "mailer", SMTPPassword = "pw" });
+            }
+            using (var repo = (VConnectDataContext)new VConnectRepositoryFactory(DbSetting).Create())
+            {
+                // A group holding a protected value is read, then the admin saves a changed SMTP host on the same context.
+                repo.GetAppSettings("MiscSettings").ToList();
+                repo.SaveSmtpSettings(new SelbeLix.WAP.VConnect.DataContracts.Email.SmtpSettings { SMTPHost = "smtp-b.test", SMTPPort = 25, SMTPUserId = "mailer", SMTPPassword = "pw" });
+            }
+            using (var repo = (VConnectDataContext)new VConnectRepositoryFactory(DbSetting).Create())
+            {
+                Assert.Equal(new DateTime(2026, 1, 2).ToString(), repo.GetLicenseInvalidatedDateString());
+                Assert.Equal("smtp-b.test", repo.GetSmtpAppSettings("MailNotificationSettingsGroup").SMTPHost);
+            }
+        }
+
+        [Fact]
         public void VMConfigsWithName_MatchTheNameInAnyCase()
         {
             using (var repo = Repository())

@@ -162,8 +162,8 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
 
         public IEnumerable<IAppSettingData> GetAppSettings(string settingsGroup)
         {
-            // The loop decrypts values on tracked entities. A later SaveChanges on this context
-            // would write the plaintext back while IsEncrypted stays true.
+            // The loop decrypts values on tracked entities and takes the plaintext as their
+            // unchanged state, so a later SaveChanges writes only values a caller changes.
             var settings = AppSettings.Where(s => s.Group == settingsGroup).ToList();
 
             // Decrypt any encrypted values and map to the common settings data 
@@ -174,6 +174,7 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
                     // The purpose string must match the one used in AddOrUpdateAppSetting. A value
                     // protected under another purpose will not unprotect.
                     setting.Value = DataProtector.Unprotect(setting.Value, "AdditionalSettings");
+                    Entry(setting).State = EntityState.Unchanged;
                 }
             }
             return settings;
