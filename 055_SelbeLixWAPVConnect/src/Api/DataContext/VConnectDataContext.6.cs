@@ -360,15 +360,15 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
 
             if (setting == null)
             {
-                // A new row is flagged IsEncrypted, yet the version string is stored as given,
-                // unprotected.
+                // A new row is not flagged IsEncrypted, since the version string is stored as
+                // given, unprotected.
                 var newSetting = new AppSettingData()
                 {
                     Group = "AdditionalSettings",
                     Key = AvailableLatestVersion,
                     UpdatedByUser = "VConnect System",
                     LastUpdatedTime = DateTime.UtcNow,
-                    IsEncrypted = true
+                    IsEncrypted = false
                 };
                 AppSettings.Add(newSetting);
                 setting = newSetting;
