@@ -340,23 +340,27 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
                 catch (DbUpdateConcurrencyException)
                 {
                     // Ho-hum. Row was modified by another transaction.
+                    context.Entry(ipAddressAllocation).State = EntityState.Detached;
                     ipAddressAllocation = null;
                 }
                 catch (UpdateException)
                 {
                     // Couldn't save the allocation. Return null so that we will try again with a
                     // different IP address
+                    context.Entry(ipAddressAllocation).State = EntityState.Detached;
                     ipAddressAllocation = null;
                 }
                 catch (DbUpdateException)
                 {
                     // Couldn't save the allocation. Return null so that we will try again with a
                     // different IP address
+                    context.Entry(ipAddressAllocation).State = EntityState.Detached;
                     ipAddressAllocation = null;
                 }
                 catch (Exception exc)
                 {
                     EventLogLogger.LogError(string.Format("CreateVM error while allocating IP from IP Address Pool.\nVMConfigId: {0}.\n Exception:\n{1}", v.Id, exc));
+                    context.Entry(ipAddressAllocation).State = EntityState.Detached;
                     ipAddressAllocation = null;
                     break;
                 }
