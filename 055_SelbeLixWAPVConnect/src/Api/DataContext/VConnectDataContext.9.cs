@@ -28,13 +28,13 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
         /// <param name="context"></param>
         public void RemoveVMTemplateParamSpec(int id, VConnectDataContext context)
         {
-            // The row is looked up through the context that is passed in, but it is removed from
-            // this instance's set. An id with no matching row does nothing, and nothing is saved
+            // The row is looked up through the context that is passed in, and it is removed from
+            // that context's set. An id with no matching row does nothing, and nothing is saved
             // here.
             var itemToRemove = context.VMTemplateParamSpecs.FirstOrDefault(p => p.Id == id);
             if (itemToRemove != null)
             {
-                VMTemplateParamSpecs.Remove(itemToRemove);
+                context.VMTemplateParamSpecs.Remove(itemToRemove);
             }
         }
 
