@@ -64,6 +64,15 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
+        public void Schema_ThroughDbConfigurer_AFailedUpgradeIsNotReportedDone()
+        {
+            using (Repository()) { }
+            // With a wrong password the upgrade fails: the forced initialisation throws instead of answering "Initialized Database".
+            var wrongPassword = new DatabaseSetting(DbSetting.ServerName, DbSetting.DatabaseName, DbSetting.UserName, "wrong");
+            Assert.ThrowsAny<Exception>(() => new VConnectRepositoryFactory(wrongPassword).InitializeDatabase(true));
+        }
+
+        [Fact]
         public void Subscriptions_AndSettings()
         {
             using (var repo = Repository())

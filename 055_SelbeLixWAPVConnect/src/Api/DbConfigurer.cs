@@ -130,6 +130,8 @@ namespace SelbeLix.WAP.VConnect.Api
                         ConfigSettingDataStore.Data.AddOrUpdate(defaultConfigSetting);
                     }
                 }
+
+                throw;
             }
             finally
             {
