@@ -46,8 +46,8 @@ EXEC('ALTER TABLE {0} DROP COLUMN {1}')
 ";
 
 
-            string isEncrpytedColumnDropSql = string.Format(constraintName, "[dbo].[DeploymentRequests]", "[IsEncrypted]");
-            string isSecureParamsEncryptedColumnDropSql = string.Format(constraintName, "[Deployments]", "[IsSecureParamsEncrypted]");
+            string isEncrpytedColumnDropSql = string.Format(constraintName, "[dbo].[DeploymentRequests]", "IsEncrypted");
+            string isSecureParamsEncryptedColumnDropSql = string.Format(constraintName, "[Deployments]", "IsSecureParamsEncrypted");
 
             // @ConstraintName is declared once here and shared by both formatted fragments. The
             // guard mirrors Up's check on IsEncrypted.
