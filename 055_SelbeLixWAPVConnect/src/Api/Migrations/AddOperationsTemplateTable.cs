@@ -18,7 +18,7 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations
                 c => new
                     {
                         Id = c.Long(nullable: false, identity: true),
-                        OperationTemplateId = c.String(nullable: false, maxLength: 128),
+                        OperationTemplateId = c.Int(nullable: false),
                         ConnectionId = c.Int(nullable: false),
                         Type = c.Int(nullable: false),
                         Status = c.Int(nullable: false),
