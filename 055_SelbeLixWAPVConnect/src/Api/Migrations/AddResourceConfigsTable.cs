@@ -9,7 +9,7 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations
         {
             // Deleting a resource group also deletes its configs through the cascading key.
             // SubscriptionId is capped at 128 so it can serve as an index key. DeletionTime is
-            // required, so rows need a value before any deletion.
+            // optional, so rows need no value before any deletion.
             CreateTable(
                 "dbo.ResourceConfigs",
                 c => new
@@ -20,7 +20,7 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations
                         BackupSchedule = c.Int(nullable: false),
                         ReplicationOption = c.String(),
                         CreationTime = c.DateTime(nullable: false),
-                        DeletionTime = c.DateTime(nullable: false),
+                        DeletionTime = c.DateTime(),
                         ModificationTime = c.DateTime(nullable: false),
                         Environment = c.String(),
                         BagId = c.Long(nullable: false),
