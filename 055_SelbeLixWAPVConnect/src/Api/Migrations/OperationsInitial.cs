@@ -44,7 +44,7 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations
                         ClientRequestId = c.String(maxLength: 1000),
                         DeploymentState_DeploymentState = c.String(),
                         DeploymentState_DeploymentParameters = c.String(),
-                        DeploymentState_DeploymentCustomState = c.DateTime(nullable: false),
+                        DeploymentState_DeploymentCustomState = c.String(),
                         DeploymentState_TimestampCreatedUtc = c.DateTime(nullable: false),
                         OperationState = c.String(),
                         ConditionalExecutionFlags = c.Long(nullable: false),
