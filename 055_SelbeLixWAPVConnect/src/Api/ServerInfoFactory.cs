@@ -39,8 +39,7 @@ namespace SelbeLix.WAP.VConnect.Api
         {
             get
             {
-                // Recreated lazily because GetVeeamServerInfo disposes the context and nulls it
-                // afterwards.
+                // Recreated lazily if the context has been cleared.
                 if (_context == null)
                 {
                     _context = _repositoryFactory.Create();
@@ -147,19 +146,23 @@ namespace SelbeLix.WAP.VConnect.Api
         /// </summary>
         public ScriptServerInfo GetVeeamServerInfo(VeeamBackupConnectionIn backupConn)
         {
+            IVConnectRepository ownedContext = null;
             try
             {
-                return ServerInfoCreator.GetVeeamServerInfo(backupConn, this.Context.ContextKey);
+                if (_repositoryFactory != null)
+                {
+                    ownedContext = _repositoryFactory.Create();
+                }
+                return ServerInfoCreator.GetVeeamServerInfo(backupConn, (ownedContext ?? this.Context).ContextKey);
             }
             finally
             {
                 //NOTE:Only dispose RepositoryContext.
                 //     If this factory is created from IVConnectRepositoryFactory, we have created the connection we are disposing
                 //     If not, we should not close the connection as we are not creating it.
-                if (_repositoryFactory != null && _context != null)
+                if (_repositoryFactory != null && ownedContext != null)
                 {
-                    Context.Dispose();
-                    _context = null;
+                    ownedContext.Dispose();
                 }
             }
         }
