@@ -43,6 +43,8 @@ namespace SelbeLix.WAP.VConnect.Persistence.Sql.Repositories.Quotas
             };
 
             var updatedSub = UpdateQuotaSettings(sub.SubscriptionId, sub, serviceQuotaSettings, computeResult);
+            if (computeResult.FailedSubscriptionIds.Count > 0)
+                throw new SelbeLixOpError($"Error updating quota for Subscription '{sub.SubscriptionId}'.");
             if (updatedSub)
                 sub.QuotaUpdatedTime = currentTime;
 
