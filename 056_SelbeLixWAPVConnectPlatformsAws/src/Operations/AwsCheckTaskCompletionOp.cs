@@ -142,11 +142,11 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws.Operations
 
                         // Attaching keeps polling and Attached finishes. Detaching, detached or
                         // any other state ends in error.
-                        if (volumeAttachment.State == VolumeAttachmentState.Attaching)
+                        if (volumeAttachment?.State == VolumeAttachmentState.Attaching)
                         {
                             return OperationResult.GetWaitForAsyc("Attaching", awsAsyncResult);
                         }
-                        else if (volumeAttachment.State == VolumeAttachmentState.Attached)
+                        else if (volumeAttachment?.State == VolumeAttachmentState.Attached)
                         {
                             return OperationResult.GetSuccessWithResult($"Volume({awsAsyncResult.ResourceId}) attached to instance({instanceId}).");
                         }
