@@ -184,9 +184,10 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws.Operations
         private static OperationResult GetOpResult(AwsEc2VmOperationAsyncResult awsAsyncResult, IVConnectOpsProviderRepository context, IVMConfigData v, VConnectAwsClient awsClient)
         {
             var vmInstance = awsClient.GetVirtualMachineById(awsAsyncResult.ResourceId);
-            // Only Terminated completes the delete. Every other state, including shutting-down,
-            // keeps waiting with the same async state, so each poll queries the same instance id.
-            if (vmInstance.State.Name == InstanceStateName.Terminated)
+            // Only Terminated, or an instance AWS no longer returns, completes the delete. Every other
+            // state, including shutting-down, keeps waiting with the same async state, so each poll
+            // queries the same instance id.
+            if (vmInstance == null || vmInstance.State.Name == InstanceStateName.Terminated)
             {
                 var logsRepo = new CallLogsRepository((VConnectDataContext)context);
                 var log = new CallLogIn()
