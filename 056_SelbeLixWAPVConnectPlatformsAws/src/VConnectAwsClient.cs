@@ -129,7 +129,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
                 CannedACL = cannedACL
             };
             var response = await this.AmazonS3Client.PutBucketAsync(createBucketReq);
-            if (response.HttpStatusCode == HttpStatusCode.Created)
+            if (response.HttpStatusCode == HttpStatusCode.OK)
             {
                 return true;
             }

@@ -216,6 +216,13 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
+        public void Aws_S3BucketCreatedIsReportedCreated()
+        {
+            // S3 answers 200 OK to a bucket it created.
+            Assert.True(Aws("AKIA-S3", "s3cret").CreateS3BucketAsync("backups-1", "us-east-1", "private").Result);
+        }
+
+        [Fact]
         public void Aws_DeleteThroughTheProviderTerminatesTheInstance()
         {
             var factory = Factory();
