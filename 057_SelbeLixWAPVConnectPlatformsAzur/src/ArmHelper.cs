@@ -594,11 +594,11 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
         var nics = vm.NetworkProfile.NetworkInterfaces;
         networkInterfaces.AddRange(nics.Select(n => n.Id));
         var f = vm.StorageProfile.DataDisks;
-        // Every data disk and the OS disk must have a Vhd URI; a disk without one makes this throw
-        // before the delete runs.
-        disks.AddRange(f.Select(d => d.Vhd.Uri));
+        // Only disks that have a Vhd URI are collected; managed disks have none and are skipped.
+        disks.AddRange(f.Where(d => d.Vhd != null).Select(d => d.Vhd.Uri));
         var osDisk = vm.StorageProfile.OsDisk;
-        disks.Add(osDisk.Vhd.Uri);
+        if (osDisk.Vhd != null)
+          disks.Add(osDisk.Vhd.Uri);
         response = await client.VirtualMachines.DeleteWithHttpMessagesAsync(resourceGroupName, vmName);
       }
 
@@ -794,16 +794,10 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
       {
         // The size string is passed through unchanged.
         var sizeType = GetVMSizeType(size);
-        // The VM body sent holds only location and size; other properties take whatever the
-        // service does with them on a create-or-update.
-        await client.VirtualMachines.CreateOrUpdateAsync(resourceGroupName, vmName, new VirtualMachine
-        {
-          Location = location,
-          HardwareProfile = new HardwareProfile
-          {
-            VmSize = sizeType
-          }
-        });
+        // The current VM is read and sent back whole, with only its size changed.
+        var vm = await client.VirtualMachines.GetAsync(resourceGroupName, vmName);
+        vm.HardwareProfile.VmSize = sizeType;
+        await client.VirtualMachines.CreateOrUpdateAsync(resourceGroupName, vmName, vm);
       }
     }
 

@@ -133,8 +133,11 @@ namespace SelbeLix.Tests
 			}
 		}
 
-		[Fact]
-		public void DeleteThroughTheProviderRemovesTheVm()
+		// The second case: a VM on managed disks, whose disks have no VHD URI.
+		[Theory]
+		[InlineData("c0ffee00-0000-4000-8000-0000000000d2", false)]
+		[InlineData("c0ffee00-0000-4000-8000-0000000000d4", true)]
+		public void DeleteThroughTheProviderRemovesTheVm(string applicationId, bool managedDisks)
 		{
 			var factory = VConnectTestDatabase.Create(DbSetting);
 			PlatformConnectionData connection;
@@ -143,13 +146,14 @@ namespace SelbeLix.Tests
 			string rg;
 			using (var repo = (VConnectDataContext)factory.Create())
 			{
-				var input = AddAzureSubscription(repo, "c0ffee00-0000-4000-8000-0000000000d2", "az-web01", out connection);
+				var input = AddAzureSubscription(repo, applicationId, "az-web01", out connection);
 				provider = new AzureConnectionProvider(connection, factory, factory, false);
 				rg = provider.GetTenantResourceGroupName("sub-az");
 				// The VM as a deployment of its ARM template left it.
 				Assert.NotNull(provider.ArmHelper.CreateResourceGroup(rg, new Dictionary<string, string>(), "westeurope").Result);
 				var parameters = "{\"vmName\":{\"value\":\"az-web01\"}}";
-				Assert.Equal("Succeeded", provider.ArmHelper.CreateTemplateDeploymentJson(ArmTemplateJson, parameters, rg, "az-web01").Result.Deployment.Properties.ProvisioningState);
+				var armTemplate = managedDisks ? ArmTemplateJson.Replace(@"""vhd"": { ""uri"": ""https://vhds.blob.core.windows.net/vhds/osdisk.vhd"" }", @"""managedDisk"": { ""storageAccountType"": ""Standard_LRS"" }") : ArmTemplateJson;
+				Assert.Equal("Succeeded", provider.ArmHelper.CreateTemplateDeploymentJson(armTemplate, parameters, rg, "az-web01").Result.Deployment.Properties.ProvisioningState);
 				var vm = (VMConfigData)repo.AddVMConfig("sub-az", input, null, "admin");
 				vm.CurrentState = ResourceConfigState.Created;
 				vm.OperationStatus = ResourceConfigOperationStatus.Success;

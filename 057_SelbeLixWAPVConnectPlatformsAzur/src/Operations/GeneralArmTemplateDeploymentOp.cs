@@ -167,8 +167,9 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
                     {
                         vmdetailsFromAzure = cc.VirtualMachines.GetAsync(ResourceGroupName, v.VMName, Microsoft.Azure.Management.Compute.Models.InstanceViewTypes.InstanceView).Result;
 
-                        vhdBlobs.Add(vmdetailsFromAzure.StorageProfile.OsDisk.Vhd.Uri);
-                        vhdBlobs.AddRange(vmdetailsFromAzure.StorageProfile.DataDisks.Select(d => d.Vhd.Uri));
+                        if (vmdetailsFromAzure.StorageProfile.OsDisk.Vhd != null)
+                            vhdBlobs.Add(vmdetailsFromAzure.StorageProfile.OsDisk.Vhd.Uri);
+                        vhdBlobs.AddRange(vmdetailsFromAzure.StorageProfile.DataDisks.Where(d => d.Vhd != null).Select(d => d.Vhd.Uri));
                         nicRefs.AddRange(vmdetailsFromAzure.NetworkProfile.NetworkInterfaces.Select(n => n.Id));
 
 
