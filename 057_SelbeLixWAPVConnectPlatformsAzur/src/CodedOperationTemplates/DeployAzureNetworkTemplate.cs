@@ -28,7 +28,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.CodedOperationTemplates
                   resourceConfigDataId,
                   networkTemplateId,
                   platformConnectionId, 
-                  resourceConfigDataId,                 
+                  resourceTemplateId,                 
                   subscriptionId,
                   userEmailId,
                   templatesSubLookupPath,
@@ -51,7 +51,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.CodedOperationTemplates
                   resourceConfigDataId,
                   networkTemplateId,
                   platformConnectionId, 
-                  resourceConfigDataId,
+                  resourceTemplateId,
                   subscriptionId,
                   userEmailId,
                   operationsTemplateJson
