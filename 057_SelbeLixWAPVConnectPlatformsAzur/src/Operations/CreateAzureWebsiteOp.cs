@@ -49,7 +49,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
                 }
             }
 
-            if(string.IsNullOrEmpty(ConnectionStringName))
+            if(string.IsNullOrEmpty(ConnectionStringValue) && !string.IsNullOrEmpty(ConnectionStringName))
             {
                 operationStatusMessages.AppendLine($"ConnectionStringValue is empty, finding value of Param '{ConnectionStringName}-ConnectionString'.");
 
