@@ -7,6 +7,7 @@ using SelbeLix.Operations.Common;
 using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
+using SelbeLix.WAP.VConnect.Api.Data.Discovery;
 using SelbeLix.WAP.VConnect.Api.DataContext;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
@@ -14,6 +15,7 @@ using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Azure;
 using SelbeLix.WAP.VConnect.Platforms.Azure;
 using SelbeLix.WAP.VConnect.Platforms.Azure.CodedOperationTemplates;
+using SelbeLix.WAP.VConnect.Platforms.Azure.Operations;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Xunit;
@@ -170,6 +172,33 @@ namespace SelbeLix.Tests
 			Assert.Empty(provider.ArmHelper.GetResourcesTask(rg).Result.Resources);
 			using (var repo = (VConnectDataContext)factory.Create())
 				Assert.Equal(ResourceConfigState.Deleted, repo.GetVMConfig("sub-az", vmId).CurrentState);
+		}
+
+		// The stand-in's size catalogue does not list the VM's size.
+		[Fact]
+		public void DiscoveryRecordsAVmOfASizeNotListed()
+		{
+			var factory = VConnectTestDatabase.Create(DbSetting);
+			int connectionId;
+			long jobId;
+			using (var repo = (VConnectDataContext)factory.Create())
+			{
+				AddAzureSubscription(repo, "c0ffee00-0000-4000-8000-0000000000d5", "az-found01", out var connection);
+				var arm = new AzureConnectionProvider(connection, factory, factory, false).ArmHelper;
+				Assert.NotNull(arm.CreateResourceGroup("rg-found", new Dictionary<string, string>(), "westeurope").Result);
+				Assert.Equal("Succeeded", arm.CreateTemplateDeploymentJson(ArmTemplateJson, "{\"vmName\":{\"value\":\"az-found01\"}}", "rg-found", "az-found01").Result.Deployment.Properties.ProvisioningState);
+				var job = new DiscoveryJobData { CreatedDate = DateTime.UtcNow, SubmittedByUser = "admin" };
+				repo.DiscoveryJobs.Add(job);
+				repo.SaveChanges();
+				connectionId = connection.ConnectionId;
+				jobId = job.Id;
+			}
+
+			var result = new DiscoverAzureVMsOp(factory, new JsonParameters { { "PlatformConnectionId", connectionId.ToString() }, { "DiscoveryJobId", jobId.ToString() } }).Execute();
+
+			Assert.Equal(OperationResultStatus.CompletedWithSuccess, result.ResultStatus);
+			using (var repo = (VConnectDataContext)factory.Create())
+				Assert.Equal("az-found01", Assert.Single(repo.DiscoveredResources.Where(r => r.DiscoveryJobId == jobId).ToList()).ResourceName);
 		}
 
 		[Fact]

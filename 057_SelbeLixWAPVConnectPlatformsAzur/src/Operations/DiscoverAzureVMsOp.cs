@@ -115,7 +115,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
                         ResourceData = data,
                         ResourceSubType = vmInfoOutput.GuestFamily,
                         ResourceVersion = vmInfoOutput.GuestFullName,
-                        ResourceSku = vmSize.Name,
+                        ResourceSku = vmSize?.Name,
                         Config1Name = "CpuCores",
                         Config2Name = "MemoryMB",
                         Config3Name = "OSDiskSizeMB",
