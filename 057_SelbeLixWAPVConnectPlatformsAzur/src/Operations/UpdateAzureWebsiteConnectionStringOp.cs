@@ -48,6 +48,10 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
                 {
                     connStringDictionary.Properties.Add(ConnectionStringName, new ConnStringValueTypePair(DatabaseServerType.SQLAzure, connectionString));
                 }
+                else
+                {
+                    return OperationResult.GetCompletedWithError($"ConnectionString Value is empty and Param '{TargetDatabaseName}-ConnectionString' is not found.");
+                }
             }
             else
             {
