@@ -32,6 +32,8 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
             {
                 siteConfig.NetFrameworkVersion = NetFrameworkVersion;
             }
+            try
+            {
             if (!string.IsNullOrEmpty(JavaVersion))
             {
                 // Java, PHP and Python values are cut to Major.Minor. NetFrameworkVersion is sent
@@ -45,6 +47,11 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
             if (!string.IsNullOrEmpty(PythonVersion))
             {
                 siteConfig.PythonVersion = ExtractVersion(PythonVersion);
+            }
+            }
+            catch (Exception ex) when (ex is ArgumentException || ex is FormatException || ex is OverflowException)
+            {
+                return OperationResult.GetCompletedWithError($"Invalid runtime version value: {ex.Message}");
             }
             if (!string.IsNullOrEmpty(DefaultDocuments))
             {
