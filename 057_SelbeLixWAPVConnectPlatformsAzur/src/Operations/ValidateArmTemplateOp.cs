@@ -111,7 +111,8 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
             if (customData != null)
             {
                 securityGroupDetails = JsonConvert.DeserializeObject<SecurityGroupDetails>(customData);
-                return securityGroupDetails; //Exists, so return
+                if (securityGroupDetails != null)
+                    return securityGroupDetails; //Exists, so return
             }
 
             var azureClient = Task.Run(() =>
@@ -149,6 +150,10 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure.Operations
                         SecurityGroupName = nsg.Name,
                         ResourceGuid = nsg.ResourceGuid
                     };
+                }
+                else
+                {
+                    SelbeLixOpError.Throw("Security group creation returned status: " + operationStatus.Status);
                 }
             }
             catch (Exception ex)
