@@ -64,6 +64,11 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
         [JsonProperty("copy")]
         public ResourceCopy Copy { get; set; } = new ResourceCopy();
 
+        public bool ShouldSerializeCopy()
+        {
+            return Copy != null && (Copy.Name != null || Copy.Count != null);
+        }
+
         [JsonProperty("comments")]
         public string Comments { get; set; }
 
@@ -220,6 +225,11 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
         [JsonProperty("copy")]
         public resourceCopy Copy { get; set; } = new resourceCopy();
 
+        public bool ShouldSerializeCopy()
+        {
+            return Copy != null && (Copy.Name != null || Copy.Count != null);
+        }
+
         [JsonProperty("comments")]
         public string Comments { get; set; }
 
@@ -340,17 +350,17 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
         [JsonProperty("metadata")]
         public object Metadata { get; set; }
 
-        [JsonProperty("minValue")]
-        public int MinValue { get; set; }
+        [JsonProperty("minValue", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public int? MinValue { get; set; }
 
-        [JsonProperty("maxValue")]
-        public int MaxValue { get; set; }
+        [JsonProperty("maxValue", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public int? MaxValue { get; set; }
 
-        [JsonProperty("minLength")]
-        public int MinLength { get; set; }
+        [JsonProperty("minLength", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public int? MinLength { get; set; }
 
-        [JsonProperty("maxLength")]
-        public int MaxLength { get; set; }
+        [JsonProperty("maxLength", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public int? MaxLength { get; set; }
 
         public string ToJson()
         {
@@ -378,17 +388,17 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
         [JsonProperty("metadata")]
         public object Metadata { get; set; }
 
-        [JsonProperty("minValue")]
-        public int MinValue { get; set; }
+        [JsonProperty("minValue", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public int? MinValue { get; set; }
 
-        [JsonProperty("maxValue")]
-        public int MaxValue { get; set; }
+        [JsonProperty("maxValue", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public int? MaxValue { get; set; }
 
-        [JsonProperty("minLength")]
-        public int MinLength { get; set; }
+        [JsonProperty("minLength", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public int? MinLength { get; set; }
 
-        [JsonProperty("maxLength")]
-        public int MaxLength { get; set; }
+        [JsonProperty("maxLength", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public int? MaxLength { get; set; }
 
 
         public string ToJson()
