@@ -32,7 +32,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Commvault
                 if (string.IsNullOrEmpty(_token))
                 {
                     //generate token
-                    _token = GetToken().Result;
+                    _token = System.Threading.Tasks.Task.Run(() => GetToken()).Result;
                 }
                 return _token;
             }

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading;
 using CommvaultApi;
 using SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.XmlRequests;
 using SelbeLix.WAP.VConnect.Platforms.Commvault;
@@ -32,6 +34,27 @@ namespace SelbeLix.Tests
 				var listed = Assert.Single(client.ListBackupsetAsync(clientId.ToString()).Result.BackupsetProperties).CommvaultEntity;
 				Assert.Equal(created.Entity.BackupsetId, listed.BackupsetId);
 				Assert.Equal("bs-sub1-daily", listed.BackupsetName);
+			}
+		}
+
+		// Like a web request's context: a continuation posted to it waits for the request's thread, which stays blocked here, so it never runs.
+		sealed class RequestContext : SynchronizationContext
+		{
+			public override void Post(SendOrPostCallback d, object state) { }
+		}
+
+		[Fact]
+		public void Token_OnAWebRequestThread_SignsInWithoutHanging()
+		{
+			const string url = "http://127.0.0.1:18751/webconsole/api";
+			using (new CommvaultStandIn(url))
+			{
+				var client = new CommvaultClient(url, "backup-admin", "secret");
+				string token = null;
+				var request = new Thread(() => { SynchronizationContext.SetSynchronizationContext(new RequestContext()); token = client.Token; }) { IsBackground = true };
+				request.Start();
+				Assert.True(request.Join(TimeSpan.FromSeconds(30)), "the sign-in hangs");
+				Assert.False(string.IsNullOrEmpty(token));
 			}
 		}
 	}
