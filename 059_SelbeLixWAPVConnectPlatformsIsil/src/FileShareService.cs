@@ -267,9 +267,8 @@ namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs
         {
             bool isQuotaAtSubscriptionLevel = quotaSettings.FirstOrDefault(q => q.Key == "SharedFoldersGBQuota") != null;
             int quotaInGB = isQuotaAtSubscriptionLevel ? quotaSettings.First(q => q.Key == "SharedFoldersGBQuota").Value.TryParseInt(0) : quotaSettings.First(q => q.Key == "PerSharedFolderGBQuota").Value.TryParseInt(0);
-            // Unlike the create path, -1 is not special-cased here, so it becomes -1073741824
-            // bytes.
-            var quotaBytes = (long)1024 * 1024 * 1024 * quotaInGB;
+            // As in the create path, -1 means no size limit and is passed through as -1 bytes.
+            var quotaBytes = quotaInGB != -1 ? (long)1024 * 1024 * 1024 * quotaInGB : quotaInGB;
             var path = string.Format("/{0}", subscriptionId);
 
             try

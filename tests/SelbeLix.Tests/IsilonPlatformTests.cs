@@ -119,6 +119,20 @@ namespace SelbeLix.Tests
 		}
 
 		[Fact]
+		public void UpdateSharedFoldersQuotaTask_Unlimited_LiftsTheFoldersLimit()
+		{
+			var factory = Factory();
+			string subscriptionId = AddSubscriptionConnection(factory, "secret");
+			Create(factory, subscriptionId, "media");
+
+			UpdateSharedFoldersQuotaScheduledTask.Sync(subscriptionId, PerFolderQuota("-1"));
+			new UpdateSharedFoldersQuotaScheduledTask(factory).InternalProcess();
+
+			var quota = _cluster.Quotas.Single(q => (string)q["path"] == "ifs/" + subscriptionId + "/media");
+			Assert.False((bool)quota["enforced"]);
+		}
+
+		[Fact]
 		public void DeleteSharedFolder_RemovesItsDirectoryAndQuota()
 		{
 			var factory = Factory();
