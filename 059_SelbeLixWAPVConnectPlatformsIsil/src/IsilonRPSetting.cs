@@ -42,9 +42,9 @@ namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs
             {
                 IConnectionData provider = context.GetPlatformConnection(connections.ConnectionId);
                 CustomConnectionIn platform = new CustomConnectionIn(provider);
-                // Only connections that are not enabled for service requests supply settings;
-                // enabled ones are skipped.
-                if (!provider.IsEnabledForServiceRequests)
+                // Only connections that are enabled for service requests supply settings;
+                // disabled ones are skipped.
+                if (provider.IsEnabledForServiceRequests)
                 {
                     List<ParamVal> Params = platform.Parameters;
                     // Each parameter must be present. A missing name makes FirstOrDefault return
@@ -63,7 +63,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs
                     };
                 }
             }
-            // Reached when the subscription has no file-share connection, or when every one is
+            // Reached when the subscription has no file-share connection, or when none is
             // enabled for service requests.
             throw new Exception("No Isilon settings were found.");
         }

@@ -51,7 +51,7 @@ namespace SelbeLix.Tests
 			using (var repo = (VConnectDataContext)factory.Create())
 			{
 				repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = subscriptionId, SubscriptionName = "Tenant", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
-				var connection = new PlatformConnectionData { ConnectionName = "isilon-" + Guid.NewGuid().ToString("N"), ConnectionType = ConnectionTypeEnum.FileShare, IsEnabledForProvisioning = true, IsEnabledForServiceRequests = false, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+				var connection = new PlatformConnectionData { ConnectionName = "isilon-" + Guid.NewGuid().ToString("N"), ConnectionType = ConnectionTypeEnum.FileShare, IsEnabledForProvisioning = true, IsEnabledForServiceRequests = true, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
 				connection.SetCustomProperty("Parameters", JsonConvert.SerializeObject(new List<ParamVal>
 				{
 					new ParamVal("OneFSClusterUrl", "http://127.0.0.1:18591/", "String"),
