@@ -93,9 +93,19 @@ namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs.Services
                 else
                 {
                     //Quota is existing...update it 
-                    q.quotas.FirstOrDefault().thresholds.hard = quotaBytes; //Uses same counters we use to read quota 
+                    var existingQuota = q.quotas.FirstOrDefault();
+                    if (quotaBytes == -1)
+                    {
+                        existingQuota.enforced = false;   //unlimited, same as a newly created unlimited quota
+                        existingQuota.thresholds.hard = null; //indicates unlimited quota
+                    }
+                    else
+                    {
+                        existingQuota.thresholds.hard = quotaBytes; //Uses same counters we use to read quota 
+                        existingQuota.enforced = true;
+                    }
 
-                    await _client.UpdateDirQuotas(q.quotas.FirstOrDefault());
+                    await _client.UpdateDirQuotas(existingQuota);
                 }
             }
 
