@@ -66,13 +66,13 @@ namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs.Services
 
         public async Task<IsilonDirectoryQuotas> GetDirQuotas(string path, bool isRecurse = false)
         {
-            var url = string.Format("platform/1/quota/quotas?type=directory&path={0}&recurse_path_children={1}", path, isRecurse);
+            var url = string.Format("platform/1/quota/quotas?type=directory&path={0}&recurse_path_children={1}", Uri.EscapeDataString(path), isRecurse);
             return await this.Get<IsilonDirectoryQuotas>(url);
         }
 
         public async Task DeleteDirQuotas(string path)
         {
-            await this.Delete(string.Concat("platform/1/quota/quotas?type=directory&path=", path));
+            await this.Delete(string.Concat("platform/1/quota/quotas?type=directory&path=", Uri.EscapeDataString(path)));
         }
 
         public async Task<IsilonDirectoryQuota> CreateDirQuotas(IsilonDirectoryQuota quota)
@@ -502,7 +502,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.IsilonOneFs.Services
                 return false;
             }
 
-            return true;
+            return false;
         }
 
         protected virtual void EnsureSucessStatusCode(HttpResponseMessage response)
