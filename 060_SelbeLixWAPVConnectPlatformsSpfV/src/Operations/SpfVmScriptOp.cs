@@ -82,9 +82,9 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
                 {
                     var error = "Exception: " + ex.Message;
                     // A machine whose desired state is Deleted (not deployed) is being removed, so the
-                    // failure goes to removal error handling; any other state is recorded as a
-                    // provisioning error.
-                    if (vmConfigData.DesiredState == DesiredState.Deleted)
+                    // failure goes to removal error handling; any other state, or a machine that could
+                    // not be loaded, is recorded as a provisioning error.
+                    if (vmConfigData?.DesiredState == DesiredState.Deleted)
                     {
                         return FinishCreateSpfVmOp.OnDeleteError(this.OpDescription, context, vmConfigData, error, ex.ToString(), false);
                     }
