@@ -21,10 +21,10 @@ namespace SelbeLix.WAP.VConnect.Api.Extensions
         public ParameterValues ScriptParams { get; set; }
 
         /// <summary>
-        /// The base constructor receives scriptParams before the null check below runs.
+        /// The base constructor receives scriptParams, replaced by a fresh object when it or its Values list is null.
         /// </summary>
         public InvokeParameterAdvancedOptionsScript(string scriptPath, ParameterValues scriptParams, IConnectionData connectionData, string subscriptionId, string userName, string scriptsBaseDir)
-            : base(subscriptionId, connectionData, scriptParams)
+            : base(subscriptionId, connectionData, scriptParams = (scriptParams != null && scriptParams.Values != null ? scriptParams : new ParameterValues()))
         {
             _scriptPath = scriptPath;
             _scriptsBaseDir = string.IsNullOrEmpty(scriptsBaseDir) ? ScriptsBaseDir : scriptsBaseDir;
@@ -304,7 +304,7 @@ namespace SelbeLix.WAP.VConnect.Api.Extensions
                     return false;
                 }
 
-                return Utils.IsScriptFileExist(_scriptsBaseDir, _scriptPath);
+                return Utils.IsScriptFileExist(ScriptsBaseDir, _scriptPath);
             }
         }
 
