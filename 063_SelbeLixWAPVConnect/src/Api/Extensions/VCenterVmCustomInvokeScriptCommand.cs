@@ -27,6 +27,7 @@ namespace SelbeLix.WAP.VConnect.Api.Extensions
         {
             _scriptFileName = scriptFileName;
             IsAsyncCallback = isAsyncCallback;
+            VMId = vmId;
             // Async state is sanitized before storage; an empty input leaves AsyncStateJson null.
             if (!string.IsNullOrEmpty(asyncStateJson))
             {
