@@ -22,7 +22,7 @@ namespace SelbeLix.WAP.VConnect.Api.Extensions
         public VMScriptCommand(VSphereConnInfo vsc, VMwareVMLocation vmLocation, string subscriptionId, string vmName, ParameterValues templateParams,
             string scriptFileName, string scriptsBaseDir, Dictionary<string, string> scriptAssets = null, Dictionary<string, object> scriptVariables = null,
             bool isAsyncCallback = false, string asyncStateJson = null, string hostName = null, string vmId = null)
-            : base(vsc, vmLocation, subscriptionId, vmName, hostName)
+            : base(vsc, vmLocation, subscriptionId, vmName, hostName, vmId)
         {
             _scriptFileName = scriptFileName;
             _scriptsBaseDir = scriptsBaseDir;
