@@ -134,5 +134,20 @@ namespace SelbeLix.Tests
                 }
             }
         }
+
+        [Fact]
+        public void OnApplicationStart_AgainBeforeTheEnd_ReplacesTheRunningServices()
+        {
+            var factory = Factory();
+            WebAppLifecycleEventHandler.OnApplicationStart(factory);
+            try
+            {
+                WebAppLifecycleEventHandler.OnApplicationStart(factory);
+            }
+            finally
+            {
+                WebAppLifecycleEventHandler.OnApplicationEnd(factory);
+            }
+        }
     }
 }

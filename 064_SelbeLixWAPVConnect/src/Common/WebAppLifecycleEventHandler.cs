@@ -217,14 +217,14 @@ namespace SelbeLix.WAP.VConnect.Common
             _webHaltableServices.Add(contextKey, schedulerServices);
 
             serviceSettings = GetSettings(repositoryFactory, serviceSettings);
+            StopDeploymentServiceContainerService(contextKey);
             var repository = new SqlOperationsRepository(repositoryFactory);
             var operationProviderFactory = new VConnectOperationsProviderFactory(repositoryFactory);
             var service = new DeploymentService(System.Environment.MachineName, repository, operationProviderFactory, serviceSettings, maximumDeploymentTasks);
             service.Initialize();
             service.Start();
-            // Dictionary.Add throws if a service is still registered for this key, for example
-            // when OnApplicationEnd has not run.
-            deploymentServices.Add(contextKey, service);
+            // Any earlier service for this key was stopped above, so the new one replaces it.
+            deploymentServices[contextKey] = service;
             schedulerServices.Add(service);
             // The workflow host goes into the same list. A null context, meaning workflows are off
             // or failed, is ignored.
@@ -261,6 +261,8 @@ namespace SelbeLix.WAP.VConnect.Common
 
             if (_schedulerServices.ContainsKey(contextKey))
             {
+                // The tasks of an earlier start for this key are stopped before they are replaced.
+                _schedulerServices[contextKey].ForEach(t => t.Dispose());
                 _schedulerServices.Remove(contextKey);
             }
             _schedulerServices.Add(contextKey, scheduledTasks);
