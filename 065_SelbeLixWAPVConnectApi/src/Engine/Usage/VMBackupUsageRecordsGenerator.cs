@@ -73,9 +73,9 @@ namespace SelbeLix.WAP.VConnect.Api.Engine.Usage
                         }
 
                         var vmId = vm.Id;
-                        // Add throws if the same VM id is reported twice, for example by two
-                        // backup servers.
-                        result.Add(vmId, vmDetail);// add the usage details for this id.
+                        // If the same VM id is reported twice, for example by two
+                        // backup servers, the last reported details are kept.
+                        result[vmId] = vmDetail;// add the usage details for this id.
                     }
                 }
             }
