@@ -53,8 +53,8 @@ namespace SelbeLix.WAP.VConnect.Api.Engine.VMProvision
                 var ci = context.ComputeInstances.Find(v.ComputeInstanceId);
                 // Capacity is adjusted at 1000 MHz per core, so a 4-core VM with 8192 MB changes
                 // AvailableCPUMHz by 4000 and AvailableMemoryMB by 8192.
-                hc.AvailableCPUMHz -= ci.CPUCores*1000;
-                hc.AvailableMemoryMB -= ci.MemoryMB;
+                hc.AvailableCPUMHz += ci.CPUCores*1000;
+                hc.AvailableMemoryMB += ci.MemoryMB;
 
                 VirtualMachinesService.UpdateLastRawUsage(context, v.Id, DateTime.UtcNow);
 
