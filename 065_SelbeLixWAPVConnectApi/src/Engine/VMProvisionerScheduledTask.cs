@@ -12,8 +12,8 @@ using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 namespace SelbeLix.WAP.VConnect.Api.Engine
 {
     /// <summary>
-    /// Runs every 5 seconds and starts at most one cleanup task per tick, keeping up to 20 such
-    /// tasks alive at once.
+    /// Runs every 5 seconds and starts at most one cleanup task per tick, only while no earlier
+    /// cleanup task is still tracked as running.
     /// </summary>
     public class VMProvisionerScheduledTask : VConnectScheduledTaskBase
     {
@@ -111,8 +111,13 @@ namespace SelbeLix.WAP.VConnect.Api.Engine
 
             this.consecutiveSlotUnavailability = 0;
 
-            // Every tick with a free slot starts a new cleanup pass, so parallel passes can pick
-            // up the same deleted subscription.
+            // A new cleanup pass starts only when no earlier pass is still running, so parallel
+            // passes do not pick up the same deleted subscription.
+            if (this.runningTasks.Count > 0)
+            {
+                return;
+            }
+
             Task newTask = Task.Factory.StartNew(() =>
             {
                 using (IVConnectRepository context = GetDataContext())
