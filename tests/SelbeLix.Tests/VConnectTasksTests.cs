@@ -100,6 +100,34 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
+        public void VMExpiry_AVMThatFailsDoesNotStopTheNextOnes()
+        {
+            var factory = Factory();
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.AddOrUpdateAppSetting(VConnectDataContext.MiscSettingsGroupName, VConnectDataContext.IsShowVMExpiryFeatureSettings, "true", false);
+                var subscription = new SubscriptionData { SubscriptionId = "sub-exp2", SubscriptionName = "Exp2", AdminId = "admin@example.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow };
+                subscription.SetCustomProperty("VMExpiryWarningNotification1Days", "3");
+                repo.Subscriptions.Add(subscription);
+                repo.SaveChanges();
+                var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 1, MemoryMB = 1024, IsEnabled = true });
+                // The first VM's expiry date can't be read; the second one expires in two days.
+                foreach (var vmExpiry in new[] { Tuple.Create("vm-bad", "not a date"), Tuple.Create("vm-good", DateTime.UtcNow.AddDays(2).ToString("s")) })
+                {
+                    var vm = (VMConfigData)repo.AddVMConfig("sub-exp2", new CreateVMConfigInput { VMName = vmExpiry.Item1, ComputeInstanceId = size.Id, ConnectionType = ConnectionTypeEnum.VCenter, TemplateParamValues = new ParameterValues() }, null, "admin");
+                    vm.CurrentState = ResourceConfigState.Created;
+                    vm.SetCustomProperty("VMExpiryDate", vmExpiry.Item2);
+                    repo.SaveChanges();
+                }
+            }
+
+            new VMExpiryAndDecommissionScheduledTask(factory).DoProcess();
+
+            using (var repo = (VConnectDataContext)factory.Create())
+                Assert.Equal("true", repo.VMConfigDatas.Single(v => v.VMName == "vm-good").GetCustomProperty("IsVMExpiryWarning1Sent"));
+        }
+
+        [Fact]
         public void OnApplicationStart_StartsTheDeploymentServiceAndTheScheduledTasks()
         {
             var factory = Factory();

@@ -126,9 +126,9 @@ namespace SelbeLix.WAP.VConnect.Api.Tasks
                                 if (ex.IsFatal())
                                     throw new SelbeLixOpError(err);
                                 EventLogLogger.LogError(err);
-                                // The return ends the whole run, so the remaining VMs and
-                                // subscriptions are left for the next interval.
-                                return;
+                                // The failing VM is skipped, so the remaining VMs and
+                                // subscriptions are still processed in this run.
+                                continue;
                             }
                         }
                     }
