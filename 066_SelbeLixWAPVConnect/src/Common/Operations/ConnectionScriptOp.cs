@@ -60,6 +60,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
         {
             // initialise common operation properties
             this.ScriptFileName = scriptFileName;            
+            this.IsScriptFileName = true;
         }
 
         protected static TimeSpan scriptTimeout = TimeSpan.FromMinutes(10);
