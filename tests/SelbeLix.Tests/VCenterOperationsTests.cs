@@ -43,6 +43,7 @@ namespace SelbeLix.Tests
             var vm = inventory.Add(new VirtualMachine { Name = "web01" }, dc.VmFolder);
             vm.Config.Hardware.NumCPU = 2;
             vm.Config.Hardware.MemoryMB = 4096;
+            vm.Config.Hardware.Device = new VirtualDevice[] { new VirtualDisk { CapacityInKB = 40 * 1024 * 1024 } };
             inventory.Add(new VirtualMachine { Name = "elsewhere" }, null);
 
             int connectionId;
@@ -68,6 +69,7 @@ namespace SelbeLix.Tests
                 Assert.Equal("web01", found.ResourceName);
                 Assert.Equal("2", found.Config1);
                 Assert.Equal("4096", found.Config2);
+                Assert.Equal("40960", found.Config4);
                 Assert.Equal(ResourceRuntimeState.Stopped, found.RuntimeState);
             }
         }

@@ -125,7 +125,7 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 						Config1 = vmInfo.ConfigNumCpu.ToString(),
 						Config2 = vmInfo.ConfigMemoryMB.ToString(),
 						Config3 = (vmInfo.StorageBytes / 1024 / 1024).ToString(),
-						Config4 = (totalAllocatedDiskMB / 1024).ToString(),
+						Config4 = (totalAllocatedDiskMB / 1024 / 1024).ToString(),
 						Config1Name = Constants.ManagedVirtualMachineDetailKeys.CpuCores,
 						Config2Name = Constants.ManagedVirtualMachineDetailKeys.MemoryMB,
 						Config3Name = Constants.ManagedVirtualMachineDetailKeys.DiskSizeMB,
