@@ -102,9 +102,8 @@ namespace SelbeLix.WAP.VConnect.Operations
                     string msg = "Cannot run remediation script: " + ex.Message;
                     if (!string.IsNullOrEmpty(_VMConfigDataIdVariableName))
                     {
-                        // A non-numeric variable name parses to id 0, so the lookup runs with 0
-                        // and not the name.
-                        IVMConfigData data = context.GetVMConfig(SubscriptionId, _VMConfigDataIdVariableName.TryParseInt(0));
+                        // The id is read from the parameter named by the variable name.
+                        IVMConfigData data = context.GetVMConfig(SubscriptionId, GetVMConfigDataId());
                         RestoreVMOperation.MarkVmConfigFailed(context, data, msg);
                     }
                     return OperationResult.GetCompletedWithError(msg, ex.ToString());
@@ -315,7 +314,7 @@ namespace SelbeLix.WAP.VConnect.Operations
                 r.HostOutput = executionResult.HostOutput;
                 if (!string.IsNullOrEmpty(_VMConfigDataIdVariableName))
                 {
-                    IVMConfigData data = context.GetVMConfig(SubscriptionId, _VMConfigDataIdVariableName.TryParseInt(0));
+                    IVMConfigData data = context.GetVMConfig(SubscriptionId, GetVMConfigDataId());
                     RestoreVMOperation.MarkVmConfigFailed(context, data, msg);
                 }
                 return r;
@@ -340,6 +339,15 @@ namespace SelbeLix.WAP.VConnect.Operations
         public string GetGeneratedScript()
         {
             return _ScriptProcessed;
+        }
+
+        private int GetVMConfigDataId()
+        {
+            var allValues = this.GetInputParamValues().Values.ToList();
+            if (CommandParams != null && CommandParams.Values != null)
+                allValues.AddRange(CommandParams.Values);
+            var idParam = allValues.FirstOrDefault(pv => pv.Name == _VMConfigDataIdVariableName);
+            return idParam != null ? idParam.Value.TryParseInt(0) : 0;
         }
 
     }
