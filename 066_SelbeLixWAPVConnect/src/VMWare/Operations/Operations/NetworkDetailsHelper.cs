@@ -104,8 +104,8 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations.Operations
                 isDistributedSwitch = networkInfo.Type == "Distributed Virtual Portgroup";
                 distributedSwitchName = networkInfo.VirtualSwitchName;
             }
-            // Defaults to Strings.StaticIPPool when the mode is absent or empty.
-            var ipMode = (modeParm != null && !string.IsNullOrEmpty(modeParm.Value)) ? modeParm.Value : Strings.StaticIPPool;
+            // Defaults to Strings.Dhcp when the mode is absent or empty, the default the IpMode parameter names.
+            var ipMode = (modeParm != null && !string.IsNullOrEmpty(modeParm.Value)) ? modeParm.Value : Strings.Dhcp;
             var networkType = (typeParm != null && !string.IsNullOrEmpty(typeParm.Value)) ? typeParm.Value : Strings.networkAdapter;
             var ipPoolName = ipPoolParm == null ? null : ipPoolParm.Value;
 
@@ -140,9 +140,9 @@ namespace SelbeLix.WAP.VConnect.VMWare.Operations.Operations
             {
 
                 var ipMode = networkAdapterSettings.IpMode;
-                // Only adapters whose mode equals Strings.Dhcp are given pool addresses here. All
+                // Only adapters whose mode equals Strings.StaticIPPool are given pool addresses here. All
                 // other modes are left untouched.
-                if (ipMode != null && ipMode.Equals(Strings.Dhcp))
+                if (ipMode != null && ipMode.Equals(Strings.StaticIPPool))
                 {
                     IIpAddressAssignmentInfo info = null;
                     var iPoolName = networkAdapterSettings.IpPoolName;
