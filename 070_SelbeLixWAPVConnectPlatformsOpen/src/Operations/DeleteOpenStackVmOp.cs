@@ -43,10 +43,14 @@ namespace SelbeLix.WAP.VConnect.Platforms.OpenStack.Operations
 					}
 					return MarkVmAsDeletedAndCallPostDelete($"VM Name: {vmConfigData.VMName}. Instance Id: {vmConfigData.UniqueId} does not exist.", vmConfigData, repository);
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
 					// vmConfigData can still be null here if GetVMConfig threw, and OnError reads
 					// v.VMName.
+					if (vmConfigData == null)
+					{
+						return OperationResult.GetCompletedWithError($"Failed deleting.\n {ex.Message}");
+					}
 					return OnError(vmConfigData, repository, null);
 				}
 			}
@@ -158,8 +162,8 @@ namespace SelbeLix.WAP.VConnect.Platforms.OpenStack.Operations
 		#endregion
 
 		/// <summary>
-		/// Re-entered on each poll with the state returned by GetWaitForAsyc; builds a client from
-		/// the connection instead of the project-scoped one used in Execute.
+		/// Re-entered on each poll with the state returned by GetWaitForAsyc; builds the same
+		/// project-scoped client as Execute.
 		/// </summary>
 		public override OperationResult GetAsyncResult(string asyncState)
 		{
@@ -170,7 +174,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.OpenStack.Operations
 					var openStackAsyncResult = new JsonObject(asyncState).GetObject<OpenStackVmOperationasyncResult>();
 					var openStackConnection = new OpenStackConnection(context.GetPlatformConnection(Connection.ConnectionId));
 					var v = context.GetVMConfig(SubscriptionId, VMConfigDataId);
-					var openStackClient = new VConnectOpenStackClient(openStackConnection);
+					var openStackClient = GetOpenStackClient(context, v.GetCustomProperty("ProjectId"));
 					return GetOpResult(openStackAsyncResult, context, v, openStackClient);
 				}
 				catch (Exception ex)
