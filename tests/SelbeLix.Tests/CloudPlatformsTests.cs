@@ -99,6 +99,9 @@ namespace SelbeLix.Tests
                 var server = Assert.Single(cloud.Servers);
                 Assert.Equal("os-app01", (string)server["name"]);
                 Assert.Equal("ACTIVE", (string)server["status"]);
+                // The tenant's security group lets SSH and RDP in from any address.
+                var rules = Newtonsoft.Json.JsonConvert.DeserializeObject<ListOfSecurityGroupRules>(new VConnectOpenStackClient(OpenStack("s3cret")).MakeGetRequest("http://127.0.0.1:9696/v2.0/security-group-rules").Result.Content.ReadAsStringAsync().Result).SecurityRules;
+                Assert.Equal(new[] { "22 0.0.0.0/0", "3389 0.0.0.0/0" }, rules.Select(r => r.MinPortRange + " " + r.IpRange).OrderBy(r => r));
                 using (var repo = (VConnectDataContext)factory.Create())
                 {
                     var vm = repo.GetVMConfig("sub-osd", vmId);

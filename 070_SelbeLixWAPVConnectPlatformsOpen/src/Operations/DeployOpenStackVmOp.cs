@@ -182,8 +182,8 @@ namespace SelbeLix.WAP.VConnect.Platforms.OpenStack.Operations
                 group = Task.Run(() => groupOpenStackClient.CreateSecurityGroup(createSecurityGroupInput)).Result;
 
                 // A newly created group has no rules to check, so both rules are added directly.
-                AddSecurityGroupRule(group.SecurityGroupId, 22, "0.0.0.0/32", groupOpenStackClient);
-                AddSecurityGroupRule(group.SecurityGroupId, 3389, "0.0.0.0/32", groupOpenStackClient);
+                AddSecurityGroupRule(group.SecurityGroupId, 22, "0.0.0.0/0", groupOpenStackClient);
+                AddSecurityGroupRule(group.SecurityGroupId, 3389, "0.0.0.0/0", groupOpenStackClient);
             }
             else
             {
@@ -229,11 +229,11 @@ namespace SelbeLix.WAP.VConnect.Platforms.OpenStack.Operations
             string rdpRule = securityRules.SecurityRules.FirstOrDefault(rule => rule.MinPortRange == 3389)?.RuleId;
             if (string.IsNullOrEmpty(sshRule))
             {
-                AddSecurityGroupRule(securityGroupId, 22, "0.0.0.0/32", openStackClient);
+                AddSecurityGroupRule(securityGroupId, 22, "0.0.0.0/0", openStackClient);
             }
             if (string.IsNullOrEmpty(rdpRule))
             {
-                AddSecurityGroupRule(securityGroupId, 3389, "0.0.0.0/32", openStackClient);
+                AddSecurityGroupRule(securityGroupId, 3389, "0.0.0.0/0", openStackClient);
             }
         }
 
