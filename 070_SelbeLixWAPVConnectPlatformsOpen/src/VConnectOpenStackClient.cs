@@ -74,7 +74,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.OpenStack
                 // later request; nothing here renews it.
                 if (string.IsNullOrEmpty(_token))
                 {
-                    _token = GetToken().Result;
+                    _token = Task.Run(() => GetToken()).GetAwaiter().GetResult();
                 }
 
                 return _token;
