@@ -78,18 +78,19 @@ namespace SelbeLix.VMware.VimClient
 
         public ManagedObjectReference GetCATenantFolderMoRef(string datacenterName, string folderName)
         {
-            // Keyed by folder name alone, so the same folder name under two data centers returns
-            // whichever was cached first.
-            if (!FoldersByName.ContainsKey(folderName))
+            // Keyed by data center and folder name, so the same folder name under two data centers
+            // is cached separately.
+            var folderKey = datacenterName + "/" + folderName;
+            if (!FoldersByName.ContainsKey(folderKey))
             {
                 var dc = GetDatacenter(datacenterName);
                 // Caches the FindChild result even when null, so a missing folder stays null until
                 // this item is discarded.
                 var folder = SI.FindChild(dc.VmFolder, folderName);
-                FoldersByName.Add(folderName, folder);
+                FoldersByName.Add(folderKey, folder);
             }
 
-            return FoldersByName[folderName];
+            return FoldersByName[folderKey];
         }
     }
 }
