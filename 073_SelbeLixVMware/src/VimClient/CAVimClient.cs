@@ -142,10 +142,11 @@ namespace SelbeLix.VMware.VimClient
             var parameters = new[] { "name", "host", "summary.capacity", "summary.freespace", "summary.uncommitted" };
             var dEntities = c.Client.FindEntityViews(typeof(Datastore), dcMoref, nameValue, null);
             var cEntities = c.Client.FindEntityViews(typeof(HostSystem), clusterMoRef);
-            var hosts = cEntities.Select(h => (HostSystem)h).ToList();
+            var hosts = cEntities?.Select(h => (HostSystem)h).ToList() ?? new System.Collections.Generic.List<HostSystem>();
             // Datastores rejected by GetDataStoreInfo come back as null, and OfType drops them
             // from the list.
-            var dsi = dEntities.Select(ds => GetDataStoreInfo(ds, hosts, dsClusterMoref)).OfType<VSphereDataStoreInfo>().ToList();
+            var dsi = dEntities?.Select(ds => GetDataStoreInfo(ds, hosts, dsClusterMoref)).OfType<VSphereDataStoreInfo>().ToList()
+                ?? new System.Collections.Generic.List<VSphereDataStoreInfo>();
             return CAVimClientResult.Get(dsi);
         }
 
@@ -211,6 +212,7 @@ namespace SelbeLix.VMware.VimClient
                     var dcMoRef = GetDataCenterMoRef(c, datacenter);
                     if (dcMoRef == null) { return CAVimClientResult.Get(null, false, $"GetNetworks: Datacenter '{datacenter}' Not Found."); }
                     var netEntities = c.Client.FindEntityViews(typeof(Network), dcMoRef);
+                    if (netEntities == null) { return CAVimClientResult.Get(networksInfo); }
                     var dvPortGroups = new System.Collections.Generic.Dictionary<ManagedObjectReference,
                         System.Collections.Generic.List<DistributedVirtualPortgroup>>();
                     foreach (var nv in netEntities)
@@ -396,7 +398,7 @@ namespace SelbeLix.VMware.VimClient
                 // A null root searches the whole inventory, and only the names of matching
                 // machines are returned.
                 var vmEntities = c.Client.FindEntityViews(typeof(VirtualMachine), null, nameValue, null);
-                var vmsInfo = vmEntities.Select(v => GetVMInfo(v, c.Client)).ToList();
+                var vmsInfo = vmEntities?.Select(v => GetVMInfo(v, c.Client)).ToList() ?? new System.Collections.Generic.List<string>();
                 return CAVimClientResult.Get(vmsInfo);
             });
         }
