@@ -111,11 +111,11 @@ namespace SelbeLix.TenantExtension
 
             string upn = null;
             IList<String> groups = null;
-            // A non-null base type sends every identity down the reflection path. There, roles
-            // come only from an "originalIdentity" field. If no such field exists, or reading it
-            // throws, no roles are sent.
+            // An identity whose base type has an "originalIdentity" field goes down the reflection
+            // path. There, roles come only from that field. If reading it throws, no roles are sent.
+            // Other identities use the principal's claims.
             Type baseType = HttpContext.Current.User.Identity.GetType().BaseType;
-            if (baseType != null)
+            if (baseType != null && baseType.GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Any(f => f.Name.Equals("originalIdentity", StringComparison.OrdinalIgnoreCase)))
             {
                 // Use reflection to get the original identity field value.
                 try
