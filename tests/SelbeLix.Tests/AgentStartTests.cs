@@ -83,11 +83,16 @@ namespace SelbeLix.Tests
                 .Replace("http://127.0.0.1:30022/usage", usageEndpoint)
                 .Replace("ErrorBackoffIntervalSeconds\" value=\"30\"", "ErrorBackoffIntervalSeconds\" value=\"1\"")
                 .Replace("IsMasterExpirationInSeconds\" value=\"120\"", "IsMasterExpirationInSeconds\" value=\"5\""));
-            var start = new ProcessStartInfo("mono", exe) { WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            var start = new ProcessStartInfo("mono", exe) { WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             start.EnvironmentVariables["MONO_PATH"] = bin;
             start.EnvironmentVariables["WAP_STANDIN_STORE"] = WapStoreFile;
-            return Process.Start(start);
+            var process = Process.Start(start);
+            AgentErrors = process.StandardError.ReadToEndAsync();
+            return process;
         }
+
+        // The running agent's stderr, read from its start so that the pipe never fills.
+        private static System.Threading.Tasks.Task<string> AgentErrors;
 
         // Enter stops the aggregator (ShuttingDown, exit code 0).
         private static void Stop(Process process)
@@ -95,7 +100,7 @@ namespace SelbeLix.Tests
             var output = process.StandardOutput.ReadToEndAsync();
             process.StandardInput.Write("\n");
             Assert.True(process.WaitForExit(120000), "no exit");
-            Assert.Equal(0, process.ExitCode);
+            Assert.True(process.ExitCode == 0, "exit code " + process.ExitCode + ", stderr: " + AgentErrors.Result);
             Assert.Contains("ShuttingDown", output.Result);
         }
 
