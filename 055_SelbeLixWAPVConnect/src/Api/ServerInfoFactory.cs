@@ -160,7 +160,7 @@ namespace SelbeLix.WAP.VConnect.Api
                 //NOTE:Only dispose RepositoryContext.
                 //     If this factory is created from IVConnectRepositoryFactory, we have created the connection we are disposing
                 //     If not, we should not close the connection as we are not creating it.
-                if (_repositoryFactory != null && ownedContext != null)
+                if (ownedContext != null)
                 {
                     ownedContext.Dispose();
                 }

@@ -172,7 +172,6 @@ namespace SelbeLix.WAP.VConnect.Platforms.OpenStack.Operations
 				try
 				{
 					var openStackAsyncResult = new JsonObject(asyncState).GetObject<OpenStackVmOperationasyncResult>();
-					var openStackConnection = new OpenStackConnection(context.GetPlatformConnection(Connection.ConnectionId));
 					var v = context.GetVMConfig(SubscriptionId, VMConfigDataId);
 					var openStackClient = GetOpenStackClient(context, v.GetCustomProperty("ProjectId"));
 					return GetOpResult(openStackAsyncResult, context, v, openStackClient);
