@@ -166,7 +166,7 @@ namespace SelbeLix.Tests
                 vmId = repo.AddVMConfig("sub-disk", new CreateVMConfigInput { VMName = "vm-disk", ComputeInstanceId = size.Id, ConnectionId = 1, ConnectionType = ConnectionTypeEnum.VSphere, TemplateParamValues = new ParameterValues() }, null, "admin").Id;
                 var command = new ResourceCommandData { DisplayName = VConnectConstants.VMDiskOperation.AddDisk, ScriptPath = "AddDisk.ps1", ConnectionId = 1, ConnectionType = ConnectionTypeEnum.VSphere };
                 repo.ResourceCommands.Add(command);
-                repo.RawUsages.Add(new RawUsageData { VMConfigId = vmId, ComputeInstanceName = "Medium", ComputeCores = 2, AllocatedCPUCores = 2, AllocatedMemoryMB = 4096, DiskSizeMB = 500, UsageStartTime = DateTime.UtcNow.AddHours(-1), UsageEndTime = null });
+                repo.RawUsages.Add(new RawUsageData { VMConfigId = vmId, ComputeInstanceName = "Medium", ComputeCores = 1, AllocatedCPUCores = 2, AllocatedMemoryMB = 4096, DiskSizeMB = 500, UsageStartTime = DateTime.UtcNow.AddHours(-1), UsageEndTime = null });
                 repo.SaveChanges();
                 var values = new ParameterValues();
                 values.Values.Add(new SelbeLix.WAP.Common.ParamVal("SizeInGB", "20", Parameter.StringType));
@@ -186,32 +186,9 @@ namespace SelbeLix.Tests
                 Assert.NotNull(usages[0].UsageEndTime);
                 Assert.Null(usages[1].UsageEndTime);
                 Assert.Equal(500 + 20 * 1024, usages[1].DiskSizeMB);
-            }
-        }
-
-        // A disk command leaves the VM's size as it is: the new usage row keeps the compute cores of the row it
-        // closes (counted in units of the smallest RealTimeCI when the VM was made: 1 for this 2-core size), not
-        // the size's own core count.
-        [Fact]
-        public void DiskCommand_NewUsageRowKeepsTheVMsComputeCores()
-        {
-            var factory = Factory();
-            using (var repo = (VConnectDataContext)factory.Create())
-            {
-                var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Medium", Category = "General", CPUCores = 2, MemoryMB = 4096, IsEnabled = true });
-                var vmId = repo.AddVMConfig("sub-disk", new CreateVMConfigInput { VMName = "vm-disk", ComputeInstanceId = size.Id, ConnectionId = 1, ConnectionType = ConnectionTypeEnum.VSphere, TemplateParamValues = new ParameterValues() }, null, "admin").Id;
-                var command = new ResourceCommandData { DisplayName = VConnectConstants.VMDiskOperation.AddDisk, ScriptPath = "AddDisk.ps1", ConnectionId = 1, ConnectionType = ConnectionTypeEnum.VSphere };
-                repo.ResourceCommands.Add(command);
-                repo.RawUsages.Add(new RawUsageData { VMConfigId = vmId, ComputeInstanceName = "Medium", ComputeCores = 1, AllocatedCPUCores = 2, AllocatedMemoryMB = 4096, DiskSizeMB = 500, UsageStartTime = DateTime.UtcNow.AddHours(-1), UsageEndTime = null });
-                repo.SaveChanges();
-                var values = new ParameterValues();
-                values.Values.Add(new SelbeLix.WAP.Common.ParamVal("SizeInGB", "20", Parameter.StringType));
-
-                SelbeLix.WAP.VConnect.Common.Service.RestoreVM.RawUsageHelper.UpdateRawUsageForDiskOperations(repo, repo.GetVMConfig("sub-disk", vmId), command.CommandId, values);
-
-                var open = repo.RawUsages.Single(u => u.VMConfigId == vmId && u.UsageEndTime == null);
-                Assert.Equal(500 + 20 * 1024, open.DiskSizeMB);
-                Assert.Equal(1, open.ComputeCores);
+                // A disk leaves the VM's size as it is: the new row keeps the open row's compute cores (counted in units of
+                // the smallest RealTimeCI when the VM was made: 1 for this 2-core size), not the size's own core count.
+                Assert.Equal(1, usages[1].ComputeCores);
             }
         }
     }
