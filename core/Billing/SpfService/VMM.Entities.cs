@@ -1,5 +1,5 @@
 // The VMM OData proxy's generated parts that this folder lacks: the context's constructor and the
-// VirtualMachines/VMNetworks queries, and the entity and complex types (VMM.2.cs carries their
+// VirtualMachines/VMNetworks queries, and the entity and complex types (VMM.EdmModel.cs carries their
 // model), with the properties the billing code reads.
 using System;
 using System.Collections.ObjectModel;
