@@ -1,5 +1,5 @@
 // The VMM OData proxy's generated parts that this folder lacks (VMM.cs holds the entity-set queries,
-// VMM.2.cs the model): the context's constructor and query fields, the VirtualMachines/UserRoles/PerformanceData sets,
+// VMM.EdmModel.cs the model): the context's constructor and query fields, the VirtualMachines/UserRoles/PerformanceData sets,
 // and the entity and complex types with the properties the SPF client reads and sets.
 using System;
 using System.Collections.ObjectModel;
