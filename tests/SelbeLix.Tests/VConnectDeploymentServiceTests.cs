@@ -110,7 +110,7 @@ namespace SelbeLix.Tests
         }
 
         // A tenant's service request on a custom connection, its step as TenantController.8's CreateServiceRequest builds
-        // it and its deployment as the approval (AdminTenantCommonController.9) makes it: ResourceCommandScriptOp, found by
+        // it and its deployment as the approval (AdminTenantCommonController.ApprovedDeployments) makes it: ResourceCommandScriptOp, found by
         // its type name, hands the command's script file with the command's values to PowerShell, the secure value
         // unprotected; the script's result object becomes the step's result.
         [Fact]

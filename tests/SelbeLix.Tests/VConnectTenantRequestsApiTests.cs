@@ -72,7 +72,7 @@ namespace SelbeLix.Tests
             using (var repo = (VConnectDataContext)factory.Create())
             {
                 // A custom (XaaS) connection's command with one value the tenant sets, and the service
-                // request made of it, deployed as the approval makes it (AdminTenantCommonController.9).
+                // request made of it, deployed as the approval makes it (AdminTenantCommonController.ApprovedDeployments).
                 var connection = new PlatformConnectionData { ConnectionName = "xaas", ConnectionType = ConnectionTypeEnum.Custom, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
                 repo.PlatformConnections.Add(connection);
                 repo.SaveChanges();

@@ -207,7 +207,7 @@ namespace SelbeLix.WAP.Common
         public const string EnableUpateAndInitDbActionKey = "EnableUpateAndInitDbAction";
 
         /// <summary>
-        /// A deployment request's approval form (AdminTenantCommonController.3): the request
+        /// A deployment request's approval form (AdminTenantCommonController.RequestWorkflows): the request
         /// definition it is filed under, the parameter types whose fields are not plain text, the
         /// expiry fields, and the call log and error texts.
         /// </summary>

@@ -2,7 +2,7 @@ namespace SelbeLix.WAP.Common
 {
     internal static partial class Resources
     {
-        /// <summary>Messages of the request parameter lookups (AdminTenantCommonController.8).</summary>
+        /// <summary>Messages of the request parameter lookups (AdminTenantCommonController.RequestParamsAndConverters).</summary>
         internal static class Agent
         {
             internal const string NoDeploymentRequest = "No deployment request was found for this id.";
@@ -11,7 +11,7 @@ namespace SelbeLix.WAP.Common
             internal const string RetrievedDeploymentParamsFromDB = "The deployment parameters were read from the database.";
         }
 
-        // Prompts, request forms and resource group deployments (AdminTenantCommonController.7).
+        // Prompts, request forms and resource group deployments (AdminTenantCommonController.ApprovalActions).
         internal const string AuthCancelWorkflowErr = "Only the user who submitted the request can cancel its workflow.";
         internal const string CancelWorkflowErr = "Cancelling the workflow failed: {0}\n{1}";
         internal const string IncorrectSelectionErr = "The response was not accepted: {0}";

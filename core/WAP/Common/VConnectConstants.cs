@@ -502,7 +502,7 @@ namespace SelbeLix.WAP.Common
         public const string PublishedByProperty = "PublishedBy";
         public const string NumCPUSocketsParam = "NumCPUSockets";
 
-        // Deployment requests (AdminTenantCommonController.2): messages, the creator of system
+        // Deployment requests (AdminTenantCommonController.VMStateAndDeploymentRequests): messages, the creator of system
         // requests, and the purpose their stored template is protected under.
         public const string DeploymentRequestExistsWithSameName = "A deployment request with the same name already exists.";
         public const string ResourceGroupDoesNotExist = "The resource group '{0}' does not exist in subscription '{1}'.";

@@ -11,7 +11,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
     /// <summary>
     /// What the admin's DeploymentsController takes from its base: the messages it leaves on a
     /// deployment or VM config, and the approval of a deployment request; and the call of this API
-    /// that an approved workflow request makes (AdminTenantCommonController.9).
+    /// that an approved workflow request makes (AdminTenantCommonController.ApprovedDeployments).
     /// </summary>
     public abstract partial class AdminTenantCommonController
     {
