@@ -109,7 +109,7 @@ namespace SelbeLix.Tests
             }
         }
 
-        // A tenant's service request on a custom connection, its step as TenantController.8's CreateServiceRequest builds
+        // A tenant's service request on a custom connection, its step as CreateServiceRequest (TenantController.ServiceRequests) builds
         // it and its deployment as the approval (AdminTenantCommonController.ApprovedDeployments) makes it: ResourceCommandScriptOp, found by
         // its type name, hands the command's script file with the command's values to PowerShell, the secure value
         // unprotected; the script's result object becomes the step's result.

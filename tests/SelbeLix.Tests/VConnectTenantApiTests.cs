@@ -150,7 +150,7 @@ namespace SelbeLix.Tests
                 Assert.Empty(repo.DeploymentRequests.ToList());
         }
 
-        // ValidateVMName (TenantController.13) on an AWS connection, whose in-use check reads only the database: the
+        // ValidateVMName (TenantController.VirtualMachines) on an AWS connection, whose in-use check reads only the database: the
         // name goes to the pre-validate script that the additional settings name (a file in the scripts folder), which
         // refuses it and offers another.
         [Fact]

@@ -19,7 +19,7 @@ using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
-    // The tenant controller's Azure actions (TenantController.7/.15/.16/.17/.20/.21), AzureConnectionsController and
+    // The tenant controller's Azure actions (TenantController.ArmTemplates/.ResourceTemplateEditAndDeploy/.ResourceTemplatesByScope/.AzureAndTemplateAsync/.AzureAndStorageUnits/.AzureAndAwsDisks), AzureConnectionsController and
     // AdminAzureController through Web API's pipeline, signed in through the ADAL stand-in to the in-memory Resource Manager
     // stand-in; own database selbelix_test_vconnect_tenant_azure.
     public class VConnectTenantAzureApiTests

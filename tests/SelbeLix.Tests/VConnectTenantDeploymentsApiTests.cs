@@ -18,7 +18,7 @@ using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
-    // The tenant's deployment requests and their counts through TenantController (its .5, .9
+    // The tenant's deployment requests and their counts through TenantController (its .DeploymentRequests, .ServiceRequestListAndUserGroups
     // parts) in Web API's pipeline, as VConnectTenantApiTests hosts it; own database
     // selbelix_test_vconnect_tenant_deployments. Neither listing checks the licence (no licence here).
     public class VConnectTenantDeploymentsApiTests

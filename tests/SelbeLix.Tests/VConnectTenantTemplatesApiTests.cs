@@ -17,7 +17,7 @@ using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
-    // The tenant's resource templates and SPF networks through TenantController (its .12/.19/.14 parts) on Web API's
+    // The tenant's resource templates and SPF networks through TenantController (its .ResourceTemplatesAndVMOperations/.TemplateAndBackupAsync/.ConnectionNetworksAndScripts parts) on Web API's
     // pipeline, as VConnectTenantApiTests hosts it; own database selbelix_test_vconnect_tenant_templates.
     public class VConnectTenantTemplatesApiTests
     {

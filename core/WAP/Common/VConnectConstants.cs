@@ -515,7 +515,7 @@ namespace SelbeLix.WAP.Common
         // The folder, under the application's folder, that IIS website assessments write their reports to (AssessmentController).
         public const string AssessmetStorage = "Assessments";
 
-        /// <summary>Licence features named after the portal navigation they open (TenantController.10's user and resource groups).</summary>
+        /// <summary>Licence features named after the portal navigation they open (TenantController.ResourceGroupsAndAzure's user and resource groups).</summary>
         public class LicensedNavigationHierarchyNames
         {
             public const string CyrenexXAndCyrenexVirtualRecoveryFeatures = "CyrenexXAndCyrenexVirtualRecoveryFeatures";

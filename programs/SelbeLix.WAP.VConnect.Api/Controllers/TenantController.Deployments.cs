@@ -8,8 +8,8 @@ using SelbeLix.WAP.VConnect.DataContracts;
 
 namespace SelbeLix.WAP.VConnect.Api.Controllers
 {
-    // What the tenant's deployment-request and deployment files (TenantController.4, .5, .9, .18)
-    // call and no built file holds.
+    // What the tenant's deployment-request and deployment files (TenantController.DeploymentOperations,
+    // .DeploymentRequests, .ServiceRequestListAndUserGroups, .RequestListAndImagePublishers) call and no built file holds.
     public sealed partial class TenantController
     {
         // This source keeps no template groups: every user and template is in group 0.

@@ -6,7 +6,7 @@ using SelbeLix.WAP.VConnect.Common.Cache;
 namespace SelbeLix.WAP.VConnect.Common
 {
     /// <summary>
-    /// The tenant API's caches of lists it reads from the platforms (TenantController.10): the
+    /// The tenant API's caches of lists it reads from the platforms (TenantController.ResourceGroupsAndAzure): the
     /// project's InMemoryCache under keys prefixed with the item type's name.
     /// </summary>
     public static class CacheFactory

@@ -1,6 +1,6 @@
 namespace SelbeLix.WAP.VConnect.Api.Properties
 {
-    /// <summary>The API's settings the deployment-request actions log under (TenantController.6).</summary>
+    /// <summary>The API's settings the deployment-request actions log under (TenantController.RequestActionsAndAttachments).</summary>
     internal sealed class Settings
     {
         public static Settings Default { get; } = new Settings();
@@ -12,7 +12,7 @@ namespace SelbeLix.WAP.VConnect.Api.Properties
         public string LogMethod_CloseDeploymentRequest => "CloseDeploymentRequest";
     }
 
-    /// <summary>Messages of the deployment-request actions (TenantController.6).</summary>
+    /// <summary>Messages of the deployment-request actions (TenantController.RequestActionsAndAttachments).</summary>
     internal static class Resource
     {
         internal const string ApproveDeploymentMessage = "The deployment request was approved.";

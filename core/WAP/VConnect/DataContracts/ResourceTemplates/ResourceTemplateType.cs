@@ -11,11 +11,11 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
         LocalShareArmTemplate = 300,
         AzureResourceManager = 400,
         UserDefined = 500,
-        // A template in this product's own second manifest format: only recorded as a deployment, not deployed through ARM (TenantController.17).
+        // A template in this product's own second manifest format: only recorded as a deployment, not deployed through ARM (TenantController.AzureAndTemplateAsync).
         SelbeLixV2 = 600,
-        // A core template: stored already pre-processed, so it is deployed without reading its JSON again (TenantController.15).
+        // A core template: stored already pre-processed, so it is deployed without reading its JSON again (TenantController.ResourceTemplateEditAndDeploy).
         CoreTemplate = 700,
-        // A local share repository entry: a PowerShell script with the ARM template it deploys (TenantController.7).
+        // A local share repository entry: a PowerShell script with the ARM template it deploys (TenantController.ArmTemplates).
         PowershellScript = 800,
     }
 }

@@ -96,7 +96,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.Azure
         }
 
         /// <summary>The subscription's resource groups, or only the one named.</summary>
-        // Creates or updates the resource in the connection's Azure subscription (TenantController.16).
+        // Creates or updates the resource in the connection's Azure subscription (TenantController.ResourceTemplatesByScope).
         public Task<OperationResultOut> CreateOrUpdateResources(string subscriptionId, SelbeLix.WAP.VConnect.DataContracts.Azure.AzureResourceIn resource)
         {
             return ArmHelper.CreateOrUpdateResources(resource);

@@ -69,7 +69,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.DataContracts.Azure
         public string Properties { get; set; }
         public IDictionary<string, string> Tags { get; set; }
 
-        // What the group holds, and the Azure AD tenant of its subscription (TenantController.10).
+        // What the group holds, and the Azure AD tenant of its subscription (TenantController.ResourceGroupsAndAzure).
         public int TotalNumberOfResources { get; set; }
         public int NumerOfVMs { get; set; }
         public List<string> LocationsInResources { get; set; }
