@@ -66,7 +66,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers.Admin
             // scripts pass SubscriptionId on as it is, including null.
             if (input.IsSimpleScript)
             {
-                var executor = new ExecuteScriptJob2(this.RepositoryFactory, input.SubscriptionId ?? VConnectConstants.DefaultSystemAdmin, input, userName);
+                var executor = new ExecuteSimpleScriptJob(this.RepositoryFactory, input.SubscriptionId ?? VConnectConstants.DefaultSystemAdmin, input, userName);
                 return executor.GetScript().GetProcessedScript();
             }
             else
@@ -88,7 +88,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers.Admin
             string userName = SelbeLixApi.GetCurrentUserName(HttpContext.Current);
             if (input.IsSimpleScript)
             {
-                var executor = new ExecuteScriptJob2(this.RepositoryFactory, input.SubscriptionId ?? VConnectConstants.DefaultSystemAdmin, input, userName);
+                var executor = new ExecuteSimpleScriptJob(this.RepositoryFactory, input.SubscriptionId ?? VConnectConstants.DefaultSystemAdmin, input, userName);
                 return executor.Start();
             }
             else

@@ -12,11 +12,11 @@ using SelbeLix.WAP.VConnect.Public.Contracts.Assets;
 /// <summary>
 /// Long running job which executes script text and stores the execution result.
 /// </summary>
-internal sealed class ExecuteScriptJob2 : LongRunningJobBase
+internal sealed class ExecuteSimpleScriptJob : LongRunningJobBase
 {
   private readonly ExecuteScriptInput _input;
 
-  public ExecuteScriptJob2(IVConnectRepositoryFactory repositoryFactory, string connectionString, ExecuteScriptInput input, string userName)
+  public ExecuteSimpleScriptJob(IVConnectRepositoryFactory repositoryFactory, string connectionString, ExecuteScriptInput input, string userName)
     : base(repositoryFactory, connectionString, userName)
   {
     _input = input;
