@@ -1,7 +1,7 @@
 namespace SelbeLix.Infra.Common
 {
     // The infra common library names these WAP common classes in its own namespace; they join the
-    // SelbeLix.WAP.Common classes (Utils joins them in 019/src/Infra/Common/Utils.cs).
+    // SelbeLix.WAP.Common classes (Utils joins them in core/Infra/Common/Utils.cs).
 
     public class SelbeLixOpError : SelbeLix.WAP.Common.SelbeLixOpError
     {

@@ -12,7 +12,7 @@ namespace SelbeLix.Operations.Common
 		DiscoveryRequest = 400,
 		MigrationRequest = 500,
 		AssessmentRequest = 600,
-		// Blueprint requests carry a whole deployment (issue 19).
+		// Blueprint requests carry a whole deployment.
 		BlueprintDeploy = 700,
 		BlueprintAssemble = 800,
 		BlueprintPublish = 900

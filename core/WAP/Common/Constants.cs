@@ -197,7 +197,7 @@ namespace SelbeLix.WAP.Common
         };
 
         /// <summary>
-        /// vConnect configuration (issue 19): the note shown when the additional settings must be
+        /// vConnect configuration: the note shown when the additional settings must be
         /// entered again, the words that mark a setting as secret, and the app setting that allows
         /// updating and initialising the database from the API.
         /// </summary>

@@ -25,7 +25,7 @@ namespace SelbeLix.Csp.Common.Models
         public string PostalCode { get; set; }
         public string Country { get; set; }
         public string PhoneNumber { get; set; }
-        // The billing subscription and WAP user the customer belongs to (043 GeneralTasksProcessor).
+        // The billing subscription and WAP user the customer belongs to (GeneralTasksProcessor).
         public string SubscriptionId { get; set; }
         public string WapUserId { get; set; }
     }

@@ -10,7 +10,7 @@ namespace SelbeLix.Csp.Common.Models
         public string FriendlyName { get; set; }
         public int Quantity { get; set; }
         public string Status { get; set; }
-        // The license-log sync (043 GeneralTasksProcessor) copies these from the customer's subscriptions.
+        // The license-log sync (GeneralTasksProcessor) copies these from the customer's subscriptions.
         public string CustomerName { get; set; }
         public string OfferId { get; set; }
         public string OfferName { get; set; }

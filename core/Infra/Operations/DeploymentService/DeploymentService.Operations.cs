@@ -8,7 +8,7 @@ using SelbeLix.WAP.Common;
 namespace SelbeLix.Infra.Operations.DeploymentService
 {
     /// <summary>
-    /// The same service over the SelbeLix.Operations.* family (vConnect's start, 064): deployments of
+    /// The same service over the SelbeLix.Operations.* family (vConnect's start, WebAppLifecycleEventHandler): deployments of
     /// that repository run on this agent, one task each, their operations in order, with retries and
     /// polling of asynchronous results.
     /// </summary>

@@ -59,7 +59,7 @@ namespace SelbeLix.WAP.Common.VConnect
         public const string DEPLOYMENTREQUEST_CLOSED_NOTIFICATION_SUBJECT = "Deployment request closed";
 
         // The VM config a workflow's "create VM in resource group" makes, and the template
-        // parameters that name and describe it (issue 19).
+        // parameters that name and describe it.
         public const string SelbeLixVmConfigName = "SelbeLixVmConfig";
         public const string VmConfigName = "VmConfigName";
         public const string SelbeLixVmConfigMetadataKeyName = "SelbeLixVmConfigMetadata";

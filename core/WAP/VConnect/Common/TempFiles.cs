@@ -1,7 +1,7 @@
 namespace SelbeLix.WAP.VConnect.Common
 {
     /// <summary>
-    /// Folder names for temporary files (issue 19: ExecuteScriptJob writes the edited script text
+    /// Folder names for temporary files (ExecuteScriptJob writes the edited script text
     /// under UploadedProcess\Temp before running it).
     /// </summary>
     public static class TempFiles

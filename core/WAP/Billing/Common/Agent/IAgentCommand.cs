@@ -20,7 +20,7 @@ namespace SelbeLix.WAP.Billing.Common.Agent
         // Names the billing persistence and jobs use.
         Queued = Created,
 
-        // Names the billing agent-command operation (009) uses.
+        // Names the billing agent-command operation (BillingAgentCommandOp) uses.
         ENQUEUED = Queued,
         PICKEDUP = Assigned,
         INPROGRESS = Executing,

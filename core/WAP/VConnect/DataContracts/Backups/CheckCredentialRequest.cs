@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-// In the namespace that both its callers (043 CommvaultHelper, 058 CommvaultClient) import.
+// In the namespace that both its callers (CommvaultHelper, CommvaultClient) import.
 namespace SelbeLix.WAP.VConnect.DataContracts.Backups
 {
     /// <summary>

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace SelbeLix.WAP.VConnect.DataContracts.IsilonOneFS
 {
     // The OneFS (Isilon) shared-folder contracts. Classes without members are named by their
-    // callers (platform 059, API client 051) only in signatures so far.
+    // callers (the IsilonOneFs platform, the vConnect API client) only in signatures so far.
     /// <summary>
     /// A shared folder as listed to the portals: its name, UNC root, access identities (comma
     /// separated) and quota usage.

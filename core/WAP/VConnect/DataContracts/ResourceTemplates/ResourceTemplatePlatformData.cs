@@ -6,7 +6,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts;
 namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
 {
     /// <summary>
-    /// A template bound to one platform (issue 19): its VM resources and the schema of its
+    /// A template bound to one platform: its VM resources and the schema of its
     /// parameters with their defaults, as a workflow's "create VM in resource group" reads them.
     /// </summary>
     public class ResourceTemplatePlatformData

@@ -2,7 +2,7 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts
 {
     /// <summary>
     /// The task of a backup schedule, as a Commvault schedule-properties reply carries it
-    /// (CommvaultGetSchedulePropertiesResponse, CommvaultGetSchedulesResponse); 053 CommvaultBackupSchedulesService reads its id.
+    /// (CommvaultGetSchedulePropertiesResponse, CommvaultGetSchedulesResponse); CommvaultBackupSchedulesService reads its id.
     /// </summary>
     public class ScheduleTask
     {

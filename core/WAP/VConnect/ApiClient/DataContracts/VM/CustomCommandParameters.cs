@@ -5,7 +5,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts;
 namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM
 {
     /// <summary>
-    /// A VM config to create from a template's VM resource (issue 19): its name, platform, placement
+    /// A VM config to create from a template's VM resource: its name, platform, placement
     /// and values.
     /// </summary>
     public class CustomCommandParameters

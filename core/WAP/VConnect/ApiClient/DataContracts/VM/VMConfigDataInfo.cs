@@ -57,7 +57,7 @@ namespace SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM
 
         public long? ResourceGroupId { get; set; }
 
-        // A workflow step that creates the VM config (issue 19).
+        // A workflow step that creates the VM config.
         public string Name { get; set; }
         public CustomCommandOperationId OperationId { get; set; }
         public CustomCommandParametersDataWithNameValue Parameters { get; set; }

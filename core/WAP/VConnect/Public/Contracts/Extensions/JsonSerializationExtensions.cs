@@ -21,7 +21,7 @@ namespace SelbeLix.WAP.VConnect.Public.Contracts.Extensions
             return Encoding.UTF8.GetBytes(value.JsonSerialize()).GZipCompress();
         }
 
-        /// <summary>The bytes GZip-compressed; 050's StringCompressionExtensions compresses through it too.</summary>
+        /// <summary>The bytes GZip-compressed; StringCompressionExtensions compresses through it too.</summary>
         public static byte[] GZipCompress(this byte[] bytes)
         {
             using (var output = new MemoryStream())

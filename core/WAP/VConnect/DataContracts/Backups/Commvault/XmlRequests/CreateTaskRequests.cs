@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
-// Written from their callers (058 CommvaultClient, 053 CreateCommvaultBackupJob): the XML bodies posted to
+// Written from their callers (CommvaultClient, CreateCommvaultBackupJob): the XML bodies posted to
 // Commvault's /CreateTask (a backup schedule), /DoBrowse and the schedule-delete command.
 namespace SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.XmlRequests
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
-// Written from their callers (058 CommvaultClient, 053 CreateCommvaultBackupJob, CommvaultBackupSchedulesService,
+// Written from their callers (CommvaultClient, CreateCommvaultBackupJob, CommvaultBackupSchedulesService,
 // CommvaultForHyperV/VMwareBackups, VMwareBackupVMListUpdater): the XML bodies posted to the Commvault
 // /Backupset and /Subclient resources. Element and attribute names follow the callers' argument names.
 // Root elements are the class names (XmlSerializer default).
