@@ -1,4 +1,4 @@
-# OnAttachVmSubnet (063 ScriptExtensions/SpfVmCloud): connects the tenant VM (by its id) to the named subnet of the named
+# OnAttachVmSubnet (core/WAP/VConnect/ScriptExtensions/SpfVmCloud): connects the tenant VM (by its id) to the named subnet of the named
 # VM network, on the VMM server of the connection's stamp signed in to with the SPF account: the VM's first network
 # adapter is moved to it, or a new adapter made when the VM has none. Output: one result object, its Details naming the
 # subnet (no NAT rule is made, so no CustomProperties).

@@ -1,4 +1,4 @@
-# OnCreateRP (063 Api/Extensions/OnCreateRP.cs): makes the tenant's resource pool in the connection's cluster (the
+# OnCreateRP (core/WAP/VConnect/Api/Extensions/OnCreateRP.cs): makes the tenant's resource pool in the connection's cluster (the
 # datacenter when no cluster is set) unless it is there. Values: @(Name) tokens from the class's properties,
 # $VIServerCred as a variable. Output: one result object (IsSuccess, Message, MessageDetails).
 try {

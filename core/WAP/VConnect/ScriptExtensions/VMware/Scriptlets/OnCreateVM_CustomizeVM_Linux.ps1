@@ -1,4 +1,4 @@
-# OnCreateVM_CustomizeVM (063 Api/Extensions), Linux templates: gives the new VM the CPU cores and memory of its size and
+# OnCreateVM_CustomizeVM (core/WAP/VConnect/Api/Extensions), Linux templates: gives the new VM the CPU cores and memory of its size and
 # powers it on. Output: one result object.
 try {
     $ErrorActionPreference = 'Stop'

@@ -1,4 +1,4 @@
-# OnCreateVM_DeployNewVMFromTemplate (063 Api/Extensions): a new VM from the vCenter template, in the tenant's folder
+# OnCreateVM_DeployNewVMFromTemplate (core/WAP/VConnect/Api/Extensions): a new VM from the vCenter template, in the tenant's folder
 # (made under the datacenter's VM folder and RootFolderPath when missing), in the tenant's resource pool when one is
 # made per tenant (else the connection's cluster), on the datastore when one is named. Output: one result object.
 try {

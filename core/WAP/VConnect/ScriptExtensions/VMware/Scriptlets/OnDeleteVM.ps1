@@ -1,4 +1,4 @@
-# OnDeleteVM (063 Api/Extensions): powers the VM off and deletes it from disk; found by its id (the managed object
+# OnDeleteVM (core/WAP/VConnect/Api/Extensions): powers the VM off and deletes it from disk; found by its id (the managed object
 # reference's value) when given, else by name in the datacenter. Output: one result object.
 try {
     $ErrorActionPreference = 'Stop'
