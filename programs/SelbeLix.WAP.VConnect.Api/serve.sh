@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Serves the vConnect web API (issue 19): fastcgi-mono-server4 on 127.0.0.1:9050 behind nginx on 127.0.0.1:8050.
+# Serves the vConnect web API: fastcgi-mono-server4 on 127.0.0.1:9050 behind nginx on 127.0.0.1:8050.
 # Starts PostgreSQL (.ci/postgres) with the database selbelix_vconnect, the SQL Server stand-in (.ci/sqlserver), and builds the app first when its bin/ is missing. Log: /tmp/selbelix-vconnect-api.log, event log (EventLogLogger) under /tmp/selbelix-vconnect-eventlog
 set -euo pipefail
 app=$(cd "$(dirname "$0")" && pwd)
