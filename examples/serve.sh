@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Serves one portal example (issue 21) over HTTPS on 127.0.0.1 with a self-signed certificate, as the portals are served:
+# Serves one portal example over HTTPS on 127.0.0.1 with a self-signed certificate, as the portals are served:
 #   bash examples/serve.sh wap-admin-portal    # https://127.0.0.1:8091/, WAP admin API stand-in on http://127.0.0.1:30004/
 #   bash examples/serve.sh wap-tenant-portal   # https://127.0.0.1:8092/, WAP tenant API stand-in on http://127.0.0.1:30005/,
 #                                               # the billing API reached directly through http://127.0.0.1:30006/
