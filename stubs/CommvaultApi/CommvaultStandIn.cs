@@ -1,5 +1,5 @@
-// Stands in for the Commvault web console REST API (no CommServe can be had here): answers the calls of 058's
-// CommvaultClient and 043's CommvaultHelper (the agent's and the billing tool's usage reader) on 127.0.0.1, at the
+// Stands in for the Commvault web console REST API (no CommServe can be had here): answers the calls of
+// CommvaultClient and CommvaultHelper (the agent's and the billing tool's usage reader) on 127.0.0.1, at the
 // address its creator gives (e.g. http://127.0.0.1:18751/webconsole/api/), from what calls create, kept in memory:
 // backup sets, subclients and their VM content, backup jobs started on a subclient, and backup
 // schedules (CreateTask) with their deletion by the qoperation commands. The CommServe's own inventory is what its

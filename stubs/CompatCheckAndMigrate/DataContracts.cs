@@ -1,4 +1,4 @@
-// Stands in for CompatCheckAndMigrate.DataContracts: the discovered IIS website and database records that 050's
+// Stands in for CompatCheckAndMigrate.DataContracts: the discovered IIS website and database records that the vConnect API's
 // DiscoveredResourcesController reads back from stored discovery data and returns with their passwords removed, as
 // IISWebsiteHelper.GetWebsites reads them from a server's IIS configuration.
 using System.Collections.Generic;

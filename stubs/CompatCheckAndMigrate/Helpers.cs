@@ -1,4 +1,4 @@
-// Stands in for CompatCheckAndMigrate.Helpers: the Windows logon impersonation and the remote IIS check that 053's
+// Stands in for CompatCheckAndMigrate.Helpers: the Windows logon impersonation and the remote IIS check that
 // VConnectConnectionsService runs when it validates a Windows Server connection. Windows logon can't be had here:
 // impersonation keeps the current account; the IIS check connects to the server's web port.
 // GetWebsites reads a server's IIS sites for discovery. There is no remote Windows server here: a server is a local

@@ -1,4 +1,4 @@
-// Stands in for an Isilon OneFS cluster (none can be had here): answers the REST calls of 059's OneFSRestHelper on
+// Stands in for an Isilon OneFS cluster (none can be had here): answers the REST calls of OneFSRestHelper on
 // 127.0.0.1 - directories under /namespace/ (create, list, delete, owner metadata, ACL) and directory quotas under
 // /platform/1/quota/quotas (list, create, update, delete) - from what calls create, kept in memory. The root "ifs"
 // exists from the start. Every call must carry Basic auth with the one account the cluster was set up with;

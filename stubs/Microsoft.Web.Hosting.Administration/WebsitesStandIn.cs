@@ -1,5 +1,5 @@
 // Stands in for the Windows Azure Pack Websites management endpoint (none can be had here): answers on 127.0.0.1 the
-// calls that 068's operations make through WebAdminClient and WebCloudClient under /services/webspaces/{cloudId}/ -
+// calls that the WapWebsites platform's operations make through WebAdminClient and WebCloudClient under /services/webspaces/{cloudId}/ -
 // the web systems and their sites (webadmin/...), and per site (subscriptions/{s}/webspaces/{w}/sites/{site}/...) its
 // publishing profile, configuration, app settings, connection strings and metadata - for the sites it holds, as the
 // clients' data contracts serialize them. A site's profile names it as its Web Deploy site (msdeploySite). Calls

@@ -18,7 +18,7 @@ namespace Microsoft.WindowsAzure.Server.AdminManagement
         [DataMember] public string ServiceAdminLivePuid { get; set; }
         [DataMember] public string FriendlyName { get; set; }
         [DataMember] public string OfferFriendlyName { get; set; }
-        // issue 11: the add-ons the subscription holds, from the store's add-ons
+        // The add-ons the subscription holds, from the store's add-ons
         public IList<PlanAddOn> AddOns { get { return AddOnReferences.Where(r => WapStore.AddOns.ContainsKey(r.AddOnId)).Select(r => WapStore.AddOns[r.AddOnId]).ToList(); } }
     }
 

@@ -1,4 +1,4 @@
-// Stands in for an OpenStack cloud (none can be had here): answers the REST calls of 070's VConnectOpenStackClient on
+// Stands in for an OpenStack cloud (none can be had here): answers the REST calls of VConnectOpenStackClient on
 // 127.0.0.1 - identity (Keystone) on port 80 under /identity, compute (Nova) on 8774, networking (Neutron) on 9696 -
 // from what calls create (tokens, projects, servers, key pairs, security groups and rules), kept in memory. The
 // cloud's own catalogue (images, flavours, networks) is what its operator adds through AddImage/AddFlavor/AddNetwork.

@@ -1,5 +1,5 @@
 # Stands in for VMware PowerCLI's core module (VMware.VimAutomation.Core), which can't be had here: only the cmdlets
-# the vConnect scriptlets call (063 src/ScriptExtensions/VMware/Scriptlets), with the parameters they use. Each works
+# the vConnect scriptlets call (core/WAP/VConnect/ScriptExtensions/VMware/Scriptlets), with the parameters they use. Each works
 # through the HTTP face of the vCenter stand-in (stubs/VMware.Vim InventoryHttp.cs) on the server that
 # Connect-VIServer signed in to; inventory objects come back as objects with Id, Name and the entity's properties.
 # An entity asked for by name and not found stops the script (the scriptlets run with $ErrorActionPreference Stop)

@@ -1,5 +1,5 @@
 # Stands in for System Center VMM's PowerShell module (VirtualMachineManager), which can't be had here: only the cmdlets
-# the vConnect SPF scriptlets call (063 src/ScriptExtensions/SpfVmCloud/Scriptlets), with the parameters they use. Each
+# the vConnect SPF scriptlets call (core/WAP/VConnect/ScriptExtensions/SpfVmCloud/Scriptlets), with the parameters they use. Each
 # works through the HTTP face of the SPF/VMM stand-in (stubs/Microsoft.Data.Services.Client DataServiceContext.Http.cs):
 # the VMM server that Get-SCVMMServer connects to is named by the host, port and path of its service root
 # (127.0.0.1:PORT/PATH), and answers with its account. Objects come back with the entity's properties.
