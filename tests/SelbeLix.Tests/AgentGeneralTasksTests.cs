@@ -14,7 +14,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The agent's general tasks job (043) on PostgreSQL, run once: its daily cost summary (the billing
+    // The agent's general tasks job on PostgreSQL, run once: its daily cost summary (the billing
     // history queries with DefaultIfEmpty) is written from this month's running summary.
     public class AgentGeneralTasksTests
     {

@@ -23,7 +23,7 @@ using Xunit;
 namespace SelbeLix.Tests
 {
     // The agent's monthly jobs, invoice generation, user invoices, minimum monthly fee, billing events,
-    // Azure Stack quota roll-ups and alert rules (043) on PostgreSQL, each run once through its
+    // Azure Stack quota roll-ups and alert rules on PostgreSQL, each run once through its
     // DoProcessing, and the agent's stored commands run by its command processor; each test sets the
     // job states and settings it reads (restoring shared settings) and uses its own rows.
     public class AgentMonthlyJobsTests : IClassFixture<AgentMonthlyJobsTests.Database>

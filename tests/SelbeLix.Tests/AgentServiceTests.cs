@@ -19,8 +19,8 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // Usage aggregator jobs (043) on PostgreSQL, run once through their DoProcessing, and the
-    // agent service exe (035) in its modes.
+    // Usage aggregator jobs on PostgreSQL, run once through their DoProcessing, and the
+    // agent service exe in its modes.
     public class AgentServiceTests : IClassFixture<AgentServiceTests.MigratedBillingDatabase>
     {
         private const string DbName = "selbelix_test_agentsvc";

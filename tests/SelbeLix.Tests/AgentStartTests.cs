@@ -18,7 +18,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The billing agent exe (035) with no argument: the usage aggregator (043) starts the jobs that the
+    // The billing agent exe with no argument: the usage aggregator starts the jobs that the
     // database's settings enable, against the WAP stand-in (admin API through its store file, usage
     // service and its add-on events on 127.0.0.1), the SMTP stand-in and the billing API served on 127.0.0.1; Enter stops it.
     public class AgentStartTests : IClassFixture<AgentStartTests.MigratedBillingDatabase>

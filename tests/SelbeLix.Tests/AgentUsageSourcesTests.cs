@@ -36,7 +36,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The agent's usage jobs (043) that read other hosts, each run once against its stand-in: WAP's
+    // The agent's usage jobs that read other hosts, each run once against its stand-in: WAP's
     // usage service, the Commvault web console stand-in on 127.0.0.1, AWS Athena, Azure and Azure Stack usage from the
     // ARM usage stand-in on 127.0.0.1 (signed in through the ADAL stand-in), the WAP admin API (subscription
     // expiry, low credit), WHMCS answers served on 127.0.0.1, the vConnect API's usage route on 127.0.0.1,
@@ -450,8 +450,8 @@ namespace SelbeLix.Tests
                 Assert.Equal(25m, db.UserCredits.Single(c => c.UserId == "whmcs@example.test").CreditBalance);
         }
 
-        // The vConnect API's usage route (050 UsageController, not hostable yet: its base controller waits
-        // on 064's WebAppLifecycleEventHandler), answered as it answers: the records after lastID.
+        // The vConnect API's usage route (UsageController, not hostable yet: its base controller waits
+        // on WebAppLifecycleEventHandler), answered as it answers: the records after lastID.
         [Fact]
         public void VConnectUsage_RecordsOfTheVConnectApiBecomeRawUsage()
         {

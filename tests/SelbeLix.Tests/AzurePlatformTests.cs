@@ -23,7 +23,7 @@ using Xunit;
 namespace SelbeLix.Tests
 {
 	/// <summary>
-	/// The Azure VM platform (057, 053's provider) against the Azure management and sign-in stand-ins, own database
+	/// The Azure VM platform (core/WAP/VConnect/Platforms/Azure, with AzureConnectionProvider) against the Azure management and sign-in stand-ins, own database
 	/// selbelix_test_azure_platform. Each test signs in with its own application (the sign-in stand-in keeps the
 	/// first secret per tenant and application) and its own Azure subscription.
 	/// </summary>

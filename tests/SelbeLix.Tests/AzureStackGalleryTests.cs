@@ -12,7 +12,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The Azure Stack billing resource provider's gallery publishing of CSP offers (006 AdminCspController, 004
+    // The Azure Stack billing resource provider's gallery publishing of CSP offers (AdminCspController,
     // CspOfferGalleryItemsPublisher): with CSP set up in the billing API and an offer in the Partner Center stand-in,
     // the admin's publish request packages the offer from the web app's template and runs its publishing script, which
     // adds each package, served from the web app's folder, to the gallery of the admin ARM endpoint (the ARM stand-in).

@@ -21,7 +21,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The Azure Stack billing resource provider (006) hosted in-process: its attribute routes, certificate
+    // The Azure Stack billing resource provider hosted in-process: its attribute routes, certificate
     // handler, exception filter and the subscription controller with its provider and repository.
     public class AzureStackRpTests
     {
@@ -564,7 +564,7 @@ namespace SelbeLix.Tests
             public override string[][] GetUnknownRequestHeaders() => new[] { new[] { "x-ms-client-principal-name", caller } };
         }
 
-        // The billing web API (036) with its own WebApiConfig, in-process behind a listener on the provider's
+        // The billing web API with its own WebApiConfig, in-process behind a listener on the provider's
         // configured endpoint, on the database its RP settings (the local key-value store) name.
         internal sealed class BillingApiOnLocalhost : IDisposable
         {

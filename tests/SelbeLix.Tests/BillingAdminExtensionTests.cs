@@ -16,8 +16,8 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The WAP billing admin extension (039): its controller's actions through the admin client, reaching the
-    // billing web API (036, its own WebApiConfig in-process) where the WAP admin API would forward the
+    // The WAP billing admin extension: its controller's actions through the admin client, reaching the
+    // billing web API (its own WebApiConfig in-process) where the WAP admin API would forward the
     // registered service's path (services/<name>/... to the API's admin/... routes).
     public class BillingAdminExtensionTests
     {

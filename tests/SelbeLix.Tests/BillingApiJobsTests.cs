@@ -163,7 +163,7 @@ namespace SelbeLix.Tests
             return WAPAdminHelper.GetWAPHelper().GetAdminClient();
         }
 
-        // The admin client (037) as the WAP admin API forwards it: services/<name>/... reaches the billing API's admin/... routes.
+        // The admin client as the WAP admin API forwards it: services/<name>/... reaches the billing API's admin/... routes.
         private class WapForwarder : MessageProcessingHandler
         {
             public WapForwarder(HttpMessageHandler inner) : base(inner) { }
@@ -758,7 +758,7 @@ namespace SelbeLix.Tests
             { "req_card_number", "xxxxxxxxxxxx1111" }, { "req_card_type", "001" }, { "req_card_expiry_date", "12-2030" }, { "req_payment_method", "card" }
         };
 
-        // The admin's CyberSource connection, stored through 074's service with its keys protected as the served API protects and
+        // The admin's CyberSource connection, stored through AdminPaymentGatewayConnectionService with its keys protected as the served API protects and
         // reads them: with the machine key of its Web.config. The test runner's app domain has none (there Mono reads no machineKey
         // from a config, and makes new keys per process), so this runs in an app domain given that key.
         private static void StoreCyberSourceConnection()

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The billing web API (036): its own WebApiConfig hosted in-process, and the scheduled tasks it starts per database.
+    // The billing web API: its own WebApiConfig hosted in-process, and the scheduled tasks it starts per database.
     public class BillingApiTests : IClassFixture<BillingApiTests.MigratedDatabase>
     {
         private const string DbName = "selbelix_test_billingapi";

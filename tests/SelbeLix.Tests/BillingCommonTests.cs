@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // Billing common (038): settings groups read through a settings reader.
+    // Billing common: settings groups read through a settings reader.
     public class BillingCommonTests
     {
         private class DictionaryReader : ISettingsReader

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // Billing persistence (041, 072, 028) on PostgreSQL, through BillingDbContext's own Initialize path and repository methods.
+    // Billing persistence (core/WAP/Billing/Persistence, core/Csp/Persistence, core/Payment/Persistence) on PostgreSQL, through BillingDbContext's own Initialize path and repository methods.
     public class BillingPersistenceTests : IClassFixture<BillingPersistenceTests.MigratedDatabase>
     {
         private const string DbName = "selbelix_test_billing";
@@ -281,7 +281,7 @@ namespace SelbeLix.Tests
             }
         }
 
-        // 021's operations repository on the billing database: an operation read back by its own id, the holder of a
+        // The Infra operations repository (SqlOperationsRepository) on the billing database: an operation read back by its own id, the holder of a
         // deployment updating it twice, and an update from a copy read before those refused with the stored row kept.
         [Fact]
         public void OperationsRepository_ReadsAnOperationByItsId_AndRefusesAnUpdateFromAStaleCopy()

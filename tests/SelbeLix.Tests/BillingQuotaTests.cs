@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // 012's add-on quota validator over the WAP admin API stand-in: the billing service's add-on settings decide.
+    // The add-on quota validator (AddOnQuotaValidator) over the WAP admin API stand-in: the billing service's add-on settings decide.
     public class BillingQuotaTests
     {
         [Fact]

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // Billing services (012, licence manager in 038): work behind the licence check.
+    // Billing services (licence manager in SelbeLix.WAP.Billing.Common.License): work behind the licence check.
     public class BillingServicesTests
     {
         [Fact]

@@ -24,7 +24,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The public-cloud VM platforms (053 providers over 057/070) against their stand-ins, own database
+    // The public-cloud VM platforms (the connection providers under core/WAP/VConnect/Platforms) against their stand-ins, own database
     // selbelix_test_cloud_platforms. The OpenStack stand-in listens on 127.0.0.1 ports 80, 8774 and 9696; the AWS
     // stand-in is in-process (one account per access key, so each AWS test has its own key).
     public class CloudPlatformsTests

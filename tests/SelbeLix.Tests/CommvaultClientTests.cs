@@ -9,7 +9,7 @@ using Xunit;
 namespace SelbeLix.Tests
 {
 	/// <summary>
-	/// 058's CommvaultClient against the Commvault web console stand-in on 127.0.0.1:
+	/// CommvaultClient against the Commvault web console stand-in on 127.0.0.1:
 	/// it signs in and creates a backup set on a client of the console.
 	/// </summary>
 	public class CommvaultClientTests

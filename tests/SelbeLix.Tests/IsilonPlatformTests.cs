@@ -22,7 +22,7 @@ using Xunit;
 namespace SelbeLix.Tests
 {
 	/// <summary>
-	/// The Isilon OneFS platform (059 FileShareService over OneFSRestHelper) against the OneFS stand-in
+	/// The Isilon OneFS platform (FileShareService over OneFSRestHelper) against the OneFS stand-in
 	/// (stubs/IsilonApi, 127.0.0.1:18591), reached through the subscription's FileShare connection in the
 	/// vConnect database selbelix_test_isilon_platform.
 	/// </summary>

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The CSP licence pricing importer (017), run as its exe with answers typed at its prompts.
+    // The CSP licence pricing importer, run as its exe with answers typed at its prompts.
     public class LicensePricingImporterTests : IClassFixture<LicensePricingImporterTests.MigratedDatabase>, IDisposable
     {
         private const string DbName = "selbelix_test_importer";

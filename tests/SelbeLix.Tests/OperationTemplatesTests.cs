@@ -7,7 +7,7 @@ using Xunit;
 namespace SelbeLix.Tests
 {
 	/// <summary>
-	/// The coded templates of 023 build the deployment record that is queued for the operations
+	/// The coded operation templates build the deployment record that is queued for the operations
 	/// engine: its name, owner, resource and input parameters, and the template's steps as JSON.
 	/// </summary>
 	public class OperationTemplatesTests

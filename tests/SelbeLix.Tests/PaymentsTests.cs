@@ -13,7 +13,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // Payments (026, 027, 074): CyberSource form signing and postback check, gateway plug-in scan.
+    // Payments: CyberSource form signing and postback check, gateway plug-in scan.
     public class PaymentsTests
     {
         [Fact]
@@ -118,7 +118,7 @@ namespace SelbeLix.Tests
     using EntityFramework.PostgreSQL;
     using SelbeLix.WAP.Billing.Common.WHMCS.Mappings;
 
-    // WHMCS (042): identity mappings between our ids and WHMCS ids, kept per mapping type.
+    // WHMCS: identity mappings between our ids and WHMCS ids, kept per mapping type.
     public class WhmcsMappingTests
     {
         // The mapping context is named after its manager; here it lands in this class's own database.

@@ -20,7 +20,7 @@ using Xunit;
 namespace SelbeLix.Tests
 {
     // Platform operations run by DeploymentService through vConnect's operations provider factory, own database
-    // selbelix_test_platform_templates: WAP websites (068 over 034's clients) against the Websites stand-in
+    // selbelix_test_platform_templates: WAP websites (the WapWebsites platform over the Wap.ApiClient.Websites clients) against the Websites stand-in
     // (stubs/Microsoft.Web.Hosting.Administration, 127.0.0.1:18068) and the Web Deploy stand-in (a site is a folder
     // under <temp>/webdeploy-sites).
     public class PlatformTemplatesTests

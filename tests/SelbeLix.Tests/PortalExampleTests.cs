@@ -11,7 +11,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The portal examples (examples/, issue 21) started as the README says (examples/serve.sh: fastcgi-mono-server4 and
+    // The portal examples (examples/) started as the README says (examples/serve.sh: fastcgi-mono-server4 and
     // nginx, HTTPS on 127.0.0.1), their API stand-ins forwarding to the billing web API (its own WebApiConfig, in-process
     // behind a listener on this class's database). Each request reaches an extension controller's action in the example.
     public class PortalExampleTests : IClassFixture<PortalExampleTests.Examples>

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // WAP common script layer (045): a script's properties become PowerShell literals in its text.
+    // WAP common script layer: a script's properties become PowerShell literals in its text.
     public class ScriptLayerTests
     {
         private class NewThingScript : TextScript

@@ -13,7 +13,7 @@ using Xunit;
 namespace SelbeLix.Tests
 {
 	/// <summary>
-	/// The SPF client (047) through SpfClientFactory: a VM's console connect fetches the RDP file
+	/// The SPF client through SpfClientFactory: a VM's console connect fetches the RDP file
 	/// from the VM's console stream link on the SPF server, here an HttpListener on 127.0.0.1.
 	/// </summary>
 	public class SpfClientTests

@@ -26,7 +26,7 @@ using Admin = SelbeLix.WAP.SpfClient.SpfAdmin;
 namespace SelbeLix.Tests
 {
 	/// <summary>
-	/// The SPF/VMM platform (053 SpfVmCloudConnectionProvider over the 047 SPF client) against the
+	/// The SPF/VMM platform (SpfVmCloudConnectionProvider over the SPF client) against the
 	/// SPF stand-in (stubs/Microsoft.Data.Services.Client, which keeps the account that set the
 	/// service up); vConnect database selbelix_test_spf_platform.
 	/// </summary>

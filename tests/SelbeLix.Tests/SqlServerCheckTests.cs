@@ -4,7 +4,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The billing database check (012 RPSettingsService): SqlConnection and "select GetDate()", answered by the
+    // The billing database check (RPSettingsService): SqlConnection and "select GetDate()", answered by the
     // SQL Server stand-in on 127.0.0.1:1433 (stubs/SqlServerTds, started by .ci/run) from the local PostgreSQL.
     public class SqlServerCheckTests
     {

@@ -21,7 +21,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // vCenter operations (066) against the vCenter stand-in (VMware.Vim / SimpleClient), own database
+    // vCenter operations against the vCenter stand-in (VMware.Vim / SimpleClient), own database
     // selbelix_test_vcenter_ops.
     public class VCenterOperationsTests
     {

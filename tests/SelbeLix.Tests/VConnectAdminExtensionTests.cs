@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The WAP vConnect admin extension's helpers (049): the resource provider registered in the WAP stand-in after
+    // The WAP vConnect admin extension's helpers: the resource provider registered in the WAP stand-in after
     // WAP's check of the vConnect API's admin settings (AdminSettingsController in-process, where the WAP admin API
     // forwards services/selbelix-vconnect/... to the API's admin/... routes; the app's routes are hidden, so the
     // pipeline gets a plain admin/settings route), then its endpoint updated; a missing password refused.

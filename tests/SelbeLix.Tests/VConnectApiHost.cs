@@ -12,7 +12,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // The vConnect web API (050), its controllers hosted in-process through Web API's pipeline. The
+    // The vConnect web API, its controllers hosted in-process through Web API's pipeline. The
     // app's own routes are hidden behind ResourceStringDecoder, so the pipeline gets a plain
     // {controller}/{action} route.
     internal static class VConnectApiHost

@@ -30,7 +30,7 @@ using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
-    // The vConnect web API (050), its controllers hosted in-process through Web API's pipeline. The
+    // The vConnect web API, its controllers hosted in-process through Web API's pipeline. The
     // app's own routes are hidden behind ResourceStringDecoder, so the tests give the pipeline a plain
     // {controller}/{action} route.
     public class VConnectApiTests

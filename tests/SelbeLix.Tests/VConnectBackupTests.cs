@@ -19,7 +19,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // vConnect backup schedules (053) and the hourly usage aggregator (065), own database
+    // vConnect backup schedules and the hourly usage aggregator, own database
     // selbelix_test_vconnect_backup.
     public class VConnectBackupTests
     {

@@ -20,7 +20,7 @@ using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
-    // The vConnect API's controllers built on AdminTenantCommonController (050), called through Web
+    // The vConnect API's controllers built on AdminTenantCommonController, called through Web
     // API's pipeline on a plain {controller}/{action} route (the app's own routes are hidden).
     public class VConnectCommonApiTests
     {

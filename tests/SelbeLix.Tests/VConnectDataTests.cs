@@ -20,7 +20,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // vConnect data (055): the repository (VConnectDataContext) on PostgreSQL, own database selbelix_test_vconnect_data.
+    // vConnect data: the repository (VConnectDataContext) on PostgreSQL, own database selbelix_test_vconnect_data.
     public class VConnectDataTests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_data", "selbelix", "selbelix");

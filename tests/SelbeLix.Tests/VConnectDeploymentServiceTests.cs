@@ -22,7 +22,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // vConnect's DeploymentService (the SelbeLix.Operations.* family, as 064's start builds it) on a
+    // vConnect's DeploymentService (the SelbeLix.Operations.* family, as vConnect's start builds it) on a
     // vConnect database on PostgreSQL, own database selbelix_test_vconnect_deployments.
     public class VConnectDeploymentServiceTests
     {

@@ -25,7 +25,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // vConnect engine (053, 065): scheduled tasks run once (DoProcess, the job body that Process runs after
+    // vConnect engine: scheduled tasks run once (DoProcess, the job body that Process runs after
     // checking the database with T-SQL on a SqlConnection, which has no SQL Server here) on a vConnect
     // database on PostgreSQL, own database selbelix_test_vconnect_engine.
     public class VConnectEngineTests

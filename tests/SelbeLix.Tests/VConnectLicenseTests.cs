@@ -9,7 +9,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // vConnect licence validation and VM lifecycle tasks (053/065), own database selbelix_test_vconnect_license.
+    // vConnect licence validation and VM lifecycle tasks, own database selbelix_test_vconnect_license.
     public class VConnectLicenseTests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_license", "selbelix", "selbelix");

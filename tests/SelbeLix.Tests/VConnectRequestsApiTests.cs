@@ -16,7 +16,7 @@ using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
-    // Requests and approvals through the vConnect API's RequestManagementController (050) on the
+    // Requests and approvals through the vConnect API's RequestManagementController on the
     // request-management service its start opens from the app settings (the Trisul stand-in);
     // own database selbelix_test_vconnect_requests.
     public class VConnectRequestsApiTests

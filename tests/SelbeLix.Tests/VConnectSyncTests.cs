@@ -18,7 +18,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // vConnect's VM sync and runtime-state tasks (053) against the vCenter stand-in, own database
+    // vConnect's VM sync and runtime-state tasks against the vCenter stand-in, own database
     // selbelix_test_vconnect_sync.
     public class VConnectSyncTests
     {

@@ -24,7 +24,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // vConnect scheduled tasks (065) and the web app's start (064) on a vConnect database on
+    // vConnect scheduled tasks and the web app's start on a vConnect database on
     // PostgreSQL, own database selbelix_test_vconnect_tasks.
     public class VConnectTasksTests
     {

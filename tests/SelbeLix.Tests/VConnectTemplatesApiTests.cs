@@ -21,7 +21,7 @@ using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
-    // Templates and parameter definitions of the vConnect web API (050), its controllers hosted
+    // Templates and parameter definitions of the vConnect web API, its controllers hosted
     // in-process through Web API's pipeline on a plain {controller}/{action} route (the app's own
     // routes are hidden behind ResourceStringDecoder), as VConnectApiTests does.
     public class VConnectTemplatesApiTests

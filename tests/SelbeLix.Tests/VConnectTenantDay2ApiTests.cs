@@ -17,7 +17,7 @@ using static SelbeLix.Tests.VConnectApiHost;
 
 namespace SelbeLix.Tests
 {
-    // VM day-2 operations of the tenant controller (issue 19): delete and snapshots, on a VM of the
+    // VM day-2 operations of the tenant controller: delete and snapshots, on a VM of the
     // vCenter stand-in; own database selbelix_test_vconnect_day2.
     public class VConnectTenantDay2ApiTests
     {

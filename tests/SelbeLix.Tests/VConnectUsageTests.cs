@@ -16,7 +16,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // vConnect usage (065) on a vConnect database on PostgreSQL, own database selbelix_test_vconnect_usage.
+    // vConnect usage on a vConnect database on PostgreSQL, own database selbelix_test_vconnect_usage.
     public class VConnectUsageTests
     {
         static readonly DatabaseSetting DbSetting = new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_usage", "selbelix", "selbelix");

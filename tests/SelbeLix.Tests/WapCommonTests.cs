@@ -9,7 +9,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // WAP common (044/045): the protected file data store and the scheduled task.
+    // WAP common: the protected file data store and the scheduled task.
     public class WapCommonTests
     {
         [Fact]
