@@ -91,9 +91,8 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 _tenantAuthorityUrl = azureStackSettings.AzureStackAuthorityEndpointUrl;
                 _certificateThumbprint = azureStackSettings.CertificateThumbprint;
                 _tokenRequestResourceUrl = azureStackSettings.AzureStackTokenRequestResourceUrl;
-                // TryParseBool is cast straight to bool, so the IsADFS setting must parse for a
-                // non-WAP deployment to construct.
-                _isAdfs = (bool)azureStackSettings.IsADFS.TryParseBool();
+                // A missing or unparsable IsADFS setting falls back to false.
+                _isAdfs = azureStackSettings.IsADFS.TryParseBool();
                 _adminArmEndpoint = azureStackSettings.AzureStackAdminArmEndpointUrl;
 
                 if (!_adminArmEndpoint.IsNullOrEmpty())
@@ -376,7 +375,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 IAppSettingData lastPurgedOnSetting = db.GetAppSetting("GeneralTasksProcessor", "LastPurgedOn");
                 if (!lastPurgedOnSetting.Value.IsNullOrEmpty())
                 {
-                    lastPurgedTime = ((string)lastPurgedOnSetting.Value).ToDateTime();
+                    lastPurgedTime = lastPurgedOnSetting.Value.ToDateTime();
                 }
                 // Purging runs at most once per calendar month. It runs only after usage
                 // aggregation has succeeded this month and only if the last purge fell in an
@@ -1481,7 +1480,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                             foreach (var subEntityValidationError in entityValidationError.ValidationErrors)
                             {
                                 wrappedException = new InvalidOperationException(
-                                    $"{((object)entityValidationError.Entry.Entity).ToString()}:{subEntityValidationError.ErrorMessage}",
+                                    $"{entityValidationError.Entry.Entity.ToString()}:{subEntityValidationError.ErrorMessage}",
                                     wrappedException);
                             }
                         }
