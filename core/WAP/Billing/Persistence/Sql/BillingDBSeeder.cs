@@ -168,7 +168,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
                 context.SaveChanges();
                 // The subscription changes are tracked and are persisted by the final SaveChanges
                 // together with the migration flag.
-                list.ForEach(x => x.QuotaId = (int?)data.QuotaId);
+                list.ForEach(x => x.QuotaId = data.QuotaId);
 
             }
             if (setting == null)

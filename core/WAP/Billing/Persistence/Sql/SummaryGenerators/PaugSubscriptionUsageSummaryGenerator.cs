@@ -294,9 +294,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.SummaryGenerators
                 var mrPricing = db.MeteredResourcePricing.FirstOrDefault(p => p.Id == summaryRecord.MeteredResourcePricingDataId);
                 if (mrPricing == null)
                 {
-                    // The cast to IPricingProfile throws if planPricing does not implement it,
-                    // which also aborts the whole list.
-                    string message = string.Format("PaugSubscriptionUsageSummaryGenerator.GetResourcesSummaries: Pricing Profile '{0}' or it's hierarchy does not currently contian Metered Resource with Id: {1}", ((IPricingProfile)planPricing).ProfileName, summaryRecord.MeteredResourcePricingDataId);
+                    string message = string.Format("PaugSubscriptionUsageSummaryGenerator.GetResourcesSummaries: Pricing Profile '{0}' or it's hierarchy does not currently contian Metered Resource with Id: {1}", planPricing.ProfileName, summaryRecord.MeteredResourcePricingDataId);
                     Log.WriteError("PaugSubscriptionUsageSummaryGenerator", message);
                     continue;
                 }
