@@ -232,16 +232,14 @@ namespace SelbeLix.WAP.Billing.Providers.WHMCS
                 throw new WHMCSInvoiceSendException(invoice == null ? "No Invoice returned for Invoice Id: " + whmcsInvoiceId : invoice.Message);
             }
 
-            var statusInvoice = (WHMCSInvoice) invoice;
-
             // The status check is exact and case-sensitive. Any status other than "Unpaid" stops
             // the update, so an invoice that is already paid or cancelled is not rewritten.
-            if (statusInvoice.status != "Unpaid")
+            if (invoice.status != "Unpaid")
             {
-                throw new WHMCSInvoiceSendException("Generated Invoice is not in Unpaid status. Status: " + statusInvoice.status);
+                throw new WHMCSInvoiceSendException("Generated Invoice is not in Unpaid status. Status: " + invoice.status);
             }
 
-            return statusInvoice;
+            return invoice;
         }
 
         void UpdateInvoiceWithActuals(
