@@ -312,8 +312,7 @@ namespace SelbeLix.WAP.Billing.Common
             {
                 return OperationResult.GetError(MessageCode.CreateUserErrorDoNotRetry, null, "CreateUser", msg + ". User validation failed. If you are trying to create website for an existing user, you need to provide the existing tenant user id(email id) and correct tenant password received from an earlier call.");
             }
-            OperationResult operationResult = OperationResult.GetSuccess(createdUser, "CreateUser", msg);
-            return operationResult;
+            return OperationResult.GetSuccess(createdUser, "CreateUser", msg);
         }
 
         private static void CreateMembershipUser(string password, User user)
@@ -362,28 +361,24 @@ namespace SelbeLix.WAP.Billing.Common
                 if (isVacEnabled && hasVacSubscription)
                 {
                     string failedMsg = string.Format("Creating Subscription failed. You have a VAC subscription already");
-                    var opResult1 = OperationResult.GetError(MessageCode.CreateSubscriptionError, null, "CreateSubscription", failedMsg);
-                    return opResult1;
+                    return OperationResult.GetError(MessageCode.CreateSubscriptionError, null, "CreateSubscription", failedMsg);
                 }
                 if (plan.InvitationCode != invitationCode)
                 {
                     string failedMsg = string.Format("Creating Subscription failed. Invalid invitation code");
-                    var opResult1 = OperationResult.GetError(MessageCode.CreateSubscriptionError, null, "CreateSubscription", failedMsg);
-                    return opResult1;
+                    return OperationResult.GetError(MessageCode.CreateSubscriptionError, null, "CreateSubscription", failedMsg);
                 }
 
                 AdminSubscription subscription = await adminClient.ProvisionSubscriptionAsync(azureProvisioningInfo).ConfigureAwait(false);
 
                 string msg = string.Format("Subscription: {0} - {1}, State: {2}", subscription.SubscriptionName, subscription.SubscriptionID, subscription.State);
 
-                var opResult = OperationResult.GetSuccess(subscription, "CreateSubscription", msg);
-                return opResult;
+                return OperationResult.GetSuccess(subscription, "CreateSubscription", msg);
             }
             catch (Exception ex)
             {
                 Log.WriteError(LogSourceName, "Creating Subscription failed. \nException:\n" + ex);
-                var opResult = OperationResult.GetError(MessageCode.CreateSubscriptionError, null, "CreateSubscription", ex.Message);
-                return opResult;
+                return OperationResult.GetError(MessageCode.CreateSubscriptionError, null, "CreateSubscription", ex.Message);
             }
         }
 
@@ -404,14 +399,12 @@ namespace SelbeLix.WAP.Billing.Common
                 PlanAddOnReference planAddOnReference = await wapAdmin.GetAdminClient().SubscribeToAddOn(subscriptionId, addOnReference);
 
                 var successMsg = string.Format("AddOn: {0}", planAddOnReference.AddOnId);
-                var opResult = OperationResult.GetSuccess(planAddOnReference, "AddSubscriptionAddOnAsync", successMsg);
-                return opResult;
+                return OperationResult.GetSuccess(planAddOnReference, "AddSubscriptionAddOnAsync", successMsg);
             }
             catch (Exception ex)
             {
                 Log.WriteError(LogSourceName, "Adding Add-On '{0}' to Subscription '{1}' failed.\nException:\n{2} ", addOnId, subscriptionId, ex);
-                var opResult = OperationResult.GetError(MessageCode.AddSubscriptionAddOnError, null, "Adding Add-On to Subscription failed", ex.Message);
-                return opResult;
+                return OperationResult.GetError(MessageCode.AddSubscriptionAddOnError, null, "Adding Add-On to Subscription failed", ex.Message);
             }
         }
 

@@ -54,8 +54,7 @@ namespace SelbeLix.WAP.Billing.Common.UsageTracker
             // the body is read.
             var responseMsg = await httpClient.GetAsync(requestUrl, HttpCompletionOption.ResponseHeadersRead);
             EnsureSucessStatusCode(responseMsg);
-            T retVal = await responseMsg.Content.ReadAsAsync<T>();
-            return retVal;
+            return await responseMsg.Content.ReadAsAsync<T>();
         }
         /// <summary>
         /// POSTs the specified object of type T on the specified Uri and waits for the response. 
@@ -75,8 +74,7 @@ namespace SelbeLix.WAP.Billing.Common.UsageTracker
         {
             var responseMsg = await httpClient.PostAsXmlAsync<T>(requestUrl.ToString(), content);
             EnsureSucessStatusCode(responseMsg);
-            K retVal = await responseMsg.Content.ReadAsAsync<K>();
-            return retVal;
+            return await responseMsg.Content.ReadAsAsync<K>();
         }
 
         /// <summary>
