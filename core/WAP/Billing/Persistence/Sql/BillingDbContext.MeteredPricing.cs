@@ -65,8 +65,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
         /// <returns></returns>
         public virtual IMeteredResourcePricingData GetMeteredPricingData(long id)
         {
-            var data = MeteredResourcePricing.Include("PricingProfile").SingleOrDefault(p => p.Id == id);
-            return data;
+            return MeteredResourcePricing.Include("PricingProfile").SingleOrDefault(p => p.Id == id);
         }
 
         /// <summary>

@@ -533,8 +533,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             var minAddOnDateTime = this.SubscriptionAddOns.Select(sa => (DateTime?)sa.CreatedTime).DefaultIfEmpty().Min();
             var minOneTimeFeeDateTime = this.Subscriptions.Where(s => s.ShouldApplyOneTimeFee == true).Select(s => (DateTime?)s.CreatedTime).DefaultIfEmpty().Min();
 
-            var result = minBMRecordDateTime.EarliestDate(minFeeDateTime, minAddOnDateTime).MinButNotNull(minOneTimeFeeDateTime);
-            return result;
+            return minBMRecordDateTime.EarliestDate(minFeeDateTime, minAddOnDateTime).MinButNotNull(minOneTimeFeeDateTime);
         }
 
         /// <summary>
