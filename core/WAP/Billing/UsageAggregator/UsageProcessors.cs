@@ -176,17 +176,17 @@ namespace SelbeLix.WAP.Billing.UsageAggregator
             var awsRecordProcessor = processorHelpers.CreateAwsUsageProcessor(new AwsUsageRecordProcessorSettings(sr), commonSettings, dontStart: false);
             AddProcessor(awsRecordProcessor);
 
-            var dailyAggregatorz = processorHelpers.CreateDailyAggregator(
+            var dailyAggregator = processorHelpers.CreateDailyAggregator(
                 new BillingDailyAggregatorSettings(sr), dontStart: false);
-            AddProcessor(dailyAggregatorz);
+            AddProcessor(dailyAggregator);
 
-            var monthlyAggregatorz = processorHelpers
+            var monthlyAggregator = processorHelpers
                 .CreateMonthlyAggregator(new BillingMonthlyAggregatorSettings(sr));
-            AddProcessor(monthlyAggregatorz);
+            AddProcessor(monthlyAggregator);
 
-            var monthlySummaryAggregatorz = processorHelpers
+            var monthlySummaryAggregator = processorHelpers
                 .CreateMonthlySummaryAggregator(new BillingMonthlySummaryAggregatorSettings(sr));
-            AddProcessor(monthlySummaryAggregatorz);
+            AddProcessor(monthlySummaryAggregator);
 
 
             var invoiceMonthlyDataGenerator =

@@ -516,7 +516,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
 
                 // These rows have used up their retries but got an instance id back, so they may
                 // have been provisioned without the sync ever confirming it.
-                var failedADensDsub = db.GetAddOnRequestStatus(ad => ad.RetryCount == maxAutoRetry
+                var failedAddOnRequests = db.GetAddOnRequestStatus(ad => ad.RetryCount == maxAutoRetry
                                                                 && ad.RequestStatus != AddOnStatusEnum.Provisioned
                                                                 && ad.AddOnInstanceId != null)
                                                                 .Take(settings.ReadBatchSize.TryParseInt()).ToList();
@@ -531,9 +531,9 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                     RetrySynching(attemptCount, subscriptionIdList);
                 }
 
-                if (!failedADensDsub.IsNullOrEmpty())
+                if (!failedAddOnRequests.IsNullOrEmpty())
                 {
-                    CheckAndSyncAddOnStatus(failedADensDsub);
+                    CheckAndSyncAddOnStatus(failedAddOnRequests);
                 }
             }
         }

@@ -201,10 +201,10 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
                 Parameters = reqData
             };
 
-            var operation2 = new DeploymentData(opConfig.GetDeploymentData());
+            var deployment = new DeploymentData(opConfig.GetDeploymentData());
 
             // Add returns the tracked entity, whose DeploymentId is put into the trigger row.
-            operation2 = ((IOperationsDBContext)db).Deployments.Add(operation2);
+            deployment = ((IOperationsDBContext)db).Deployments.Add(deployment);
 
             // Marked processed before the caller saves, so the status and the deployment are
             // written in the same SaveChanges.
@@ -215,7 +215,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
             eventsRepo.AddDeploymentTrigger(new DeploymentTriggerData
             {
                 EventId = eventData.EventId,
-                DeploymentId = operation2.DeploymentId,
+                DeploymentId = deployment.DeploymentId,
                 CreatedTime = DateTime.UtcNow,
                 CreatedBy = StateName
             });

@@ -224,11 +224,11 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.Processors
 			monthlyRecordOut.UsageCost = curUsageCost = MeteredResourcePriceCache.CalculateCost(pricing, monthlyRecordOut.BillableUnits, monthlyRecordOut.PricingProfileHierarchy, monthlyRecordOut.MarkupPercent);
 			// The non-usage credit is a money amount, so it is taken off the cost rather than off
 			// the units.
-			decimal cost2 = curUsageCost - nonUsageCredit;
+			decimal costAfterCredit = curUsageCost - nonUsageCredit;
 			// The minimum monthly fee is applied after the credit is subtracted. For example, a
 			// usage cost of 50 minus a credit of 60 with a minimum fee of 10 gives a billable cost
 			// of 10.
-			monthlyRecordOut.BillableCost = Math.Max(cost2, minMonthlyFee);
+			monthlyRecordOut.BillableCost = Math.Max(costAfterCredit, minMonthlyFee);
 			monthlyRecordOut.IsMinimumMonthlyFeeApplied = curUsageCost.IsApproximatelyEquals(minMonthlyFee);
 
 			// Update in memory pricing monthly record

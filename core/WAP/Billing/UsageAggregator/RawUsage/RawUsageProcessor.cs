@@ -171,7 +171,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.RawUsage
         static IBillingHourlyRecord GetBillingHourlyLocalData(string registeredSubscriptionId, IEnumerable<IBillingHourlyRecord> hourlyData, UsageRecord record, string resourceName, DateTime recordStartDate, BillingHourlyData newData, Stopwatches watches)
         {
             watches.Start("GetBillingHourlyLocalData");
-            var hourlyreocrd = hourlyData.FirstOrDefault(d => d.StartTime == recordStartDate &&
+            var hourlyRecord = hourlyData.FirstOrDefault(d => d.StartTime == recordStartDate &&
                               d.SubscriptionId == registeredSubscriptionId &&
                               d.MeteredResourcePricingDataId == newData.MeteredResourcePricingDataId &&
                               d.ProviderName == record.ProviderName &&
@@ -180,7 +180,7 @@ namespace SelbeLix.WAP.Billing.UsageAggregator.RawUsage
                               d.ResourceId == record.ResourceId &&
                               d.PropertiesJson == newData.PropertiesJson);
             watches.Stop("GetBillingHourlyLocalData");
-            return hourlyreocrd;
+            return hourlyRecord;
         }
 
         public Task InitializeAsync()
