@@ -241,10 +241,10 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
 
 		public int GetMaxBaseProfileLinkCount()
 		{
-			var mapCount = GetAppSetting("PricingProfile", "MaxBaseProfileLinks");
-			if (mapCount != null)
+			var maxLinksSetting = GetAppSetting("PricingProfile", "MaxBaseProfileLinks");
+			if (maxLinksSetting != null)
 			{
-				return mapCount.Value.TryParseInt(0);
+				return maxLinksSetting.Value.TryParseInt(0);
 			}
 			return 0;
 		}

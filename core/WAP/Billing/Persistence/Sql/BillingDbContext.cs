@@ -280,7 +280,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
             }
             else
             {
-                UserCreditsData userCreditsData1 = new UserCreditsData()
+                UserCreditsData newUserCreditsData = new UserCreditsData()
                 {
                     UserId = userId,
                     CreditBalance = money,
@@ -290,7 +290,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql
                     ISOCurrencySymbol = isoCurrencySymbol,
                 };
 
-                UserCredits.Add(userCreditsData1);
+                UserCredits.Add(newUserCreditsData);
             }
 
             // Every call writes one audit entry with the amount passed, whether a balance was

@@ -85,9 +85,9 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Logic
             var addOnFees = db.GetSubscriptionAddOnFixedFeeForSubscription(subscription.SubscriptionId, billingCycle).Select(i => i.AddOnMonthlyFee).Sum();
             
             
-            var onTimeItem = db.GetOneTimeFeeItems(subscription.SubscriptionId, billingCycle);
+            var oneTimeFeeItem = db.GetOneTimeFeeItems(subscription.SubscriptionId, billingCycle);
             // A month without a one-time fee item contributes 0 rather than failing.
-            var oneTimeFees = onTimeItem != null ? onTimeItem.BillableCost : 0;
+            var oneTimeFees = oneTimeFeeItem != null ? oneTimeFeeItem.BillableCost : 0;
 
             
             ServiceCatalogTransactionLogRepository srRepo = new ServiceCatalogTransactionLogRepository(db);

@@ -177,7 +177,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
         {
             foreach(var quotaRecordsForSub in azsQuotaForSubscriptionDict)
             {
-                var out1 = new AzureStackQuotaOverviewOut();
+                var quotaOverviewOut = new AzureStackQuotaOverviewOut();
                 var azureStackQuotaResourceOutList = new List<AzureStackQuotaResourceOut>();
                 var subscriptionId = quotaRecordsForSub.Key;
                 // Every group comes from GroupBy and holds at least one record, so FirstOrDefault
@@ -188,9 +188,9 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
                 var subscription = db.Subscriptions.FirstOrDefault(s => s.SubscriptionId == subscriptionId);
                 var subscriptionName = (subscription != null) ? subscription.SubscriptionName : string.Empty;
 
-                out1.SubscriptionId = subscriptionId;
-                out1.SubscriptionName = subscriptionName;
-                out1.UserId = userId;
+                quotaOverviewOut.SubscriptionId = subscriptionId;
+                quotaOverviewOut.SubscriptionName = subscriptionName;
+                quotaOverviewOut.UserId = userId;
 
                 foreach (var quotaRecord in quotaRecordsForSub.Value)
                 {
@@ -220,7 +220,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
                         status = AzureStackQuotaStatusEnum.Critical;
                     }
 
-                    var out2 = new AzureStackQuotaResourceOut()
+                    var quotaResourceOut = new AzureStackQuotaResourceOut()
                     {
                         UserId = userId,
                         SubscriptionId = subscriptionId,
@@ -237,10 +237,10 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
                         EndDate = endDate
                     };
 
-                    azureStackQuotaResourceOutList.Add(out2);
+                    azureStackQuotaResourceOutList.Add(quotaResourceOut);
                 }
-                out1.AzureStackQuotaResources = azureStackQuotaResourceOutList;
-                azsQuotaOverviewOutList.Add(out1);
+                quotaOverviewOut.AzureStackQuotaResources = azureStackQuotaResourceOutList;
+                azsQuotaOverviewOutList.Add(quotaOverviewOut);
             }
         }
 
@@ -277,18 +277,18 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
 
             foreach (var quotaResource in quotaResourceList)
             {
-                var out1 = new AzureStackQuotaTrendOut();
+                var quotaTrendOut = new AzureStackQuotaTrendOut();
                 // Records are matched on ResourceDisplayName, so the requested names are display
                 // names; each requested name gets an entry even when it has no records, leaving
                 // its display name unset and its trend list empty.
                 var records = azsQuotaRecordsByFilter.Where(azs => azs.ResourceDisplayName == quotaResource).OrderBy(o => o.StartTime).ToList();
-                out1.QuotaResourceName = quotaResource;
+                quotaTrendOut.QuotaResourceName = quotaResource;
 
                 // Guards the case where no records exist, so FirstOrDefault cannot return null
                 // below.
                 if (records.Count > 0)
                 {
-                    out1.QuotaResourceDisplayName = records.FirstOrDefault().ResourceDisplayName;
+                    quotaTrendOut.QuotaResourceDisplayName = records.FirstOrDefault().ResourceDisplayName;
                 }
 
                 var azureStackQuotaTrendModelList = new List<AzureStackQuotaTrendModel>();
@@ -317,8 +317,8 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
 
                     azureStackQuotaTrendModelList.Add(trendObj);
                 }
-                out1.AzureStackQuotaTrendData = azureStackQuotaTrendModelList;
-                azsQuotaTrendOutList.Add(out1);
+                quotaTrendOut.AzureStackQuotaTrendData = azureStackQuotaTrendModelList;
+                azsQuotaTrendOutList.Add(quotaTrendOut);
             }
         }
 

@@ -164,7 +164,7 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
             // Get daily cost trend and save into dailyCostTrend
             foreach (var dailyTenantCosts in dailyTenantCostDict)
             {
-                var dailyTenantCosTrenttList = new List<DailyTenantCostModel>();
+                var dailyTenantCostTrendList = new List<DailyTenantCostModel>();
 
                 var scopeId = dailyTenantCosts.Key;
                 // Each group holds at least one row, so FirstOrDefault is never null here; the
@@ -181,15 +181,15 @@ namespace SelbeLix.WAP.Billing.Persistence.Sql.Repositories
                 {
                     // Only the day of the month is kept, so each point is keyed by day within the
                     // requested month. Points stay in query order and are not sorted by day.
-                    var dailyTenantCosTrenttModel = new DailyTenantCostModel(dt.StartTime.Day, dt.ISOCurrencyCode, dt.CurrencySymbol, dt.BillableCost);
-                    dailyTenantCosTrenttList.Add(dailyTenantCosTrenttModel);
+                    var dailyTenantCostTrendModel = new DailyTenantCostModel(dt.StartTime.Day, dt.ISOCurrencyCode, dt.CurrencySymbol, dt.BillableCost);
+                    dailyTenantCostTrendList.Add(dailyTenantCostTrendModel);
                 }
 
                 dailyCostTrendList.Add(new DailyTenantCostTrend()
                 {
                     ScopeId = dailyTenantCosts.Key,
                     DisplayName = scopeId,
-                    DailyTenantCostList = dailyTenantCosTrenttList
+                    DailyTenantCostList = dailyTenantCostTrendList
                 });
             }
         }
