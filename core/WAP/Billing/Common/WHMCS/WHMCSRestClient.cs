@@ -435,11 +435,11 @@ namespace SelbeLix.WAP.Billing.Common.WHMCS
             }
 
             int itemcount = 0;
-            var dt1 = invoiceData.InvoiceStartTime.GetDateTimeAtThisMonth();
+            var periodStart = invoiceData.InvoiceStartTime.GetDateTimeAtThisMonth();
             // The billing period runs from the month-aligned start to the day before the same date
             // next month. For example, a 3 March start gives 3 March to 2 April.
-            var dt2 = dt1.AddMonths(1).AddDays(-1);
-            string billingPeriodInfo = dt1.ToShortDateString() + " - " + dt2.ToShortDateString();
+            var periodEnd = periodStart.AddMonths(1).AddDays(-1);
+            string billingPeriodInfo = periodStart.ToShortDateString() + " - " + periodEnd.ToShortDateString();
             if (invoiceData.InvoiceLineItems != null)
             {
                 foreach (var item in invoiceData.InvoiceLineItems)
