@@ -152,7 +152,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
             IQueryable<DeploymentRequestData> requestQuery = context.DeploymentRequests.Where(e => e.SubscriptionId == subscriptionId && e.ResourceGroupId == resourceGroupId && (int)e.Status != (int)SelbeLix.Operations.Common.DeploymentRequestStatus.Rejected);
             metrics.TotalSeviceRequestCount = requestQuery.Count();
-            metrics.PendingRequests = requestQuery.Count(e => (int)e.Status == 0);
+            metrics.PendingRequests = requestQuery.Count(e => (int)e.Status == (int)SelbeLix.Operations.Common.DeploymentRequestStatus.WaitingForApproval);
             metrics.DeniedRequests = requestQuery.Count(e => (int)e.Status == (int)SelbeLix.Operations.Common.DeploymentRequestStatus.Denied);
             return metrics;
         }

@@ -6,7 +6,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.CustomConnection
 
     public class CustomConnectionIn : PlatformConnectionImplBase
     {
-        public override ConnectionTypeEnum ConnectionType { get { return (ConnectionTypeEnum)100000; } set { } }
+        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.Custom; } set { } }
         public List<WAP.Common.ParamVal> Parameters { get; set; }
 
         public CustomConnectionIn() : base()
@@ -30,7 +30,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.CustomConnection
         public string id { get { return this.ConnectionId.ToString(); } }
         public string name { get { return this.id; } }
         public string displayName { get { return this.ConnectionName; } }
-        public override ConnectionTypeEnum ConnectionType { get { return (ConnectionTypeEnum)100000; } set { } }
+        public override ConnectionTypeEnum ConnectionType { get { return ConnectionTypeEnum.Custom; } set { } }
         public List<WAP.Common.ParamVal> Parameters { get; set; }
         public CustomConnectionOut() : base()
         {

@@ -121,7 +121,7 @@ namespace SelbeLix.WAP.VConnect.Api.Engine.Usage
                     usageRecord.Resources.Add(new UsageRecordResource("DiskSizeProvisioned-Sum", totalDiskSize.ToString()));
 
                     // For VSphere Vms only - Run time UsageRecordResource
-                    if (vmConfig.ConnectionType == ConnectionTypeEnum.VSphere || (int?)vmConfig.ConnectionType == 300)
+                    if (vmConfig.ConnectionType == ConnectionTypeEnum.VSphere || vmConfig.ConnectionType == ConnectionTypeEnum.SpfVmCloud)
                     {
                         usageRecord.Resources.Add(new UsageRecordResource("RunTimeSeconds", GetRuntimeSeconds(context, id).ToString()));
                     }
@@ -250,10 +250,10 @@ namespace SelbeLix.WAP.VConnect.Api.Engine.Usage
                 properties.Add(new UsageRecordProperty("VMId", vmConfig.Id.ToString()));
                 properties.Add(new UsageRecordProperty("VMM Server", vmConfig.ConnectionId.ToString()));
             }
-            // The raw connection type value 200 adds resource group and location from the VM's
+            // The Azure connection type (200) adds resource group and location from the VM's
             // custom properties. The value passed on is whatever GetCustomProperty returns,
             // including null.
-            if((int)vmConfig.ConnectionType == 200)
+            if(vmConfig.ConnectionType == ConnectionTypeEnum.Azure)
             {
                 properties.Add(new UsageRecordProperty("ResourceGroupName", vmConfig.GetCustomProperty("ResourceGroupName")));
                 properties.Add(new UsageRecordProperty("Location", vmConfig.GetCustomProperty("Location")));

@@ -46,10 +46,10 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
                         {
                             continue;
                         }
-                        // Falls back to the first type-600 platform connection created by
+                        // Falls back to the first Veeam platform connection created by
                         // ProviderUIUtil.oaProviderName; if none exists, platformCon is null and
                         // the next line throws.
-                        PlatformConnectionData platformCon = repo.PlatformConnections.FirstOrDefault(pc => (int)pc.ConnectionType == 600 && pc.CreatedByUser == CommonConsts.SystemUser);
+                        PlatformConnectionData platformCon = repo.PlatformConnections.FirstOrDefault(pc => (int)pc.ConnectionType == (int)ConnectionTypeEnum.Veeam && pc.CreatedByUser == CommonConsts.SystemUser);
                         backupConnections.Add(platformCon.ConnectionId);
                     }
                     else

@@ -122,7 +122,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
                     if (BackupJobHelper.IsBackupEnabledInAdditionalSettings(context, vmInfo.ConnectionType))
                     {
                         var backupVCCon = context.PlatformConnections.FirstOrDefault(
-                        t => (int)t.ConnectionType == 600
+                        t => (int)t.ConnectionType == (int)ConnectionTypeEnum.Veeam
                         && t.CreatedByUser == "System Configured");
                         if (backupVCCon != null)
                         {

@@ -65,8 +65,8 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
         public static void SyncRestoredNewVm(IVConnectRepository vConnectRepo, VMInfo vmInfo, string vConnectSubscriptionId, BackupRestorePointIn backupRestorePoint, PlatformConnectionData connection, VMConfigData vmConfigData, string dataplaneState = null,string VMSID=null)
         {
             // Matching is case-insensitive on the new machine name within the subscription,
-            // ignoring state 200 records, so a repeated sync for the same name adds nothing.
-            var vmCount = vConnectRepo.VMConfigDatas.Where(v => (int)v.CurrentState != 200 && v.SubscriptionId == vConnectSubscriptionId && v.VMName.Equals(backupRestorePoint.NewVirtualMachineName, StringComparison.OrdinalIgnoreCase)).ToList().Count;
+            // ignoring Deleted records, so a repeated sync for the same name adds nothing.
+            var vmCount = vConnectRepo.VMConfigDatas.Where(v => (int)v.CurrentState != (int)ResourceConfigState.Deleted && v.SubscriptionId == vConnectSubscriptionId && v.VMName.Equals(backupRestorePoint.NewVirtualMachineName, StringComparison.OrdinalIgnoreCase)).ToList().Count;
             IEnumerable<IComputeInstanceData> siList = null;
 
             if (vmCount != 0)

@@ -36,9 +36,9 @@ namespace SelbeLix.WAP.VConnect.Common.Service.RestoreVM
             {
                 //Check vm with given name already present?
                 var newVmName = restorePointIn.NewVirtualMachineName.ToLower();
-                // The name check ignores case and skips records whose CurrentState is 200, so
+                // The name check ignores case and skips records whose CurrentState is Deleted, so
                 // those names may be reused.
-                var vmExists = repository.VMConfigDatas.FirstOrDefault(e => e.VMName.ToLower() == newVmName && (int)e.CurrentState != 200);
+                var vmExists = repository.VMConfigDatas.FirstOrDefault(e => e.VMName.ToLower() == newVmName && (int)e.CurrentState != (int)SelbeLix.WAP.VConnect.Public.Contracts.Provider.ResourceConfigState.Deleted);
                 if (vmExists != null)
                 {
                     throw new SelbeLixOpError($"Restore Virtual Machine failed due to {restorePointIn.NewVirtualMachineName} already exists");

@@ -171,9 +171,9 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
                 if (vmId != Guid.Empty)
                     vmConfig.UniqueId = vmId.ToString();
             }
-            // Statuses are compared by raw number: 200 success, 300 error and 50 waiting, with
-            // RetryableError handled by name between them.
-            if ((int)result.ResultStatus == 200)
+            // Success, error, RetryableError and waiting are handled in that order; any other
+            // status only records its message.
+            if (result.ResultStatus == OperationResultStatus.CompletedWithSuccess)
             {
                 vmConfig.CurrentState = ResourceConfigState.Created;
                 vmConfig.LastOperationMessage = "Success. " + result.ResultMessage;
@@ -181,7 +181,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
                 vmConfig.LastConfigUpdatedTime = DateTime.UtcNow;
                 vmConfig.LastOperationTime = DateTime.UtcNow;
             }
-            else if (result.ResultStatus == (OperationResultStatus)300)
+            else if (result.ResultStatus == OperationResultStatus.CompletedWithError)
             {
                 vmConfig.CurrentState = ResourceConfigState.Error;
                 vmConfig.LastOperationMessage = "Deployment Error. " + result.ResultMessage;
@@ -196,7 +196,7 @@ namespace SelbeLix.WAP.VConnect.Platforms.SpfVmCloud.Operations
                 vmConfig.LastConfigUpdatedTime = DateTime.UtcNow;
                 vmConfig.LastOperationTime = DateTime.UtcNow;
             }
-            else if (result.ResultStatus == (OperationResultStatus)50)
+            else if (result.ResultStatus == OperationResultStatus.WaitingForAsyncCompletion)
             {
                 vmConfig.OperationStatus = ResourceConfigOperationStatus.Started;
                 vmConfig.LastOperationMessage = "Deployment Waiting. " + result.ResultMessage;

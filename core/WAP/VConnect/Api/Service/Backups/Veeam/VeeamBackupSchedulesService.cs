@@ -359,7 +359,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
             // This is the total across all Veeam connections, not just this one.
             int backupConnectionQuota = repo.GetTotalBackupJobsCount(ConnectionTypeEnum.Veeam);
             List<BackupScheduleInfo> backupCfgInfos = GetBackupConfigsCustomProperties(repo, backupConnectionId);
-            var resourceGroups = repo.ResourceGroups.Where(rg => (int)rg.ProvisioningStatus != 500).ToList(); //ResourceGroupProvisioningStatus.Deleted
+            var resourceGroups = repo.ResourceGroups.Where(rg => (int)rg.ProvisioningStatus != (int)SelbeLix.WAP.VConnect.DataContracts.ResourceGroups.ResourceGroupProvisioningStatus.Deleted).ToList();
             foreach (BackupJobExtended job in jobs)
             {
                 // The subscription is read back from the job name. Jobs whose name yields no
@@ -461,7 +461,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
             var jobs = task.GetResult(result).Details;
             ResourceConfigsService resConfigService = new ResourceConfigsService(false);
             List<BackupRestorePointInfo> restorePointCfgInfos = GetRestorePointProperties(repo, backupConnectionId);
-            var resourceGroups = repo.ResourceGroups.Where(rg => (int)rg.ProvisioningStatus != 500).ToList(); //ResourceGroupProvisioningStatus.Deleted
+            var resourceGroups = repo.ResourceGroups.Where(rg => (int)rg.ProvisioningStatus != (int)SelbeLix.WAP.VConnect.DataContracts.ResourceGroups.ResourceGroupProvisioningStatus.Deleted).ToList();
             foreach (BackupJobRestorePoint job in jobs)
             {
                 // The connection and subscription are stamped onto the point before mapping, and
