@@ -79,7 +79,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // name only, not on subscription.
                 if (!context.IsAllowParallelDeploymentForDeploymentRequest() &&
                     context.Deployments.Any(x => x.ResourceType == "ResourceGroup" && x.ResourceName == resourceGroupName &&
-                                     ((int)x.Status == 0 || (int)x.Status == 30 || (int)x.Status == 10 || (int)x.Status == 20 || (int)x.Status == 50 || (int)x.Status == 100)))
+                                     ((int)x.Status == (int)DeploymentStatus.Created || (int)x.Status == (int)DeploymentStatus.Running || (int)x.Status == (int)DeploymentStatus.Assigned || (int)x.Status == (int)DeploymentStatus.Queued || (int)x.Status == (int)DeploymentStatus.Retry || (int)x.Status == (int)DeploymentStatus.Paused)))
                 {
                     throw new InvalidOperationException($"Resource Group {resourceGroupName} under subscription {deploymentRequest.SubscriptionId} is locked currently");
                 }

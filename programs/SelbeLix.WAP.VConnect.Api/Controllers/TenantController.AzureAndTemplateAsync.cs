@@ -137,10 +137,10 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         && (int)rg.ProvisioningStatus == (int)SelbeLix.WAP.VConnect.DataContracts.ResourceGroups.ResourceGroupProvisioningStatus.Available);
                     var template = dataContext.GetResourceTemplate(input.ResourceTemplateId);
                     ValidateTemplateDeployment(tenantId, input, dataContext, resourceGroup, template);
-                    // Templates other than SelbeLixV2 and type 200 are deployed now; those two
+                    // Templates other than SelbeLixV2 and VmImages are deployed now; those two
                     // types only get a deployment record.
                     if (template.TemplateType != ResourceTemplateType.SelbeLixV2
-                        && (int)template.TemplateType != 200)
+                        && template.TemplateType != ResourceTemplateType.VmImages)
                     {
                         return await DeployResourceTemplateAsync(tenantId, input, userInfo, resourceGroup, template);
                     }

@@ -284,12 +284,12 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     string.Format(ResourceStringDecoder.GetString(690791071), input.ResourceGroupName, subscriptionId));
             }
 
-            // A deployment on this resource group in any of the statuses 0, 10, 20, 30, 50 or 100
+            // A deployment on this resource group in any of the statuses Created, Assigned, Queued, Running, Retry or Paused
             // blocks a new one; a deployment in any other status does not count, so adding a new
             // status value means deciding whether it belongs in this list.
             var existingDeployments = dbContext.Deployments.Where(d => d.ResourceType == ResourceStringDecoder.GetString(690809512) && d.ResourceId == input.ResourceGroupName && d.OwnerId == subscriptionId
-                && ((int)d.Status == 0
-                || (int)d.Status == 30 || (int)d.Status == 10 || (int)d.Status == 20 || (int)d.Status == 50 || (int)d.Status == 100));
+                && ((int)d.Status == (int)SelbeLix.Operations.Common.DeploymentStatus.Created
+                || (int)d.Status == (int)SelbeLix.Operations.Common.DeploymentStatus.Running || (int)d.Status == (int)SelbeLix.Operations.Common.DeploymentStatus.Assigned || (int)d.Status == (int)SelbeLix.Operations.Common.DeploymentStatus.Queued || (int)d.Status == (int)SelbeLix.Operations.Common.DeploymentStatus.Retry || (int)d.Status == (int)SelbeLix.Operations.Common.DeploymentStatus.Paused));
 
             if (existingDeployments.Any())
             {

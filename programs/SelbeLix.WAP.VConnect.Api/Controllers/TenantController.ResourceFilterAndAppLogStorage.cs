@@ -39,9 +39,9 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                     Label = "Application Log Storage",
                     Type = Parameter.OptionType
                 };
-                // Only connections of type 200 contribute options. A subscription with none still
+                // Only Azure connections contribute options. A subscription with none still
                 // gets the section, with an empty select list.
-                var connections = repository.SubscriptionConnections.Include("Connection").Where(c => c.SubscriptionId == subscriptionId && (int)c.ConnectionType == 200).ToList();
+                var connections = repository.SubscriptionConnections.Include("Connection").Where(c => c.SubscriptionId == subscriptionId && (int)c.ConnectionType == (int)SelbeLix.WAP.VConnect.Public.Contracts.ConnectionTypeEnum.Azure).ToList();
                 foreach (var c in connections)
                 {
                     foreach (var rg in await ConnectionManager.GetAzureConnectionProvider(this.RepositoryFactory, c.Connection,loadFromAzure).GetResourceGroups(subscriptionId))
