@@ -137,7 +137,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
                     EventLogLogger.LogError(String.Format("Error creating Commvault backup schedule {0}: subscription id: {1} error: {2} stack trace: {3}", _input.Name, this.subscriptionId, e.Message, e.ToString()));
                     // Failure first sets the schedule status to Error, then the job state, then
                     // the call logs.
-                    repository.UpdateBackupScheduleStatus(this.subscriptionId, this.JobId, (ResourceConfigOperationStatus.Error), (string)null);
+                    repository.UpdateBackupScheduleStatus(this.subscriptionId, this.JobId, ResourceConfigOperationStatus.Error, null);
                     // update the backup JOB status
                     LongRunningJobs.JobFailed(this.JobId, message);
                     CreateBackupJobBase.UpdateCallLogData(repository, callLogIds, true, e.Message);

@@ -183,7 +183,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
             // view the console. Other connection types keep the command in the list.
             if (SubscriptionPermissionsCache.Instance.GetOrFetchItem(context, data.SubscriptionId, ResourceCommandType.Console.ToString()) == SubscriptionPermission.Hide)
             {
-                if (data.ConnectionType != null && data.ConnectionType == (ConnectionTypeEnum)ConnectionTypeEnum.Azure)
+                if (data.ConnectionType != null && data.ConnectionType == ConnectionTypeEnum.Azure)
                 {
                     CommandDetails consoleCommand = entityCommandsOutDetails.EntityCommands.FirstOrDefault(c => c.CommandType == ResourceCommandType.Console.ToString());
                     if (consoleCommand != null)
@@ -256,7 +256,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Misc
             // connection must exist.
             var vconnection = context.PlatformConnections.Single(a => a.ConnectionId == data.ConnectionId);
 
-            if (data.ConnectionType != null && data.ConnectionType == (ConnectionTypeEnum)ConnectionTypeEnum.VSphere)
+            if (data.ConnectionType != null && data.ConnectionType == ConnectionTypeEnum.VSphere)
             {
                 IVSphereConnectionData vsoData = context.GetVSphereConnection(data.ConnectionId);
 
