@@ -97,9 +97,8 @@ namespace SelbeLix.WAP.VConnect.Api.DataContext
                     SelbeLixOpError(string.Format("No matching paramspec with id {0} found", paramSpec.Id));
             }
 
-            var paramSpecCopy = dbRecord;
-            paramSpecCopy.Name = paramSpec.Name;
-            ParamSpecs.Add(paramSpecCopy);
+            dbRecord.Name = paramSpec.Name;
+            ParamSpecs.Add(dbRecord);
             SaveChanges();
         }
 

@@ -151,8 +151,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
                     var operation = rcService.GetResourceConfig(backupschedule.ResourceConfigId, vconnectRepository);
                     rcService.UpdateResourceConfigOpStatus(operation, ResourceConfigOperationStatus.Remove, ResourceConfigState.Deleted, vconnectRepository);
                 }
-                var result2 = new OperationResultOut { IsSuccess = true };
-                return result2;
+                return new OperationResultOut { IsSuccess = true };
             }
         }
 

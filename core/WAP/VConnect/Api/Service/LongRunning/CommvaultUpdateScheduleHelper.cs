@@ -89,9 +89,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
 
             // Calling .Result blocks this thread until the job is created and wraps any failure in
             // an AggregateException.
-            var response = Task.Run(() => createCommvaultBackupSchedule.AddVMWareBackupJob(_updatedBackupSchedule.ConnectionId,
+            var updatedJobDetails = Task.Run(() => createCommvaultBackupSchedule.AddVMWareBackupJob(_updatedBackupSchedule.ConnectionId,
                 ConnectionTypeEnum.VCenter, context)).Result;
-            var updatedJobDetails = response;
 			UpdateScheduleDetail(context,subscriptionId, _createBackupScheduleIn.Name, updatedJobDetails.TaskId);
         }
 
@@ -122,9 +121,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
             // is created.
             BackupSchedulesDeleteHelper.DeleteBackupSchedule(_commvaultClient, _commonBackupScheduleName,updateHelper.IsDeleteSchedule);
 
-            var response1 = CreateCommVaultHyperVJob(_commvaultClient, updateHelper.SubClientIds,createCommvaultBackupSchedule
+            var updatedJobDetails = CreateCommVaultHyperVJob(_commvaultClient, updateHelper.SubClientIds,createCommvaultBackupSchedule
                 );
-            var updatedJobDetails = response1;
             UpdateScheduleDetail(context,subscriptionId, _createBackupScheduleIn.Name, updatedJobDetails.TaskId.ToString());
         
         }
