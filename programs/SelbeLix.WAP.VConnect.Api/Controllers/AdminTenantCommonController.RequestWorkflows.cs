@@ -391,8 +391,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                         promptInfo.IsPromptUser = true;
                     }
                 }
-                var decratedPromptInfos = AttachDeploymentRequestIds(promptInfos);
-                return decratedPromptInfos;
+                return AttachDeploymentRequestIds(promptInfos);
             }
         }
 
@@ -464,8 +463,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 }
                 var promptInfos = rmsContext.ManagementService.GetInstancePrompts(deploymentRequestWorkflow.RequestWorkflowInstanceId).Select(GetPromptInfoOut).ToList();
                 // perform any transform 
-                var decratedPromptInfos = AttachDeploymentRequestIds(promptInfos);
-                return decratedPromptInfos;
+                return AttachDeploymentRequestIds(promptInfos);
             }
         }
     }
