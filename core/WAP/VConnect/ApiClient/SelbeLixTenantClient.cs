@@ -1077,13 +1077,13 @@ namespace SelbeLix.WAP.VConnect.ApiClient
             var content = new MultipartFormDataContent();
             // The stream is read from its current position when the request is sent, so callers
             // pass it positioned at the start of the data.
-            var content3 = new StreamContent(attachment.StreamContent);
-            content3.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data")
+            var fileContent = new StreamContent(attachment.StreamContent);
+            fileContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data")
             {
                 FileName = attachment.Name
             };
 
-            content.Add(content3);
+            content.Add(fileContent);
             // SendAsync is used because the multipart content is built by hand. The route comes
             // from the same CreateUri and CreateRequestUri pair as the other calls.
             var message = new HttpRequestMessage {RequestUri = fullUri, Method = HttpMethod.Post, Content = content};

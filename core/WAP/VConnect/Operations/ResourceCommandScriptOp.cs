@@ -331,9 +331,9 @@ namespace SelbeLix.WAP.VConnect.Operations
             }
             JsonParameters retVal = new JsonParameters(sr.DetailsJson);
             // A null message falls back to text such as "Success - Script deploy.ps1 ".
-            var r2 = OperationResult.GetSuccessWithResult(executionResult.Message ?? string.Format("Success - {0} ", OpDescription), retVal);
-            r2.HostOutput = executionResult.HostOutput;
-            return r2;
+            var successResult = OperationResult.GetSuccessWithResult(executionResult.Message ?? string.Format("Success - {0} ", OpDescription), retVal);
+            successResult.HostOutput = executionResult.HostOutput;
+            return successResult;
         }
 
         public string GetGeneratedScript()

@@ -382,22 +382,22 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
 
             // Past this point the execution succeeded, so the result is expected to be a
             // JsonStringResult.
-            var result1 = executionResult.GetResult<JsonStringResult>();
-            if (result1.IsWaitingForAsyncCompletion)
+            var jsonResult = executionResult.GetResult<JsonStringResult>();
+            if (jsonResult.IsWaitingForAsyncCompletion)
             {
                 // An asynchronous script returns a wait result; the provisioning workflow later
                 // calls GetAsyncResult, which re-runs the script with isAsyncCallback set and the
                 // saved async state.
-                var result = OperationResult.GetWaitForAsyc(result1.Message, result1.Details, 1);
+                var result = OperationResult.GetWaitForAsyc(jsonResult.Message, jsonResult.Details, 1);
                 result.HostOutput = executionResult.HostOutput;
                 return result;
             }
 
-            var detailsObject = new JsonParameters(result1.Details);
+            var detailsObject = new JsonParameters(jsonResult.Details);
 
-            var result2 = OperationResult.GetSuccessWithResult(string.Format("{0}, {1}", OpDescription, executionResult.Message), detailsObject);
-            result2.HostOutput = executionResult.HostOutput;
-            return result2;
+            var successResult = OperationResult.GetSuccessWithResult(string.Format("{0}, {1}", OpDescription, executionResult.Message), detailsObject);
+            successResult.HostOutput = executionResult.HostOutput;
+            return successResult;
         }
 
         public string GetGeneratedScript()

@@ -26,15 +26,15 @@ namespace SelbeLix.WAP.VConnect.DataContracts.Roles
         public UserIdentityInfo(IUserIdentityInfo data) : this()
         {
             DataMapper.Map(data, this);
-            var collection = data.GetResourceGroupRoles();
-            if (collection != null)
+            var resourceGroupRoles = data.GetResourceGroupRoles();
+            if (resourceGroupRoles != null)
             {
-                this.ResourceGroupRoles.AddRange(collection.Select(rg => new UserIdentityResourceGroupRoleInfo(rg)));
+                this.ResourceGroupRoles.AddRange(resourceGroupRoles.Select(rg => new UserIdentityResourceGroupRoleInfo(rg)));
             }
-            var collection1 = data.GetSubscriptionRoles();
-            if (collection1 != null)
+            var subscriptionRoles = data.GetSubscriptionRoles();
+            if (subscriptionRoles != null)
             {
-                this.SubscriptionRoles.AddRange(collection1.Select(rg => new UserIdentitySubscriptionRoleInfo(rg)));
+                this.SubscriptionRoles.AddRange(subscriptionRoles.Select(rg => new UserIdentitySubscriptionRoleInfo(rg)));
             }
         }
 

@@ -57,14 +57,14 @@ namespace SelbeLix.WAP.VConnect.Api.Engine.VMProvision
                 var scriptEx = new OnDeleteRP(hc, vm.SubscriptionId, vm.SubscriptionId, 0, 0);
                 var sr =
                     VMProvisionExtensions.Execute(context, scriptEx);
-                var success1 = sr.IsSuccess;
-                var m1 = sr.Message;
-                if (!success1)
+                var poolDeleted = sr.IsSuccess;
+                var deleteMessage = sr.Message;
+                if (!poolDeleted)
                 {
                     // One failed pool delete marks the whole cleanup as incomplete, but the loop
                     // goes on with the other connections.
                     success = false;
-                    EventLogLogger.LogWarning("Error Deleting Resource Pool: {0} on Host: {1}. Error: --> {2}", subscription.SubscriptionId,hc.HostServerUrl,m1);
+                    EventLogLogger.LogWarning("Error Deleting Resource Pool: {0} on Host: {1}. Error: --> {2}", subscription.SubscriptionId,hc.HostServerUrl,deleteMessage);
                 }
                 else
                 {
