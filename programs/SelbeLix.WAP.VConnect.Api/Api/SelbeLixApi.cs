@@ -160,14 +160,14 @@ namespace SelbeLix.Api
            
             string username;
 
-            string username2 = ConfigurationManager.AppSettings["UserName"];
-            string password2 = ConfigurationManager.AppSettings["Password"];
+            string expectedUserName = ConfigurationManager.AppSettings["UserName"];
+            string expectedPassword = ConfigurationManager.AppSettings["Password"];
 
             bool isAdminRequest = Request.Path.ToLowerInvariant().Contains("connections");
             if (isAdminRequest)
             {
-                username2 = ConfigurationManager.AppSettings["AdminUserName"];
-                password2 = ConfigurationManager.AppSettings["AdminPassword"];
+                expectedUserName = ConfigurationManager.AppSettings["AdminUserName"];
+                expectedPassword = ConfigurationManager.AppSettings["AdminPassword"];
             }
                 
             
@@ -194,29 +194,29 @@ namespace SelbeLix.Api
             username = authData[0];
             string password = authData[1];
 
-            if (!isAdminRequest && !string.Equals(username2, username, StringComparison.OrdinalIgnoreCase))
+            if (!isAdminRequest && !string.Equals(expectedUserName, username, StringComparison.OrdinalIgnoreCase))
             {
-                var password3 = ConfigurationManager.AppSettings[$"Password.{username}"];
-                if (!string.IsNullOrEmpty(password3))
+                var userPassword = ConfigurationManager.AppSettings[$"Password.{username}"];
+                if (!string.IsNullOrEmpty(userPassword))
                 {
-                    username2 = username;
-                    password2 = password3;
+                    expectedUserName = username;
+                    expectedPassword = userPassword;
                 }
             }
 
             ConfigSetting config = null;
-            if (!isAdminRequest && (string.IsNullOrEmpty(username2) || !string.Equals(username2, username, StringComparison.OrdinalIgnoreCase)))
+            if (!isAdminRequest && (string.IsNullOrEmpty(expectedUserName) || !string.Equals(expectedUserName, username, StringComparison.OrdinalIgnoreCase)))
             {
                 config = ConfigSettingDataStore.Data.FindWithId(ConfigSettingDataStore.Data.Get(), username);
                 if (config != null && !string.IsNullOrEmpty(config.ApiSecret))
                 {
-                    username2 = username;
-                    password2 = config.ApiSecret;
+                    expectedUserName = username;
+                    expectedPassword = config.ApiSecret;
                 }
             }
 
-            if (!string.Equals(username2, username, StringComparison.OrdinalIgnoreCase)
-                            || !SecurityHelper.ValidateHash(password, password2))
+            if (!string.Equals(expectedUserName, username, StringComparison.OrdinalIgnoreCase)
+                            || !SecurityHelper.ValidateHash(password, expectedPassword))
             {
                 if (!isAdminRequest && (config == null || (config.DbConfigUpdatedTime.AddMinutes(5) < DateTime.UtcNow)))
                 {
@@ -238,13 +238,13 @@ namespace SelbeLix.Api
                         ConfigSettingDataStore.Data.AddOrUpdate(newConfig);
                         ConfigSettingDataStore.Data.LoadData();
 
-                        username2 = orgSetting.ApiKey;
-                        password2 = newConfig.ApiSecret;
+                        expectedUserName = orgSetting.ApiKey;
+                        expectedPassword = newConfig.ApiSecret;
                     }
                 }
 
-                if (!string.Equals(username2, username, StringComparison.OrdinalIgnoreCase)
-                            || !SecurityHelper.ValidateHash(password, password2))
+                if (!string.Equals(expectedUserName, username, StringComparison.OrdinalIgnoreCase)
+                            || !SecurityHelper.ValidateHash(password, expectedPassword))
                 {
                     throw new UnauthorizedAccessException($"Password mismatch for {Request.Path} call{(isAdminRequest ? " against admin username" : string.Empty)}");
                 }
