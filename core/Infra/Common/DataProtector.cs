@@ -50,8 +50,7 @@ namespace SelbeLix.Infra.Common
         {
             var unprotected = Encoding.UTF8.GetBytes(unprotectedText);
             var protectedff = System.Web.Security.MachineKey.Protect(unprotected, new[] { PurposePrefix + purpose });
-            var text = Convert.ToBase64String(protectedff);
-            return text;
+            return Convert.ToBase64String(protectedff);
         }
 
         public static string Unprotect(string protectedText, string purpose)
@@ -60,8 +59,7 @@ namespace SelbeLix.Infra.Common
             // was altered or the purpose differs.
             var protectedff = Convert.FromBase64String(protectedText);
             var unprotected = System.Web.Security.MachineKey.Unprotect(protectedff, new[] { PurposePrefix + purpose });
-            var unprotectedText = Encoding.UTF8.GetString(unprotected);
-            return unprotectedText;
+            return Encoding.UTF8.GetString(unprotected);
         }
 
         public static byte[] ProtectBytes(byte[] unprotectedBytes, string purpose)

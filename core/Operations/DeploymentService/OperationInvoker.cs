@@ -44,8 +44,7 @@ namespace SelbeLix.Operations.DeploymentService
             // and GetAsyncResult except asyncState.
             var provider = _factory.GetOperationProvider(operationData.OperationProviderName);
             var op = provider.Create(operationData.OperationName, operationData.InputParameters);
-            var result = op.Execute();
-            return result;
+            return op.Execute();
         }
 
         public OperationResult GetAsyncResult(IOperationInput operationData, string asyncState)

@@ -11,8 +11,7 @@ namespace SelbeLix.WAP.SpfClient2016
         /// </summary>
         public static ICASpfClient Create(string spfUrl, string userName, string password, string domain = null, string ownerName = null)
         {
-            ICASpfClient centralSpfClient = new CASpfClient(spfUrl, userName, password, domain, ownerName);
-            return  centralSpfClient;
+            return new CASpfClient(spfUrl, userName, password, domain, ownerName);
         }
     }
 }

@@ -438,8 +438,7 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
                 // filtered in memory.
                 var operations = context.Operations.Where(o => o.DeploymentId == deploymentId).ToList();
                 var selection = operations.Select<OperationData, OperationInfo>(SqlDataMapper.ToOperationInfo);
-                var count = selection.Count(filter);
-                return count;
+                return selection.Count(filter);
             }
         }
 
