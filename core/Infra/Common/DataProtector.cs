@@ -49,16 +49,16 @@ namespace SelbeLix.Infra.Common
         public static string Protect(string unprotectedText, string purpose)
         {
             var unprotected = Encoding.UTF8.GetBytes(unprotectedText);
-            var protectedff = System.Web.Security.MachineKey.Protect(unprotected, new[] { PurposePrefix + purpose });
-            return Convert.ToBase64String(protectedff);
+            var protectedBytes = System.Web.Security.MachineKey.Protect(unprotected, new[] { PurposePrefix + purpose });
+            return Convert.ToBase64String(protectedBytes);
         }
 
         public static string Unprotect(string protectedText, string purpose)
         {
             // Throws on input that is not valid Base64. MachineKey.Unprotect throws if the data
             // was altered or the purpose differs.
-            var protectedff = Convert.FromBase64String(protectedText);
-            var unprotected = System.Web.Security.MachineKey.Unprotect(protectedff, new[] { PurposePrefix + purpose });
+            var protectedBytes = Convert.FromBase64String(protectedText);
+            var unprotected = System.Web.Security.MachineKey.Unprotect(protectedBytes, new[] { PurposePrefix + purpose });
             return Encoding.UTF8.GetString(unprotected);
         }
 

@@ -52,8 +52,8 @@ namespace SelbeLix.Infra.Operations.Common.Invoker
                 ctrInfo = type.GetConstructor(new[] { typeof(IOperationInput) });
                 if (ctrInfo != null)
                 {
-                    var iinp = new OperationInput { InputParameters = input };
-                    return (IOperation)ctrInfo.Invoke(new object[] { iinp });
+                    var operationInput = new OperationInput { InputParameters = input };
+                    return (IOperation)ctrInfo.Invoke(new object[] { operationInput });
                 }
                 else
                 {

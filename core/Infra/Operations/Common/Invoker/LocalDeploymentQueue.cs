@@ -64,11 +64,11 @@ namespace SelbeLix.Infra.Operations.Common.Invoker
         {
             if (IsSlotAvailable)
             {
-                var me = new TemplateProcessor(_dataService, deploymentData, _operationsProviderFactory, _appSettings);
-                _deploymentQueue.Add(me);
+                var processor = new TemplateProcessor(_dataService, deploymentData, _operationsProviderFactory, _appSettings);
+                _deploymentQueue.Add(processor);
                 // Added to the list before Process starts, so the slot counts as taken from the
                 // start.
-                me.Process();
+                processor.Process();
             }
         }
 
@@ -85,19 +85,17 @@ namespace SelbeLix.Infra.Operations.Common.Invoker
             var itemsToRemove = new List<TemplateProcessor>();
             foreach (var item in _deploymentQueue)
             {
-                var me = item;
-                if (!me.IsRunning)
+                if (!item.IsRunning)
                 {
 
-                    itemsToRemove.Add(me);
+                    itemsToRemove.Add(item);
 
                 }
             }
 
             foreach (var item in itemsToRemove)
             {
-                var me = item;
-                Remove(me);
+                Remove(item);
             }
         }
 

@@ -139,36 +139,36 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
             using (var context = _factory.Create())
             {
                 // Single throws when no deployment has this id.
-                var invoc = context.Deployments.Single(op => op.DeploymentId == deploymentData.DeploymentId);
+                var deployment = context.Deployments.Single(op => op.DeploymentId == deploymentData.DeploymentId);
                 // Descriptive fields can change only while the deployment is still NotStarted.
                 // After that, only status, timing, result and input fields follow the caller.
-                if (invoc.Status == OperationExecutionStatus.NotStarted)
+                if (deployment.Status == OperationExecutionStatus.NotStarted)
                 {
-                    invoc.DeploymentName = deploymentData.DeploymentName;
-                    invoc.ResourceId = deploymentData.ResourceId;
-                    invoc.ResourceName = deploymentData.ResourceName;
-                    invoc.ResourceType = deploymentData.ResourceType;
-                    invoc.OperationTemplateJson = deploymentData.OperationTemplateJson;
-                    invoc.InputParameters = deploymentData.InputParameters;
-                    invoc.OwnerEmailId = deploymentData.OwnerEmailId;
-                    invoc.OwnerId = deploymentData.OwnerId;
-                    invoc.CreatedOn = deploymentData.CreatedOn;
+                    deployment.DeploymentName = deploymentData.DeploymentName;
+                    deployment.ResourceId = deploymentData.ResourceId;
+                    deployment.ResourceName = deploymentData.ResourceName;
+                    deployment.ResourceType = deploymentData.ResourceType;
+                    deployment.OperationTemplateJson = deploymentData.OperationTemplateJson;
+                    deployment.InputParameters = deploymentData.InputParameters;
+                    deployment.OwnerEmailId = deploymentData.OwnerEmailId;
+                    deployment.OwnerId = deploymentData.OwnerId;
+                    deployment.CreatedOn = deploymentData.CreatedOn;
                 }
-                invoc.Status = deploymentData.Status;
-                invoc.Message = deploymentData.Message;
-                invoc.Exception = deploymentData.Exception;
+                deployment.Status = deploymentData.Status;
+                deployment.Message = deploymentData.Message;
+                deployment.Exception = deploymentData.Exception;
                 // InputParameters is overwritten in every state, not only NotStarted.
-                invoc.InputParameters = deploymentData.InputParameters;
-                invoc.StartTime = deploymentData.StartTime;
-                invoc.CompletedTime = deploymentData.CompletedTime;
+                deployment.InputParameters = deploymentData.InputParameters;
+                deployment.StartTime = deploymentData.StartTime;
+                deployment.CompletedTime = deploymentData.CompletedTime;
                 if (deploymentData.RowVersion != null)
                 {
-                    invoc.RowVersion = deploymentData.RowVersion;
-                    context.Entry(invoc).Property("RowVersion").OriginalValue = deploymentData.RowVersion;
+                    deployment.RowVersion = deploymentData.RowVersion;
+                    context.Entry(deployment).Property("RowVersion").OriginalValue = deploymentData.RowVersion;
                 }
 
                 context.SaveChanges();
-                deploymentData.RowVersion = invoc.RowVersion;
+                deploymentData.RowVersion = deployment.RowVersion;
             }
         }
 
@@ -311,9 +311,9 @@ namespace SelbeLix.Infra.Operations.Persistence.Sql
                 // StatusString rather than Status, and the enum is turned into a string before the
                 // query runs. Each candidate is saved on its own, so a failed save moves on to the
                 // next candidate instead of ending the search.
-                var defloyments = context.Deployments.
+                var deployments = context.Deployments.
                     Where(d => d.StatusString == OperationExecutionStatus.NotStarted.ToString()).ToList();
-                foreach (var deployment in defloyments)
+                foreach (var deployment in deployments)
                 {
 
                     // A claim that loses to another agent is expected to surface here as
