@@ -10,16 +10,16 @@ namespace SelbeLix.Operations.Common
 {
     public class DeploymentDataService
     {
-        private IOperationsRepository _respository;
+        private IOperationsRepository _repository;
 
-        public DeploymentDataService(IOperationsRepository respository)
+        public DeploymentDataService(IOperationsRepository repository)
         {
-            _respository = respository;
+            _repository = repository;
         }
 
         public IDeploymentData GetDeployment(long deploymentId)
         {
-            return _respository.GetDeployment(deploymentId);
+            return _repository.GetDeployment(deploymentId);
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace SelbeLix.Operations.Common
 
             var sortProp = GetSortProperty(gridOptions);
             var filterExpression = GetFilterExpression(gridOptions, timestamp);
-            return _respository.GetDeploymentsWithSortAndFilter(filterExpression, sortProp
+            return _repository.GetDeploymentsWithSortAndFilter(filterExpression, sortProp
                 , gridOptions.Skip, gridOptions.Take);
         }
 
@@ -69,7 +69,7 @@ namespace SelbeLix.Operations.Common
         public QueryResult<IDeploymentData> GetAllAvailableDeployments(int days = -7)
         {
             var filterExpression = GetDeploymentFilterExpression(DateTime.UtcNow.AddDays(days));
-            return _respository.GetAllDeploymentsWithSortAndFilter(filterExpression);
+            return _repository.GetAllDeploymentsWithSortAndFilter(filterExpression);
         }
 
         public static Expression<Func<IDeploymentData, bool>> GetDeploymentFilterExpression(DateTime fromDate)
@@ -151,7 +151,7 @@ namespace SelbeLix.Operations.Common
         {
             // Despite the name, returns every operation of the deployment in sequence order,
             // whatever its status.
-            return _respository.GetOperations(p => p.DeploymentId == deploymentId).OrderBy(p => p.Order);
+            return _repository.GetOperations(p => p.DeploymentId == deploymentId).OrderBy(p => p.Order);
         }
 
         public IEnumerable<DeploymentInfo> GetRunningDeployments()
@@ -161,20 +161,20 @@ namespace SelbeLix.Operations.Common
 
         private IEnumerable<DeploymentInfo> GetDeploymentsByStatus(DeploymentStatus status)
         {
-            return _respository.GetDeployments(p => p.Status == status);
+            return _repository.GetDeployments(p => p.Status == status);
         }
 
         public IEnumerable<OperationInfo> GetPendingOperations(long deploymentId)
         {
             // Only Created or Running operations, ordered by OperationSequenceNumber.
-            return _respository.GetOperations(p => p.DeploymentId == deploymentId && (p.ExecutionStatus == OperationExecutionStatus.Created || p.ExecutionStatus == OperationExecutionStatus.Running))
+            return _repository.GetOperations(p => p.DeploymentId == deploymentId && (p.ExecutionStatus == OperationExecutionStatus.Created || p.ExecutionStatus == OperationExecutionStatus.Running))
                 .OrderBy(p => p.Order);
         }
 
         public IEnumerable<DeploymentInfo> GetActiveDeployments()
         {
             // Active means Created, Assigned or Running.
-            return _respository.GetDeployments(p => p.Status == DeploymentStatus.Created ||
+            return _repository.GetDeployments(p => p.Status == DeploymentStatus.Created ||
                 p.Status == DeploymentStatus.Assigned || p.Status == DeploymentStatus.Running);
         }
     }

@@ -521,9 +521,9 @@ namespace SelbeLix.Operations.Persistence.Sql
                 // Loads every deployment still in NotStarted. The status is compared through its
                 // string column so the filter can run in SQL. Candidates are claimed one at a time
                 // in the loop below.
-                var needs = context.Deployments.Where(
+                var candidates = context.Deployments.Where(
                     d => d.StatusString == DeploymentStatus.Created.ToString()).ToList();
-                foreach (var deployment in needs)
+                foreach (var deployment in candidates)
                 {
                     // Each claim sets the agent and moves the status to Assigned, then saves at
                     // once. If the save raises UpdateException or a concurrency conflict, the loop moves on to the next
