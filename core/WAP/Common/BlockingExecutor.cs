@@ -14,7 +14,7 @@ namespace SelbeLix.WAP.Common
         private int parallelLimit;
         private int queueLengthLimit;
         private object syncLock = new object();
-        private BlockingCollection<QueuedExecutionTask> qop;
+        private BlockingCollection<QueuedExecutionTask> opQueue;
         private List<ExecutionInfo> runningThreads;
         private CancellationTokenSource cancelSource = null;
 
@@ -43,8 +43,8 @@ namespace SelbeLix.WAP.Common
         /// <value>The operation queue.</value>
         public BlockingCollection<QueuedExecutionTask> OpQueue
         {
-            get { return this.qop; }
-            set { this.qop = value; }
+            get { return this.opQueue; }
+            set { this.opQueue = value; }
         }
         /// <summary>
         /// Gets or sets the name.
@@ -64,16 +64,16 @@ namespace SelbeLix.WAP.Common
         {
             // Unlocked fast path, because Enqueue calls Init every time. Both checks are repeated
             // under the lock so two callers never build two queues or two pools.
-            if (this.qop != null && this.runningThreads != null)
+            if (this.opQueue != null && this.runningThreads != null)
                 return;
 
             lock (this.syncLock)
             {
-                if (this.qop == null)
+                if (this.opQueue == null)
                 {
                     // The queue is bounded by queueLengthLimit. BlockingCollection rejects a limit
                     // below one with ArgumentOutOfRangeException.
-                    this.qop = new BlockingCollection<QueuedExecutionTask>(this.queueLengthLimit);
+                    this.opQueue = new BlockingCollection<QueuedExecutionTask>(this.queueLengthLimit);
                 }
 
                 if (this.runningThreads == null)

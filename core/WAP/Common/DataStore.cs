@@ -232,16 +232,16 @@ namespace SelbeLix.WAP.Common
         {
             lock (_cacheLock)
             {
-                T t1 = Find(_cache, t);
+                T existing = Find(_cache, t);
 
-                if (t1 == null)
+                if (existing == null)
                 {
                     throw new System.Web.HttpException(404, "Object Not Found.");
                 }
 
                 // Remove followed by Add moves the updated item to the end of the list, so list
                 // order reflects the order of last update.
-                _cache.Remove(t1);
+                _cache.Remove(existing);
                 _cache.Add(t);
 
                 SaveData();
@@ -254,15 +254,15 @@ namespace SelbeLix.WAP.Common
         {
             lock (_cacheLock)
             {
-                T t1 = Find(_cache, t);
+                T existing = Find(_cache, t);
 
-                if (t1 == null)
+                if (existing == null)
                 {
                     _cache.Add(t);
                 }
                 else
                 {
-                    _cache.Remove(t1);
+                    _cache.Remove(existing);
                     _cache.Add(t);
                 }
 

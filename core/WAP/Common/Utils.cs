@@ -299,8 +299,8 @@ namespace SelbeLix.WAP.Common
             var excluded = new[] { "Microsoft.","System.Security.Cryptography.","System.Collections.","System.Globalization.", "System.Threading.", "System.IO.", "System.Resources.", "System.Reflection.", "System.Text.", "System.Security.", "System.Runtime.", "System.Net.", "System.Linq.", "System.Data.", "System.Configuration.", "System.Web."  };
             // CodeBase is a file URI, so it goes through Uri to get a local path.
             var binDirectory = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase)).LocalPath;
-            var dddFiles = Directory.GetFiles(binDirectory);
-            foreach (var file in dddFiles)
+            var files = Directory.GetFiles(binDirectory);
+            foreach (var file in files)
             {
                 var fileNameWithoutExt = Path.GetFileNameWithoutExtension(file);
                 // Skips framework assemblies by file-name prefix to avoid loading them.

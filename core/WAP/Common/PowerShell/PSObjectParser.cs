@@ -21,7 +21,7 @@ namespace SelbeLix.WAP.Common.PowerShell
         public static object Get( Type type, PSObject obj )
         {
             // Create an instance of T
-            var obj_ = Activator.CreateInstance( type );
+            var instance = Activator.CreateInstance( type );
 
             PropertyInfo[] properties = type.GetProperties( BindingFlags.Public | BindingFlags.Instance );
             foreach ( var p in properties )
@@ -37,12 +37,12 @@ namespace SelbeLix.WAP.Common.PowerShell
                         var listBase = propWrapper.Value is PSObject ? ( (PSObject)propWrapper.Value ).BaseObject as IList : propWrapper.Value as IList;
                         if ( listBase != null )
                         {
-                            p.SetValue( obj_, new List<string>( listBase.Cast<object>().Where( i => i != null ).Select( i => i.ToString() ) ) );
+                            p.SetValue( instance, new List<string>( listBase.Cast<object>().Where( i => i != null ).Select( i => i.ToString() ) ) );
                         }
                         else
                         {
                             var errors = propWrapper.Value.ToString().Split( new char[] { ',', ' ' } , StringSplitOptions.RemoveEmptyEntries );//convert ' ' separated string to a string array
-                            p.SetValue( obj_, new List<string>( errors ) );
+                            p.SetValue( instance, new List<string>( errors ) );
                         }
                     }
                     else if ( propertyType.IsGenericType &&
@@ -51,31 +51,31 @@ namespace SelbeLix.WAP.Common.PowerShell
                         // Assuming .NET type T implements IList
                         // Processing generic list type
                         object listObject = GetList( propertyType, propWrapper.Value as PSObject );
-                        p.SetValue( obj_, listObject );
+                        p.SetValue( instance, listObject );
                     }
                     else if ( ( propertyType.FullName == "System.Collections.Hashtable" ) && ( ( propWrapper.TypeNameOfValue == "System.Collections.Hashtable" ) || ( propWrapper.Value.GetType() == typeof( PSPrimitiveDictionary ) ) || ( propWrapper.Value.GetType() == typeof( Hashtable ) ) ) )
                     {
-                        p.SetValue( obj_, GetHashtable( propWrapper.Value as Hashtable ) );
+                        p.SetValue( instance, GetHashtable( propWrapper.Value as Hashtable ) );
                     }
                     else if ( p.PropertyType == typeof( DateTime ) || p.PropertyType == typeof( DateTime? ) )
                     {
                         DateTime dt;
                         if ( DateTime.TryParse( propWrapper.Value.ToString(), out dt ) )
                         {
-                            p.SetValue( obj_, dt );
+                            p.SetValue( instance, dt );
                         }
                     }
                     else if ( p.PropertyType == typeof( string ) )
                     {
                         // Is this Type a string
-                        p.SetValue( obj_, propWrapper.Value.ToString() );
+                        p.SetValue( instance, propWrapper.Value.ToString() );
                     }
                     else if ( p.PropertyType.IsEnum )
                     {
                         try
                         {
                             var eValue = Enum.Parse( p.PropertyType, propWrapper.Value as string, true );
-                            p.SetValue( obj_, eValue );
+                            p.SetValue( instance, eValue );
                         }
                         catch { } // Do not handle; Upstream exception should generate message in lieu of this.
                     }
@@ -83,11 +83,11 @@ namespace SelbeLix.WAP.Common.PowerShell
                     {
                         if ( ( (PSObject)propWrapper.Value ).BaseObject.GetType() == typeof( Hashtable ) )
                         {
-                            p.SetValue( obj_, GetHashtable( ( (PSObject)propWrapper.Value ).BaseObject as Hashtable ) );
+                            p.SetValue( instance, GetHashtable( ( (PSObject)propWrapper.Value ).BaseObject as Hashtable ) );
                         }
                         else
                         {
-                            p.SetValue( obj_, Get( p.PropertyType, (PSObject)propWrapper.Value ) ); //recursively construct the child types
+                            p.SetValue( instance, Get( p.PropertyType, (PSObject)propWrapper.Value ) ); //recursively construct the child types
                         }
                     }
                     else
@@ -95,14 +95,14 @@ namespace SelbeLix.WAP.Common.PowerShell
                         try
                         {
                             var value = Convert.ChangeType( propWrapper.Value, p.PropertyType );
-                            p.SetValue( obj_, value );
+                            p.SetValue( instance, value );
                         }
                         catch( Exception ) { } // Do not handle; Upstream exception should generate message in lieu of this.
                     }
                 }
             }
 
-            return obj_;
+            return instance;
         }
 
         private static object GetHashtable( Hashtable propPsObj )
