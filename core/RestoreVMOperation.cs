@@ -24,7 +24,7 @@ internal sealed class RestoreVMOperation : VConnectOperation
 {
     private string vmConfigName;
     private int connectionId;
-    private ConnectionTypeEnum connnectionType;
+    private ConnectionTypeEnum connectionType;
     private int providerId;
     private int vmConfigId;
     private int operationTimeout;
@@ -77,12 +77,12 @@ internal sealed class RestoreVMOperation : VConnectOperation
 
     public ConnectionTypeEnum GetConnectionType()
     {
-        return this.connnectionType;
+        return this.connectionType;
     }
 
     public void SetConnectionType(ConnectionTypeEnum val)
     {
-        this.connnectionType = val;
+        this.connectionType = val;
     }
 
     public int GetProviderId()

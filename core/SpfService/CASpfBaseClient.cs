@@ -255,14 +255,14 @@ namespace SpfService
                 // Owned VMs come from InternalGetVirtualMachines, and VMs shared with the role are
                 // added by filtering GrantedToList in memory after loading every VM not owned by
                 // it.
-                var allUrVms =
+                var sharedVms =
                     GetVmm().VirtualMachines.Where(v => v.Owner.RoleID != new Guid(subscriptionId))
                         .ToList()
                         .Where(v =>
                             v.GrantedToList.Any(
                                 g => g.RoleID == new Guid(subscriptionId)))
                         .ToList();
-                vms = vms.Concat(allUrVms).ToList();
+                vms = vms.Concat(sharedVms).ToList();
             }
             catch (Exception ex)
             {
@@ -830,7 +830,7 @@ namespace SpfService
             }
 
             // Update User role Permissions
-            var permissonInput = new CAVmm.UserRolePermission();
+            var permissionInput = new CAVmm.UserRolePermission();
             var existingPermissions = userRole.Permission.ToList();
 
             var newPermissionsList = new List<string>();
@@ -847,13 +847,13 @@ namespace SpfService
             // reference, so this branch always runs and the permissions are always sent.
             if (existingPermissions != newPermissionsList)
             {
-                permissonInput.Permission = new ObservableCollection<string>(newPermissionsList);
-                permissonInput.StampId = stampId;
+                permissionInput.Permission = new ObservableCollection<string>(newPermissionsList);
+                permissionInput.StampId = stampId;
 
                 // The description gets a UTC timestamp on every update, in the current culture's
                 // date format.
                 userRole.Description = "Updated by VConnect: " + DateTime.UtcNow;
-                userRole.PermissionInput.Add(permissonInput);
+                userRole.PermissionInput.Add(permissionInput);
                 requiresUpdate = true;
             }
 
