@@ -33,8 +33,7 @@ namespace SelbeLix.Tests
 
         static VConnectRepositoryFactory Factory()
         {
-            var factory = VConnectTestDatabase.Create(DbSetting);
-            return factory;
+            return VConnectTestDatabase.Create(DbSetting);
         }
 
         static OpenStackConnection OpenStack(string password) =>

@@ -29,8 +29,7 @@ namespace SelbeLix.Tests
 
         static VConnectRepositoryFactory Factory()
         {
-            var factory = VConnectTestDatabase.Create(DbSetting);
-            return factory;
+            return VConnectTestDatabase.Create(DbSetting);
         }
 
         [Fact]
@@ -99,8 +98,7 @@ namespace SelbeLix.Tests
         static VMConfigData AddVM(VConnectDataContext repo, string name, int connectionId, int? templateId)
         {
             var size = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Medium-" + name, Category = SelbeLix.WAP.VConnect.Api.Service.ObjectCategoryNames.RealTimeCI, CPUCores = 2, MemoryMB = 4096, IsEnabled = true });
-            var vm = (VMConfigData)repo.AddVMConfig("sub-vc", new CreateVMConfigInput { VMName = name, VMTemplateId = templateId, ComputeInstanceId = size.Id, ConnectionId = connectionId, ConnectionType = ConnectionTypeEnum.VCenter, TemplateParamValues = new ParameterValues() }, null, "tenant@example.test");
-            return vm;
+            return (VMConfigData)repo.AddVMConfig("sub-vc", new CreateVMConfigInput { VMName = name, VMTemplateId = templateId, ComputeInstanceId = size.Id, ConnectionId = connectionId, ConnectionType = ConnectionTypeEnum.VCenter, TemplateParamValues = new ParameterValues() }, null, "tenant@example.test");
         }
 
         // DeployVMTemplate run by the deployment service: its steps' scriptlets, through the PowerCLI stand-in module and

@@ -27,8 +27,7 @@ namespace SelbeLix.Tests
 
         static VConnectRepositoryFactory Factory()
         {
-            var factory = VConnectTestDatabase.Create(DbSetting);
-            return factory;
+            return VConnectTestDatabase.Create(DbSetting);
         }
 
         // A subscription with one vCenter VM (2 cores, 4 GB) and its runtime row; returns the VM config id.

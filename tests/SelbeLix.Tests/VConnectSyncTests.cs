@@ -26,8 +26,7 @@ namespace SelbeLix.Tests
 
         static VConnectRepositoryFactory Factory()
         {
-            var factory = VConnectTestDatabase.Create(DbSetting);
-            return factory;
+            return VConnectTestDatabase.Create(DbSetting);
         }
 
         // A vCenter (stand-in at url) whose tenant folder and pool hold the named VMs (2 CPUs, 4 GB,

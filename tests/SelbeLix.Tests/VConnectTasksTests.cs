@@ -32,8 +32,7 @@ namespace SelbeLix.Tests
 
         static VConnectRepositoryFactory Factory()
         {
-            var factory = VConnectTestDatabase.Create(DbSetting);
-            return factory;
+            return VConnectTestDatabase.Create(DbSetting);
         }
 
         static void SetSmtp(VConnectDataContext repo, int port)
