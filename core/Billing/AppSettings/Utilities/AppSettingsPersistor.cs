@@ -98,7 +98,7 @@ namespace SelbeLix.Billing.AppSettings.Utilities
                     UpdatedByUser = "Admin",
                     LastUpdatedTime = timeNow
                 };
-                ((IAppSettingData)newAppSetting).IsEncrypted = isEncrypted;
+                newAppSetting.IsEncrypted = isEncrypted;
 
                 repo.AddAppSetting(newAppSetting);
             }
@@ -159,7 +159,7 @@ namespace SelbeLix.Billing.AppSettings.Utilities
                 UpdatedByUser = "Provisioning",
                 LastUpdatedTime = timeNow
             };
-            ((IAppSettingData)newAppSetting).IsEncrypted = isEncrypted;
+            newAppSetting.IsEncrypted = isEncrypted;
 
             repo.AddOrUpdateAppSetting(newAppSetting);
             repo.SaveChanges();

@@ -75,7 +75,7 @@ namespace SelbeLix.Billing.WAP.Services
             
             // The factory must also implement IOperationsDBContextFactory; the cast throws
             // InvalidCastException otherwise.
-            using (var context = ((IOperationsDBContextFactory)(object)_factory).Create())
+            using (var context = ((IOperationsDBContextFactory)_factory).Create())
             {
                 context.Deployments.Add(deploymentData);
                 context.SaveChanges();
