@@ -167,7 +167,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
                 {
                     year = i.First().InvoiceStartTime.Year - 2000,
                     month = i.First().InvoiceStartTime.ToString("MMM"),
-                    total = (decimal)(i.Sum(a => a.FinalBillableAmount))
+                    total = i.Sum(a => a.FinalBillableAmount)
                 }
                 ).ToList();
         }

@@ -48,7 +48,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
         /// </summary>
         private IApiOutputCache CacheProvider {
             get {
-                return this.Configuration.CacheOutputConfiguration().GetCacheOutputProvider((HttpRequestMessage)this.Request);
+                return this.Configuration.CacheOutputConfiguration().GetCacheOutputProvider(this.Request);
             }
         }
 

@@ -359,7 +359,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
             SubscriptionOperationTemplate.SmtpPort = notificationsSettings.SMTPPort;
             SubscriptionOperationTemplate.EnableSsl = notificationsSettings.SMTPIsSSL;
 
-            var operationData = new DeploymentData(((BaseOperationTemplate)SubscriptionOperationTemplate).GetDeploymentData());
+            var operationData = new DeploymentData(SubscriptionOperationTemplate.GetDeploymentData());
 
             using (var context = ((IOperationsDBContextFactory)RepoFactory).Create())
             {

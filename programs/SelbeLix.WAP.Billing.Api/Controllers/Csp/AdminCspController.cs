@@ -198,7 +198,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers.Csp
                 Value = value,
                 UpdatedByUser = "Admin"
             };
-            ((IAppSettingData)setting).IsEncrypted = isEncrypted;
+            setting.IsEncrypted = isEncrypted;
             return setting;
         }
 
