@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using SelbeLix.Infra.Operations.Common;
 using SelbeLix.Infra.Operations.Common.Contracts;
 using SelbeLix.Infra.Operations.Persistence.Sql;
 using SelbeLix.Payment.Persistence.Sql;
@@ -347,11 +348,11 @@ namespace SelbeLix.Billing.WAP.Services
         {
             // The repository factory is cast to the operations context factory. If it does not
             // implement IOperationsDBContextFactory, the cast throws InvalidCastException.
-            using (var db = ((IOperationsDBContextFactory)(object)_factory).Create())
+            using (var db = ((IOperationsDBContextFactory)_factory).Create())
             {
                 return db.Operations.Any(o => o.Deployment.OwnerEmailId == clientEmail &&
                                                       o.Deployment.DeploymentName == "VAC - Tenant Add" &&
-                                                      (int)o.ExecutionStatus == 500);
+                                                      o.ExecutionStatus == OperationExecutionStatus.Completed);
             }
         }
         private bool IsMappedWithWAPTenant(string clientEmail)
