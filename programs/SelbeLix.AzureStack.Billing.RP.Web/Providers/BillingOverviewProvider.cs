@@ -116,8 +116,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
 			
 			// Only summaries whose id is in subscriptionIds are kept, matched case-sensitively,
 			// whatever else the service returns.
-			var result = subscriptions.Where(s => subscriptionIds.Contains(s.SubscriptionId)).Select(s => MapToSubscriptionOverviewModel(s, loggedInUserId)).ToList();
-			return result;
+			return subscriptions.Where(s => subscriptionIds.Contains(s.SubscriptionId)).Select(s => MapToSubscriptionOverviewModel(s, loggedInUserId)).ToList();
 		}
 		
 		/// <summary>
@@ -146,8 +145,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
 			if (subscriptions == null)
 				return new List<SubscriptionOverviewModel>();
 			
-			var result = subscriptions.Where(s => subscriptionIds.Contains(s.SubscriptionId)).Select(s => MapToSubscriptionOverviewModel(s, loggedInUserId)).ToList();
-			return result;
+			return subscriptions.Where(s => subscriptionIds.Contains(s.SubscriptionId)).Select(s => MapToSubscriptionOverviewModel(s, loggedInUserId)).ToList();
 		}
 
 		/// <summary>
@@ -188,8 +186,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
 			if (summary == null)
 				return null;
 
-			var result = MapToSubscriptionOverviewModel(summary, loggedInUserId);
-			return result;
+			return MapToSubscriptionOverviewModel(summary, loggedInUserId);
 		}
 		
 		/// <summary>
@@ -214,8 +211,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.Providers
 			if (summary == null)
 				return null;
 
-			var result = MapToSubscriptionOverviewModel(summary, loggedInUserId);
-			return result;
+			return MapToSubscriptionOverviewModel(summary, loggedInUserId);
 		}
 
 		/// <summary>

@@ -53,8 +53,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
             // TenantBasicProfile objects rather than a deferred query.
             return _userProfileService.GetTenantBasicProfiles().Select(up =>
             {
-                var newObj = new TenantBasicProfile((ITenantBasicProfile)up);
-                return newObj;
+                return new TenantBasicProfile(up);
             }).ToList();
         }
 

@@ -183,8 +183,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
         public List<BasePricingProfileMappingDataOut> GetAllActivePricingProfilesWithMapping()
         {
             Init();
-            var results = _pricingService.GetAllActivePricingProfilesWithMapping();
-            return results;
+            return _pricingService.GetAllActivePricingProfilesWithMapping();
         }
 
         [HttpGet]
@@ -192,8 +191,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
         public List<BasePricingProfileDataOut> ShowEligiblePricingProfilesForId(int id)
         {
             Init();
-            var results = _pricingService.ShowEligiblePricingProfilesForId(id);
-            return results;
+            return _pricingService.ShowEligiblePricingProfilesForId(id);
         }
     }
 }

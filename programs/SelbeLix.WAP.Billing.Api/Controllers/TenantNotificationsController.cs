@@ -45,8 +45,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
         {
             var userSubscriptions = _subService.GetUAndBCoAdminSubscriptions(userId).OrderBy(i => i.SubscriptionID).ToList();
             var coadminSubs= _subService.GetEligibleCoAdminSubsForTenant(userSubscriptions);
-            var lst = _service.ListRules(userId, coadminSubs.Select(i => i.SubscriptionID).ToList());
-            return lst;
+            return _service.ListRules(userId, coadminSubs.Select(i => i.SubscriptionID).ToList());
         }
 		[HttpPost]
 		public IEnumerable<NotificationRuleOut> ListRulesForSubscriptions(String subscriptionId, string userId,List<string> subscriptionIdList)
@@ -57,8 +56,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers
 
             var eligibleSubsIds = _subService.GetEligibleCoAdminSubIdsForTenant(subscriptionsNotAddedAsUser);
 
-            var lst = _service.ListRules(userId, eligibleSubsIds);
-            return lst;    
+            return _service.ListRules(userId, eligibleSubsIds);
 		}
         
         [HttpPost]

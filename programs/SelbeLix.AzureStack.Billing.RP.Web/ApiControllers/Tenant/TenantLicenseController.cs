@@ -30,8 +30,7 @@ namespace SelbeLix.AzureStack.Billing.RP.Web.ApiControllers.Tenant
             var productFeatures = await licenseProvider.GetEnabledFeaturesForTenantAsync(subscriptionId, username).ConfigureAwait(false);
 
 
-            var response = Request.CreateResponse(HttpStatusCode.OK, productFeatures);
-            return response;
+            return Request.CreateResponse(HttpStatusCode.OK, productFeatures);
         }
     }
 }

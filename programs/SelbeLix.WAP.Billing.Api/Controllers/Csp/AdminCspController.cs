@@ -406,8 +406,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers.Csp
         [HttpGet]
         public async Task<bool> IsCspDomainAvailable(string domainPrefix)
         {
-            var result = await CspServiceProvider.IsDomainAvailable(domainPrefix);
-            return result;
+            return await CspServiceProvider.IsDomainAvailable(domainPrefix);
         }
 
         [HttpGet]
@@ -467,8 +466,7 @@ namespace SelbeLix.WAP.Billing.Api.Controllers.Csp
         [HttpGet]
         public bool HasCspCustomerProfile(string subscriptionId, string userId)
         {
-            var result = CspServiceProvider.HasCustomerProfile(subscriptionId, userId);
-            return result;
+            return CspServiceProvider.HasCustomerProfile(subscriptionId, userId);
         }
 
         /// <summary>

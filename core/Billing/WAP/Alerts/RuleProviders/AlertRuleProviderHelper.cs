@@ -15,8 +15,7 @@ namespace SelbeLix.Billing.WAP.Alerts.RuleProviders
         {
             try
             {
-                var result = new AlertConditionEvaluator().EvaluateCondition(alertRule, values);
-                return result;
+                return new AlertConditionEvaluator().EvaluateCondition(alertRule, values);
             }
             catch (Exception ex)
             {
