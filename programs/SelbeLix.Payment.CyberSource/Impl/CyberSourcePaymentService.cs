@@ -332,17 +332,17 @@ namespace SelbeLix.Payment.CyberSource.Impl
         /// </summary>
         private string GenerateHtmlForDeviceFingerPrint(string sessionId, string merchantId, string organizationId)
         {
-            var mercldSessldentifier = merchantId + sessionId;
+            var merchantSessionId = merchantId + sessionId;
 
             var baseUrl = "https://h.online-metrix.net/";
 
             // The ampersands are already HTML-escaped because the URLs go into HTML attributes.
-            var firstImageUrl = string.Format(baseUrl + "fp/clear.png?org_id={0}&amp;session_id={1}&amp;m=1", organizationId, mercldSessldentifier, baseUrl);
-            var secondImageUrl = string.Format(baseUrl + "fp/clear.png?org_id={0}&amp;session_id={1}&amp;m=2", organizationId, mercldSessldentifier);
+            var firstImageUrl = string.Format(baseUrl + "fp/clear.png?org_id={0}&amp;session_id={1}&amp;m=1", organizationId, merchantSessionId, baseUrl);
+            var secondImageUrl = string.Format(baseUrl + "fp/clear.png?org_id={0}&amp;session_id={1}&amp;m=2", organizationId, merchantSessionId);
 
-            var firstFlashUrl = string.Format(baseUrl + "fp/fp.swf?org_id={0}&amp;session_id={1}", organizationId, mercldSessldentifier);
-            var secondFlashUrl = string.Format(baseUrl + "fp/fp.swf?org_id={0}&amp;session_id={1}", organizationId, mercldSessldentifier);
-            var scriptUrl = string.Format(baseUrl + "fp/check.js?org_id={0}&amp;session_id={1}", organizationId, mercldSessldentifier);
+            var firstFlashUrl = string.Format(baseUrl + "fp/fp.swf?org_id={0}&amp;session_id={1}", organizationId, merchantSessionId);
+            var secondFlashUrl = string.Format(baseUrl + "fp/fp.swf?org_id={0}&amp;session_id={1}", organizationId, merchantSessionId);
+            var scriptUrl = string.Format(baseUrl + "fp/check.js?org_id={0}&amp;session_id={1}", organizationId, merchantSessionId);
             var html = string.Format("<p style='background:url({0})'></p>" +
                                     "<img src='{1}' alt=''>" +
                                     "<object type='application/x-shockwave-flash' data='{2}' width='1' height='1' id='thm_fp'>   " +

@@ -228,16 +228,16 @@ namespace SelbeLix.AzureStack.Billing.Gallery
                     offerCategoryId = cspOffer.Category.Id,
                     productId = cspOffer.Product.Id
                 };
-                var stringsStr2 = JsonConvert.SerializeObject(new { initialData });
+                var initialDataJson = JsonConvert.SerializeObject(new { initialData });
                
 
-                File.WriteAllText(uiDefFilePath, stringsStr2);
+                File.WriteAllText(uiDefFilePath, initialDataJson);
 
-                var ff = Path.Combine(packageTemplatePath, @"UIDefinition.json");
+                var uiDefinitionPath = Path.Combine(packageTemplatePath, @"UIDefinition.json");
                 // The placeholder is replaced together with its quotes, so the JSON object is
                 // inserted as an object, not a string.
-                var ff2 = File.ReadAllText(ff).Replace("\"<initialDataGoesHere>\"", JsonConvert.SerializeObject(initialData));
-                File.WriteAllText(ff, ff2);
+                var uiDefinitionJson = File.ReadAllText(uiDefinitionPath).Replace("\"<initialDataGoesHere>\"", JsonConvert.SerializeObject(initialData));
+                File.WriteAllText(uiDefinitionPath, uiDefinitionJson);
 
                 return manifest;
 

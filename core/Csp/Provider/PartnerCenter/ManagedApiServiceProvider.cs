@@ -231,8 +231,8 @@ namespace SelbeLix.Csp.Provider.PartnerCenter
 
         public async Task<CspCustomerProfileOut> GetCustomer(string customerTenantId)
         {
-            var partnerCpnterCustomer = await _partnerOperations.Customers.ById(customerTenantId).GetAsync();
-            var cspCustomer = ManagedApiModelHelper.GetCspCustomerProfileOutFromCustomer(partnerCpnterCustomer);
+            var partnerCenterCustomer = await _partnerOperations.Customers.ById(customerTenantId).GetAsync();
+            var cspCustomer = ManagedApiModelHelper.GetCspCustomerProfileOutFromCustomer(partnerCenterCustomer);
             return cspCustomer;
         }
 
