@@ -78,6 +78,27 @@ namespace SelbeLix.Tests
         }
     
         [Fact]
+        public void ResourceTemplateById_OfAnotherTenant_IsNotHandedOut()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            long ownId, otherId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var own = repo.AddResourceTemplate("mine", Manifest("mine"), ResourceTemplateType.VConnectVmTemplate, "tenant@example.test", null, "sub-own", ResourceTemplateScopeType.Tenant);
+                var other = repo.AddResourceTemplate("theirs", Manifest("theirs"), ResourceTemplateType.VConnectVmTemplate, "other@example.test", null, "sub-other", ResourceTemplateScopeType.Tenant);
+                repo.SaveChanges();
+                ownId = own.Id;
+                otherId = other.Id;
+            }
+            using (VConnectApiHost.UseDatabase(DbSetting, new ConnectedUserInfo("tenant@example.test", new[] { "Tenant" })))
+            using (var client = Client())
+            {
+                Assert.Equal("mine", Read<ResourceTemplateInfo>(client.GetAsync($"test/Tenant/GetResourceTemplateById?subscriptionId=sub-own&resourceTemplateId={ownId}").Result).Name);
+                Assert.Null(Read<ResourceTemplateInfo>(client.GetAsync($"test/Tenant/GetResourceTemplateById?subscriptionId=sub-own&resourceTemplateId={otherId}").Result));
+            }
+        }
+
+        [Fact]
         public void SpfNetworkSubnets_OfTheConnectionsNetwork_AreListedFromVmm()
         {
             var factory = VConnectTestDatabase.Create(DbSetting);

@@ -25,7 +25,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
         #region Resource Templates
         [HttpGet]
         [CallLog]
-        public ResourceTemplateInfo GetResourceTemplateById(long resourceTemplateId)
+        public ResourceTemplateInfo GetResourceTemplateById(string subscriptionId, long resourceTemplateId)
         {
             UpdateCallLogMessageStatus("GetResourceTemplateById: [resourceTemplateId:{0}]".FormatInvariantCulture(resourceTemplateId));
 
@@ -38,7 +38,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                 using (var dataContext = GetDataContext())
                 {
-                    return new ResourceTemplateInfo(dataContext.GetResourceTemplate(resourceTemplateId));
+                    return new ResourceTemplateInfo(dataContext.GetAllTenantResourceTemplates(subscriptionId).FirstOrDefault(rt => rt.Id == resourceTemplateId));
                 }
             }
             catch (System.Exception ex)
