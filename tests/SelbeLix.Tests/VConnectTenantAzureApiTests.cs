@@ -212,6 +212,20 @@ namespace SelbeLix.Tests
         {
             var factory = VConnectTestDatabase.Create(DbSetting);
             var azure = StoreAzureConnection(factory, "sub-res", out var subscriptionConnectionId);
+            // The tenant's second Azure connection, another Azure subscription without the group: the resource goes through the one named.
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var second = new PlatformConnectionData { ConnectionName = "az-sub-res-2", ConnectionType = ConnectionTypeEnum.Azure, Scope = ConnectionScope.TenantSubscription, ScopeId = "sub-res", IsEnabledForProvisioning = true, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                second.SetCustomProperty("SubscriptionGuid", Guid.NewGuid().ToString());
+                second.SetCustomProperty("AADApplicationId", azure.AADApplicationId);
+                second.SetCustomProperty("AADApplicationPassword", azure.AADApplicationPassword);
+                second.SetCustomProperty("AADSubscriptionTenantId", azure.AADSubscriptionTenantId);
+                second.SetCustomProperty("DefaultLocation", azure.DefaultLocation);
+                repo.PlatformConnections.Add(second);
+                repo.SaveChanges();
+                repo.SubscriptionConnections.Add(new SubscriptionConnectionsData { SubscriptionId = "sub-res", ConnectionId = second.ConnectionId, ConnectionName = second.ConnectionName, ConnectionType = ConnectionTypeEnum.Azure, CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow });
+                repo.SaveChanges();
+            }
             using (VConnectApiHost.UseDatabase(DbSetting, Owner))
             using (var client = Client())
             {

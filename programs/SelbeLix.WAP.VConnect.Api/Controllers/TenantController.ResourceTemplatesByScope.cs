@@ -109,7 +109,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             using (var dataContext = GetDataContext())
             {
                 var subscriptionConnections =
-                    dataContext.GetSubscriptionConnectionInfos(scopeId, ConnectionTypeEnum.Azure);
+                    dataContext.GetSubscriptionConnectionInfos(scopeId, ConnectionTypeEnum.Azure).Where(x => x.Id == subscriptionConnectionId);
                 var connectionData = new PlatformConnectionData();
                 foreach (var subscriptionConnection in subscriptionConnections)
                 {
