@@ -224,20 +224,18 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 // null instead of throwing.
                 if (result.ComputeInstances?.Count > 0)
                 {
-                    // The size filters are OR-ed, not AND-ed: a compute instance is kept if it
-                    // matches any one given criterion. Example: with minCpuCores=4 and
-                    // maxMemoryMb=2048, a 2-core 1024 MB size stays because it passes the memory
-                    // bound. When no filter is given, no instance matches and the list ends up
-                    // empty.
-                    var filteredInstances = result.ComputeInstances.Where(p => (!string.IsNullOrWhiteSpace(sizeName) && p.Name == sizeName) ||
-                                                                                     (sizeId.HasValue && p.Id == sizeId ) || 
-                                                                                     (minCpuCores.HasValue && 
-                                                                                      p.CPUCores >= minCpuCores) ||
-                                                                                     (minMemoryMb.HasValue && 
-                                                                                      p.MemoryMB >= minMemoryMb) ||
-                                                                                     (maxCpuCores.HasValue && 
-                                                                                      p.CPUCores <= maxCpuCores) ||
-                                                                                     (maxMemoryMb.HasValue && 
+                    // A compute instance is kept only if it meets every given criterion; a
+                    // criterion that is not given keeps every instance, so with no filter the
+                    // list stays whole.
+                    var filteredInstances = result.ComputeInstances.Where(p => (string.IsNullOrWhiteSpace(sizeName) || p.Name == sizeName) &&
+                                                                                     (!sizeId.HasValue || p.Id == sizeId ) && 
+                                                                                     (!minCpuCores.HasValue || 
+                                                                                      p.CPUCores >= minCpuCores) &&
+                                                                                     (!minMemoryMb.HasValue || 
+                                                                                      p.MemoryMB >= minMemoryMb) &&
+                                                                                     (!maxCpuCores.HasValue || 
+                                                                                      p.CPUCores <= maxCpuCores) &&
+                                                                                     (!maxMemoryMb.HasValue || 
                                                                                       p.MemoryMB <= maxMemoryMb));
                     
                     result.ComputeInstances = filteredInstances.ToList();
