@@ -51,6 +51,16 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 			var context = GetRmsContext();
 			try
 			{
+				// Only an attachment of a request form of this subscription's deployment requests is handed out.
+				using (var dataContext = GetDataContext())
+				{
+					if (!dataContext.DeploymentRequestWorkflows.Where(w => w.DeploymentRequest.SubscriptionId == subscriptionId && w.RequestFormId != null).Select(w => w.RequestFormId.Value).ToList()
+						.Any(requestFormId => context.ManagementDataService.GetRequestFormAttachments(requestFormId).Any(a => a.AttachmentId == attachmentId)))
+					{
+						throw new SelbeLixOpError(GlbConstants.messageAttachmentDoesNotExists);
+					}
+				}
+
 				byte[]fileData = context.ManagementService.GetAttachmentContentAsBytes(attachmentId);
 
 				if (fileData == null)
