@@ -72,6 +72,7 @@ namespace SelbeLix.Tests
                 var got = client.GetAsync("test/AdminSettings/GetAdminSettings").Result.Content.ReadAsAsync<AdminSettings>().Result;
                 Assert.Equal("https://127.0.0.1:30004", got.EndpointAddress);
                 Assert.Equal("admin2", got.Username);
+                Assert.Null(got.Password);
             }
         }
 

@@ -16,7 +16,7 @@ namespace SelbeLix.Api.Controllers
         [HttpGet]
         public AdminSettings GetAdminSettings()
         {
-            return settings;
+            return new AdminSettings { EndpointAddress = settings.EndpointAddress, Username = settings.Username };
         }
 
         [HttpPut]
