@@ -83,6 +83,27 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
+        public void ResourceTemplate_GlobalTemplateIsEditedByItsOwnId()
+        {
+            var factory = Factory();
+            ResourceTemplateData template;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                template = repo.AddResourceTemplate("arm-web", "{}", ResourceTemplateType.ArmTemplate, "admin", null, null, ResourceTemplateScopeType.Global);
+                repo.SaveChanges();
+            }
+            var id = template.Id;
+            using (Request())
+            using (var client = Client())
+            {
+                var edited = client.PostAsJsonAsync("test/ResourceTemplates/Edit", new ResourceTemplateEditInput { ResourceTemplateId = id, Name = "arm-web-2", ResourceTemplateJson = "{}" }).Result;
+                Assert.True(edited.IsSuccessStatusCode, edited.Content?.ReadAsStringAsync().Result);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+                Assert.Equal("arm-web-2", repo.ResourceTemplates.Single(t => t.Id == id).Name);
+        }
+
+        [Fact]
         public void VMTemplateDefs_StoredDefinitionIsListedAndAddIsRefusedWithoutALicence()
         {
             var factory = Factory();

@@ -222,7 +222,7 @@ namespace SelbeLix.Api.Controllers
             using (var dataContext = GetDataContext())
             {
                 var existingTemplate = dataContext.GetGlobalResourceTemplates()
-                    .Any(template => template.Id == input.ResourceTemplateId);
+                    .Any(template => template.Name == input.Name && template.Id != input.ResourceTemplateId);
                 if (existingTemplate)
                     throw new Exception(TextConstants.ResourceTemplateExists);
 
