@@ -104,6 +104,20 @@ namespace SelbeLix.Tests
         }
 
         [Fact]
+        public void ResourceTemplate_ImportedTemplateIsListed()
+        {
+            Factory();
+            using (Request())
+            using (var client = Client())
+            {
+                var imported = client.PostAsJsonAsync("test/ResourceTemplates/ImportResourceTemplate", new ResourceTemplateImportData { TemplateJson = "{}", TemplateType = ResourceTemplateType.ArmTemplate }).Result;
+                Assert.True(imported.IsSuccessStatusCode, imported.Content?.ReadAsStringAsync().Result);
+                var listed = Assert.Single(Read<List<ResourceTemplateInfo>>(client.GetAsync("test/ResourceTemplates/Get").Result));
+                Assert.Equal(ResourceTemplateBasicInfo.NewResourceTemplateName, listed.Name);
+            }
+        }
+
+        [Fact]
         public void VMTemplateDefs_StoredDefinitionIsListedAndAddIsRefusedWithoutALicence()
         {
             var factory = Factory();

@@ -83,7 +83,7 @@ namespace SelbeLix.Api.Controllers
                     // The manifest is serialized again rather than storing input.TemplateJson, so
                     // the stored text includes the defaulted parameter types.
                     dataContext.AddResourceTemplate(definition.Name, CreateJson(definition), input.TemplateType,
-                        ResourceTemplateBasicInfo.OriginDefault, input.TemplateParametersJson);
+                        ResourceTemplateBasicInfo.OriginDefault, input.TemplateParametersJson, null, ResourceTemplateScopeType.Global);
                     await dataContext.SaveChangesAsync();
                 }
             }
@@ -92,7 +92,7 @@ namespace SelbeLix.Api.Controllers
                 using (VConnectDataContext dataContext = GetDataContext())
                 {
                     dataContext.AddResourceTemplate(ResourceTemplateBasicInfo.NewResourceTemplateName, input.TemplateJson, input.TemplateType,
-                        ResourceTemplateBasicInfo.OriginDefault, input.TemplateParametersJson);
+                        ResourceTemplateBasicInfo.OriginDefault, input.TemplateParametersJson, null, ResourceTemplateScopeType.Global);
                     await dataContext.SaveChangesAsync();
                 }
             }
