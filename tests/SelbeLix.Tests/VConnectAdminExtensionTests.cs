@@ -66,10 +66,10 @@ namespace SelbeLix.Tests
                     "services/selbelix-vconnect/settings");
                 Assert.Equal("http://127.0.0.1:18051", (await helper.GetRPEndpointSettings()).EndpointAddress);
 
-                // WAP's check of a wrong settings path answers 404: nothing is registered then.
+                // WAP's check of a wrong settings path answers 404: the registration keeps its endpoint then.
                 await Assert.ThrowsAsync<System.Web.HttpException>(() => helper.InternalUpdateRPEndpoint(
                     new EndpointModel { EndpointAddress = "http://127.0.0.1:18052", Username = "selbelixadmin", Password = "selbelix-admin" }, "services/selbelix-vconnect/nosettings"));
-                Assert.False((await helper.GetRPEndpointSettings()).IsResourceProviderRegistered);
+                Assert.Equal("http://127.0.0.1:18051", (await helper.GetRPEndpointSettings()).EndpointAddress);
             }
         }
 

@@ -137,19 +137,20 @@ namespace SelbeLix.WAP.VConnect.AdminExtension.Controllers
                 throw new ArgumentException("One or more required value is empty. Please provide a valid Address, User Name and Pasword", "endpoint");
             }
 
-            // The existing registration is deleted before the new settings are checked. If
-            // verification or creation then fails, no registration remains.
+            // Unlike the register path, "/admin" is not removed from the address here, so an
+            // address ending in "/admin" gets it added twice.
+            var newResourceProvider = CreateResourceProviderSettings(endpoint);
+
+            // The new settings are checked before the existing registration is deleted, so a
+            // failed check leaves the stored registration unchanged.
+            await ValidateResourceProviderSettings(newResourceProvider, urlAdminSettings);
+
             var existingResourceProvider = await GetResourceProvider();
             if (existingResourceProvider != null)
             {
                 await Client.DeleteResourceProviderAsync(existingResourceProvider.Name, existingResourceProvider.InstanceId);
             }
 
-            // Unlike the register path, "/admin" is not removed from the address here, so an
-            // address ending in "/admin" gets it added twice.
-            var newResourceProvider = CreateResourceProviderSettings(endpoint);
-
-            await ValidateResourceProviderSettings(newResourceProvider, urlAdminSettings);
             await CreateOrUpdateRP(newResourceProvider);
         }
 
