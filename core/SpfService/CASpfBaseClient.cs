@@ -1719,8 +1719,8 @@ namespace SpfService
             MemoryStream streamBuffer = new MemoryStream();
             var buffer = new byte[4096];
             Action<IAsyncResult> endRead = null;
-            // Each completed read writes its bytes and starts the next read as an attached child.
-            // A read returning 0 ends the chain.
+            // Each completed read writes its bytes and then waits for the next read. A read
+            // returning 0 ends the chain.
             endRead = ar =>
             {
                 var count = stream.EndRead(ar);
@@ -1729,11 +1729,11 @@ namespace SpfService
 
                 streamBuffer.Write(buffer, 0, count);
 
-                Task.Factory.FromAsync(stream.BeginRead, endRead, buffer, 0, buffer.Length, null, TaskCreationOptions.AttachedToParent);
+                endRead(stream.BeginRead(buffer, 0, buffer.Length, null, null));
             };
 
-            // The first read is awaited here, and later reads continue through endRead as attached
-            // children.
+            // The first read is awaited here, and it completes only once endRead has read the
+            // stream to its end.
             await Task.Factory.FromAsync(
                 stream.BeginRead,
                 endRead, buffer, 0, buffer.Length, null);

@@ -37,9 +37,14 @@ namespace SelbeLix.Tests
 					Match key = Regex.Match(Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath), @"VirtualMachines\(ID=guid'([^']+)',StampId=guid'([^']+)'\)/VMConnection/\$value$");
 					bool rdp = ctx.Request.AcceptTypes != null && Array.IndexOf(ctx.Request.AcceptTypes, "application/x-rdp") >= 0;
 					ctx.Response.StatusCode = key.Success && rdp ? 200 : 404;
-					byte[] body = Encoding.UTF8.GetBytes(key.Success ? "full address:s:" + ctx.Request.Url.Host + "\r\ngatewayhostname:s:" + key.Groups[2].Value + "\r\npcb:s:" + key.Groups[1].Value + "\r\n" : "");
+					byte[] body = Encoding.UTF8.GetBytes(key.Success ? "full address:s:" + ctx.Request.Url.Host + "\r\ngatewayhostname:s:" + key.Groups[2].Value + "\r\npcb:s:" + key.Groups[1].Value + "\r\nsignature:s:" + new string('A', 6000) + "\r\n" : "");
 					ctx.Response.ContentType = "application/x-rdp";
-					ctx.Response.OutputStream.Write(body, 0, body.Length);
+					// The file comes in two parts, the second a moment after the first.
+					int first = Math.Min(body.Length, 4096);
+					ctx.Response.OutputStream.Write(body, 0, first);
+					ctx.Response.OutputStream.Flush();
+					System.Threading.Thread.Sleep(300);
+					ctx.Response.OutputStream.Write(body, first, body.Length - first);
 					ctx.Response.Close();
 				});
 
@@ -58,7 +63,8 @@ namespace SelbeLix.Tests
 				byte[] file = client.GetRdpFileForConsoleConnect(stampId, Guid.NewGuid(), vmId, "web 01");
 
 				Assert.True(served.Wait(TimeSpan.FromSeconds(10)));
-				Assert.Equal("full address:s:127.0.0.1\r\ngatewayhostname:s:" + stampId + "\r\npcb:s:" + vmId + "\r\n", Encoding.UTF8.GetString(file));
+				// The signed file is longer than one 4096-byte read, and comes back whole.
+				Assert.Equal("full address:s:127.0.0.1\r\ngatewayhostname:s:" + stampId + "\r\npcb:s:" + vmId + "\r\nsignature:s:" + new string('A', 6000) + "\r\n", Encoding.UTF8.GetString(file));
 				Assert.Equal(root + "SC2012R2/VMM/Microsoft.Management.Odata.svc", client.SpfVmmUrl);
 			}
 		}
