@@ -181,5 +181,39 @@ namespace SelbeLix.Tests
                 Assert.Equal(ResourceConfigState.Deleted, repo.VMConfigDatas.Single(v => v.Id == vmId).CurrentState);
             }
         }
+
+        // A bulk deploy (BulkVMsDeployOperation) whose caller sends the template's password encrypted: the password is checked
+        // for its use in PowerShell as it will be used, decrypted, as a password sent plainly is.
+        [Fact]
+        public void BulkVMsDeploy_ChecksAnEncryptedPasswordOnceDecrypted()
+        {
+            var factory = Factory();
+            const string url = "https://127.0.0.1:18703/sdk";
+            VimInventory.For(url).Add(new Datacenter { Name = "DC-bulk" }, null);
+            string templateId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var connectionId = AddTenantOfVCenter(repo, url, "DC-bulk", null);
+                repo.PlatformConnections.Single(c => c.ConnectionId == connectionId).IsEnabledForProvisioning = true;
+                repo.AddSubscriptionConnection("sub-vc", new ConnectionBasicInfo { ConnectionId = connectionId, ConnectionName = "vc-DC-bulk", ConnectionType = ConnectionTypeEnum.VCenter });
+                var form = new ParamDef("Windows");
+                form.Sections.Add(new Section { Title = "Basic" });
+                form.Sections[0].Categories.Add(new Category { CategoryName = "Basic", Parameters = { new Parameter(true) { Name = "AdminPassword", Type = Parameter.SecureStringType } } });
+                var template = new VMTemplateDefData { Name = "win-tmpl", DisplayName = "Windows", IsEnabled = true, Platform = OSPlatform.Windows, ConnectionType = ConnectionTypeEnum.VCenter,
+                    TemplateParamDefString = SelbeLix.WAP.VConnect.ApiClient.DataContracts.ParamDefHelper.GetJson(form), Connection = new VSphereConnectionData { ConnectionName = "vc-bulk", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow } };
+                repo.VMTemplateDefs.Add(template);
+                repo.AddComputeInstance(new ComputeInstanceInput { Name = "Medium-bulk", Category = SelbeLix.WAP.VConnect.Api.Service.ObjectCategoryNames.RealTimeCI, CPUCores = 2, MemoryMB = 4096, IsEnabled = true });
+                repo.SaveChanges();
+                templateId = template.VMTemplateId.ToString();
+            }
+
+            var op = new BulkVMsDeployOperation(factory, new JsonParameters { { "AdminPassword", DataProtector.Protect("Pa55;word", VConnectConstants.VMDeploymentEncryptionDesc) } })
+            {
+                SubscriptionId = "sub-vc", UserName = "tenant@example.test", VmTemplateName = templateId, ComputeInstanceSize = "Medium-bulk", VmName = "vc-bulk", VmsCount = 1, IsSecureParamsEncrypted = true
+            };
+
+            var error = Assert.ThrowsAny<SelbeLixOpError>(() => op.Execute());
+            Assert.Contains("Field: AdminPassword", error.Message);
+        }
     }
 }

@@ -186,6 +186,9 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                                 paramVal.Value = DataProtector.Unprotect(paramVal.Value, VConnectConstants.VMDeploymentEncryptionDesc);
                             }
                         }
+
+                        // The decrypted values are checked again, as the values sent plainly were.
+                        CheckInputParamsForSafePowerShellUse(templateParamValues);
                     }
 
                     // Every VM shares the same compute instance, resource group, user details,
@@ -326,9 +329,9 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
         }
 
         /// <summary>
-        /// Every collected value, password values included, goes through InputTextSanitizer
-        /// together with its parameter name. The method is virtual so derived operations can
-        /// replace the check.
+        /// Every collected value, password values included (again once decrypted), goes through
+        /// InputTextSanitizer together with its parameter name. The method is virtual so derived
+        /// operations can replace the check.
         /// </summary>
         protected virtual void CheckInputParamsForSafePowerShellUse(ParameterValues paramValues)
         {
