@@ -146,13 +146,16 @@ namespace SelbeLix.WAP.VConnect.Common.Operations
                     {
                         foreach (var tmpVal in paramValues.Values)
                         {
-                            // Only non-empty string-typed values are decrypted, and only when the
+                            // Only non-empty secure string values are decrypted, and only when the
                             // caller marked the secure parameters as encrypted.
-                            if (tmpVal.Type == DataTypes.String && !string.IsNullOrEmpty(tmpVal.Value) && IsSecureParamsEncrypted)
+                            if (tmpVal.Type == Parameter.SecureStringType && !string.IsNullOrEmpty(tmpVal.Value) && IsSecureParamsEncrypted)
                             {
                                 tmpVal.Value = DataProtector.Unprotect(tmpVal.Value, "StringEncryptionSecret");
                             }
                         }
+
+                        // The decrypted values are checked again, as the values sent plainly were.
+                        this.CheckInputParamsForSafePowerShellUse(paramValues);
                     }
 
                     createVmsInput.Add(new CreateVMConfigInput
