@@ -82,19 +82,28 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 {
                     var errMsg = string.Format("Failed to create Backup Schedule. Reason:{0}", ex.Message);
                     EventLogLogger.LogError(string.Format("Failed to create backup schedule '{0}' for account {1}. Reason:{2}. StackTrace:{3}", _createBackupScheduleIn.Name, subscriptionId, ex.Message, ex.ToString()));
-                    // A resource config is only updated when an id above zero was given; zero or
-                    // negative means none is attached.
-                    if (_createBackupScheduleIn.ResourceConfigId > 0)
+                    try
                     {
-                        var rcService = new ResourceConfigsService(false);
-                        var rcData = rcService.GetResourceConfig(_createBackupScheduleIn.ResourceConfigId, vconDataContext);
-                        rcService.UpdateResourceConfigOpStatus(rcData, ResourceConfigOperationStatus.Failed, ResourceConfigState.Error, vconDataContext);
+                        // A resource config is only updated when an id above zero was given; zero or
+                        // negative means none is attached.
+                        if (_createBackupScheduleIn.ResourceConfigId > 0)
+                        {
+                            var rcService = new ResourceConfigsService(false);
+                            var rcData = rcService.GetResourceConfig(_createBackupScheduleIn.ResourceConfigId, vconDataContext);
+                            rcService.UpdateResourceConfigOpStatus(rcData, ResourceConfigOperationStatus.Failed, ResourceConfigState.Error, vconDataContext);
+                        }
+                        vconDataContext.UpdateBackupScheduleStatus(subscriptionId, JobId, ResourceConfigOperationStatus.Failed, null);
+                        // The job is marked failed after the resource config and schedule statuses are
+                        // written, so readers of the job result see consistent data.
+                        LongRunningJobs.JobFailed(JobId, errMsg, null);
+                        CreateBackupJobBase.UpdateCallLogData(vconDataContext, _keys, true, ex.Message);
                     }
-                    vconDataContext.UpdateBackupScheduleStatus(subscriptionId, JobId, ResourceConfigOperationStatus.Failed, null);
-                    // The job is marked failed after the resource config and schedule statuses are
-                    // written, so readers of the job result see consistent data.
-                    LongRunningJobs.JobFailed(JobId, errMsg, null);
-                    CreateBackupJobBase.UpdateCallLogData(vconDataContext, _keys, true, ex.Message);
+                    catch
+                    {
+                        // A status or call-log write that fails here (the database gone, say) must
+                        // not escape this async void method; the job is still marked failed.
+                        LongRunningJobs.JobFailed(JobId, errMsg, null);
+                    }
                 }
                 finally
                 {
