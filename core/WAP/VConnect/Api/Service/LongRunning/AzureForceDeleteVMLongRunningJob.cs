@@ -53,8 +53,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
                 return;
             }
 
-            // Only a success status code moves on to the database delete; on any other status no
-            // job outcome is reported.
+            // Only a success status code moves on to the database delete; any other status fails
+            // the job.
             var result = await _helper.VirtualMachineOp(resourceGroup, _data.VMName, "DELETE");
 
             if (result.Response.IsSuccessStatusCode)
@@ -71,6 +71,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
                 else
                     LongRunningJobBase.LongRunningJobs.JobSucceeded(JobId, "The backend and database were deleted.");
             }
+            else
+                LongRunningJobBase.LongRunningJobs.JobFailed(JobId, $"Failed to delete VM({_data.VMName}) in Azure. Status Code:{result.Response.StatusCode}. Reason:{result.Response.ReasonPhrase}.");
         }
     }
 }
