@@ -27,7 +27,7 @@ namespace SelbeLix.WAP.VConnect.Api.Migrations
                         ServiceType = c.Int(nullable: false),
                         TenantId = c.Int(nullable: false),
                         TenantResourceId = c.Int(nullable: false),
-                        ResourceGroupId = c.Int(nullable: false),
+                        ResourceGroupId = c.Long(nullable: false),
                         AdditionalTags = c.String(),
                         ExtensionDataId = c.Long(nullable: false),
                         AdditionalData = c.Binary(),
