@@ -82,10 +82,9 @@ namespace SelbeLix.WAP.VConnect.Persistence.Sql.Data.Backups
         }
 
         /// <summary>
-        /// Fills the schedule from a user group object, so only properties with matching names are
-        /// copied.
+        /// Fills the schedule from another backup schedule's fields.
         /// </summary>
-        public BackupScheduleData(IUserGroupInfo data)
+        public BackupScheduleData(IBackupScheduleInfo data)
         {
             DataMapper.Map(data, this);
         }
