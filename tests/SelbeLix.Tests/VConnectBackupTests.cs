@@ -121,32 +121,37 @@ namespace SelbeLix.Tests
             }
         }
 
-        // A Veeam schedule job that fails while the database is gone (its login refused): the failure's
-        // own status writes fail too, yet the job is marked failed and nothing escapes the job's async
-        // void method (which would be posted to the context, and with none would end the process).
+        // A Veeam and a Commvault schedule job that fail while the database is gone (its login
+        // refused): the failure's own status writes fail too, yet each job is marked failed and
+        // nothing escapes the job's async void method (which would be posted to the context, and
+        // with none would end the process).
         [Fact]
-        public void VeeamBackupJob_FailingWithTheDatabaseGone_IsMarkedFailed()
+        public void BackupJobs_FailingWithTheDatabaseGone_AreMarkedFailed()
         {
             Factory();
             var gone = new VConnectRepositoryFactory(new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_backup", "selbelix", "wrong-password"));
             var input = new CreateBackupScheduleIn { Name = "daily", VMPlatform = ScheduleConstants.VMPlatform.HyperV, VirtualMachines = new List<string> { "app01" } };
-            var job = new CreateVeeamBackupLongRunningJob(gone, "sub-veeam", input, "tenant@example.test", null, "sub-veeam", new List<string> { Guid.NewGuid().ToString() });
-            job.JobId = LongRunningJobsService.Instance.CreateNewJob("sub-veeam").JobId;
-            var context = new PostedCallbacks();
-            var previous = System.Threading.SynchronizationContext.Current;
-            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
-            try
+            void FailsAndIsMarkedFailed(LongRunningJobBase job, string errorStart)
             {
-                typeof(CreateVeeamBackupLongRunningJob).GetMethod("Execute", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(job, null);
+                job.JobId = LongRunningJobsService.Instance.CreateNewJob("sub-gone").JobId;
+                var context = new PostedCallbacks();
+                var previous = System.Threading.SynchronizationContext.Current;
+                System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+                try
+                {
+                    job.GetType().GetMethod("Execute", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(job, null);
+                }
+                finally
+                {
+                    System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
+                }
+                Assert.Equal(0, context.Posted);
+                var status = LongRunningJobsService.Instance.GetJobStatus(job.JobId);
+                Assert.Equal("Failed", status.Result);
+                Assert.StartsWith(errorStart, status.ErrorMessage);
             }
-            finally
-            {
-                System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
-            }
-            Assert.Equal(0, context.Posted);
-            var status = LongRunningJobsService.Instance.GetJobStatus(job.JobId);
-            Assert.Equal("Failed", status.Result);
-            Assert.StartsWith("Failed to create Backup Schedule.", status.ErrorMessage);
+            FailsAndIsMarkedFailed(new CreateVeeamBackupLongRunningJob(gone, "sub-gone", input, "tenant@example.test", null, "sub-gone", new List<string> { Guid.NewGuid().ToString() }), "Failed to create Backup Schedule.");
+            FailsAndIsMarkedFailed(new SelbeLix.WAP.VConnect.Api.Service.Backups.CreateCommvaultBackupLongRunningJob(gone, "sub-gone", input, "tenant@example.test", null, null, "sub-gone", new List<string> { Guid.NewGuid().ToString() }), "Failed to create Commvault backup schedule");
         }
 
         // Counts what is posted to it (an async void method's escaping exception) without running it.

@@ -135,12 +135,21 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups
                 {
                     string message = String.Format("Failed to create Commvault backup schedule :{0}",e.Message);
                     EventLogLogger.LogError(String.Format("Error creating Commvault backup schedule {0}: subscription id: {1} error: {2} stack trace: {3}", _input.Name, this.subscriptionId, e.Message, e.ToString()));
-                    // Failure first sets the schedule status to Error, then the job state, then
-                    // the call logs.
-                    repository.UpdateBackupScheduleStatus(this.subscriptionId, this.JobId, ResourceConfigOperationStatus.Error, null);
-                    // update the backup JOB status
-                    LongRunningJobs.JobFailed(this.JobId, message);
-                    CreateBackupJobBase.UpdateCallLogData(repository, callLogIds, true, e.Message);
+                    try
+                    {
+                        // Failure first sets the schedule status to Error, then the job state, then
+                        // the call logs.
+                        repository.UpdateBackupScheduleStatus(this.subscriptionId, this.JobId, ResourceConfigOperationStatus.Error, null);
+                        // update the backup JOB status
+                        LongRunningJobs.JobFailed(this.JobId, message);
+                        CreateBackupJobBase.UpdateCallLogData(repository, callLogIds, true, e.Message);
+                    }
+                    catch
+                    {
+                        // A status or call-log write that fails here (the database gone, say) must
+                        // not escape this async void method; the job is still marked failed.
+                        LongRunningJobs.JobFailed(this.JobId, message);
+                    }
                 }
                 finally
                 {
