@@ -344,6 +344,15 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
             string fileName = string.Empty;
             try
             {
+                // Only a request form of this subscription's deployment requests, and an existing attachment of that form, take an upload.
+                using (var dataContext = GetDataContext())
+                {
+                    if (!dataContext.DeploymentRequestWorkflows.Any(w => w.DeploymentRequest.SubscriptionId == subscriptionId && w.RequestFormId == requestFormId)
+                        || (!isCreateMode && !GetRmsContext().ManagementDataService.GetRequestFormAttachments(requestFormId).Any(a => a.AttachmentId == attachmentId)))
+                    {
+                        throw new ApplicationException(GlbConstants.messageAttachmentDoesNotExists);
+                    }
+                }
 
                 var httpRequest = HttpContext.Current.Request;
                 foreach (string file in httpRequest.Files)

@@ -2516,8 +2516,9 @@ namespace SelbeLix.WAP.VConnect.ApiClient
         public async Task<string> GetVMConsoleConnectUrl(string subscriptionId, int vmConfigId, string ipAddress, string protocol, string userName, string password, string security,string ignoreCert)
         {
             // All connection fields, including userName and password, are sent as query values in
-            // the URL.
-            var queryString = string.Format("vmConfigId={0}&ipAddress={1}&protocol={2}&userName={3}&password={4}&security={5}&ignoreCert={6}", vmConfigId, ipAddress, protocol, userName, password, security, ignoreCert);
+            // the URL; userName and password are URL-encoded, so characters such as '&', '+' or '='
+            // in a credential reach the service unchanged.
+            var queryString = string.Format("vmConfigId={0}&ipAddress={1}&protocol={2}&userName={3}&password={4}&security={5}&ignoreCert={6}", vmConfigId, ipAddress, protocol, HttpUtility.UrlEncode(userName), HttpUtility.UrlEncode(password), security, ignoreCert);
             var fullUri = CreateRequestUri(CreateUri(subscriptionId, "GetVMConsoleConnectUrl"), queryString);
 
             HttpResponseMessage response = await httpClient.GetAsync(fullUri, HttpCompletionOption.ResponseContentRead);
