@@ -38,7 +38,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
 
                 using (var dataContext = GetDataContext())
                 {
-                    return new ResourceTemplateInfo(dataContext.GetAllTenantResourceTemplates(subscriptionId).FirstOrDefault(rt => rt.Id == resourceTemplateId));
+                    return new ResourceTemplateInfo(dataContext.GetAllTenantResourceTemplates(subscriptionId).AsQueryable().FirstOrDefault(rt => rt.Id == resourceTemplateId));
                 }
             }
             catch (System.Exception ex)
