@@ -421,9 +421,9 @@ namespace SpfService
 
         public SelbeLix.WAP.SpfClient.SpfService.VMM GetVmm(Guid subscriptionId, string tenantUserName)
         {
-            // Replaces the shared _vmm with a tenant-scoped context, so every later parameterless
-            // GetVmm() call on this instance returns this tenant context until it is replaced
-            // again.
+            // Builds a tenant-scoped context for this call alone. The shared _vmm that the
+            // parameterless GetVmm() returns is left as it is.
+            CAVmm.VMM vmm;
             lock (_updateVmmLock)
             {
                 var spfVmmUrl = _spfBaseUrl;
@@ -455,31 +455,26 @@ namespace SpfService
                         "Microsoft.Management.Odata.svc");
                 }
 
-                // The new context is built on every call, even when the same tenant asks twice,
-                // and the previous context is dropped along with its tracked entities.
-                _vmm = new CAVmm.VMM(new Uri(spfVmmUrl))
+                // A new context is built on every call, even when the same tenant asks twice.
+                vmm = new CAVmm.VMM(new Uri(spfVmmUrl))
                 {
                     Credentials = (!String.IsNullOrEmpty(_domain) ? new NetworkCredential(_userName, _password, _domain) : new NetworkCredential(_userName, _password))
                 };
-                // _ownerName is read by OnSendingRequestTenant on each request, so the most recent
-                // tenant call sets the principal header for every context still wired to that
-                // handler.
-                _ownerName = tenantUserName;
                 // Unlike the shared context, tenant requests carry the x-ms-principal-id header
                 // and do not set PreAuthenticate.
-                _vmm.SendingRequest2 += OnSendingRequestTenant;
+                vmm.SendingRequest2 += (sender, e) => OnSendingRequestTenant(e, tenantUserName);
 
-                _vmm.IgnoreMissingProperties = true;
+                vmm.IgnoreMissingProperties = true;
             }
 
-            return _vmm;
+            return vmm;
         }
 
-        private void OnSendingRequestTenant(object sender, SendingRequest2EventArgs e)
+        private void OnSendingRequestTenant(SendingRequest2EventArgs e, string tenantUserName)
         {
-            // The header value is read when the request is sent, not when the context is created,
-            // so it follows whatever _ownerName holds at that moment.
-            e.RequestMessage.SetHeader("x-ms-principal-id", _ownerName);
+            // Each tenant context sends the user it was created for, so another tenant's call on
+            // this instance does not change it.
+            e.RequestMessage.SetHeader("x-ms-principal-id", tenantUserName);
         }
 
         public SelbeLix.WAP.SpfClient.SpfAdmin.Admin GetAdmin()
@@ -629,7 +624,7 @@ namespace SpfService
             // tenant context is created, so the tenant can see those resources when the VM is
             // added.
             UpdateTenantUserRoleWithResources(input);
-            // From this call onward, GetVmm() on this instance returns this tenant context.
+            // The VM is added through this tenant context; GetVmm() stays the shared context.
             var vmm = GetVmm(input.SubscriptionId, input.UserName);
 
             var vm = new VirtualMachine
@@ -859,8 +854,7 @@ namespace SpfService
 
             if (requiresUpdate)
             {
-                // Saved through GetVmm(), which may be a tenant context if one was created earlier
-                // on this instance.
+                // Saved through the shared context, whatever tenant calls came before.
                 GetVmm().UpdateObject(userRole);
                 GetVmm().SaveChanges();
             }
@@ -1844,8 +1838,7 @@ namespace SpfService
 
         public async Task<Job> GetJobWithWaitToComplete(Guid stampId, Guid subscriptionId, Guid jobId, TimeSpan timeout)
         {
-            // GetVmm() returns whatever context was last created, possibly a tenant context from
-            // an earlier call, so job visibility follows that context.
+            // Jobs are read through the shared context, whatever tenant calls came before.
             var vmm = GetVmm();
             Job job = null;
             // Wait until it gets completed

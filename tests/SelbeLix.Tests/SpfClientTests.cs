@@ -1,20 +1,24 @@
 using System;
 using System.Data.Services.Client;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using SelbeLix.WAP.SpfClient;
+using SelbeLix.WAP.SpfClient.Common;
 using SelbeLix.WAP.SpfClient.SpfService;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using Xunit;
+using Admin = SelbeLix.WAP.SpfClient.SpfAdmin;
 
 namespace SelbeLix.Tests
 {
 	/// <summary>
 	/// The SPF client through SpfClientFactory: a VM's console connect fetches the RDP file
-	/// from the VM's console stream link on the SPF server, here an HttpListener on 127.0.0.1.
+	/// from the VM's console stream link on the SPF server, here an HttpListener on 127.0.0.1;
+	/// the other cases run the client against the SPF stand-in (stubs/Microsoft.Data.Services.Client).
 	/// </summary>
 	public class SpfClientTests
 	{
@@ -67,6 +71,33 @@ namespace SelbeLix.Tests
 				Assert.Equal("full address:s:127.0.0.1\r\ngatewayhostname:s:" + stampId + "\r\npcb:s:" + vmId + "\r\nsignature:s:" + new string('A', 6000) + "\r\n", Encoding.UTF8.GetString(file));
 				Assert.Equal(root + "SC2012R2/VMM/Microsoft.Management.Odata.svc", client.SpfVmmUrl);
 			}
+		}
+
+		static CASpfClient Client(string suffix)
+		{
+			return (CASpfClient)SpfClientFactory.GetSpfClient("http://127.0.0.1:8090/" + Guid.NewGuid().ToString("N") + suffix, "spfadmin", "secret");
+		}
+
+		[Fact]
+		public void TenantCalls_LeaveTheSharedContext_AndEachTenantKeepsItsPrincipal()
+		{
+			var client = Client("/SC2012R2");
+			Guid stampId = Guid.NewGuid(), cloudId = Guid.NewGuid();
+			client.GetAdmin().AddToStamps(new Admin.Stamp { ID = stampId, Name = "vmm01" });
+			client.GetAdmin().SaveChanges();
+			client.GetVmm().AddToClouds(new Cloud { ID = cloudId, StampId = stampId, Name = "Gold" });
+			client.GetVmm().SaveChanges();
+			VMM alice = client.GetVmm(Guid.NewGuid(), "alice@example.test");
+			string principal = null;
+			alice.SendingRequest2 += (s, e) => principal = ((HttpWebRequestMessage)e.RequestMessage).HttpWebRequest.Headers["x-ms-principal-id"];
+
+			// Another tenant's call on the same client, then an admin call.
+			client.GetVmm(Guid.NewGuid(), "bob@example.test");
+			client.IsVmmStampAndCloudExists(stampId, cloudId);
+			alice.AddToVirtualMachines(new VirtualMachine { StampId = stampId, Name = "app01" });
+			alice.SaveChanges();
+
+			Assert.Equal("alice@example.test", principal);
 		}
 	}
 }
