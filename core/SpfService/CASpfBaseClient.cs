@@ -1489,23 +1489,20 @@ namespace SpfService
                     {
                         DeleteSubnet(networkSubnet, stampId, vmm);
                     }
-
-                    // When an input mask matches no existing subnet, it is added once for each
-                    // existing subnet visited in this inner loop. With no existing subnets,
-                    // nothing is added here.
-                    var existingSubnet = networkSubnets.FirstOrDefault(s => s.Subnet == subnet.SubnetMask);
-
-                    if (existingSubnet == null)
-                    {
-                        AddSubnet(subnet, vmm, stampId, network);
-                    }
-                    else
-                    {
-                        UpdateSubnetPool(subnet, existingSubnet, stampId, vmm);
-                    }
                 }
 
+                // An input mask that matches no existing subnet is added once; one that matches
+                // has its pool updated.
+                var existingSubnet = networkSubnets.FirstOrDefault(s => s.Subnet == subnet.SubnetMask);
 
+                if (existingSubnet == null)
+                {
+                    AddSubnet(subnet, vmm, stampId, network);
+                }
+                else
+                {
+                    UpdateSubnetPool(subnet, existingSubnet, stampId, vmm);
+                }
             }
 
             // The job id comes from the network update saved before the subnet changes, not from
@@ -1571,11 +1568,11 @@ namespace SpfService
                 pool.Name = string.Format("{0}-Pool-1", subnet.SubnetName);
                 pool.IPAddressRangeStart = subnet.StartingIP;
                 pool.IPAddressRangeEnd = endIpAddress;
-            }
 
-            // UpdateObject and SaveChanges run even when no pool was found for the subnet.
-            vmm.UpdateObject(pool);
-            vmm.SaveChanges();
+                // A subnet without a pool is left as it is.
+                vmm.UpdateObject(pool);
+                vmm.SaveChanges();
+            }
         }
 
         public void DeleteSubnet(VMSubnet subnet, Guid stampId, VMM vmm)

@@ -99,5 +99,36 @@ namespace SelbeLix.Tests
 
 			Assert.Equal("alice@example.test", principal);
 		}
+
+		[Fact]
+		public void NetworkUpdate_AddsASubnetToANetworkThatHasNone()
+		{
+			var client = Client("/vmm");
+			Guid stampId = Guid.NewGuid(), subscriptionId = Guid.NewGuid();
+			var network = new VMNetwork { StampId = stampId, Name = subscriptionId + ":web", Enabled = true };
+			client.GetVmm().AddToVMNetworks(network);
+			client.GetVmm().SaveChanges();
+
+			client.UpdateSpfVMNetwork(stampId, subscriptionId, new SpfNetworkModel { Id = network.ID, Name = network.Name, CreatedOrUpdatedBy = "alice@example.test", SpfSubnets = { new SpfSubnetModel { SubnetName = "web-1", SubnetMask = "10.0.0.0/24", StartingIP = "10.0.0.10", NumIps = 10 } } });
+
+			Assert.Equal("10.0.0.0/24", client.GetVmm().VMSubnets.Where(s => s.VMNetworkId == network.ID).ToList().Single().Subnet);
+		}
+
+		[Fact]
+		public void NetworkUpdate_KeepsASubnetThatHasNoPool()
+		{
+			var client = Client("/vmm");
+			Guid stampId = Guid.NewGuid(), subscriptionId = Guid.NewGuid();
+			var network = new VMNetwork { StampId = stampId, Name = subscriptionId + ":web", Enabled = true };
+			client.GetVmm().AddToVMNetworks(network);
+			client.GetVmm().SaveChanges();
+			client.GetVmm().AddToVMSubnets(new VMSubnet { StampId = stampId, Name = "web-1", Subnet = "10.0.0.0/24", VMNetworkId = network.ID });
+			client.GetVmm().SaveChanges();
+
+			client.UpdateSpfVMNetwork(stampId, subscriptionId, new SpfNetworkModel { Id = network.ID, Name = network.Name, Description = "front end", CreatedOrUpdatedBy = "alice@example.test", SpfSubnets = { new SpfSubnetModel { SubnetName = "web-1", SubnetMask = "10.0.0.0/24", StartingIP = "10.0.0.10", NumIps = 10 } } });
+
+			Assert.Equal("front end", network.Description);
+			Assert.Single(client.GetVmm().VMSubnets.Where(s => s.VMNetworkId == network.ID).ToList());
+		}
 	}
 }
