@@ -162,11 +162,11 @@ namespace SpfService
 
         public string GetStampId(string stampName)
         {
-            // The stamp name is lowercased before an exact comparison, so stamps with uppercase
-            // names never match. First throws when nothing matches.
+            // Both names are lowercased, so the match ignores case. First throws when nothing
+            // matches.
             stampName = stampName.ToLowerInvariant();
             var query = from Stamp in GetAdmin().Stamps
-                        where Stamp.Name == stampName
+                        where Stamp.Name.ToLower() == stampName
                         select Stamp;
 
             var stamp = query.First();

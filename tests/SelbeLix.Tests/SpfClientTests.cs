@@ -130,5 +130,16 @@ namespace SelbeLix.Tests
 			Assert.Equal("front end", network.Description);
 			Assert.Single(client.GetVmm().VMSubnets.Where(s => s.VMNetworkId == network.ID).ToList());
 		}
+
+		[Fact]
+		public void StampId_IsFoundForAStampNamedInCapitals()
+		{
+			var client = Client("/SC2012R2");
+			Guid stampId = Guid.NewGuid();
+			client.GetAdmin().AddToStamps(new Admin.Stamp { ID = stampId, Name = "VMM01.contoso.test" });
+			client.GetAdmin().SaveChanges();
+
+			Assert.Equal(stampId.ToString(), client.GetStampId("VMM01.contoso.test"));
+		}
 	}
 }
