@@ -177,11 +177,11 @@ namespace SpfService
         public VirtualMachine GetVirtualMachineByVMName(string stampId, string subscriptionId, string vmName)
         {
             IQueryable<VirtualMachine> query = null;
-            // With no subscription id, the stamp and name are ignored and the first VM of any kind
-            // is returned.
+            // With no subscription id, the VM of that name on the stamp is returned, whoever owns
+            // it.
             if (string.IsNullOrEmpty(subscriptionId))
             {
-                query = GetVmm().VirtualMachines;
+                query = GetVmm().VirtualMachines.Where(v => v.StampId == new Guid(stampId) && v.Name == vmName);
             }
             else
             {

@@ -141,5 +141,17 @@ namespace SelbeLix.Tests
 
 			Assert.Equal(stampId.ToString(), client.GetStampId("VMM01.contoso.test"));
 		}
+
+		[Fact]
+		public void VmByName_WithoutASubscription_IsTheNamedVm()
+		{
+			var client = Client("/SC2012R2");
+			Guid stampId = Guid.NewGuid();
+			client.GetVmm().AddToVirtualMachines(new VirtualMachine { StampId = stampId, Name = "web01" });
+			client.GetVmm().AddToVirtualMachines(new VirtualMachine { StampId = stampId, Name = "web02" });
+			client.GetVmm().SaveChanges();
+
+			Assert.Equal("web02", client.GetVirtualMachineByVMName(stampId.ToString(), null, "web02").Name);
+		}
 	}
 }
