@@ -515,7 +515,7 @@ namespace SpfService
             var vmm = GetVmm();
             // The case-insensitive name match is applied by the query provider. The first match
             // wins when names repeat.
-            var originalVm = vmm.VirtualMachines.Where(v => v.Name.Equals(sourceVmName, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+            var originalVm = vmm.VirtualMachines.Where(v => v.Name.ToLower() == sourceVmName.ToLower()).FirstOrDefault();
             if (originalVm == null)
             {
                 throw new Exception(String.Format("VM Not Found: '{0}'. Please contact the administrator.", sourceVmName));
@@ -1535,8 +1535,9 @@ namespace SpfService
 
             // Create static IP address pool in the SCVMM
             string[] ipParts = subnet.StartingIP.Trim().Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-            int lastOctet = Int32.Parse(ipParts[3]) + subnet.NumIps;
-            string endIpAddress = string.Format("{0}.{1}.{2}.{3}", ipParts[0], ipParts[1], ipParts[2], lastOctet);
+            // The pool holds NumIps addresses from the start, carried into the higher octets.
+            long endIp = ((Int64.Parse(ipParts[0]) * 256 + Int64.Parse(ipParts[1])) * 256 + Int64.Parse(ipParts[2])) * 256 + Int64.Parse(ipParts[3]) + subnet.NumIps - 1;
+            string endIpAddress = string.Format("{0}.{1}.{2}.{3}", endIp >> 24 & 255, endIp >> 16 & 255, endIp >> 8 & 255, endIp & 255);
 
             // For the SPF, there is only a single pool for the network. The vmSubnet will point to this pool
             StaticIPAddressPool staticIpAddressPool = new StaticIPAddressPool
@@ -1557,10 +1558,11 @@ namespace SpfService
 
         public void UpdateSubnetPool(SpfSubnetModel subnet, VMSubnet existingSubnet, Guid stampId, VMM vmm)
         {
-            // Same end-address rule as AddSubnet: the start's last octet plus NumIps.
+            // Same end-address rule as AddSubnet.
             string[] ipParts = subnet.StartingIP.Trim().Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-            int lastOctet = Int32.Parse(ipParts[3]) + subnet.NumIps;
-            string endIpAddress = string.Format("{0}.{1}.{2}.{3}", ipParts[0], ipParts[1], ipParts[2], lastOctet);
+            // The pool holds NumIps addresses from the start, carried into the higher octets.
+            long endIp = ((Int64.Parse(ipParts[0]) * 256 + Int64.Parse(ipParts[1])) * 256 + Int64.Parse(ipParts[2])) * 256 + Int64.Parse(ipParts[3]) + subnet.NumIps - 1;
+            string endIpAddress = string.Format("{0}.{1}.{2}.{3}", endIp >> 24 & 255, endIp >> 16 & 255, endIp >> 8 & 255, endIp & 255);
 
             var pool = vmm.StaticIPAddressPools.Where(p => p.StampId == stampId && p.VMSubnetId == existingSubnet.ID).FirstOrDefault();
             if (pool != null)

@@ -109,9 +109,11 @@ namespace SelbeLix.Tests
 			client.GetVmm().AddToVMNetworks(network);
 			client.GetVmm().SaveChanges();
 
-			client.UpdateSpfVMNetwork(stampId, subscriptionId, new SpfNetworkModel { Id = network.ID, Name = network.Name, CreatedOrUpdatedBy = "alice@example.test", SpfSubnets = { new SpfSubnetModel { SubnetName = "web-1", SubnetMask = "10.0.0.0/24", StartingIP = "10.0.0.10", NumIps = 10 } } });
+			client.UpdateSpfVMNetwork(stampId, subscriptionId, new SpfNetworkModel { Id = network.ID, Name = network.Name, CreatedOrUpdatedBy = "alice@example.test", SpfSubnets = { new SpfSubnetModel { SubnetName = "web-1", SubnetMask = "10.0.0.0/23", StartingIP = "10.0.0.250", NumIps = 10 } } });
 
-			Assert.Equal("10.0.0.0/24", client.GetVmm().VMSubnets.Where(s => s.VMNetworkId == network.ID).ToList().Single().Subnet);
+			var subnet = client.GetVmm().VMSubnets.Where(s => s.VMNetworkId == network.ID).ToList().Single();
+			Assert.Equal("10.0.0.0/23", subnet.Subnet);
+			Assert.Equal("10.0.1.3", client.GetVmm().StaticIPAddressPools.Where(p => p.VMSubnetId == subnet.ID).ToList().Single().IPAddressRangeEnd);
 		}
 
 		[Fact]
