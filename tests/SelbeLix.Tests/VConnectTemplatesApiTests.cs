@@ -103,6 +103,36 @@ namespace SelbeLix.Tests
                 Assert.Equal("arm-web-2", repo.ResourceTemplates.Single(t => t.Id == id).Name);
         }
 
+        // An edit giving only the new name keeps the template's JSON and parameters; one giving new JSON and
+        // no name keeps the name.
+        [Fact]
+        public void ResourceTemplate_EditKeepsWhatTheInputLeavesOut()
+        {
+            var factory = Factory();
+            ResourceTemplateData template;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                template = repo.AddResourceTemplate("arm-db", "{\"resources\":[]}", ResourceTemplateType.ArmTemplate, "admin", "{\"size\":1}", null, ResourceTemplateScopeType.Global);
+                repo.SaveChanges();
+            }
+            var id = template.Id;
+            using (Request())
+            using (var client = Client())
+            {
+                var renamed = client.PostAsJsonAsync("test/ResourceTemplates/Edit", new ResourceTemplateEditInput { ResourceTemplateId = id, Name = "arm-db-2" }).Result;
+                Assert.True(renamed.IsSuccessStatusCode, renamed.Content?.ReadAsStringAsync().Result);
+                using (var repo = (VConnectDataContext)factory.Create())
+                {
+                    var stored = repo.ResourceTemplates.Single(t => t.Id == id);
+                    Assert.Equal(new[] { "arm-db-2", "{\"resources\":[]}", "{\"size\":1}" }, new[] { stored.Name, stored.ResourceTemplateJson, stored.TemplateParametersJson });
+                }
+                var edited = client.PostAsJsonAsync("test/ResourceTemplates/Edit", new ResourceTemplateEditInput { ResourceTemplateId = id, ResourceTemplateJson = "{}" }).Result;
+                Assert.True(edited.IsSuccessStatusCode, edited.Content?.ReadAsStringAsync().Result);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+                Assert.Equal("arm-db-2", repo.ResourceTemplates.Single(t => t.Id == id).Name);
+        }
+
         [Fact]
         public void ResourceTemplate_ImportedTemplateIsListed()
         {

@@ -246,8 +246,8 @@ namespace SelbeLix.Api.Controllers
                             templateData.TemplateParametersJson = input.TemplateParametersJson;
                         }
 
-                        // In this branch the name is set from input.Name even when it is null.
-                        templateData.Name = input.Name;
+                        // A null input.Name keeps the stored name.
+                        templateData.Name = input.Name ?? templateData.Name;
                     }
                     else if (templateData.TemplateType == ResourceTemplateType.VConnectVmTemplate)
                     {
@@ -261,10 +261,9 @@ namespace SelbeLix.Api.Controllers
                     else
                     {
                         templateData.Name = input.Name ?? templateData.Name;
-                        // In this branch the stored JSON and parameters are replaced with the
-                        // input values even when they are empty.
-                        templateData.ResourceTemplateJson = input.ResourceTemplateJson;
-                        templateData.TemplateParametersJson = input.TemplateParametersJson;
+                        // With no JSON the stored JSON is kept, and the stored parameters unless
+                        // new ones are given.
+                        templateData.TemplateParametersJson = input.TemplateParametersJson ?? templateData.TemplateParametersJson;
                     }
 
                     // Edit saves synchronously, unlike the other write actions.
