@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Security.Principal;
 using System.Web;
 using SelbeLix.Operations.Common;
@@ -73,6 +74,33 @@ namespace SelbeLix.Tests
             {
                 var requests = Read<List<DeploymentRequestInfoOut>>(client.GetAsync("test/Tenant/GetDeploymentRequests?subscriptionId=sub-dr&userId=admin@dr.test").Result);
                 Assert.Equal(new[] { "db", "web" }, requests.Select(r => r.Name));
+            }
+        }
+
+        // GetDeploymentRequestData lists the requests of the status asked for; asked for deployments, requests (which
+        // carry no deployment name) match none, rather than failing.
+        [Fact]
+        public void GetDeploymentRequestData_ListsTheRequestsOfTheAskedStatus()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-data", SubscriptionName = "Tenant", AdminId = "admin@data.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                var group = new ResourceGroupData { SubscriptionId = "sub-data", Name = "rg", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                repo.ResourceGroups.Add(group);
+                repo.SaveChanges();
+                repo.AppSettings.Add(new AppSettingData { Group = "DeploymentRequestSettingsGroup", Key = "DeploymentRequestDefaultCustomParams", Value = "", LastUpdatedTime = DateTime.UtcNow });
+                repo.DeploymentRequests.Add(Request(group, "web", "alice@data.test", DeploymentRequestStatus.WaitingForApproval));
+                repo.DeploymentRequests.Add(Request(group, "old", "alice@data.test", DeploymentRequestStatus.DeployedSuccessfully));
+                repo.Deployments.Add(new DeploymentData { DeploymentName = "d", OwnerId = "sub-data", OwnerEmailId = "alice@data.test", ResourceType = ProvisioningResourceRepository.ResourceTypeScopeSubscription, ResourceId = "sub-data", CreatedOn = DateTime.UtcNow, Status = DeploymentStatus.Succeeded });
+                repo.SaveChanges();
+            }
+            using (SignedIn("alice@data.test"))
+            using (var client = Client())
+            {
+                var waiting = Read<List<DeploymentRequestInfoOut>>(client.PostAsJsonAsync("test/Tenant/GetDeploymentRequestData?subscriptionId=sub-data", new GetDeploymentInput { OperationType = "deployment", DeploymentStatus = "WaitingForApproval" }).Result);
+                Assert.Equal("web", Assert.Single(waiting).Name);
+                Assert.Empty(Read<List<DeploymentRequestInfoOut>>(client.PostAsJsonAsync("test/Tenant/GetDeploymentRequestData?subscriptionId=sub-data", new GetDeploymentInput { OperationType = "Deployments", DeploymentStatus = "Succeeded" }).Result));
             }
         }
 

@@ -179,9 +179,9 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 templateGroupId = this.GetUserTemplateGroupsId();
                 using (VConnectDataContext dataContext = this.GetDataContext())
                 {
-                    deploymentsQuery = dataContext.Deployments.ToList().AsQueryable().Where(row => row.OwnerId.Equals(requestSubscriptionId) && row.Status == DeploymentStatus.Succeeded && row.DeploymentTemplate.TemplateGroupId == templateGroupId);
+                    deploymentsQuery = dataContext.Deployments.ToList().AsQueryable().Where(row => row.OwnerId.Equals(requestSubscriptionId) && row.Status.ToString().Equals(deploymentStatus ?? nameof(DeploymentStatus.Succeeded), StringComparison.OrdinalIgnoreCase) && row.DeploymentTemplate.TemplateGroupId == templateGroupId);
                     deployments = deploymentsQuery.OrderByDescending(row => row.CreatedOn).ToList();
-                    return (await this.GetApiClient().DeploymentRequests.GetDeploymentRequests(requestSubscriptionId, templateGroupId)).FindAll(row => deployments.Any(deploymentData => deploymentData.DeploymentName != null && deploymentData.DeploymentName.ToLower().Equals(row.DeploymentName.ToLower())));
+                    return (await this.GetApiClient().DeploymentRequests.GetDeploymentRequests(requestSubscriptionId, templateGroupId)).FindAll(row => deployments.Any(deploymentData => deploymentData.DeploymentName != null && !string.IsNullOrEmpty(row.DeploymentName) && deploymentData.DeploymentName.ToLower().Equals(row.DeploymentName.ToLower())));
                 }
             }
             async Task<List<DeploymentRequestInfoOut>> GetMatchingDeploymentRequests(string requestSubscriptionId, string deploymentStatus)
@@ -192,7 +192,7 @@ namespace SelbeLix.WAP.VConnect.Api.Controllers
                 templateGroupId = this.GetUserTemplateGroupsId();
                 using (VConnectDataContext dataContext = this.GetDataContext())
                 {
-                    deploymentRequestsQuery = dataContext.DeploymentRequests.ToList().AsQueryable().Where(row => row.SubscriptionId.Equals(requestSubscriptionId) && row.Status == DeploymentRequestStatus.DeployedSuccessfully && row.DeploymentTemplate.TemplateGroupId == templateGroupId);
+                    deploymentRequestsQuery = dataContext.DeploymentRequests.ToList().AsQueryable().Where(row => row.SubscriptionId.Equals(requestSubscriptionId) && row.Status.ToString().Equals(deploymentStatus ?? nameof(DeploymentRequestStatus.DeployedSuccessfully), StringComparison.OrdinalIgnoreCase) && row.DeploymentTemplate.TemplateGroupId == templateGroupId);
                     deploymentRequests = deploymentRequestsQuery.OrderByDescending(row => row.CreatedDateTime).ToList();
                     return (await this.GetApiClient().DeploymentRequests.GetDeploymentRequests(requestSubscriptionId, templateGroupId)).FindAll(row => deploymentRequests.Any(deploymentRequestData => deploymentRequestData.Name != null && deploymentRequestData.Name.ToLower().Equals(row.Name.ToLower()) ||
                                                                                                                         (!string.IsNullOrEmpty(row.DeploymentName) && row.DeploymentName.ToLower().Equals(deploymentRequestData.Name.ToLower()))));
