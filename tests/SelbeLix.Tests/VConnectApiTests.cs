@@ -174,6 +174,34 @@ namespace SelbeLix.Tests
             }
         }
 
+        // A named quota saved without networks or backups (lists left out) is set on its subscription.
+        [Fact]
+        public void NamedQuotas_APlanWithoutNetworksOrBackupsIsSetOnItsSubscription()
+        {
+            var factory = Factory();
+            int connectionId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-plan", SubscriptionName = "Planned", AdminId = "tenant@example", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                var connection = new PlatformConnectionData { ConnectionName = "aws-plan", ConnectionType = ConnectionTypeEnum.Aws, IsAllowManagement = true, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+                repo.PlatformConnections.Add(connection);
+                var quota = new SelbeLix.WAP.VConnect.Api.Data.Quota.QuotaData { Name = "Gold", Version = "1" };
+                repo.Quotas.Add(quota);
+                repo.SaveChanges();
+                repo.SubscriptionQuotas.Add(new SelbeLix.WAP.VConnect.Api.Data.Quota.SubscriptionQuotas { SubscriptionId = "sub-plan", QuotaId = quota.Id });
+                repo.SaveChanges();
+                connectionId = connection.ConnectionId;
+            }
+            using (UseDatabase())
+            using (var client = Client())
+            {
+                var plan = new SelbeLix.WAP.VConnect.DataContracts.Quota.QuotaIn { Name = "Gold", ConnectionIds = new List<int> { connectionId }, QuotaValues = new List<SelbeLix.WAP.VConnect.DataContracts.Quota.QuotaValueIn> { new SelbeLix.WAP.VConnect.DataContracts.Quota.QuotaValueIn { Id = "Cores", Value = 4 } } };
+                Read<SelbeLix.WAP.VConnect.DataContracts.Quota.QuotaOut>(client.PostAsJsonAsync("test/NamedQuotas/CreateOrUpdateQuota", plan).Result);
+            }
+            using (var repo = (VConnectDataContext)factory.Create())
+                Assert.Equal(4, repo.Subscriptions.Single(x => x.SubscriptionId == "sub-plan").CoresQuota);
+        }
+
         [Fact]
         public void Usage_RecordsAreServedInBatchesAfterTheLastId()
         {

@@ -373,14 +373,14 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
         private List<T> GetListFromDBObjectList<T>(List<QuotaSettingData> dbObject, string fileldName)
         {
-            // A missing setting, or one with empty JSON, gives an empty list, so callers can
-            // enumerate without a null check.
+            // A missing setting, or one with empty or null JSON, gives an empty list, so callers
+            // can enumerate without a null check.
             string dbValueString = dbObject.FirstOrDefault(p => p.Name == fileldName)?.ValueJson;
             if (string.IsNullOrEmpty(dbValueString))
             {
                 return new List<T>();
             }
-            return JsonConvert.DeserializeObject<List<T>>(dbValueString);
+            return JsonConvert.DeserializeObject<List<T>>(dbValueString) ?? new List<T>();
         }
     }
 }
