@@ -174,7 +174,8 @@ namespace SelbeLix.Tests
             }
         }
 
-        // A named quota saved without networks or backups (lists left out) is set on its subscription.
+        // A named quota saved without networks or backups (lists left out) is set on its subscription,
+        // also when it lists a connection that has been removed; an unknown plan name is not found.
         [Fact]
         public void NamedQuotas_APlanWithoutNetworksOrBackupsIsSetOnItsSubscription()
         {
@@ -195,8 +196,9 @@ namespace SelbeLix.Tests
             using (UseDatabase())
             using (var client = Client())
             {
-                var plan = new SelbeLix.WAP.VConnect.DataContracts.Quota.QuotaIn { Name = "Gold", ConnectionIds = new List<int> { connectionId }, QuotaValues = new List<SelbeLix.WAP.VConnect.DataContracts.Quota.QuotaValueIn> { new SelbeLix.WAP.VConnect.DataContracts.Quota.QuotaValueIn { Id = "Cores", Value = 4 } } };
+                var plan = new SelbeLix.WAP.VConnect.DataContracts.Quota.QuotaIn { Name = "Gold", ConnectionIds = new List<int> { connectionId, connectionId + 1000 }, QuotaValues = new List<SelbeLix.WAP.VConnect.DataContracts.Quota.QuotaValueIn> { new SelbeLix.WAP.VConnect.DataContracts.Quota.QuotaValueIn { Id = "Cores", Value = 4 } } };
                 Read<SelbeLix.WAP.VConnect.DataContracts.Quota.QuotaOut>(client.PostAsJsonAsync("test/NamedQuotas/CreateOrUpdateQuota", plan).Result);
+                Assert.Null(Read<SelbeLix.WAP.VConnect.DataContracts.Quota.QuotaOut>(client.GetAsync("test/NamedQuotas/GetQuota?quotaName=Silver").Result));
             }
             using (var repo = (VConnectDataContext)factory.Create())
                 Assert.Equal(4, repo.Subscriptions.Single(x => x.SubscriptionId == "sub-plan").CoresQuota);

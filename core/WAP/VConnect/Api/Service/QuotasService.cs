@@ -48,7 +48,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service
             using (var repository = repositoryFactory.Create())
             {
                 var quotaDataOutput = new QuotasRepository(repository).GetQuotaByName(quotaName);
-                return GetQuotaOut(quotaDataOutput);
+                // An unknown name is not found: null, as the repository answers.
+                return quotaDataOutput == null ? null : GetQuotaOut(quotaDataOutput);
             }
         }
 
@@ -211,9 +212,9 @@ namespace SelbeLix.WAP.VConnect.Api.Service
 
                         // The platform connections are re-read for every plan;
                         // GetDetailedConnectionInfo needs them to resolve each connection id to a
-                        // name and type.
+                        // name and type. A connection removed since the plan was saved is left out.
                         var connections = repository.GetPlatformConnections().ToList();
-                        var connectionDetailedInfo = connectionIds.Select(connectionId =>
+                        var connectionDetailedInfo = connectionIds.Where(connectionId => connections.Any(p => p.ConnectionId == connectionId)).Select(connectionId =>
                             GetDetailedConnectionInfo(connectionId, connections, connectionNetworks, connectionBackups)).ToList();
                         connectionDetailedInfos.AddRange(connectionDetailedInfo);
 
@@ -349,8 +350,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service
         private ConnectionDetailedInfo GetDetailedConnectionInfo(int quotaConnection, List<IConnectionData> realConnections, List<ConnectionNetworks> dbConnNetworks, List<ConnectionBackups> dbConnBackups)
         {
 
-            // A connection id with no matching platform connection leaves this null and throws
-            // below, failing the whole merge.
+            // The caller passes only ids of existing platform connections.
             var connection = realConnections.FirstOrDefault(p => p.ConnectionId == quotaConnection);
             var networks = dbConnNetworks.FirstOrDefault(p => p.ConnectionId == quotaConnection);
             var backups = dbConnBackups.FirstOrDefault(p => p.ConnectionId == quotaConnection);
