@@ -236,8 +236,8 @@ namespace SelbeLix.Api.Controllers
                         if (templateData.TemplateType == ResourceTemplateType.VConnectVmTemplate)
                         {
                             var definition = CustomJsonSerializer.DeserializeJson<ResourceTemplateManifestV1>(input.ResourceTemplateJson);
-                            // A null input.Name keeps the name already in the supplied manifest.
-                            definition.Name = input.Name ?? definition.Name;
+                            // A null input.Name keeps the stored name, in the manifest as in the row.
+                            definition.Name = input.Name ?? templateData.Name;
                             templateData.ResourceTemplateJson = CreateJson(definition);
                         }
                         else
@@ -263,6 +263,7 @@ namespace SelbeLix.Api.Controllers
                         templateData.Name = input.Name ?? templateData.Name;
                         // With no JSON the stored JSON is kept, and the stored parameters unless
                         // new ones are given.
+                        templateData.ResourceTemplateJson = input.ResourceTemplateJson ?? templateData.ResourceTemplateJson;
                         templateData.TemplateParametersJson = input.TemplateParametersJson ?? templateData.TemplateParametersJson;
                     }
 
