@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Data.Entity.Validation;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -8,11 +9,15 @@ using SelbeLix.Operations.Persistence.Sql;
 using SelbeLix.WAP.Common;
 using SelbeLix.WAP.VConnect.Api.Data;
 using SelbeLix.WAP.VConnect.Api.DataContext;
+using SelbeLix.WAP.VConnect.Api.Service;
+using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts.VM;
 using SelbeLix.WAP.VConnect.Common.Operations;
+using SelbeLix.WAP.VConnect.Common.Service;
 using SelbeLix.WAP.VConnect.DataContracts;
 using SelbeLix.WAP.VConnect.DataContracts.Authoring;
 using SelbeLix.WAP.VConnect.DataContracts.Roles;
+using SelbeLix.WAP.VConnect.Persistence.Sql.Data.ResourceGroups;
 using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using Xunit;
@@ -57,6 +62,49 @@ namespace SelbeLix.Tests
                 Assert.Equal(OperationExecutionStatus.Retry, repo.Operations.Single(o => o.DeploymentId == childId).ExecutionStatus);
                 Assert.Equal(ResourceConfigState.Configuring, repo.VMConfigDatas.Single(v => v.Id == vmId).CurrentState);
             }
+        }
+
+        [Fact]
+        public void CreateVmDeployments_AFailedSaveMarksEveryVMConfigFailed()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            int sizeId;
+            using (var repo = (VConnectDataContext)factory.Create())
+                sizeId = repo.AddComputeInstance(new ComputeInstanceInput { Name = "Small", Category = "General", CPUCores = 1, MemoryMB = 2048, IsEnabled = true }).Id;
+            // The second VM's deployment name is too long to store, so the batch save fails.
+            var inputs = new[] { "web01", new string('w', 120) }.Select(n => new CreateVMConfigInput { VMName = n, ConnectionId = 1, ConnectionType = ConnectionTypeEnum.VCenter, ComputeInstanceId = sizeId }).ToList();
+            var param = new CreateVmDeploymentsParams("sub-batch", "tenant@mends.test", inputs, (context, sub, input, user) => context.AddVMConfig(sub, input, null, user),
+                (user, vm, dir, isJson, context, ops) => ops.Deployments.Add(Deployment("Deploy of " + vm.VMName + "-" + vm.Id, vm.Id.ToString(), vm.VMName)));
+
+            Assert.Throws<DbEntityValidationException>(() => new VmDeploymentsCreator().CreateVmDeployments(factory, param));
+            using (var repo = (VConnectDataContext)factory.Create())
+                Assert.Equal(new[] { ResourceConfigState.Error, ResourceConfigState.Error }, repo.VMConfigDatas.Where(v => v.SubscriptionId == "sub-batch").Select(v => v.CurrentState).ToArray());
+        }
+
+        [Fact]
+        public void CreateNetworkDeployments_AFailedSaveMarksEveryNetworkConfigFailed()
+        {
+            var factory = VConnectTestDatabase.Create(DbSetting);
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-net", SubscriptionName = "Net", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+                repo.ResourceGroups.Add(new ResourceGroupData { SubscriptionId = "sub-net", Name = "rg", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow });
+                repo.SaveChanges();
+            }
+            // The configs are made as the vCenter provider makes them; the second network's deployment
+            // name is too long to store, so the batch save fails.
+            var inputs = new[] { "net01", new string('n', 100) }.Select(n => new NetworkInput { NetworkName = n, DisplayName = n, ConnectionId = 1, ConnectionType = ConnectionTypeEnum.VCenter, ResourceGroupName = "rg", IsCreateMode = true, CreatedOrUpdatedBy = "tenant@mends.test" }).ToList();
+            var param = new CreateNetworkDeploymentParams("sub-net", "tenant@mends.test", inputs, 0, new VirtualMachinesService(factory, false).CreateResourceConfig,
+                (user, config, dir, isJson, ops, networkTemplateId, resourceTemplateId, resourceTemplate, templateDef) => ops.Deployments.Add(Deployment("Network " + config.ResourceName + " (Config Id : " + config.Id + ") of " + user, config.Id.ToString(), config.ResourceName)));
+
+            Assert.Throws<DbEntityValidationException>(() => new NetworkDeploymentsCreator().CreateNetworkDeployments(factory, param));
+            using (var repo = (VConnectDataContext)factory.Create())
+                Assert.Equal(new[] { ResourceConfigState.Error, ResourceConfigState.Error }, repo.ResourceConfigs.Where(c => c.SubscriptionId == "sub-net").Select(c => c.CurrentState).ToArray());
+        }
+
+        static DeploymentData Deployment(string name, string resourceId, string resourceName)
+        {
+            return new DeploymentData(new DeploymentInfo { DeploymentName = name, ResourceType = DeploymentInfo.ResourceType_VM, ResourceId = resourceId, ResourceName = resourceName, OwnerId = "sub-batch", OwnerEmailId = "tenant@mends.test", OperationTemplateJson = "{}" });
         }
 
         // A failed deployment with one failed step.

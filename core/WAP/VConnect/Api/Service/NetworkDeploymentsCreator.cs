@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Security;
 using SelbeLix.WAP.Common.DataContracts;
 using SelbeLix.WAP.VConnect.ApiClient.DataContracts;
@@ -67,10 +68,15 @@ namespace SelbeLix.WAP.VConnect.Api.Service
                 catch (Exception ex)
                 {
                     // Every configuration built in this call is marked failed, even the ones whose
-                    // entries may not have caused the error. SaveChanges runs again after each
-                    // one, on the same repository that just failed to save.
-                    foreach (var resourceConfig in resourceConfigList)
+                    // entries may not have caused the error. The failed batch's deployment entries
+                    // are detached first, so SaveChanges writes only the failure state.
+                    foreach (var deploymentData in deploymentDataList)
+                        ((IOperationsDBContext)repository).Entry(deploymentData).State = EntityState.Detached;
+                    foreach (var builtConfig in resourceConfigList)
                     {
+                        // The configuration is built through a context of its own, so this
+                        // repository's copy of it is the one marked and saved.
+                        var resourceConfig = repository.GetResourceConfig(builtConfig.Id);
                         resourceConfig.CurrentState = ResourceConfigState.Error;
                         resourceConfig.LastOperationMessage = "Failed to create NetworkDeployment entry. Error " + ex.Message;
                         resourceConfig.LastOperationTime = DateTime.UtcNow;

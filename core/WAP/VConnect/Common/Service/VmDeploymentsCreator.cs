@@ -8,6 +8,7 @@ using SelbeLix.WAP.VConnect.Public.Contracts;
 using SelbeLix.WAP.VConnect.Public.Contracts.Provider;
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 
 namespace SelbeLix.WAP.VConnect.Common.Service
 {
@@ -63,20 +64,19 @@ namespace SelbeLix.WAP.VConnect.Common.Service
                 }
                 catch (Exception ex)
                 {
-                    // Because of the rethrow, only the first config is marked and saved before the
-                    // exception leaves the method.
+                    // The failed batch's deployment entries are detached first, so the saves below
+                    // write only the configs' failure state; every config is marked before the
+                    // original exception is rethrown.
+                    foreach (IDeploymentData deploymentData in deploymentDatas)
+                        ((IOperationsDBContext)context).Entry(deploymentData).State = EntityState.Detached;
                     foreach (IVMConfigData vmConfigData in vmConfigs)
                     {
                         vmConfigData.CurrentState = ResourceConfigState.Error;
                         vmConfigData.LastOperationMessage = "Couldn't save the VMConfig to database. Exception:" + ex.Message;
                         vmConfigData.LastOperationTime = DateTime.UtcNow;
-                        // This save runs on the same context that just failed, and it still holds
-                        // the pending changes that caused the failure.
                         context.SaveChanges();
-
-                        throw;
                     }
-                    return deploymentDatas;
+                    throw;
                 }
             }
         }
