@@ -384,11 +384,11 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
                         // loop. The total is not bumped as records are added, so every new job in
                         // one sync is checked against the same starting count plus one.
                         VConnectLicenseManager.CheckVeeamBackupJobsQuota(backupConnectionQuota + 1);
-                        // The per-subscription count is also taken once, from the records that
-                        // existed before the sync. A subscription with a quota of 3 and 2 stored
-                        // schedules therefore accepts every new job found in this pass, not just
-                        // one.
-                        if (sub.TotalBackupJobsQuota <= backupConfigCount)
+                        // The per-subscription count covers the records that existed before the
+                        // sync and those added earlier in this pass, so a subscription with a
+                        // quota of 3 and 2 stored schedules accepts one new job. A quota of -1 is
+                        // unlimited.
+                        if (sub.TotalBackupJobsQuota != -1 && sub.TotalBackupJobsQuota <= backupConfigCount)
                         {
                             EventLogLogger.LogError(string.Format("Quota is full. VConnect schedule sync ignored the schedule for subscription ID {0}", subId));
                             // A job over quota is skipped without a record. Because it then has no
@@ -421,6 +421,7 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Veeam
                     // every matched job reflects the server after the sync.
                     BackupScheduleInfo backupConfig = new BackupScheduleInfo(backupInfo, resCfg.Id);
                     resConfigService.UpdateResourceConfigProperties(resCfg, backupConfig, repo);
+                    if (resCfgInfo == null) backupCfgInfos.Add(backupConfig);
 
                     var opStatus = BackupJobDetailsMapper.GetBackupJobStatusEnum(backupInfo.Status);
                     resConfigService.UpdateResourceConfigOpStatus(resCfg, opStatus, ResourceConfigState.Created, repo);
