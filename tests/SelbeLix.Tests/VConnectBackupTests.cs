@@ -154,6 +154,27 @@ namespace SelbeLix.Tests
             FailsAndIsMarkedFailed(new SelbeLix.WAP.VConnect.Api.Service.Backups.CreateCommvaultBackupLongRunningJob(gone, "sub-gone", input, "tenant@example.test", null, null, "sub-gone", new List<string> { Guid.NewGuid().ToString() }), "Failed to create Commvault backup schedule");
         }
 
+        // A monthly Commvault schedule on the second Tuesday goes to the console as Commvault's
+        // monthly relative schedule (freq_type 32: day 3 of the week, week 2 of the month), not as
+        // a monthly one (16), which would run on the 3rd of each month.
+        [Fact]
+        public void CommvaultSchedule_MonthlyOnAWeekday_IsMonthlyRelative()
+        {
+            const string url = "http://127.0.0.1:18755/webconsole/api";
+            using (new CommvaultApi.CommvaultStandIn(url))
+            {
+                var client = new SelbeLix.WAP.VConnect.Platforms.Commvault.CommvaultClient(url, "backup-admin", "secret");
+                var input = new CreateBackupScheduleIn { Name = "monthly", SchedulingFrequency = "Monthly", DayOfWeek = "Tuesday", WeekOfMonth = "Second", ScheduleTime = "22:00", RetentionPoints = 7 };
+                var job = new SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault.CreateCommvaultBackupJob(null, "sub-monthly", input, "job-1", null, null, null);
+                job.CreateTask(client, new List<SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.XmlRequests.Associations>()).GetAwaiter().GetResult();
+
+                var pattern = Assert.Single(client.GetSchedulesAsync().Result.TaskDetail).SubTasks[0].Pattern;
+                Assert.Equal(32, pattern.Freq_type);
+                Assert.Equal(3, pattern.Freq_interval);
+                Assert.Equal(2, pattern.Freq_relative_interval);
+            }
+        }
+
         // Counts what is posted to it (an async void method's escaping exception) without running it.
         class PostedCallbacks : System.Threading.SynchronizationContext
         {

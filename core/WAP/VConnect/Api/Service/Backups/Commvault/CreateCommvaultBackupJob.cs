@@ -418,11 +418,12 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             if (input.SchedulingFrequency.ToLower() == "monthly".ToLower())
             {
 
-                // From here on, FreqType carries this code instead of the word "monthly". Because
+                // From here on, FreqType carries this code (Commvault's monthly relative type: the
+                // given day of the given week of each month) instead of the word "monthly". Because
                 // input is a field, the change is visible to every later reader of
                 // input.SchedulingFrequency on this instance. The weekly check below therefore
                 // never matches for a monthly job.
-                input.SchedulingFrequency = "16";
+                input.SchedulingFrequency = "32";
 
                 // For monthly jobs the plain mapped day number is used as the interval, while
                 // weekly jobs below use the bit-flag form.
