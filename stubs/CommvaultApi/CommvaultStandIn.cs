@@ -257,7 +257,6 @@ namespace CommvaultApi
                 return;
             }
             string freq = (string)pattern.Attribute("freq_type");
-            var codes = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase) { { "OneTime", 1 }, { "Daily", 4 }, { "Weekly", 8 }, { "Monthly", 16 } };
             var schedule = new JObject
             {
                 ["task"] = new JObject { ["taskId"] = _nextId++ },
@@ -268,7 +267,7 @@ namespace CommvaultApi
                     ["pattern"] = new JObject
                     {
                         ["active_start_time"] = TimeSpan.TryParse((string)pattern.Attribute("active_start_time"), out var time) ? (int)time.TotalSeconds : 0,
-                        ["freq_type"] = int.TryParse(freq, out var code) || codes.TryGetValue(freq ?? "", out code) ? code : 0,
+                        ["freq_type"] = int.TryParse(freq, out var code) ? code : 0,
                         ["freq_interval"] = (int?)pattern.Attribute("freq_interval") ?? 0,
                         ["freq_relative_interval"] = (int?)pattern.Attribute("freq_relative_interval") ?? 0,
                     },

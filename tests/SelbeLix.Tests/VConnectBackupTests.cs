@@ -156,7 +156,8 @@ namespace SelbeLix.Tests
 
         // A monthly Commvault schedule on the second Tuesday goes to the console as Commvault's
         // monthly relative schedule (freq_type 32: day 3 of the week, week 2 of the month), not as
-        // a monthly one (16), which would run on the 3rd of each month.
+        // a monthly one (16), which would run on the 3rd of each month. Weekly and daily schedules
+        // go with their codes (8 and 4), not with the words.
         [Fact]
         public void CommvaultSchedule_MonthlyOnAWeekday_IsMonthlyRelative()
         {
@@ -172,6 +173,11 @@ namespace SelbeLix.Tests
                 Assert.Equal(32, pattern.Freq_type);
                 Assert.Equal(3, pattern.Freq_interval);
                 Assert.Equal(2, pattern.Freq_relative_interval);
+
+                foreach (var frequency in new[] { "Weekly", "Daily" })
+                    new SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault.CreateCommvaultBackupJob(null, "sub-monthly", new CreateBackupScheduleIn { Name = frequency, SchedulingFrequency = frequency, DayOfWeek = "Tuesday", ScheduleTime = "22:00", RetentionPoints = 7 }, "job-1", null, null, null)
+                        .CreateTask(client, new List<SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.XmlRequests.Associations>()).GetAwaiter().GetResult();
+                Assert.Equal(new[] { 32, 8, 4 }, client.GetSchedulesAsync().Result.TaskDetail.Select(t => t.SubTasks[0].Pattern.Freq_type));
             }
         }
 

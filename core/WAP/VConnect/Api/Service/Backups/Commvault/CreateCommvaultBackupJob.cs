@@ -433,11 +433,17 @@ namespace SelbeLix.WAP.VConnect.Api.Service.Backups.Commvault
             }
 
             // For this check to be reached correctly, the monthly branch must already have
-            // replaced the frequency text. Any value other than "monthly" or "weekly" keeps the
-            // default intervals of "1" and is passed through unchanged as FreqType.
+            // replaced the frequency text. Weekly and daily jobs send Commvault's codes for them
+            // (8 and 4); any other value keeps the default intervals of "1" and is passed through
+            // unchanged as FreqType.
             if (input.SchedulingFrequency.ToLower() == "weekly".ToLower())
             {
+                input.SchedulingFrequency = "8";
                 freqInterval = CommvaultWeekMapper(input.DayOfWeek);
+            }
+            else if (input.SchedulingFrequency.ToLower() == "daily".ToLower())
+            {
+                input.SchedulingFrequency = "4";
             }
 
 
