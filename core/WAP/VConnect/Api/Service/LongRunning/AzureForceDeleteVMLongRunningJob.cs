@@ -38,8 +38,8 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
         }
 
         /// <summary>
-        /// Runs as async void, so anything thrown after the await never reaches the caller and the
-        /// job status is set only by the explicit JobFailed or JobSucceeded calls below.
+        /// Runs as async void, so nothing thrown may leave it: the job status is set only by the
+        /// explicit JobFailed or JobSucceeded calls below, a throw included.
         /// </summary>
         protected override async void Execute()
         {
@@ -53,26 +53,35 @@ namespace SelbeLix.WAP.VConnect.Api.Service.LongRunning
                 return;
             }
 
-            // Only a success status code moves on to the database delete; any other status fails
-            // the job.
-            var result = await _helper.VirtualMachineOp(resourceGroup, _data.VMName, "DELETE");
-
-            if (result.Response.IsSuccessStatusCode)
+            try
             {
-                // delete the record from the DB
-                var opResult = DeleteArmVMOp.DeleteAzureVM(_data, _opsRepo, _helper, resourceGroup);
-                // At this point the Azure VM is already gone, so a failure here leaves a database
-                // record with no backing VM.
-                if (!opResult.IsCompletedSuccessfully)
+                // Only a success status code moves on to the database delete; any other status fails
+                // the job.
+                var result = await _helper.VirtualMachineOp(resourceGroup, _data.VMName, "DELETE");
+
+                if (result.Response.IsSuccessStatusCode)
                 {
-                    var message = $"Failed to wipe out this VM: {opResult.ResultMessage}. The VM in Azure was deleted, but not from our database.";
-                    LongRunningJobBase.LongRunningJobs.JobFailed(JobId, message);
+                    // delete the record from the DB
+                    var opResult = DeleteArmVMOp.DeleteAzureVM(_data, _opsRepo, _helper, resourceGroup);
+                    // At this point the Azure VM is already gone, so a failure here leaves a database
+                    // record with no backing VM.
+                    if (!opResult.IsCompletedSuccessfully)
+                    {
+                        var message = $"Failed to wipe out this VM: {opResult.ResultMessage}. The VM in Azure was deleted, but not from our database.";
+                        LongRunningJobBase.LongRunningJobs.JobFailed(JobId, message);
+                    }
+                    else
+                        LongRunningJobBase.LongRunningJobs.JobSucceeded(JobId, "The backend and database were deleted.");
                 }
                 else
-                    LongRunningJobBase.LongRunningJobs.JobSucceeded(JobId, "The backend and database were deleted.");
+                    LongRunningJobBase.LongRunningJobs.JobFailed(JobId, $"Failed to delete VM({_data.VMName}) in Azure. Status Code:{result.Response.StatusCode}. Reason:{result.Response.ReasonPhrase}.");
             }
-            else
-                LongRunningJobBase.LongRunningJobs.JobFailed(JobId, $"Failed to delete VM({_data.VMName}) in Azure. Status Code:{result.Response.StatusCode}. Reason:{result.Response.ReasonPhrase}.");
+            catch (Exception ex)
+            {
+                // A delete call or database delete that throws (a timeout, a refused sign-in) must
+                // not escape this async void method; it fails the job instead.
+                LongRunningJobBase.LongRunningJobs.JobFailed(JobId, $"Failed to delete VM({_data.VMName}). Reason:{ex.Message}");
+            }
         }
     }
 }
