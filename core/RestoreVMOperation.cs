@@ -35,12 +35,13 @@ internal sealed class RestoreVMOperation : VConnectOperation
     public RestoreVMOperation(IVConnectOpsProviderRepositoryFactory repositoryFactory, JsonParameters jp)
         :base(repositoryFactory, jp)
     {
-        this.SetVmConfigId(jp.FirstOrDefault(c => c.Key == "VMConfigId").Value.TryParseInt(0));
-        // The VM config name is read from the "ConnectionType" key. Key matching here is
-        // case-sensitive, unlike in ScriptOperation.
-        this.SetVmConfigName(jp.FirstOrDefault(c => c.Key == "ConnectionType").Value);
+        this.SetVmConfigId(jp.FirstOrDefault(c => c.Key.Equals("VMConfigId", StringComparison.InvariantCultureIgnoreCase)).Value.TryParseInt(0));
+        // The config is looked up by the subscription id (kept as the VM config name) from the
+        // "SubscriptionId" key. Key matching ignores case, as in ScriptOperation: JsonParameters
+        // stores its keys in lower case.
+        this.SetVmConfigName(jp.FirstOrDefault(c => c.Key.Equals("SubscriptionId", StringComparison.InvariantCultureIgnoreCase)).Value);
 
-        var refObjIdStr = jp.FirstOrDefault(c => c.Key == "RefObjId").Value;
+        var refObjIdStr = jp.FirstOrDefault(c => c.Key.Equals("RefObjId", StringComparison.InvariantCultureIgnoreCase)).Value;
         // The connection id comes from RefObjId and falls back to 0 if the value is missing or
         // does not parse.
         this.SetConnectionId(refObjIdStr.TryParseInt(0));

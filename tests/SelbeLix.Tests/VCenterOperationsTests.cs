@@ -182,6 +182,36 @@ namespace SelbeLix.Tests
             }
         }
 
+        // RestoreVMOperation given the subscription, the VM config and the connection: the config of that subscription
+        // is read back from the vCenter's VM and ends Created with the VM's unique id.
+        [Fact]
+        public void RestoreVMOperation_RestoresTheConfigOfTheGivenSubscription()
+        {
+            var factory = Factory();
+            const string url = "https://127.0.0.1:18704/sdk";
+            var inventory = VimInventory.For(url);
+            var made = inventory.Add(new VirtualMachine { Name = "vc-restored01" }, inventory.Add(new Datacenter { Name = "DC-restore" }, null).VmFolder);
+            int vmId, connectionId;
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                connectionId = AddTenantOfVCenter(repo, url, "DC-restore", null);
+                var vm = AddVM(repo, "vc-restored01", connectionId, null);
+                vm.CurrentState = ResourceConfigState.Error;
+                repo.SaveChanges();
+                vmId = vm.Id;
+            }
+
+            var result = new RestoreVMOperation(factory, new JsonParameters { { "SubscriptionId", "sub-vc" }, { "VMConfigId", vmId.ToString() }, { "RefObjId", connectionId.ToString() } }).Execute();
+
+            Assert.Equal(OperationResultStatus.CompletedWithSuccess, result.ResultStatus);
+            using (var repo = (VConnectDataContext)factory.Create())
+            {
+                var vm = repo.VMConfigDatas.Single(v => v.Id == vmId);
+                Assert.Equal(ResourceConfigState.Created, vm.CurrentState);
+                Assert.Equal("127.0.0.1:VirtualMachine:" + made.MoRef.Value, vm.UniqueId);
+            }
+        }
+
         // A bulk deploy (BulkVMsDeployOperation) whose caller sends the template's password encrypted: the password is checked
         // for its use in PowerShell as it will be used, decrypted, as a password sent plainly is.
         [Fact]
