@@ -82,6 +82,24 @@ namespace SelbeLix.Tests
             }
         }
 
+        // A template edit that leaves a role's secure setting blank keeps the stored value: the edit's merge
+        // (ResourceTemplatesService.UpdateTemplateResourceProperties) puts it into the edited template's settings.
+        [Fact]
+        public void ResourceTemplate_EditLeavingASecureSettingBlankKeepsTheStoredValue()
+        {
+            ResourceTemplateManifestV1 Manifest(string password) => new ResourceTemplateManifestV1
+            {
+                Name = "web-tier",
+                Resources = new List<ResourceDef> { new ResourceDef { Name = "web", Type = "VM",
+                    Properties = new ResourceDefProperties { { Settings.Key, new Settings(new[] { new ParamVal { Name = "AdminPassword", Type = Parameter.SecureStringType, Value = password } }) } } } }
+            };
+            var edited = Manifest("");
+
+            SelbeLix.WAP.VConnect.Api.Service.ResourceTemplatesService.UpdateTemplateResourceProperties(edited, Manifest("Stored#1"));
+
+            Assert.Equal("Stored#1", edited.Resources.Single().Properties.Get<Settings>().Values.Single().Value);
+        }
+
         [Fact]
         public void ResourceTemplate_GlobalTemplateIsEditedByItsOwnId()
         {

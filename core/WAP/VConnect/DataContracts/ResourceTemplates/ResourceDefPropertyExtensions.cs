@@ -24,9 +24,15 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
                 .Where(p => p.CanWrite)
                 .FirstOrDefault(dp => dp.Name.Equals(propertyName, System.StringComparison.OrdinalIgnoreCase));
 
-            // An unknown or read-only name is silently ignored rather than raising an error.
+            // A name that is no such property sets the parameter value of that name (a template's
+            // settings keep their values as a list); a name that is neither is silently ignored.
             if (prop == null)
+            {
+                var paramVal = destObj.GetPropertyValues()?.FirstOrDefault(p => p.Name == propertyName);
+                if (paramVal != null)
+                    paramVal.Value = value?.ToString();
                 return;
+            }
 
             // Properties of any other type are left unchanged, and a value of the wrong type makes
             // SetValue throw.
