@@ -954,10 +954,17 @@ namespace SelbeLix.WAP.VConnect.Platforms.Aws
                 return;
 
             bool isInExpectedState = false;
+            // A VM that never gets there (a start that fails back to stopped, say) fails the
+            // operation after ten minutes, the time a platform script is given, instead of
+            // holding the call forever.
+            DateTime deadline = DateTime.UtcNow.AddMinutes(10);
             while (!isInExpectedState)
             {
                 if (_awsClient.GetVirtualMachineById(vmUniqueId).State.Name == expectedState)
                     isInExpectedState = true;
+
+                if (!isInExpectedState && DateTime.UtcNow > deadline)
+                    throw new SelbeLixOpError(string.Format("VM '{0}' did not reach the state '{1}' within ten minutes.", vmUniqueId, expectedState));
 
                 if (!isInExpectedState)
                     Thread.Sleep(2000);
