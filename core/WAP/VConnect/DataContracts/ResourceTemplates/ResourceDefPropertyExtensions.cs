@@ -48,7 +48,7 @@ namespace SelbeLix.WAP.VConnect.DataContracts.ResourceTemplates
             {
                 prop.SetValue(destObj, value);
             }
-            else if (prop.PropertyType.IsAssignableFrom(typeof (IResourceDefProperty)))
+            else if (typeof (IResourceDefProperty).IsAssignableFrom(prop.PropertyType))
             {
                 prop.SetValue(destObj, value);
             }
