@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SelbeLix.Tests
 {
-    // WAP common script layer: a script's properties become PowerShell literals in its text.
+    // WAP common script layer: a script's properties become PowerShell literals in its text; a script's error reaches the task's result.
     public class ScriptLayerTests
     {
         private class NewThingScript : TextScript
@@ -28,6 +28,16 @@ namespace SelbeLix.Tests
 
             Assert.Equal("$scriptFileName = \"Script.ps1\"", lines[0]);
             Assert.Equal("New-Thing -Name 'web01' -Count 3 -Enabled $true -Tags @('a','b') -Owner $null -Note \"it's `\"x`\"\"", lines[1]);
+        }
+
+        // A script that throws on a single runspace (no pool) fails the task with its error, not as "No output".
+        [Fact]
+        public void ScriptExecutionTask_OnASingleRunspace_ReportsTheScriptsError()
+        {
+            var result = ScriptExecutionTask.QueueAndWaitForCompletion(new ScriptServerInfo("localhost", "user", "secret"), "throw 'disk full'");
+
+            Assert.False(result.IsSuccess);
+            Assert.Contains("disk full", result.Message);
         }
     }
 }

@@ -146,8 +146,8 @@ namespace SelbeLix.WAP.Common.PowerShell
                         {
                             var runspace = ServerInfo.GetRunspace(this.ExecutionInfo, this.CurrentPsHostContext);
 
-                            // Exceptions in this branch are logged and return null rather than
-                            // being retried, so only the pool path below reaches the retry logic.
+                            // Exceptions in this branch are logged and rethrown to the catch below,
+                            // as on the pool path; a missing runspace is logged and returns null.
                             try
                             {
                                 if (runspace == null)
@@ -160,7 +160,7 @@ namespace SelbeLix.WAP.Common.PowerShell
                             catch (Exception ex)
                             {
                                 EventLogLogger.LogError(string.Format(Resources.ScriptClient_Error_UnableToRetrieveRunspaceWithDetail, guid, ex.Message));
-                                return null;
+                                throw;
                             }
                             finally
                             {
