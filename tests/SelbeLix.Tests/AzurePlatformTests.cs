@@ -210,30 +210,8 @@ namespace SelbeLix.Tests
 			var vm = new VMConfigData { SubscriptionId = "sub-az", VMName = "az-gone01" };
 			vm.SetCustomProperty("AZresourceGroup", "rg-gone");
 			var arm = new ArmHelper("c0ffee00-0000-4000-8000-0000000000d6", "s3cret", Guid.NewGuid().ToString(), "7d2b6a2e-0000-4000-8000-00000000a2ea");
-			var jobId = SelbeLix.WAP.VConnect.Api.Service.LongRunningJobsService.Instance.CreateNewJob("sub-az").JobId;
-			var job = new SelbeLix.WAP.VConnect.Api.Service.LongRunning.AzureForceDeleteVMLongRunningJob(null, jobId, vm, null, arm, new DeleteVMConfigInput(), "rg-gone") { JobId = jobId };
-			var context = new PostedCallbacks();
-			var previous = System.Threading.SynchronizationContext.Current;
-			System.Threading.SynchronizationContext.SetSynchronizationContext(context);
-			try
-			{
-				job.GetType().GetMethod("Execute", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(job, null);
-			}
-			finally
-			{
-				System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
-			}
-			Assert.Equal(0, context.Posted);
-			var status = SelbeLix.WAP.VConnect.Api.Service.LongRunningJobsService.Instance.GetJobStatus(jobId);
-			Assert.Equal("Failed", status.Result);
-			Assert.StartsWith("Failed to delete VM(az-gone01).", status.ErrorMessage);
-		}
-
-		// Counts what is posted to it (an async void method's escaping exception) without running it.
-		class PostedCallbacks : System.Threading.SynchronizationContext
-		{
-			public int Posted;
-			public override void Post(System.Threading.SendOrPostCallback d, object state) { Posted++; }
+			var job = new SelbeLix.WAP.VConnect.Api.Service.LongRunning.AzureForceDeleteVMLongRunningJob(null, "sub-az", vm, null, arm, new DeleteVMConfigInput(), "rg-gone");
+			VConnectBackupTests.FailsAndIsMarkedFailed(job, "Failed to delete VM(az-gone01).");
 		}
 
 		[Fact]

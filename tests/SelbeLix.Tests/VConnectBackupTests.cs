@@ -131,25 +131,6 @@ namespace SelbeLix.Tests
             Factory();
             var gone = new VConnectRepositoryFactory(new DatabaseSetting("127.0.0.1", "selbelix_test_vconnect_backup", "selbelix", "wrong-password"));
             var input = new CreateBackupScheduleIn { Name = "daily", VMPlatform = ScheduleConstants.VMPlatform.HyperV, VirtualMachines = new List<string> { "app01" } };
-            void FailsAndIsMarkedFailed(LongRunningJobBase job, string errorStart)
-            {
-                job.JobId = LongRunningJobsService.Instance.CreateNewJob("sub-gone").JobId;
-                var context = new PostedCallbacks();
-                var previous = System.Threading.SynchronizationContext.Current;
-                System.Threading.SynchronizationContext.SetSynchronizationContext(context);
-                try
-                {
-                    job.GetType().GetMethod("Execute", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(job, null);
-                }
-                finally
-                {
-                    System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
-                }
-                Assert.Equal(0, context.Posted);
-                var status = LongRunningJobsService.Instance.GetJobStatus(job.JobId);
-                Assert.Equal("Failed", status.Result);
-                Assert.StartsWith(errorStart, status.ErrorMessage);
-            }
             FailsAndIsMarkedFailed(new CreateVeeamBackupLongRunningJob(gone, "sub-gone", input, "tenant@example.test", null, "sub-gone", new List<string> { Guid.NewGuid().ToString() }), "Failed to create Backup Schedule.");
             FailsAndIsMarkedFailed(new SelbeLix.WAP.VConnect.Api.Service.Backups.CreateCommvaultBackupLongRunningJob(gone, "sub-gone", input, "tenant@example.test", null, null, "sub-gone", new List<string> { Guid.NewGuid().ToString() }), "Failed to create Commvault backup schedule");
         }
@@ -179,6 +160,28 @@ namespace SelbeLix.Tests
                         .CreateTask(client, new List<SelbeLix.WAP.VConnect.DataContracts.Backups.Commvault.XmlRequests.Associations>()).GetAwaiter().GetResult();
                 Assert.Equal(new[] { 32, 8, 4 }, client.GetSchedulesAsync().Result.TaskDetail.Select(t => t.SubTasks[0].Pattern.Freq_type));
             }
+        }
+
+        // Runs a long-running job (its async void Execute) under a context that counts what is posted to it: the job
+        // must end marked failed, its error starting with errorStart, and nothing may escape it.
+        internal static void FailsAndIsMarkedFailed(LongRunningJobBase job, string errorStart)
+        {
+            job.JobId = LongRunningJobsService.Instance.CreateNewJob("sub-gone").JobId;
+            var context = new PostedCallbacks();
+            var previous = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                job.GetType().GetMethod("Execute", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(job, null);
+            }
+            finally
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            Assert.Equal(0, context.Posted);
+            var status = LongRunningJobsService.Instance.GetJobStatus(job.JobId);
+            Assert.Equal("Failed", status.Result);
+            Assert.StartsWith(errorStart, status.ErrorMessage);
         }
 
         // Counts what is posted to it (an async void method's escaping exception) without running it.

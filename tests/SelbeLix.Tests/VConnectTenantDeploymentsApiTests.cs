@@ -38,6 +38,16 @@ namespace SelbeLix.Tests
             return request;
         }
 
+        // A tenant subscription with one resource group, saved; the group is returned.
+        static ResourceGroupData SubscriptionWithGroup(VConnectDataContext repo, string subscriptionId, string adminId, string groupName)
+        {
+            repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = subscriptionId, SubscriptionName = "Tenant", AdminId = adminId, CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
+            var group = new ResourceGroupData { SubscriptionId = subscriptionId, Name = groupName, CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
+            repo.ResourceGroups.Add(group);
+            repo.SaveChanges();
+            return group;
+        }
+
         static DeploymentRequestData Request(ResourceGroupData group, string name, string createdBy, DeploymentRequestStatus status) =>
             new DeploymentRequestData { Name = name, DeploymentTemplateJson = "{}", SubscriptionId = group.SubscriptionId, ResourceGroupId = group.Id, Type = RequestType.DeploymentRequest, CreatedBy = createdBy, CreatedDateTime = DateTime.UtcNow, Status = status };
 
@@ -47,11 +57,8 @@ namespace SelbeLix.Tests
             var factory = VConnectTestDatabase.Create(DbSetting);
             using (var repo = (VConnectDataContext)factory.Create())
             {
-                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-dr", SubscriptionName = "Tenant", AdminId = "admin@dr.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
                 // The requests' resource group, on which the users have no role.
-                var group = new ResourceGroupData { SubscriptionId = "sub-dr", Name = "web-rg", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
-                repo.ResourceGroups.Add(group);
-                repo.SaveChanges();
+                var group = SubscriptionWithGroup(repo, "sub-dr", "admin@dr.test", "web-rg");
                 // The requests' default custom parameters: none (the app's seed stores the setting empty).
                 repo.AppSettings.Add(new AppSettingData { Group = "DeploymentRequestSettingsGroup", Key = "DeploymentRequestDefaultCustomParams", Value = "", LastUpdatedTime = DateTime.UtcNow });
                 repo.DeploymentRequests.Add(Request(group, "web", "alice@dr.test", DeploymentRequestStatus.WaitingForApproval));
@@ -85,10 +92,7 @@ namespace SelbeLix.Tests
             var factory = VConnectTestDatabase.Create(DbSetting);
             using (var repo = (VConnectDataContext)factory.Create())
             {
-                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-data", SubscriptionName = "Tenant", AdminId = "admin@data.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
-                var group = new ResourceGroupData { SubscriptionId = "sub-data", Name = "rg", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
-                repo.ResourceGroups.Add(group);
-                repo.SaveChanges();
+                var group = SubscriptionWithGroup(repo, "sub-data", "admin@data.test", "rg");
                 repo.AppSettings.Add(new AppSettingData { Group = "DeploymentRequestSettingsGroup", Key = "DeploymentRequestDefaultCustomParams", Value = "", LastUpdatedTime = DateTime.UtcNow });
                 repo.DeploymentRequests.Add(Request(group, "web", "alice@data.test", DeploymentRequestStatus.WaitingForApproval));
                 repo.DeploymentRequests.Add(Request(group, "old", "alice@data.test", DeploymentRequestStatus.DeployedSuccessfully));
@@ -110,10 +114,7 @@ namespace SelbeLix.Tests
             var factory = VConnectTestDatabase.Create(DbSetting);
             using (var repo = (VConnectDataContext)factory.Create())
             {
-                repo.Subscriptions.Add(new SubscriptionData { SubscriptionId = "sub-count", SubscriptionName = "Tenant", AdminId = "admin@count.test", CreatedTime = DateTime.UtcNow, UpdatedTime = DateTime.UtcNow, QuotaUpdatedTime = DateTime.UtcNow, DeletedTime = DateTime.UtcNow });
-                var group = new ResourceGroupData { SubscriptionId = "sub-count", Name = "rg", CreatedTime = DateTime.UtcNow, LastUpdatedTime = DateTime.UtcNow };
-                repo.ResourceGroups.Add(group);
-                repo.SaveChanges();
+                var group = SubscriptionWithGroup(repo, "sub-count", "admin@count.test", "rg");
                 repo.DeploymentRequests.Add(Request(group, "web", "alice@count.test", DeploymentRequestStatus.WaitingForApproval));
                 repo.DeploymentRequests.Add(Request(group, "db", "alice@count.test", DeploymentRequestStatus.DeployedSuccessfully));
                 DeploymentData Deployment(string owner, DeploymentStatus status, int daysAgo) =>
