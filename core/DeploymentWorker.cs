@@ -119,7 +119,7 @@ internal sealed class DeploymentWorker : IDisposable {
 			}
 			result = null;
 			// The loop ends when no operation is left, when an operation ends neither succeeded
-			// nor processing, or when Stop marks the state done.
+			// nor running, or when Stop marks the state done.
 			while(!completionState.IsDone()) {
 				operationInfo = dataService.FetchNextOperationToExecute(this.GetDeployment().DeploymentId);
 				if(operationInfo == null) {
@@ -135,7 +135,7 @@ internal sealed class DeploymentWorker : IDisposable {
 					operationRunner.ExecuteDeployment(GetDeployment(), operationInfo);
 					result = operationInfo.ResultMessage;
 					statusUpdater.MergeResultData(GetDeployment(), operationInfo);
-					// A Processing operation does not end the loop; the next pass fetches again.
+					// A Running operation does not end the loop; the next pass fetches again.
 					if(!IsSucceeded(operationInfo) && !IsProcessing(operationInfo)) {
 						statusUpdater.ApplyOperationStatus(GetDeployment(), operationInfo);
 						completionState.MarkDone();
@@ -177,11 +177,11 @@ internal sealed class DeploymentWorker : IDisposable {
 	}
 
 	private Boolean IsSucceeded(OperationInfo operationInfo) {
-		return operationInfo.ExecutionStatus == DeploymentOperationRequestStatus.Complete && operationInfo.ResultStatus == DeploymentOperationStatus.Success;
+		return operationInfo.ExecutionStatus == OperationExecutionStatus.Completed && operationInfo.ResultStatus == OperationResultStatus.Success;
 	}
 
 	private Boolean IsProcessing(OperationInfo operationInfo) {
-		return operationInfo.ExecutionStatus == DeploymentOperationRequestStatus.Processing;
+		return operationInfo.ExecutionStatus == OperationExecutionStatus.Running;
 	}
 
 	private void SetRunningLocked(Boolean value) {
